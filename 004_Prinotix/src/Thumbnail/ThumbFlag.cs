@@ -1,0 +1,63 @@
+namespace Prinotix.Thumbnail
+{
+    using System;
+
+    /// <summary>
+    /// ThumbFlag indicates the thumbnail status of a scene.
+    /// </summary>
+    [Flags]
+    public enum ThumbFlag
+	{
+        /// <summary>
+        /// Not initialized
+        /// </summary>
+        Unknown = 2,
+        /// <summary>
+        /// The image has been updated
+        /// </summary>
+        ReAssign = 4,
+        /// <summary>
+        /// Set to true if the image is succesfully added.
+        /// </summary>
+        Yes = 8,
+        /// <summary>
+        /// Force to initiate rendering.
+        /// </summary>
+        Render = 16 | 8,
+        /// <summary>
+        /// Image successfully loaded or saved from/to the cache file.
+        /// <para>Force not to initiate rendering.</para>
+        /// </summary>
+        Cache = 32 | 8,
+        /// <summary>
+        /// Image with animation.
+        /// </summary>
+        HasAnimation = 64 | 8,
+        /// <summary>
+        /// No Image.
+        /// </summary>
+        No = 128,
+        /// <summary>
+        /// Rendering error.
+        /// </summary>
+        Error = 256 | 128,
+        /// <summary>
+        /// No Image in the database.
+        /// <para>Not synced with ScenePairing.SyncImage().</para>
+        /// <para>Used only in PrinotixProjectManager.SceneManager.CheckAndUpdateThumbnails.</para>
+        /// </summary>
+        Database = 512 | 8,
+        /// <summary>
+        /// Internal use only for visual effect.
+        /// </summary>
+        Processing = 1024,
+        /// <summary>
+        /// Embedded in a scene file.
+        /// </summary>
+        Embded = 2048,
+        /// <summary>
+        /// Place Holder.
+        /// </summary>
+        Placeholder = 4096,
+    }
+}

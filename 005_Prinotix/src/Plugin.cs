@@ -1,0 +1,101 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+using System.Text.RegularExpressions;
+
+namespace Prinotix
+{
+    public static class Product
+    {
+        /// <summary>
+        /// The numeric values are passed as product ids to the web info links, so they must not be
+        /// renumbered.
+        /// </summary>
+        public enum Plugin
+        {
+            Unknown = 0,
+
+            [Description("Project Manager")]
+            ProjectManager_3 = 51,
+
+            [Description("Project Manager")]
+            ProjectManager_4 = 99,
+
+            [Description("FilePathFinder PRO")]
+            FilePathFinderPro_4 = 73,
+
+            [Description("Batch Render&Relink")]
+            BatchRenderRelink_2 = 74,
+
+            [Description("Batch Relink")]
+            BatchRelink = 91,
+
+            [Description("FilePathFinder Light")]
+            FilePathFinderLight_4 = 75,
+
+            [Description("Models Manager")]
+            ModelsManager_2 = 76,
+
+            [Description("Materials Manager")]
+            MaterialsManager_2 = 77,
+
+            [Description("Sweep Profile")]
+            SweepProfile  = 46,
+        };
+
+        public const string Directory = "Prinotix";
+        public const string Category = "Prinotix";
+
+        public static string GetName(Enum value)
+        {
+            // Falls back to the member name when no description is set, as for Unknown; an
+            // undefined numeric value has no field, so GetField returns null.
+            var field = value.GetType().GetField(value.ToString());
+
+            if (Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) is DescriptionAttribute attribute)
+                return attribute.Description;
+
+            return value.ToString();
+        }
+
+        public static bool SupportDataBase(Plugin plugin)
+        {
+            return IsProjectManager(plugin) || plugin == Plugin.MaterialsManager_2 || plugin == Plugin.ModelsManager_2;
+        }
+        public static bool IsMaterialSupport(Plugin plugin)
+        {
+            return IsProjectManager(plugin) || plugin == Plugin.MaterialsManager_2;
+        }
+
+        public static bool IsProjectManager(Plugin plugin)
+        {
+            return plugin == Product.Plugin.ProjectManager_3 || plugin == Product.Plugin.ProjectManager_4;
+        }
+
+        public static string GetFullName(Plugin plugin, string version, bool windowInfo, string suffix="")
+        {
+
+            // Strips everything up to the last dot that follows a non-digit, non-dot character, so
+            // "v.1.2.3" becomes "1.2.3"; a purely numeric version passes through unchanged.
+            version = System.Text.RegularExpressions.Regex.Replace(version, @".*[^0-9\.]\.", "");
+
+            // A false windowInfo marks the copy as a demo, with a trailing space after the tag.
+            if (!windowInfo)
+                return $"{GetName(plugin)}{suffix} {version} [DEMO] ";
+            else
+                return $"{GetName(plugin)}{suffix} {version}";
+        }
+
+        public static string GetDatabaseName(Plugin plugin, string prefix = "prinotix_")
+        {
+            // Both Project Manager versions share one database named after version 3, so
+            // "prinotix_" gives "prinotix_projectmanager_3" for either.
+            if (plugin == Plugin.ProjectManager_3 || plugin == Plugin.ProjectManager_4)
+                return (prefix + "ProjectManager_3").ToLowerInvariant();
+
+            // The enum member name, not its description, forms the name, so renaming a member
+            // changes the database it opens.
+            return (prefix + plugin.ToString()).ToLowerInvariant();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace Prinotix.Configuration
+{
+	/// <summary>
+	/// Bits start at 2 (1 &lt;&lt; 1), so 0 and 1 name no member.
+	/// </summary>
+	[Flags]
+	public enum AssetCategory
+	{
+		Models = 1 << 1,
+		Materials = 1 << 2,
+		Textures = 1 << 3,
+		IES = 1<<4,
+		Explorer = 1 << 5,
+		AssetTracking = 1 << 6,
+		Unknown = 1 << 7
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel;
+
+namespace Prinotix.Configuration
+{
+	public static class FilterSettings
+	{
+		[Flags]
+		public enum FilterHas
+		{
+			/// <summary>
+			/// Any is Yes | No, which is 4 | 8 = 12.
+			/// </summary>
+			Any = Yes | No,
+			Yes = 1 << 2,
+			No = 1 << 3,
+			Disable = 1 << 4,
+			Advanced = 1 << 5
+		}
+
+		public enum AssetFilter
+		{
+			Preview,
+			Description,
+			Version,
+			Renderer,
+			/// <summary>
+			/// Description attributes give display text where it differs from the name.
+			/// </summary>
+			[Description("Isolate Selection")]
+			IsolateSelection,
+			[Description("Color Label")]
+			ColorLabel,
+			Text,
+			Categories,
+			[Description("Color(s)")]
+			Color,
+			[Description("Similar Object(s)")]
+			Embedding
+		}
+	}
+}

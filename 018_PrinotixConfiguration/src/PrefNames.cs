@@ -1,0 +1,43 @@
+using System.ComponentModel;
+
+namespace Prinotix.Configuration
+{
+	/// <summary>
+	/// DefaultValue attributes supply the fallback used when a key has no stored entry.
+	/// </summary>
+	public enum PrefNames
+	{
+		[DefaultValue(false)]
+		ClearMatEditor,
+		[DefaultValue(true)]
+		ClearMatxRef,
+		[DefaultValue(true)]
+		MakeLog,
+		[DefaultValue(true)]
+		BitmapProxyDisable,
+		/// <summary>
+		/// UserName and UserEmail carry no declared default.
+		/// </summary>
+		UserName,
+		UserEmail,
+		[DefaultValue(false)]
+		RefreshStart,
+		[DefaultValue("current")]
+		AiSearchLanguage,
+		/// <summary>
+		/// Integer defaults are stored and parsed as int.
+		/// </summary>
+		[DefaultValue(-1)]
+		AiSearchSimilarityPercent,
+		[DefaultValue(true)]
+		MaterialPreviewUpscale,
+		[DefaultValue(-2)]
+		MaterialPreviewUpscaleDevice,
+		[DefaultValue(4)]
+		MaterialPreviewUpscaleBatchSize,
+		[DefaultValue(6)]
+		MaterialPreviewUpscaleAntiRing,
+		[DefaultValue(256)]
+		MaterialPreviewSize
+	}
+}

@@ -1,0 +1,37 @@
+using System;
+
+namespace Prinotix.Configuration
+{
+	/// <summary>
+	/// Bits combine. For example, the default filter AND | FileName | AiSearch is 2 + 256 + 32768 =
+	/// 33026.
+	/// </summary>
+	[Flags]
+	public enum SearchFlags
+	{
+		None = 1 << 0,
+		AND = 1 << 1,
+		OR = 1 << 2,
+		CustomRegex = 1 << 3,
+		Regex = 1 << 4,
+		AssetFileNames = 1 << 5,
+		UserComment = 1 << 6,
+		Categories = 1 << 7,
+		FileName = 1 << 8,
+		EverywhereDatabase = 1 << 9,
+		DirectoryName = 1 << 10,
+		ByColor = 1 << 11,
+		ByAiCategories = 1 << 12,
+		ByColorLabel = 1 << 13,
+		ByEmbedding = 1 << 14,
+		AiSearch = 1 << 15,
+		ByFilePaths = 1 << 16
+	}
+
+	public enum SearchSort
+	{
+		Continuous,
+		FinalOnly,
+		Disabled,
+	}
+}

@@ -1,0 +1,32 @@
+using System.IO;
+using Prinotix.Manager.Localization;
+using VelroRen.Core.Connectors;
+using VelroRen.Core.Contracts;
+using VelroRen.Core.Helpers;
+
+namespace Prinotix.DataBase;
+
+public enum SQLType
+{
+    Unknown,
+    SQLite,
+    MySQL,
+}
+
+/// <summary>
+/// Values 7 to 12 match the equal DirectoryType values; 10 is unused.
+/// </summary>
+public enum DbItemType
+{
+    File,
+    Directory,
+    Catalog,
+    Favorites,
+    Material,
+    MaterialLibrary,
+    AiFavorites = 7,
+    AiMaterialFavorites = 8,
+    AiKeyWord = 9,
+    AiStyles = 11,
+    SmartCategory = 12
+}

@@ -1,0 +1,157 @@
+#nullable disable
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Configuration;
+using Prinotix.Forms.ShellControls;
+using Prinotix.IO;
+using Prinotix.Manager.Localization.Properties;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Product;
+using TreeView = System.Windows.Forms.TreeView;
+
+namespace Prinotix.Manager.Commands;
+
+/// <summary>
+/// Replaces each selected folder with a catalog of the same name, keeping the folder's children and
+/// its position in the tree.
+/// </summary>
+internal class ConvertToCatalog : TreeViewCommand
+{
+    public ConvertToCatalog(Plugin plugin, TreeviewAsset treeView, CommandNames name = CommandNames.ConvertToCatalog)
+        : base(plugin, treeView, name)
+    {
+    }
+
+    public override void Execute()
+    {
+        UpdateState(processScroll: false);
+        if (!base.Enabled)
+        {
+            return;
+        }
+
+        ((TreeView)TreeView).BeginUpdate();
+        ShellTreeNode focusedNode = ((TreeView)TreeView).SelectedNode as ShellTreeNode;
+        List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
+        List<ShellTreeNode> list = new List<ShellTreeNode>(processedTreeNodes.Count);
+        ShellTreeNode node = null;
+        foreach (FolderBase item in processedTreeNodes.Cast<FolderBase>())
+        {
+            // A root such as a drive has no file name, so the node text is used as the catalog
+            // name instead.
+            string text = AssetPath.GetFileName(((TreeNode)item).Name);
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                text = ((TreeNode)item).Text;
+            }
+
+            Catalog catalog = new Catalog(text);
+            if (((TreeNode)item).Nodes.Count > 0)
+            {
+                ((ShellTreeNode)item).UpdateNodes(forceUpdate: true, addDefaultToEmptyFolder: false);
+                TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(((TreeNode)item).Nodes));
+                ((TreeNode)item).Nodes.Clear();
+                ((TreeNode)catalog).Nodes.AddRange(nodes);
+            }
+
+            // The database record and the tree node are removed before the catalog is inserted at
+            // the same index under the same parent.
+            base.PluginContext.DataBase.RemoveNode(item);
+            FolderBase parent = item.Parent;
+            int index = ((TreeNode)item).Index;
+            ((ShellTreeNode)item).RemoveNode();
+            if (parent == null)
+            {
+                ((TreeView)TreeView).Nodes.Insert(index, (TreeNode)catalog);
+            }
+            else
+            {
+                ((TreeNode)parent).Nodes.Insert(index, (TreeNode)catalog);
+            }
+
+            list.Add((ShellTreeNode)catalog);
+            if (item == focusedNode)
+            {
+                node = catalog;
+            }
+
+            // Each moved child that has no children gets a DefaultNode placeholder, so it can
+            // still be expanded.
+            foreach (FolderBase item2 in ((TreeNode)catalog).Nodes.OfType<FolderBase>())
+            {
+                if (((TreeNode)item2).Nodes.Count == 0)
+                {
+                    ((TreeNode)item2).Nodes.Add(new DefaultNode());
+                }
+            }
+
+            base.PluginContext.DataBase.AddNode(catalog, true);
+        }
+
+        ((TreeView)TreeView).EndUpdate();
+        RestoreSelection(node, list);
+    }
+
+    protected override bool IsEnable()
+    {
+        // The base check runs again after Visible is set, because that property can affect the
+        // result.
+        if (!base.IsEnable())
+        {
+            return false;
+        }
+
+        if (TreeView.Type == AssetCategory.MaterialLib)
+        {
+            base.Visible = false;
+            return false;
+        }
+
+        base.Visible = true;
+        if (!base.IsEnable())
+        {
+            return false;
+        }
+
+        if (base.PluginContext.DataBase.ReadOnly)
+        {
+            return false;
+        }
+
+        List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
+        if (processedTreeNodes.Count < 1)
+        {
+            return false;
+        }
+
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => treeNode is Catalog || treeNode is DemoCatalog))
+        {
+            return false;
+        }
+
+        // Top-level folders can always be converted. A folder inside Favorites or inside a system
+        // folder cannot.
+        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent == null))
+        {
+            return true;
+        }
+
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is Favorites))
+        {
+            return false;
+        }
+
+        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => !(treeNode is SystemFolder)))
+        {
+            return true;
+        }
+
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is SystemFolder))
+        {
+            return false;
+        }
+
+        return true;
+    }
+}

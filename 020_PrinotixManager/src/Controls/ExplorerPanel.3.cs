@@ -1,0 +1,445 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Prinotix.Classes.Extensions;
+using Prinotix.Configuration;
+using Prinotix.Drawing;
+using Prinotix.Forms;
+using Prinotix.Forms.ScrollControls;
+using Prinotix.Forms.VisualStyles;
+using Prinotix.Forms.WinApi;
+using Prinotix.IO;
+using Prinotix.Manager.Assets;
+using Prinotix.Manager.Controls.ManagerContextMenu;
+using Prinotix.Manager.Forms;
+using Prinotix.Manager.Placeholders;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Threads;
+using Prinotix.Thumbnail.InteractiveRender;
+
+namespace Prinotix.Manager.Controls;
+
+public sealed partial class ExplorerPanel : UserControl
+{
+	private readonly PreviewPlaceholder _placeholderTop = new PreviewPlaceholder();
+
+	private readonly GalleryPlaceholder _galleryPlaceholder = new GalleryPlaceholder();
+
+	private readonly Dictionary<string, Bitmap> _largePreviewCache = new Dictionary<string, Bitmap>(StringComparer.Ordinal);
+
+	private readonly LinkedList<string> _largePreviewOrder = new LinkedList<string>();
+
+	private readonly object _lockObject = new object();
+
+	/// <summary>
+	/// Builds the panel and its child views. In the designer it stops after InitializeComponent, so
+	/// no plugin-dependent renderers, lists or listeners are created there.
+	/// </summary>
+	public ExplorerPanel(Prinotix.Manager.PluginContext properties)
+	{
+		PanelPlaceObjects = new PlaceObjectsPanel();
+		InitializeComponent();
+		// Both checks are needed: DesignMode is false inside the constructor, so the helper
+		// catches designer hosting that DesignMode misses.
+		if (base.DesignMode || global::Prinotix.Forms.CustomControls.IsInDesignMode())
+		{
+			return;
+		}
+		foreach (ToolStripButtonEx button in new ToolStripButtonEx[4] { buttonGalleryTab, buttonMaterialTreeTab, buttonAssetsTab, button_3d_view })
+		{
+			Image image = ((ToolStripItem)button).Image;
+			// The checked image is an accent-coloured copy of the normal image, and the normal
+			// image is put back, so each tab button shows the accent colour only while checked.
+			button.CheckedImage = ImageUtils.ChangeColor(image, ThemeColors.AccentColor, true);
+			((ToolStripItem)button).Image = image;
+		}
+		PanelPlaceParent.Controls.Add(PanelPlaceObjects);
+		PanelPlaceParent.BackColor = PanelPlaceObjects.BackColor;
+		PanelPlaceObjects.SuspendLayout();
+		((Control)PanelPlaceObjects).Dock = DockStyle.Bottom;
+		((Control)PanelPlaceObjects).ForeColor = SystemColors.ControlText;
+		((Control)PanelPlaceObjects).Location = new Point(0, 16);
+		((Control)PanelPlaceObjects).AutoSize = false;
+		((Control)PanelPlaceObjects).Name = "PanelPlaceObjects";
+		((Control)PanelPlaceObjects).Size = new Size(585, 110);
+		((Control)PanelPlaceObjects).TabIndex = 0;
+		PanelPlaceObjects.ResumeLayout(performLayout: false);
+		_properties = properties;
+		explorerListView = new ShellListView(_properties.Plugin);
+		galleryListView = new GalleryListView(_properties.Plugin);
+		assetListView = new AssetListView(_properties.Plugin);
+		// The material tree is built over the explorer list view, so explorerListView must exist
+		// before this line.
+		MaterialTree = new MaterialTreeView(explorerListView);
+		((Control)MaterialTree).Name = "MaterialTree";
+		Panel panel = new Panel();
+		panel.Dock = DockStyle.Fill;
+		panel.Name = "listViewPanel";
+		panel.Controls.Add(explorerListView);
+		((SplitContainer)GalleryParent).Panel1.SuspendLayout();
+		((SplitContainer)GalleryParent).Panel2.SuspendLayout();
+		GalleryParent.SuspendLayout();
+		((SplitContainer)GalleryPanelSplit).Panel1.Controls.Add(panel);
+		((Control)GalleryPanelSplit).Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery;
+		((SplitContainer)GalleryParent).Panel2.Controls.Add(galleryListView);
+		((Control)galleryListView).BringToFront();
+		((SplitContainer)GalleryParent).Panel2.Controls.Add(assetListView);
+		((Control)assetListView).BringToFront();
+		((SplitContainer)GalleryParent).Panel1.ResumeLayout(performLayout: false);
+		((SplitContainer)GalleryParent).Panel2.ResumeLayout(performLayout: false);
+		GalleryParent.ResumeLayout(performLayout: false);
+		((ToolStripItem)buttonGalleryTab).Tag = GalleryPanelType.Gallery;
+		((ToolStripItem)buttonMaterialTreeTab).Tag = GalleryPanelType.MaterialTree;
+		((ToolStripItem)buttonAssetsTab).Tag = GalleryPanelType.Assets;
+		((ToolStripItem)buttonGalleryTab).Click += ButtonGalleryView_CheckedChanged;
+		((ToolStripItem)buttonMaterialTreeTab).Click += ButtonGalleryView_CheckedChanged;
+		((ToolStripItem)buttonAssetsTab).Click += ButtonGalleryView_CheckedChanged;
+		toolTip1.SetToolTip((ToolStripItem)(object)buttonGalleryTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery);
+		toolTip1.SetToolTip((ToolStripItem)(object)buttonMaterialTreeTab, global::Prinotix.Manager.Localization.Properties.Resources.CustomizeInterface_CategoryMaterials);
+		toolTip1.SetToolTip((ToolStripItem)(object)buttonAssetsTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets);
+		toolTip1.SetToolTip((ToolStripItem)(object)button_3d_view, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Show3DViewportTooltip);
+		((ToolStripItem)buttonAssetsTab).Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets;
+		ObjectPlaceSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ObjectPaint;
+		OptionSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.Common_Settings;
+		((ToolStripItem)GalleryViewType).ToolTipText = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_MaximumColumnsTooltip;
+		itemRows1.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_SingleColumn;
+		itemRows2.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_TwoColumns;
+		itemRows3.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ThreeColumns;
+		itemRows4.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_FourColumns;
+		toolTip1.SetToolTip((ToolStripItem)(object)GalleryViewType);
+		MaterialTreeViewPanel.Visible = false;
+		MaterialTreeViewPanel.Controls.Add(MaterialTree);
+		((Control)MaterialTree).BringToFront();
+		((TreeView)MaterialTree).BeforeExpand += MaterialTree_BeforeExpand;
+		((TreeView)MaterialTree).AfterSelect += MaterialTree_AfterSelect;
+		((TreeView)MaterialTree).BeforeLabelEdit += MaterialTree_BeforeLabelEdit;
+		MaterialTree.PreviewImageChanged += MaterialTree_PreviewImageChanged;
+		((Control)explorerListView).Text = "Prinotix";
+		((Control)galleryListView).Text = "Prinotix";
+		((Control)assetListView).Text = "Prinotix";
+		InitializeExplorerFilesList();
+		InitOptionPanels();
+		InitializeGalleryFilesList();
+		InitializeAssetsList();
+		// Removing before adding keeps a single ColorThemeChanged subscription if this handler was
+		// attached before; the global theme event would otherwise call it more than once.
+		ColorTheme.ColorChanged -= ColorThemeChanged;
+		ColorTheme.ColorChanged += ColorThemeChanged;
+		panel.BringToFront();
+		fillMatNodeWorker = new SingleThreadPool();
+		fillMatNodeWorker.ProgressChanged += FillMatNodeWorker_ProgressChanged;
+		fillMatNodeWorker.RunWorkerCompleted += FillMatNodeWorker_RunWorkerCompleted;
+		// RenderMaterial is created only for plugins with material support; the handle-destroyed
+		// cleanup checks the same condition before disposing it.
+		if (Product.IsMaterialSupport(_properties.Plugin))
+		{
+			RenderMaterial = new RenderMaterial();
+			RenderMaterial.AfterRenderItem += Materials_AfterRenderItem;
+			RenderMaterial.RenderCompleted += Materials_RenderCompleted;
+		}
+		RenderSubstance = new RenderSubstance();
+		RenderMaxBitmap = new RenderMaxBitmap();
+		// Render3dFiles and RenderIES stay null unless the plugin has one of the listed flags, so
+		// code that uses them must allow for null.
+		if (EnumExtensions.HasAnyEnum(_properties.Plugin, Prinotix.Product.Plugin.ForestPack, Prinotix.Product.Plugin.ThinkingParticles, Prinotix.Product.Plugin.HairExtensions))
+		{
+			Render3dFiles = new Render3dFiles();
+		}
+		if (EnumExtensions.HasAnyEnum(_properties.Plugin, Prinotix.Product.Plugin.ForestPack, Prinotix.Product.Plugin.ThinkingParticles, Prinotix.Product.Plugin.Ies))
+		{
+			RenderIES = new RenderIES(_properties.Config.IesSettings);
+		}
+		// Listener removal and renderer disposal run when the window handle is destroyed, not in
+		// Dispose.
+		base.HandleDestroyed += ExplorerPanel_HandleDestroyed;
+		OptionSplitterButton.CheckedChanged += optionSplitterButton_CheckedChanged;
+		ObjectPlaceSplitterButton.CheckedChanged += ObjectPlaceSplitterButton_CheckedChanged;
+		((SplitContainer)GalleryPanelSplit).SplitterMoved += GalleryPanelSplit_SplitterMoved;
+		((ToolStripDropDownItem)GalleryViewType).DropDownItemClicked += GalleryViewType_DropDownItemClicked;
+		((ToolStripButton)button_3d_view).CheckedChanged += Button_3d_view_CheckedChanged;
+		// Combine appends to the existing screenshot-save delegate rather than replacing it, so
+		// handlers already attached stay in place.
+		assetViewer.OnScreenshotSave = (Action<string, string>)Delegate.Combine(assetViewer.OnScreenshotSave, new Action<string, string>(AssetViewer_OnScreenshotSave));
+		assetViewer.ShowOpenViewerIcon = true;
+		assetViewer.OnOpenViewerWindow += AssetViewer_OnOpenViewerWindow;
+	}
+
+	private void MaterialTree_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
+	{
+		// Node labels may be edited only in the material library category; everywhere else the
+		// edit is cancelled before it begins.
+		if (this._parentForm.CurrentCategory != AssetCategory.MaterialLibrary)
+		{
+			e.CancelEdit = true;
+		}
+	}
+
+	/// <summary>
+	/// Makes the three tab buttons act as a radio group. Clicking the tab that is already checked
+	/// does nothing, so the panel is not rebuilt.
+	/// </summary>
+	private void ButtonGalleryView_CheckedChanged(object sender, EventArgs e)
+	{
+		ToolStripButton toolStripButton = (ToolStripButton)sender;
+		if (toolStripButton.Checked)
+		{
+			return;
+		}
+		// The Tag is set to a GalleryPanelType in the constructor; any other value fails this
+		// cast.
+		GalleryPanelType galleryPanelType = (GalleryPanelType)toolStripButton.Tag;
+		toolStripButton.Checked = true;
+		switch (galleryPanelType)
+		{
+		case GalleryPanelType.MaterialTree:
+			buttonAssetsTab.Checked = buttonGalleryTab.Checked = false;
+			break;
+		case GalleryPanelType.Gallery:
+			buttonAssetsTab.Checked = buttonMaterialTreeTab.Checked = false;
+			break;
+		case GalleryPanelType.Assets:
+			buttonGalleryTab.Checked = buttonMaterialTreeTab.Checked = false;
+			break;
+		default:
+			throw new ArgumentOutOfRangeException();
+		// The List type only checks the clicked button and unchecks no other tab.
+		case GalleryPanelType.List:
+			break;
+		}
+		// Clears the remembered picture item so that the newly opened panel does not show a
+		// preview left over from the previous tab.
+		this._currentPictureItem = default(ValueTuple<ListItemBase, int, string>);
+		// The chosen panel is saved for each tree type, so every category reopens the tab that was
+		// last used for it.
+		this._properties.Config.Explorer.GalleryPanel[this._parentForm.CurrentCategoryInfo.TreeView.Type] = galleryPanelType;
+		OpenGalleryPanel(galleryPanelType);
+	}
+
+	/// <summary>
+	/// Detaches the listeners added in the constructor and initialisation, stops the material fill
+	/// worker and disposes the preview renderers. Every step checks for null or already-disposed
+	/// objects, so a second call does no harm.
+	/// </summary>
+	private void ExplorerPanel_HandleDestroyed(object sender, EventArgs e)
+	{
+		if (explorerListView != null && !((Control)explorerListView).IsDisposed)
+		{
+			explorerListView.BeforeNavigate -= explorerListView_BeforeNavigate;
+			explorerListView.ItemsSelectionCompleted -= ExplorerListView_SelectionComplete;
+			explorerListView.NavigationComplete -= ExplorerListView_NavigationComplete;
+			explorerListView.OnClearItems -= ExplorerListView_OnClearItems;
+		}
+		if (assetListView != null && !((Control)assetListView).IsDisposed)
+		{
+			((ListView)assetListView).ItemMouseHover -= AssetListView_ItemMouseHover;
+		}
+		if (fillMatNodeWorker != null)
+		{
+			fillMatNodeWorker.ProgressChanged -= FillMatNodeWorker_ProgressChanged;
+			fillMatNodeWorker.RunWorkerCompleted -= FillMatNodeWorker_RunWorkerCompleted;
+			// Stop is called only when the worker is busy; its completion handler was removed just
+			// above, so FillMatNodeWorker_RunWorkerCompleted does not run for a stopped job.
+			if (fillMatNodeWorker.IsBusy)
+			{
+				fillMatNodeWorker.Stop();
+			}
+		}
+		if (Product.IsMaterialSupport(_properties.Plugin) && RenderMaterial != null && !RenderMaterial.IsDisposed)
+		{
+			RenderMaterial?.Dispose();
+		}
+		if (RenderSubstance != null && !RenderSubstance.IsDisposed)
+		{
+			RenderSubstance?.Dispose();
+		}
+		if (RenderIES != null && !RenderIES.IsDisposed)
+		{
+			RenderIES?.Dispose();
+		}
+		if (RenderMaxBitmap != null && !RenderMaxBitmap.IsDisposed)
+		{
+			RenderMaxBitmap?.Dispose();
+		}
+		if (EnumExtensions.HasAnyEnum(_properties.Plugin, Prinotix.Product.Plugin.ForestPack, Prinotix.Product.Plugin.ThinkingParticles, Prinotix.Product.Plugin.HairExtensions) && Render3dFiles != null && !Render3dFiles.IsDisposed)
+		{
+			Render3dFiles?.Dispose();
+		}
+		((Component)(object)MaterialTree).Dispose();
+	}
+
+	/// <summary>
+	/// Attaches the panel to its main form. Passing null clears the parent and skips all further
+	/// setup.
+	/// </summary>
+	internal void SetParentForm(MainFormBase parent)
+	{
+		if (MaterialRenderProgressBar.ProgressBar != null)
+		{
+			// Empty theme strings turn off visual styles for the progress bar.
+			User32.SetWindowTheme(MaterialRenderProgressBar.ProgressBar.Handle, string.Empty, string.Empty);
+		}
+		_parentForm = parent;
+		if (_parentForm == null)
+		{
+			return;
+		}
+		// Removing before adding prevents a duplicate category handler if SetParentForm is called
+		// more than once.
+		_parentForm.CategoryChanged -= MainForm_CategoryChanged;
+		_parentForm.CategoryChanged += MainForm_CategoryChanged;
+		_parentForm.Shown += MainForm_Shown;
+		// Runs the category handler once straight away, so the layout and panel visibility match
+		// the current tree before any real category change happens.
+		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.MplScripts);
+		MainForm_CategoryChanged(explorerListView.TreeView, e);
+		// The object placement settings file lives beside the configuration file.
+		string path = AssetPath.Combine(AssetPath.GetDirectoryName(_properties.Paths.ConfigFile), "ObjectsPlace.ini");
+		PanelPlaceObjects.Init(path, true, true);
+		PanelPlaceObjects.ButtonPivotAlign.Click += buttonPivotAlign_Click;
+		_pivotActiveImage = Path.Combine(_properties.Paths.Settings, "ActivePivot.jpg");
+		if (File.Exists(_pivotActiveImage))
+		{
+			// The file is read through a stream and copied into a new Bitmap, so the file is not
+			// held open after the using block ends.
+			using (FileStream stream = File.OpenRead(_pivotActiveImage))
+			using (Image image = Image.FromStream(stream, useEmbeddedColorManagement: true))
+			{
+				PanelPlaceObjects.ButtonPivotAlign.BackgroundImage = new Bitmap(image);
+			}
+		}
+		// If the INI file has no tooltip value, "Bottom-Center" is used.
+		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.PivotAlignTooltip, "Bottom-Center");
+		((ToolTip)toolTip1).SetToolTip((Control)(object)PanelPlaceObjects.OverwritePivot, iniSetting);
+		int height = PanelPlaceObjects.ButtonPivotAlign.Height;
+		// Capping the size to the current height keeps the pivot button square, for example 24 by
+		// 24 at most.
+		PanelPlaceObjects.ButtonPivotAlign.MaximumSize = new Size(height, height);
+		void InitMenu(AssignPathExplorerMenu menu)
+		{
+			menu.AddMenuCommands(assetListView.Plugin, (Control)assetListView);
+			menu.Menu.Renderer = ColorTheme.GetToolStripRenderer();
+			menu.Menu.BackColor = BackColor;
+			menu.Menu.ForeColor = ForeColor;
+			menu.excludeToolStripMenuItem.Visible = false;
+			menu.Menu.ShowCheckMargin = menu.Menu.ShowImageMargin = false;
+		}
+		AssignPathExplorerMenu assignPathExplorerMenu = new AssignPathExplorerMenu();
+		InitMenu(assignPathExplorerMenu);
+	}
+
+	/// <summary>
+	/// Brings gallery type, label editing, option panel and placement panel in line with the active
+	/// tree. It returns early while the explorer has no tree.
+	/// </summary>
+	private void MainForm_CategoryChanged(object sender, TabChangeEventArgs e)
+	{
+		if (explorerListView.TreeView == null)
+		{
+			return;
+		}
+		UpdateGalleryPanel(ignoreIfSameType: true, GalleryPanelType.List);
+		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.MaterialLibrary;
+		bool panelVisible = _properties.Config.Properties.Interface.GetPanelVisible(explorerListView.TreeView.Type);
+		OptionSplitterButton.Checked = panelVisible;
+		SetOptionPanelVisibility(panelVisible);
+		// The object placement panel is offered only for the Objects category; other categories
+		// always hide it.
+		ObjectPlaceSplitterButton.Visible = explorerListView.TreeView.Type == AssetCategory.Objects;
+		if (ObjectPlaceSplitterButton.Visible)
+		{
+			// The placement panel has a single global visibility setting, while the option panel's
+			// visibility is kept per tree type.
+			panelVisible = _properties.Config.Interface.ObjectPlacePanelVisible;
+			ObjectPlaceSplitterButton.Checked = panelVisible;
+			PanelPlaceParent.Visible = panelVisible;
+		}
+		else
+		{
+			PanelPlaceParent.Visible = false;
+		}
+		galleryListView.SetTreeView(explorerListView.TreeView);
+		((SplitContainer)GalleryPanelSplit).Panel1.ResumeLayout(performLayout: false);
+		((SplitContainer)GalleryPanelSplit).Panel2.ResumeLayout(performLayout: false);
+		((SplitContainer)GalleryPanelSplit).Panel1.PerformLayout();
+		((SplitContainer)GalleryPanelSplit).Panel2.PerformLayout();
+		((Control)GalleryPanelSplit).PerformLayout();
+		UpdatePlaceHoldersVisibility();
+	}
+
+	/// <summary>
+	/// Sets up the explorer list view: columns, sorting, navigation events and the material tree
+	/// view mode.
+	/// </summary>
+	private void InitializeExplorerFilesList()
+	{
+		if (global::Prinotix.Forms.CustomControls.IsInDesignMode())
+		{
+			return;
+		}
+		((Control)MaterialTree).Dock = DockStyle.Fill;
+		((Control)MaterialTree).Location = new Point(0, 0);
+		((TreeView)MaterialTree).HideSelection = true;
+		((Control)MaterialTree).Name = "MaterialTree";
+		((Control)explorerListView).AllowDrop = true;
+		((Control)explorerListView).ForeColor = Color.Black;
+		((Control)explorerListView).Dock = DockStyle.Fill;
+		((ScrollListView)explorerListView).BorderStyle = BorderStyle.None;
+		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Objects;
+		((ListView)explorerListView).FullRowSelect = true;
+		((ScrollListView)explorerListView).GridLines = true;
+		((ListView)explorerListView).HideSelection = false;
+		((ScrollListView)explorerListView).ImageSize = 246;
+		((Control)explorerListView).Location = new Point(0, 0);
+		((Control)explorerListView).Name = "explorerListView";
+		((Control)explorerListView).Text = "Prinotix";
+		((ListView)explorerListView).ShowItemToolTips = true;
+		((Control)explorerListView).Size = new Size(581, 196);
+		((Control)explorerListView).TabIndex = 0;
+		((ListView)explorerListView).TileSize = new Size(260, 267);
+		((ListView)explorerListView).UseCompatibleStateImageBehavior = false;
+		ListViewColumn listViewColumn = new ListViewColumn(explorerListView);
+		ListViewColumn listViewColumn2 = new ListViewColumn(explorerListView, ListColumnType.Type);
+		ListViewColumn listViewColumn3 = new ListViewColumn(explorerListView, ListColumnType.Path);
+		ListViewColumn listViewColumn4 = new ListViewColumn(explorerListView, ListColumnType.SizeOnDisk);
+		ListViewColumn listViewColumn5 = new ListViewColumn(explorerListView, ListColumnType.ModifiedDate);
+		((ColumnHeader)listViewColumn).Width = 150;
+		// The Type column is added but starts hidden.
+		listViewColumn2.Visible = false;
+		((ColumnHeader)listViewColumn3).Width = 400;
+		((ColumnHeader)listViewColumn4).Name = "Size";
+		((ColumnHeader)listViewColumn4).Width = 50;
+		((ColumnHeader)listViewColumn5).Width = 50;
+		((ListView)explorerListView).Columns.AddRange(new ColumnHeader[5] { listViewColumn, listViewColumn2, listViewColumn3, listViewColumn4, listViewColumn5 });
+		((ListViewBase)explorerListView).SortByColumn(listViewColumn, SortOrder.Ascending);
+		explorerListView.BeforeNavigate += explorerListView_BeforeNavigate;
+		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
+		((ScrollListView)explorerListView).ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
+		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
+		MaterialViewType materialViewType = MaterialViewType.Name;
+		// Before 3ds Max 2013 the view-type menu is hidden and the tree always uses Name view,
+		// whatever the saved setting.
+		if (Prinotix.MaxOps.MaxScript.MaxVersion >= 2013)
+		{
+			materialViewType = _properties.Config.Explorer.MaterialTreeViewType;
+			this.materialViewType.Visible = true;
+		}
+		else
+		{
+			this.materialViewType.Visible = false;
+		}
+		// Checks only the menu item whose Tag matches the active view and shows its image on the
+		// drop-down. If no Tag matches, nothing is checked.
+		foreach (ToolStripMenuItem item in this.materialViewType.DropDown.Items)
+		{
+			if (materialViewType.Equals(item.Tag))
+			{
+				item.Checked = true;
+				this.materialViewType.Image = item.Image;
+			}
+		}
+		MaterialTree.View = materialViewType;
+	}
+}

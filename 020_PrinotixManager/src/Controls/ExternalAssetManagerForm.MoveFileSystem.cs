@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using Prinotix.IO;
+using Prinotix.Manager.Forms;
+
+namespace Prinotix.Manager.Controls;
+
+public sealed partial class ExternalAssetManagerForm
+{
+	private sealed class DiskMoveFileSystem : IMoveFileSystem
+	{
+		public bool Exists(string path)
+		{
+			return FileEx.Exists(path);
+		}
+
+		public string Backup(string path)
+		{
+			// Each backup gets its own GUID-named folder under temp, so backups of files with the
+			// same name do not collide.
+			string text = Path.Combine(Path.GetTempPath(), "PrinotixTmp", "MoveBackup", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(text);
+			string text2 = Path.Combine(text, Path.GetFileName(path));
+			// File.Copy without overwrite throws if the file exists, which the fresh folder rules
+			// out.
+			File.Copy(path, text2);
+			return text2;
+		}
+
+		public void RestoreBackup(string backupPath, string path)
+		{
+			File.Move(backupPath, path);
+		}
+
+		public void DeleteBackup(string backupPath)
+		{
+			File.Delete(backupPath);
+			// Removes the per-backup folder too; Directory.Delete throws if the folder is not
+			// empty.
+			Directory.Delete(Path.GetDirectoryName(backupPath));
+		}
+	}
+}

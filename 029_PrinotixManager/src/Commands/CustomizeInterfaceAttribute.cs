@@ -1,0 +1,28 @@
+using System;
+
+using Prinotix.Product;
+
+namespace Prinotix.Manager.Commands
+{
+	#region attributes
+	/// <summary>
+	/// Marks a command property for shortcut or toolbar customisation; applies to properties only,
+	/// once each, and is not inherited.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+	public sealed class CustomizeInterfaceAttribute : Attribute
+	{
+		public CustomizeInterfaceAttribute(bool shortcut = false, bool toolbar = false, Plugin[] supportedPlugins = null)
+		{
+			Shortcut = shortcut;
+			Toolbar = toolbar;
+			// A null plugin list becomes an empty array, so readers of SupportedPlugins never need
+			// a null check.
+			SupportedPlugins = supportedPlugins != null ? supportedPlugins : Array.Empty<Plugin>();
+		}
+		public bool Shortcut { get; }
+		public bool Toolbar { get; }
+		public Plugin[] SupportedPlugins { get; }
+	}
+	#endregion
+}

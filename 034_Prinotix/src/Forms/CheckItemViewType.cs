@@ -1,0 +1,7 @@
+namespace Prinotix.Forms;
+
+public enum CheckItemViewType
+{
+    Checkbox,
+    Menu
+}

@@ -1,0 +1,8 @@
+namespace Prinotix.Manager.Assets;
+
+public enum SetPath
+{
+    Default,
+    Copy,
+    Move
+}

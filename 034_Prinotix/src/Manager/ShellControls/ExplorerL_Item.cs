@@ -1,0 +1,31 @@
+using System;
+using System.Timers;
+using System.Windows.Forms;
+using Prinotix.Controls;
+using Prinotix.IO;
+using Prinotix.Manager.Dialogs;
+using Prinotix.Manager.Settings;
+using Manager.Properties;
+
+namespace Prinotix.Manager.ShellControls
+{
+    /// <summary>
+    /// Item Status Enum
+    /// </summary>
+    public enum ExpListItemState
+    {
+        Normal,
+        /// <summary>
+        /// Cut marks an item pending a move.
+        /// </summary>
+        Cut
+    }
+
+    /// <summary>
+    /// Item Change Type Enum
+    /// </summary>
+    public enum ItemChangeType
+    {
+        BitmapInfo
+    }
+}

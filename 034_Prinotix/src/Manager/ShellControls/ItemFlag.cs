@@ -1,0 +1,9 @@
+namespace Prinotix.Manager.ShellControls;
+
+public enum ItemFlag
+{
+    Unknown,
+    ReAssign,
+    Yes,
+    No
+}

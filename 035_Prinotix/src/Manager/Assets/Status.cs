@@ -1,0 +1,12 @@
+namespace Prinotix.Manager.Assets
+{
+    /// <summary>
+    /// Ok is the default value.
+    /// </summary>
+    public enum Status
+    {
+        Ok,
+        Found,
+        Missing,
+    }
+}
