@@ -19,7 +19,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.MaxLayer;
 using Prinotix.MaxLayer.Renderer;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Prinotix.Classes.Extensions;
 using Control = System.Windows.Forms.Control;

@@ -41,6 +41,17 @@ namespace Prinotix
 
             [Description("Sweep Profile")]
             SweepProfile  = 46,
+
+            // Members the code names that no copy of the enum held.
+            None = -1,
+            [Description("Batch Render")]
+            BatchRender = 100,
+            [Description("Any Render Relink")]
+            AnyRenderRelink = 101,
+            [Description("Arnold Render Relink")]
+            ArnoldRenderRelink = 102,
+            [Description("V-Ray Render Relink")]
+            VRayRenderRelink = 103,
         };
 
         public const string Directory = "Prinotix";

@@ -35,7 +35,7 @@ using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.TreeViewData;
 using Prinotix.Manager.TreeViewData.NodeSettings;
 using Prinotix.Manager.UpdateInfo;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Product.Plugin;
 using Prinotix.Product.PlugView;
 using Prinotix.Thumbnail;

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace Prinotix
 {
-    public static class Helpers
+    public static partial class Helpers
     {
         public static class AssemblyResolver
         {

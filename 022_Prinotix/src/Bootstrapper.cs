@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Prinotix.Helpers;
+using static Prinotix.Helpers;
 
 namespace Prinotix
 {

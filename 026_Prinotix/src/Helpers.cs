@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Prinotix
 {
-    public static class Helpers
+    public static partial class Helpers
     {
         /// <summary>
         /// The path is handed to the shell, so a document opens in its associated program. Start
@@ -18,6 +18,13 @@ namespace Prinotix
                 FileName = file,
                 UseShellExecute = true,
             };
+
+            // Mono's shell execute runs a document that exists instead of opening it; elsewhere
+            // than Windows the desktop's opener takes it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                psi = new ProcessStartInfo("xdg-open", "\"" + file + "\"") { UseShellExecute = false };
+            }
 
             using (Process proc = new Process { StartInfo = psi })
             {

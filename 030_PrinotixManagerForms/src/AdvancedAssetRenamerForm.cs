@@ -8,7 +8,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Forms
 {

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Forms

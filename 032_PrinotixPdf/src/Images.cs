@@ -22,7 +22,7 @@ public class Images {
 
     public void DrawPage(PdfSharp.Pdf.PdfDocument document, string thumbsDir, string[] files, string[] filesText, string title, string bottomText, string fontName) {
         _fontDefault = fontName;
-        titleFont = new XFont(_fontDefault, 8, XFontStyle.Regular);
+        titleFont = new XFont(_fontDefault, 8, XFontStyleEx.Regular);
         var page = document.AddPage();
 
         // ReSharper disable once ConvertToUsingDeclaration
@@ -177,7 +177,7 @@ public class Images {
         }
         var rect = new XRect(new XPoint(), gfx.PageSize);
         rect.Inflate(-10, -15);
-        var font = new XFont(_fontDefault, fontSize, XFontStyle.Regular);
+        var font = new XFont(_fontDefault, fontSize, XFontStyleEx.Regular);
         gfx.DrawString(title, font, XBrushes.Black, rect, XStringFormats.TopCenter);
     }
 
@@ -188,7 +188,7 @@ public class Images {
         var rect = new XRect(new XPoint(), gfx.PageSize);
         rect.Inflate(-10, -15);
         rect.Offset(0, -5);
-        var font = new XFont(_fontDefault, fontSize, XFontStyle.Italic);
+        var font = new XFont(_fontDefault, fontSize, XFontStyleEx.Italic);
         var format = new XStringFormat {
             Alignment = XStringAlignment.Center,
             LineAlignment = XLineAlignment.Far

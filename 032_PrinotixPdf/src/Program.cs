@@ -50,6 +50,11 @@ internal sealed class Program {
             fontName = "Helvetica";
         }
 
+        // PDFsharp 6 lets the encoding be set only before the first font is made, and finds
+        // system fonts by itself only under Windows.
+        GlobalFontSettings.DefaultFontEncoding = PdfFontEncoding.Unicode;
+        GlobalFontSettings.FallbackFontResolver ??= new SystemFontResolver();
+
         // Creating a font probes whether it is available. If it fails, a fallback is used.
         try {
             // ReSharper disable once ObjectCreationAsStatement
@@ -74,8 +79,6 @@ internal sealed class Program {
             filesText[f] = str[1];
         }
 
-        // Set before any drawing so that non-Latin captions render.
-        GlobalFontSettings.DefaultFontEncoding = PdfFontEncoding.Unicode;
         Document = new PdfDocument();
         Document.Info.Title = title;
         Document.Info.Author = Environment.UserName;

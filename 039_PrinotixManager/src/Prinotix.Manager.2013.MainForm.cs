@@ -34,7 +34,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Net;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Properties;
 using Prinotix.Renderers;
 using Prinotix.Resources;

@@ -1,6 +1,6 @@
 using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.IO;
 using System.Net;

@@ -6,7 +6,7 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Properties;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

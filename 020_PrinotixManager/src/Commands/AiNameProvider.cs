@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using VelroRen.Core.Services;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Manager.Forms;
 using Prinotix.Shared;

@@ -8,7 +8,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

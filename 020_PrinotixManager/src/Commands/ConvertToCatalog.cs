@@ -7,7 +7,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using TreeView = System.Windows.Forms.TreeView;
 
 namespace Prinotix.Manager.Commands;

@@ -19,7 +19,7 @@ using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Shared.Internals.Extensions;
 using Prinotix.Thumbnail.ModelLoaders;
 using Control = System.Windows.Forms.Control;

@@ -8,7 +8,7 @@ using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
 using Prinotix.MaxLayers.Utilities;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Collections.Generic;
 using System.Linq;

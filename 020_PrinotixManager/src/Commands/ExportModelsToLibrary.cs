@@ -2,7 +2,7 @@ using System.Linq;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

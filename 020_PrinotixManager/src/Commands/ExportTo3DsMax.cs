@@ -3,7 +3,7 @@ using System.Linq;
 using Prinotix.Configuration;
 using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

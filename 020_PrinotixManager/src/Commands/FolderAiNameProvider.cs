@@ -10,7 +10,7 @@ using System.Threading;
 using Prinotix.Configuration;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Shared;
 using VelroRen.Core.Services;

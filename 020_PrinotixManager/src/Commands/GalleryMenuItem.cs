@@ -1,6 +1,6 @@
 using Prinotix.Configuration;
 using Prinotix.IO;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

@@ -9,7 +9,7 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using TreeView = System.Windows.Forms.TreeView;
 
 namespace Prinotix.Manager.Commands;

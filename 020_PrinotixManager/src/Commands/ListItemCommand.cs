@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Assets;
 
 namespace Prinotix.Manager.Commands

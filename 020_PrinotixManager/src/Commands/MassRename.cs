@@ -11,7 +11,7 @@ using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Classes;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Prinotix.Classes.Extensions;

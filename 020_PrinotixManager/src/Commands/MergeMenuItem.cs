@@ -1,7 +1,7 @@
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System.Linq;
 
 namespace Prinotix.Manager.Commands

@@ -2,7 +2,7 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;

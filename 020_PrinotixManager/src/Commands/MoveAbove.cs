@@ -1,7 +1,7 @@
 using System;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
 
 namespace Prinotix.Manager.Commands

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

@@ -1,6 +1,6 @@
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
 
 namespace Prinotix.Manager.Commands

@@ -6,7 +6,7 @@ using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using ListView = Prinotix.Manager.ShellControls.ListViewBase;
 using TreeView = System.Windows.Forms.TreeView;
 

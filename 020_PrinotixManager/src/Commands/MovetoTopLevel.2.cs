@@ -3,7 +3,7 @@ using Prinotix.Forms.QaToolBar;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

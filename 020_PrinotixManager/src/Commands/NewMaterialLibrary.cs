@@ -6,7 +6,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Properties;
 using Microsoft.WindowsAPICodePacks.Shell;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;

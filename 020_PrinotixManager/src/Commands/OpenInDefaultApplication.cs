@@ -5,7 +5,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Windows.Forms;
 using Microsoft.WindowsAPICodePacks.Shell;
 using System;

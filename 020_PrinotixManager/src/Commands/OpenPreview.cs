@@ -5,7 +5,7 @@ using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxLayers;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

@@ -1,7 +1,7 @@
 using Prinotix.MaxBindings;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

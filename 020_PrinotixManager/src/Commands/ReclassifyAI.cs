@@ -18,7 +18,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Shared;
 using Control = System.Windows.Forms.Control;
 

@@ -10,7 +10,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
 

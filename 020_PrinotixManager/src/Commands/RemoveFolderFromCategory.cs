@@ -5,7 +5,7 @@ using Prinotix.IO;
 using Prinotix.Manager.ContextMenu;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

@@ -8,7 +8,7 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Properties;
 using DialogResult = System.Windows.Forms.DialogResult;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;

@@ -3,7 +3,7 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.MaxOps;
 

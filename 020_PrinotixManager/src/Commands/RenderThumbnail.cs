@@ -14,7 +14,7 @@ using Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.IO;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using ManagedServices;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 #pragma warning disable 618

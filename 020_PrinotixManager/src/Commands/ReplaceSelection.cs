@@ -4,7 +4,7 @@ using Prinotix.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Windows.Forms;
 

@@ -6,7 +6,7 @@ using Prinotix.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Drawing;
 using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.IO;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Shared;
 
 namespace Prinotix.Manager.Commands

@@ -9,7 +9,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 
 namespace Prinotix.Manager.Commands

@@ -6,7 +6,7 @@ using Prinotix.Manager.Controllers;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Thumbnail;
 using Prinotix.Windows.Forms;
 using Microsoft.WindowsAPICodePacks.Shell;

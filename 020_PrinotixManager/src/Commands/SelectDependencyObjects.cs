@@ -5,7 +5,7 @@ using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands

@@ -4,7 +4,7 @@ using System.Linq;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands

@@ -3,7 +3,7 @@ using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
 

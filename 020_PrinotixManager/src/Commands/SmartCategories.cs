@@ -13,7 +13,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.ToolStripStatus;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using static Prinotix.Configuration.FilterSettings;
 using static Prinotix.Manager.AssetFilters;
 

@@ -6,7 +6,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Microsoft.WindowsAPICodePacks.Shell;
 using TreeView = System.Windows.Forms.TreeView;
 

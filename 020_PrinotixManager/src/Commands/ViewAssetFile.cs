@@ -1,5 +1,5 @@
 using Prinotix.Forms;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.ShellControls;
 using System.Windows.Forms;
 using Prinotix.MaxOps;

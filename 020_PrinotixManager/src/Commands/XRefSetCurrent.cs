@@ -2,7 +2,7 @@ using Autodesk.Max;
 using Prinotix.Manager.Assets;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands;
 

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Prinotix.Configuration;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Controls;
 

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Configuration;
 using Prinotix.MaxBindings;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Forms;
 

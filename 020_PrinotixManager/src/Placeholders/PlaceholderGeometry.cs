@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Controls.Interface;
 using Prinotix.Controls.Interface.Flyout;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Placeholders;
 

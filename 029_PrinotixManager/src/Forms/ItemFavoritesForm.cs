@@ -7,7 +7,7 @@ using System.Linq;
 using Prinotix.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Commands;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using AbstractCommand = Prinotix.Manager.Commands.AbstractCommand;
 using ShellTreeNode = Prinotix.Forms.ShellControls.ShellTreeNode;
 using Prinotix.Forms.VisualStyles;

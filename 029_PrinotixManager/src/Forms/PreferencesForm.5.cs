@@ -17,7 +17,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Database;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Settings;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Prinotix.Shared;
 using VelroRen.Core.Connectors;

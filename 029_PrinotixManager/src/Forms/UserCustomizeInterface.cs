@@ -8,7 +8,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Resources;
 
 namespace Prinotix.Manager.Forms {

@@ -17,7 +17,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Prinotix.Shared;
 using Thumbnail = Prinotix.Drawing.Thumbnail;

@@ -11,7 +11,7 @@ using Prinotix.Logging;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Properties;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Shared;
 using Prinotix.WinApi;
 using Prinotix.WinApi.Window;

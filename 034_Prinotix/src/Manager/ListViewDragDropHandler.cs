@@ -19,7 +19,7 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Properties;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;

@@ -11,7 +11,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Localization.Properties;

@@ -8,7 +8,7 @@ using Prinotix.Manager.Localization;
 using Prinotix.Manager.Settings;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Settings;
 using Prinotix.Shared;

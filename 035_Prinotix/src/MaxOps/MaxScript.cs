@@ -24,7 +24,7 @@ using Prinotix.MaxBindings;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail.InteractiveRender;
 using Prinotix.Thumbnail.Render;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.MaxLayers;
 
 

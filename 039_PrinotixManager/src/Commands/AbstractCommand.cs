@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Prinotix.Manager.Settings;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

@@ -2,7 +2,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
 using System.Windows.Forms;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.IO;
 
 namespace Prinotix.Manager.Commands

@@ -8,7 +8,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Microsoft.WindowsAPICodePack.Shell;
 using Prop = Prinotix.Manager.CommonProperties;

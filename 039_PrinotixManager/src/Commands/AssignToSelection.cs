@@ -3,7 +3,7 @@ using System.Linq;
 
 using Prinotix.Forms.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Prinotix.Manager.Assets.Properties;

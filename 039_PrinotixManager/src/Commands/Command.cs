@@ -19,7 +19,7 @@ using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.MaxOps.MaterialXOps;
 using Prinotix.RenderElements;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

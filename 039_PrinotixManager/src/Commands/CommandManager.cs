@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Prinotix.Manager.Assets;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

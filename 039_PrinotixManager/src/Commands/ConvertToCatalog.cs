@@ -2,7 +2,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System.Linq;
 using System.Windows.Forms;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Microsoft.WindowsAPICodePack.Shell;
 using Prop = Prinotix.Manager.CommonProperties;
 

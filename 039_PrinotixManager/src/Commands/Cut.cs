@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prop = Prinotix.Manager.CommonProperties;
 
 namespace Prinotix.Manager.Commands

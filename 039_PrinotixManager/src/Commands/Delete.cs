@@ -8,7 +8,7 @@ using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prop = Prinotix.Manager.CommonProperties;
 
 namespace Prinotix.Manager.Commands

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxBindings.Plugin;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Prinotix.Forms;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Classes.Extensions;
 using Prinotix.Manager.ShellControls;
 

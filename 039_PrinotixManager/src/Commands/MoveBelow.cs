@@ -1,7 +1,7 @@
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands

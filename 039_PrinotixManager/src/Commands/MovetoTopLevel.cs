@@ -1,6 +1,6 @@
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands

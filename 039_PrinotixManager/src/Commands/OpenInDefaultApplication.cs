@@ -10,7 +10,7 @@ using Prinotix.IO;
 using Prinotix.Forms;
 using Prinotix.Properties;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 
 namespace Prinotix.Manager.Commands {

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Prop = Prinotix.Manager.CommonProperties;
 

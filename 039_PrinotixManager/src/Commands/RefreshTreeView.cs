@@ -3,7 +3,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Windows.Forms;
 

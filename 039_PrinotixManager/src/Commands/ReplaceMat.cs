@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Commands

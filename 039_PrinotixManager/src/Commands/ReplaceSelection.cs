@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.WinApi.Window;
 using Prinotix.Manager.ShellControls;
 

@@ -6,7 +6,7 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.IO;

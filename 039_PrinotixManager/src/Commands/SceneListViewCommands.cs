@@ -2,7 +2,7 @@ using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Forms;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Windows.Forms;
 

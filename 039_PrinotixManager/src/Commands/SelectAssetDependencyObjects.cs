@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

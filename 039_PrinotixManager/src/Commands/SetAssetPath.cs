@@ -7,7 +7,7 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {

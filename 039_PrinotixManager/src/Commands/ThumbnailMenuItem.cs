@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands {
 	internal class ThumbnailMenuItem : ShellListItemCommand {

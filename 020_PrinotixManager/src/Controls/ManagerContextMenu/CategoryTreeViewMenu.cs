@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Utils;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu

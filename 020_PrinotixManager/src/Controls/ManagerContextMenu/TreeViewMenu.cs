@@ -14,7 +14,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxLayer;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu

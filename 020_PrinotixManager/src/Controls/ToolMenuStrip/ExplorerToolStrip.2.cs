@@ -22,7 +22,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Product.Extensions;
 using Prinotix.Properties;
 using Prinotix.Proxy;

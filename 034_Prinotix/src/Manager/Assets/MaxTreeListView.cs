@@ -1,7 +1,7 @@
 using Prinotix.Drawing;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -11,7 +11,7 @@ using Prinotix.IO;
 using Prinotix.IO.WinApi;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Resources;
 
 namespace Prinotix.Manager.Finder

@@ -5,7 +5,7 @@ using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.IO.WinApi;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,7 +7,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using Prinotix.MaxLayers;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Metadata;

@@ -9,7 +9,7 @@ using Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Metadata;
 using Prinotix.Manager.Perforce;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using VelroRen.Core.Omni.Types;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;

@@ -14,7 +14,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.MaxBindings;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
 using Prinotix.WinApi;

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Configuration;
 using Prinotix.Manager.Localization;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Commands;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {

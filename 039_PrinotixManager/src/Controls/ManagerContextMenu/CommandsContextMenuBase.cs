@@ -8,7 +8,7 @@ using Prinotix.Classes.Extensions;
 
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.Commands;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu

@@ -16,7 +16,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using ToolStripRenderer = Prinotix.Forms.ToolStripRenderer;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu

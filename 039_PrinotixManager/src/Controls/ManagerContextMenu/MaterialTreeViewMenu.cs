@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {

@@ -4,7 +4,7 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu

@@ -1,6 +1,6 @@
 using Prinotix.Configuration;
 using Prinotix.MaxOps;
-using Prinotix.Product;
+using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Thumbnail.InteractiveRender;
 
