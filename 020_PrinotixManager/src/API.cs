@@ -2,7 +2,7 @@ using Prinotix.Configuration;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.SettingsUpdate;
 using Prinotix.Forms.Filters;

@@ -35,7 +35,7 @@ using Prinotix.Manager.MaxBindings;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.Manager.Classes.Renamer;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 
 namespace Prinotix.Manager
 {

@@ -16,7 +16,7 @@ using Prinotix.Manager.Commands;
 using Prinotix.Manager.ContextMenus;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Controls.ToolMenuStrip;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.FilePanel;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;

@@ -15,7 +15,7 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Tracking;
 using Prinotix.Manager.Assets.Tracking.Events;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.SettingsUpdate;

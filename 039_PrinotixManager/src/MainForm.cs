@@ -18,7 +18,7 @@ using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Forms.Extensions;
 using Prinotix.Utilities;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Annotations;
+using JetBrains.Annotations;
 using Prinotix.Classes.Extensions;
 using Control = System.Windows.Forms.Control;
 using MessageBox = System.Windows.Forms.MessageBox;

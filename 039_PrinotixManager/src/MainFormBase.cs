@@ -12,7 +12,7 @@ using Prinotix.Forms.Gradients;
 using Prinotix.Proxy;
 using Autodesk.Max;
 using System.Runtime.CompilerServices;
-using Prinotix.Annotations;
+using JetBrains.Annotations;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms.ExtendedControls;

@@ -9,7 +9,7 @@ using Prinotix.DataBase;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.WorkSpaces;
 using Microsoft.WindowsAPICodePacks.Shell;

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using JetBrains.Annotations;
 
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.WorkSpaces;
 

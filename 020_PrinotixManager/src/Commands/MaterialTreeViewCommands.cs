@@ -14,7 +14,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Controls.Commands;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;

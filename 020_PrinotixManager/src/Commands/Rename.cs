@@ -9,7 +9,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.ComparableLists;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;

@@ -12,7 +12,7 @@ using Prinotix.Forms.Shortcuts;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.ImageStorage;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;

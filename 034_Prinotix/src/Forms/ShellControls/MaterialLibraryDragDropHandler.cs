@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ScriptConstants;
 using Prinotix.Manager.ShellControls;

@@ -7,7 +7,7 @@ using Prinotix.Classes.Localization;
 using Prinotix.Configurations;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;

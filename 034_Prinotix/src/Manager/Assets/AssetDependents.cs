@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Shared;

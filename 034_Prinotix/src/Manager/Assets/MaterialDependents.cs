@@ -1,5 +1,5 @@
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Shared;
 using Prinotix.Proxy;

@@ -1,4 +1,4 @@
-using Prinotix.Annotations;
+using JetBrains.Annotations;
 using Prinotix.Classes.Extensions;
 using Prinotix.DataBase;
 using Prinotix.Proxy;
