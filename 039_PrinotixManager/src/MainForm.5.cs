@@ -30,7 +30,7 @@ using static Prinotix.Product;
 using Prinotix.Properties;
 using Prinotix.Proxy;
 using Prinotix.Settings;
-using Microsoft.WindowsAPICodePack.Shell;
+using Microsoft.WindowsAPICodePacks.Shell;
 using Point = System.Drawing.Point;
 
 #endregion

@@ -8,7 +8,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePack.Shell;
+using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.IO;
 using Prinotix.Manager.Controls;
 

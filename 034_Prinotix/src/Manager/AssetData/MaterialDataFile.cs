@@ -13,7 +13,7 @@ using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.IO;
 using Prinotix.Manager.Localization;
-using WindowsAPICodePack.COMNative.Shell;
+using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager.AssetData
 {

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.WindowsAPICodePack.Shell;
+using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
