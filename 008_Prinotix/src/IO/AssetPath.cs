@@ -4,13 +4,13 @@ using System.Windows.Forms;
 
 namespace Prinotix.IO
 {
-    internal static class AssetPath
+    internal static partial class AssetPath
     {
         /// <summary>
         /// Null and blank paths are both treated as empty. Because Path.GetFullPath exceptions are
         /// not caught, an invalid path throws instead of returning false.
         /// </summary>
-        public static bool IsPathEquals(string path1, string path2)
+        public static bool IsPathEquals(this string path1, string path2)
         {
             if (path1 == path2)
                 return true;

@@ -33,7 +33,7 @@ namespace Prinotix.Manager.Update.Finder
         private static void GetFileEntry(string directory, List<string> fileEntries, HashSet<string> seenPaths, int level, bool searchDirs, string? extension, bool doEvents)
         {
             NativeMethods.WIN32_FIND_DATA findData = default;
-            var handle = NativeMethods.FindFirstFileFast(directory.TrimEnd('\\') + @"\*", ref findData);
+            var handle = NativeMethods.FindFirstFileFast(directory.TrimEnd('\\') + @"\*", out findData);
 
             if (!NativeMethods.IsValidHandle(handle))
             {
