@@ -260,7 +260,7 @@ namespace Prinotix.Configuration
         {
             return SearchDirs.ContainsKey(directory) && SearchDirs[directory];
         }
-        public Settings.DuplicateFileCollect DuplicateFileCollect { get; set; } = Settings.DuplicateFileCollect.DisplayFileCompareDialog;
+        public Prinotix.Settings.DuplicateFileCollect DuplicateFileCollect { get; set; } = Prinotix.Settings.DuplicateFileCollect.DisplayFileCompareDialog;
         public string CollectSubFolder { get; set; } = "<FileName>";
 
         public bool AllowAssetCacheUseForRelink { get; set; } = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Prinotix.Classes.Extensions;
-using Prinotix.Configuration.Attributes;
 using Prinotix.Extensions;
 using Prinotix.Generic;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Prinotix.Extensions;
-using Prinotix.Logging.Proxy;
 
 namespace Prinotix.Configuration
 {

@@ -19,6 +19,7 @@ namespace Prinotix.Update.Settings
         UseSceneMaterial,
         UseMergedMaterial,
         KeepName,
-        AutoRename
+        AutoRename,
+        UseThis
     }
 }

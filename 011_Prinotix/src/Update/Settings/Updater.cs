@@ -59,7 +59,7 @@ namespace Prinotix.Update.Settings
             var modelMergeOption = Version2Settings.MergeOptionsModel;
             if (Enum.IsDefined(typeof(Configuration.ModelMerge), modelMergeOption))
             {
-                this.Settings.MergeOptions.ModelMerge = modelMergeOption;
+                this.Settings.MergeOptions.ModelMerge = (Configuration.ModelMerge)modelMergeOption;
             }
 
             this.Settings.MergeOptions.ProxyFileUse = Version2Settings.ProxyFileUse;
@@ -72,7 +72,7 @@ namespace Prinotix.Update.Settings
             var textureMergeOption = Version2Settings.TextureMaterialMerge;
             if (Enum.IsDefined(typeof(Configuration.MaterialMerge), textureMergeOption))
             {
-                this.Settings.MergeOptions.TextureMaterialMerge = textureMergeOption;
+                this.Settings.MergeOptions.TextureMaterialMerge = (Configuration.MaterialMerge)textureMergeOption;
             }
 
             this.Settings.MergeOptions.UseIESbyRenderer = Version2Settings.UseIESbyRenderer;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -63,6 +64,27 @@ namespace Prinotix.Classes.Extensions
                     ? (TResult)Enum.ToObject(target, Convert.ToInt64(item))
                     : (TResult)Convert.ChangeType(item, target))
                 .ToArray();
+        }
+    
+
+        /// <summary>
+        /// The value of the member's [DefaultValue], or default(T) when it has none.
+        /// </summary>
+        public static T GetDefaultValue<T>(this Enum value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attribute = field?.GetCustomAttribute<DefaultValueAttribute>(false);
+            return attribute?.Value is T typed ? typed : default;
+        }
+
+        /// <summary>
+        /// The defined non-zero flags of <typeparamref name="T"/> that the value holds.
+        /// </summary>
+        public static IEnumerable<T> GetFlags<T>(this Enum value) where T : struct
+        {
+            ulong bits = Convert.ToUInt64(value);
+            return Enum.GetValues(typeof(T)).Cast<T>()
+                .Where(flag => Convert.ToUInt64(flag) != 0 && (bits & Convert.ToUInt64(flag)) == Convert.ToUInt64(flag));
         }
     }
 }
