@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Settings;
 using Prinotix.Shared;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using IniSettings = Prinotix.Settings.IniSettings;
 using TrayResources = Prinotix.AssetAI.Tray.Properties.Resources;
 
@@ -438,8 +438,11 @@ namespace Prinotix.AssetAI.Tray
             // even though the process is alive.
             bool idleTooLong = (now - _lastClassifyingUtc) > SleepIdleLimit;
 
-            // On battery power sleep is never blocked.
-            bool onBattery = SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline;
+            // On battery power sleep is never blocked. Mono's X11 driver has no power status: a
+            // machine that cannot tell counts as on mains.
+            bool onBattery;
+            try { onBattery = SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline; }
+            catch (NotImplementedException) { onBattery = false; }
 
             bool shouldBlock = _preventSleep
                                && processRunning

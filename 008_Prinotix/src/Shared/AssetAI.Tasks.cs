@@ -43,7 +43,11 @@ namespace Prinotix.Shared
         {
             All = 0,
             Colors = 1 << 0,
-            Classify = 1 << 1
+            Classify = 1 << 1,
+            Verify = 1 << 2,
+            AnalyzeOnlyTagless = 1 << 3,
+            Auto = 1 << 4,
+            Default = 1 << 5
         }
 
         public enum Arguments
@@ -55,17 +59,22 @@ namespace Prinotix.Shared
             analyzeMode,
             action,
             cleanupDirs,
+            initdb,
+            Settings,
         }
 
         public enum Actions
         {
-            reconfigure,
-            pause,
-            exit,
-            exitSkipSync,
-            reloadExclusions,
-            resetScanCache,
+            ReloadCfg,
+            Pause,
+            Exit,
+            Exit2,
+            ReloadExcludedDirectories,
+            ResetScanCache,
             ByCustomer,
+            Export,
+            Excluded,
+            Close,
         }
 
         /// <summary>

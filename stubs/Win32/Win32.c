@@ -1,0 +1,83 @@
+/*
+ * Stand-in for the Windows API functions (user32.dll, kernel32.dll) that the AI indexer, its tray
+ * and Prinotix.dll call. Windows is not rebuilt: Mono maps those DLL names to this library (the
+ * dllmap entries in Prinotix.dll.config and the programs' .exe.config files).
+ *
+ * Linux has no Win32 windows, so window enumeration finds none and window calls do nothing. The
+ * answers that have a Linux meaning are real: CPU features from the CPU, a process's image from
+ * /proc (for a program run by Mono, the .exe it runs), and the sleep-prevention state is kept.
+ */
+#include <stdio.h>
+#include <stdint.h>
+#include <string.h>
+#include <wchar.h>
+
+typedef int (*EnumWindowsProc)(void *hwnd, void *lparam);
+
+/* user32 */
+int EnumWindows(EnumWindowsProc proc, void *lparam) { return 1; }
+unsigned GetWindowThreadProcessId(void *hwnd, unsigned *pid) { if (pid) *pid = 0; return 0; }
+int GetClassName(void *hwnd, void *name, int max) { return 0; }
+int GetClassNameW(void *hwnd, void *name, int max) { return 0; }
+int SetForegroundWindow(void *hwnd) { return 0; }
+int PostMessage(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
+int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
+int GetSystemMetrics(int index) { return 0; }
+
+/* kernel32 */
+int IsProcessorFeaturePresent(unsigned feature)
+{
+    __builtin_cpu_init();
+    switch (feature)
+    {
+    case 39: return __builtin_cpu_supports("avx") != 0;   /* PF_AVX_INSTRUCTIONS_AVAILABLE */
+    case 40: return __builtin_cpu_supports("avx2") != 0;  /* PF_AVX2_INSTRUCTIONS_AVAILABLE */
+    default: return 0;
+    }
+}
+
+static unsigned execution_state;
+
+unsigned SetThreadExecutionState(unsigned flags)
+{
+    unsigned previous = execution_state;
+    execution_state = flags;
+    return previous;
+}
+
+/* A process "handle" is its id plus one, so 0 stays the failure value. */
+void *OpenProcess(unsigned access, int inherit, int pid) { return pid > 0 ? (void *)(intptr_t)(pid + 1) : NULL; }
+int CloseHandle(void *handle) { return 1; }
+
+/* Writes the image path as UTF-16 (the caller marshals a Unicode StringBuilder). */
+int QueryFullProcessImageNameW(void *handle, unsigned flags, uint16_t *name, int *size)
+{
+    char path[64], cmdline[4096], *image = NULL;
+    snprintf(path, sizeof path, "/proc/%d/cmdline", (int)(intptr_t)handle - 1);
+    FILE *file = fopen(path, "rb");
+    if (!file)
+        return 0;
+    size_t length = fread(cmdline, 1, sizeof cmdline - 1, file);
+    fclose(file);
+    cmdline[length] = 0;
+    /* The first argument naming a .exe is the program Mono runs; otherwise the executable itself. */
+    for (char *arg = cmdline; arg < cmdline + length; arg += strlen(arg) + 1)
+    {
+        size_t n = strlen(arg);
+        if (n > 4 && strcasecmp(arg + n - 4, ".exe") == 0) { image = arg; break; }
+    }
+    if (!image)
+        image = cmdline;
+    int n = (int)strlen(image);
+    if (n + 1 > *size)
+        return 0;
+    for (int i = 0; i <= n; i++)
+        name[i] = (unsigned char)image[i];
+    *size = n;
+    return 1;
+}
+
+int QueryFullProcessImageName(void *handle, unsigned flags, uint16_t *name, int *size)
+{
+    return QueryFullProcessImageNameW(handle, flags, name, size);
+}
