@@ -1,0 +1,79 @@
+// Stand-in for 3ds Max's ManagedServices assembly: MaxscriptSDK. No MAXScript runs here: every
+// command and query is recorded in Executed, so a run or a test can read what was sent. A query
+// answers from Answers (the exact script text; "(maxVersion())[1]" comes from the Version
+// setting), and units.formatValue / units.decodeValue format and read a plain number. Any other
+// query gives the type's empty value.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Autodesk.Max;
+
+namespace ManagedServices
+{
+    public static class MaxscriptSDK
+    {
+        public enum ScriptSource
+        {
+            NonEmbedded,
+        }
+
+        /// <summary>Every script sent, in order.</summary>
+        public static readonly List<string> Executed = new List<string>();
+
+        /// <summary>The answer to a query, by the query's text.</summary>
+        public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>
+        {
+            { "(maxVersion())[1]", int.Parse(HostSettings.Get("Version", "26000"), CultureInfo.InvariantCulture) },
+        };
+
+        public static bool ExecuteMaxscriptCommand(string command, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            Record(command);
+            return true;
+        }
+
+        public static float ExecuteFloatMaxscriptQuery(string query, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            return Convert.ToSingle(Query(query) ?? 0f, CultureInfo.InvariantCulture);
+        }
+
+        public static int ExecuteIntMaxscriptQuery(string query, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            return Convert.ToInt32(Query(query) ?? 0, CultureInfo.InvariantCulture);
+        }
+
+        public static bool ExecuteBooleanMaxscriptQuery(string query, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            return Convert.ToBoolean(Query(query) ?? false, CultureInfo.InvariantCulture);
+        }
+
+        public static string ExecuteStringMaxscriptQuery(string query, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            return Convert.ToString(Query(query) ?? string.Empty, CultureInfo.InvariantCulture);
+        }
+
+        private static object Query(string query)
+        {
+            Record(query);
+            lock (Answers)
+            {
+                if (Answers.TryGetValue(query ?? string.Empty, out var answer))
+                    return answer;
+            }
+
+            // The scene's units are plain numbers here: a value keeps its number, a unit suffix goes.
+            var units = Regex.Match(query ?? string.Empty, "^units\\.(formatValue|decodeValue)\\s+\"?\\s*([-+]?[0-9]*[.,]?[0-9]+(?:[eE][-+]?[0-9]+)?)");
+            if (!units.Success)
+                return null;
+            var value = float.Parse(units.Groups[2].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+            return units.Groups[1].Value == "formatValue" ? (object)value.ToString(CultureInfo.InvariantCulture) : value;
+        }
+
+        private static void Record(string script)
+        {
+            lock (Executed)
+                Executed.Add(script);
+        }
+    }
+}
