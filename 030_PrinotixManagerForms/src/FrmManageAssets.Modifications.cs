@@ -3,9 +3,7 @@ namespace Prinotix.Manager.Forms
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Prinotix.IO.Meta;
     using Prinotix.IO.Shell;
-    using Prinotix.Logging;
 
     /// <summary>Outcome of a folder rename run.</summary>
     public sealed class FolderRenameRunResult

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Prinotix.Manager.Forms;
+using Xunit;
+
+namespace Prinotix.Tests.Dialogs
+{
+    public class RenameTests
+    {
+        // The runner names the entry and its next path; where the entry is now is the caller's to know.
+        private static FolderRenameRunResult Run(RenameEntry[] entries)
+        {
+            var current = entries.Select(entry => entry.OldPath).ToArray();
+            return FolderRenameRunner.Run(entries, path => File.Exists(path) || Directory.Exists(path), (index, to) =>
+            {
+                File.Move(current[index], to);
+                current[index] = to;
+                return true;
+            });
+        }
+
+        [Fact]
+        public void MaskRenamesFilesOnDiskAndJournalUndoesIt()
+        {
+            var dir = TestFiles.NewFolder("rename");
+            var files = new[] { "chair.max", "table.max" }.Select(name => Path.Combine(dir, name)).ToArray();
+            foreach (var file in files) File.WriteAllText(file, file);
+
+            var names = NameComposer.Compute(files.Select(file => new RenameItem(file)).ToArray(),
+                new RenameSettings { Mask = "[N]_[C][E]", CounterDigits = 2, Find = "a", Replace = "o", Case = CaseMode.FirstLetter },
+                CancellationToken.None);
+            Assert.Equal(new[] { "Choir_01.max", "Toble_02.max" }, names);
+
+            var entries = files.Select((file, i) => new RenameEntry(file, Path.Combine(dir, names[i]))).ToArray();
+            var result = Run(entries);
+            Assert.False(result.Failed);
+            Assert.True(File.Exists(Path.Combine(dir, "Choir_01.max")) && !File.Exists(files[0]));
+
+            var journalPath = Path.Combine(dir, RenameJournal.FileName);
+            new RenameJournal("files", DateTime.UtcNow, result.Completed).Save(journalPath);
+            var undo = RenameJournal.Load(journalPath).GetUndoEntries().ToArray();
+            Assert.False(Run(undo).Failed);
+            Assert.All(files, file => Assert.Equal(file, File.ReadAllText(file)));
+        }
+
+        [Fact]
+        public void SwappedNamesGoThroughATempNameAndCollisionsAreNumbered()
+        {
+            var dir = TestFiles.NewFolder("rename-swap");
+            string a = Path.Combine(dir, "a.txt"), b = Path.Combine(dir, "b.txt"), c = Path.Combine(dir, "c.txt");
+            File.WriteAllText(a, "a"); File.WriteAllText(b, "b"); File.WriteAllText(c, "c");
+
+            var result = Run(new[] { new RenameEntry(a, b), new RenameEntry(b, a), new RenameEntry(c, a) });
+
+            Assert.Contains(result.Plan.Steps, step => step.ToTemp);
+            Assert.Equal("a", File.ReadAllText(b));
+            Assert.Equal("b", File.ReadAllText(a));
+            Assert.Equal("c", File.ReadAllText(Path.Combine(dir, "a.txt 2")));
+            Assert.Equal(PlanSkipReason.InvalidName,
+                RenamePlanner.Plan(new[] { new RenameEntry(a, Path.Combine(dir, "CON.txt")) }, new RenamePlannerOptions { Exists = File.Exists }).Entries[0].Skip);
+        }
+    }
+}
