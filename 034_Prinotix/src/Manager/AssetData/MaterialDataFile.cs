@@ -7,13 +7,13 @@ using Prinotix.Classes.Localization;
 using Prinotix.Configurations;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.IO;
 using Prinotix.Manager.Localization;
-using WindowsAPICodePack.COMNative.Shell;
+using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager.AssetData
 {
