@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 
 namespace Prinotix.ImageStorage

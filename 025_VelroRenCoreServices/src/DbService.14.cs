@@ -17,6 +17,7 @@ using Prinotix.Proxy;
 using Prinotix.TimeUtils;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Contracts;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace VelroRen.Core.Services
 {

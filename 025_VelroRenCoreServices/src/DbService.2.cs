@@ -13,6 +13,7 @@ using VelroRen.Core.Contracts;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace VelroRen.Core.Services;
 

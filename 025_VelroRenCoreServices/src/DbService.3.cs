@@ -636,7 +636,7 @@ namespace VelroRen.Core.Services
                     }
                 }
             }
-            catch (System.Data.SQLiteX.SQLiteException ex)
+            catch (System.Data.SQLite.SQLiteException ex)
             {
                 if (failOnError)
                 {

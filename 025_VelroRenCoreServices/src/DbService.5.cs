@@ -13,7 +13,7 @@ namespace VelroRen.Core.Services
             // Foreign key enforcement is off for this connection, so the bulk DELETEs and the
             // inserts that follow can run in this order without SQLite rejecting rows whose
             // referenced rows are not in place yet.
-            var connectionStringBuilder = new System.Data.SQLiteX.SQLiteConnectionStringBuilder
+            var connectionStringBuilder = new System.Data.SQLite.SQLiteConnectionStringBuilder
             {
                 DataSource = databasePath,
                 ForeignKeys = false
@@ -33,9 +33,9 @@ namespace VelroRen.Core.Services
             // Returns the ID of the top-level category-2 folder of the given type whose repository
             // path is "imported". If none exists, it creates the repository and the folder first.
             // Calling it again reuses the existing folder.
-            long EnsureImportedRoot(System.Data.SQLiteX.SQLiteConnection connection, Types.DirectoryType type)
+            long EnsureImportedRoot(System.Data.SQLite.SQLiteConnection connection, Types.DirectoryType type)
             {
-                using (var command = new System.Data.SQLiteX.SQLiteCommand($@"
+                using (var command = new System.Data.SQLite.SQLiteCommand($@"
                     SELECT {Tables.Directories}.{Column.ID}
                     FROM {Tables.Directories}
                     JOIN {Tables.Repositories} ON {Tables.Repositories}.{Column.ID} = {Tables.Directories}.{Column.DirectoryDataId}
@@ -53,14 +53,14 @@ namespace VelroRen.Core.Services
                     }
                 }
 
-                using (var commandRepo = new System.Data.SQLiteX.SQLiteCommand($@"INSERT INTO {Tables.Repositories} ({Column.FullPath}, {Column.Comment}) VALUES (@name, '');", connection))
+                using (var commandRepo = new System.Data.SQLite.SQLiteCommand($@"INSERT INTO {Tables.Repositories} ({Column.FullPath}, {Column.Comment}) VALUES (@name, '');", connection))
                 {
                     commandRepo.Parameters.AddWithValue("@name", "imported");
                     commandRepo.ExecuteNonQuery();
                 }
                 var repoId = connection.LastInsertRowId;
 
-                using (var commandDir = new System.Data.SQLiteX.SQLiteCommand($@"
+                using (var commandDir = new System.Data.SQLite.SQLiteCommand($@"
                     INSERT INTO {Tables.Directories}
                         ({Column.SortOrder}, {Column.DirectoryType}, {Column.Category}, {Column.ParentId},
                          {Column.DirectoryDataId}, {Column.Timestamp}, {Column.SearchIndex})
@@ -79,7 +79,7 @@ namespace VelroRen.Core.Services
 
             // Returns one row per source item that has previews. Its preview paths are joined with
             // ":::", for example "a.jpg:::b.jpg".
-            System.Data.DataTable GetGalleryData(System.Data.SQLiteX.SQLiteConnection connection)
+            System.Data.DataTable GetGalleryData(System.Data.SQLite.SQLiteConnection connection)
             {
                 var query = @"
                             SELECT
@@ -94,7 +94,7 @@ namespace VelroRen.Core.Services
                                 Previews.Item_ID;";
 
                 var dataTable = new System.Data.DataTable();
-                using var dataAdapter = new System.Data.SQLiteX.SQLiteDataAdapter(query, connection);
+                using var dataAdapter = new System.Data.SQLite.SQLiteDataAdapter(query, connection);
                 dataAdapter.Fill(dataTable);
                 return dataTable;
             }
@@ -167,7 +167,7 @@ namespace VelroRen.Core.Services
                 }
             }
 
-            void FillSearchIndex(System.Data.SQLiteX.SQLiteConnection connection)
+            void FillSearchIndex(System.Data.SQLite.SQLiteConnection connection)
             {
                 // The recursive query builds each folder's path by joining repository paths with a
                 // backslash. For example, root "Photos" with child "2020" gives "Photos\2020".
@@ -198,7 +198,7 @@ namespace VelroRen.Core.Services
                 SELECT {Column.ID}, FullPath FROM chain;";
 
                 var entries = new System.Collections.Generic.List<(long Id, string IndexText)>();
-                using (var cmd = new System.Data.SQLiteX.SQLiteCommand(selectSql, connection))
+                using (var cmd = new System.Data.SQLite.SQLiteCommand(selectSql, connection))
                 using (var reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
@@ -218,7 +218,7 @@ namespace VelroRen.Core.Services
                 // All UPDATEs run in one transaction with a single prepared command. Only the two
                 // parameter values change on each row.
                 using (var transaction = connection.BeginTransaction())
-                using (var command = new System.Data.SQLiteX.SQLiteCommand(
+                using (var command = new System.Data.SQLite.SQLiteCommand(
                     $"UPDATE {Tables.Directories} SET {Column.SearchIndex} = @searchIndex WHERE {Column.ID} = @id;",
                     connection, transaction))
                 {
@@ -242,20 +242,20 @@ namespace VelroRen.Core.Services
                 Prinotix.Proxy.Logging.Instance.Info($"ImportConnectDatabase: {Column.SearchIndex} filled for {entries.Count} directories");
             }
 
-            using (var connection = new System.Data.SQLiteX.SQLiteConnection())
+            using (var connection = new System.Data.SQLite.SQLiteConnection())
             {
                 connection.ConnectionString = connectionString;
                 connection.Open();
 
                 // The source file is attached as connectDatabase, so every statement below can
                 // read from both databases on one connection.
-                using (var command = new System.Data.SQLiteX.SQLiteCommand("ATTACH DATABASE @sourcePath AS connectDatabase;", connection))
+                using (var command = new System.Data.SQLite.SQLiteCommand("ATTACH DATABASE @sourcePath AS connectDatabase;", connection))
                 {
                     command.Parameters.AddWithValue("@sourcePath", sourceDatabasePath);
                     command.ExecuteNonQuery();
                 }
 
-                using (var command = new System.Data.SQLiteX.SQLiteCommand(connection))
+                using (var command = new System.Data.SQLite.SQLiteCommand(connection))
                 {
                     if (append)
                     {
@@ -314,7 +314,7 @@ namespace VelroRen.Core.Services
                     command.ExecuteNonQuery();
                 }
 
-                using (var command = new System.Data.SQLiteX.SQLiteCommand(connection))
+                using (var command = new System.Data.SQLite.SQLiteCommand(connection))
                 {
                     // Важливо: якщо вже є тимчасові колонки, то видаляємо їх,
                     // щоб уникли помилки при першому ALTER TABLE
@@ -347,7 +347,7 @@ namespace VelroRen.Core.Services
                     {
                         command.ExecuteNonQuery();
                     }
-                    catch (System.Data.SQLiteX.SQLiteException ex)
+                    catch (System.Data.SQLite.SQLiteException ex)
                     {
                         Prinotix.Proxy.Logging.Instance.Error(ex, "ImportConnectDatabase: temp columns might already exist. Continuing.");
                     }
@@ -493,7 +493,7 @@ namespace VelroRen.Core.Services
                 };
                 foreach (var entry in leftoverColumns)
                 {
-                    using (var command = new System.Data.SQLiteX.SQLiteCommand(connection))
+                    using (var command = new System.Data.SQLite.SQLiteCommand(connection))
                     {
                         foreach (var columnName in entry.Value)
                         {
@@ -509,7 +509,7 @@ namespace VelroRen.Core.Services
                 // below.
                 galleryData = GetGalleryData(connection);
 
-                using (var command = new System.Data.SQLiteX.SQLiteCommand("DETACH DATABASE connectDatabase;", connection))
+                using (var command = new System.Data.SQLite.SQLiteCommand("DETACH DATABASE connectDatabase;", connection))
                 {
                     command.ExecuteNonQuery();
                 }

@@ -19,6 +19,7 @@ using VelroRen.Core.Models.Filedata.Absent;
 using VelroRen.Core.Models.Filedata.Preview;
 using VelroRen.Core.Settings;
 using VelroRen.Core.Types;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace VelroRen.Core.Services
 {

@@ -9,13 +9,14 @@ using VelroRen.Core.Types;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace VelroRen.Core.Services
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Common;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;

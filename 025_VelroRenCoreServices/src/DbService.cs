@@ -19,6 +19,7 @@ using VelroRen.Core.Helpers;
 using VelroRen.Core.Lask;
 using VelroRen.Core.Services.Configurations;
 using VelroRen.Core.Types;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace VelroRen.Core.Services
 {

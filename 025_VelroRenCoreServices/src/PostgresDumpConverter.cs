@@ -1,5 +1,5 @@
 using System;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Text;

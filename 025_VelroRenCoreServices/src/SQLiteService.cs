@@ -9,7 +9,7 @@ using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Entities.SQLite;
 using VelroRen.Core.Types;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 
 namespace VelroRen.Core.Services
 {

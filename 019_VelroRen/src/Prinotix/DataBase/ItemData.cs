@@ -165,7 +165,7 @@ namespace Prinotix.DataBase
                     list.Add(new CategoriesData(id, match.Groups[2].Value, (DirectoryType)type, fullPath, keyword, score));
                 }
                 else
-                    Logging.Instance.Error($"{Logging.GetCurrentMethod()}: Fill ItemData {line}");
+                    Proxy.Logging.Instance.Error($"{Proxy.Logging.GetCurrentMethod()}: Fill ItemData {line}");
             }
 
             CategoriesData = [.. list];

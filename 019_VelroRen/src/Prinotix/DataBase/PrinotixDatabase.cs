@@ -28,5 +28,13 @@ public enum DbItemType
     AiMaterialFavorites = 8,
     AiKeyWord = 9,
     AiStyles = 11,
-    SmartCategory = 12
+    SmartCategory = 12,
+
+    // Kinds of file data that the code names besides the tree items above.
+    None = File,
+    Image = 13,
+    CameraRaw = 14,
+    Item360 = 15,
+    Video = 16,
+    Zip = 17
 }

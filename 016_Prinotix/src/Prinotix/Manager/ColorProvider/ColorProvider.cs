@@ -19,7 +19,7 @@ using Prinotix.Drawing;
 using Prinotix.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Proxy;
-using TimeUtils;
+using Prinotix.TimeUtils;
 using Column = ColorProvider.Models.Enums.Column;
 using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
 using DbColumn = VelroRen.Core.Entities.Common.DbColumn;

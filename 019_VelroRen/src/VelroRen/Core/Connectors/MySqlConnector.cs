@@ -733,8 +733,7 @@ namespace VelroRen.Core.Connectors
             {
                 mb.ExportInfo.ExcludeTables = excludeNames;
                 mb.ExportInfo.MaxSqlLength = 5242880;
-                // Hex literals, not quoted strings: quoted binary data does not survive the restore's charset conversion
-                mb.ExportInfo.BlobExportMode = BlobDataExportMode.HexString;
+                // MySqlBackup writes BLOBs as hex literals, not quoted strings: quoted binary data does not survive the restore's charset conversion
                 mb.ExportInfo.ResetAutoIncrement = true;
                 mb.ExportInfo.GetTotalRowsMode = BackupProgressCallback != null ? GetTotalRowsMethod.SelectCount : GetTotalRowsMethod.InformationSchema;
                 if (BackupProgressCallback != null)

@@ -4,7 +4,7 @@ using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using System;
 using System.Data;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Prinotix.Classes.Extensions;
 using Prinotix.Proxy;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace VelroRen.Core.Connectors
 {

@@ -7,12 +7,11 @@ using Prinotix.Proxy;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Types;
 using System.Text;
-using Prinotix.Extensions.Classes;
 using System.Data.Common;
 using System.Globalization;
 using VelroRen.Core.Connectors;
 using System.Threading.Tasks;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 
 namespace VelroRen.Core.Contracts
 {

@@ -5,12 +5,10 @@ using System.Data;
 using Prinotix.Proxy;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Types;
-using Prinotix.Extensions.Classes;
 using System.Threading;
 using System.Data.Common;
 using System.Linq.Expressions;
 using VelroRen.Core.Connectors;
-using Prinotix.Managers;
 
 namespace VelroRen.Core.Contracts
 {

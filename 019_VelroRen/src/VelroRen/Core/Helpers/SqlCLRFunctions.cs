@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 
 namespace VelroRen.Core.Helpers
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Linq;
 using Prinotix.Classes.Extensions;
 using Prinotix.Extensions;

@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
-using Prinotix.Logging;
+
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Entities;
 using VelroRen.Core.Entities.Common;

@@ -17,7 +17,23 @@ public enum DbCategory
 
     Textures = 0x8,
 
-    IES = 0x10
+    IES = 0x10,
+
+    // Other names the code gives these categories.
+    None = Empty,
+    Default = Empty,
+    Nodes = Models,
+    Material = Materials,
+    Ibl = IES,
+    // Categories that the code names and the flags above do not hold.
+    Directory = 0x20,
+    Volume = 0x40,
+    Action = 0x80,
+    Image = 0x100,
+    StoryImages = 0x200,
+    StoryAudio = 0x400,
+    StoryMovies = 0x800,
+    Multimedia = 0x1000
 }
 
 public enum CacheState
@@ -45,6 +61,14 @@ public enum DirectoryType
     AiKeyWord = 9,
     AiStyles = 11,
     SmartCategory = 12,
+
+    // Other names the code gives these types.
+    None = Default,
+    Root = Default,
+    MatLib = MaterialLibrary,
+    TextDocument = Catalog,
+    imported = Catalog,
+    favoritesImported = Favorites,
 }
 
 public enum Classification

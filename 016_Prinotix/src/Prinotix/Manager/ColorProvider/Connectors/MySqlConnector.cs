@@ -15,6 +15,9 @@ using VelroRen.Core.Types;
 using MySqlConnector;
 using Proxy = Prinotix.Proxy.Logging;
 using Prinotix.Manager.ColorProvider.Models.Enums;
+using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
+using Column = ColorProvider.Models.Enums.Column;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace Prinotix.Manager.ColorProvider.Connectors
 {

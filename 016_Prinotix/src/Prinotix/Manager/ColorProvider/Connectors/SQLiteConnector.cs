@@ -11,6 +11,9 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
+using Column = ColorProvider.Models.Enums.Column;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace Prinotix.Manager.ColorProvider.Connectors;
 

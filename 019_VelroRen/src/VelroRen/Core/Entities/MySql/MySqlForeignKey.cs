@@ -19,7 +19,7 @@ public class MySqlForeignKey : DbForeignKey {
             var baseKeyString = $"CONSTRAINT `{Name}` FOREIGN KEY ({PrintKeys()}) REFERENCES `{TableName}` ({PrintReferences()}) ";
             baseKeyString += $" ON DELETE {OnDelete.ToString().Replace('_', ' ')} ";
 
-            if (OnUpdate != DeleteUpdateAction.NoAction)
+            if (OnUpdate != DeleteUpdateAction.NO_ACTION)
                 baseKeyString += $" ON UPDATE {OnUpdate.ToString().Replace('_', ' ')}, ";
 
             return baseKeyString;

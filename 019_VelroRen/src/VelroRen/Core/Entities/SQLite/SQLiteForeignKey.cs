@@ -20,7 +20,7 @@ public class SQLiteForeignKey : DbForeignKey {
             // An underscore in the action's enum name becomes a space in the SQL keyword.
             baseKeyString += $" ON DELETE {OnDelete.ToString().Replace('_', ' ')} ";
 
-            if (OnUpdate != DeleteUpdateAction.NoAction)
+            if (OnUpdate != DeleteUpdateAction.NO_ACTION)
                 baseKeyString += $" ON UPDATE {OnUpdate.ToString().Replace('_', ' ')}, ";
 
             return baseKeyString;
