@@ -67,6 +67,11 @@ namespace Prinotix.Configuration
       {
         MergeOptions.DefaultMaterial = "Default Material";
       }
+      // default(MaterialViewType) names no member, and XmlSerializer refuses to write it.
+      if(!Enum.IsDefined(typeof(MaterialViewType), Explorer.MaterialTreeViewType))
+      {
+        Explorer.MaterialTreeViewType = MaterialViewType.Details;
+      }
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;

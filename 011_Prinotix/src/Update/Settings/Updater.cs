@@ -57,7 +57,7 @@ namespace Prinotix.Update.Settings
             }
 
             var modelMergeOption = Version2Settings.MergeOptionsModel;
-            if (Enum.IsDefined(typeof(Configuration.ModelMerge), modelMergeOption))
+            if (Enum.IsDefined(typeof(Configuration.ModelMerge), (int)modelMergeOption))
             {
                 this.Settings.MergeOptions.ModelMerge = (Configuration.ModelMerge)modelMergeOption;
             }
@@ -70,7 +70,7 @@ namespace Prinotix.Update.Settings
             this.Settings.MergeOptions.SceneMaterialMerge = Version2Settings.MaterialMerge;
 
             var textureMergeOption = Version2Settings.TextureMaterialMerge;
-            if (Enum.IsDefined(typeof(Configuration.MaterialMerge), textureMergeOption))
+            if (Enum.IsDefined(typeof(Configuration.MaterialMerge), (int)textureMergeOption))
             {
                 this.Settings.MergeOptions.TextureMaterialMerge = (Configuration.MaterialMerge)textureMergeOption;
             }

@@ -17,7 +17,6 @@ namespace Prinotix.Classes.Extensions
             var attribute = field?.GetCustomAttribute<DescriptionAttribute>(false);
             return attribute?.Description ?? value.ToString();
         }
-    
 
         /// <summary>
         /// True when the value equals one of <paramref name="values"/>, or, for a [Flags] enum, holds
@@ -65,7 +64,6 @@ namespace Prinotix.Classes.Extensions
                     : (TResult)Convert.ChangeType(item, target))
                 .ToArray();
         }
-    
 
         /// <summary>
         /// The value of the member's [DefaultValue], or default(T) when it has none.
@@ -78,13 +76,10 @@ namespace Prinotix.Classes.Extensions
         }
 
         /// <summary>
-        /// The defined non-zero flags of <typeparamref name="T"/> that the value holds.
+        /// The single-flag members of T that are set in value.
         /// </summary>
-        public static IEnumerable<T> GetFlags<T>(this Enum value) where T : struct
-        {
-            ulong bits = Convert.ToUInt64(value);
-            return Enum.GetValues(typeof(T)).Cast<T>()
-                .Where(flag => Convert.ToUInt64(flag) != 0 && (bits & Convert.ToUInt64(flag)) == Convert.ToUInt64(flag));
-        }
+        public static IEnumerable<T> GetFlags<T>(this T value) where T : Enum =>
+            Enum.GetValues(typeof(T)).Cast<T>()
+                .Where(flag => Convert.ToInt64(flag) != 0 && value.HasFlag(flag));
     }
 }
