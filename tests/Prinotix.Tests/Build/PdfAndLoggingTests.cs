@@ -57,7 +57,8 @@ namespace Prinotix.Tests
         {
             var log = Prinotix.Proxy.Logging.Instance;
             var name = "test-" + Guid.NewGuid().ToString("N");
-            log.SetLogFileName(name);
+            // Another test may have logged first (the database connectors log); the name is fixed then.
+            try { log.SetLogFileName(name); } catch (InvalidOperationException) { name = "prinotix"; }
             log.Info("hello from the proxy");
             var file = Path.Combine(log.Directory, name + ".log");
             for (var i = 0; i < 50 && !(File.Exists(file) && ReadShared(file).Contains("hello from the proxy")); i++)
