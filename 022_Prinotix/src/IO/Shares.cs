@@ -66,6 +66,10 @@ namespace Prinotix.IO
                     return Type.Local | Type.Network;
                 }
 
+                // Off Windows a path rooted at "/" lies on this machine's own file system.
+                if (Path.DirectorySeparatorChar == '/' && path.StartsWith("/") && !path.StartsWith("//"))
+                    return Type.Local;
+
                 // Remote UNC roots are not cached, so every call repeats this check.
                 if (path.StartsWith(@"\\"))
                 {
