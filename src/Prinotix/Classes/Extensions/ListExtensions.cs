@@ -42,6 +42,14 @@ namespace Prinotix.Classes.Extensions
         /// <summary>
         /// Adds each of the items the list does not hold yet; true when any was added.
         /// </summary>
+        public static bool AddUnique<T>(this ICollection<T> list, IEnumerable<T> items)
+        {
+            bool added = false;
+            foreach (var item in items.ToList())
+                added |= list.AddUnique(item);
+            return added;
+        }
+
         public static bool AddUnique(this ICollection<string> list, IEnumerable<string> items, bool ignoreCase)
         {
             bool added = false;
