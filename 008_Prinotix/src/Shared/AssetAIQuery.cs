@@ -222,7 +222,7 @@ namespace Prinotix.Shared
                         writer.WriteLine(EndMarker);
                         // Waits until the server has read the request before reading, so the
                         // response read does not start while the request is still in transit.
-                        pipe.WaitForPipeDrain();
+                        DrainPipe(pipe);
 
                         StreamReader reader = new StreamReader(pipe, Encoding.UTF8);
 
@@ -987,7 +987,7 @@ namespace Prinotix.Shared
                     using (StreamWriter writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true })
                     {
                         writeRequest(writer);
-                        pipe.WaitForPipeDrain();
+                        DrainPipe(pipe);
 
                         StreamReader reader = new StreamReader(pipe, Encoding.UTF8);
                         // LongRunning gives the blocking read its own thread instead of a pool

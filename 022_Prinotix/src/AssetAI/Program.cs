@@ -150,21 +150,21 @@ namespace Prinotix.AssetAI
                         HandleTextSearchRequest(reader, writer);
                         // Waits until the client has read every response byte before the using
                         // block disposes the pipe. Without it, the tail of a reply can be lost.
-                        pipeServer.WaitForPipeDrain();
+                        Prinotix.Shared.AssetAIQuery.DrainPipe(pipeServer);
                         return;
                     }
 
                     if (string.Equals(requestType, Prinotix.Shared.AssetAIQuery.TranslateNamesRequestHeader, StringComparison.Ordinal))
                     {
                         HandleTranslateRequest(reader, writer);
-                        pipeServer.WaitForPipeDrain();
+                        Prinotix.Shared.AssetAIQuery.DrainPipe(pipeServer);
                         return;
                     }
 
                     if (string.Equals(requestType, Prinotix.Shared.AssetAIQuery.FlorenceCaptionRequestHeader, StringComparison.Ordinal))
                     {
                         HandleFlorenceRequest(reader, writer);
-                        pipeServer.WaitForPipeDrain();
+                        Prinotix.Shared.AssetAIQuery.DrainPipe(pipeServer);
                         return;
                     }
 
@@ -196,7 +196,7 @@ namespace Prinotix.AssetAI
                         }).ToList()
                         : analizer.AnalyzeExternalImages(paths);
                     Prinotix.Shared.AssetAIQuery.WriteResponse(writer, results);
-                    pipeServer.WaitForPipeDrain();
+                    Prinotix.Shared.AssetAIQuery.DrainPipe(pipeServer);
                     Logging.Instance.Info($"[ImageQuery] Done: {results.Count(r => r.Success)}/{results.Count} succeeded");
                 }
                 catch (Exception pipeErr)

@@ -3,7 +3,7 @@ using System.IO;
 using Prinotix.AssetAI.TextSearch;
 using Prinotix.Proxy;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 
 namespace Prinotix.AssetAI.Florence
 {
@@ -58,7 +58,7 @@ namespace Prinotix.AssetAI.Florence
 
                 // Free memory is the budget minus current use, e.g. 8192 MB budget with 5000 MB
                 // used gives 3192 MB, enough for the 2048 MB minimum.
-                long freeMb = info.budgetMB - info.currentUsageMB;
+                long freeMb = (long)info.budgetMB - (long)info.currentUsageMB;
                 if (freeMb < MinFreeVramMb)
                 {
                     reason = "not enough free VRAM (" + freeMb + " MB, need " + MinFreeVramMb + " MB)";

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using static Prinotix.Shared.AssetAI.TranslateModels;
 
 namespace Prinotix.AssetAI.TextSearch
