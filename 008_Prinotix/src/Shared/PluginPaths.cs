@@ -16,7 +16,9 @@ namespace Prinotix.Shared
     public class PluginPaths
     {
         #region Fields
-        private static readonly string appDataFolder = GetFolderPath(SpecialFolder.LocalApplicationData) + "\\Prinotix\\";
+        // Built with the platform's separator: the AI models under it are opened by native code,
+        // which does not map backslashes as Mono's MONO_IOMAP does.
+        private static readonly string appDataFolder = Combine(GetFolderPath(SpecialFolder.LocalApplicationData), "Prinotix") + DirectorySeparatorChar;
         public static readonly string AppDataFolder = appDataFolder;
         private string _dataBasePath;
         private static string _cache;
