@@ -1,0 +1,1 @@
+namespace Prinotix.Forms.ShellControls { public class DragData { } }

@@ -1,0 +1,2 @@
+using System.Windows.Forms;
+namespace Prinotix.Forms { public class VirtualCheckBoxPanel : Panel { } }

@@ -1,0 +1,1 @@
+namespace Prinotix.Forms.WinApi { public static class Win32Api { } }

@@ -1,0 +1,1 @@
+namespace Prinotix.IO { public class ItemMeta { } }

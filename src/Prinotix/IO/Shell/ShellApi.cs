@@ -1,0 +1,1 @@
+namespace Prinotix.IO.Shell { public static class ShellApi { } }

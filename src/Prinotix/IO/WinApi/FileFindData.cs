@@ -1,0 +1,1 @@
+namespace Prinotix.IO.WinApi { public struct FileFindData { } }

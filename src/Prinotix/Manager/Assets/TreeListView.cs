@@ -1,0 +1,2 @@
+using System.Windows.Forms;
+namespace Prinotix.Manager.Assets { public class TreeListView : ListView { } }

@@ -1,0 +1,1 @@
+namespace Prinotix.Manager.ShellControls { public class Favorites : FolderBase { } }

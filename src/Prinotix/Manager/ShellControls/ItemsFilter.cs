@@ -1,0 +1,1 @@
+namespace Prinotix.Manager.ShellControls { public static class ItemsFilter { } }

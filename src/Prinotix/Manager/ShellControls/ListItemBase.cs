@@ -1,0 +1,2 @@
+using System.Windows.Forms;
+namespace Prinotix.Manager.ShellControls { public class ListItemBase : ListViewItem { } }

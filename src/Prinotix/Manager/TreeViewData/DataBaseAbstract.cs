@@ -1,0 +1,1 @@
+namespace Prinotix.Manager.TreeViewData { public abstract class DataBaseAbstract { } }

@@ -1,0 +1,1 @@
+namespace Prinotix.WinApi.Window { public class SystemWindow { } }
