@@ -257,21 +257,21 @@ namespace Prinotix.Forms.ShellControls
         /// </summary>
         protected bool Rename(bool isCaseOnly, string oldPath, ref string newPath, bool silent)
         {
-            var operation = new FileOperation { OwnerWindow = TreeView?.Handle ?? IntPtr.Zero };
             if (isCaseOnly)
             {
                 var temp = oldPath.TrimEnd('\\', '/') + "~" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                if (!operation.Rename(oldPath, temp, silent))
+                if (!new FileOperation(new[] { oldPath }, new[] { temp }).Rename(silent))
                 {
                     return false;
                 }
                 oldPath = temp;
             }
-            if (!operation.Rename(oldPath, newPath, silent))
+            var operation = new FileOperation(new[] { oldPath }, new[] { newPath });
+            if (!operation.Rename(silent))
             {
                 return false;
             }
-            newPath = operation.OperationResult.Count > 0 ? operation.OperationResult[0].NewPath : newPath;
+            newPath = operation.OperationResult[0].NewPath;
             return true;
         }
 
@@ -282,8 +282,7 @@ namespace Prinotix.Forms.ShellControls
             {
                 return false;
             }
-            var operation = new FileOperation { OwnerWindow = TreeView?.Handle ?? IntPtr.Zero };
-            if (!operation.Delete(new[] { Name }))
+            if (!new FileOperation().Delete(new[] { Name }))
             {
                 return false;
             }

@@ -138,7 +138,7 @@ namespace Prinotix.Forms.ShellControls
         /// <summary>Whether a folder may stand in the tree: the <see cref="NodesFilter"/> handlers decide.</summary>
         public bool FilterNode(TreeNode node, string path)
         {
-            var args = new FilterNodeEventArgs(node, path, node?.FullPath);
+            var args = new FilterNodeEventArgs(node, path, node?.TreeView != null ? node.FullPath : null);
             NodesFilter?.Invoke(this, args);
             return args.Filter;
         }

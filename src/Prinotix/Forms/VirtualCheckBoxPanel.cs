@@ -1,2 +1,0 @@
-using System.Windows.Forms;
-namespace Prinotix.Forms { public class VirtualCheckBoxPanel : Panel { } }

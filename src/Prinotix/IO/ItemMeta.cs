@@ -1,1 +1,0 @@
-namespace Prinotix.IO { public class ItemMeta { } }

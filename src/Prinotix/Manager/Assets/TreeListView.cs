@@ -1,2 +1,0 @@
-using System.Windows.Forms;
-namespace Prinotix.Manager.Assets { public class TreeListView : ListView { } }

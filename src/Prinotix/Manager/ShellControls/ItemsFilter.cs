@@ -1,1 +1,0 @@
-namespace Prinotix.Manager.ShellControls { public static class ItemsFilter { } }

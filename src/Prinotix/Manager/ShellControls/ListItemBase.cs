@@ -1,2 +1,0 @@
-using System.Windows.Forms;
-namespace Prinotix.Manager.ShellControls { public class ListItemBase : ListViewItem { } }

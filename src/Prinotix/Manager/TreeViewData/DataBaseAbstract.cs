@@ -1,1 +1,0 @@
-namespace Prinotix.Manager.TreeViewData { public abstract class DataBaseAbstract { } }
