@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     public partial class ObjectPlaceDialogForm : MetroForm
     {
         private readonly string _iniFile;

@@ -63,6 +63,7 @@ using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed partial class MainForm : MainFormBase
 	{
 		/// <summary>

@@ -54,6 +54,7 @@ using ListViewItem = System.Windows.Forms.ListViewItem;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
     using ColorProvider.Core;
     using Thumbnail.TrainX;
 

@@ -32,6 +32,7 @@ using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 
 namespace Prinotix.Manager;
+using Prinotix.Manager.Localization.Properties;
 
 public sealed partial class MainForm : MainFormBase
 {

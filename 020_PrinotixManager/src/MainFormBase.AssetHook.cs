@@ -29,6 +29,8 @@ using VelroRen.Core.Types;
 using Column = VelroRen.Core.Types.Column;
 
 namespace Prinotix.Manager;
+using Prinotix.Manager.Assets.Properties;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Gallery sorting, preview attachment and material preview upscaling for the 3ds Max Explorer main form.

@@ -29,6 +29,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
     public sealed class UserComments
     {
         #region Fields

@@ -7,6 +7,7 @@ using System.Text;
 
 namespace Prinotix.Manager.Localization
 {
+    using Prinotix.Manager.Localization.Properties;
     public static class AiNameLocalization
     {
         public const string BrandsNodeName = "Brands";

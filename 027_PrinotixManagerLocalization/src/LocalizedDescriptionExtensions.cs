@@ -6,6 +6,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Localization
 {
+    using Prinotix.Manager.Localization.Properties;
     public static class LocalizedDescriptionExtensions
     {
         /// <summary>

@@ -3,6 +3,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Localization
 {
+    using Prinotix.Manager.Localization.Properties;
     public static class LocalizedEnumExtensions
     {
         public static string GetLocalizedDescription(this System.Enum value)

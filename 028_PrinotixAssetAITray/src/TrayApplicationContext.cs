@@ -19,6 +19,7 @@ using TrayResources = Prinotix.AssetAI.Tray.Properties.Resources;
 
 namespace Prinotix.AssetAI.Tray
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Tray-only application context that owns the classifier process: it starts it, restarts it
     /// under a loop guard, pauses and resumes it over a named pipe, hosts its console and blocks

@@ -13,6 +13,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Edits one extension filter of RelinkSettings, for collecting or for find-and-replace, and
     /// writes it back when Close is clicked.

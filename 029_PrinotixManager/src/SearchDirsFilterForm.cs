@@ -10,6 +10,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
     public sealed partial class SearchDirsFilterForm : Prinotix.Forms.MetroForm
     {
         private readonly RelinkSettings settings;

@@ -12,6 +12,7 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
 	/// <summary>
 	///  A form to rename Files.
 	/// </summary>

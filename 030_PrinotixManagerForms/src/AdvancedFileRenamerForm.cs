@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
+    using Prinotix.Manager.Forms.Properties;
     public sealed partial class AdvancedFileRenamerForm : FormAdvancedFileRenamerBase
     {
         private readonly Prinotix.Product.Plugin _plugin;

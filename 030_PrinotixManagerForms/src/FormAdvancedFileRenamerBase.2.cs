@@ -22,6 +22,7 @@ using io = System.IO;
 using kf = Prinotix.Forms;
 
 namespace Prinotix.Manager.Forms;
+using Prinotix.Manager.Localization.Properties;
 
 public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
 {

@@ -16,6 +16,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     public abstract partial class FormAdvancedFileRenamerBase : MetroForm
     {
         /// <summary>

@@ -12,6 +12,8 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Forms.Properties;
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// The "Translate" mode of the renamer: translates file names between languages,
     /// optionally keeping numbers and renderer formats. In this mode the checkbox

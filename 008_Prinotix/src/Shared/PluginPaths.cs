@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Shared
 {
+    using Prinotix.Manager.Localization.Properties;
     using static System.Environment;
     using static System.IO.Path;
     public class PluginPaths

@@ -14,6 +14,8 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using Prinotix.Manager.Assets.AssignPreviews.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public partial class AssignPreviewOptionsForm : MetroForm
     {
         private readonly AssetCategory _type;

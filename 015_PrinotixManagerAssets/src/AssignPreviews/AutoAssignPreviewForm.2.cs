@@ -12,6 +12,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using Prinotix.Manager.Localization.Properties;
     public partial class AutoAssignPreviewForm : Prinotix.Forms.MetroForm
     {
         private void buttonStart_Click(object sender, EventArgs e)

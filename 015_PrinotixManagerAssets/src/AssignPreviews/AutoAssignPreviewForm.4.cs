@@ -17,6 +17,8 @@ using System.Windows.Threading;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using Prinotix.Manager.Assets.AssignPreviews.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public partial class AutoAssignPreviewForm
     {
         /// <summary>

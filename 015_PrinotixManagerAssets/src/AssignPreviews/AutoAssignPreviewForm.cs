@@ -17,6 +17,8 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using Prinotix.Manager.Assets.AssignPreviews.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public partial class AutoAssignPreviewForm : MetroForm
     {
         /// <summary>

@@ -33,6 +33,8 @@ using Product = Prinotix.Product;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
+    using Prinotix.Manager.Properties;
     public sealed partial class BatchRenderRelink : MetroForm
     {
         private readonly PluginContext _commonProperties;

@@ -11,6 +11,7 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Copy all selected item path to ClipBoard.Shortcut to CTRL+C.
     /// </summary>

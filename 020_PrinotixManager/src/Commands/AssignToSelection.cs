@@ -13,6 +13,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define replace selection with object command.
     /// </summary>

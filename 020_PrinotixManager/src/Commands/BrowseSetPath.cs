@@ -14,6 +14,7 @@ using Prinotix.MaxOps.Indirect;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Browse where an asset link is pointing to with a file explorer UI so the link can be changed to another file.
     /// </summary>

@@ -14,6 +14,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     internal class ConvertImages : AbstractCommand
     {
         private MainFormBase _form;

@@ -26,6 +26,7 @@ using Control = System.Windows.Forms.Control;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// delete the node from the Windows drive, will remove the node from database.
     /// </summary>

@@ -27,6 +27,7 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
 	#region BrowseInPmExplorer
 
 	internal class BrowseInPmExplorer : ListItemCommand

@@ -16,6 +16,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Exports selected models, or .max files for materials, to a folder the user picks, then
     /// updates the Material tree.

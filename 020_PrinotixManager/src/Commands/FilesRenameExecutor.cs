@@ -12,6 +12,7 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Runs a planned set of renames in batches, stops at the first batch that fails or loses a
     /// step, then rolls back whatever the outcome marks for undoing.

@@ -22,6 +22,7 @@ using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Commands;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Context-menu command: find objects similar to user-supplied images, either

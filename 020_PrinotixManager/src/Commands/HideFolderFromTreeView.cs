@@ -13,6 +13,7 @@ using Plugin = Prinotix.Product.Plugin;
 using TreeView = System.Windows.Forms.TreeView;
 
 namespace Prinotix.Manager.Commands;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Hides folders from one category's tree view and writes the exclusion to the library data, either

@@ -5,6 +5,7 @@ using Prinotix.Manager.ToolStripStatus.StatusData;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     internal class ManageCategories : ShellListItemCommand
     {
         public ManageCategories(Product.Plugin plugin, ShellListView listView)

@@ -24,6 +24,8 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Assets.Properties;
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Context-menu command that places the selected material on the plugin's internal clipboard,
     /// marked with a copy drop effect.

@@ -11,6 +11,7 @@ using ListView = Prinotix.Manager.ShellControls.ListViewBase;
 using TreeView = System.Windows.Forms.TreeView;
 
 namespace Prinotix.Manager.Commands;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Moves folders out of a catalog to the top level, or copies them to the top level when they come

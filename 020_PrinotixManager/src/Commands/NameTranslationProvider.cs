@@ -11,6 +11,7 @@ using Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Supplies the rename dialog with its language list, translation routes, model downloads and model warming.
     /// Local translation needs English on one end.

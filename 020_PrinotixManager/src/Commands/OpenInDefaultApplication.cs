@@ -17,6 +17,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Opens selected files: scripts in the MaxScript editor, render presets loaded, scenes opened
     /// in this or a new app instance, anything else with its associated program.

@@ -24,6 +24,7 @@ using Control = System.Windows.Forms.Control;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
 
     internal class ReclassifyAI : EditCommand
     {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     internal class RefreshList : AbstractCommand
     {
         protected MainFormBase MainForm { get; }

@@ -9,6 +9,7 @@ using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Remove links without reload scene
     /// </summary>

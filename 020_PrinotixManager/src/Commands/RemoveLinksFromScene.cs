@@ -10,6 +10,7 @@ using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Remove links of selected items from the 3dsmax scene
     /// </summary>

@@ -21,6 +21,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define render thumbnail command.
     /// </summary>

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Replaces the selected scene objects with the chosen model, or loads an IES file, via
     /// MaxScript; bound to F9.

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Saves materials from the scene selection into the current library by simulating a drop from
     /// the selected-materials node.

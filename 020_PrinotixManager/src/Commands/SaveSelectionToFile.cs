@@ -18,6 +18,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Saves the scene selection to a file through MaxScript, persists the dialog's options back to
     /// MergeOptions and refreshes the matching list items.

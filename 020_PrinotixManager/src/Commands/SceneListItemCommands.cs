@@ -8,6 +8,7 @@ using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     abstract class SceneListItemCommand : AbstractCommand
     {
         protected readonly MainFormBase MainForm;

@@ -12,6 +12,8 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Assets.Properties;
+    using Prinotix.Manager.Localization.Properties;
     internal class SetPathMaterial : MaterialTreeViewCommand
     {
         public SetPathMaterial(Plugin plugin, MaterialTreeView treeView) : base(plugin, treeView)

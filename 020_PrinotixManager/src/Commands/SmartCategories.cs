@@ -19,6 +19,7 @@ using static Prinotix.Manager.AssetFilters;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Filter the current category with its smart categories that are currently
     /// selected.

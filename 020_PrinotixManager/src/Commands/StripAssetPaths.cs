@@ -11,6 +11,7 @@ using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Strip all the file paths and use the just the filenames in the assets.
     /// </summary>

@@ -36,6 +36,9 @@ using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Configuration.Properties;
+    using Prinotix.Manager.Localization.Properties;
+    using Prinotix.Properties;
     public abstract class TreeViewCommand : EditCommand
     {
         TreeviewAsset _defaultTree;

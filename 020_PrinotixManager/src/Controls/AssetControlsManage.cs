@@ -9,6 +9,7 @@ using Label = Prinotix.Forms.Label;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Common controls for assets panels
     /// </summary>

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
     internal sealed class CollectPanel : UserControl
     {
         #region constants

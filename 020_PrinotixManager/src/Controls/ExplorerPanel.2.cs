@@ -29,6 +29,8 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Assets.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public sealed partial class ExplorerPanel : UserControl
     { 
         private void MaterialTree_AfterSelect(object sender, TreeViewEventArgs e)

@@ -12,6 +12,7 @@ using RadioButton = Prinotix.Forms.RadioButton;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed partial class MaterialsPanel : UserControl, ICategoryType
 	{
 	    private readonly Prinotix.Product.Plugin _plugin;

@@ -29,6 +29,7 @@ using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.TreeViewData;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Caches folder decoration records (colour index, "colour to subfolders", "files in subfolders"

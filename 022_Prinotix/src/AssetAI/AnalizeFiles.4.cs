@@ -17,6 +17,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.AssetAI
 {
+    using Prinotix.Manager.Localization.Properties;
     public partial class AnalizeFiles
     {
         static AnalizeFiles()

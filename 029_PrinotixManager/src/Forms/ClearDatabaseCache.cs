@@ -6,6 +6,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     public partial class ClearDatabaseCache : MetroForm
     {
         public ClearDatabaseCache()

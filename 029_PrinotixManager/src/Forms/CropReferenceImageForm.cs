@@ -8,6 +8,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms;
+using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
 /// Interactive crop selector for a reference image. Shows the image fit to the panel,

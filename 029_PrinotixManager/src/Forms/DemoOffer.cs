@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Koordynator oferty demo.
     /// Próba użycia zablokowanej funkcji: scenariusz decyduje, czy pokazać dialog,

@@ -6,6 +6,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms {
+    using Prinotix.Manager.Localization.Properties;
     public sealed partial class DemoOfferForm : MetroForm {
         private Font _footnoteFont;
 

@@ -36,6 +36,7 @@ using static Prinotix.Manager.Forms.Preferences.ConvertDatabasePathsForm;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed partial class PreferencesForm : MetroForm
 	{
 		#region Methods

@@ -22,6 +22,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed partial class PreferencesForm : MetroForm
 	{
 		/// <summary>

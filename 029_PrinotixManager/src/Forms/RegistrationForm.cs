@@ -30,6 +30,7 @@ using static Prinotix.Product;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Activation dialog with three tabs: online key, offline licence file and licence transfer.
     /// All three apply buttons only show the demo notice. The constructor that takes args runs a

@@ -12,6 +12,7 @@ using Prinotix.Forms;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     public class ReplaceForm : MetroForm
     {
         private System.Windows.Forms.Button clickedButton;

@@ -27,6 +27,8 @@ using VelroRen.Core.Types;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Prinotix.Manager.Forms;
+using Prinotix.Manager.Localization.Properties;
+using Prinotix.Manager.Forms.Properties;
 
 public class RestoreDataBaseForm : WrapperForm
 {

@@ -22,6 +22,7 @@ using Prinotix.Forms.Extensions;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed class AssetFilters
 	{
 		private readonly Prinotix.Configuration.Settings settings;

@@ -19,6 +19,7 @@ using MaxExplorerBindings;
 
 namespace Prinotix.Manager
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Modern (VS Code-like) context menu shown on drag-drop release.
     /// </summary>

@@ -11,6 +11,7 @@ using Prinotix.Properties;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Properties;
 	internal class NewMaterialLibrary : TreeViewCommand
 	{
 		public NewMaterialLibrary(Product.Plugin plugin, TreeviewAsset treeView)

@@ -8,6 +8,7 @@ using Prinotix.Manager.ShellControls;
 
 namespace Prinotix.Manager.Commands
 {
+    using Prinotix.Manager.Assets.Properties;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;

@@ -8,6 +8,7 @@ using Prinotix.Utils;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {
+    using Prinotix.Manager.Localization.Properties;
   /// <summary>
   /// Context menu for the category tree. Its items are bound to commands only in AddMenuCommands.
   /// </summary>

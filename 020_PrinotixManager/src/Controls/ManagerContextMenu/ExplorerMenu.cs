@@ -25,6 +25,7 @@ using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {
+    using Prinotix.Manager.Localization.Properties;
 	public sealed partial class ExplorerMenu : CommandsContextMenu
 	{
 		private readonly UserCustomizeInterface _customizeInterface;

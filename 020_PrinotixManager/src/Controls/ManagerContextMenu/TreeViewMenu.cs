@@ -19,6 +19,7 @@ using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {
+    using Prinotix.Manager.Localization.Properties;
     public sealed partial class TreeViewMenu : CommandsContextMenu
     {
         private UserCustomizeInterface _customizeInterface = null;

@@ -9,6 +9,7 @@ using Prinotix.Forms.VisualStyles;
 
 namespace Prinotix.Manager.Controls.OptionsPanels
 {
+    using Prinotix.Manager.Localization.Properties;
   /// <summary>
   /// Edits the exclude script file and the two flags that govern it. Nothing is written until Save.
   /// </summary>

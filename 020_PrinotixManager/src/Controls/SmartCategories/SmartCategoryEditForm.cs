@@ -11,6 +11,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories;
+using Prinotix.Manager.Localization.Properties;
 
 internal sealed partial class SmartCategoryEditForm : MetroForm
 {

@@ -21,6 +21,7 @@ using Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories
 {
+    using Prinotix.Manager.Localization.Properties;
     internal sealed partial class SmartCategoryForm : MetroForm
     {
         /// <summary>

@@ -80,6 +80,7 @@ using Prinotix.Manager.Context;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Prinotix.Manager.Localization.Properties;
 	public partial class ExplorerToolStrip : UserControl
 	{
 		private const string CHECK_ALL = "Check/Uncheck All";

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Prinotix.Drawing;
-using Prinotix.Manager.Install.Properties;
+using Prinotix.Resources;
 
 namespace Prinotix.Forms.VisualStyles
 {
@@ -11,7 +11,7 @@ namespace Prinotix.Forms.VisualStyles
     /// Shared theme state and colour helpers for the custom controls; all members are static, so
     /// one theme applies to the whole process.
     /// </summary>
-    public static class ColorTheme
+    public static partial class ColorTheme
     {
         private const int TEXTBOX_BACK_COLOR_OFFSET = 20;
         private const int BUTTON_BACK_COLOR_OFFSET = -10;
@@ -101,9 +101,9 @@ namespace Prinotix.Forms.VisualStyles
             // no longer match them.
             if (CheckBox == null)
             {
-                CheckBox = ResizeImage(Resources.checkbox, value, value);
-                CheckBoxCheck = ResizeImage(Resources.check_mark, value, value);
-                CheckBoxCheckHightlight = ResizeImage(Resources.check_mark_hightlight, value, value);
+                CheckBox = ResizeImage(ImageResources.checkbox, value, value);
+                CheckBoxCheck = ResizeImage(ImageResources.check_mark, value, value);
+                CheckBoxCheckHightlight = ResizeImage(ImageResources.check_mark_hightlight, value, value);
             }
 
             return new Size(value, value);
@@ -213,7 +213,9 @@ namespace Prinotix.Forms.VisualStyles
             Rectangle destRect = new(0, 0, width, height);
             Bitmap bitmap = new(width, height);
             // Copying the source resolution keeps the same DPI tag on the result.
-            bitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            // libgdiplus (Mono) leaves new bitmaps at 0 dpi, which SetResolution rejects.
+            if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+                bitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
             using Graphics graphics = Graphics.FromImage(bitmap);
             // SourceCopy writes pixels, alpha included, straight into the new transparent bitmap

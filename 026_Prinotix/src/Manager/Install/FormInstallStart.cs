@@ -7,6 +7,7 @@ using Prinotix.Manager.Install.Properties;
 using LinkLabel = System.Windows.Forms.LinkLabel;
 
 namespace Prinotix.Manager.Install {
+    using Prinotix.Manager.Install.Properties;
     public partial class FormInstallStart : Form
     {
 

@@ -12,6 +12,7 @@ using Prinotix.Forms;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Properties;
     public class FormWizard : WrapperForm
     {
         /// <summary>

@@ -24,6 +24,7 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Forms.Preferences
 {
+    using Prinotix.Manager.Localization.Properties;
     public sealed class CacheDirectoriesForm : MetroForm
     {
         #region Variables

@@ -6,6 +6,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms.Preferences
 {
+    using Prinotix.Manager.Localization.Properties;
     public class ConvertDatabasePathsForm : Prinotix.Forms.MetroForm
     {
         private System.ComponentModel.IContainer components;

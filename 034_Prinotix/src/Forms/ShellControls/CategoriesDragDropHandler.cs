@@ -17,6 +17,7 @@ using Path = Prinotix.IO.Path;
 // ReSharper disable PossibleMultipleEnumeration
 namespace Prinotix.Forms.ShellControls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Drop handler for category tree nodes. Accepts tree nodes and list items carried as DragData,
     /// or shell paths carried as FileDrop, and writes the result into the library database.

@@ -19,6 +19,7 @@ using Autodesk.Max;
 
 namespace Prinotix.Forms.ShellControls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Drop handler for a material category node: accepts dragged tree folders or material list
     /// items, applies them to the tree view and the database, and refreshes the list view.

@@ -23,6 +23,7 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Forms.ShellControls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Drag and drop handler for material library nodes: validates drops, copies or moves materials
     /// between libraries, imports scanned material files with their preview images, and deletes

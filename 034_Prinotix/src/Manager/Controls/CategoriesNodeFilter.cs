@@ -12,6 +12,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Filter box bound to a TreeviewAsset. The first filtering saves clones of the roots and their
     /// expansion. The tree is then rebuilt from clones of matching nodes, and removing the filter

@@ -24,6 +24,7 @@ using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
     public class FolderNodeFilter : UserControl
     {
         private const int DEBOUNCE_INTERVAL = 300;

@@ -8,6 +8,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Controls
 {
+    using Prinotix.Resources.Properties;
     public class ProgressBarForm : System.Windows.Forms.Form
     {
         private CancellationTokenSource _cancellationTokenSource;

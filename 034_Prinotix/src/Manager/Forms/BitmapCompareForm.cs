@@ -18,6 +18,8 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public sealed class BitmapCompareForm : MetroForm
     {
         public static IWin32Window OwnerWindow { get; set; }

@@ -14,6 +14,8 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.MaxCommands
 {
+    using Prinotix.Manager.Assets.Properties;
+    using Prinotix.Manager.Localization.Properties;
     public static class MaterialCommands
     {
         /// <summary>

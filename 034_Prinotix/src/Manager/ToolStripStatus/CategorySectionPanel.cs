@@ -13,6 +13,7 @@ using Label = Prinotix.Forms.Label;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Drop-down content for a status strip. A top row holds the title and filter box. The scroll
     /// area below stacks, top to bottom, the Selection row, Selection list, Filters row, Current

@@ -34,6 +34,8 @@ using static Prinotix.Configuration.FilterSettings;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
+    using Prinotix.Manager.Form.Properties;
+    using Prinotix.Manager.Localization.Properties;
     /// <remarks>
     /// 설명 :작업 대상 파일의 상태와 에셋 정보를 보여주는 기능 제공\n
     /// </remarks>

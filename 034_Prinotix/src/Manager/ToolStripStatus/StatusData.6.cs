@@ -18,6 +18,7 @@ using VelroRen.Core.Services;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Prinotix.Manager.ToolStripStatus;
+using Prinotix.Manager.Localization.Properties;
 
 public partial class StatusData : UserControl
 {

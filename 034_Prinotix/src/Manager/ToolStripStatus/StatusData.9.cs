@@ -22,6 +22,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
+    using Prinotix.Manager.Localization.Properties;
     public partial class StatusData : UserControl
     {
         #region Func

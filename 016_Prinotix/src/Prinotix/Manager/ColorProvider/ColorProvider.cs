@@ -26,6 +26,7 @@ using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace Prinotix.Manager.ColorProvider
 {
+    using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.ColorProvider.Connectors;
 
     public class ColorProvider

@@ -8,6 +8,7 @@ using Prinotix.Manager.Install.Properties;
 
 namespace Prinotix.Manager.Install.Controls
 {
+    using Prinotix.Manager.Install.Properties;
     #region ColorTheme
 
     /// <summary>

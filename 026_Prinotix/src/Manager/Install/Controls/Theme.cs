@@ -4,6 +4,7 @@ using Prinotix.Manager.Install.Properties;
 
 namespace Prinotix.Manager.Install.Controls
 {
+    using Prinotix.Manager.Install.Properties;
     /// <summary>
     /// Shared checkbox images and colour helpers for the installer's own controls.
     /// </summary>

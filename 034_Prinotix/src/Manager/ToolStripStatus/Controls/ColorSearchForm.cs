@@ -10,6 +10,7 @@ using Prinotix.Managers;
 
 namespace Prinotix.Manager.ToolStripStatus.Controls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Dialog that edits the shared colour-search parameters and custom colours, then hands the
     /// combined colour set to filterAction.
