@@ -5,6 +5,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.AssetAI.Tray
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Window that hosts the classifier's console window: the console is made a child of this form
     /// while it is shown, and handed back to the desktop with its frame restored.

@@ -15,6 +15,7 @@ using Prinotix.Proxy;
 using Prinotix.Resources;
 
 namespace Prinotix.Manager.Controls;
+using Prinotix.Manager.Localization.Properties;
 
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 using Settings = Prinotix.Manager.ExternalAsset.Configuration.Settings;

@@ -31,6 +31,7 @@ using Prinotix.Resources;
 using Prinotix.Settings;
 
 namespace Prinotix.Manager.Controls;
+using Prinotix.Manager.Localization.Properties;
 
 using FilterItemsEventArgs = Prinotix.Manager.Finder.FilterItemsEventArgs;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;

@@ -29,6 +29,7 @@ using Prinotix.Resources;
 
 namespace Prinotix.Manager.Forms
 {
+    using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
     public sealed partial class PreferencesForm

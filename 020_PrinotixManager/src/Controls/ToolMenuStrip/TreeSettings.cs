@@ -27,6 +27,7 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Logging = Prinotix.Proxy.Logging;
 

@@ -16,6 +16,7 @@ using Prinotix.Resources;
 
 namespace Prinotix.Manager.Finder
 {
+    using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
     /// <summary>

@@ -4,6 +4,7 @@ using Prinotix.Manager.Properties;
 
 namespace Prinotix.Manager.Properties
 {
+    using Prinotix.Manager.Properties;
     /// <summary>
     /// Each property reads the resource again and returns a new Bitmap, which the caller owns and
     /// disposes.

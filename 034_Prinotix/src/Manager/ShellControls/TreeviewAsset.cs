@@ -27,6 +27,7 @@ using Prinotix.Forms.WinApi;
 
 namespace Prinotix.Manager.ShellControls
 {
+    using Prinotix.Resources.Properties;
     public class TreeviewAsset : TreeViewBase
     {
         [DllImport("user32.dll", EntryPoint = "SendMessage")]

@@ -25,6 +25,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
+    using Prinotix.Manager.Localization.Properties;
 	using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 	public partial class StatusData : UserControl

@@ -27,6 +27,7 @@ using DataRowExtensions = VelroRen.Core.Helpers.DataRowExtensions;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
+    using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
     public partial class StatusData : UserControl
