@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +17,6 @@ namespace Prinotix.Classes.Extensions
             var attribute = field?.GetCustomAttribute<DescriptionAttribute>(false);
             return attribute?.Description ?? value.ToString();
         }
-    
 
         /// <summary>
         /// True when the value equals one of <paramref name="values"/>, or, for a [Flags] enum, holds
@@ -64,5 +64,22 @@ namespace Prinotix.Classes.Extensions
                     : (TResult)Convert.ChangeType(item, target))
                 .ToArray();
         }
+
+        /// <summary>
+        /// The value of the member's [DefaultValue], or default(T) when it has none.
+        /// </summary>
+        public static T GetDefaultValue<T>(this Enum value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attribute = field?.GetCustomAttribute<DefaultValueAttribute>(false);
+            return attribute?.Value is T typed ? typed : default;
+        }
+
+        /// <summary>
+        /// The single-flag members of T that are set in value.
+        /// </summary>
+        public static IEnumerable<T> GetFlags<T>(this T value) where T : Enum =>
+            Enum.GetValues(typeof(T)).Cast<T>()
+                .Where(flag => Convert.ToInt64(flag) != 0 && value.HasFlag(flag));
     }
 }
