@@ -1,0 +1,1 @@
+namespace Prinotix.Manager.Finder { public abstract class SearchBase<T> { } }
