@@ -1,1 +1,0 @@
-namespace Prinotix.Manager.Finder { public abstract class SearchBase<T> { } }
