@@ -44,6 +44,7 @@ namespace Prinotix
 
             // Members the code names that no copy of the enum held.
             None = -1,
+            NONE = None,
             [Description("Batch Render")]
             BatchRender = 100,
             [Description("Any Render Relink")]
@@ -57,7 +58,7 @@ namespace Prinotix
         public const string Directory = "Prinotix";
         public const string Category = "Prinotix";
 
-        public static string GetName(Enum value)
+        public static string GetName(this Enum value)
         {
             // Falls back to the member name when no description is set, as for Unknown; an
             // undefined numeric value has no field, so GetField returns null.
@@ -69,7 +70,7 @@ namespace Prinotix
             return value.ToString();
         }
 
-        public static bool SupportDataBase(Plugin plugin)
+        public static bool SupportDataBase(this Plugin plugin)
         {
             return IsProjectManager(plugin) || plugin == Plugin.MaterialsManager_2 || plugin == Plugin.ModelsManager_2;
         }

@@ -38,6 +38,9 @@ namespace Prinotix.Configuration
 		[DefaultValue(6)]
 		MaterialPreviewUpscaleAntiRing,
 		[DefaultValue(256)]
-		MaterialPreviewSize
+		MaterialPreviewSize,
+		// The support request dialog's sender (029).
+		SupportRequestName,
+		SupportRequestEmail
 	}
 }

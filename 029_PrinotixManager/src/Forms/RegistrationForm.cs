@@ -27,6 +27,8 @@ using Prinotix.Settings;
 using Prinotix.Shared;
 
 using static Prinotix.Product;
+using Crypto = VelroRen.Core.Helpers.Crypto;
+using Directory = System.IO.Directory;
 
 namespace Prinotix.Manager.Forms
 {

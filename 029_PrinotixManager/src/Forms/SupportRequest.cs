@@ -38,6 +38,7 @@ namespace Prinotix.Manager.Forms
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using TreeDataBase = Prinotix.Manager.Settings.TreeDataBase;
     using WebInfo = Prinotix.Manager.Settings.WebInfo;
+    using Crypto = VelroRen.Core.Helpers.Crypto;
 
     public sealed partial class SupportRequest : MetroForm
     {

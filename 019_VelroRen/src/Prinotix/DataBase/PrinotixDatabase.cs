@@ -11,6 +11,8 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
+    // The code names the same type under this spelling too.
+    MySql = MySQL,
 }
 
 /// <summary>

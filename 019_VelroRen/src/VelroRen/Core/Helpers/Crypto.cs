@@ -8,7 +8,7 @@ namespace VelroRen.Core.Helpers;
 /// Computes MD5 digests as lowercase hex strings; every overload returns null for missing or null
 /// input instead of throwing.
 /// </summary>
-public static class Crypto
+public static partial class Crypto
 {
     public static string GetMD5HashFromFile(string fileName)
     {
