@@ -1,4 +1,4 @@
-using ConvertImagesForm;
+using static Prinotix.Manager.Forms.ConvertImagesForm;
 using FreeImageAPI;
 using Prinotix.Classes.Extensions;
 using Prinotix.Drawing;
@@ -26,7 +26,7 @@ namespace Prinotix.Manager.Forms
     internal sealed class ImageConverter
     {
         private readonly List<NameMapping> _items = new();
-        private readonly List<ConvertEnums.NoWritingFormats> _noWritingFormats = EnumExtenstions.GetWithOrder<ConvertEnums.NoWritingFormats>().ToList();
+        private readonly List<ConvertEnums.NoWritingFormats> _noWritingFormats = EnumExtensions.GetWithOrder<ConvertEnums.NoWritingFormats>().ToList();
         private readonly ConvertLog _log;
         private readonly Action<string, string> _problem;
         private readonly Action<string> _skippedReport;

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using FreeImageAPI;
 using Prinotix.Drawing;
-using static ConvertImagesForm.ConvertEnums;
+using static Prinotix.Manager.Forms.ConvertImagesForm.ConvertEnums;
 
 namespace Prinotix.Manager.Forms {
     internal static class ImageProcessing {
@@ -96,7 +96,7 @@ namespace Prinotix.Manager.Forms {
 
             // Returns Rescale's result. The equal-size check above returns true without touching
             // the image.
-            return sourceImage.Rescale(outputSize, resample);
+            return sourceImage.Rescale(outputSize, (FREE_IMAGE_FILTER)resample);
         }
 
         /// <summary>

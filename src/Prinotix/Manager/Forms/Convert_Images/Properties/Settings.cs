@@ -177,10 +177,10 @@ namespace Prinotix.Manager.Forms.Convert_Images.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool MakeTX {
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MakeTX {
             get {
-                return ((bool)(this["MakeTX"]));
+                return ((string)(this["MakeTX"]));
             }
             set {
                 this["MakeTX"] = value;
