@@ -19,6 +19,7 @@ using System.Windows.Forms;
 namespace Prinotix.Manager.Forms
 {
     using LocalizationResources = Prinotix.Manager.Localization.Properties.Resources;
+    using Settings = Prinotix.Manager.Forms.Convert_Images.Properties.Settings;
 
     /// <summary>
     /// Performs conversion.
