@@ -52,6 +52,12 @@ namespace Prinotix
             ArnoldRenderRelink = 102,
             [Description("V-Ray Render Relink")]
             VRayRenderRelink = 103,
+            [Description("Arnold for Max")]
+            Arnold_for_Max = 104,
+            [Description("Material Migrator")]
+            MaterialMigrator = 105,
+            [Description("V-Ray for Max VRO/VRQ")]
+            VRay_for_Max_VRO_VRQ = 106,
         };
 
         public const string Directory = "Prinotix";

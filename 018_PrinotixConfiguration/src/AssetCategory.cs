@@ -14,6 +14,9 @@ namespace Prinotix.Configuration
 		IES = 1<<4,
 		Explorer = 1 << 5,
 		AssetTracking = 1 << 6,
-		Unknown = 1 << 7
+		Unknown = 1 << 7,
+		// Members the code names that the enum did not hold.
+		BitmapLights = 1 << 8,
+		Asset = 1 << 9
 	}
 }

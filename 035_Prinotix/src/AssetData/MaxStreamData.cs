@@ -8,7 +8,7 @@ using Prinotix.Classes.Extensions;
 using Prinotix.IO;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
-using NPOIX.HPSF;
+using NPOI.HPSF;
 using OpenMcdf;
 
 namespace Prinotix.AssetData
@@ -275,7 +275,7 @@ namespace Prinotix.AssetData
             var dataStorage = cFile.RootStorage;
 
 
-            var cfstreamDocInf = GetSummaryInformationStream(dataStorage, NPOIX.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+            var cfstreamDocInf = GetSummaryInformationStream(dataStorage, NPOI.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
 
             if (cfstreamDocInf == null)
             {
@@ -459,12 +459,12 @@ namespace Prinotix.AssetData
                 if (cFile?.RootStorage == null)
                     return null;
 
-                var cfstream = GetSummaryInformationStream(cFile.RootStorage, NPOIX.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+                var cfstream = GetSummaryInformationStream(cFile.RootStorage, NPOI.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
                 var bytes = GetStreamData(cfstream);
-                if (bytes == null || bytes.Length == 0 || !NPOIX.HPSF.PropertySet.IsPropertySetStream(bytes, 0, bytes.Length))
+                if (bytes == null || bytes.Length == 0 || !NPOI.HPSF.PropertySet.IsPropertySetStream(bytes, 0, bytes.Length))
                     return null;
 
-                var dsi = new NPOIX.HPSF.DocumentSummaryInformation(new NPOIX.HPSF.PropertySet(bytes));
+                var dsi = new NPOI.HPSF.DocumentSummaryInformation(new NPOI.HPSF.PropertySet(bytes));
                 if (dsi.Docparts == null || dsi.Docparts.Length == 0)
                     return null;
 

@@ -47,6 +47,22 @@ namespace Prinotix.MaxBindings
         /// <summary>
         /// Highest value; new codes go before it or take a new number.
         /// </summary>
-        Empty = 9
+        Empty = 9,
+
+        // Members the code names that the enum did not hold.
+        AssetRefresh = 10,
+        AssetsUpdated = 11,
+        ContainerFileNameChanged = 12,
+        FileDropped = 13,
+        FileLinkSetCurrent = 14,
+        FileLoad = 15,
+        MaterialBrowserWindowOpened = 16,
+        MtlEditor = 17,
+        RefreshByClick = 18,
+        Selectionchanged = 19,
+        SetDirty = 20,
+        SettingChange = 21,
+        Unknown = 22,
+        XRefChanged = 23
     }
 }

@@ -1,10 +1,9 @@
-using Prinotix.Logging;
 using Prinotix.MaxBindings.Plugin;
 
 namespace Prinotix.MaxOps
 {
     /// <summary>
-    /// Values are implicit, 0 to 5 in declaration order; inserting or reordering renumbers every
+    /// Values are implicit, in declaration order; inserting or reordering renumbers every
     /// later member.
     /// </summary>
     public enum AtsOpsCommands
@@ -14,6 +13,13 @@ namespace Prinotix.MaxOps
         SelectFiles,
         SetPathOnSelection,
         RetargetCommonRoot,
-        ResolveSelectionToAbsolute
+        ResolveSelectionToAbsolute,
+        // Members the code names that the enum did not hold.
+        LockAtsUI,
+        ReloadPaths,
+        StorePaths,
+        StripPaths,
+        UpdatePaths,
+        UpdatePathsRoot
     }
 }

@@ -1,5 +1,4 @@
 using Prinotix.ComponentModel;
-using Prinotix.Manager.Commands;
 
 namespace Prinotix.MaxOps
 {
@@ -57,6 +56,41 @@ namespace Prinotix.MaxOps
         EditPBRTemplate,
         UpdatePBRTextures,
 
-        SaveMaterialLibrary
+        SaveMaterialLibrary,
+
+        // Members the code names that the enum did not hold.
+        AssetRelink,
+        ClearCacheForCollect,
+        CommandMergeXRef,
+        CommandXrefRemove,
+        CommandXrefToggle,
+        EnableHSDSPaths,
+        EnumerateMaterialNames,
+        Export3DsMax,
+        FileSave,
+        FilterMaterialLibraries,
+        FormBrowseCollectPath,
+        GetAll,
+        GetAtsFilesDir,
+        GetMaxOutputPaths,
+        GetSelectedAssetFolder,
+        InvalidTextureCacheManager,
+        PanelChanged,
+        ReleaseMeScene,
+        RemoveFile,
+        RestoreAssetsPath,
+        SendSelectedMaterialToEditor,
+        SetLightColorTemperature,
+        SetMaxOutputPaths,
+        ShowInViewport,
+        TextureEdit,
+        TexturesApplyAsMaterial,
+        TexturesApplyAsTextures,
+        TexturesApplyToSelection,
+        UpdateMaps,
+        ViewImage,
+        ViewTexmaps,
+        ViewportOff,
+        ViewportOn
     }
 }

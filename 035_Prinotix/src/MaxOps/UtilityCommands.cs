@@ -8,6 +8,12 @@ namespace Prinotix.MaxOps
     {
         CheckMissingPaths,
         ClearMaterialEditor,
-        ConfigureBitmapPaths
+        ConfigureBitmapPaths,
+        // Members the code names that the enum did not hold.
+        CheckNetworkPaths,
+        ClearMaterials,
+        ConfigurePaths,
+        MtlCheckNetworkPath,
+        SetApplicationPaths
     }
 }

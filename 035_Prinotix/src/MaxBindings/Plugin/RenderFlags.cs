@@ -30,6 +30,11 @@ namespace Prinotix.MaxBindings.Plugin
         FinalRender = 4096,
         FStormRender = 8192,
         Redshift_Renderer = 16384,
-        Arnold = 32768
+        Arnold = 32768,
+        // Members the code names that the enum did not hold.
+        None = Unknown,
+        Mrax = 65536,
+        UseHDRI = 131072,
+        RenderGeneration_RenderBuffer = 262144
     }
 }
