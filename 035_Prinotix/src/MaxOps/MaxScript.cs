@@ -14,7 +14,7 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.Drawing;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
