@@ -1548,7 +1548,7 @@ namespace Prinotix.MaxOps {
         }
 
 
-        public static void OnSortGallery(IEnumerable<string> sortingHigh, IEnumerable<string> sortingLow, IEnumerable<string> exclusions, IEnumerable<long> processItems, bool selectionOnly, ProgressBar progressBar)
+        public static void OnSortGallery(IEnumerable<string> sortingHigh, IEnumerable<string> sortingLow, IEnumerable<string> exclusions, IEnumerable<long> processItems, bool selectionOnly, System.Windows.Forms.ProgressBar progressBar)
         {
             if (SortGalleryDatabase == null)
             {

@@ -1,0 +1,118 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using OpenMcdf;
+using Prinotix.AssetData;
+using Prinotix.Drawing;
+using Prinotix.MaxBindings;
+using Prinotix.MaxOps;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    public class HostTests
+    {
+        [Fact]
+        public void MaxStreamData_ReadsTheAssetTableAndWritesARelinkBack()
+        {
+            var file = Path.Combine(TestFiles.NewFolder("maxstream"), "scene.max");
+            var guid = Guid.NewGuid();
+            using (var root = RootStorage.Create(file))
+            using (var stream = root.CreateStream("FileAssetMetaData3"))
+            {
+                var record = new MemoryStream();
+                record.Write(guid.ToByteArray(), 0, 16);
+                foreach (var text in new[] { "Bitmap", @"C:\maps\wood.png", @"C:\maps\wood.png" })
+                {
+                    record.Write(BitConverter.GetBytes(text.Length), 0, 4);
+                    var bytes = Encoding.Unicode.GetBytes(text + "\0");
+                    record.Write(bytes, 0, bytes.Length);
+                }
+                stream.Write(record.ToArray(), 0, (int)record.Length);
+            }
+
+            var asset = MaxStreamData.GetAssetMetadata(file).Single();
+            Assert.Equal(guid, asset.Guid);
+            Assert.Equal(@"C:\maps\wood.png", asset.FileName);
+
+            var relinked = asset.Clone();
+            relinked.UpdateFileName("/textures/wood.png");
+            MaxStreamData.UpdateAssetsInFile(file, new[] { relinked });
+
+            var reread = MaxStreamData.GetAssetMetadata(file).Single();
+            Assert.Equal("/textures/wood.png", reread.FileName);
+            Assert.IsType<AssetMetaData3>(reread);
+        }
+
+        [Fact]
+        public void MaxScriptEvents_ReachTheirSubscribers()
+        {
+            MaxScriptCommands received = default;
+            EventHandler<EventArgs> handler = (sender, e) =>
+            {
+                var command = (MaxScriptCommandEventArgs<bool>)e;
+                received = command.Command;
+                command.Result = true;
+            };
+            MaxScript.MaxScriptCommand += handler;
+            try
+            {
+                Assert.True(MaxScript.OnMaxScriptCommand<bool>(null, MaxScriptCommands.SaveMaterialLibrary));
+                Assert.Equal(MaxScriptCommands.SaveMaterialLibrary, received);
+            }
+            finally
+            {
+                MaxScript.MaxScriptCommand -= handler;
+            }
+
+            // A host notification reaches MaxNotifications' event once its code is started.
+            var selectionChanged = 0;
+            MaxNotifications.Instance.SelectionChanged += (sender, e) => selectionChanged++;
+            MaxNotifications.Instance.StartCallBack(NotificationCode.SelectionChanged);
+            ManagedServices.MaxNotificationListener.Notify((int)NotificationCodes.NOTIFY_SELECTIONSET_CHANGED);
+            MaxNotifications.Instance.StopCallBack(NotificationCode.SelectionChanged);
+            ManagedServices.MaxNotificationListener.Notify((int)NotificationCodes.NOTIFY_SELECTIONSET_CHANGED);
+            Assert.Equal(1, selectionChanged);
+        }
+
+        [Fact]
+        public void PhotometricConverter_TurnsIesIntoLdtAndBack()
+        {
+            var dir = TestFiles.NewFolder("photometry");
+            var ies = Path.Combine(dir, "spot.ies");
+            File.WriteAllText(ies, string.Join("\r\n",
+                "IESNA:LM-63-2002", "[MANUFAC] Test", "[LUMINAIRE] Spot", "TILT=NONE",
+                "1 1000 1 3 1 1 2 0.1 0.1 0", "1 1 10", "0 45 90", "0", "100 80 50"));
+
+            var ldt = Path.Combine(dir, "spot.ldt");
+            var back = Path.Combine(dir, "back.ies");
+            var again = Path.Combine(dir, "again.ldt");
+            PhotometricConverter.Convert(ies, ldt);
+            PhotometricConverter.Convert(ldt, back);
+            PhotometricConverter.Convert(back, again);
+
+            Assert.Contains("TILT=NONE", File.ReadAllText(back));
+            Assert.Equal(File.ReadAllText(ldt), File.ReadAllText(again));
+            Assert.Throws<NotSupportedException>(() => PhotometricConverter.Convert(ies, Path.Combine(dir, "x.png")));
+        }
+
+        [Fact]
+        public void Thumbnail_IsMadeFromAPng()
+        {
+            var dir = TestFiles.NewFolder("thumbnail");
+            var png = TestFiles.Png(dir, "wide.png", Color.Red, 200, 100);
+
+            using (var thumb = Drawing.Thumbnail.ThumbnailFromFile(png, null, null, 64))
+            {
+                Assert.Equal(new Size(64, 32), thumb.Size);
+                Assert.Equal(Color.Red.ToArgb(), ((Bitmap)thumb).GetPixel(32, 16).ToArgb());
+                thumb.SaveThumbnail(Path.Combine(dir, "cache", "wide.png"));
+            }
+
+            Assert.True(File.Exists(Path.Combine(dir, "cache", "wide.png")));
+            Assert.Null(Drawing.Thumbnail.ThumbnailFromFile(Path.Combine(dir, "missing.png"), null, null, 64));
+        }
+    }
+}
