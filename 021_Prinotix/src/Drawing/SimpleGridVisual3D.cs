@@ -42,7 +42,7 @@ namespace Prinotix.Drawing
         #endregion
 
         #region Style
-        public Color LineColor { get; set; } = Colors.Gray;
+        public Color LineColor { get; set; } = System.Windows.Media.Colors.Gray;
         public double LineThickness { get; set; } = 0.5;
         #endregion
 

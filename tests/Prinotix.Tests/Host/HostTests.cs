@@ -99,6 +99,22 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void FileVersion_RejectsFbxOlderThan7100()
+        {
+            var dir = TestFiles.NewFolder("fbx");
+            string Fbx(string name, int version)
+            {
+                var path = Path.Combine(dir, name);
+                var header = Encoding.ASCII.GetBytes("Kaydara FBX Binary  \0\x1a\0");
+                File.WriteAllBytes(path, header.Concat(BitConverter.GetBytes(version)).Concat(new byte[16]).ToArray());
+                return path;
+            }
+
+            Assert.True(Drawing.Render.FileVersion.IsSupported(Fbx("new.fbx", 7400)));
+            Assert.False(Drawing.Render.FileVersion.IsSupported(Fbx("old.fbx", 6100)));
+        }
+
+        [Fact]
         public void Thumbnail_IsMadeFromAPng()
         {
             var dir = TestFiles.NewFolder("thumbnail");
