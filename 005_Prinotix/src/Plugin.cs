@@ -52,6 +52,8 @@ namespace Prinotix
             ArnoldRenderRelink = 102,
             [Description("V-Ray Render Relink")]
             VRayRenderRelink = 103,
+            [Description("KeyShot 3ds Max")]
+            KeyShot3DMax = 104,
         };
 
         public const string Directory = "Prinotix";

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.IO
 {
-    internal static class AssetPath
+    internal static partial class AssetPath
     {
         /// <summary>
         /// Null and blank paths are both treated as empty. Because Path.GetFullPath exceptions are

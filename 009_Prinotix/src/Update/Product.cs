@@ -1,6 +1,4 @@
 using Prinotix.Classes.Extensions;
-using Prinotix.Saver;
-using Prinotix.XmlReader;
 using System.ComponentModel;
 using System;
 using System.Text.RegularExpressions;

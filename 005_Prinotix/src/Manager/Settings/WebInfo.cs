@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace Prinotix.Manager.Settings
 {
     public static class WebInfo
@@ -17,7 +19,11 @@ namespace Prinotix.Manager.Settings
         public const string SALES_EMAIL = "sales@addons-vendor.example";
         public const string SUPPORT_EMAIL = "support@addons-vendor.example";
 
-        public static string Site { get { return SITE; } }
+        /// <summary>
+        /// The "WebInfo.Site" setting of the program's config file points the site root elsewhere
+        /// (the build points it at the local stand-in server); without it the vendor's site is used.
+        /// </summary>
+        public static string Site { get; set; } = ConfigurationManager.AppSettings["WebInfo.Site"] ?? SITE;
         
         public static string ProductInfo { get { return PRODUCT_INFO; } }
         public static string PromotionBaseUrl { get { return PROMOTION_URL; } }
