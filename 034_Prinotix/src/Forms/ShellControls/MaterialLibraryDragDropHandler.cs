@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
-using Prinotix.Manager.Extensions;
+using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ScriptConstants;
 using Prinotix.Manager.ShellControls;
@@ -23,6 +23,7 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Forms.ShellControls
 {
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Drag and drop handler for material library nodes: validates drops, copies or moves materials
     /// between libraries, imports scanned material files with their preview images, and deletes
