@@ -14,7 +14,7 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.Drawing;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
@@ -1548,7 +1548,7 @@ namespace Prinotix.MaxOps {
         }
 
 
-        public static void OnSortGallery(IEnumerable<string> sortingHigh, IEnumerable<string> sortingLow, IEnumerable<string> exclusions, IEnumerable<long> processItems, bool selectionOnly, ProgressBar progressBar)
+        public static void OnSortGallery(IEnumerable<string> sortingHigh, IEnumerable<string> sortingLow, IEnumerable<string> exclusions, IEnumerable<long> processItems, bool selectionOnly, System.Windows.Forms.ProgressBar progressBar)
         {
             if (SortGalleryDatabase == null)
             {
