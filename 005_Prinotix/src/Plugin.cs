@@ -58,6 +58,8 @@ namespace Prinotix
             MaterialMigrator = 105,
             [Description("V-Ray for Max VRO/VRQ")]
             VRay_for_Max_VRO_VRQ = 106,
+            [Description("KeyShot 3ds Max")]
+            KeyShot3DMax = 107,
         };
 
         public const string Directory = "Prinotix";
