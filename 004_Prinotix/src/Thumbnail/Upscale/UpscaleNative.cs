@@ -30,6 +30,12 @@ namespace Prinotix.Thumbnail.Upscale
         /// Pack = 4 with only int fields gives three consecutive 4-byte fields that must match the
         /// native struct exactly.
         /// </summary>
+        /// <summary>How the session runs its graph; the value goes into UpscaleLoadParams.ExecutionMode.</summary>
+        internal static class UpscaleExecutionMode
+        {
+            internal const int Adaptive = 0;
+        }
+
         [StructLayout(LayoutKind.Sequential, Pack = 4)]
         internal struct UpscaleLoadParams
         {
