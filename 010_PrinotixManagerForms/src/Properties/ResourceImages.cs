@@ -8,7 +8,7 @@ namespace Prinotix.Manager.Forms.Properties
     /// each read, so callers own the result and should dispose it when done; caching one instance
     /// here would make a shared Bitmap that a single caller could dispose under everyone else.
     /// </summary>
-    static class ResourceImages
+    static partial class ResourceImages
     {
         /// <summary>
         /// Shown where a pivot point has no numbered sphere. It follows the same fresh-instance and

@@ -10,7 +10,7 @@ namespace Prinotix.Manager.Forms.Properties
     /// Every get decodes a new Bitmap that the caller owns, and its MemoryStream must stay open for
     /// that bitmap's lifetime.
     /// </summary>
-    internal static class ResourceImages
+    static partial class ResourceImages
     {
         public static Bitmap ButtonSelectNodes => new Bitmap(new MemoryStream(Resources.ButtonSelectNodes));
         public static Bitmap ButtonSelectSurfaces => new Bitmap(new MemoryStream(Resources.ButtonSelectSurfaces));

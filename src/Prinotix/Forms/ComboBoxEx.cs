@@ -78,7 +78,7 @@ namespace Prinotix.Forms
         public void DisableItem(int index)
         {
             _disabled.Add(index);
-            if (SelectedIndex == index)
+            if (SelectedIndex == index && _lastEnabledIndex >= 0 && _lastEnabledIndex != index)
                 SelectedIndex = _lastEnabledIndex;
             Invalidate();
         }
@@ -89,13 +89,16 @@ namespace Prinotix.Forms
 
         protected override void OnSelectedIndexChanged(EventArgs e)
         {
-            if (SelectedIndex >= 0 && _disabled.Contains(SelectedIndex))
+            // A disabled item gives way to the item chosen before it; with none chosen yet (the
+            // first value loaded) it stays.
+            if (SelectedIndex >= 0 && _disabled.Contains(SelectedIndex) && _lastEnabledIndex >= 0)
             {
                 // Going back raises the event again, for the item that stays selected.
                 SelectedIndex = _lastEnabledIndex;
                 return;
             }
-            _lastEnabledIndex = SelectedIndex;
+            if (!_disabled.Contains(SelectedIndex))
+                _lastEnabledIndex = SelectedIndex;
             base.OnSelectedIndexChanged(e);
         }
 

@@ -3,7 +3,7 @@ namespace Prinotix.Manager.Forms.Properties
     /// <summary>
     /// Provides strongly-typed access to images and icons used by the application.
     /// </summary>
-    public static class ResourceImages
+    public static partial class ResourceImages
     {
         /// <summary>
         /// Return main application Icon object

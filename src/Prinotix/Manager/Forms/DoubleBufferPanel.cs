@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace Prinotix.Forms
+namespace Prinotix.Manager.Forms
 {
     /// <summary>
     /// A panel painted through a back buffer, so drawing in its Paint handler does not flicker.
