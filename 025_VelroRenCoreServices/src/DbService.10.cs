@@ -1088,7 +1088,7 @@ namespace VelroRen.Core.Services
         /// Method that deletes multiple nodes by their given IDs
         /// </summary>
         /// <param name="nodeIDs">Array of IDs</param>
-        public void RemoveNodes(long[] nodeIDs, Tables table = Tables.directories)
+        public void RemoveNodes(long[] nodeIDs, Tables table = Tables.directory)
         {
             Logging.Instance.Debug($"{Logging.GetCurrentMethod()} has been invoked");
             switch (table)
@@ -1096,9 +1096,11 @@ namespace VelroRen.Core.Services
                 // The default case comes first but still applies only to tables other than the two
                 // listed.
                 default:
-                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directories} or {Tables.data_directories}");
-                case Tables.directories:
-                case Tables.data_directories:
+                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directory} or {Tables.directorydata
+}");
+                case Tables.directory:
+                case Tables.directorydata
+:
                     var ids = nodeIDs.ToList();
                     // Ids of zero or less are dropped, and an array with no positive ids is
                     // rejected. A null array throws from ToList.
@@ -1112,10 +1114,11 @@ namespace VelroRen.Core.Services
                     {
                         switch (table)
                         {
-                            case Tables.directories:
+                            case Tables.directory:
                                 RemoveDirectoryNodes(ids);
                                 break;
-                            case Tables.data_directories:
+                            case Tables.directorydata
+:
                                 RemoveDirectorydataNodes(ids);
                                 break;
                             // This branch can't be reached, because the outer switch has already

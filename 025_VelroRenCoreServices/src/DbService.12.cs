@@ -75,7 +75,8 @@ namespace VelroRen.Core.Services
                         2000000L,
                         2,
                         null);
-                    if (result == Connectors.MySqlConnector.OrphanSwapResult.Completed || result == Connectors.MySqlConnector.OrphanSwapResult.Stopped)
+                    if (result == Connectors.MySqlConnector.OrphanSwapResult.Completed || result == Connectors.MySqlConnector.OrphanSwapResult.Cancelled
+)
                     {
                         return true;
                     }

@@ -442,9 +442,10 @@ namespace VelroRen.Core.Services
             {
                 // The reader streams the rows, so the whole vector table is never held in memory
                 // at once.
-                using (var reader = DbConnector.ExecuteReader(query))
+                DbConnector.ExecuteReader(query, null, reader =>
                 {
                     while (reader.Read())
+
                     {
                         long nativeFileId = Convert.ToInt64(reader[0]);
                         // The excluded id is skipped, and so are rows with no stored embedding.
@@ -482,11 +483,12 @@ namespace VelroRen.Core.Services
                             });
                         }
                     }
-                }
+                });
                 return true;
             }
 
             Scan(minSimilarity);
+
             isFirstPass = false;
 
             // Only when the main pass kept nothing, and only if the fallback bar is really lower.

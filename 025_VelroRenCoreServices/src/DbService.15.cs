@@ -3,7 +3,6 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Proxy;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Models;
 using VelroRen.Core.Types;
 using System;
 using System.Collections.Generic;
@@ -718,9 +717,11 @@ namespace VelroRen.Core.Services
             // Every FavoritesType value is accepted as a category for the first category join.
             string itemsFav = string.Join(",", EnumExtensions.ToArray<FavoritesType, int>());
             sql += $" LEFT JOIN {Tables.NAMECATEGORY} ON {Tables.NAMECATEGORY}.{Column.Category} IN ({itemsFav}) " +
-                $" AND {Tables.NAMECATEGORY}.{Column.Type} = {(int)FavoritesType.SelectedMaterial}";
+                $" AND {Tables.NAMECATEGORY}.{Column.Type} = {(int)DirectoryType.MaterialLibrary
+}";
             sql += $" AND {Tables.NODE}.{Column.NameCategoryId}={Tables.NAMECATEGORY}.{Column.Id} ";
-            sql += $" LEFT JOIN {Tables.NAMECATEGORY} as matlibNode ON matlibNode.{Column.Category}=({(int)FavoritesType.SelectedMaterial})";
+            sql += $" LEFT JOIN {Tables.NAMECATEGORY} as matlibNode ON matlibNode.{Column.Category}=({(int)DirectoryType.MaterialLibrary
+})";
             sql += $" AND {Tables.NODE}.{Column.NameCategoryId}=matlibNode.{Column.Id}";
             sql += $" LEFT JOIN {Tables.HUGEBOARD} ON {Tables.HUGEBOARD}.{Column.Id}=matlibNode.{Column.HugeBoardId}";
             // The ids come from the first query and are written inline into the SQL. Only

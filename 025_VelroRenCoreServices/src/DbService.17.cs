@@ -179,7 +179,7 @@ namespace VelroRen.Core.Services
                 {
                     // Classification is removed only for file parents, and only after the delete
                     // succeeded.
-                    RemoveClassification(new long[] { parentItemId.Value });
+                    RemoveAiClassifications(new long[] { parentItemId.Value });
                 }
             }
             catch (Exception ex)
@@ -424,7 +424,8 @@ namespace VelroRen.Core.Services
                 {
                     // Classification is removed only for file parents, and only after the delete
                     // succeeded.
-                    RemoveClassification(parentItemIds);
+                    RemoveAiClassifications(parentItemIds);
+
                 }
             }
             catch (Exception ex)

@@ -20,6 +20,8 @@ namespace VelroRen.Core.Services
             Matches = 2,
             Foreign = 3,
             Unreadable = 4,
+            Unknown = 5,
+
         }
 
         public struct SQLQuery

@@ -19,8 +19,8 @@ namespace VelroRen.Core.Services
         {
             switch (table)
             {                
-                case Tables.Files:
-                case Tables.Folders:
+                case Tables.filedata:
+                case Tables.materialdata:
                     {
                         // A null, zero or negative id returns default(T) without a query. That
                         // means null for reference types and 0 or false for value types.
@@ -41,7 +41,8 @@ namespace VelroRen.Core.Services
 
             // Any table other than Files or Folders ends up here, so there is no silent fallback
             // to another table.
-            throw new ArgumentException(nameof(table) + $": Must be {Tables.Files} or {Tables.Folders}");
+            throw new ArgumentException(nameof(table) + $": Must be {Tables.filedata} or {Tables.materialdata}");
+
         }
 
         public void RemoveAiClassifications(IEnumerable<long> fileDataIds, IEnumerable<string> directories = null, bool skipExcluded = false)

@@ -35,7 +35,7 @@ namespace VelroRen.Core.Services
             if (!selfManaged.Contains((int)folderType))
             {
                 //Get the Dataitem id first
-                dataItemId = GetDataItemID(path, Tables.Directories);
+                dataItemId = GetDataItemID(path, Tables.directorydata);
             }
             // MatLib directories get a stamp in their labels; all other directories get an empty one.
             var stamp = string.Empty;
@@ -45,16 +45,17 @@ namespace VelroRen.Core.Services
             if (dataItemId == null || dataItemId == 0)
             {
                 if (folderType == DirectoryType.MatLib)
-                    stamp = Prinotix.MatLibStamp.ForDatabase(path) ?? string.Empty;
+                    stamp = Prinotix.MatLibStamp.ForDatabase(path)
+ ?? string.Empty;
 
                 var parameters = new DbParameter[]
                 {
-                    DbConnector.GetDbParameter($"@{Column.DirectoryPath}", path),
-                    DbConnector.GetDbParameter($"@{Column.Labels}", stamp),
+                    DbConnector.GetDbParameter($"@{Column.Path}", path),
+                    DbConnector.GetDbParameter($"@{Column.HashData}", stamp),
                 };
-                var insertQuery = $"INSERT INTO {Tables.Directories} " +
-                                  $"({Column.DirectoryPath}, {Column.Labels}) " +
-                                  $"VALUES (@{Column.DirectoryPath}, @{Column.Labels});";
+                var insertQuery = $"INSERT INTO {Tables.directorydata} " +
+                                  $"({Column.Path}, {Column.HashData}) " +
+                                  $"VALUES (@{Column.Path}, @{Column.HashData});";
                 try
                 {
                     // A failed insert returns null without touching the tree table or clearing the
@@ -78,8 +79,8 @@ namespace VelroRen.Core.Services
             // SQL needs "IS NULL" to match a null parent; "= NULL" would never match. For parentId
             // 7 the clause becomes "ParentID=7".
             var parentIdString = parentId == null ? " IS NULL" : "=" + parentId.Value.ToString();
-            var query = $"SELECT {Column.ID} FROM {Tables.TreeTable} " +
-                        $" WHERE {Column.DataItemID}={dataItemId.Value} " +
+            var query = $"SELECT {Column.ID} FROM {Tables.directory} " +
+                        $" WHERE {Column.DirectoryDataId}={dataItemId.Value} " +
                         $" AND {Column.ParentID}{parentIdString}";
             long newid;
             using (DataTable dt = DbConnector.GetTable(query))
@@ -96,23 +97,23 @@ namespace VelroRen.Core.Services
                     var parameters = new DbParameter[]
                     {
                         DbConnector.GetDbParameter($"@{Column.ParentID}", parentId),
-                        DbConnector.GetDbParameter($"@{Column.DateAdded}", UnixTime.GetNowUnixTimestamp()),
+                        DbConnector.GetDbParameter($"@{Column.Timestamp}", UnixTime.GetNowUnixTimestamp()),
                         DbConnector.GetDbParameter($"@{Column.SearchIndex}", BuildDirectorySearchIndex(path, parentId)),
                     };
-                    query = $"INSERT INTO {Tables.TreeTable} " +
-                            $"({Column.NodeIndex}, {Column.TreeItemType}, {Column.CacheTime}, {Column.ParentID}," +
-                            $"{Column.DataItemID}, {Column.DateAdded}, {Column.SearchIndex}) " +
+                    query = $"INSERT INTO {Tables.directory} " +
+                            $"({Column.ListIndex}, {Column.DirectoryType}, {Column.Category}, {Column.ParentID}," +
+                            $"{Column.DirectoryDataId}, {Column.Timestamp}, {Column.SearchIndex}) " +
                             $" VALUES ({nodeIndex}, {(int)folderType}, {(int)treeType}, @{Column.ParentID}, " +
-                            $" {dataItemId}, @{Column.DateAdded}, @{Column.SearchIndex});";
+                            $" {dataItemId}, @{Column.Timestamp}, @{Column.SearchIndex});";
 
                     DbConnector.UpdateTable(query, parameters);
                     newid = DbConnector.LastInsertedRowId;
                     // Shifts later siblings of the same tree type down by one to make room at
                     // nodeIndex. For example, with siblings at 0,1,2 and an insert at 1, the old 1
                     // and 2 become 2 and 3. The new row is excluded so it keeps its index.
-                    query = $"UPDATE {Tables.TreeTable} SET {Column.NodeIndex} = {Column.NodeIndex} + 1 " +
-                            $" WHERE {Column.ParentID}=@{Column.ParentID} AND {Column.NodeIndex} >= {nodeIndex}" +
-                            $" AND {Column.CacheTime}={(int)treeType} AND {Column.ID} != {newid};";
+                    query = $"UPDATE {Tables.directory} SET {Column.ListIndex} = {Column.ListIndex} + 1 " +
+                            $" WHERE {Column.ParentID}=@{Column.ParentID} AND {Column.ListIndex} >= {nodeIndex}" +
+                            $" AND {Column.Category}={(int)treeType} AND {Column.ID} != {newid};";
                     try
                     {
                         DbConnector.UpdateTable(query, parameters, true);
@@ -138,11 +139,11 @@ namespace VelroRen.Core.Services
             Tables result = Tables.None;
             List<Tables> tablesToCheck = Enum.GetValues(typeof(Tables)).Cast<Tables>().ToList();
             tablesToCheck.Remove(Tables.None);
-            tablesToCheck.Remove(Tables.All_Tables);
+            tablesToCheck.Remove(Tables.All);
             // The SQLite store is not expected to hold the MetaData table, so it is never reported
             // missing there.
             if (DbConnector is SQLiteConnector)
-                tablesToCheck.Remove(Tables.MetaData);
+                tablesToCheck.Remove(Tables.changelog);
 
             // MySQL guard: don't run any introspection until a schema (database) is chosen.
             if (DbConnector is Connectors.MySqlConnector noDb && string.IsNullOrWhiteSpace(noDb.GetSchemaName()))
@@ -191,8 +192,8 @@ namespace VelroRen.Core.Services
                     $"Existing tables before DROP: {existingCount}. Call stack:\n{new StackTrace(1, true)}");
             // Order matters: tables are dropped before creation, and UpdateDataBase runs last so
             // the new schema is brought to the current version.
-            DropTables(Tables.All_Tables);
-            CreateTables(Tables.All_Tables);
+            DropTables(Tables.All);
+            CreateTables(Tables.All);
             UpdateDataBase(false);
         }
         /// <summary>

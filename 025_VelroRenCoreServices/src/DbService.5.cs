@@ -147,10 +147,10 @@ namespace VelroRen.Core.Services
 
                     // Names are matched ignoring case. When a name maps to several IDs, the first
                     // positive ID is used, and IDs of 0 or below are discarded.
-                    var idByName = GetDataItemIDs(candidateNames, Tables.Items)
-                        .Where(x => x.Id > 0)
-                        .GroupBy(x => x.Name, System.StringComparer.OrdinalIgnoreCase)
-                        .ToDictionary(g => g.Key, g => g.First().Id, System.StringComparer.OrdinalIgnoreCase);
+                    var idByName = GetDataItemIDs(candidateNames, Tables.filedata)
+                        .Where(x => x.id > 0)
+                        .GroupBy(x => x.path, System.StringComparer.OrdinalIgnoreCase)
+                        .ToDictionary(g => g.Key, g => g.First().id, System.StringComparer.OrdinalIgnoreCase);
 
                     var attached = 0;
                     foreach (var (itemName, paths) in entries)
@@ -159,7 +159,8 @@ namespace VelroRen.Core.Services
                         // attached.
                         if (idByName.TryGetValue(itemName, out var itemId))
                         {
-                            AddAttachShortCuts(itemId, paths, Column.ItemName, false, true);
+                            AddAttachShortCuts(itemId, paths, Column.ParentFileId, false, true);
+
                             attached++;
                         }
                     }

@@ -6,18 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Prinotix.Controls.Dialogs;
 using Prinotix.DataBase;
 using Prinotix.Proxy;
-using Prinotix.Trash;
 using VelroRen.Core;
 using VelroRen.Core.Connectors;
-using VelroRen.Core.Forms;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Models.Filedata;
-using VelroRen.Core.Models.Filedata.Absent;
-using VelroRen.Core.Models.Filedata.Preview;
-using VelroRen.Core.Settings;
 using VelroRen.Core.Types;
 using Tables = VelroRen.Core.Types.Tables;
 
@@ -380,8 +373,8 @@ namespace VelroRen.Core.Services
                 // Triggers are off for both batches. The metadata updates run after the deletes
                 // and target only the kept ids.
                 DbConnector.DisableTriggers = true;
-                DbConnector.UpdateTable(uniqueQueries, timeout: 600);
-                DbConnector.UpdateTable(metadataQueries, sqlParameters, timeout: 600);
+                DbConnector.UpdateTable(uniqueQueries, timeOut: 600);
+                DbConnector.UpdateTable(metadataQueries, sqlParameters, timeOut: 600);
                 DbConnector.DisableTriggers = false;
 
                 // Logs only the first and last statement of the batch, not the whole batch.
@@ -476,17 +469,18 @@ namespace VelroRen.Core.Services
                 {
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
-                        string duplicateIds = GetIdDuplicatesAndRemove(dataRow, out long keepId);
+                        string duplicateIds = SplitOriginalIds(
+dataRow, out long keepId);
 
                         if (!string.IsNullOrWhiteSpace(duplicateIds))
                         {
                             // Nodes are repointed before their nodeinfo is deleted, so no node is
                             // left referencing a removed record.
                             sqlString = string.Format($"UPDATE {Tables.Node} SET {Column.NodeinfoId} = {keepId} WHERE {Column.NodeinfoId} IN({duplicateIds});");
-                            DbConnector.UpdateTable(sqlString, timeout: 600);
+                            DbConnector.UpdateTable(sqlString, timeOut: 600);
 
                             DbConnector.UpdateTable(
-                                string.Format($"DELETE FROM {Tables.Nodeinfo} WHERE {Column.Id} IN({duplicateIds}) "), timeout: 600);
+                                string.Format($"DELETE FROM {Tables.Nodeinfo} WHERE {Column.Id} IN({duplicateIds}) "), timeOut: 600);
 
                             Logging.Instance.Info(Logging.GetCurrentMethod() + " " + dataRow.Field<string>(Column.Path));
                         }
@@ -511,12 +505,13 @@ namespace VelroRen.Core.Services
                     {
                         foreach (DataRow row in table.Rows)
                         {
-                            string duplicateIds = GetIdDuplicatesAndRemove(row, out long keepId);
+                            string duplicateIds = SplitOriginalIds(
+row, out long keepId);
 
                             if (!string.IsNullOrWhiteSpace(duplicateIds))
                             {
                                 DbConnector.UpdateTable(
-                                    $"DELETE FROM {Tables.Node} WHERE {Column.Id} IN({duplicateIds}) ", timeout: 600);
+                                    $"DELETE FROM {Tables.Node} WHERE {Column.Id} IN({duplicateIds}) ", timeOut: 600);
                             }
                         }
                     }

@@ -87,7 +87,8 @@ namespace VelroRen.Core.Services
             string sql;
             // AND search with a single colour behaves the same as OR, so it goes through the
             // simpler OR builder.
-            if (parameters.Search == ColorSearcher.SearchType.かつ && palette.Count > 1)
+            if (parameters.Search == ColorSearcher.SearchType.AND
+ && palette.Count > 1)
             {
                 // AND検索: 全色に一致するファイルのみ返す（EXISTS サブクエリ）
                 sql = BuildAndColorSql(palette, deltaAB, thresholdSq, parameters, filterById, sqlLimit, excludeIds, sqlOffset);
@@ -120,7 +121,8 @@ namespace VelroRen.Core.Services
             // areas from matching almost every image. AND search drops this floor and uses the
             // caller's value as is.
             int minP = Math.Max(parameters.Percentage, 200);
-            if (parameters.Search == ColorSearcher.SearchType.かつ)
+            if (parameters.Search == ColorSearcher.SearchType.AND
+)
             {
                 minP = parameters.Percentage;
             }
@@ -366,7 +368,7 @@ namespace VelroRen.Core.Services
         /// </summary>
         /// <param name="group">分類(AI)・スタイルの条件</param>
         /// <returns>ファイルIDのリスト</returns>
-        public List<long> GetFilesByAiCategories(Manager.AiCategoryGroup group, int sqlLimit = 0, long[] excludeIds = null, int sqlOffset = 0)
+        public List<long> GetFilesByAiCategories(Prinotix.Manager.AiCategoryGroup group, int sqlLimit = 0, long[] excludeIds = null, int sqlOffset = 0)
         {
             // An invalid group returns an empty list without querying.
             if (!group.IsValid) { return new List<long>(); }

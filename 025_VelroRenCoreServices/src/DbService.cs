@@ -14,10 +14,7 @@ using Prinotix.Proxy;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities.Common;
-using VelroRen.Core.Exceptions;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Lask;
-using VelroRen.Core.Services.Configurations;
 using VelroRen.Core.Types;
 using Tables = VelroRen.Core.Types.Tables;
 
@@ -255,7 +252,7 @@ namespace VelroRen.Core.Services
             this._cache.Clear();
         }
 
-        public long? GetDataItemID(string path, Tables table = Tables.FileData, long? parentId = null)
+        public long? GetDataItemID(string path, Tables table = Tables.filedata, long? parentId = null)
         {
             if (string.IsNullOrWhiteSpace(path))
             {
@@ -329,7 +326,7 @@ namespace VelroRen.Core.Services
                     string query;
                     switch (table)
                     {
-                        case Tables.MediaList:
+                        case Tables.directory:
                             // A null parent only logs a warning with the caller's method name; the
                             // query still runs, and comparing ParentId with a NULL parameter
                             // matches no rows, so every path comes back with id 0.
@@ -342,21 +339,21 @@ namespace VelroRen.Core.Services
                             }
 
                             parameters.Add(DbConnector.GetDbParameter("@" + Column.ParentId.ToString(), parentId));
-                            query = $"SELECT {Tables.MediaList}.{Column.Id}, {Tables.MediaData}.{Column.Path} " +
-                                    $"FROM {Tables.MediaList} " +
-                                    $"LEFT JOIN {Tables.MediaData} ON {Tables.MediaData}.{Column.Id}={Tables.MediaList}.{Column.MediaDataId} " +
-                                    $"WHERE IFNULL({$"  {Tables.MediaList}.{Column.FavoritesType} NOT IN({hiddenTypesString})"}, true) " +
-                                    $"AND {Tables.MediaList}.{Column.ParentId}=@{Column.ParentId} " +
-                                    $"AND {Tables.MediaData}.{Column.Path} IN ({conditions})";
+                            query = $"SELECT {Tables.directory}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                                    $"FROM {Tables.directory} " +
+                                    $"LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
+                                    $"AND {Tables.directory}.{Column.ParentId}=@{Column.ParentId} " +
+                                    $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
 
                             break;
 
-                        case Tables.MediaData:
-                            query = $"SELECT {Tables.MediaData}.{Column.Id}, {Tables.MediaData}.{Column.Path} " +
-                                    $"FROM {Tables.MediaData} " +
-                                    $"LEFT JOIN {Tables.MediaList} ON {Tables.MediaData}.{Column.Id}={Tables.MediaList}.{Column.MediaDataId} " +
-                                    $"WHERE IFNULL({$"  {Tables.MediaList}.{Column.FavoritesType} NOT IN({hiddenTypesString})"}, true) " +
-                                    $"AND {Tables.MediaData}.{Column.Path} IN ({conditions})";
+                        case Tables.directorydata:
+                            query = $"SELECT {Tables.directorydata}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                                    $"FROM {Tables.directorydata} " +
+                                    $"LEFT JOIN {Tables.directory} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
+                                    $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
                             break;
 
                         default:
@@ -409,7 +406,8 @@ namespace VelroRen.Core.Services
 
         public List<(long id, string path)> GetDataItemIDs(IEnumerable<string> files, bool includeEmpty = false)
         {
-            var ids = this.GetDataItemIDs(files, Tables.FileData);
+            var ids = this.GetDataItemIDs(files, Tables.filedata);
+
             // Without includeEmpty, paths not found are dropped, so the result can be shorter than
             // the input and no longer lines up with it by position.
             return includeEmpty ? ids : ids.Where(x => x.id > 0).ToList();

@@ -12,6 +12,8 @@ using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.TimeUtils;
 using MySqlConnector;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
+using MySqlTable = VelroRen.Core.Entities.MySql.MySqlTable;
 
 namespace VelroRen.Core.Services
 {
@@ -71,516 +73,353 @@ namespace VelroRen.Core.Services
         /// <returns></returns>
         public override DbTable GetDbTable(Tables table)
         {
-            // Shared Id column, used as the first column of every table except AudioLevels,
-            // Thumbnails and ArtViews, which use their own key columns. The same instance goes
-            // into several table definitions, so changing it in one place changes all of them.
-            var nameColumn = new DbColumn(Column.Id, ColumnType.Numeric, true, true, true, "", false, true, false, "");
-
-            // These foreign-key column objects are shared between the Art, Booktitles and Comments
-            // definitions in the same way.
-            var fkArtIdColumn = new DbColumn(Column.FkArtId, ColumnType.Numeric);
-            var fkSongIdColumn = new DbColumn(Column.FkSongId, ColumnType.Numeric);
-            var mediaTypeColumn = new DbColumn(Column.MediaType, ColumnType.Numeric);
-            var styleColumn = new DbColumn(Column.Style, ColumnType.Numeric);
-
-            DbTable dbTable = null;
-
+            // The catalogue: each table's columns are the ones its statements read and write. The
+            // key column is rebuilt on every call, so no two tables share one column object.
+            DbColumn idColumn = new DbColumn(Column.ID, ColumnType.BigInt, true, true, true);
+            DbTable result = null;
             switch (table)
             {
-                case Tables.Content:
-                    dbTable = new MySqlTable
+                case Tables.directory:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.Path, ColumnType.LongVarChar, false, false, true, "", true, false, true, ""),
-                            new DbColumn(Column.LastPlayed, ColumnType.VarChar, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.Archive, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
+                            idColumn,
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Category, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.DirectoryType, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.DirectoryDataId, ColumnType.BigInt),
+                            new DbColumn(Column.SearchIndex, ColumnType.Text, fulltext: true),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new MySqlIndex(table, Column.Path, false)
+                            new MySqlIndex(table, Column.DirectoryType),
+                            new MySqlIndex(table, Column.ParentId),
+                            new MySqlIndex(table, Column.DirectoryDataId),
+                        },
+                        // Deleting a directory removes its subtree, and with it the file and
+                        // material rows under it; deleting its data row removes the directory.
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new MySqlForeignKey(ForeignKeys.Directory_SubDirectories, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.Directory_DirectoryData, Column.DirectoryDataId, Column.ID, Tables.directorydata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.StreamingRadios:
-                    dbTable = new MySqlTable
+                case Tables.directorydata:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.PlayCount, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
-                            new DbColumn(Column.Name, ColumnType.VarChar, false, false, false, "", false, false, false, ""),
-                            new DbColumn(Column.Favorite, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                        }
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.HashData, ColumnType.Text, defaultValue: "NULL"),
+                        },
+                        Indexes = new List<DbIndex> { new MySqlIndex(table, Column.Path, false, "(255)") }
                     };
                     break;
-                case Tables.Losedaudios:
-                    dbTable = new MySqlTable
+                case Tables.filedata:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.Path, ColumnType.LongVarChar, false, false, true, "", true, false, false, ""),
-                            new DbColumn(Column.PreviousActivity, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Channels, ColumnType.Numeric, false, false, true, "", false, false, false, "")
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.UserComment, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.ColorLabel, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.HasClassification, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.ClipVersion, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.AIPreviewID, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.FileVersion, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.FileRenderer, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.FileModified, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new MySqlIndex(table, Column.Path, true)
-                        }
-                    };
-                    break;
-                case Tables.Cuefiles:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Path, ColumnType.LongVarChar, false, false, true, "", true, false, false, ""),
-                            new DbColumn(Column.FileSize, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.Modified, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.TrackCount, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.TotalTime, ColumnType.Numeric, false, false, true, "0", false, false, false, "")
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new MySqlIndex(table, Column.Path, true),
-                            new MySqlIndex(table, Column.TrackCount, false),
-                            new MySqlIndex(table, Column.TotalTime, false),
-                        }
-                    };
-                    break;
-                case Tables.Art:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Position, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
-                            new DbColumn(Column.Favorite, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Time, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            fkArtIdColumn,
-                            new DbColumn(Column.Count, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.FkContentId, ColumnType.Numeric),
-                            new DbColumn(Column.Guid, ColumnType.Guid, false, false, false, "", true, false, true, "")
-                        },
-                    };
-                    ((MySqlTable) dbTable).Indexes = new List<DbIndex>
-                    {
-                        new MySqlIndex(table, Column.Time, false),
-                        new MySqlIndex(table, Column.FkContentId, false),
-                        new MySqlIndex(table, new Enum[] { Column.FkArtId, Column.FkContentId }, false),
-                    };
-                    ((MySqlTable) dbTable).ForeignKeys = new List<DbForeignKey>
-                    {
-                        new MySqlForeignKey(
-                            ForeignKeys.Art_FkArtId_ArtId,
-                            Column.FkArtId,
-                            Column.Id,
-                            Tables.Art
-                        )
-                        {
-                            OnDelete = DeleteUpdateAction.Cascade,
-                            OnUpdate = DeleteUpdateAction.Cascade
-                        },
-                        new MySqlForeignKey(
-                            ForeignKeys.Art_FkContentId_ContentId,
-                            Column.FkContentId,
-                            Column.Id,
-                            Tables.Content
-                        )
-                        {
-                            OnDelete = DeleteUpdateAction.Cascade,
-                            OnUpdate = DeleteUpdateAction.Cascade
-                        }
-                    };
-                    break;
-                case Tables.ExoTracks:
-                    // Path's file name is computed by the server and stored, so FilePath can be
-                    // indexed below. Its text comes from GetFileNameQuery, so it must be valid SQL
-                    // for this connector.
-                    var masterKeyString = " GENERATED ALWAYS AS (" +
-                                          DbConnector.GetFileNameQuery("Path") + ") STORED";
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Path, ColumnType.LongVarChar, false, false, true, "", true, false, true, ""),
-                            new DbColumn(Column.Checksum, ColumnType.Text, false, false, false, "", true, false, true, ""),
-                            new DbColumn(Column.Rating, ColumnType.Numeric, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.PlayCount, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
-                            new DbColumn(Column.Added, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.Duration, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.FkParentTrackId, ColumnType.Numeric, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.Favorite, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.Updated, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.Composer, ColumnType.VarChar, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.Size, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.FilePath, ColumnType.VarChar, false, false, false, "", false, false, false, masterKeyString)
-                        }
-                    };
-                    ((MySqlTable) dbTable).Indexes = new List<DbIndex>
-                    {
-                        new MySqlIndex(table, Column.Path, false),
-                        new MySqlIndex(table, Column.FilePath, false),
-                        new MySqlIndex(table, Column.Checksum, false, "(500)"),
-                        new MySqlIndex(table, Column.Added, false),
-                        new MySqlIndex(table, Column.FkParentTrackId, false),
-                        new MySqlIndex(table, Column.Updated, false),
-                        new MySqlIndex(table, Column.Composer, false, "(50)"),
-                        new MySqlIndex(table, Column.Favorite, false),
-                        new MySqlIndex(table, Column.Duration, false),
-                        new MySqlIndex(table, Column.PlayCount, false),
-                        new MySqlIndex(table, Column.Size, false),
-                        new MySqlIndex(table, Column.Rating, false)
-                    };
-                    ((MySqlTable) dbTable).ForeignKeys = new List<DbForeignKey>
-                    {
-                        new MySqlForeignKey(
-                            ForeignKeys.ExoTracks_FkParentTrackId_ExoTrackId,
-                            Column.FkParentTrackId,
-                            Column.Id,
-                            Tables.ExoTracks
-                        )
-                        {
-                            // Deleting a parent track sets the child's FkParentTrackId to NULL
-                            // instead of deleting the child, so child tracks outlive their parent.
-                            OnDelete = DeleteUpdateAction.SetNull
-                        }
-                    };
-                    break;
-                case Tables.Booktitles:
-                    var fkExoTrackIdColumn = new DbColumn(Column.FkExoTrackId, ColumnType.Numeric);
-                    var fkTrackIdColumn = new DbColumn(Column.FkTrackId, ColumnType.Numeric);
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Position, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            fkArtIdColumn,
-                            styleColumn,
-                            fkExoTrackIdColumn,
-                            fkTrackIdColumn,
-                            fkSongIdColumn,
-                            new DbColumn(Column.Disc, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.StartTime, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                            new DbColumn(Column.TrackNumber, ColumnType.Numeric, false, false, true, "0", false, false, false, ""),
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new MySqlIndex(table, Column.FkExoTrackId, false),
-                            new MySqlIndex(table, Column.FkSongId, false),
-                            new MySqlIndex(table, Column.StartTime, false),
-                            new MySqlIndex(table, Column.TrackNumber, false),
-                            new MySqlIndex(table, new Enum[] { Column.FkTrackId, Column.FkArtId }, false),
-                            new MySqlIndex(table,
-                                new Enum[] { Column.Disc, Column.FkArtId, Column.StartTime, Column.FkTrackId }, false),
-                            new MySqlIndex(table, new Enum[] { Column.FkArtId, Column.TrackNumber }, false),
+                            new MySqlIndex(table, Column.Path, false, "(255)"),
+                            new MySqlIndex(table, Column.ColorLabel),
                         },
                         ForeignKeys = new List<DbForeignKey>
                         {
-                            new MySqlForeignKey(ForeignKeys.Booktitles_FkArtId_ArtId, Column.FkArtId, Column.Id,
-                                Tables.Art)
-                            {
-                                // Booktitles rows are removed along with their Art, Song or
-                                // ExoTrack row. Two keys point at ExoTracks, and either one
-                                // deleting the track removes the row.
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            },
-                            new MySqlForeignKey(ForeignKeys.Booktitles_FkSongId_SongId, Column.FkSongId, Column.Id,
-                                Tables.Songs)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            },
-                            new MySqlForeignKey(ForeignKeys.Booktitles_FkExoTrackId_ExoTrackId, Column.FkExoTrackId,
-                                Column.Id, Tables.ExoTracks)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            },
-                            new MySqlForeignKey(ForeignKeys.Booktitles_FkTrackId_ExoTrackId, Column.FkTrackId,
-                                Column.Id, Tables.ExoTracks)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            }
+                            new MySqlForeignKey(ForeignKeys.FileData_AIPreviewID, Column.AIPreviewID, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.SET_NULL, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Comments:
-                    dbTable = new MySqlTable
+                case Tables.file:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.Position, ColumnType.Numeric, false, false, false, "0", false, false, false, ""),
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            fkArtIdColumn,
-                            styleColumn,
-                            fkSongIdColumn,
-                            mediaTypeColumn
+                            idColumn,
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.ImageId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentFileId, ColumnType.BigInt),
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
+                            new DbColumn(Column.Score, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.IsExcluded, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new MySqlIndex(table, Column.FkArtId, false),
-                            new MySqlIndex(table, Column.MediaType, false),
-                            new MySqlIndex(table, Column.FkSongId, false),
+                            new MySqlIndex(table, Column.ParentId),
+                            new MySqlIndex(table, Column.ParentFileId),
+                            new MySqlIndex(table, Column.FileDataId),
+                            new MySqlIndex(table, Column.ParentMaterialId),
                         },
                         ForeignKeys = new List<DbForeignKey>
                         {
-                            new MySqlForeignKey(ForeignKeys.Comments_FkArtId_ArtId, Column.FkArtId, Column.Id,
-                                Tables.Art)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            },
-                            new MySqlForeignKey(ForeignKeys.Comments_MediaType_SongId, Column.MediaType, Column.Id,
-                                Tables.Songs)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            },
-                            new MySqlForeignKey(ForeignKeys.Comments_FkSongId_SongId, Column.FkSongId, Column.Id,
-                                Tables.Songs)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            }
+                            new MySqlForeignKey(ForeignKeys.Directory_Files, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.Directory_Material_Files, Column.ParentMaterialId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.File_AttachedFiles, Column.ParentFileId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.File_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Songs:
-                    dbTable = new MySqlTable
+                case Tables.material:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.Name, ColumnType.VarChar, false, false, true, "", true, false, true, ""),
-                            new DbColumn(Column.Album, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Genre, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.ExternalId, ColumnType.Numeric, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.ReleaseDate, ColumnType.Date, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.LastPlayed, ColumnType.Numeric, false, false, false, "", false, true, false, ""),
-                            new DbColumn(Column.Checksum, ColumnType.Text, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Rating, ColumnType.Numeric, false, false, false, "NULL", false, false, false, ""),
-                            new DbColumn(Column.PlayCount, ColumnType.Numeric, false, false, false, "0", false, false, false, "")
+                            idColumn,
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.ImageId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
+                            new DbColumn(Column.MaterialDataId, ColumnType.BigInt),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new MySqlIndex(table, Column.ExternalId, false),
-                            new MySqlIndex(table, Column.Checksum, false, "(500)"),
+                            new MySqlIndex(table, Column.ParentId),
+                            new MySqlIndex(table, Column.MaterialDataId),
+                            new MySqlIndex(table, Column.ParentMaterialId),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new MySqlForeignKey(ForeignKeys.Directory_Files2, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.Material_Data, Column.MaterialDataId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new MySqlForeignKey(ForeignKeys.Directory_Material_Files2, Column.ParentMaterialId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Covers:
-                    dbTable = new MySqlTable
+                case Tables.materialdata:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameColumn,
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.ExternalId, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Image, ColumnType.Blob, false, false, false, "NULL", false, false, false, ""),
-                            mediaTypeColumn
+                            idColumn,
+                            new DbColumn(Column.Name, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.FullName, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Class, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Renderer, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.LinksArray, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.HashData, ColumnType.BigInt, unique: true),
+                            new DbColumn(Column.UserComment, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
                         },
-                        ForeignKeys = new List<DbForeignKey>
+                        Indexes = new List<DbIndex> { new MySqlIndex(table, Column.Renderer) }
+                    };
+                    break;
+                case Tables.matrenderimage:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
                         {
-                            new MySqlForeignKey(ForeignKeys.Covers_MediaType_SongId, Column.MediaType, Column.Id,
-                                Tables.Songs)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            }
+                            idColumn,
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Renderer, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Image, ColumnType.MediumBlob, defaultValue: "NULL"),
+                            new DbColumn(Column.MaterialDataId, ColumnType.BigInt),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new MySqlIndex(table, Column.ExternalId, false),
-                            new MySqlIndex(table, Column.MediaType, true),
-                        }
-                    };
-                    break;
-                case Tables.Vlctracks:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Path, ColumnType.LongVarChar, false, false, true, "", true, false, true, ""),
-                            new DbColumn(Column.Snapshot, ColumnType.Blob, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Part, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Subtitle, ColumnType.LongVarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Brightness, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Contrast, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Gamma, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Hue, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Saturation, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Deinterlace, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Timingoffset, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Mute, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Volume, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                        },
-                        Indexes = new List<DbIndex> { new MySqlIndex(table, Column.Path, false) }
-                    };
-                    break;
-                case Tables.Options:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.OptionValue, ColumnType.VarChar, false, false, true, "", true, false, false, ""),
-                            new DbColumn(Column.OptionDate, ColumnType.VarChar, false, false, true, "", true, false, false, ""),
-                            new DbColumn(Column.PreviousActivity, ColumnType.Numeric, false, false, true, "", false, false, false, "")
-                        },
-                        Indexes = new List<DbIndex>()
-                    };
-                    break;
-                case Tables.CuefilesTracks:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Source, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.SampleRate, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Channels, ColumnType.Numeric, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Tags, ColumnType.VarChar, false, false, false, "NULL", true, false, false, ""),
-                            new DbColumn(Column.Performer, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Songwriter, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Isrc, ColumnType.VarChar, false, false, false, "", true, false, false, ""),
-                            new DbColumn(Column.Flags, ColumnType.Numeric, false, false, true, "", false, false, false, "")
-                        }
-                    };
-                    ((MySqlTable) dbTable).Indexes = new List<DbIndex>
-                    {
-                        new MySqlIndex(table, Column.Flags, false),
-                        new MySqlIndex(table,
-                            new Enum[] { Column.Source, Column.SampleRate, Column.Channels, Column.Tags }, true),
-                    };
-                    break;
-                case Tables.Keywords:
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            nameColumn,
-                            new DbColumn(Column.Keyword, ColumnType.VarChar, false, false, true, "", true, true, false, "")
-                        },
-                        Indexes = new List<DbIndex>()
-                    };
-                    break;
-                case Tables.AudioLevels:
-                    // FkTrackId and Frame are created with the same first flag as the shared Id
-                    // column, so together they form the row key. There is no separate Id column in
-                    // this table.
-                    var levelTrackIdColumn = new DbColumn(Column.FkTrackId, ColumnType.Numeric, true, false, true, "", false, false, false, "");
-                    var frameColumn = new DbColumn(Column.Frame, ColumnType.Real, true, false, true, "", false, false, false, "");
-                    dbTable = new MySqlTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            levelTrackIdColumn,
-                            frameColumn,
-                            new DbColumn(Column.Minimum, ColumnType.Real, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Maximum, ColumnType.Real, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Average, ColumnType.Real, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Peak, ColumnType.Real, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Rms, ColumnType.Real, false, false, true, "", false, false, false, ""),
-                            new DbColumn(Column.Loudness, ColumnType.Real, false, false, true, "", false, false, false, "")
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new MySqlIndex(table,
-                                new Enum[]
-                                {
-                                    Column.Loudness, Column.Peak, Column.Rms, Column.Minimum, Column.Maximum,
-                                    Column.Average, Column.FkTrackId
-                                },
-                                false),
+                            new MySqlIndex(table, Column.Renderer),
+                            new MySqlIndex(table, Column.MaterialDataId),
                         },
                         ForeignKeys = new List<DbForeignKey>
                         {
-                            new MySqlForeignKey(ForeignKeys.AudioLevels_FkTrackId_ExoTrackId, Column.FkTrackId,
-                                Column.Id, Tables.ExoTracks)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade,
-                                OnUpdate = DeleteUpdateAction.Cascade
-                            }
+                            new MySqlForeignKey(ForeignKeys.Material_Data2, Column.MaterialDataId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Thumbnails:
-                    var thumbnailTrackIdColumn = new DbColumn(Column.FkTrackId, ColumnType.Numeric, true, false, true, "", false, false, false, "");
-                    dbTable = new MySqlTable
+                case Tables.changelog:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            thumbnailTrackIdColumn,
-                            new DbColumn(Column.Data, ColumnType.LongBlob, false, false, false, "NULL", false, false, false, "")
-                        },
-                        Indexes = new List<DbIndex>(),
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new MySqlForeignKey(ForeignKeys.Thumbnails_FkTrackId_ExoTrackId, Column.FkTrackId,
-                                Column.Id, Tables.ExoTracks)
-                            {
-                                // Only OnDelete is set here. OnUpdate keeps its default from
-                                // MySqlForeignKey.
-                                OnDelete = DeleteUpdateAction.Cascade
-                            }
+                            idColumn,
+                            new DbColumn(Column.ObjectName, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.ObjectId, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.State, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ClientId, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.PropertyName, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.OriginalValue, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.CurrentValue, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
                         }
                     };
                     break;
-                case Tables.ArtViews:
-                    var artIdColumn = new DbColumn(Column.ArtId, ColumnType.Numeric, true, false, true, "", false, false, false, "");
-                    dbTable = new MySqlTable
+                case Tables.image:
+                    result = new MySqlTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            artIdColumn,
-                            new DbColumn(Column.LastView, ColumnType.Date)
-                        },
-                        Indexes = new List<DbIndex>(),
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new MySqlForeignKey(ForeignKeys.ArtViews_ArtId_ArtId, Column.ArtId, Column.Id, Tables.Art)
-                            {
-                                OnDelete = DeleteUpdateAction.Cascade
-                            }
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.Body, ColumnType.MediumBlob, notNull: true),
+                            new DbColumn(Column.FileSize, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.FormatDescription, ColumnType.Text),
+                            new DbColumn(Column.Width, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Height, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.BitsRgbCount, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.BitsAlphaCount, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.AspectRatio, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Gamma, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.HasAlpha, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.FirstFrame, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.LastFrame, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
                         }
                     };
-                    // Any Tables value without a case here leaves dbTable null, and
-                    // GetCreatingQuery then adds nothing for it.
+                    break;
+                case Tables.options:
+                    // The row id is the option's number, given by the writer.
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.ID, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.DataName, ColumnType.Text, notNull: true),
+                            new DbColumn(Column.Data, ColumnType.Text, notNull: true),
+                            new DbColumn(Column.Updated, ColumnType.BigInt, notNull: true),
+                        }
+                    };
+                    break;
+                case Tables.directoriescache:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                            new DbColumn(Column.CacheState, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.customColors:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Color, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Name, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.Type, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.keywords:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Keyword, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                        }
+                    };
+                    break;
+                case Tables.imageColors:
+                    // One row per colour of a file's palette, numbered by ColorIndex.
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.ColorIndex, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.L, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.A, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.B, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Percent, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.SqrLab, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.IsChromatic, ColumnType.BigInt, defaultValue: "0"),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new MySqlForeignKey(ForeignKeys.ImageColors_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
+                    break;
+                case Tables.ai_directoriescache:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                            new DbColumn(Column.StateModels, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.StateTextures, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.UpdatedModels, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.UpdatedTextures, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.filedata_embedding:
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.Embedding, ColumnType.MediumBlob, notNull: true),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new MySqlForeignKey(ForeignKeys.FileData_Embedding_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
+                    break;
+                case Tables.smartcategory:
+                    // One search query per smart category directory.
+                    result = new MySqlTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.DirectoryId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.SearchQuery, ColumnType.Text, defaultValue: "NULL"),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new MySqlForeignKey(ForeignKeys.SmartCategory_Directory, Column.DirectoryId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
                     break;
             }
-
-            return dbTable;
+            return result;
         }
+
 
         [SuppressMessage("ReSharper", "SwitchStatementMissingSomeEnumCasesNoDefault")]
         protected override string ConcatString(string escapedPath, int pathLength,
@@ -629,7 +468,9 @@ namespace VelroRen.Core.Services
                     DbConnector.GetDbParameter("@SLASH_PARAM", @"\")
                 };
 
-                ((Connectors.MySqlConnector) DbConnector).ExecuteNonQuery(query, par);
+                // Foreign key checks are off while creating: the tables come in the enum's order,
+                // and directory refers to directorydata, which follows it.
+                ((Connectors.MySqlConnector) DbConnector).ExecuteNonQuery(query, par, false);
 
                 // The SQL mode is applied only after tables were actually created; when the query
                 // is empty neither statement runs.
@@ -637,18 +478,18 @@ namespace VelroRen.Core.Services
                 DbConnector.UpdateTable(query);
             }
 
-            // The server limits are checked even when no table was created. force: true passes to
+            // The server limits are checked even when no table was created. foreignKeys: true passes to
             // UpdateTable; these SET GLOBAL statements change the server for every client, not
             // just this connection.
             if (GeMaxConnections() < 100)
             {
-                DbConnector.UpdateTable("SET GLOBAL max_connections = 200;", force: true);
+                DbConnector.UpdateTable("SET GLOBAL max_connections = 200;", foreignKeys: true);
             }
 
             if (GeWaitTimeout() < 150)
             {
                 //Normally, all transactions should take less than 500ms. A default value of 150s would be a good start.
-                DbConnector.UpdateTable("SET GLOBAL innodb_lock_wait_timeout = 150;", force: true);
+                DbConnector.UpdateTable("SET GLOBAL innodb_lock_wait_timeout = 150;", foreignKeys: true);
             }
         }
 
@@ -765,18 +606,16 @@ namespace VelroRen.Core.Services
             };
 
             // The row key is the option's integer value and the option value is passed as a
-            // parameter. On a duplicate key, OptionValue is first set to the option's name and
-            // then, later in the same UPDATE, to the parameter, so the parameter's value is what
-            // remains. OptionDate is set from the parameter too, and PreviousActivity receives the
-            // current Unix time.
+            // parameter. On a duplicate key, DataName is set to the option's name, Data to the
+            // parameter, and Updated receives the current Unix time.
             var qry = string.Format("INSERT INTO {0} (`{1}`, `{2}`, `{3}`, `{4}`) ",
-                Tables.Options, Column.Id, Column.OptionValue, Column.OptionDate, Column.PreviousActivity) +
+                Tables.options, Column.ID, Column.DataName, Column.Data, Column.Updated) +
                       string.Format("VALUES({0}, '{1}', @{2} ,{3}) ON DUPLICATE KEY UPDATE `{4}`='{5}', `{6}`= @{7}, {8}={9};",
                           (int) option, option,
-                          Column.OptionValue, currentTimestamp, Column.OptionValue, option, Column.OptionDate,
+                          Column.OptionValue, currentTimestamp, Column.DataName, option, Column.Data,
                           Column.OptionValue,
-                          Column.PreviousActivity, currentTimestamp);
-            DbConnector.UpdateTable(qry, dbParams, force: true);
+                          Column.Updated, currentTimestamp);
+            DbConnector.UpdateTable(qry, dbParams, foreignKeys: true);
             return true;
         }
 

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Prinotix.Classes.Extensions;
-using VelroRen.Core.Classes;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Entities.SQLite;
 using VelroRen.Core.Types;
 using System.Data.SQLite;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
+using SQLiteIndex = VelroRen.Core.Entities.SQLite.SQLiteIndex;
 
 namespace VelroRen.Core.Services
 {
@@ -38,7 +39,7 @@ namespace VelroRen.Core.Services
                 );
             }
 
-            // The missing-table flags decide everything that follows. None and ReservedBigTable1
+            // The missing-table flags decide everything that follows. None and changelog
             // both mean there is nothing to create.
             VelroRen.Core.Types.Tables missingTables = GetMissingTableNames();
 
@@ -46,7 +47,7 @@ namespace VelroRen.Core.Services
             {
                 case VelroRen.Core.Types.Tables.None:
                     break;
-                case VelroRen.Core.Types.Tables.ReservedBigTable1:
+                case VelroRen.Core.Types.Tables.changelog:
                     break;
                 default:
                     // An old database is left untouched. The early return also skips the version
@@ -81,397 +82,348 @@ namespace VelroRen.Core.Services
 
         public override DbTable GetDbTable(Tables table)
         {
-            // These column objects are built again on every call, and the same instances are
-            // shared by several tables built in one call. Changing one of them inside a case also
-            // changes it for any other table that uses it in that call.
-            DbColumn idColumn = new DbColumn(Column.ID, ColumnType.Int, isPrimary: true, isUnique: true, isRequired: true, isAutoIncrement: true);
-            DbColumn nameColumn = new DbColumn(Column.Name, ColumnType.Int);
-            DbColumn innerPathColumn = new DbColumn(Column.InnerPath, ColumnType.Int);
-            DbColumn penultimateInnerPathColumn = new DbColumn(Column.PenultimateInnerPath, ColumnType.Int);
-            DbColumn timestampColumn = new DbColumn(Column.Timestamp, ColumnType.Int);
+            // The catalogue: each table's columns are the ones its statements read and write. The
+            // key column is rebuilt on every call, so no two tables share one column object.
+            DbColumn idColumn = new DbColumn(Column.ID, ColumnType.BigInt, true, true, true);
             DbTable result = null;
             switch (table)
             {
-                case Tables.DataString:
+                case Tables.directory:
                     result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
                             idColumn,
-                            new DbColumn(Column.Path, ColumnType.Text, false, false, true, "", true, false, true),
-                            new DbColumn(Column.Type, ColumnType.String, defaultValue: "NULL"),
-                            new DbColumn(Column.UsageCount, ColumnType.Int, defaultValue: "0")
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Category, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.DirectoryType, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.DirectoryDataId, ColumnType.BigInt),
+                            new DbColumn(Column.SearchIndex, ColumnType.Text, defaultValue: "NULL"),
                         },
                         Indexes = new List<DbIndex>
                         {
-                            new SQLiteIndex(table, Column.Path)
-                        }
-                    };
-                    break;
-                case Tables.DataBoolean:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Value, ColumnType.Int, defaultValue: "0"),
-                            new DbColumn(Column.Serial, ColumnType.String, defaultValue: ""),
-                            new DbColumn(Column.IsSoftDeleted, ColumnType.Int, isRequired: true, defaultValue: "0")
-                        }
-                    };
-                    break;
-                case Tables.DataInteger:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Path, ColumnType.Text, false, false, true, "", true, true, true),
-                            new DbColumn(Column.Updated, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.DataType, ColumnType.Int, isRequired: true),
+                            new SQLiteIndex(table, Column.DirectoryType),
+                            new SQLiteIndex(table, Column.ParentId),
+                            new SQLiteIndex(table, Column.DirectoryDataId),
                         },
-                        Indexes = new List<DbIndex>()
-                    };
-                    break;
-                case Tables.DataStatistics:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Path, ColumnType.Text, false, false, true, "", true, true),
-                            new DbColumn(Column.MinSize, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.MaxSize, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.FileCount, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.FolderCount, ColumnType.Int, isRequired: true, defaultValue: "0")
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new SQLiteIndex(table, Column.FileCount),
-                            new SQLiteIndex(table, Column.FolderCount)
-                        }
-                    };
-                    break;
-                case Tables.Names:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Count, ColumnType.Int, defaultValue: "0"),
-                            new DbColumn(Column.IsSoftDeleted, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Size, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Depth, ColumnType.Int, isRequired: true),
-                            nameColumn,
-                            new DbColumn(Column.Status, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.DataId, ColumnType.Int),
-                            new DbColumn(Column.Alias, ColumnType.ShortString, false, false, false, "", true)
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new SQLiteIndex(table, Column.Depth),
-                            new SQLiteIndex(table, Column.DataId),
-                            new SQLiteIndex(table, new Enum[] { Column.Name, Column.DataId })
-                        },
+                        // Deleting a directory removes its subtree, and with it the file and
+                        // material rows under it; deleting its data row removes the directory.
                         ForeignKeys = new List<DbForeignKey>
                         {
-                            new SQLiteForeignKey(ForeignKeys.Names_Names_Name, Column.Name, Column.ID, Tables.Names) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.Names_Data_String, Column.DataId, Column.ID, Tables.DataString) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade }
+                            new SQLiteForeignKey(ForeignKeys.Directory_SubDirectories, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.Directory_DirectoryData, Column.DirectoryDataId, Column.ID, Tables.directorydata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Files:
-                    // The file name column is computed by SQLite from Path. STORED means the value
-                    // is computed on every insert or update and kept on disk, so Path must be
-                    // written for FileName to be filled.
-                    string generatedAlwaysQuery = " GENERATED ALWAYS AS (" + DbConnector.GetFileNameQuery("Path") + ") STORED";
-                    // The expression becomes part of the table definition rather than a bound
-                    // statement, so the placeholder is replaced with a quoted backslash literal.
-                    // If the text from GetFileNameQuery no longer uses this placeholder, the
-                    // replacement does nothing.
-                    generatedAlwaysQuery = generatedAlwaysQuery.Replace("@SLASH_PARAM", "'\\'");
-
+                case Tables.directorydata:
                     result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
                             idColumn,
-                            new DbColumn(Column.Path, ColumnType.Text, false, false, true, "", true, false, true),
-                            new DbColumn(Column.ShortName, ColumnType.ShortString, false, false, false, "", true, false, true),
-                            new DbColumn(Column.Extension, ColumnType.Int, defaultValue: "NULL"),
-                            new DbColumn(Column.Value, ColumnType.Int, defaultValue: "0"),
-                            new DbColumn(Column.Priority, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.Attributes, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.ReferenceFileId, ColumnType.Int, defaultValue: "NULL"),
-                            new DbColumn(Column.IsSoftDeleted, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.BackupStatus, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.EditStatus, ColumnType.String, defaultValue: "NULL"),
-                            new DbColumn(Column.IsDeleted, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.FileName, ColumnType.String, generatedAlways: generatedAlwaysQuery),
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.HashData, ColumnType.LongVarChar, defaultValue: "NULL"),
                         },
-                        Indexes = new List<DbIndex>()
-                        {
-                            new SQLiteIndex(table, Column.Path),
-                            new SQLiteIndex(table, Column.FileName),
-                            new SQLiteIndex(table, Column.ShortName),
-                            new SQLiteIndex(table, Column.Priority),
-                            new SQLiteIndex(table, Column.ReferenceFileId),
-                            new SQLiteIndex(table, Column.BackupStatus),
-                            new SQLiteIndex(table, Column.EditStatus),
-                            new SQLiteIndex(table, Column.IsSoftDeleted),
-                            new SQLiteIndex(table, Column.Attributes),
-                            new SQLiteIndex(table, Column.Value),
-                            new SQLiteIndex(table, Column.IsDeleted),
-                            new SQLiteIndex(table, Column.Extension),
-                        },
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new SQLiteForeignKey(ForeignKeys.Files_Files_ReferenceFile, Column.ReferenceFileId, Column.ID, Tables.Files) {OnDelete = DeleteUpdateAction.SetNull},
-                        }
+                        Indexes = new List<DbIndex> { new SQLiteIndex(table, Column.Path) }
                     };
                     break;
-                case Tables.MatchingFilesHistory:
-                    DbColumn matchFileIdColumn = new DbColumn(Column.MatchFileId, ColumnType.Int);
-                    DbColumn fileIdColumn = new DbColumn(Column.FileId, ColumnType.Int);
-
+                case Tables.filedata:
                     result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
                             idColumn,
-                            new DbColumn(Column.Count, ColumnType.Int, defaultValue: "0"),
-                            new DbColumn(Column.Size, ColumnType.Int, isRequired: true),
-                            nameColumn,
-                            timestampColumn,
-                            matchFileIdColumn,
-                            fileIdColumn,
-                            innerPathColumn,
-                            new DbColumn(Column.MatchStatus, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.Method, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                            new DbColumn(Column.Percent, ColumnType.Int, isRequired: true, defaultValue: "0"),
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new SQLiteIndex(table, Column.MatchFileId),
-                            new SQLiteIndex(table, Column.InnerPath),
-                            new SQLiteIndex(table, Column.Method),
-                            new SQLiteIndex(table, Column.Percent),
-                            new SQLiteIndex(table, new Enum[] { Column.FileId, Column.Name }),
-                            new SQLiteIndex(table, new Enum[] { Column.MatchStatus, Column.Name, Column.Method, Column.FileId }),
-                            new SQLiteIndex(table, new Enum[] { Column.Name, Column.Percent })
-                        },
-                        ForeignKeys = new List<DbForeignKey>()
-                        {
-                            new SQLiteForeignKey(ForeignKeys.MatchingFilesHistory_Names, Column.Name, Column.ID, Tables.Names) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.MatchingFilesHistory_Devices_InnerPath, Column.InnerPath, Column.ID, Tables.Devices) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.MatchingFilesHistory_Files_MatchFile, Column.MatchFileId, Column.ID, Tables.Files) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.MatchingFilesHistory_Files_File, Column.FileId, Column.ID, Tables.Files) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade }
-                        }
-                    };
-                    break;
-                case Tables.FilesHistory:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Count, ColumnType.Int, defaultValue: "0"),
-                            new DbColumn(Column.Size, ColumnType.Int, isRequired: true),
-                            nameColumn,
-                            timestampColumn,
-                            innerPathColumn,
-                            penultimateInnerPathColumn
-                        },
-                        Indexes = new List<DbIndex>()
-                        {
-                            new SQLiteIndex(table, Column.Name),
-                            new SQLiteIndex(table, Column.PenultimateInnerPath),
-                            new SQLiteIndex(table, Column.InnerPath),
-                        },
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new SQLiteForeignKey(ForeignKeys.FilesHistory_Names, Column.Name, Column.ID, Tables.Names) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.FilesHistory_Devices_PenultimateInnerPath, Column.PenultimateInnerPath, Column.ID, Tables.Devices) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                            new SQLiteForeignKey(ForeignKeys.FilesHistory_Devices_InnerPath, Column.InnerPath, Column.ID, Tables.Devices) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                        }
-                    };
-                    break;
-                case Tables.Devices:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Serial, ColumnType.String, false, false, true, "", true, false, true),
-                            new DbColumn(Column.Label, ColumnType.String, false, false, false, "", true),
-                            new DbColumn(Column.Brand, ColumnType.String, false, false, false, "", true),
-                            new DbColumn(Column.DeviceType, ColumnType.Int, defaultValue: "NULL"),
-                            new DbColumn(Column.TotalSize, ColumnType.Double, false, false, false, "", true),
-                            new DbColumn(Column.Type, ColumnType.Int, false, false, false, "", false, true),
-                            new DbColumn(Column.ShortName, ColumnType.ShortString, false, false, false, "", true),
-                            new DbColumn(Column.Extension, ColumnType.Int, defaultValue: "NULL"),
-                            new DbColumn(Column.Value, ColumnType.Int, defaultValue: "0"),
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new SQLiteIndex(table, Column.DeviceType),
-                            new SQLiteIndex(table, Column.ShortName),
-                        }
-                    };
-                    break;
-                case Tables.Drives:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Size, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.DeviceType, ColumnType.String, false, false, false, "", true),
-                            new DbColumn(Column.Icon, ColumnType.Blob, defaultValue: "NULL"),
-                            penultimateInnerPathColumn
-                        },
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new SQLiteForeignKey(ForeignKeys.Drives_Devices_PenultimateInnerPath, Column.PenultimateInnerPath, Column.ID, Tables.Devices) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade },
-                        },
-                        Indexes = new List<DbIndex>
-                        {
-                            new SQLiteIndex(table, Column.DeviceType),
-                            new SQLiteIndex(table, Column.PenultimateInnerPath, true),
-                        }
-                    };
-                    break;
-                case Tables.DataListIndex:
-                    result = new SQLiteTable
-                    {
-                        Name = table,
-                        DbColumns = new DbColumnList
-                        {
-                            idColumn,
-                            new DbColumn(Column.Path, ColumnType.Text, false, false, true, "", true, false, true),
-                            new DbColumn(Column.Reference1, ColumnType.Blob, isRequired: true),
-                            new DbColumn(Column.Reference2, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference3, ColumnType.Text, false, false, false, "", true),
-                            new DbColumn(Column.Reference4, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference5, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference6, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference7, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference8, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference9, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference10, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference11, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Reference12, ColumnType.Int, isRequired: true),
-                            new DbColumn(Column.Size, ColumnType.Int, isRequired: true)
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.UserComment, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.ColorLabel, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.HasClassification, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.ClipVersion, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.AIPreviewID, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.FileVersion, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.FileRenderer, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.FileModified, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
                         {
                             new SQLiteIndex(table, Column.Path),
+                            new SQLiteIndex(table, Column.ColorLabel),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.FileData_AIPreviewID, Column.AIPreviewID, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.SET_NULL, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.Options:
-                    result = new SQLiteTable()
+                case Tables.file:
+                    result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
                             idColumn,
-                            new DbColumn(Column.OptionKey, ColumnType.String, false, false, true, "", true),
-                            new DbColumn(Column.OptionValue, ColumnType.String, false, false, true, "", true),
-                            new DbColumn(Column.Updated, ColumnType.Int, isRequired: true)
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.ImageId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentFileId, ColumnType.BigInt),
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
+                            new DbColumn(Column.Score, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.IsExcluded, ColumnType.BigInt, defaultValue: "0"),
                         },
-                        Indexes = new List<DbIndex>()
+                        Indexes = new List<DbIndex>
+                        {
+                            new SQLiteIndex(table, Column.ParentId),
+                            new SQLiteIndex(table, Column.ParentFileId),
+                            new SQLiteIndex(table, Column.FileDataId),
+                            new SQLiteIndex(table, Column.ParentMaterialId),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.Directory_Files, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.Directory_Material_Files, Column.ParentMaterialId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.File_AttachedFiles, Column.ParentFileId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.File_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
                     };
                     break;
-                case Tables.HashDataV1:
-                    result = new SQLiteTable()
+                case Tables.material:
+                    result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
                             idColumn,
-                            new DbColumn(Column.Signature, ColumnType.String, false, false, true, "", true, true)
+                            new DbColumn(Column.ListIndex, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ParentId, ColumnType.BigInt),
+                            new DbColumn(Column.ImageId, ColumnType.BigInt),
+                            new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
+                            new DbColumn(Column.MaterialDataId, ColumnType.BigInt),
                         },
-                        Indexes = new List<DbIndex>()
+                        Indexes = new List<DbIndex>
+                        {
+                            new SQLiteIndex(table, Column.ParentId),
+                            new SQLiteIndex(table, Column.MaterialDataId),
+                            new SQLiteIndex(table, Column.ParentMaterialId),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.Directory_Files2, Column.ParentId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.Material_Data, Column.MaterialDataId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                            new SQLiteForeignKey(ForeignKeys.Directory_Material_Files2, Column.ParentMaterialId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
                     };
                     break;
-                case Tables.HashIndex:
-                    // FileId and Hash1 together form a composite primary key. A file can hold
-                    // several Hash1 values, but each pair can appear only once.
-                    DbColumn hashFileIdColumn = new DbColumn(Column.FileId, ColumnType.Int, isPrimary: true, isRequired: true);
-                    DbColumn hash1Column = new DbColumn(Column.Hash1, ColumnType.BigInt, isPrimary: true, isRequired: true);
-                    result = new SQLiteTable()
+                case Tables.materialdata:
+                    result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            hashFileIdColumn,
-                            hash1Column,
-                            new DbColumn(Column.Hash2, ColumnType.BigInt, isRequired: true),
-                            new DbColumn(Column.Hash3, ColumnType.BigInt, isRequired: true),
-                            new DbColumn(Column.Hash4, ColumnType.BigInt, isRequired: true),
-                            new DbColumn(Column.Hash5, ColumnType.BigInt, isRequired: true),
-                            new DbColumn(Column.Hash6, ColumnType.BigInt, isRequired: true),
-                            new DbColumn(Column.Hash7, ColumnType.BigInt, isRequired: true)
+                            idColumn,
+                            new DbColumn(Column.Name, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.FullName, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Class, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Renderer, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.LinksArray, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.HashData, ColumnType.BigInt, unique: true),
+                            new DbColumn(Column.UserComment, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
                         },
-                        Indexes = new List<DbIndex>()
-                        {
-                            new SQLiteIndex(table, new Enum[] { Column.Hash7, Column.Hash5, Column.Hash6, Column.Hash2, Column.Hash3, Column.Hash4, Column.FileId }),
-                        },
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new SQLiteForeignKey(ForeignKeys.HashIndex_Files, Column.FileId, Column.ID, Tables.Files) {OnDelete = DeleteUpdateAction.Cascade, OnUpdate = DeleteUpdateAction.Cascade }
-                        }
+                        Indexes = new List<DbIndex> { new SQLiteIndex(table, Column.Renderer) }
                     };
                     break;
-                case Tables.Thumbnails:
-                    // FileId is the primary key, so each file has at most one thumbnail row.
-                    // Deleting the file removes the thumbnail, but there is no cascade on update.
-                    DbColumn thumbnailFileIdColumn = new DbColumn(Column.FileId, ColumnType.Int, isPrimary: true, isRequired: true);
-                    result = new SQLiteTable()
+                case Tables.matrenderimage:
+                    result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            thumbnailFileIdColumn,
-                            new DbColumn(Column.Thumbnail, ColumnType.Blob, defaultValue: "NULL")
+                            idColumn,
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Renderer, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Image, ColumnType.Blob, defaultValue: "NULL"),
+                            new DbColumn(Column.MaterialDataId, ColumnType.BigInt),
                         },
-                        Indexes = new List<DbIndex>(),
+                        Indexes = new List<DbIndex>
+                        {
+                            new SQLiteIndex(table, Column.Renderer),
+                            new SQLiteIndex(table, Column.MaterialDataId),
+                        },
                         ForeignKeys = new List<DbForeignKey>
                         {
-                            new SQLiteForeignKey(ForeignKeys.Thumbnails_Files, Column.FileId, Column.ID, Tables.Files) {OnDelete = DeleteUpdateAction.Cascade }
+                            new SQLiteForeignKey(ForeignKeys.Material_Data2, Column.MaterialDataId, Column.ID, Tables.materialdata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
                         }
                     };
                     break;
-                case Tables.NameScores:
-                    // Each name has at most one score. Deleting the name removes its score.
-                    DbColumn nameIdColumn = new DbColumn(Column.NameId, ColumnType.Int, isPrimary: true, isRequired: true);
-                    result = new SQLiteTable()
+                case Tables.changelog:
+                    result = new SQLiteTable
                     {
                         Name = table,
                         DbColumns = new DbColumnList
                         {
-                            nameIdColumn,
-                            new DbColumn(Column.Score, ColumnType.Double)
-                        },
-                        Indexes = new List<DbIndex>(),
-                        ForeignKeys = new List<DbForeignKey>
-                        {
-                            new SQLiteForeignKey(ForeignKeys.NameScores_Names, Column.NameId, Column.ID, Tables.Names) {OnDelete = DeleteUpdateAction.Cascade }
+                            idColumn,
+                            new DbColumn(Column.ObjectName, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.ObjectId, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.State, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.ClientId, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.PropertyName, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.OriginalValue, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.CurrentValue, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
                         }
                     };
                     break;
-                default:
+                case Tables.image:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
+                            new DbColumn(Column.Body, ColumnType.Blob, notNull: true),
+                            new DbColumn(Column.FileSize, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.FormatDescription, ColumnType.LongVarChar),
+                            new DbColumn(Column.Width, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Height, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.BitsRgbCount, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.BitsAlphaCount, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.AspectRatio, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Gamma, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.HasAlpha, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.FirstFrame, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.LastFrame, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, notNull: true),
+                        }
+                    };
+                    break;
+                case Tables.options:
+                    // The row id is the option's number, given by the writer.
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.ID, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.DataName, ColumnType.LongVarChar, notNull: true),
+                            new DbColumn(Column.Data, ColumnType.LongVarChar, notNull: true),
+                            new DbColumn(Column.Updated, ColumnType.BigInt, notNull: true),
+                        }
+                    };
+                    break;
+                case Tables.directoriescache:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                            new DbColumn(Column.CacheState, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Timestamp, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.customColors:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Color, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Name, ColumnType.LongVarChar, defaultValue: "NULL"),
+                            new DbColumn(Column.Type, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.keywords:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Keyword, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                        }
+                    };
+                    break;
+                case Tables.imageColors:
+                    // One row per colour of a file's palette, numbered by ColorIndex.
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.ColorIndex, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.L, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.A, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.B, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.Percent, ColumnType.BigInt, notNull: true),
+                            new DbColumn(Column.SqrLab, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.IsChromatic, ColumnType.BigInt, defaultValue: "0"),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.ImageColors_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
+                    break;
+                case Tables.ai_directoriescache:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            idColumn,
+                            new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true, unique: true),
+                            new DbColumn(Column.StateModels, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.StateTextures, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.UpdatedModels, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.UpdatedTextures, ColumnType.BigInt, defaultValue: "0"),
+                        }
+                    };
+                    break;
+                case Tables.filedata_embedding:
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.FileDataId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.Embedding, ColumnType.Blob, notNull: true),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.FileData_Embedding_FileData, Column.FileDataId, Column.ID, Tables.filedata) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
+                    break;
+                case Tables.smartcategory:
+                    // One search query per smart category directory.
+                    result = new SQLiteTable
+                    {
+                        Name = table,
+                        DbColumns = new DbColumnList
+                        {
+                            new DbColumn(Column.DirectoryId, ColumnType.BigInt, primaryKey: true, notNull: true),
+                            new DbColumn(Column.SearchQuery, ColumnType.LongVarChar, defaultValue: "NULL"),
+                        },
+                        ForeignKeys = new List<DbForeignKey>
+                        {
+                            new SQLiteForeignKey(ForeignKeys.SmartCategory_Directory, Column.DirectoryId, Column.ID, Tables.directory) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE },
+                        }
+                    };
                     break;
             }
             return result;
@@ -523,9 +475,9 @@ namespace VelroRen.Core.Services
 
         public override void CreateTables(Types.Tables tables)
         {
-            // None and ReservedBigTable1 are the same values the constructor treats as nothing
+            // None and changelog are the same values the constructor treats as nothing
             // missing, so they never produce DDL here.
-            if (tables == Tables.None || tables == Tables.ReservedBigTable1) { return; }
+            if (tables == Tables.None || tables == Tables.changelog) { return; }
             var creatingQuery = GetCreatingQuery(tables);
             if (!string.IsNullOrWhiteSpace(creatingQuery))
             {
@@ -674,7 +626,7 @@ namespace VelroRen.Core.Services
             // The row ID is the option's integer value, so each option occupies exactly one row.
             // INSERT OR REPLACE overwrites that row, and Updated records the write time as Unix
             // seconds.
-            var query = $"INSERT OR REPLACE INTO {Tables.Options} ({Column.ID}, {Column.OptionKey}, {Column.OptionValue}, {Column.Updated}) " +
+            var query = $"INSERT OR REPLACE INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) " +
                             $" VALUES({(int)option}, '{option}', @{Column.OptionKey} ,{timestamp}) ";
 
             // Only the value is bound as a parameter. The key and ID come from the enum.

@@ -74,7 +74,8 @@ public static class Crypto
         return GetMD5Hash(b);
     }
 
-    public static string GetMD5Hash(string input)
+    public static string GetMD5Hash(this string input)
+
     {
         // Blank or whitespace-only strings give null, not the digest of empty input.
         if (string.IsNullOrWhiteSpace(input))

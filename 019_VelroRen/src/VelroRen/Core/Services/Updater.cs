@@ -15,9 +15,9 @@ using VelroRen.Core.Entities;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Entities.MySql;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Providers;
 using VelroRen.Core.Types;
 using Logger = Prinotix.Proxy.Logging;
+using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace VelroRen.Core.Services
 {
@@ -34,13 +34,23 @@ namespace VelroRen.Core.Services
         /// </summary>
         /// <param name="service"></param>
         /// <param name="currentDbVersion"></param>
-        public static void UpdateDataBase( DbService service, long currentDbVersion )
+        public static bool UpdateDataBase( DbService service, long currentDbVersion )
         {
             // Version2.Update gets the same service as both target and source, so a legacy "node"
             // table is converted in place. It drops and recreates every table first, and only
-            // after that does the numbered chain below run.
-            Version2.Update( service, service );
-            UpdateDataBase1( service, currentDbVersion );
+            // after that does the numbered chain below run. A step that fails reports false, so
+            // the caller keeps the old version and the update runs again on the next start.
+            try
+            {
+                Version2.Update( service, service );
+                UpdateDataBase1( service, currentDbVersion );
+                return true;
+            }
+            catch ( Exception e )
+            {
+                Logger.Instance.Error( e );
+                return false;
+            }
         }
 
         #endregion Public implementation
@@ -94,7 +104,7 @@ namespace VelroRen.Core.Services
             if ( currentDbVersion == 300 )
             {
                 string updateFavorites = string.Format( "UPDATE {0} SET {1}={2} WHERE {3}=4", Tables.directory, Column.DirectoryType, (byte)DirectoryType.Favorites, Column.DirectoryType );
-                dbService.DbConnector.UpdateTable( updateFavorites, true );
+                dbService.DbConnector.UpdateTable( updateFavorites, null, true );
             }
 
             // The steps are cumulative and run in ascending order. For example, a database at 305
@@ -143,19 +153,20 @@ namespace VelroRen.Core.Services
         {
             // This removes material rows whose MaterialDataId is zero or negative.
             string sqlDelete = string.Format( "DELETE FROM {0} WHERE {1} <= 0", Tables.material, Column.MaterialDataId );
-            dbService.DbConnector.UpdateTable( sqlDelete, false );
+            dbService.DbConnector.UpdateTable( sqlDelete, null, false );
         }
 
         private static void UpdateToversion302( DbService dbService )
         {
             // UpdateToversion302 is never called from UpdateDataBase1.
             dbService.DbConnector.DropTables( new List<string>() { Tables.material.ToString() } );
-            if ( dbService.DbConnector is MySqlConnector )
+            if ( dbService.DbConnector is Connectors.MySqlConnector )
             {
                 DbColumn colIdParent = new DbColumn( Column.ParentMaterialId, ColumnType.BigInt );
                 dbService.DbConnector.AddNewColumn( Tables.file, colIdParent, true );
                 DbColumn colId = new DbColumn( Column.ID, ColumnType.BigInt, true, true, true );
-                DbForeignKey key = new MySqlForeignKey( ForeignKeys.Directory_Material_Files, colIdParent, colId, Tables.materialdata ) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE };
+                DbForeignKey key = new MySqlForeignKey( ForeignKeys.Directory_Material_Files, Column.ParentMaterialId, Column.ID, Tables.materialdata )
+ { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE };
 
                 // The result is a single ALTER that adds an index on the key's referenced column
                 // and then the foreign key. TrimEnd(',') removes the separator that
@@ -165,7 +176,7 @@ namespace VelroRen.Core.Services
                 sql += " ADD " + key.GetCreationQuery().TrimEnd().TrimEnd( ',' );
                 try
                 {
-                    dbService.DbConnector.UpdateTable( sql, false );
+                    dbService.DbConnector.UpdateTable( sql, null, false );
                 }
                 catch ( Exception e )
                 {
@@ -210,7 +221,7 @@ namespace VelroRen.Core.Services
 
                         try
                         {
-                            dbService.DbConnector.UpdateTable( updateQuery, false );
+                            dbService.DbConnector.UpdateTable( updateQuery, null, false );
                         }
                         catch ( Exception e )
                         {
@@ -232,7 +243,7 @@ namespace VelroRen.Core.Services
         {
             // The column is nullable and defaults to NULL, so existing rows stay valid until they
             // are filled in below.
-            var colHashData = new DbColumn( Column.HashData, ColumnType.LongText, false, false, false, "NULL" );
+            var colHashData = new DbColumn( Column.HashData, ColumnType.LongVarChar, false, false, false, "NULL" );
             dbService.DbConnector.AddNewColumn( Tables.directory, colHashData, false );
 
             //Setting HashData for all the files
@@ -263,7 +274,7 @@ namespace VelroRen.Core.Services
                                     + string.Format( " WHERE {0}={1};", Column.ID, id );
                         try
                         {
-                            dbService.DbConnector.UpdateTable( getFilesQ, false );
+                            dbService.DbConnector.UpdateTable( getFilesQ, null, false );
                         }
                         catch ( Exception e )
                         {
@@ -288,7 +299,7 @@ namespace VelroRen.Core.Services
             {
                 // This deletes every plain Directory entry. If the delete fails, the whole
                 // directory table is dropped and recreated empty.
-                dbService.DbConnector.UpdateTable( updateFavorites, true );
+                dbService.DbConnector.UpdateTable( updateFavorites, null, true );
             }
             catch
             {
@@ -313,7 +324,7 @@ namespace VelroRen.Core.Services
             // The old table is renamed to directory_old so it can be read in pages while the new
             // directory table is filled.
             string alterQuery = string.Format( "ALTER TABLE {0} RENAME TO {1}_old", Tables.directory, Tables.directory );
-            dbService.DbConnector.UpdateTable( alterQuery, false );
+            dbService.DbConnector.UpdateTable( alterQuery, null, false );
             dbService.DbConnector.DropTables( new List<string>() { Tables.directory.ToString() } );
             dbService.CreateTables( Tables.directory );
             int pathIdParam = 0;
@@ -420,7 +431,7 @@ namespace VelroRen.Core.Services
                 {
                     if ( insertDirectoriesQuery.Length > directoryDataInsertQ.Length )
                     {
-                        dbService.DbConnector.UpdateTable( insertDirectoriesQuery.ToString(), false );
+                        dbService.DbConnector.UpdateTable( insertDirectoriesQuery.ToString(), null, false );
                     }
                 }
                 catch ( Exception e )
@@ -445,10 +456,10 @@ namespace VelroRen.Core.Services
             string materialDataTemp = Tables.materialdata + "temp";
             dbService.DbConnector.DropTables( new List<string>() { materialDataTemp } );
             string temp = string.Format( "ALTER TABLE {0} RENAME TO {1};", Tables.materialdata, materialDataTemp );
-            dbService.DbConnector.UpdateTable( temp, false );
+            dbService.DbConnector.UpdateTable( temp, null, false );
             dbService.CreateTables( Tables.materialdata );
             string temp2 = string.Format( "INSERT INTO {0} SELECT * FROM {1};", Tables.materialdata, materialDataTemp );
-            dbService.DbConnector.UpdateTable( temp2, false );
+            dbService.DbConnector.UpdateTable( temp2, null, false );
             dbService.DbConnector.DropTables( new List<string>() { materialDataTemp } );
         }
 
@@ -517,7 +528,7 @@ namespace VelroRen.Core.Services
                 sb.Append( $"DROP TRIGGER IF EXISTS {table}DeleteLog; " );
             }
 
-            dbService.DbConnector.UpdateTable( sb.ToString(), false );
+            dbService.DbConnector.UpdateTable( sb.ToString(), null, false );
             sb.Clear();
             string allTableSql = string.Empty;
             foreach ( Tables table in allTables )
@@ -533,7 +544,7 @@ namespace VelroRen.Core.Services
 
             // All the CREATE TRIGGER statements are sent as a single batch, so the connector has
             // to accept multiple statements.
-            dbService.DbConnector.UpdateTable( allTableSql, false );
+            dbService.DbConnector.UpdateTable( allTableSql, null, false );
         }
 
         private static void UpdateToversion312( DbService dbService )
@@ -554,7 +565,7 @@ namespace VelroRen.Core.Services
                 renderImageIndexesQuery += string.Format( " CREATE INDEX IF NOT EXISTS {0}{1} ON {2} ({3});", Column.MaterialDataId, ireg.Next( 0, 100000 ), Tables.matrenderimage, Column.MaterialDataId );
             }
 
-            dbService.DbConnector.UpdateTable( renderImageIndexesQuery, false );
+            dbService.DbConnector.UpdateTable( renderImageIndexesQuery, null, false );
         }
 
         public static class Version2
@@ -593,7 +604,7 @@ namespace VelroRen.Core.Services
                     return;
                 }
 
-                long timestamp = DbService.GetNowUnixTimestamp();
+                long timestamp = Prinotix.TimeUtils.UnixTime.GetNowUnixTimestamp();
 
                 //Split it to certain amount of parts
                 IEnumerable<IEnumerable<DataRow>> parts = directoriesTable.Rows.Cast<DataRow>().ToList().Split( 500 );
@@ -787,7 +798,7 @@ namespace VelroRen.Core.Services
                     {
                         if ( insertDirectoriesQuery.Length > directoryDataInsertQ.Length )
                         {
-                            dbService.DbConnector.UpdateTable( insertDirectoriesQuery.ToString(), false );
+                            dbService.DbConnector.UpdateTable( insertDirectoriesQuery.ToString(), null, false );
                         }
 
                         // Shortcuts are only added if the directory insert did not throw, because
