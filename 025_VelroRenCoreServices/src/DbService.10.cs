@@ -43,14 +43,14 @@ namespace VelroRen.Core.Services
                 long total;
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT COUNT(*) FROM {0};", Tables.text_embeddings);
+                    cmd.CommandText = string.Format("SELECT COUNT(*) FROM {0};", Tables.filedata_embedding);
                     total = Convert.ToInt64(cmd.ExecuteScalar());
                 }
 
                 int dim = 0;
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} IS NOT NULL LIMIT 1;", Column.Embedding, Tables.text_embeddings, Column.Embedding);
+                    cmd.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} IS NOT NULL LIMIT 1;", Column.Embedding, Tables.filedata_embedding, Column.Embedding);
                     if (cmd.ExecuteScalar() is byte[] first)
                     {
                         // Each half-precision float takes 2 bytes, so a 1536-byte blob gives dim
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
 
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT {0}, {1} FROM {2}", Column.FileDataId, Column.Embedding, Tables.text_embeddings);
+                    cmd.CommandText = string.Format("SELECT {0}, {1} FROM {2}", Column.FileDataId, Column.Embedding, Tables.filedata_embedding);
                     using (var r = cmd.ExecuteReader())
                     {
                         while (r.Read())
@@ -1063,8 +1063,8 @@ namespace VelroRen.Core.Services
             var fixedTargetPath = NormalizeDir(targetPath);
             var parameters = new DbParameter[]
             {
-                DbConnector.GetDbParameter($"@{Column.DirectoryPath}", targetPath),
-                DbConnector.GetDbParameter($"@fix{Column.DirectoryPath}", fixedTargetPath + "%")
+                DbConnector.GetDbParameter($"@{Column.Path}", targetPath),
+                DbConnector.GetDbParameter($"@fix{Column.Path}", fixedTargetPath + "%")
             };
 
             try

@@ -25,15 +25,15 @@ namespace VelroRen.Core.Services
             Logging.Instance.Debug($"{Logging.GetCurrentMethod()} has been invoked");
             string GetDirectoryPath(long directoryId)
             {
-                string query = $"SELECT {Tables.Doc}.{Column.Content} " +
-                               $"FROM {Tables.Directories} " +
-                               $"JOIN {Tables.Doc} ON {Tables.Doc}.{Column.Id} = {Tables.Directories}.{Column.ContentId} " +
-                               $"WHERE {Tables.Directories}.{Column.Id} = {directoryId} LIMIT 1";
+                string query = $"SELECT {Tables.directorydata}.{Column.Path} " +
+                               $"FROM {Tables.directory} " +
+                               $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId} " +
+                               $"WHERE {Tables.directory}.{Column.Id} = {directoryId} LIMIT 1";
                 using (DataTable dt = DbConnector.GetTable(query))
                 {
                     if (dt?.Rows.Count > 0)
                     {
-                        return dt.Rows[0].Field<string>(Column.Content);
+                        return dt.Rows[0].Field<string>(Column.Path);
                     }
                 }
 
@@ -43,11 +43,11 @@ namespace VelroRen.Core.Services
             string searchIndex = BuildDirectorySearchIndex(path, newParentId);
             var paramts = new[] {
                 DbConnector.GetDbParameter($"@{Column.ParentId }", newParentId),
-                DbConnector.GetDbParameter($"@{Column.LastModified}", UnixTime.GetNowUnixTimestamp()),
+                DbConnector.GetDbParameter($"@{Column.Timestamp}", UnixTime.GetNowUnixTimestamp()),
                 DbConnector.GetDbParameter($"@{Column.SearchIndex}", searchIndex),
             };
-            string query0 = $"UPDATE {Tables.Directories} SET {Column.ParentId}=@{Column.ParentId}, {Column.Index}={newIndex}, " +
-                           $"{Column.TreeType}={(int)newTreeType}, {Column.LastModified}=@{Column.LastModified}, " +
+            string query0 = $"UPDATE {Tables.directory} SET {Column.ParentId}=@{Column.ParentId}, {Column.ListIndex}={newIndex}, " +
+                           $"{Column.Category}={(int)newTreeType}, {Column.Timestamp}=@{Column.Timestamp}, " +
                            $"{Column.SearchIndex}=@{Column.SearchIndex} WHERE {Column.Id}={targetId};";
             try
             {
@@ -69,7 +69,7 @@ namespace VelroRen.Core.Services
             var queries = new List<string>(nodesData.Count);
             foreach (var node in nodesData)
             {
-                queries.Add($"UPDATE {Tables.Directories} SET {Column.Index}={node.Value} WHERE {Column.Id}={node.Key};");
+                queries.Add($"UPDATE {Tables.directory} SET {Column.ListIndex}={node.Value} WHERE {Column.Id}={node.Key};");
             }
 
             try
@@ -149,18 +149,18 @@ namespace VelroRen.Core.Services
                 foreach (var pathMap in paths)
                 {
                     if (string.IsNullOrWhiteSpace(pathMap.OldPath)) continue;
-                    if (table == Tables.Directories || table == Tables.All)
+                    if (table == Tables.directory || table == Tables.All)
                     {
-                        string dirQuery = $"UPDATE {Tables.Doc} SET {Column.Content}= @newPath{n} " +
-                                       $"WHERE {Column.Content} LIKE @oldPath{n} ESCAPE '|'" +
+                        string dirQuery = $"UPDATE {Tables.directorydata} SET {Column.Path}= @newPath{n} " +
+                                       $"WHERE {Column.Path} LIKE @oldPath{n} ESCAPE '|'" +
                                        $" LIMIT {100};";
                         batchBuilder.Append(dirQuery);
                     }
 
-                    if (table == Tables.Files || table == Tables.All)
+                    if (table == Tables.file || table == Tables.All)
                     {
-                        string fileQuery = $"UPDATE {Tables.Filedata} SET {Column.Content}= @newPath{n} " +
-                                       $"WHERE {Column.Content} LIKE @oldPath{n} ESCAPE '|'" +
+                        string fileQuery = $"UPDATE {Tables.filedata} SET {Column.Path}= @newPath{n} " +
+                                       $"WHERE {Column.Path} LIKE @oldPath{n} ESCAPE '|'" +
                                        $" LIMIT {100};";
                         batchBuilder.Append(fileQuery);
                     }
@@ -215,11 +215,11 @@ namespace VelroRen.Core.Services
         private void DeleteMatLibUnderPath(DbParameter[] parameters)
         {
             // pick up material groups whose content matches the pattern or the fixed pattern
-            string query = $"SELECT {Tables.Directories}.{Column.Id} FROM {Tables.Directories}" +
-                $" LEFT JOIN {Tables.Doc} ON {Tables.Doc}.{Column.Id} = {Tables.Directories}.{Column.ContentId}" +
-                $" WHERE ({DbConnector.GetLikeQuery($"{Tables.Doc}.{Column.Content}", $"@{Column.Content}", true)}" +
-                $"     OR {DbConnector.GetLikeQuery($"{Tables.Doc}.{Column.Content}", $"@fix{Column.Content}", true)})" +
-                $" AND {Column.Category} = {(int)DbCategory.Material};";
+            string query = $"SELECT {Tables.directory}.{Column.Id} FROM {Tables.directory}" +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId}" +
+                $" WHERE ({DbConnector.GetLikeQuery($"{Tables.directorydata}.{Column.Path}", $"@{Column.Path}", true)}" +
+                $"     OR {DbConnector.GetLikeQuery($"{Tables.directorydata}.{Column.Path}", $"@fix{Column.Path}", true)})" +
+                $" AND {Column.Category} = {(int)DbCategory.Materials};";
             using (DataTable groupData = DbConnector.GetTable(query, parameters))
             {
                 long[] groupIds = groupData.Rows.Cast<DataRow>()
@@ -230,20 +230,20 @@ namespace VelroRen.Core.Services
                 if (!groupIds.Any()) { return; }
 
                 var matIds = new List<long>();
-                query = $"SELECT DISTINCT {Column.MaterialId} FROM {Tables.Materials}" +
+                query = $"SELECT DISTINCT {Column.MaterialDataId} FROM {Tables.material}" +
                         $" WHERE {Column.ParentId} IN ({string.Join(",", groupIds)})";
                 using (DataTable data = DbConnector.GetTable(query))
                 {
                     foreach (DataRow row in data.Rows)
                     {
-                        matIds.Add(row.Field<long>(Column.MaterialId));
+                        matIds.Add(row.Field<long>(Column.MaterialDataId));
                     }
                 }
 
                 if (!matIds.Any()) { return; }
 
                 RemoveMaterialdataCascades(matIds);
-                query = $"DELETE FROM {Tables.Materialdata} WHERE {Column.Id} IN ({string.Join(",", matIds)});";
+                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.Id} IN ({string.Join(",", matIds)});";
 
                 DbConnector.UpdateTable(query, null, false);
             }
@@ -251,9 +251,9 @@ namespace VelroRen.Core.Services
         private void DeleteDirectoriesUnderPath(DbParameter[] parameters)
         {
             var directoryIds = new List<long>();
-            string query = $"SELECT {Column.Id} FROM {Tables.Doc}" +
-                $" WHERE {DbConnector.GetLikeQuery(Column.Content, $"@{Column.Content}", true)}" +
-                $" OR {DbConnector.GetLikeQuery(Column.Content, $"@fix{Column.Content}", true)}";
+            string query = $"SELECT {Column.Id} FROM {Tables.directorydata}" +
+                $" WHERE {DbConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}" +
+                $" OR {DbConnector.GetLikeQuery(Column.Path, $"@fix{Column.Path}", true)}";
             using (DataTable dt = DbConnector.GetTable(query, parameters))
             {
                 foreach (DataRow r in dt.Rows)
@@ -265,7 +265,7 @@ namespace VelroRen.Core.Services
             if (!directoryIds.Any()) { return; }
 
             var fileQueryIds = new List<long>();
-            query = $"SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.ContentId} IN ({string.Join(",", directoryIds)})";
+            query = $"SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", directoryIds)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
@@ -278,18 +278,18 @@ namespace VelroRen.Core.Services
             RemoveDirectoryCascades(allDirectoryIds);
             var queries = new List<string>()
             {
-                $"DELETE FROM {Tables.Directories}" +
+                $"DELETE FROM {Tables.directory}" +
                     $"     WHERE {Column.Id}  IN ({string.Join(",", allDirectoryIds)});",
-                $"DELETE FROM {Tables.Doc} WHERE {Column.Id}  IN ({string.Join(",", directoryIds)});"
+                $"DELETE FROM {Tables.directorydata} WHERE {Column.Id}  IN ({string.Join(",", directoryIds)});"
             };
             DbConnector.UpdateTable(queries, null, false);
         }
         private void DeleteFiledataUnderPath(DbParameter[] parameters)
         {
             var fileIds = new List<long>();
-            string query = $"SELECT {Column.Id} FROM {Tables.Filedata}" +
-                $" WHERE {DbConnector.GetLikeQuery(Column.Content, $"@{Column.Content}", true)}" +
-                $" OR {DbConnector.GetLikeQuery(Column.Content, $"@fix{Column.Content}", true)}";
+            string query = $"SELECT {Column.Id} FROM {Tables.filedata}" +
+                $" WHERE {DbConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}" +
+                $" OR {DbConnector.GetLikeQuery(Column.Path, $"@fix{Column.Path}", true)}";
             using (DataTable dt = DbConnector.GetTable(query, parameters))
             {
                 foreach (DataRow r in dt.Rows)
@@ -308,27 +308,27 @@ namespace VelroRen.Core.Services
             if (allNodesToRemove.Count == 0) { return; }
 
             RemoveDirectoryCascades(allNodesToRemove);
-            string query = $"DELETE FROM {Tables.Directories} WHERE {Column.Id} IN ({string.Join(",", allNodesToRemove)});";
+            string query = $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", allNodesToRemove)});";
             DbConnector.UpdateTable(query, null, false);
         }
         private void RemoveDirectorydataNodes(IEnumerable<long> nodes)
         {
             var dataIds = new List<long>();
-            string query = $"SELECT DISTINCT {Column.ContentId} FROM {Tables.Directories}" +
-                    $" INNER JOIN {Tables.Doc} ON {Tables.Doc}.{Column.Id} = {Tables.Directories}.{Column.ContentId}" +
-                    $" WHERE {Tables.Directories}.{Column.Id} IN ({string.Join(",", nodes)})";
+            string query = $"SELECT DISTINCT {Column.DirectoryDataId} FROM {Tables.directory}" +
+                    $" INNER JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId}" +
+                    $" WHERE {Tables.directory}.{Column.Id} IN ({string.Join(",", nodes)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    dataIds.Add(r.Field<long>(Column.ContentId));
+                    dataIds.Add(r.Field<long>(Column.DirectoryDataId));
                 }
             }
 
             if (dataIds.Count == 0) { return; }
 
             var directoryIds = new List<long>();
-            query = $"SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.ContentId} IN ({string.Join(",", dataIds)})";
+            query = $"SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", dataIds)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
@@ -339,10 +339,10 @@ namespace VelroRen.Core.Services
 
             var allDirectoryIds = GetAllDescendantDirectoryIds(directoryIds);
             RemoveDirectoryCascades(allDirectoryIds);
-            query = $"DELETE FROM {Tables.Directories} WHERE {Column.Id} IN ({string.Join(",", allDirectoryIds)});";
+            query = $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", allDirectoryIds)});";
             DbConnector.UpdateTable(query, null, false);
 
-            query = $"DELETE FROM {Tables.Doc} WHERE {Column.Id} IN ({string.Join(",", dataIds)});";
+            query = $"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN ({string.Join(",", dataIds)});";
             DbConnector.UpdateTable(query, null, false);
         }
         private List<long> GetAllDescendantDirectoryIds(IEnumerable<long> rootIds)
@@ -352,9 +352,9 @@ namespace VelroRen.Core.Services
 
             // the root nodes and every descendant directory
             string query = "WITH RECURSIVE descendants AS (" +
-                $"  SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.Id} IN ({string.Join(",", rootList)})" +
+                $"  SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", rootList)})" +
                   "  UNION ALL" +
-                $"  SELECT d.{Column.Id} FROM {Tables.Directories} d" +
+                $"  SELECT d.{Column.Id} FROM {Tables.directory} d" +
                 $"  JOIN descendants ON d.{Column.ParentId} = descendants.{Column.Id}" +
                 $") SELECT {Column.Id} FROM descendants";
             var result = new List<long>();
@@ -379,9 +379,9 @@ namespace VelroRen.Core.Services
             string idList = string.Join(",", ids);
             var queries = new List<string>()
             {   // files in the directories
-                $"DELETE FROM {Tables.Files}     WHERE {Column.ParentId} IN ({idList});",
+                $"DELETE FROM {Tables.file}     WHERE {Column.ParentId} IN ({idList});",
                 // materials in the directories
-                $"DELETE FROM {Tables.Materials} WHERE {Column.ParentId} IN ({idList});",
+                $"DELETE FROM {Tables.material} WHERE {Column.ParentId} IN ({idList});",
             };
             DbConnector.UpdateTable(queries, null, false);
             RemoveSmartCategoryQueries(idList);
@@ -404,8 +404,8 @@ namespace VelroRen.Core.Services
                 string idList = string.Join(",", chunk);
 
                 // embedding ids of the removed files; if they cannot be read the chunk is skipped
-                if (!TrySelectIds($"SELECT {Column.FiledataId} FROM {Tables.PreviewLinks} WHERE {Column.FiledataId} IN ({idList});",
-                        Column.FiledataId, out List<long> embeddingIds))
+                if (!TrySelectIds($"SELECT {Column.FileDataId} FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({idList});",
+                        Column.FileDataId, out List<long> embeddingIds))
                 {
                     Logging.Instance.Warn($"DeleteFiledataWithCascades: chunk of {chunk.Count} skipped, filedata kept: embeddings could not be read");
                     continue;
@@ -413,15 +413,15 @@ namespace VelroRen.Core.Services
 
                 bool deleted = DbConnector.UpdateTable(new List<string>()
                 {   // clear references to the removed filedata
-                    $"UPDATE {Tables.Filedata} SET {Column.ReferenceId} = NULL WHERE {Column.ReferenceId} IN ({idList});",
+                    $"UPDATE {Tables.filedata} SET {Column.AIPreviewID} = NULL WHERE {Column.AIPreviewID} IN ({idList});",
                     // remove indexed file color rows
-                    $"DELETE FROM {Tables.ImageColors} WHERE {Column.FiledataId}  IN ({idList});",
+                    $"DELETE FROM {Tables.imageColors} WHERE {Column.FileDataId}  IN ({idList});",
                     // remove embedding rows
-                    $"DELETE FROM {Tables.PreviewLinks} WHERE {Column.FiledataId} IN ({idList});",
+                    $"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({idList});",
                     // remove file entries pointing at the removed filedata
-                    $"DELETE FROM {Tables.Files} WHERE {Column.FiledataId}  IN ({idList}) OR {Column.SourceId} IN ({idList});",
+                    $"DELETE FROM {Tables.file} WHERE {Column.FileDataId}  IN ({idList}) OR {Column.ParentFileId} IN ({idList});",
                     // remove the filedata rows
-                    $"DELETE FROM {Tables.Filedata} WHERE {Column.Id} IN ({idList});"
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN ({idList});"
                 }, null, false, 3600).IsSuccess;
                 if (deleted)
                 {

@@ -24,21 +24,21 @@ namespace VelroRen.Core.Services
                 return false;
             }
 
-            // stepTables and columns are parallel arrays with one entry per step. Materialdata
-            // appears twice, once checked on FiledataID and once on PreviewFiledataID.
+            // stepTables and columns are parallel arrays with one entry per step. The file table
+            // appears twice, once checked on FileDataId and once on ParentFileId.
             var stepTables = new[]
             {
-                Tables.Filedata_embedding,
-                Tables.Filedata_Script,
-                Tables.Materialdata,
-                Tables.Materialdata,
+                Tables.filedata_embedding,
+                Tables.imageColors,
+                Tables.file,
+                Tables.file,
             };
             var columns = new[]
             {
                 Column.FiledataID,
                 Column.FiledataID,
                 Column.FiledataID,
-                Column.PreviewFiledataID,
+                Column.ParentFileId,
             };
             var canSwapFiledataOrphans = false;
 
@@ -58,10 +58,10 @@ namespace VelroRen.Core.Services
                 // 0.5 reports (int)(100*1.5/4) = 37%.
                 Action<double> reportStepProgress = stepProgress =>
                     reportPercent?.Invoke((int)(100.0 * (currentStep + stepProgress) / stepTables.Length));
-                // The MySQL swap is tried once, at the first Materialdata step. If it reports
+                // The MySQL swap is tried once, at the first file step. If it reports
                 // Completed or Stopped, it has already covered the remaining steps, so the method
                 // returns. Any other result falls through to the per-table deletion below.
-                if (stepTables[step] == Tables.Materialdata && !canSwapFiledataOrphans && DbConnector is Connectors.MySqlConnector mySqlConnector)
+                if (stepTables[step] == Tables.file && !canSwapFiledataOrphans && DbConnector is Connectors.MySqlConnector mySqlConnector)
                 {
                     canSwapFiledataOrphans = true;
                     var remainingSteps = stepTables.Length - step;
@@ -75,8 +75,7 @@ namespace VelroRen.Core.Services
                         2000000L,
                         2,
                         null);
-                    if (result == Connectors.MySqlConnector.OrphanSwapResult.Completed || result == Connectors.MySqlConnector.OrphanSwapResult.Cancelled
-)
+                    if (result == Connectors.MySqlConnector.OrphanSwapResult.Completed || result == Connectors.MySqlConnector.OrphanSwapResult.Cancelled)
                     {
                         return true;
                     }
@@ -107,8 +106,8 @@ namespace VelroRen.Core.Services
             var links = new List<KeyValuePair<long, long>>();
             // The self-join keeps owners whose AIPreviewID points at no existing Filedata row.
             if (!TryGetTable($"SELECT owner.{Column.ID} AS OwnerId, owner.{Column.AIPreviewID} AS PreviewId " +
-                             $"FROM {Tables.Filedata} owner " +
-                             $"LEFT JOIN {Tables.Filedata} preview ON preview.{Column.ID} = owner.{Column.AIPreviewID} " +
+                             $"FROM {Tables.filedata} owner " +
+                             $"LEFT JOIN {Tables.filedata} preview ON preview.{Column.ID} = owner.{Column.AIPreviewID} " +
                              $"WHERE owner.{Column.AIPreviewID} IS NOT NULL AND preview.{Column.ID} IS NULL;",
                     out var linkTable))
             {
@@ -146,7 +145,7 @@ namespace VelroRen.Core.Services
                     // The update matches on both the owner id and the preview id. An owner whose
                     // preview was changed since the scan therefore no longer matches and is left
                     // alone.
-                    updateResult = DbConnector.UpdateTable($"UPDATE {Tables.Filedata} SET {Column.AIPreviewID} = NULL " +
+                    updateResult = DbConnector.UpdateTable($"UPDATE {Tables.filedata} SET {Column.AIPreviewID} = NULL " +
                                                            $"WHERE {Column.ID} IN ({ownerIds}) AND {Column.AIPreviewID} IN ({previewIds});",
                                                            null, true, 600);
                 }
@@ -176,8 +175,8 @@ namespace VelroRen.Core.Services
                 return false;
             }
 
-            var chunkSize = table == Tables.Filedata_Script ? 100
-                : table == Tables.Materialdata ? 200
+            var chunkSize = table == Tables.imageColors ? 100
+                : table == Tables.file ? 200
                 : filesSplitSize;
             var parallel = DbConnector is Connectors.MySqlConnector;
             // Four parallel workers are used only on MySQL. Other connectors get one worker, and
@@ -234,7 +233,7 @@ namespace VelroRen.Core.Services
                             lock (resultSync)
                             {
                                 deletedRows += deleted;
-                                if (table == Tables.Filedata_embedding)
+                                if (table == Tables.filedata_embedding)
                                 {
                                     // Only the embedding step records ids and adds to removed. For
                                     // the other tables, deleted rows go only into the log line.
@@ -279,8 +278,8 @@ namespace VelroRen.Core.Services
                         // share it.
                         if (!TrySelectIds(
                             $"SELECT DISTINCT {table}.{column} FROM {table} " +
-                            $"LEFT JOIN {Tables.Filedata} ON {Tables.Filedata}.{Column.ID} = {table}.{column} " +
-                            $"WHERE {table}.{column} BETWEEN {start} AND {end} AND {Tables.Filedata}.{Column.ID} IS NULL;",
+                            $"LEFT JOIN {Tables.filedata} ON {Tables.filedata}.{Column.ID} = {table}.{column} " +
+                            $"WHERE {table}.{column} BETWEEN {start} AND {end} AND {Tables.filedata}.{Column.ID} IS NULL;",
                             column,
                             out var ids))
                         {
@@ -413,9 +412,10 @@ namespace VelroRen.Core.Services
             // directions.
             List<string> cascadeStatements = new List<string>
             {
-                $"DELETE FROM {Tables.Materialdata_Tags} WHERE {Column.RelatedMaterialdataID} IN ({joinedIds});",
-                $"DELETE FROM {Tables.Materialdata}           WHERE {Column.MaterialdataID} IN ({joinedIds});",
-                $"DELETE FROM {Tables.Materialdata_Relations}       WHERE {Column.RelatedMaterialdataID} IN ({joinedIds}) OR {Column.MaterialdataID} IN ({joinedIds});",
+                $"DELETE FROM {Tables.file} WHERE {Column.ParentMaterialId} IN ({joinedIds});",
+                $"DELETE FROM {Tables.matrenderimage}           WHERE {Column.MaterialDataId} IN ({joinedIds});",
+                $"DELETE FROM {Tables.material}       WHERE {Column.ParentMaterialId} IN ({joinedIds}) OR {Column.MaterialDataId} IN ({joinedIds});",
+
             };
 
             DbConnector.UpdateTable(cascadeStatements, null, false, -1);
@@ -431,10 +431,10 @@ namespace VelroRen.Core.Services
 
             // The old path must be read before the update below. Afterwards, this lookup would
             // return the new path.
-            var oldPathLookupQuery = $"SELECT {Tables.VirtualFolders}.{Column.Path} " +
-                                     $"FROM {Tables.FolderHierarchy} " +
-                                     $"JOIN {Tables.VirtualFolders} ON {Tables.VirtualFolders}.{Column.ID} = {Tables.FolderHierarchy}.{Column.RelatedVirtualFolderID} " +
-                                     $"WHERE {Tables.FolderHierarchy}.{Column.ID} = {targetId} LIMIT 1";
+            var oldPathLookupQuery = $"SELECT {Tables.directorydata}.{Column.Path} " +
+                                     $"FROM {Tables.directory} " +
+                                     $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId} " +
+                                     $"WHERE {Tables.directory}.{Column.ID} = {targetId} LIMIT 1";
             string oldPath = null;
             using (var oldPathTable = DbConnector.GetTable(oldPathLookupQuery))
             {
@@ -444,9 +444,9 @@ namespace VelroRen.Core.Services
                 }
             }
 
-            var updateQuery = $"UPDATE {Tables.VirtualFolders} SET {Column.Path}=@{Column.Path}" +
-                              $" WHERE {Tables.VirtualFolders}.{Column.ID}=" +
-                              $"(SELECT {Column.RelatedVirtualFolderID} FROM {Tables.FolderHierarchy} WHERE {Tables.FolderHierarchy}" +
+            var updateQuery = $"UPDATE {Tables.directorydata} SET {Column.Path}=@{Column.Path}" +
+                              $" WHERE {Tables.directorydata}.{Column.ID}=" +
+                              $"(SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Tables.directory}" +
                               $".{Column.ID}={targetId} LIMIT 1);";
 
             var parameters = new List<DbParameter>
@@ -481,19 +481,19 @@ namespace VelroRen.Core.Services
                 // FolderHierarchyParentID.
                 var materializeDescendants = $"CREATE TEMPORARY TABLE {tempTable} AS " +
                                              "WITH RECURSIVE descendants AS ( " +
-                                             $"  SELECT {Tables.FolderHierarchy}.{Column.ID} " +
-                                             $"  FROM {Tables.FolderHierarchy} " +
-                                             $"  WHERE {Tables.FolderHierarchy}.{Column.ID} = {targetId} " +
+                                             $"  SELECT {Tables.directory}.{Column.ID} " +
+                                             $"  FROM {Tables.directory} " +
+                                             $"  WHERE {Tables.directory}.{Column.ID} = {targetId} " +
                                              "  UNION ALL " +
-                                             $"  SELECT {Tables.FolderHierarchy}.{Column.ID} " +
-                                             $"  FROM {Tables.FolderHierarchy} " +
-                                             $"  JOIN descendants ON {Tables.FolderHierarchy}.{Column.FolderHierarchyParentID} = descendants.{Column.ID} " +
+                                             $"  SELECT {Tables.directory}.{Column.ID} " +
+                                             $"  FROM {Tables.directory} " +
+                                             $"  JOIN descendants ON {Tables.directory}.{Column.ParentId} = descendants.{Column.ID} " +
                                              ") " +
                                              $"SELECT {Column.ID} FROM descendants;";
                 // REPLACE swaps every occurrence of the old token inside each index value, not
                 // just a leading one.
-                var query = $"UPDATE {Tables.FolderHierarchy} SET {Column.FolderHierarchySearchIndex} = REPLACE({Column.FolderHierarchySearchIndex}, @oldToken, @newToken) " +
-                            $"WHERE {Tables.FolderHierarchy}.{Column.ID} IN (SELECT {Column.ID} FROM {tempTable});";
+                var query = $"UPDATE {Tables.directory} SET {Column.SearchIndex} = REPLACE({Column.SearchIndex}, @oldToken, @newToken) " +
+                            $"WHERE {Tables.directory}.{Column.ID} IN (SELECT {Column.ID} FROM {tempTable});";
                 var dropTemp = $"DROP TEMPORARY TABLE IF EXISTS {tempTable};";
                 var commands = new List<string> { materializeDescendants, query, dropTemp };
                 DbConnector.UpdateTable(commands, parameters, true, -1);
@@ -501,16 +501,16 @@ namespace VelroRen.Core.Services
             }
 
             var directQuery = "WITH RECURSIVE descendants AS ( " +
-                              $"  SELECT {Tables.FolderHierarchy}.{Column.ID} " +
-                              $"  FROM {Tables.FolderHierarchy} " +
-                              $"  WHERE {Tables.FolderHierarchy}.{Column.ID} = {targetId} " +
+                              $"  SELECT {Tables.directory}.{Column.ID} " +
+                              $"  FROM {Tables.directory} " +
+                              $"  WHERE {Tables.directory}.{Column.ID} = {targetId} " +
                               "  UNION ALL " +
-                              $"  SELECT {Tables.FolderHierarchy}.{Column.ID} " +
-                              $"  FROM {Tables.FolderHierarchy} " +
-                              $"  JOIN descendants ON {Tables.FolderHierarchy}.{Column.FolderHierarchyParentID} = descendants.{Column.ID} " +
+                              $"  SELECT {Tables.directory}.{Column.ID} " +
+                              $"  FROM {Tables.directory} " +
+                              $"  JOIN descendants ON {Tables.directory}.{Column.ParentId} = descendants.{Column.ID} " +
                               ") " +
-                              $"UPDATE {Tables.FolderHierarchy} SET {Column.FolderHierarchySearchIndex} = REPLACE({Column.FolderHierarchySearchIndex}, @oldToken, @newToken) " +
-                              $"WHERE {Tables.FolderHierarchy}.{Column.ID} IN (SELECT {Column.ID} FROM descendants);";
+                              $"UPDATE {Tables.directory} SET {Column.SearchIndex} = REPLACE({Column.SearchIndex}, @oldToken, @newToken) " +
+                              $"WHERE {Tables.directory}.{Column.ID} IN (SELECT {Column.ID} FROM descendants);";
             DbConnector.UpdateTable(directQuery, parameters, true, -1);
         }
 
@@ -523,11 +523,11 @@ namespace VelroRen.Core.Services
             const int BulkUpdateLimit = 100;
 
             // The LIKE patterns use '|' as the escape character, in line with EscapeLike.
-            var updateFolderHierarchyCommand = $"UPDATE {Tables.VirtualFolders} SET {Column.Path}=REPLACE({Column.Path}, @fixOld{Column.Path}, @fixNew{Column.Path}) " +
+            var updateFolderHierarchyCommand = $"UPDATE {Tables.directorydata} SET {Column.Path}=REPLACE({Column.Path}, @fixOld{Column.Path}, @fixNew{Column.Path}) " +
                                                $"WHERE {Column.Path} LIKE @fixOldExtended{Column.Path} ESCAPE '|' OR {Column.Path} LIKE @fixOld{Column.Path} ESCAPE '|'" +
                                                $" LIMIT {BulkUpdateLimit};";
 
-            var updateFilesCommand = $"UPDATE {Tables.Filedata} SET {Column.Path}=REPLACE({Column.Path}, @fixOld{Column.Path}, @fixNew{Column.Path}) " +
+            var updateFilesCommand = $"UPDATE {Tables.filedata} SET {Column.Path}=REPLACE({Column.Path}, @fixOld{Column.Path}, @fixNew{Column.Path}) " +
                                      $"WHERE {Column.Path} LIKE @fixOldExtended{Column.Path} ESCAPE '|' OR {Column.Path} LIKE @fixOld{Column.Path} ESCAPE '|'" +
                                      $" LIMIT {BulkUpdateLimit};";
 
@@ -535,12 +535,12 @@ namespace VelroRen.Core.Services
             var newToken = BuildSearchIndex(newPathNoSuffix, null);
             // Index rows are rewritten only when they contain the old token and belong to a folder
             // that matches one of the old-path patterns.
-            var updateHierarchyIndexCommand = $"UPDATE {Tables.FolderHierarchy} SET {Column.FolderHierarchySearchIndex} = REPLACE({Column.FolderHierarchySearchIndex}, @fixOldToken, @fixNewToken) " +
-                                              $"WHERE {Column.FolderHierarchySearchIndex} LIKE {Concat("'%'", "'%'", "@fixOldToken")} " +
-                                              $"AND {Tables.FolderHierarchy}.{Column.RelatedVirtualFolderID} IN (" +
-                                              $"  SELECT {Tables.VirtualFolders}.{Column.ID} FROM {Tables.VirtualFolders} " +
-                                              $"  WHERE {Tables.VirtualFolders}.{Column.Path} LIKE @fixOldExtended{Column.Path} ESCAPE '|' " +
-                                              $"  OR {Tables.VirtualFolders}.{Column.Path} LIKE @fixOld{Column.Path} ESCAPE '|'" +
+            var updateHierarchyIndexCommand = $"UPDATE {Tables.directory} SET {Column.SearchIndex} = REPLACE({Column.SearchIndex}, @fixOldToken, @fixNewToken) " +
+                                              $"WHERE {Column.SearchIndex} LIKE {Concat("'%'", "'%'", "@fixOldToken")} " +
+                                              $"AND {Tables.directory}.{Column.DirectoryDataId} IN (" +
+                                              $"  SELECT {Tables.directorydata}.{Column.ID} FROM {Tables.directorydata} " +
+                                              $"  WHERE {Tables.directorydata}.{Column.Path} LIKE @fixOldExtended{Column.Path} ESCAPE '|' " +
+                                              $"  OR {Tables.directorydata}.{Column.Path} LIKE @fixOld{Column.Path} ESCAPE '|'" +
                                               $") LIMIT {BulkUpdateLimit};";
 
             List<string> commands = new List<string>
@@ -576,10 +576,10 @@ namespace VelroRen.Core.Services
         {
             var dirExtended = NormalizeDir(directory);
             // Finds paths under the directory that are stored on more than one Filedata row.
-            var duplicatePathsQuery = $"SELECT {Tables.Filedata}.{Column.Path} FROM {Tables.Filedata} " +
-                                      $"WHERE {Tables.Filedata}.{Column.Path} LIKE @prefix{Column.Path} ESCAPE '|' " +
-                                      $"GROUP BY {Tables.Filedata}.{Column.Path} " +
-                                      $"HAVING COUNT({Tables.Filedata}.{Column.ID}) > 1";
+            var duplicatePathsQuery = $"SELECT {Tables.filedata}.{Column.Path} FROM {Tables.filedata} " +
+                                      $"WHERE {Tables.filedata}.{Column.Path} LIKE @prefix{Column.Path} ESCAPE '|' " +
+                                      $"GROUP BY {Tables.filedata}.{Column.Path} " +
+                                      $"HAVING COUNT({Tables.filedata}.{Column.ID}) > 1";
             var parameters = new List<DbParameter>
             {
                 DbConnector.GetDbParameter($"@prefix{Column.Path}", $"{EscapeLike(dirExtended)}%")

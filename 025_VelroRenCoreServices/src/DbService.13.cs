@@ -33,15 +33,15 @@ namespace VelroRen.Core.Services
             // The LEFT JOIN keeps categories with no linked entry. Their FilePath comes back null
             // and becomes an empty string below.
             string query = string.Format("SELECT {0}.{1}, {2}.{3}, {4}.{5} ",
-                Tables.AiCategory, Column.ID,
-                Tables.AiCategory, Column.AiCategoryId,
-                Tables.AiCategoryId, Column.FilePath)
-                + string.Format("FROM {0} ", Tables.AiCategory)
+                Tables.directory, Column.ID,
+                Tables.directory, Column.ParentId,
+                Tables.directorydata, Column.Path)
+                + string.Format("FROM {0} ", Tables.directory)
                 + string.Format("LEFT JOIN {0} ON {1}.{2} = {3}.{4} ",
-                    Tables.AiCategoryId, Tables.AiCategoryId, Column.ID,
-                    Tables.AiCategory, Column.ParentId)
+                    Tables.directorydata, Tables.directorydata, Column.ID,
+                    Tables.directory, Column.DirectoryDataId)
                 + string.Format("WHERE {0}.{1} = {2}",
-                    Tables.AiCategory, Column.Version, 7);
+                    Tables.directory, Column.DirectoryType, 7);
 
             var list = new List<AiCategoryRow>();
 
@@ -57,8 +57,8 @@ namespace VelroRen.Core.Services
                     // Null ids become 0.
                     list.Add(new AiCategoryRow(
                         row.FieldConvert<long>((Column)Column.ID) ?? 0L,
-                        row.FieldConvert<long>((Column)Column.AiCategoryId) ?? 0L,
-                        row.Field<string>((Column)Column.FilePath) ?? string.Empty));
+                        row.FieldConvert<long>((Column)Column.ParentId) ?? 0L,
+                        row.Field<string>((Column)Column.Path) ?? string.Empty));
                 }
             }
 
@@ -92,15 +92,15 @@ namespace VelroRen.Core.Services
             // round-robin, so fewer than limit files can come back even when the folder holds
             // more.
             string query = string.Format("SELECT {0}.{1}, {2}.{3}, {4}.{5} ",
-                Tables.Files, Column.ID,
-                Tables.Files, Column.FilePath,
-                Tables.Files, Column.CategoryId)
-                + string.Format("FROM {0} ", Tables.Files)
+                Tables.filedata, Column.ID,
+                Tables.filedata, Column.Path,
+                Tables.filedata, Column.AIPreviewID)
+                + string.Format("FROM {0} ", Tables.filedata)
                 + string.Format("WHERE {0}.{1} LIKE @pattern ESCAPE '|' ",
-                    Tables.Files, Column.FilePath)
+                    Tables.filedata, Column.Path)
                 + FolderFilesFilter(category)
                 + string.Format("ORDER BY {0}.{1} LIMIT {2}",
-                    Tables.Files, Column.ID, FolderSampleScanLimit);
+                    Tables.filedata, Column.ID, FolderSampleScanLimit);
 
             // Candidate files with their first sub-folder and rank
             var candidates = new List<(long id, string path, string folder, int rank)>();
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
 
                 foreach (DataRow row in table.Rows)
                 {
-                    string path = row.Field<string>((Column)Column.FilePath) ?? string.Empty;
+                    string path = row.Field<string>((Column)Column.Path) ?? string.Empty;
                     // The filter runs before grouping, so rejected files take no round-robin slot.
                     if (accept != null && !accept(path))
                         continue;
@@ -126,7 +126,7 @@ namespace VelroRen.Core.Services
                     int sep = rest.IndexOfAny(new[] { '\\', '/' });
                     // Files with a non-null CategoryId get rank 0 and come first inside their
                     // folder.
-                    bool hasImage = row.FieldConvert<long>((Column)Column.CategoryId) != null;
+                    bool hasImage = row.FieldConvert<long>((Column)Column.AIPreviewID) != null;
                     candidates.Add((
                         row.FieldConvert<long>((Column)Column.ID) ?? 0L,
                         path,
@@ -180,13 +180,13 @@ namespace VelroRen.Core.Services
 
             // scanLimit caps the rows read. Files refused afterwards by accept are not replaced,
             // so the result can be shorter.
-            string query = string.Format("SELECT {0}.{1} ", Tables.Files, Column.FilePath)
-                + string.Format("FROM {0} ", Tables.Files)
+            string query = string.Format("SELECT {0}.{1} ", Tables.filedata, Column.Path)
+                + string.Format("FROM {0} ", Tables.filedata)
                 + string.Format("WHERE {0}.{1} LIKE @pattern ESCAPE '|' ",
-                    Tables.Files, Column.FilePath)
+                    Tables.filedata, Column.Path)
                 + FolderFilesFilter(category)
                 + string.Format("ORDER BY {0}.{1} LIMIT {2}",
-                    Tables.Files, Column.ID, scanLimit);
+                    Tables.filedata, Column.ID, scanLimit);
 
             using (DataTable table = DbConnector.GetTable(query, new[] {
                 DbConnector.GetDbParameter("@pattern", pattern)
@@ -197,7 +197,7 @@ namespace VelroRen.Core.Services
 
                 foreach (DataRow row in table.Rows)
                 {
-                    string path = row.Field<string>((Column)Column.FilePath);
+                    string path = row.Field<string>((Column)Column.Path);
                     // Rows with a null or empty path are dropped before accept is called.
                     if (string.IsNullOrEmpty(path))
                         continue;
@@ -220,17 +220,17 @@ namespace VelroRen.Core.Services
         private static string FolderFilesFilter(DbCategory category)
         {
             if (category != DbCategory.StoryImages)
-                return string.Format("AND {0}.{1} IN (0, {2}) ", Tables.Files, Column.Category, (int)category);
+                return string.Format("AND {0}.{1} IN (0, {2}) ", Tables.filedata, Column.Category, (int)category);
 
             string[] blockedExtensions = new[]
             {
                 "jpg", "jpeg", "png", "tif", "tiff", "gif", "bmp", "tga", "exr", "hdr", "dds", "psd", "webp"
             };
             string extensionsFilter = string.Join(" AND ", blockedExtensions.Select(extension =>
-                string.Format("{0}.{1} NOT LIKE '%.{2}'", Tables.Files, Column.FilePath, extension)));
+                string.Format("{0}.{1} NOT LIKE '%.{2}'", Tables.filedata, Column.Path, extension)));
 
             return string.Format("AND {0}.{1} NOT IN ({2}, {3}, {4}) ",
-                    Tables.Files, Column.Category,
+                    Tables.filedata, Column.Category,
                     (int)DbCategory.StoryAudio, (int)DbCategory.StoryMovies, (int)DbCategory.Multimedia)
                 + "AND " + extensionsFilter + " ";
         }
@@ -251,18 +251,18 @@ namespace VelroRen.Core.Services
             foreach (var chunk in fileDataIds.Distinct().ToList().Chunk(GalleryDeleteBatchSize))
             {
                 string query = string.Format("SELECT {0}.{1}, {2}.{3} ",
-                    Tables.FilesData, Column.FileDataId,
-                    Tables.FilesData, Column.AiCategoryId)
-                    + string.Format("FROM {0} ", Tables.FilesData)
+                    Tables.file, Column.FileDataId,
+                    Tables.file, Column.ParentId)
+                    + string.Format("FROM {0} ", Tables.file)
                     + string.Format("INNER JOIN {0} ON {1}.{2} = {3}.{4} ",
-                        Tables.AiCategory, Tables.AiCategory, Column.ID,
-                        Tables.FilesData, Column.AiCategoryId)
+                        Tables.directory, Tables.directory, Column.ID,
+                        Tables.file, Column.ParentId)
                     + string.Format("WHERE {0}.{1} = {2} ",
-                        Tables.AiCategory, Column.Version, 7)
+                        Tables.directory, Column.DirectoryType, 7)
                     + string.Format("AND {0}.{1} = 0 ",
-                        Tables.FilesData, Column.RateCategory)
+                        Tables.file, Column.IsExcluded)
                     + string.Format("AND {0}.{1} IN ({2})",
-                        Tables.FilesData, Column.FileDataId, string.Join(",", chunk));
+                        Tables.file, Column.FileDataId, string.Join(",", chunk));
 
                 using (DataTable table = DbConnector.GetTable(query))
                 {
@@ -272,7 +272,7 @@ namespace VelroRen.Core.Services
                     foreach (DataRow row in table.Rows)
                     {
                         long? fileDataId = row.FieldConvert<long>((Column)Column.FileDataId);
-                        long? aiCategoryId = row.FieldConvert<long>((Column)Column.AiCategoryId);
+                        long? aiCategoryId = row.FieldConvert<long>((Column)Column.ParentId);
 
                         // Rows missing either id are skipped rather than mapped to 0.
                         if (!fileDataId.HasValue || !aiCategoryId.HasValue)
@@ -425,7 +425,7 @@ namespace VelroRen.Core.Services
             string query = aiGroup.IsValid
                 ? BuildCandidateQuery(aiGroup)
                 : string.Format("SELECT {0}, {1} FROM {2}",
-                    Column.FileDataId, Column.Embedding, Tables.Vectors);
+                    Column.FileDataId, Column.Embedding, Tables.filedata_embedding);
 
             // Capacity of topK + 1 because the list never holds more than topK items.
             var heap = new List<SimilarItem>(topK + 1);
@@ -488,7 +488,6 @@ namespace VelroRen.Core.Services
             }
 
             Scan(minSimilarity);
-
             isFirstPass = false;
 
             // Only when the main pass kept nothing, and only if the fallback bar is really lower.
@@ -549,7 +548,7 @@ namespace VelroRen.Core.Services
             for (int i = 0; i < missing.Count; i += filesSplitSize)
             {
                 var chunk = missing.GetRange(i, System.Math.Min(filesSplitSize, missing.Count - i));
-                string query = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.Vectors} " +
+                string query = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding} " +
                                $"WHERE {Column.FileDataId} IN ({string.Join(",", chunk)})";
 
                 using (var table = DbConnector.GetTable(query))
@@ -653,7 +652,7 @@ namespace VelroRen.Core.Services
         {
             // The id is a long, so it is interpolated directly. A missing row or a null embedding
             // yields null.
-            string query = $"SELECT {Column.Embedding} FROM {Tables.Vectors} " +
+            string query = $"SELECT {Column.Embedding} FROM {Tables.filedata_embedding} " +
                            $"WHERE {Column.FileDataId} = {fileDataId}";
 
             using (var table = DbConnector.GetTable(query))
@@ -717,9 +716,9 @@ namespace VelroRen.Core.Services
                     WITH TargetFiles AS (
                         {targetFilesCte}
                     )
-                    SELECT {Tables.Vectors}.{Column.FileDataId}, {Tables.Vectors}.{Column.Embedding}
+                    SELECT {Tables.filedata_embedding}.{Column.FileDataId}, {Tables.filedata_embedding}.{Column.Embedding}
                     FROM TargetFiles
-                    {straightJoin} {Tables.Vectors} ON {Tables.Vectors}.{Column.FileDataId} = TargetFiles.{Column.FileDataId}";
+                    {straightJoin} {Tables.filedata_embedding} ON {Tables.filedata_embedding}.{Column.FileDataId} = TargetFiles.{Column.FileDataId}";
         }
 
         /// <summary>

@@ -71,14 +71,14 @@ namespace VelroRen.Core.Services
             var rawUnionQueries = distinctByCategory.Select(kv =>
             {
                 if (kv.Value.ProbabilityOnly)
-                    return $"SELECT {Column.path_id} FROM {Tables.EmbeddingText} WHERE {Column.is_directory} = 0 AND {Column.parent_id} = {kv.Key} AND {Column.score_scale} >= {scoreFloor}";
+                    return $"SELECT {Column.FileDataId} FROM {Tables.file} WHERE {Column.IsExcluded} = 0 AND {Column.ParentId} = {kv.Key} AND {Column.Score} >= {scoreFloor}";
 
                 // Example: MaxScore 600, margin 100, highest query score 900 gives floor max(50,
                 // min(900, 500)) = 500 and ceiling 700. The floor is never below 50, and never
                 // above the highest query score.
                 long floor = Math.Max(50, Math.Min(maxQueryScore, kv.Value.MaxScore - aiGroup.ScoreMargin));
                 long ceiling = kv.Value.MaxScore + aiGroup.ScoreMargin;
-                return $"SELECT {Column.path_id} FROM {Tables.EmbeddingText} WHERE {Column.is_directory} = 0 AND {Column.parent_id} = {kv.Key} AND {Column.score_scale} BETWEEN {floor} AND {ceiling}";
+                return $"SELECT {Column.FileDataId} FROM {Tables.file} WHERE {Column.IsExcluded} = 0 AND {Column.ParentId} = {kv.Key} AND {Column.Score} BETWEEN {floor} AND {ceiling}";
             });
 
             // UNION removes duplicate path ids when a file matches more than one category.
@@ -202,7 +202,7 @@ namespace VelroRen.Core.Services
             // Ids are longs joined by commas, so only numbers reach the IN list. Items are not
             // empty here, because an empty list returned early above.
             string ids = string.Join(",", items.Select(i => i.FileDataId));
-            string query = $"SELECT {Column.id}, {Column.name} FROM {Tables.EmbeddingPath} WHERE {Column.id} IN ({ids})";
+            string query = $"SELECT {Column.ID}, {Column.Path} FROM {Tables.filedata} WHERE {Column.ID} IN ({ids})";
             var pathById = new Dictionary<long, string>(items.Count);
             DbConnector.ExecuteReader(query, null, reader =>
             {
@@ -383,37 +383,37 @@ namespace VelroRen.Core.Services
             {
                 var parameters = new List<DbParameter>
                 {
-                    DbConnector.GetDbParameter($"@{Column.name}", name),
-                    DbConnector.GetDbParameter($"@{Column.value}", token),
-                    DbConnector.GetDbParameter($"@{Column.parent_id}", parentId),
-                    DbConnector.GetDbParameter($"@{Column.date_modified}", UnixTime.GetNowUnixTimestamp()),
-                    DbConnector.GetDbParameter($"@{Column.search_index}", BuildDirectorySearchIndex(name, parentId)),
-                    DbConnector.GetDbParameter($"@{Column.search_query}", searchQuery),
+                    DbConnector.GetDbParameter($"@{Column.Path}", name),
+                    DbConnector.GetDbParameter($"@{Column.HashData}", token),
+                    DbConnector.GetDbParameter($"@{Column.ParentId}", parentId),
+                    DbConnector.GetDbParameter($"@{Column.Timestamp}", UnixTime.GetNowUnixTimestamp()),
+                    DbConnector.GetDbParameter($"@{Column.SearchIndex}", BuildDirectorySearchIndex(name, parentId)),
+                    DbConnector.GetDbParameter($"@{Column.SearchQuery}", searchQuery),
                 };
                 // SQL "= NULL" never matches, so root-level siblings need IS NULL.
                 string parentClause = parentId.HasValue
-                    ? $"= @{Column.parent_id}"
+                    ? $"= @{Column.ParentId}"
                     : "IS NULL";
                 var updateRequest = new List<string>
                 {
                     // Shift right-hand node indexes before the new row is inserted.
-                    $"UPDATE {Tables.DbCategoryTree} SET {Column.node_index} = {Column.node_index} + 1 " +
-                    $"WHERE {Column.parent_id} {parentClause} AND {Column.node_index} >= {nodeIndex} " +
-                    $"AND {Column.tree_type} = {(int)treeType};",
-                    $"INSERT INTO {Tables.Categories} ({Column.name}, {Column.value}) " +
-                    $"VALUES (@{Column.name}, @{Column.value});",
-                    $"INSERT INTO {Tables.DbCategoryTree} " +
-                    $"({Column.node_index}, {Column.category_type}, {Column.tree_type}, {Column.parent_id}, " +
-                    $"{Column.category_id}, {Column.date_modified}, {Column.search_index}) " +
-                    $"SELECT {nodeIndex}, 12, {(int)treeType}, @{Column.parent_id}, " +
-                    $"{Tables.Categories}.{Column.id}, @{Column.date_modified}, @{Column.search_index} " +
-                    $"FROM {Tables.Categories} WHERE {Tables.Categories}.{Column.value} = @{Column.value};",
-                    $"INSERT INTO {Tables.CategorySearchQueries} " +
-                    $"({Column.directory_id}, {Column.search_query}) " +
-                    $"SELECT {Tables.DbCategoryTree}.{Column.id}, @{Column.search_query} " +
-                    $"FROM {Tables.DbCategoryTree} " +
-                    $"JOIN {Tables.Categories} ON {Tables.Categories}.{Column.id} = {Tables.DbCategoryTree}.{Column.category_id} " +
-                    $"WHERE {Tables.Categories}.{Column.value} = @{Column.value};"
+                    $"UPDATE {Tables.directory} SET {Column.ListIndex} = {Column.ListIndex} + 1 " +
+                    $"WHERE {Column.ParentId} {parentClause} AND {Column.ListIndex} >= {nodeIndex} " +
+                    $"AND {Column.Category} = {(int)treeType};",
+                    $"INSERT INTO {Tables.directorydata} ({Column.Path}, {Column.HashData}) " +
+                    $"VALUES (@{Column.Path}, @{Column.HashData});",
+                    $"INSERT INTO {Tables.directory} " +
+                    $"({Column.ListIndex}, {Column.DirectoryType}, {Column.Category}, {Column.ParentId}, " +
+                    $"{Column.DirectoryDataId}, {Column.Timestamp}, {Column.SearchIndex}) " +
+                    $"SELECT {nodeIndex}, 12, {(int)treeType}, @{Column.ParentId}, " +
+                    $"{Tables.directorydata}.{Column.ID}, @{Column.Timestamp}, @{Column.SearchIndex} " +
+                    $"FROM {Tables.directorydata} WHERE {Tables.directorydata}.{Column.HashData} = @{Column.HashData};",
+                    $"INSERT INTO {Tables.smartcategory} " +
+                    $"({Column.DirectoryId}, {Column.SearchQuery}) " +
+                    $"SELECT {Tables.directory}.{Column.ID}, @{Column.SearchQuery} " +
+                    $"FROM {Tables.directory} " +
+                    $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId} " +
+                    $"WHERE {Tables.directorydata}.{Column.HashData} = @{Column.HashData};"
                 };
 
                 // All four statements are sent as one list; the true flag goes with a
@@ -453,16 +453,16 @@ namespace VelroRen.Core.Services
         {
             try
             {
-                var parameters = new[] { DbConnector.GetDbParameter($"@{Column.value}", token) };
-                string query = $"SELECT {Tables.DbCategoryTree}.{Column.id} FROM {Tables.DbCategoryTree} " +
-                    $"JOIN {Tables.Categories} ON {Tables.Categories}.{Column.id} = {Tables.DbCategoryTree}.{Column.category_id} " +
-                    $"WHERE {Tables.Categories}.{Column.value} = @{Column.value};";
+                var parameters = new[] { DbConnector.GetDbParameter($"@{Column.HashData}", token) };
+                string query = $"SELECT {Tables.directory}.{Column.ID} FROM {Tables.directory} " +
+                    $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId} " +
+                    $"WHERE {Tables.directorydata}.{Column.HashData} = @{Column.HashData};";
                 using (DataTable table = DbConnector.GetTable(query, parameters))
                 {
                     // Only the first row is used; the unique token makes more than one row
                     // unexpected.
                     if (table != null && table.Rows.Count > 0)
-                        return table.Rows[0].Field<long>(Column.id);
+                        return table.Rows[0].Field<long>(Column.ID);
                 }
 
                 Logging.Instance.Error(
@@ -481,9 +481,9 @@ namespace VelroRen.Core.Services
         {
             try
             {
-                var parameters = new List<DbParameter> { DbConnector.GetDbParameter($"@{Column.value}", token) };
-                string request = $"UPDATE {Tables.Categories} SET {Column.value} = '' " +
-                    $"WHERE {Column.value} = @{Column.value};";
+                var parameters = new List<DbParameter> { DbConnector.GetDbParameter($"@{Column.HashData}", token) };
+                string request = $"UPDATE {Tables.directorydata} SET {Column.HashData} = '' " +
+                    $"WHERE {Column.HashData} = @{Column.HashData};";
                 if (!DbConnector.UpdateTable(request, parameters, true))
                 {
                     Logging.Instance.Error(
@@ -509,20 +509,20 @@ namespace VelroRen.Core.Services
             {
                 var parameters = new List<DbParameter>
                 {
-                    DbConnector.GetDbParameter($"@{Column.directory_id}", directoryId),
-                    DbConnector.GetDbParameter($"@{Column.search_query}", searchQuery),
-                    DbConnector.GetDbParameter($"@{Column.date_modified}", UnixTime.GetNowUnixTimestamp())
+                    DbConnector.GetDbParameter($"@{Column.DirectoryId}", directoryId),
+                    DbConnector.GetDbParameter($"@{Column.SearchQuery}", searchQuery),
+                    DbConnector.GetDbParameter($"@{Column.Timestamp}", UnixTime.GetNowUnixTimestamp())
                 };
                 string joinClause =
-                    $"{Tables.DbCategoryTree}.{Column.id} = @{Column.directory_id} " +
-                    $"AND {Tables.DbCategoryTree}.{Column.category_type} = 12";
+                    $"{Tables.directory}.{Column.ID} = @{Column.DirectoryId} " +
+                    $"AND {Tables.directory}.{Column.DirectoryType} = 12";
                 var updateRequest = new List<string>
                 {
-                    $"REPLACE INTO {Tables.CategorySearchQueries} " +
-                        $"({Column.directory_id}, {Column.search_query}) " +
-                        $"SELECT {Tables.DbCategoryTree}.{Column.id}, @{Column.search_query} " +
-                        $"FROM {Tables.DbCategoryTree} WHERE {joinClause};",
-                    $"UPDATE {Tables.DbCategoryTree} SET {Column.date_modified} = @{Column.date_modified} " +
+                    $"REPLACE INTO {Tables.smartcategory} " +
+                        $"({Column.DirectoryId}, {Column.SearchQuery}) " +
+                        $"SELECT {Tables.directory}.{Column.ID}, @{Column.SearchQuery} " +
+                        $"FROM {Tables.directory} WHERE {joinClause};",
+                    $"UPDATE {Tables.directory} SET {Column.Timestamp} = @{Column.Timestamp} " +
                         $"WHERE {joinClause};"
                 };
                 var result = DbConnector.UpdateTable(updateRequest, parameters, true);
@@ -548,9 +548,9 @@ namespace VelroRen.Core.Services
         /// </summary>
         public string GetSmartCategoryQuery(long directoryId)
         {
-            var parameters = new[] { DbConnector.GetDbParameter($"@{Column.directory_id}", directoryId) };
-            var request = $"SELECT {Column.search_query} FROM {Tables.CategorySearchQueries} " +
-                $"WHERE {Column.directory_id} = @{Column.directory_id};";
+            var parameters = new[] { DbConnector.GetDbParameter($"@{Column.DirectoryId}", directoryId) };
+            var request = $"SELECT {Column.SearchQuery} FROM {Tables.smartcategory} " +
+                $"WHERE {Column.DirectoryId} = @{Column.DirectoryId};";
             using (var table = DbConnector.GetTable(request, parameters))
             {
                 // Checks LastError as well as the table, because a failed read logs the error and
@@ -559,7 +559,7 @@ namespace VelroRen.Core.Services
                     Logging.Instance.Error(DbConnector.LastError, $"{nameof(GetSmartCategoryQuery)}: directory {directoryId}");
                 if (table == null || table.Rows.Count == 0)
                     return null;
-                return table.Rows[0].Field<string>(Column.search_query);
+                return table.Rows[0].Field<string>(Column.SearchQuery);
             }
         }
 
@@ -569,10 +569,10 @@ namespace VelroRen.Core.Services
         public Dictionary<long, string> GetSmartCategoryQueries(DbCategory treeType)
         {
             var result = new Dictionary<long, string>();
-            var request = $"SELECT {Tables.CategorySearchQueries}.{Column.directory_id}, {Tables.CategorySearchQueries}.{Column.search_query} " +
-                $"FROM {Tables.CategorySearchQueries} " +
-                $"JOIN {Tables.DbCategoryTree} ON {Tables.DbCategoryTree}.{Column.id} = {Tables.CategorySearchQueries}.{Column.directory_id} " +
-                $"WHERE {Tables.DbCategoryTree}.{Column.tree_type} = {(int)treeType};";
+            var request = $"SELECT {Tables.smartcategory}.{Column.DirectoryId}, {Tables.smartcategory}.{Column.SearchQuery} " +
+                $"FROM {Tables.smartcategory} " +
+                $"JOIN {Tables.directory} ON {Tables.directory}.{Column.ID} = {Tables.smartcategory}.{Column.DirectoryId} " +
+                $"WHERE {Tables.directory}.{Column.Category} = {(int)treeType};";
             using (var table = DbConnector.GetTable(request))
             {
                 if (DbConnector.LastError != null)
@@ -582,7 +582,7 @@ namespace VelroRen.Core.Services
                 foreach (DataRow row in table.Rows)
                 {
                     // A NULL search_query is stored as a null value under its directory id.
-                    result[row.Field<long>(Column.directory_id)] = row.Field<string>(Column.search_query);
+                    result[row.Field<long>(Column.DirectoryId)] = row.Field<string>(Column.SearchQuery);
                 }
             }
             return result;
@@ -597,7 +597,7 @@ namespace VelroRen.Core.Services
                 .Where(id => id.HasValue)
                 .Select(id => id.Value));
             // If no id survives, the list is empty and this becomes "IN ()".
-            var request = $"DELETE FROM {Tables.CategorySearchQueries} WHERE {Column.directory_id} IN ({safeIds});";
+            var request = $"DELETE FROM {Tables.smartcategory} WHERE {Column.DirectoryId} IN ({safeIds});";
             var result = DbConnector.UpdateTable(request, null, false);
             if (!result)
             {

@@ -60,13 +60,13 @@ namespace VelroRen.Core.Services
                 }
             }
             //make inner join with paremt path file
-            sql = $"SELECT {Column.Fullname} FROM ({Tables.FILEDATA}, {Tables.PARENTPATH}) ";
+            sql = $"SELECT {Column.Path} FROM ({Tables.filedata}, {Tables.file}) ";
             // The category filter is a join condition, not a WHERE term. The join then links
             // through the parent path rows in the WHERE clause below.
-            sql += $" LEFT JOIN {Tables.NAMECATEGORY} on {Tables.NAMECATEGORY}.{Column.Type} = {(int)category} ";
+            sql += $" LEFT JOIN {Tables.directory} on {Tables.directory}.{Column.Category} = {(int)category} ";
             sql += $" WHERE ";
-            sql += $"  {Tables.PARENTPATH}.{Column.NameCategoryId} = {Tables.NAMECATEGORY}.{Column.Id} ";
-            sql += $" AND {Tables.PARENTPATH}.{Column.ParentId} = {Tables.FILEDATA}.{Column.Id} ";
+            sql += $"  {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.Id} ";
+            sql += $" AND {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} ";
             int level = 0;
             // Full text search is used only for the first page (start 0). Later pages go through
             // the non-full-text branch of GetSearchQuery.
@@ -108,7 +108,7 @@ namespace VelroRen.Core.Services
                 }
                 sql += $" {Column.Rating}={rating} ";
             }
-            sql += $" GROUP BY {Column.Fullname} ";
+            sql += $" GROUP BY {Column.Path} ";
             // limit resaults
             if (limit > 0)
             {
@@ -130,7 +130,7 @@ namespace VelroRen.Core.Services
                 {
                     foreach (DataRow row in resultTable.Rows)
                     {
-                        string file = row.Field<string>(Column.Fullname);
+                        string file = row.Field<string>(Column.Path);
                         results.Add(file);
                     }
                 }
@@ -285,7 +285,7 @@ namespace VelroRen.Core.Services
                         continue;
                     }
                 }
-                string file = row.Field<string>(Column.Fullname);
+                string file = row.Field<string>(Column.Path);
                 // AddUnique keeps the first occurrence of a path. Joins with parent path rows and
                 // UNION ALL branches can return the same file several times.
                 results.AddUnique(file);
@@ -340,7 +340,7 @@ namespace VelroRen.Core.Services
                 return sql;
             }
             //In MySQL we use temporary table for searches ( currently solution is faster than UNION)
-            tempTableName = ($"{Tables.FILEDATA}{new Random(Environment.TickCount).Next()}");
+            tempTableName = ($"{Tables.filedata}{new Random(Environment.TickCount).Next()}");
             if (DbConnector is Connectors.MySqlConnector)
             {
                 // The MariaDB check queries the server version once and caches the answer for
@@ -358,12 +358,12 @@ namespace VelroRen.Core.Services
                 }
             }
             sql += "CREATE TEMPORARY TABLE " + tempTableName + " AS " + Environment.NewLine;
-            string selectSql = $" SELECT {Column.Fullname}, {Column.Size}, {Tables.FILEDATA}.{Column.Id}, {Column.FileName},{Column.Rating},{Column.Extension} {Environment.NewLine} ";
-            selectSql += $" FROM {Tables.FILEDATA} ";
+            string selectSql = $" SELECT {Column.Path}, {Column.UserComment}, {Tables.filedata}.{Column.Id}, {Column.FileName},{Column.Rating},{Column.ColorLabel} {Environment.NewLine} ";
+            selectSql += $" FROM {Tables.filedata} ";
             // The id range covers start up to, but not including, start plus limit. For example,
             // start 100 and limit 50 select ids 100 to 149.
             string paginationSql = UseIdRangePaging(settings, limit)
-                 ? $" AND {Tables.FILEDATA}.{Column.Id} >= {start} AND {Tables.FILEDATA}.{Column.Id} < {start + limit} "
+                 ? $" AND {Tables.filedata}.{Column.Id} >= {start} AND {Tables.filedata}.{Column.Id} < {start + limit} "
                  : string.Empty;
 
             string whereSql = selectSql;
@@ -371,15 +371,15 @@ namespace VelroRen.Core.Services
             if (settings.Parent.IDs?.Length > 0)
             {
                 string hiddenFilter = excludeHidden
-                    ? $"AND {Tables.PARENTPATH}.{Column.IsHidden} = 0 "
+                    ? $"AND {Tables.file}.{Column.IsExcluded} = 0 "
                     : string.Empty;
 
                 // Files are selected by whether a parent path row exists in the given categories.
                 // Hidden parent rows are ignored when excludeHidden is true.
-                whereSql += $" EXISTS (SELECT 1 FROM {Tables.PARENTPATH} " +
-                        $"WHERE {Tables.PARENTPATH}.{Column.ParentId} = {Tables.FILEDATA}.{Column.Id} " +
+                whereSql += $" EXISTS (SELECT 1 FROM {Tables.file} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} " +
                         hiddenFilter +
-                        $"AND {Tables.PARENTPATH}.{Column.NameCategoryId} IN ({string.Join(",", settings.Parent.IDs)})) {paginationSql} {Environment.NewLine}";
+                        $"AND {Tables.file}.{Column.ParentId} IN ({string.Join(",", settings.Parent.IDs)})) {paginationSql} {Environment.NewLine}";
                 if (settings.Parent.Directories?.Length > 0)
                 {
                     //For my SQL it is supoporeded working with UNION so when using ids from search directories It should be cleaner
@@ -428,13 +428,13 @@ namespace VelroRen.Core.Services
                     string clauseRegex = string.Empty;
                     // A prefix LIKE on the escaped directory plus "%" selects every path under it,
                     // at any depth.
-                    clause = " " + DbConnector.GetLikeQuery(Column.Fullname, "@dir" + i, true) + " ";
+                    clause = " " + DbConnector.GetLikeQuery(Column.Path, "@dir" + i, true) + " ";
                     parameters.Add(DbConnector.GetDbParameter("@dir" + i, dir + "%"));
                     if (settings.Level >= 0)
                     {
                         if (DbConnector is Connectors.MySqlConnector)
                         {
-                            clauseRegex = $" {Column.Fullname} REGEXP {"@dir"}X{i} ";
+                            clauseRegex = $" {Column.Path} REGEXP {"@dir"}X{i} ";
                             // The directory is passed through Regex.Escape so that backslashes and
                             // dots in the path match literally before the depth pattern.
                             parameters.Add(DbConnector.GetDbParameter("@dir" + "X" + i, Regex.Escape(dir) + regex));
@@ -443,7 +443,7 @@ namespace VelroRen.Core.Services
                         {
                             // On SQLite both the column and the directory are lowercased so that
                             // the regex match ignores case.
-                            clauseRegex = $" lower({Column.Fullname}) REGEXP {"@dir"}X{i} ";
+                            clauseRegex = $" lower({Column.Path}) REGEXP {"@dir"}X{i} ";
                             parameters.Add(DbConnector.GetDbParameter("@dir" + "X" + i, Regex.Escape(dir.ToLowerInvariant()) + regex));
                         }
                     }
@@ -498,31 +498,31 @@ namespace VelroRen.Core.Services
             //If categories are used we need to concatenate join files with categories
             if (CategoryOrDirFlags)
             {
-                sql += $" LEFT JOIN {Tables.PARENTPATH} ON {Column.ParentId} = {tableName}.{Column.Id} {Environment.NewLine}";
+                sql += $" LEFT JOIN {Tables.file} ON {Column.FileDataId} = {tableName}.{Column.Id} {Environment.NewLine}";
             }
             //no parent directories searched ( meaning that  want everywhere)
             if (CategoryOrDirFlags)
             {
-                string concatClause = $"{Tables.NAMECATEGORY}.{Column.Id} = {Tables.PARENTPATH}.{Column.NameCategoryId}";
+                string concatClause = $"{Tables.directory}.{Column.Id} = {Tables.file}.{Column.ParentId}";
                 //Added categories
                 if ((null == settings.Parent.IDs || settings.Parent.IDs.Length == 0))
                 {
                     //if we want to search in categories in only filenames/patents we limit joins
                     if (settings.SearchFlags.HasFlag(SearchFlags.Categories) && !settings.SearchFlags.HasFlag(SearchFlags.DirectoryName))
                     {
-                        // A category-only search joins only the Directory, Volume and Action
-                        // groups.
-                        string catVals = $"{(int)DbCategory.Directory},{(int)DbCategory.Volume},{(int)DbCategory.Action}";
-                        concatClause += $" AND {Tables.NAMECATEGORY}.{Column.Category} IN ({catVals})";
+                        // A category-only search joins only the favorites and AI category
+                        // directories.
+                        string catVals = $"{(int)DirectoryType.Favorites},{(int)DirectoryType.AiFavorites},{(int)DirectoryType.AiMaterialFavorites}";
+                        concatClause += $" AND {Tables.directory}.{Column.DirectoryType} IN ({catVals})";
                     }
                     else
                     if (!settings.SearchFlags.HasFlag(SearchFlags.Categories))
                     {
-                        // A directory-name-only search joins only rows in the None group.
-                        concatClause += $" AND {Tables.NAMECATEGORY}.{Column.Category} = {(int)DbCategory.None}";// normal files use first group
+                        // A directory-name-only search joins only plain directories.
+                        concatClause += $" AND {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.Directory}";
                     }
                 }
-                sql += $" LEFT JOIN {Tables.NAMECATEGORY} ON {concatClause} {Environment.NewLine}";
+                sql += $" LEFT JOIN {Tables.directory} ON {concatClause} {Environment.NewLine}";
             }
             sql += " WHERE " + Environment.NewLine;
             string andClause;
@@ -558,17 +558,17 @@ namespace VelroRen.Core.Services
                 {
                     // A file with no parent path row gets NULL from the LEFT JOIN. COALESCE counts
                     // that as visible instead of dropping the file.
-                    sql += $" AND COALESCE({Tables.PARENTPATH}.{Column.IsHidden}, 0) = 0 {Environment.NewLine}";
+                    sql += $" AND COALESCE({Tables.file}.{Column.IsExcluded}, 0) = 0 {Environment.NewLine}";
                 }
                 else
                 {
                     // Without the join, a file is kept if it has at least one visible parent path
                     // row, or if it has no parent path rows at all.
-                    sql += $" AND ( EXISTS (SELECT 1 FROM {Tables.PARENTPATH} " +
-                        $"WHERE {Tables.PARENTPATH}.{Column.ParentId} = {tableName}.{Column.Id} " +
-                        $"AND {Tables.PARENTPATH}.{Column.IsHidden} = 0) " +
-                        $"OR NOT EXISTS (SELECT 1 FROM {Tables.PARENTPATH} " +
-                        $"WHERE {Tables.PARENTPATH}.{Column.ParentId} = {tableName}.{Column.Id}) ) {Environment.NewLine}";
+                    sql += $" AND ( EXISTS (SELECT 1 FROM {Tables.file} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.Id} " +
+                        $"AND {Tables.file}.{Column.IsExcluded} = 0) " +
+                        $"OR NOT EXISTS (SELECT 1 FROM {Tables.file} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.Id}) ) {Environment.NewLine}";
                 }
             }
             return sql;
@@ -598,21 +598,21 @@ namespace VelroRen.Core.Services
             {
                 sql = MY_SQL_SET_MODE;
             }
-            sql += $"SELECT {Tables.MATERIALDATA}.{Column.Id}";
-            sql += $" FROM ({Tables.NODE},{Tables.MATERIALDATA} )";
-            sql += $" LEFT JOIN {Tables.NAMECATEGORY} ON {Tables.NAMECATEGORY}.{Column.Id} ={Tables.NODE}.{Column.NameCategoryId}";
+            sql += $"SELECT {Tables.materialdata}.{Column.Id}";
+            sql += $" FROM ({Tables.material},{Tables.materialdata} )";
+            sql += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.Id} ={Tables.material}.{Column.ParentId}";
             sql += " WHERE ";
             if (settings.Parent.IDs.Length > 0)
             {
                 // Filters on the given parent category IDs. The IDs are written into the SQL text
                 // as a joined list.
-                sql += $"{Tables.NAMECATEGORY}.{Column.Id} IN ({string.Join(",", settings.Parent.IDs)}) AND ";
+                sql += $"{Tables.directory}.{Column.Id} IN ({string.Join(",", settings.Parent.IDs)}) AND ";
             }
-            sql += $"{Tables.MATERIALDATA}.{Column.Id}={Tables.NODE}.{Column.FiledataId} ";
+            sql += $"{Tables.materialdata}.{Column.Id}={Tables.material}.{Column.MaterialDataId} ";
             //if id f is defined parents directory 
             if (settings.Parent.IDs.Length > 0)
             {
-                sql += $" AND {Tables.NAMECATEGORY}.{Column.Id} IN({string.Join(",", settings.Parent.IDs)})";
+                sql += $" AND {Tables.directory}.{Column.Id} IN({string.Join(",", settings.Parent.IDs)})";
             }
             // Level -1 and no full text search are used for material searches.
             int level = -1;
@@ -666,7 +666,7 @@ namespace VelroRen.Core.Services
                 // An unqualified rating column must resolve to a single table in this join.
                 sql += $" {Column.Rating}={rating} ";
             }
-            sql += $" GROUP BY {Tables.MATERIALDATA}.{Column.Id}";
+            sql += $" GROUP BY {Tables.materialdata}.{Column.Id}";
             if (settings.MaxResults > 0)
             {
                 sql += $" LIMIT {settings.MaxResults}";
@@ -697,41 +697,39 @@ namespace VelroRen.Core.Services
             {
                 sql = MY_SQL_SET_MODE;
             }
-            sql += $"SELECT {Tables.MATERIALDATA}.{Column.Id} as {Tables.MATERIALDATA}{Column.Id}, {Tables.NODE}.{Column.Id}, " +
-                $" {Tables.NODE}.{Column.NodeId}, {Column.NodeName},{Tables.MATERIALDATA}.{Column.Renderer}," +
-                $" {Column.Version}, {Column.VersionExt}, {Column.MetaData}, {Tables.MATERIALDATA}.{Column.FileSource}, ";
-            sql += $" {Tables.MATERIALDATA}.{Column.FullMaterialPath}, ";
-            sql += $"{Tables.HUGEBOARD}.{Column.Fullname} as matlibNode{Column.Fullname}, ";
-            sql += $"{Tables.NAMECATEGORY}.{Column.Id} as {Tables.NAMECATEGORY}{Column.Id}, ";
+            sql += $"SELECT {Tables.materialdata}.{Column.Id} as {Tables.materialdata}{Column.Id}, {Tables.material}.{Column.Id}, " +
+                $" {Tables.material}.{Column.ListIndex}, {Column.Class},{Tables.materialdata}.{Column.Renderer}," +
+                $" {Column.Name}, {Column.FullName}, {Column.Image}, {Tables.materialdata}.{Column.LinksArray}, ";
+            sql += $" {Tables.materialdata}.{Column.HashData}, ";
+            sql += $"{Tables.directorydata}.{Column.Path} as matlibNode{Column.Path}, ";
+            sql += $"{Tables.directory}.{Column.Id} as {Tables.directory}{Column.Id}, ";
             sql += $" matlibNode.{Column.Id} as matlibNode{Column.Id}";
-            sql += $" FROM ({Tables.NODE},{Tables.MATERIALDATA} )";
-            sql += $" LEFT Join {Tables.COMPMAT} ON {Tables.MATERIALDATA}.{Column.Id} = {Tables.COMPMAT}.{Column.FiledataId} ";
+            sql += $" FROM ({Tables.material},{Tables.materialdata} )";
+            sql += $" LEFT Join {Tables.matrenderimage} ON {Tables.materialdata}.{Column.Id} = {Tables.matrenderimage}.{Column.MaterialDataId} ";
             List<DbParameter> metadataParams = new List<DbParameter>();
             if (!string.IsNullOrWhiteSpace(renderer))
             {
                 // The renderer condition is added to the COMPMAT join's ON clause, so it narrows
                 // the joined rows rather than the materials returned.
-                sql += $" AND {Tables.COMPMAT}.{Column.Renderer}=@renderer ";
+                sql += $" AND {Tables.matrenderimage}.{Column.Renderer}=@renderer ";
                 metadataParams.Add(DbConnector.GetDbParameter("@renderer", renderer));
             }
             // Every FavoritesType value is accepted as a category for the first category join.
             string itemsFav = string.Join(",", EnumExtensions.ToArray<FavoritesType, int>());
-            sql += $" LEFT JOIN {Tables.NAMECATEGORY} ON {Tables.NAMECATEGORY}.{Column.Category} IN ({itemsFav}) " +
-                $" AND {Tables.NAMECATEGORY}.{Column.Type} = {(int)DirectoryType.MaterialLibrary
-}";
-            sql += $" AND {Tables.NODE}.{Column.NameCategoryId}={Tables.NAMECATEGORY}.{Column.Id} ";
-            sql += $" LEFT JOIN {Tables.NAMECATEGORY} as matlibNode ON matlibNode.{Column.Category}=({(int)DirectoryType.MaterialLibrary
-})";
-            sql += $" AND {Tables.NODE}.{Column.NameCategoryId}=matlibNode.{Column.Id}";
-            sql += $" LEFT JOIN {Tables.HUGEBOARD} ON {Tables.HUGEBOARD}.{Column.Id}=matlibNode.{Column.HugeBoardId}";
+            sql += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.DirectoryType} IN ({itemsFav}) " +
+                $" AND {Tables.directory}.{Column.Category} = {(int)DirectoryType.MaterialLibrary}";
+            sql += $" AND {Tables.material}.{Column.ParentId}={Tables.directory}.{Column.Id} ";
+            sql += $" LEFT JOIN {Tables.directory} as matlibNode ON matlibNode.{Column.DirectoryType}=({(int)DirectoryType.MaterialLibrary})";
+            sql += $" AND {Tables.material}.{Column.ParentId}=matlibNode.{Column.Id}";
+            sql += $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}=matlibNode.{Column.DirectoryDataId}";
             // The ids come from the first query and are written inline into the SQL. Only
             // materials that have a non-empty HUGEBOARD full name are kept.
             sql += $" WHERE " +
-                $"  {Tables.MATERIALDATA}.{Column.Id} IN({string.Join(",", fileIds)}) AND " +
-                $" {Tables.NODE}.{Column.FiledataId}={Tables.MATERIALDATA}.{Column.Id} AND" +
-                $" IFNULL({Tables.HUGEBOARD}.{Column.Fullname},'')!='' " +
-                $" GROUP BY {Tables.MATERIALDATA}.{Column.Id}" +
-                $" ORDER BY {Tables.NODE}.{Column.NodeId}";
+                $"  {Tables.materialdata}.{Column.Id} IN({string.Join(",", fileIds)}) AND " +
+                $" {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.Id} AND" +
+                $" IFNULL({Tables.directorydata}.{Column.Path},'')!='' " +
+                $" GROUP BY {Tables.materialdata}.{Column.Id}" +
+                $" ORDER BY {Tables.material}.{Column.ListIndex}";
             DataTable resultsMetadata = null;
             // Any failure in the metadata query is logged together with the SQL, and null is
             // returned.

@@ -85,7 +85,7 @@ namespace VelroRen.Core.Services
                         {
                             foreach (string searchTerm in terms)
                             {
-                                parts.Add($" MATCH({Tables.FilesInView}.{Column.SearchIndex}) AGAINST(\"*{searchTerm}*\" IN BOOLEAN MODE) ");
+                                parts.Add($" MATCH({Tables.directory}.{Column.SearchIndex}) AGAINST(\"*{searchTerm}*\" IN BOOLEAN MODE) ");
                             }
                         }
                     }
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
                 // path column, and the table qualifier is dropped for it.
                 if (column == Column.FileName && !settings.SearchFlags.HasFlag(SearchFlags.DirectoryName))
                 {
-                    name = $" {Column.FilePath.ToString()} "; //search by full path
+                    name = $" {Column.Path.ToString()} "; //search by full path
                 }
 
                 dbColumns.Add(name);
@@ -122,7 +122,7 @@ namespace VelroRen.Core.Services
 
             if (includeSearchIndex)
             {
-                dbColumns.Add($"{Tables.FilesInView}.{Column.SearchIndex}");
+                dbColumns.Add($"{Tables.directory}.{Column.SearchIndex}");
             }
 
             if (settings.Regex)
@@ -404,7 +404,7 @@ namespace VelroRen.Core.Services
                         continue;
                     }
                 }
-                string file = row.Field<string>(Column.FileName);
+                string file = row.Field<string>(Column.Path);
                 // The HashSet ignores case, so paths differing only by case collapse to one entry.
                 returnfiles.Add(file);
             }
@@ -422,7 +422,7 @@ namespace VelroRen.Core.Services
         public long GetMaxFileDataId()
         {
             // COALESCE makes an empty table return 0 rather than NULL.
-            DataTable table = DbConnector.GetTable($"SELECT COALESCE(MAX({Column.FileDataID}), 0) FROM {Tables.FileData}");
+            DataTable table = DbConnector.GetTable($"SELECT COALESCE(MAX({Column.ID}), 0) FROM {Tables.filedata}");
             if (table == null || table.Rows.Count == 0 || table.Rows[0][0] == DBNull.Value)
             {
                 return 0;
@@ -434,7 +434,7 @@ namespace VelroRen.Core.Services
         {
             // fromId is an interpolated long, so it cannot carry SQL text; returns null when no id
             // at or above it exists.
-            DataTable table = DbConnector.GetTable($"SELECT MIN({Column.FileDataID}) FROM {Tables.FileData} WHERE {Column.FileDataID} >= {fromId}");
+            DataTable table = DbConnector.GetTable($"SELECT MIN({Column.ID}) FROM {Tables.filedata} WHERE {Column.ID} >= {fromId}");
             if (table == null || table.Rows.Count == 0 || table.Rows[0][0] == DBNull.Value)
             {
                 return null;
@@ -479,9 +479,9 @@ namespace VelroRen.Core.Services
 
             if (isFilesTableExists)
             {
-                query += $" LEFT JOIN {Tables.Files} ON {Column.FileID.ToString()} = {tableName.ToString()}.{Column.FileDataID.ToString()} {Environment.NewLine}";
+                query += $" LEFT JOIN {Tables.file} ON {Column.FileDataId.ToString()} = {tableName.ToString()}.{Column.ID.ToString()} {Environment.NewLine}";
 
-                string on = $"{Tables.FilesInView.ToString()}.{Column.FileDataID.ToString()} = {Tables.Files.ToString()}.{Column.PRIMARYID.ToString()}";
+                string on = $"{Tables.directory.ToString()}.{Column.ID.ToString()} = {Tables.file.ToString()}.{Column.ParentId.ToString()}";
 
                 if (settings.Parent.IDs == null || settings.Parent.IDs.Length == 0)
                 {
@@ -490,15 +490,15 @@ namespace VelroRen.Core.Services
                         // Without parent ids, category searches are limited to views 3, 7 and 8
                         // and plain searches to view 1; with parent ids no view filter is applied.
                         string views = "3,7,8";
-                        on = on + $" AND {Tables.FilesInView.ToString()}.{Column.View.ToString()} IN ({views})";
+                        on = on + $" AND {Tables.directory.ToString()}.{Column.DirectoryType.ToString()} IN ({views})";
                     }
                     else if (!settings.SearchFlags.HasFlag(SearchFlags.Categories))
                     {
-                        on = on + $" AND {Tables.FilesInView.ToString()}.{Column.View.ToString()} = 1";
+                        on = on + $" AND {Tables.directory.ToString()}.{Column.DirectoryType.ToString()} = 1";
                     }
                 }
 
-                query += $" LEFT JOIN {Tables.FilesInView} ON {on} {Environment.NewLine}";
+                query += $" LEFT JOIN {Tables.directory} ON {on} {Environment.NewLine}";
             }
 
             query += " WHERE " + Environment.NewLine;
@@ -538,17 +538,17 @@ namespace VelroRen.Core.Services
             {
                 if (isFilesTableExists)
                 {
-                    query += $" AND COALESCE({Tables.Files}.{Column.Hidden}, 0) = 0 {Environment.NewLine}";
+                    query += $" AND COALESCE({Tables.file}.{Column.IsExcluded}, 0) = 0 {Environment.NewLine}";
                 }
                 else
                 {
                     // A file with no row in the files table counts as visible; only an existing
                     // row with Hidden other than 0 excludes it.
-                    query += $" AND ( EXISTS (SELECT 1 FROM {Tables.Files} " +
-                        $"WHERE {Tables.Files}.{Column.FileID} = {tableName}.{Column.FileDataID} " +
-                        $"AND {Tables.Files}.{Column.Hidden} = 0) " +
-                        $"OR NOT EXISTS (SELECT 1 FROM {Tables.Files} " +
-                        $"WHERE {Tables.Files}.{Column.FileID} = {tableName}.{Column.FileDataID}) ) {Environment.NewLine}";
+                    query += $" AND ( EXISTS (SELECT 1 FROM {Tables.file} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.ID} " +
+                        $"AND {Tables.file}.{Column.IsExcluded} = 0) " +
+                        $"OR NOT EXISTS (SELECT 1 FROM {Tables.file} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.ID}) ) {Environment.NewLine}";
                 }
             }
 
@@ -631,11 +631,11 @@ namespace VelroRen.Core.Services
                 if (settings.SearchFlags.HasFlag(SearchFlags.Categories) && !settings.SearchFlags.HasFlag(SearchFlags.DirectoryName))
                 {
                     string views = "3,7,8";
-                    filesInViewScope = $" AND {Tables.FilesInView}.{Column.View} IN ({views})";
+                    filesInViewScope = $" AND {Tables.directory}.{Column.DirectoryType} IN ({views})";
                 }
                 else if (!settings.SearchFlags.HasFlag(SearchFlags.Categories))
                 {
-                    filesInViewScope = $" AND {Tables.FilesInView}.{Column.View} = 1";
+                    filesInViewScope = $" AND {Tables.directory}.{Column.DirectoryType} = 1";
                 }
             }
 
@@ -663,8 +663,8 @@ namespace VelroRen.Core.Services
             if (hasFilesBranch)
             {
                 fastCte.AppendLine("  (");
-                fastCte.AppendLine($"    SELECT {Column.FileDataID}");
-                fastCte.AppendLine($"    FROM {Tables.FileData}");
+                fastCte.AppendLine($"    SELECT {Column.ID}");
+                fastCte.AppendLine($"    FROM {Tables.filedata}");
                 fastCte.AppendLine($"    WHERE MATCH({string.Join(",", filesColumns)}) AGAINST(\"{ftsAgainst}\" IN BOOLEAN MODE)");
                 fastCte.AppendLine($"    LIMIT {windowOverfetch}");
                 fastCte.AppendLine("  )");
@@ -677,10 +677,10 @@ namespace VelroRen.Core.Services
                 fastCte.AppendLine("  UNION");
             }
             fastCte.AppendLine("  (");
-            fastCte.AppendLine($"    SELECT {Tables.Files}.{Column.FileID} AS {Column.FileDataID}");
-            fastCte.AppendLine($"    FROM {Tables.FilesInView}");
-            fastCte.AppendLine($"    JOIN {Tables.Files} ON {Tables.Files}.{Column.PRIMARYID} = {Tables.FilesInView}.{Column.FileDataID}");
-            fastCte.AppendLine($"    WHERE MATCH({Tables.FilesInView}.{Column.SearchIndex}) AGAINST(\"{ftsAgainst}\" IN BOOLEAN MODE)");
+            fastCte.AppendLine($"    SELECT {Tables.file}.{Column.FileDataId} AS {Column.ID}");
+            fastCte.AppendLine($"    FROM {Tables.directory}");
+            fastCte.AppendLine($"    JOIN {Tables.file} ON {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.ID}");
+            fastCte.AppendLine($"    WHERE MATCH({Tables.directory}.{Column.SearchIndex}) AGAINST(\"{ftsAgainst}\" IN BOOLEAN MODE)");
             if (!string.IsNullOrEmpty(filesInViewScope))
                 fastCte.AppendLine($"    {filesInViewScope}");
             if (paramRegexDirs.Count > 0)
@@ -692,7 +692,7 @@ namespace VelroRen.Core.Services
             fastCte.AppendLine(")");
 
             //FILESINVIEW scope for the joined alias d
-            string filesInViewJoinScope = filesInViewScope.Replace($"{Tables.FilesInView}.", "d.");
+            string filesInViewJoinScope = filesInViewScope.Replace($"{Tables.directory}.", "d.");
 
             //Columns the term patterns are evaluated against
             List<string> patternColumns = new List<string>();
@@ -702,7 +702,7 @@ namespace VelroRen.Core.Services
                 {
                     patternColumns.Add(settings.SearchFlags.HasFlag(SearchFlags.DirectoryName)
                         ? $"fd.{Column.FileName}"
-                        : $" {Column.FilePath} ");
+                        : $" {Column.Path} ");
                 }
                 else if (column == Column.UserComment)
                 {
@@ -717,13 +717,13 @@ namespace VelroRen.Core.Services
 
             fastCte.AppendLine("SELECT fd.*");
             fastCte.AppendLine("FROM FastFtsMatches fm");
-            fastCte.AppendLine($"JOIN {Tables.FileData} fd ON fd.{Column.FileDataID} = fm.{Column.FileDataID}");
-            fastCte.AppendLine($"LEFT JOIN {Tables.Files} f ON f.{Column.FileID} = fd.{Column.FileDataID}");
-            fastCte.AppendLine($"LEFT JOIN {Tables.FilesInView} d ON d.{Column.FileDataID} = f.{Column.PRIMARYID}{filesInViewJoinScope}");
+            fastCte.AppendLine($"JOIN {Tables.filedata} fd ON fd.{Column.ID} = fm.{Column.ID}");
+            fastCte.AppendLine($"LEFT JOIN {Tables.file} f ON f.{Column.FileDataId} = fd.{Column.ID}");
+            fastCte.AppendLine($"LEFT JOIN {Tables.directory} d ON d.{Column.ID} = f.{Column.ParentId}{filesInViewJoinScope}");
             fastCte.Append("WHERE " + termConditions);
             if (excludeHidden)
             {
-                fastCte.Append($" AND COALESCE(f.{Column.Hidden}, 0) = 0");
+                fastCte.Append($" AND COALESCE(f.{Column.IsExcluded}, 0) = 0");
             }
             if (settings.Rating.HasValue)
             {

@@ -160,18 +160,18 @@ namespace VelroRen.Core.Services
             // The list is passed by ref, so the caller gets back a de-duplicated list with blanks
             // removed.
             Tuple<string, List<DbParameter>> filesQuery = GetFilesQuery(ref shortcutPaths);
-            string query = string.Format("DELETE FROM {0} ", Tables.GalleryShortCuts);
-            if (parentColumn == Column.ParentCollectionId)
+            string query = string.Format("DELETE FROM {0} ", Tables.file);
+            if (parentColumn == Column.ParentMaterialId)
             {
                 query += string.Format(" WHERE {0}", parentColumn)
-                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}={3} ) ", Column.CollectionId, Tables.Collections, Column.Id, parentItemId.Value);
+                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}={3} ) ", Column.MaterialDataId, Tables.material, Column.Id, parentItemId.Value);
             }
             else
             {
                 query += string.Format(" WHERE {0}={1} ", parentColumn, parentItemId.Value);
             }
-            query += string.Format(" AND {0}.{1} IN ", Tables.GalleryShortCuts, Column.FileId)
-                + string.Format(" (SELECT {0} FROM {1} WHERE {2} IN({3}) )", Column.Id, Tables.FileData, Column.Path, filesQuery.Item1);
+            query += string.Format(" AND {0}.{1} IN ", Tables.file, Column.FileDataId)
+                + string.Format(" (SELECT {0} FROM {1} WHERE {2} IN({3}) )", Column.Id, Tables.filedata, Column.Path, filesQuery.Item1);
             try
             {
                 DbConnector.UpdateTable(query, filesQuery.Item2, true, -1);
@@ -191,7 +191,7 @@ namespace VelroRen.Core.Services
             _cache.Clear();
         }
 
-        public void RemoveGalleryShortCutsByMask(List<string> maskList, IEnumerable<long> parentItemIds = null, Column parentColumn = Column.ParentFileId, DbCategory parentCategory = DbCategory.None)
+        public void RemoveGalleryShortCutsByMask(List<string> maskList, IEnumerable<long> parentItemIds = null, Column parentColumn = Column.ParentFileId, DbCategory parentCategory = DbCategory.Empty)
         {
             if (maskList == null || maskList.Count < 1)
             {
@@ -228,23 +228,23 @@ namespace VelroRen.Core.Services
                     likeConditions.Add(string.Format(" {0} LIKE @path{1} ", Column.Path, index));
                     index++;
                 }
-                fileCondition = string.Format(" AND {0} IN (SELECT {1} FROM {2} WHERE ( {3} ) )", Column.FileId, Column.Id, Tables.FileData, string.Join(" ESCAPE '|' OR", likeConditions));
+                fileCondition = string.Format(" AND {0} IN (SELECT {1} FROM {2} WHERE ( {3} ) )", Column.FileDataId, Column.Id, Tables.filedata, string.Join(" ESCAPE '|' OR", likeConditions));
             }
 
             bool noParents = parentItemIds == null || !parentItemIds.Any();
             // With no parent ids and no category, shortcuts under any file or collection parent
             // are targeted.
-            bool allParents = noParents && parentCategory == DbCategory.None;
+            bool allParents = noParents && parentCategory == DbCategory.Empty;
             string query;
             if (noParents)
             {
                 if (allParents)
                 {
-                    query = string.Format("DELETE FROM {0} WHERE ({1} IS NOT NULL OR {2} IS NOT NULL )", Tables.GalleryShortCuts, Column.ParentFileId, Column.ParentCollectionId);
+                    query = string.Format("DELETE FROM {0} WHERE ({1} IS NOT NULL OR {2} IS NOT NULL )", Tables.file, Column.ParentFileId, Column.ParentMaterialId);
                 }
                 else
                 {
-                    query = string.Format("DELETE FROM {0} WHERE {0}.{1} IS NOT NULL", Tables.GalleryShortCuts, parentColumn);
+                    query = string.Format("DELETE FROM {0} WHERE {0}.{1} IS NOT NULL", Tables.file, parentColumn);
                     string parentCondition = GetGalleryParentCondition(parentColumn, parentCategory);
                     if (parentCondition != null)
                     {
@@ -254,7 +254,7 @@ namespace VelroRen.Core.Services
             }
             else
             {
-                query = string.Format("DELETE FROM {0} WHERE {1} IN ({2}) ", Tables.GalleryShortCuts, parentColumn, string.Join(",", parentItemIds));
+                query = string.Format("DELETE FROM {0} WHERE {1} IN ({2}) ", Tables.file, parentColumn, string.Join(",", parentItemIds));
             }
 
             try
@@ -268,11 +268,11 @@ namespace VelroRen.Core.Services
                     {
                         DbConnector.UpdateTable(query, parameters, true, -1);
                     }
-                    else if (parentColumn == Column.ParentCollectionId || allParents)
+                    else if (parentColumn == Column.ParentMaterialId || allParents)
                     {
                         // This restricts the delete to collection-parented rows, so file-parented
                         // rows are left for the per-row path check.
-                        query += string.Format(" AND {0}.{1} IS NOT NULL", Tables.GalleryShortCuts, Column.ParentCollectionId) + fileCondition;
+                        query += string.Format(" AND {0}.{1} IS NOT NULL", Tables.file, Column.ParentMaterialId) + fileCondition;
                         DbConnector.UpdateTable(query, parameters, true, -1);
                     }
                 }
@@ -285,7 +285,7 @@ namespace VelroRen.Core.Services
                 {
                     // Explicit parent ids take precedence. The category is ignored when all
                     // parents are targeted.
-                    RemoveFileGalleryShortCutsByMask(maskList, noParents ? null : parentItemIds, allParents ? DbCategory.None : parentCategory);
+                    RemoveFileGalleryShortCutsByMask(maskList, noParents ? null : parentItemIds, allParents ? DbCategory.Empty : parentCategory);
                 }
             }
             finally
@@ -309,7 +309,7 @@ namespace VelroRen.Core.Services
                 if (isSqlite && mask.Any(ch => ch > 127))
                 {
                     parameters.Add(DbConnector.GetDbParameter(string.Format("@path{0}", i), "%" + mask + "%"));
-                    likeConditions.Add(string.Format("PATH_LIKE({0}.{1}, @path{2})", Tables.FileData, Column.Path, i));
+                    likeConditions.Add(string.Format("PATH_LIKE({0}.{1}, @path{2})", Tables.filedata, Column.Path, i));
                     continue;
                 }
                 // Doubling "|" must come first; otherwise the "|" added before "_" would be
@@ -317,17 +317,17 @@ namespace VelroRen.Core.Services
                 // acts as a wildcard.
                 string escapedMask = mask.Replace("|", "||").Replace("_", "|_");
                 parameters.Add(DbConnector.GetDbParameter(string.Format("@path{0}", i), "%" + escapedMask + "%"));
-                likeConditions.Add(string.Format("{0}.{1} LIKE @path{2} ESCAPE '|'", Tables.FileData, Column.Path, i));
+                likeConditions.Add(string.Format("{0}.{1} LIKE @path{2} ESCAPE '|'", Tables.filedata, Column.Path, i));
             }
 
-            string query = string.Format("SELECT {0}.{1} AS {1}, {2}.{3} AS {3}, parentdata.{3} AS ParentPath", Tables.GalleryShortCuts, Column.Id, Tables.FileData, Column.Path)
-                + string.Format(" FROM {0}", Tables.GalleryShortCuts)
-                + string.Format(" INNER JOIN {0} ON {1}.{2} = {0}.{3}", Tables.FileData, Tables.GalleryShortCuts, Column.FileId, Column.Id)
-                + string.Format(" INNER JOIN {0} AS parentdata ON {1}.{2} = parentdata.{3}", Tables.FileData, Tables.GalleryShortCuts, Column.ParentFileId, Column.Id)
+            string query = string.Format("SELECT {0}.{1} AS {1}, {2}.{3} AS {3}, parentdata.{3} AS ParentPath", Tables.file, Column.Id, Tables.filedata, Column.Path)
+                + string.Format(" FROM {0}", Tables.file)
+                + string.Format(" INNER JOIN {0} ON {1}.{2} = {0}.{3}", Tables.filedata, Tables.file, Column.FileDataId, Column.Id)
+                + string.Format(" INNER JOIN {0} AS parentdata ON {1}.{2} = parentdata.{3}", Tables.filedata, Tables.file, Column.ParentFileId, Column.Id)
                 + " WHERE (" + string.Join(" OR ", likeConditions) + ")";
             if (parentItemIds != null)
             {
-                query += string.Format(" AND {0}.{1} IN ({2})", Tables.GalleryShortCuts, Column.ParentFileId, string.Join(",", parentItemIds));
+                query += string.Format(" AND {0}.{1} IN ({2})", Tables.file, Column.ParentFileId, string.Join(",", parentItemIds));
             }
             else
             {
@@ -372,7 +372,7 @@ namespace VelroRen.Core.Services
                 // No ids means no statement.
                 for (int offset = 0; offset < idsToDelete.Count; offset += GalleryDeleteBatchSize)
                 {
-                    query = string.Format("DELETE FROM {0} WHERE {1} IN ({2})", Tables.GalleryShortCuts, Column.Id, string.Join(",", idsToDelete.Skip(offset).Take(GalleryDeleteBatchSize)));
+                    query = string.Format("DELETE FROM {0} WHERE {1} IN ({2})", Tables.file, Column.Id, string.Join(",", idsToDelete.Skip(offset).Take(GalleryDeleteBatchSize)));
                     DbConnector.UpdateTable(query, null, true, -1);
                 }
             }
@@ -387,16 +387,16 @@ namespace VelroRen.Core.Services
         {
             // A category filter applies only to file parents. Null tells the caller to add no
             // condition.
-            if (parentColumn != Column.ParentFileId || category == DbCategory.None)
+            if (parentColumn != Column.ParentFileId || category == DbCategory.Empty)
             {
                 return null;
             }
             // For Image, parents stored with category None also count as images.
             string categories = category == DbCategory.Image
-                ? string.Format("{0},{1}", (int)DbCategory.Image, (int)DbCategory.None)
+                ? string.Format("{0},{1}", (int)DbCategory.Image, (int)DbCategory.Empty)
                 : string.Format("{0}", (int)category);
-            return string.Format("EXISTS (SELECT 1 FROM {0} WHERE {0}.{1} = {2}.{3}", Tables.FileData, Column.Id, Tables.GalleryShortCuts, Column.ParentFileId)
-                + string.Format(" AND {0}.{1} IN ({2}))", Tables.FileData, Column.Category, categories);
+            return string.Format("EXISTS (SELECT 1 FROM {0} WHERE {0}.{1} = {2}.{3}", Tables.filedata, Column.Id, Tables.file, Column.ParentFileId)
+                + string.Format(" AND {0}.{1} IN ({2}))", Tables.filedata, Column.Category, categories);
         }
 
         public void RemoveAllGalleryShortCuts(List<long> parentItemIds, Column parentColumn = Column.ParentFileId)
@@ -407,11 +407,11 @@ namespace VelroRen.Core.Services
             {
                 return;
             }
-            string query = string.Format("DELETE FROM {0} ", Tables.GalleryShortCuts);
-            if (parentColumn == Column.ParentCollectionId)
+            string query = string.Format("DELETE FROM {0} ", Tables.file);
+            if (parentColumn == Column.ParentMaterialId)
             {
                 query += string.Format(" WHERE {0}", parentColumn)
-                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}  IN ({3})) ", Column.CollectionId, Tables.Collections, Column.Id, string.Join(",", parentItemIds));
+                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}  IN ({3})) ", Column.MaterialDataId, Tables.material, Column.Id, string.Join(",", parentItemIds));
             }
             else
             {
@@ -425,7 +425,6 @@ namespace VelroRen.Core.Services
                     // Classification is removed only for file parents, and only after the delete
                     // succeeded.
                     RemoveAiClassifications(parentItemIds);
-
                 }
             }
             catch (Exception ex)
@@ -489,8 +488,8 @@ namespace VelroRen.Core.Services
                 }
                 string parameterName = string.Format("@path{0}", index);
                 parameters.Add(DbConnector.GetDbParameter(parameterName, path));
-                conditions.Add(string.Format(" {0} {1}.{2} ", prefix, Tables.GalleryShortCuts, Column.FileId)
-                    + string.Format("IN( SELECT {0} FROM {1} WHERE {2})", Column.Id, Tables.FileData, DbConnector.GetLikeQuery(Column.Path, parameterName, true)));
+                conditions.Add(string.Format(" {0} {1}.{2} ", prefix, Tables.file, Column.FileDataId)
+                    + string.Format("IN( SELECT {0} FROM {1} WHERE {2})", Column.Id, Tables.filedata, DbConnector.GetLikeQuery(Column.Path, parameterName, true)));
                 index++;
             }
             return Tuple.Create(conditions, parameters);
@@ -525,7 +524,7 @@ namespace VelroRen.Core.Services
             {
                 if (!string.IsNullOrWhiteSpace(value))
                 {
-                    queries.Add(string.Format("INSERT INTO {0} ({1}) ", Tables.FileData, Column.Path) + "VALUES (" + value + ")");
+                    queries.Add(string.Format("INSERT INTO {0} ({1}) ", Tables.filedata, Column.Path) + "VALUES (" + value + ")");
                 }
             }
             try

@@ -21,7 +21,6 @@ namespace VelroRen.Core.Services
             Foreign = 3,
             Unreadable = 4,
             Unknown = 5,
-
         }
 
         public struct SQLQuery

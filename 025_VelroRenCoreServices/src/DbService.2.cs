@@ -81,93 +81,93 @@ public abstract partial class DbService : IDisposable
             // name, parent id and category path, separated by "$". Null parts are coalesced to ''
             // or 0 so the field count stays fixed for the parser in ItemData.
             string categoriesColumn = Concat(Concat(Concat(Concat(Concat(
-                    $"{Tables.CATEGORIES}.{Column.ID}",
-                    $"{Tables.CATEGORIES_JOIN}.{Column.FILEPATH}", "$"),
-                $"{Tables.CATEGORIES}.{Column.FAVORITES_TYPE}", "$"),
-                $"COALESCE({Tables.CATEGORIES_JOIN_SOURCE}.{Column.NAME}, '')", "$"),
-                $"COALESCE(parentFile.{Column.PARENT_ID}, 0)", "$"),
-                $"COALESCE({Tables.CATEGORIES}.{Column.CATEGORY_PATH}, '')", "$");
+                    $"{Tables.directory}.{Column.ID}",
+                    $"{Tables.directorydata}.{Column.Path}", "$"),
+                $"{Tables.directory}.{Column.DirectoryType}", "$"),
+                $"COALESCE({Tables.keywords}.{Column.Keyword}, '')", "$"),
+                $"COALESCE(parentFile.{Column.Score}, 0)", "$"),
+                $"COALESCE({Tables.directory}.{Column.SearchIndex}, '')", "$");
 
             // Each colour is packed as red|green|blue|position|delta. GROUP_CONCAT joins several
             // colours with commas, so ',' separates colours and '|' separates fields.
             string colorsColumn = Concat(Concat(Concat(Concat(
-                    $"{Tables.COLORS}.{Column.RED}", $"{Tables.COLORS}.{Column.GREEN}", "|"),
-                $"{Tables.COLORS}.{Column.BLUE}", "|"),
-                $"{Tables.COLORS}.{Column.POSITION}", "|"),
-                $"{Tables.COLORS}.{Column.DELTA}", "|");
+                    $"{Tables.imageColors}.{Column.ColorIndex}", $"{Tables.imageColors}.{Column.L}", "|"),
+                $"{Tables.imageColors}.{Column.A}", "|"),
+                $"{Tables.imageColors}.{Column.B}", "|"),
+                $"{Tables.imageColors}.{Column.Percent}", "|");
 
             string innerJoinSource = mySqlSetMode +
                                      "WITH CategoryAgg AS (" +
-                                     $"  SELECT parentFile.{Column.FILEDATA_ID} AS {Column.FILEDATA_ID}, " +
-                                     $"         GROUP_CONCAT(DISTINCT({categoriesColumn})) AS {Column.CATEGORIES}Data " +
-                                     $"    FROM {Tables.FILES_LIST.ToString()} AS parentFile " +
-                                     $"    LEFT JOIN {Tables.CATEGORIES.ToString()} " +
-                                     $"           ON {Tables.CATEGORIES.ToString()}.{Column.ID} = parentFile.{Column.FILE_ID} " +
-                                     $"    LEFT JOIN {Tables.CATEGORIES_JOIN.ToString()} " +
-                                     $"           ON {Tables.CATEGORIES_JOIN.ToString()}.{Column.ID} = {Tables.CATEGORIES.ToString()}.{Column.CATEGORIES_JOIN_ID} " +
-                                     $"    LEFT JOIN {Tables.CATEGORIES_JOIN_SOURCE.ToString()} " +
-                                     $"           ON {Tables.CATEGORIES_JOIN_SOURCE.ToString()}.{Column.ID} = parentFile.{Column.CATEGORIES_JOIN_SOURCE_ID} " +
-                                     $"   WHERE parentFile.{Column.FILEDATA_ID} IN ({variadicFilesIds}) " +
-                                     (excludeHidden ? $" AND (parentFile.{Column.PARENT_HIDDEN} = 0) " : "") +
-                                     $"   GROUP BY parentFile.{Column.FILEDATA_ID}" +
+                                     $"  SELECT parentFile.{Column.FileDataId} AS {Column.FileDataId}, " +
+                                     $"         GROUP_CONCAT(DISTINCT({categoriesColumn})) AS {Column.Category}Data " +
+                                     $"    FROM {Tables.file.ToString()} AS parentFile " +
+                                     $"    LEFT JOIN {Tables.directory.ToString()} " +
+                                     $"           ON {Tables.directory.ToString()}.{Column.ID} = parentFile.{Column.ParentId} " +
+                                     $"    LEFT JOIN {Tables.directorydata.ToString()} " +
+                                     $"           ON {Tables.directorydata.ToString()}.{Column.ID} = {Tables.directory.ToString()}.{Column.DirectoryDataId} " +
+                                     $"    LEFT JOIN {Tables.keywords.ToString()} " +
+                                     $"           ON {Tables.keywords.ToString()}.{Column.ID} = parentFile.{Column.KeywordId} " +
+                                     $"   WHERE parentFile.{Column.FileDataId} IN ({variadicFilesIds}) " +
+                                     (excludeHidden ? $" AND (parentFile.{Column.IsExcluded} = 0) " : "") +
+                                     $"   GROUP BY parentFile.{Column.FileDataId}" +
                                      "), ColorsAgg AS (" +
-                                     $"  SELECT {Column.FILEDATA_ID}, " +
+                                     $"  SELECT {Column.FileDataId}, " +
                                      $"         GROUP_CONCAT(DISTINCT({colorsColumn})) AS ColorsData " +
-                                     $"    FROM {Tables.COLORS.ToString()} " +
-                                     $"   WHERE {Column.FILEDATA_ID} IN ({variadicFilesIds}) " +
-                                     $"   GROUP BY {Column.FILEDATA_ID}" +
+                                     $"    FROM {Tables.imageColors.ToString()} " +
+                                     $"   WHERE {Column.FileDataId} IN ({variadicFilesIds}) " +
+                                     $"   GROUP BY {Column.FileDataId}" +
                                      "), GalleryAgg AS (" +
-                                     $"  SELECT {Tables.FILES_LIST.ToString()}.{Column.FILES_LIST_FILE_ID}, " +
-                                     $"         COUNT({Tables.FILES_LIST.ToString()}.{Column.ID}) AS NumGallery, " +
-                                     $"         MIN({Tables.FILES_LIST.ToString()}.{Column.ID}) AS FirstThumbID " +
-                                     $"    FROM {Tables.FILES_LIST.ToString()} " +
-                                     $"    JOIN {Tables.FILE_DATA.ToString()} ON {Tables.FILE_DATA.ToString()}.{Column.ID} = {Tables.FILES_LIST.ToString()}.{Column.FILEDATA_ID} " +
-                                     $"   WHERE {Tables.FILES_LIST.ToString()}.{Column.FILES_LIST_FILE_ID} IN ({variadicFilesIds}) " +
-                                     $"   GROUP BY {Tables.FILES_LIST.ToString()}.{Column.FILES_LIST_FILE_ID}" +
+                                     $"  SELECT {Tables.file.ToString()}.{Column.ParentFileId}, " +
+                                     $"         COUNT({Tables.file.ToString()}.{Column.ID}) AS NumGallery, " +
+                                     $"         MIN({Tables.file.ToString()}.{Column.ID}) AS FirstThumbID " +
+                                     $"    FROM {Tables.file.ToString()} " +
+                                     $"    JOIN {Tables.filedata.ToString()} ON {Tables.filedata.ToString()}.{Column.ID} = {Tables.file.ToString()}.{Column.FileDataId} " +
+                                     $"   WHERE {Tables.file.ToString()}.{Column.ParentFileId} IN ({variadicFilesIds}) " +
+                                     $"   GROUP BY {Tables.file.ToString()}.{Column.ParentFileId}" +
                                      ") " +
-                                     $"SELECT {Tables.FILE_DATA.ToString()}.{Column.ID} AS Parent_FileID, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.FILEPATH}, " +
-                                     $"       cat.{Column.CATEGORIES}Data, " +
+                                     $"SELECT {Tables.filedata.ToString()}.{Column.ID} AS Parent_FileID, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.Path}, " +
+                                     $"       cat.{Column.Category}Data, " +
                                      $"       col.ColorsData, " +
                                      $"       childFileData.{Column.ID} AS FileData_ThumbID, " +
                                      $"       childFile.{Column.ID} AS ThumbnailID, " +
-                                     $"       childFile.{Column.INDEX} AS GalleryIndex, " +
-                                     $"       childFileData.{Column.FILEPATH}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.RATING}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.BITMAP}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.SIZE}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.CACHED_MTIME}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.CACHED_FILE_REV}, " +
-                                     $"       {Tables.FILE_DATA.ToString()}.{Column.CACHED_SIZE}, " +
+                                     $"       childFile.{Column.ListIndex} AS GalleryIndex, " +
+                                     $"       childFileData.{Column.Path}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.Rating}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.ColorLabel}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.UserComment}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.FileVersion}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.FileRenderer}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.FileModified}, " +
                                      $"       COALESCE(gal.NumGallery, 0) AS NumGallery " +
-                                     $"  FROM {Tables.FILE_DATA.ToString()} " +
-                                     $"  LEFT JOIN CategoryAgg cat ON cat.{Column.FILEDATA_ID} = {Tables.FILE_DATA.ToString()}.{Column.ID} " +
-                                     $"  LEFT JOIN ColorsAgg   col ON col.{Column.FILEDATA_ID} = {Tables.FILE_DATA.ToString()}.{Column.ID} " +
-                                     $"  LEFT JOIN GalleryAgg  gal ON gal.{Column.FILES_LIST_FILE_ID} = {Tables.FILE_DATA.ToString()}.{Column.ID} " +
-                                     $"  LEFT JOIN {Tables.FILES_LIST.ToString()} AS childFile " +
+                                     $"  FROM {Tables.filedata.ToString()} " +
+                                     $"  LEFT JOIN CategoryAgg cat ON cat.{Column.FileDataId} = {Tables.filedata.ToString()}.{Column.ID} " +
+                                     $"  LEFT JOIN ColorsAgg   col ON col.{Column.FileDataId} = {Tables.filedata.ToString()}.{Column.ID} " +
+                                     $"  LEFT JOIN GalleryAgg  gal ON gal.{Column.ParentFileId} = {Tables.filedata.ToString()}.{Column.ID} " +
+                                     $"  LEFT JOIN {Tables.file.ToString()} AS childFile " +
                                      $"         ON childFile.{Column.ID} = gal.FirstThumbID " +
-                                     $"  LEFT JOIN {Tables.FILE_DATA.ToString()} AS childFileData " +
-                                     $"         ON childFileData.{Column.ID} = childFile.{Column.FILEDATA_ID} " +
-                                     $" WHERE {Tables.FILE_DATA.ToString()}.{Column.ID} IN ({variadicFilesIds}) ";
+                                     $"  LEFT JOIN {Tables.filedata.ToString()} AS childFileData " +
+                                     $"         ON childFileData.{Column.ID} = childFile.{Column.FileDataId} " +
+                                     $" WHERE {Tables.filedata.ToString()}.{Column.ID} IN ({variadicFilesIds}) ";
 
             // With excludeHidden, a file that has no gallery link is still returned. A file that
             // has links is returned only if at least one of them is not hidden.
             if (excludeHidden)
-                innerJoinSource += $" AND (NOT EXISTS (SELECT 1 FROM {Tables.FILES_LIST.ToString()} pf " +
-                                   $"                   WHERE pf.{Column.FILEDATA_ID} = {Tables.FILE_DATA.ToString()}.{Column.ID}) " +
-                                   $"      OR EXISTS (SELECT 1 FROM {Tables.FILES_LIST.ToString()} pf " +
-                                   $"                  WHERE pf.{Column.FILEDATA_ID} = {Tables.FILE_DATA.ToString()}.{Column.ID} " +
-                                   $"                    AND (pf.{Column.PARENT_HIDDEN} = 0))) ";
+                innerJoinSource += $" AND (NOT EXISTS (SELECT 1 FROM {Tables.file.ToString()} pf " +
+                                   $"                   WHERE pf.{Column.FileDataId} = {Tables.filedata.ToString()}.{Column.ID}) " +
+                                   $"      OR EXISTS (SELECT 1 FROM {Tables.file.ToString()} pf " +
+                                   $"                  WHERE pf.{Column.FileDataId} = {Tables.filedata.ToString()}.{Column.ID} " +
+                                   $"                    AND (pf.{Column.IsExcluded} = 0))) ";
 
             // Rows come back ordered by the thumbnail's gallery index, not by the requested ids;
             // the final loop over filedataId restores the caller's order.
-            innerJoinSource += $" ORDER BY childFile.{Column.INDEX}";
+            innerJoinSource += $" ORDER BY childFile.{Column.ListIndex}";
 
             using (var table = DbConnector.GetTable(innerJoinSource))
             {
                 foreach (DataRow row in table.Rows)
                 {
-                    var filePath = row.Field<string>(Column.FILEPATH);
+                    var filePath = row.Field<string>(Column.Path);
                     var item = new ItemData(row, filePath);
                     // Keyed by item.Id, so if a join produced more than one row for an id, the
                     // last row read wins.
@@ -213,7 +213,7 @@ public abstract partial class DbService : IDisposable
 
         if (filedataId == 0)
         {
-            filedataId = GetDataItemID(parsingName, Tables.FILE_DATA) ?? default;
+            filedataId = GetDataItemID(parsingName, Tables.filedata) ?? default;
             if (filedataId == 0) return default;
         }
 
@@ -244,38 +244,38 @@ public abstract partial class DbService : IDisposable
             mySqlSetMode = MY_SQL_SET_MODE;
 
         string categoriesColumn = Concat(Concat(
-                                                $"{Tables.CATEGORIES}.{Column.ID}",
-                                                $"{Tables.CATEGORIES_JOIN}.{Column.FILEPATH}", "$"), 
-                                $"{Tables.CATEGORIES}.{Column.FAVORITES_TYPE}", "$");
+                                                $"{Tables.directory}.{Column.ID}",
+                                                $"{Tables.directorydata}.{Column.Path}", "$"), 
+                                $"{Tables.directory}.{Column.DirectoryType}", "$");
 
         // Only categories whose favorites type is one of the FavoritesType enum values are joined.
         // The values come from the enum at run time, so new members are included automatically.
         string FavoritesAllowedColumn = string.Join(",", EnumExtensions.ToArray<FavoritesType, int>());
 
-        mySqlSetMode += $"SELECT {Tables.MATERIALS.ToString()}.{Column.ID} as Parent_FileID," +
-                        $" GROUP_CONCAT(DISTINCT({categoriesColumn})) as {Column.CATEGORIES}Data," +
+        mySqlSetMode += $"SELECT {Tables.materialdata.ToString()}.{Column.ID} as Parent_FileID," +
+                        $" GROUP_CONCAT(DISTINCT({categoriesColumn})) as {Column.Category}Data," +
                         $" childFileData.{Column.ID} as FileData_ThumbID," +
                         $" childFile.{Column.ID} as ThumbnailID," +
-                        $" childFile.{Column.INDEX} as GalleryIndex," +
-                        $" childFileData.{Column.FILEPATH}," +
-                        $" {Tables.MATERIALS.ToString()}.{Column.RATING}," +
-                        $" {Tables.MATERIALS.ToString()}.{Column.BITMAP}," +
-                        $" {Tables.MATERIALS.ToString()}.{Column.SIZE}," +
-                        $" (SELECT COUNT({Tables.FILES_LIST.ToString()}.{Column.ID}) AS the_count FROM {Tables.FILES_LIST.ToString()}" +
-                        $" JOIN {Tables.FILE_DATA.ToString()} ON {Tables.FILE_DATA.ToString()}.{Column.ID} = {Tables.FILES_LIST.ToString()}.{Column.FILEDATA_ID}" +
-                        $" WHERE {Tables.FILES_LIST.ToString()}.{Column.FILES_LIST_MATERIAL_ID} = {Tables.MATERIALS.ToString()}.{Column.ID}" +
-                        $" GROUP BY {Tables.FILES_LIST.ToString()}.{Column.FILES_LIST_MATERIAL_ID}) as NumGallery" +
-                        $" FROM {Tables.MATERIALS_JOIN.ToString()} " +
-                        $" LEFT JOIN {Tables.MATERIALS.ToString()} ON {Tables.MATERIALS.ToString()}.{Column.ID}={Tables.MATERIALS_JOIN.ToString()}.{Column.MATERIALS_JOIN_FILE_ID}" +
-                        $" LEFT JOIN {Tables.MATERIALS_JOIN.ToString()} as matJoin ON {Tables.MATERIALS.ToString()}.{Column.ID}=matJoin.{Column.MATERIALS_JOIN_FILE_ID}" +
-                        $" LEFT JOIN {Tables.CATEGORIES.ToString()} ON {Tables.CATEGORIES.ToString()}.{Column.ID}={Tables.MATERIALS_JOIN.ToString()}.{Column.FILE_ID} " +
-                        $" AND {Tables.CATEGORIES.ToString()}.{Column.FAVORITES_TYPE} IN({FavoritesAllowedColumn})" +
-                        $" LEFT JOIN {Tables.CATEGORIES_JOIN.ToString()} ON {Tables.CATEGORIES_JOIN.ToString()}.{Column.ID}={Tables.CATEGORIES.ToString()}.{Column.CATEGORIES_JOIN_ID} " +
-                        $" LEFT JOIN {Tables.FILES_LIST.ToString()} as childFile ON childFile.{Column.FILES_LIST_MATERIAL_ID} = {Tables.MATERIALS.ToString()}.{Column.ID} " +
-                        $" LEFT JOIN {Tables.FILE_DATA.ToString()} as childFileData ON childFileData.{Column.ID} = childFile.{Column.FILEDATA_ID} " +
+                        $" childFile.{Column.ListIndex} as GalleryIndex," +
+                        $" childFileData.{Column.Path}," +
+                        $" {Tables.materialdata.ToString()}.{Column.Rating}," +
+                        $" {Tables.materialdata.ToString()}.{Column.ColorLabel}," +
+                        $" {Tables.materialdata.ToString()}.{Column.UserComment}," +
+                        $" (SELECT COUNT({Tables.file.ToString()}.{Column.ID}) AS the_count FROM {Tables.file.ToString()}" +
+                        $" JOIN {Tables.filedata.ToString()} ON {Tables.filedata.ToString()}.{Column.ID} = {Tables.file.ToString()}.{Column.FileDataId}" +
+                        $" WHERE {Tables.file.ToString()}.{Column.ParentMaterialId} = {Tables.materialdata.ToString()}.{Column.ID}" +
+                        $" GROUP BY {Tables.file.ToString()}.{Column.ParentMaterialId}) as NumGallery" +
+                        $" FROM {Tables.material.ToString()} " +
+                        $" LEFT JOIN {Tables.materialdata.ToString()} ON {Tables.materialdata.ToString()}.{Column.ID}={Tables.material.ToString()}.{Column.MaterialDataId}" +
+                        $" LEFT JOIN {Tables.material.ToString()} as matJoin ON {Tables.materialdata.ToString()}.{Column.ID}=matJoin.{Column.MaterialDataId}" +
+                        $" LEFT JOIN {Tables.directory.ToString()} ON {Tables.directory.ToString()}.{Column.ID}={Tables.material.ToString()}.{Column.ParentId} " +
+                        $" AND {Tables.directory.ToString()}.{Column.DirectoryType} IN({FavoritesAllowedColumn})" +
+                        $" LEFT JOIN {Tables.directorydata.ToString()} ON {Tables.directorydata.ToString()}.{Column.ID}={Tables.directory.ToString()}.{Column.DirectoryDataId} " +
+                        $" LEFT JOIN {Tables.file.ToString()} as childFile ON childFile.{Column.ParentMaterialId} = {Tables.materialdata.ToString()}.{Column.ID} " +
+                        $" LEFT JOIN {Tables.filedata.ToString()} as childFileData ON childFileData.{Column.ID} = childFile.{Column.FileDataId} " +
                         $" WHERE matJoin.{Column.ID}={materialId} " +
                         $"  GROUP BY  Parent_FileID " +
-                        $" ORDER BY childFile.{Column.INDEX} " +
+                        $" ORDER BY childFile.{Column.ListIndex} " +
                         " LIMIT 1";
 
         using (var table = DbConnector.GetTable(mySqlSetMode))
@@ -296,7 +296,7 @@ public abstract partial class DbService : IDisposable
     /// </summary>
     public long? AddFile(string path, long? parentId, long listIndex = 0)
     {
-        long? id = GetDataItemID(path, Tables.FILE_DATA);
+        long? id = GetDataItemID(path, Tables.filedata);
 
         // An existing file with no parent to link needs no write. The cache is left untouched
         // because nothing changed.
@@ -304,11 +304,11 @@ public abstract partial class DbService : IDisposable
 
         if (id == null)
         {
-            var addFileSource = $"INSERT INTO {Tables.FILE_DATA.ToString()} ({Column.FILEPATH}) VALUES (@{Column.FILEPATH});";
+            var addFileSource = $"INSERT INTO {Tables.filedata.ToString()} ({Column.Path}) VALUES (@{Column.Path});";
             var paramsList = new DbParameter[]
             {
 
-                DbConnector.GetDbParameter($"@{Column.FILEPATH}", path)
+                DbConnector.GetDbParameter($"@{Column.Path}", path)
             };            
 
             // A failed insert of the file row is logged and rethrown, because without an id there
@@ -328,8 +328,8 @@ public abstract partial class DbService : IDisposable
 
         if (id != null)
         {
-            string checkSource = $"SELECT {Column.ID} FROM {Tables.FILES_LIST.ToString()} WHERE {Column.FILEDATA_ID}={id.Value}" +
-                    $" AND {Column.FILE_ID}={parentId.Value}";
+            string checkSource = $"SELECT {Column.ID} FROM {Tables.file.ToString()} WHERE {Column.FileDataId}={id.Value}" +
+                    $" AND {Column.ParentId}={parentId.Value}";
 
             using (DataTable checkTable = DbConnector.GetTable(checkSource))
             {
@@ -338,7 +338,7 @@ public abstract partial class DbService : IDisposable
                     return id;
                 }
 
-                string addFileListJoinSource = $"INSERT INTO {Tables.FILES_LIST.ToString()} ({Column.INDEX}, {Column.CACHED_DATE}, {Column.FILE_ID}, {Column.FILEDATA_ID}) " +
+                string addFileListJoinSource = $"INSERT INTO {Tables.file.ToString()} ({Column.ListIndex}, {Column.Timestamp}, {Column.ParentId}, {Column.FileDataId}) " +
                     $"VALUES ({listIndex}, {UnixTime.GetNowUnixTimestamp()}, {parentId.Value}, {id.Value});";
 
                 // A failed link insert is only logged. The file id is still returned and the cache
@@ -391,8 +391,8 @@ public abstract partial class DbService : IDisposable
     /// </summary>
     public bool AddItemData<T>(long? fileId, Tables table, Column column, T data)
     {
-        if (table != Tables.FILE_DATA && table != Tables.MATERIALS)
-            throw new ArgumentException(nameof(table) + String.Format(": Must be {0} or {1}", Tables.FILE_DATA, Tables.MATERIALS));
+        if (table != Tables.filedata && table != Tables.materialdata)
+            throw new ArgumentException(nameof(table) + String.Format(": Must be {0} or {1}", Tables.filedata, Tables.materialdata));
         
         if (fileId == null || fileId <= 0) return false;
 
@@ -435,10 +435,10 @@ public abstract partial class DbService : IDisposable
             // The parameter suffix advances only for kept entries, so names stay unique and each
             // query and its parameter share the same index.
             string pRev = $"@fr{i}";
-            queries.Add($"UPDATE {Tables.FILE_DATA} SET " +
-                        $"{Column.CACHED_MTIME}={u.mtimeSeconds}, " +
-                        $"{Column.CACHED_FILE_REV}={pRev}, " +
-                        $"{Column.CACHED_SIZE}={u.size} " +
+            queries.Add($"UPDATE {Tables.filedata} SET " +
+                        $"{Column.FileVersion}={u.mtimeSeconds}, " +
+                        $"{Column.FileRenderer}={pRev}, " +
+                        $"{Column.FileModified}={u.size} " +
                         $"WHERE {Column.ID}={u.fileId};");
             ps.Add(DbConnector.GetDbParameter(pRev, (object?)u.fileRev ?? DBNull.Value));
             i++;
@@ -472,19 +472,19 @@ public abstract partial class DbService : IDisposable
                 ps.Add(DbConnector.GetDbParameter(pname, chunk[i]));
             }
 
-            string sql = $"SELECT {Column.ID}, {Column.FILEPATH}, {Column.CACHED_MTIME}, {Column.CACHED_SIZE} " +
-                         $"FROM {Tables.FILE_DATA} WHERE {Column.FILEPATH} IN ({sb})";
+            string sql = $"SELECT {Column.ID}, {Column.Path}, {Column.FileVersion}, {Column.FileModified} " +
+                         $"FROM {Tables.filedata} WHERE {Column.Path} IN ({sb})";
             using var dt = DbConnector?.GetTable(sql, ps.ToArray());
             if (dt == null) continue;
 
             foreach (DataRow row in dt.Rows)
             {
-                var p = row.Field<string>(Column.FILEPATH);
+                var p = row.Field<string>(Column.Path);
                 if (p == null) continue;
                 long id = row.Field<long>(Column.ID);
                 // A null cached mtime or size reads as 0.
-                int mtime = row.FieldConvert<int>(Column.CACHED_MTIME) ?? 0;
-                long size = row.FieldConvert<long>(Column.CACHED_SIZE) ?? 0L;
+                int mtime = row.FieldConvert<int>(Column.FileVersion) ?? 0;
+                long size = row.FieldConvert<long>(Column.FileModified) ?? 0L;
                 // If two stored paths differ only by case, the later row overwrites the earlier
                 // one under the case-insensitive key.
                 result[p] = (id, mtime, size);

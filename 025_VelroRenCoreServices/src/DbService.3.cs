@@ -42,7 +42,6 @@ namespace VelroRen.Core.Services
             // Any table other than Files or Folders ends up here, so there is no silent fallback
             // to another table.
             throw new ArgumentException(nameof(table) + $": Must be {Tables.filedata} or {Tables.materialdata}");
-
         }
 
         public void RemoveAiClassifications(IEnumerable<long> fileDataIds, IEnumerable<string> directories = null, bool skipExcluded = false)
@@ -69,16 +68,16 @@ namespace VelroRen.Core.Services
                     var chunkIdsList = string.Join(",", chunk);
 
                     var aiFilter =
-                            $"  AND {Column.AiClassificationId} > 0 " +
-                            $"  AND {Column.ExcludedClassification} = 0 " +
-                            $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.FavoritesType} IN ({aiTypeList}));";
+                            $"  AND {Column.Score} > 0 " +
+                            $"  AND {Column.IsExcluded} = 0 " +
+                            $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}));";
 
                     // This query keeps only files that still have a non-excluded AI link in an
                     // AI-typed directory. It is read before the DELETE below removes those links;
                     // run afterwards, it would find nothing.
                     var selectIdsSql =
-                        $"SELECT DISTINCT {Column.FileId} FROM {Tables.FilesDirectories} " +
-                        $"WHERE {Column.FileId} IN ({chunkIdsList}) " +
+                        $"SELECT DISTINCT {Column.FileDataId} FROM {Tables.file} " +
+                        $"WHERE {Column.FileDataId} IN ({chunkIdsList}) " +
                         aiFilter;
 
                     var idsToProcess = chunk.ToList();
@@ -96,7 +95,7 @@ namespace VelroRen.Core.Services
                             {
                                 foreach (var r in dataTable.Rows)
                                 {
-                                    var id = ((DataRow)r).Field<long>(Column.FileId);
+                                    var id = ((DataRow)r).Field<long>(Column.FileDataId);
                                     if (id > 0) filteredIds.Add(id);
                                 }
                             }
@@ -112,23 +111,23 @@ namespace VelroRen.Core.Services
                     // excluded links in place, which is why the filtered ids were read first.
                     var cmds = new List<string>(2)
                         {
-                        $"DELETE FROM {Tables.FilesDirectories} " +
-                        $"WHERE {Column.FileId} IN ({chunkIdsList}) " +
-                        $"  AND {Column.AiClassificationId} > 0 " +
-                        $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.FavoritesType} IN ({aiTypeList}))" +
-                        (skipExcluded ? $"  AND {Column.ExcludedClassification} = 0" : "") + ";",
+                        $"DELETE FROM {Tables.file} " +
+                        $"WHERE {Column.FileDataId} IN ({chunkIdsList}) " +
+                        $"  AND {Column.Score} > 0 " +
+                        $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}))" +
+                        (skipExcluded ? $"  AND {Column.IsExcluded} = 0" : "") + ";",
                         };
 
                     if (filesIdsForUpdate != null)
                     {
                         cmds.Add(
-                            $"UPDATE {Tables.Files} SET " +
-                            $"{Column.AiClassified} = 0, " +
+                            $"UPDATE {Tables.filedata} SET " +
+                            $"{Column.HasClassification} = 0, " +
                             $"{Column.Rating} = 0, " +
-                            $"{Column.Description} = NULL " +
+                            $"{Column.UserComment} = NULL " +
                             $"WHERE {Column.Id} IN ({filesIdsForUpdate});");
 
-                        cmds.Add($"DELETE FROM {Tables.FilesEmbeddings} WHERE {Column.FileId} IN ({filesIdsForUpdate});");
+                        cmds.Add($"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({filesIdsForUpdate});");
                     }
 
                     // All statements of a chunk are sent in one call, so their order stays DELETE
@@ -198,13 +197,13 @@ namespace VelroRen.Core.Services
                     // command, so they do not clash.
                     string paramName = $"@p{paramIndex}";
                     parameters.Add(dbConnector.GetDbParameter(paramName, dirPattern));
-                    conditions.Add($"{Column.FilePath} LIKE {paramName} ESCAPE '|'");
+                    conditions.Add($"{Column.Path} LIKE {paramName} ESCAPE '|'");
                     paramIndex++;
                 }
 
                 if (conditions.Count > 0)
                 {
-                    string deleteQuery = $"DELETE FROM {Tables.AiFileDescription} WHERE {string.Join(" OR ", conditions)};";
+                    string deleteQuery = $"DELETE FROM {Tables.ai_directoriescache} WHERE {string.Join(" OR ", conditions)};";
                     dbConnector.UpdateTable(deleteQuery, parameters.ToArray());
                 }
             }
@@ -230,9 +229,9 @@ namespace VelroRen.Core.Services
                 // still yields its own id.
                 var recursiveDirsQuery = $@"
                                 WITH RECURSIVE dirs AS (
-                                    SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.Id} IN ({categoryIdsList})
+                                    SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({categoryIdsList})
                                   UNION ALL
-                                    SELECT d.{Column.Id} FROM {Tables.Directories} d
+                                    SELECT d.{Column.Id} FROM {Tables.directory} d
                                     JOIN dirs p ON d.{Column.ParentId} = p.{Column.Id}
                                 )
                                 SELECT {Column.Id} FROM dirs;
@@ -263,8 +262,8 @@ namespace VelroRen.Core.Services
                 {
                     var dirIdsList = string.Join(",", chunk);
                     var query = $@"
-                                        SELECT DISTINCT {Column.FileId} FROM {Tables.FilesDirectories}
-                                        WHERE {Column.ParentId} IN ({dirIdsList}) AND {Column.FileId} IS NOT NULL AND {Column.FileId} > 0;
+                                        SELECT DISTINCT {Column.FileDataId} FROM {Tables.file}
+                                        WHERE {Column.ParentId} IN ({dirIdsList}) AND {Column.FileDataId} IS NOT NULL AND {Column.FileDataId} > 0;
                                         ";
 
                     using (var dt = DbConnector.GetTable(query))
@@ -272,7 +271,7 @@ namespace VelroRen.Core.Services
                         if (dt == null) continue;
                         foreach (DataRow row in dt.Rows)
                         {
-                            var fileId = row.Field<long>(Column.FileId);
+                            var fileId = row.Field<long>(Column.FileDataId);
                             if (fileId > 0) fileIdsToRemove.Add(fileId);
                         }
                     }
@@ -316,16 +315,16 @@ namespace VelroRen.Core.Services
                 var categoryIdsList = string.Join(",", ids);
                 var recursiveDirsQuery = $@"
                                 WITH RECURSIVE dirs AS (
-                                    SELECT {Column.Id} FROM {Tables.Directories} WHERE {Column.Id} IN ({categoryIdsList})
+                                    SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({categoryIdsList})
                                   UNION ALL
-                                    SELECT d.{Column.Id} FROM {Tables.Directories} d
+                                    SELECT d.{Column.Id} FROM {Tables.directory} d
                                     JOIN dirs p ON d.{Column.ParentId} = p.{Column.Id}
                                 )
-                                SELECT DISTINCT fd.{Column.FilePath}
-                                FROM {Tables.Files} fd
-                                JOIN {Tables.FilesDirectories} f ON f.{Column.FileId} = fd.{Column.Id}
+                                SELECT DISTINCT fd.{Column.Path}
+                                FROM {Tables.filedata} fd
+                                JOIN {Tables.file} f ON f.{Column.FileDataId} = fd.{Column.Id}
                                 WHERE f.{Column.ParentId} IN (SELECT {Column.Id} FROM dirs)
-                                    AND fd.{Column.FilePath} IS NOT NULL AND fd.{Column.FilePath} <> '';
+                                    AND fd.{Column.Path} IS NOT NULL AND fd.{Column.Path} <> '';
                                 ";
 
                 var uniqueDirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -334,7 +333,7 @@ namespace VelroRen.Core.Services
                     if (dt == null) return Array.Empty<string>();
                     foreach (DataRow row in dt.Rows)
                     {
-                        string fd = row.Field<string>(Column.FilePath);
+                        string fd = row.Field<string>(Column.Path);
                         if (string.IsNullOrWhiteSpace(fd)) continue;
                         string dir;
                         // A stored path that Path.GetDirectoryName rejects is skipped rather than
@@ -400,11 +399,11 @@ namespace VelroRen.Core.Services
                         dirPath += "%";
                         var paramName = $"@p{i}";
                         parameters.Add(dbConnector.GetDbParameter(paramName, dirPath));
-                        conditions.Add($"{Column.FilePath} LIKE {paramName} ESCAPE '|'");
+                        conditions.Add($"{Column.Path} LIKE {paramName} ESCAPE '|'");
                     }
 
                     if (conditions.Count == 0) continue;
-                    var selectFilesQuery = $"SELECT {Column.Id} FROM {Tables.Files} WHERE {string.Join(" OR ", conditions)};";
+                    var selectFilesQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {string.Join(" OR ", conditions)};";
                     using (var dt = dbConnector.GetTable(selectFilesQuery, parameters.ToArray()))
                     {
                         if (dt == null) continue;
@@ -442,14 +441,14 @@ namespace VelroRen.Core.Services
             var aiTypeList = string.Join(",", aiTypes);
             // AI-typed directories are excluded, so this returns only the user's own folder tree
             // for the given tree type.
-            var aiFilter = $" AND {Column.FavoritesType} NOT IN ({aiTypeList})";
+            var aiFilter = $" AND {Column.DirectoryType} NOT IN ({aiTypeList})";
 
             var queryParts = new[]
             {
-                $" SELECT * FROM {Tables.Directories} ",
-                $" LEFT JOIN {Tables.DirectoriesData} ON {Tables.DirectoriesData}.{Column.Id}={Tables.Directories}.{Column.DataId} ",
-                $" WHERE {Tables.Directories}.{Column.Masked} = {(byte)treeType} {aiFilter} ",
-                $" ORDER BY {Tables.Directories}.{Column.ParentId} ASC, {Tables.Directories}.{Column.Rate} ASC"
+                $" SELECT * FROM {Tables.directory} ",
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} ",
+                $" WHERE {Tables.directory}.{Column.Category} = {(byte)treeType} {aiFilter} ",
+                $" ORDER BY {Tables.directory}.{Column.ParentId} ASC, {Tables.directory}.{Column.ListIndex} ASC"
             };
 
             var query = string.Concat(queryParts);
@@ -468,7 +467,7 @@ namespace VelroRen.Core.Services
         {
             // COALESCE makes an empty table return 0 instead of NULL, so the single row always
             // converts to a long.
-            var query = $"SELECT COALESCE(MAX({Column.Id}), 0) AS LatestId FROM {Tables.FilesDirectories} WHERE {Column.AiClassificationId} > 0";
+            var query = $"SELECT COALESCE(MAX({Column.Id}), 0) AS LatestId FROM {Tables.file} WHERE {Column.Score} > 0";
             using (var result = DbConnector.GetTable(query))
             {
                 // A connector error is thrown rather than returning 0, so a failed read is never
@@ -497,18 +496,18 @@ namespace VelroRen.Core.Services
 
             var queryParts = new[]
             {
-                $"SELECT * FROM {Tables.Directories} " +
-                $" LEFT JOIN {Tables.Directories} AS CatDir" +
-                $" ON {Tables.Directories}.{Column.ParentId}=CatDir.{Column.Id}" +
-                $" AND CatDir.{Column.FavoritesType} IN ({typeList})" +
-                $" LEFT JOIN {Tables.DirectoriesData} ON {Tables.DirectoriesData}.{Column.Id}={Tables.Directories}.{Column.DataId} ",
+                $"SELECT * FROM {Tables.directory} " +
+                $" LEFT JOIN {Tables.directory} AS CatDir" +
+                $" ON {Tables.directory}.{Column.ParentId}=CatDir.{Column.Id}" +
+                $" AND CatDir.{Column.DirectoryType} IN ({typeList})" +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} ",
 
-                $" WHERE {Tables.Directories}.{Column.Masked} = {(byte)treeType} ",
+                $" WHERE {Tables.directory}.{Column.Category} = {(byte)treeType} ",
 
-                $" AND ( {Tables.Directories}.{Column.FavoritesType} IN ({typeList})" +
-                $" OR {Tables.Directories}.{Column.ParentId}=CatDir.{Column.Id} )",
+                $" AND ( {Tables.directory}.{Column.DirectoryType} IN ({typeList})" +
+                $" OR {Tables.directory}.{Column.ParentId}=CatDir.{Column.Id} )",
 
-                $" ORDER BY {Tables.Directories}.{Column.ParentId} ASC, {Tables.Directories}.{Column.Rate} ASC"
+                $" ORDER BY {Tables.directory}.{Column.ParentId} ASC, {Tables.directory}.{Column.ListIndex} ASC"
             };
 
             var query = string.Concat(queryParts);
@@ -530,7 +529,7 @@ namespace VelroRen.Core.Services
         public Dictionary<long, string> GetAllKeywords()
         {
             var keywords = new Dictionary<long, string>();
-            var query = $"SELECT {Column.Id}, {Column.Name} FROM {Tables.Keywords}";
+            var query = $"SELECT {Column.Id}, {Column.Keyword} FROM {Tables.keywords}";
             try
             {
                 using (var dt = DbConnector.GetTable(query))
@@ -539,7 +538,7 @@ namespace VelroRen.Core.Services
                     foreach (DataRow row in dt.Rows)
                     {
                         var id = row.Field<long>(Column.Id);
-                        var name = row.Field<string>(Column.Name);
+                        var name = row.Field<string>(Column.Keyword);
                         if (!string.IsNullOrWhiteSpace(name))
                         {
                             keywords[id] = name;
@@ -564,8 +563,8 @@ namespace VelroRen.Core.Services
 
             var query = $@"
                         SELECT {Column.ParentId}, {Column.KeywordId}, COUNT(*) AS Cnt
-                        FROM {Tables.FilesDirectories}
-                        WHERE {Column.ExcludedClassification} = 0 AND {Column.ParentId} IN ({idsString})
+                        FROM {Tables.file}
+                        WHERE {Column.IsExcluded} = 0 AND {Column.ParentId} IN ({idsString})
                           AND {Column.KeywordId} IS NOT NULL
                           AND {Column.KeywordId} > 0
                         GROUP BY {Column.ParentId}, {Column.KeywordId}
@@ -612,12 +611,12 @@ namespace VelroRen.Core.Services
             if (ids == null || ids.Count == 0) return result;
             var idsString = string.Join(",", ids);
             var query = $@"
-                        SELECT {Tables.Directories}.{Column.Id}
-                        FROM {Tables.Directories}
-                        WHERE {Tables.Directories}.{Column.Id} IN ({idsString})
-                          AND EXISTS (SELECT 1 FROM {Tables.FilesDirectories}
-                                      WHERE {Tables.FilesDirectories}.{Column.ExcludedClassification} = 0
-                                        AND {Tables.FilesDirectories}.{Column.ParentId} = {Tables.Directories}.{Column.Id})";
+                        SELECT {Tables.directory}.{Column.Id}
+                        FROM {Tables.directory}
+                        WHERE {Tables.directory}.{Column.Id} IN ({idsString})
+                          AND EXISTS (SELECT 1 FROM {Tables.file}
+                                      WHERE {Tables.file}.{Column.IsExcluded} = 0
+                                        AND {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.Id})";
             try
             {
                 using (var dt = DbConnector.GetTable(query))

@@ -45,8 +45,7 @@ namespace VelroRen.Core.Services
             if (dataItemId == null || dataItemId == 0)
             {
                 if (folderType == DirectoryType.MatLib)
-                    stamp = Prinotix.MatLibStamp.ForDatabase(path)
- ?? string.Empty;
+                    stamp = Prinotix.MatLibStamp.ForDatabase(path) ?? string.Empty;
 
                 var parameters = new DbParameter[]
                 {

@@ -36,14 +36,14 @@ namespace VelroRen.Core.Services
             long EnsureImportedRoot(System.Data.SQLite.SQLiteConnection connection, Types.DirectoryType type)
             {
                 using (var command = new System.Data.SQLite.SQLiteCommand($@"
-                    SELECT {Tables.Directories}.{Column.ID}
-                    FROM {Tables.Directories}
-                    JOIN {Tables.Repositories} ON {Tables.Repositories}.{Column.ID} = {Tables.Directories}.{Column.DirectoryDataId}
-                    WHERE {Tables.Directories}.{Column.DirectoryType} = {(int)type}
-                      AND {Tables.Directories}.{Column.Category} = 2
-                      AND {Tables.Directories}.{Column.ParentId} IS NULL
-                      AND {Tables.Repositories}.{Column.FullPath} = @name
-                    ORDER BY {Tables.Directories}.{Column.ID} LIMIT 1;", connection))
+                    SELECT {Tables.directory}.{Column.ID}
+                    FROM {Tables.directory}
+                    JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId}
+                    WHERE {Tables.directory}.{Column.DirectoryType} = {(int)type}
+                      AND {Tables.directory}.{Column.Category} = 2
+                      AND {Tables.directory}.{Column.ParentId} IS NULL
+                      AND {Tables.directorydata}.{Column.Path} = @name
+                    ORDER BY {Tables.directory}.{Column.ID} LIMIT 1;", connection))
                 {
                     command.Parameters.AddWithValue("@name", "imported");
                     var existing = command.ExecuteScalar();
@@ -53,7 +53,7 @@ namespace VelroRen.Core.Services
                     }
                 }
 
-                using (var commandRepo = new System.Data.SQLite.SQLiteCommand($@"INSERT INTO {Tables.Repositories} ({Column.FullPath}, {Column.Comment}) VALUES (@name, '');", connection))
+                using (var commandRepo = new System.Data.SQLite.SQLiteCommand($@"INSERT INTO {Tables.directorydata} ({Column.Path}, {Column.HashData}) VALUES (@name, '');", connection))
                 {
                     commandRepo.Parameters.AddWithValue("@name", "imported");
                     commandRepo.ExecuteNonQuery();
@@ -61,11 +61,11 @@ namespace VelroRen.Core.Services
                 var repoId = connection.LastInsertRowId;
 
                 using (var commandDir = new System.Data.SQLite.SQLiteCommand($@"
-                    INSERT INTO {Tables.Directories}
-                        ({Column.SortOrder}, {Column.DirectoryType}, {Column.Category}, {Column.ParentId},
+                    INSERT INTO {Tables.directory}
+                        ({Column.ListIndex}, {Column.DirectoryType}, {Column.Category}, {Column.ParentId},
                          {Column.DirectoryDataId}, {Column.Timestamp}, {Column.SearchIndex})
                     VALUES (
-                        (SELECT IFNULL(MAX({Column.SortOrder}), -1) + 1 FROM {Tables.Directories}
+                        (SELECT IFNULL(MAX({Column.ListIndex}), -1) + 1 FROM {Tables.directory}
                          WHERE {Column.ParentId} IS NULL AND {Column.Category} = 2),
                         {(int)type}, 2, NULL, {repoId}, strftime('%s','now'), @searchIndex);", connection))
                 {
@@ -160,7 +160,6 @@ namespace VelroRen.Core.Services
                         if (idByName.TryGetValue(itemName, out var itemId))
                         {
                             AddAttachShortCuts(itemId, paths, Column.ParentFileId, false, true);
-
                             attached++;
                         }
                     }
@@ -176,23 +175,23 @@ namespace VelroRen.Core.Services
                 // appear in their path.
                 var selectSql = $@"
                 WITH RECURSIVE chain({Column.ID}, FullPath, Depth) AS (
-                    SELECT {Tables.Directories}.{Column.ID},
-                           {Tables.Repositories}.{Column.FullPath},
+                    SELECT {Tables.directory}.{Column.ID},
+                           {Tables.directorydata}.{Column.Path},
                            0
-                    FROM {Tables.Directories}
-                    JOIN {Tables.Repositories} ON {Tables.Repositories}.{Column.ID} = {Tables.Directories}.{Column.DirectoryDataId}
+                    FROM {Tables.directory}
+                    JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId}
                     -- Режим додавання: лише нові ноди (ID > maxDirectoryIdBefore); діти кореня imported
                     -- рахуються як корені (без префікса imported). У режимі заміни maxDirectoryIdBefore = 0.
-                    WHERE ({Tables.Directories}.{Column.ParentId} IS NULL
-                           OR {Tables.Directories}.{Column.ParentId} IN ({importedCatalogId}, {importedFavoritesId}))
-                      AND {Tables.Directories}.{Column.ID} > {maxDirectoryIdBefore}
+                    WHERE ({Tables.directory}.{Column.ParentId} IS NULL
+                           OR {Tables.directory}.{Column.ParentId} IN ({importedCatalogId}, {importedFavoritesId}))
+                      AND {Tables.directory}.{Column.ID} > {maxDirectoryIdBefore}
                     UNION ALL
-                    SELECT {Tables.Directories}.{Column.ID},
-                           chain.FullPath || '\' || {Tables.Repositories}.{Column.FullPath},
+                    SELECT {Tables.directory}.{Column.ID},
+                           chain.FullPath || '\' || {Tables.directorydata}.{Column.Path},
                            chain.Depth + 1
-                    FROM {Tables.Directories}
-                    JOIN {Tables.Repositories} ON {Tables.Repositories}.{Column.ID} = {Tables.Directories}.{Column.DirectoryDataId}
-                    JOIN chain ON {Tables.Directories}.{Column.ParentId} = chain.{Column.ID}
+                    FROM {Tables.directory}
+                    JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId}
+                    JOIN chain ON {Tables.directory}.{Column.ParentId} = chain.{Column.ID}
                     -- страховка від циклу ParentId у джерелі: дерево тегів Connecter значно мілкіше
                     WHERE chain.Depth < 64
                 )
@@ -220,7 +219,7 @@ namespace VelroRen.Core.Services
                 // parameter values change on each row.
                 using (var transaction = connection.BeginTransaction())
                 using (var command = new System.Data.SQLite.SQLiteCommand(
-                    $"UPDATE {Tables.Directories} SET {Column.SearchIndex} = @searchIndex WHERE {Column.ID} = @id;",
+                    $"UPDATE {Tables.directory} SET {Column.SearchIndex} = @searchIndex WHERE {Column.ID} = @id;",
                     connection, transaction))
                 {
                     var sp = command.CreateParameter();
@@ -265,22 +264,22 @@ namespace VelroRen.Core.Services
                         // The highest folder ID is read after both imported roots exist.
                         // FillSearchIndex then only touches folders added after this point, and
                         // the roots already got their index when they were created.
-                        command.CommandText = $"SELECT IFNULL(MAX({Column.ID}), 0) FROM {Tables.Directories};";
+                        command.CommandText = $"SELECT IFNULL(MAX({Column.ID}), 0) FROM {Tables.directory};";
                         maxDirectoryIdBefore = System.Convert.ToInt64(command.ExecuteScalar());
                     }
                     else
                     {
                         // Replace mode empties repositories and folders before copying. Items,
                         // tags and links are cleared later, after the tag folders are built.
-                        command.CommandText = $@"DELETE FROM {Tables.Repositories}; " + $@"DELETE FROM {Tables.Directories};";
+                        command.CommandText = $@"DELETE FROM {Tables.directorydata}; " + $@"DELETE FROM {Tables.directory};";
                         command.ExecuteNonQuery();
                     }
 
                     // In append mode, repository paths that already exist are skipped, so the same
                     // source can be appended again without duplicating repositories.
-                    var repoFilter = append ? $@"WHERE NOT EXISTS (SELECT 1 FROM {Tables.Repositories} " + $@"WHERE {Tables.Repositories}.{Column.FullPath} = connectDatabase.Repositories.FullPath) " : string.Empty;
+                    var repoFilter = append ? $@"WHERE NOT EXISTS (SELECT 1 FROM {Tables.directorydata} " + $@"WHERE {Tables.directorydata}.{Column.Path} = connectDatabase.Repositories.FullPath) " : string.Empty;
                     command.CommandText = $@"
-                    INSERT INTO {Tables.Repositories} ({Column.FullPath} )
+                    INSERT INTO {Tables.directorydata} ({Column.Path} )
                     SELECT FullPath FROM connectDatabase.Repositories {repoFilter}ORDER BY ID;";
                     repositoriesInserted = command.ExecuteNonQuery();
 
@@ -288,18 +287,18 @@ namespace VelroRen.Core.Services
                     {
                         // MIN chooses a single repository ID when the same path exists more than
                         // once.
-                        var repoIdByPath = $"(SELECT MIN({Tables.Repositories}.{Column.ID}) FROM {Tables.Repositories} " + $@"WHERE {Tables.Repositories}.{Column.FullPath} = connectDatabase.Repositories.FullPath)";
+                        var repoIdByPath = $"(SELECT MIN({Tables.directorydata}.{Column.ID}) FROM {Tables.directorydata} " + $@"WHERE {Tables.directorydata}.{Column.Path} = connectDatabase.Repositories.FullPath)";
                         // In append mode each source repository becomes a child of the imported
                         // catalog root, unless a child with that repository already exists under
                         // it.
                         command.CommandText = $@"
-                        INSERT INTO {Tables.Directories} (Category, Timestamp, DirectoryType, ParentId, DirectoryDataId)
+                        INSERT INTO {Tables.directory} (Category, Timestamp, DirectoryType, ParentId, DirectoryDataId)
                         SELECT 2, strftime('%s','now'), 1, {importedCatalogId}, {repoIdByPath}
                         FROM connectDatabase.Repositories
                         WHERE NOT EXISTS (
-                            SELECT 1 FROM {Tables.Directories}
-                            WHERE {Tables.Directories}.{Column.ParentId} = {importedCatalogId}
-                            AND {Tables.Directories}.{Column.DirectoryDataId} = {repoIdByPath})
+                            SELECT 1 FROM {Tables.directory}
+                            WHERE {Tables.directory}.{Column.ParentId} = {importedCatalogId}
+                            AND {Tables.directory}.{Column.DirectoryDataId} = {repoIdByPath})
                         ORDER BY connectDatabase.Repositories.ID;";
                     }
                     else
@@ -307,10 +306,10 @@ namespace VelroRen.Core.Services
                         // In replace mode every repository whose path appears in the source
                         // becomes a top-level folder.
                         command.CommandText = $@"
-                        INSERT INTO {Tables.Directories} (Category, Timestamp, DirectoryType, ParentId, DirectoryDataId)
+                        INSERT INTO {Tables.directory} (Category, Timestamp, DirectoryType, ParentId, DirectoryDataId)
                         SELECT 2, strftime('%s','now'), 1, NULL, ID
-                        FROM {Tables.Repositories}
-                        WHERE {Column.FullPath} IN (SELECT FullPath FROM connectDatabase.Repositories);";
+                        FROM {Tables.directorydata}
+                        WHERE {Column.Path} IN (SELECT FullPath FROM connectDatabase.Repositories);";
                     }
                     command.ExecuteNonQuery();
                 }
@@ -323,9 +322,9 @@ namespace VelroRen.Core.Services
                     {
                         System.Collections.Generic.List<(Types.Tables Table, string Column)> staleArtifacts = new System.Collections.Generic.List<(Types.Tables Table, string Column)>
                         {
-                            (Tables.Repositories, "ExternalGuid"),
-                            (Tables.Directories, "tempTagID"),
-                            (Tables.Directories, "tempTagParent_ID")
+                            (Tables.directorydata, "ExternalGuid"),
+                            (Tables.directory, "tempTagID"),
+                            (Tables.directory, "tempTagParent_ID")
                         };
                         foreach (var (Table, Column) in staleArtifacts)
                         {
@@ -341,9 +340,9 @@ namespace VelroRen.Core.Services
                     // A failure here is logged and the import continues. The later statements rely
                     // on these columns being present.
                     command.CommandText = $@"
-                    ALTER TABLE {Tables.Repositories} ADD COLUMN ExternalGuid TEXT;
-                    ALTER TABLE {Tables.Directories} ADD COLUMN tempTagID INTEGER;
-                    ALTER TABLE {Tables.Directories} ADD COLUMN tempTagParent_ID INTEGER;";
+                    ALTER TABLE {Tables.directorydata} ADD COLUMN ExternalGuid TEXT;
+                    ALTER TABLE {Tables.directory} ADD COLUMN tempTagID INTEGER;
+                    ALTER TABLE {Tables.directory} ADD COLUMN tempTagParent_ID INTEGER;";
                     try
                     {
                         command.ExecuteNonQuery();
@@ -356,7 +355,7 @@ namespace VelroRen.Core.Services
                     // Tags are stored as repository rows, with their Guid kept in the temporary
                     // ExternalGuid column.
                     command.CommandText = $@"
-                    INSERT INTO {Tables.Repositories} ({Column.FullPath} , ExternalGuid)
+                    INSERT INTO {Tables.directorydata} ({Column.Path} , ExternalGuid)
                     SELECT Name, Guid FROM connectDatabase.Tags ORDER BY ID;";
                     tagsInserted = command.ExecuteNonQuery();
 
@@ -364,14 +363,14 @@ namespace VelroRen.Core.Services
                     // because a tag name may already exist among the library's repositories. In
                     // replace mode they are matched by name, and the subquery takes whichever row
                     // it finds first.
-                    var tagIdMatch = append ? $"{Tables.Repositories}.ExternalGuid = t.Guid" : $"{Tables.Repositories}.{Column.FullPath} = t.Name";
+                    var tagIdMatch = append ? $"{Tables.directorydata}.ExternalGuid = t.Guid" : $"{Tables.directorydata}.{Column.Path} = t.Name";
 
                     // Tag folders use DirectoryType 3 and carry the source tag ID and parent ID in
                     // the temporary columns until parents and links are resolved.
                     command.CommandText = $@"
-                    INSERT INTO {Tables.Directories} (Category, Timestamp, DirectoryType, DirectoryDataId, tempTagID, tempTagParent_ID)
+                    INSERT INTO {Tables.directory} (Category, Timestamp, DirectoryType, DirectoryDataId, tempTagID, tempTagParent_ID)
                     SELECT 2, strftime('%s', 'now'), 3,
-                           (SELECT {Tables.Repositories}.ID FROM {Tables.Repositories} WHERE {tagIdMatch}),
+                           (SELECT {Tables.directorydata}.ID FROM {Tables.directorydata} WHERE {tagIdMatch}),
                            t.ID, t.Parent_ID
                     FROM connectDatabase.Tags t;";
                     command.ExecuteNonQuery();
@@ -380,16 +379,16 @@ namespace VelroRen.Core.Services
                     // equals its tempTagParent_ID. A tag whose parent is not among the imported
                     // tags keeps ParentId NULL.
                     command.CommandText = $@"
-                    UPDATE {Tables.Directories}
+                    UPDATE {Tables.directory}
                     SET ParentId = (
                         SELECT d2.ID
-                        FROM {Tables.Directories} AS d2
-                        WHERE d2.tempTagID = {Tables.Directories}.tempTagParent_ID
+                        FROM {Tables.directory} AS d2
+                        WHERE d2.tempTagID = {Tables.directory}.tempTagParent_ID
                     )
                     WHERE EXISTS (
                         SELECT 1
-                        FROM {Tables.Directories} AS d2
-                        WHERE d2.tempTagID = {Tables.Directories}.tempTagParent_ID
+                        FROM {Tables.directory} AS d2
+                        WHERE d2.tempTagID = {Tables.directory}.tempTagParent_ID
                     );";
                     command.ExecuteNonQuery();
 
@@ -398,7 +397,7 @@ namespace VelroRen.Core.Services
                         // In append mode, tag folders left without a parent are placed under the
                         // imported favorites root, so they do not become top-level folders.
                         command.CommandText = $@"
-                        UPDATE {Tables.Directories}
+                        UPDATE {Tables.directory}
                         SET ParentId = {importedFavoritesId}
                         WHERE tempTagID IS NOT NULL AND ParentId IS NULL;";
                         command.ExecuteNonQuery();
@@ -414,10 +413,10 @@ namespace VelroRen.Core.Services
                         // only for paths not already present. Source duplicates such as "A.jpg"
                         // and "a.jpg" yield a single item.
                         command.CommandText = $@"
-                        INSERT INTO {Tables.Items} ({Column.FullPath} , {Column.Description})
+                        INSERT INTO {Tables.filedata} ({Column.Path} , {Column.UserComment})
                         SELECT FullPath, Description FROM connectDatabase.Items
-                        WHERE NOT EXISTS (SELECT 1 FROM {Tables.Items}
-                                          WHERE {Tables.Items}.{Column.FullPath} = connectDatabase.Items.FullPath)
+                        WHERE NOT EXISTS (SELECT 1 FROM {Tables.filedata}
+                                          WHERE {Tables.filedata}.{Column.Path} = connectDatabase.Items.FullPath)
                         GROUP BY FullPath COLLATE NOCASE;
                         ";
                         itemsInserted = command.ExecuteNonQuery();
@@ -428,24 +427,24 @@ namespace VelroRen.Core.Services
                         command.CommandText = $@"
                         INSERT OR IGNORE INTO temp.{"importItemMap"} (OldId, NewId)
                         SELECT connectDatabase.Items.ID,
-                               (SELECT MIN({Tables.Items}.{Column.ID}) FROM {Tables.Items}
-                                WHERE {Tables.Items}.{Column.FullPath} = connectDatabase.Items.FullPath)
+                               (SELECT MIN({Tables.filedata}.{Column.ID}) FROM {Tables.filedata}
+                                WHERE {Tables.filedata}.{Column.Path} = connectDatabase.Items.FullPath)
                         FROM connectDatabase.Items
-                        WHERE EXISTS (SELECT 1 FROM {Tables.Items}
-                                      WHERE {Tables.Items}.{Column.FullPath} = connectDatabase.Items.FullPath);
+                        WHERE EXISTS (SELECT 1 FROM {Tables.filedata}
+                                      WHERE {Tables.filedata}.{Column.Path} = connectDatabase.Items.FullPath);
                         ";
                         command.ExecuteNonQuery();
 
                         // Links are joined through tempTagID, so the temporary columns must still
                         // exist here. They are dropped only after the search index is filled.
                         command.CommandText = $@"
-                        INSERT INTO {Tables.items_tags} ({Column.ItemId},{Column.ParentId}, {Column.Timestamp})
+                        INSERT INTO {Tables.file} ({Column.FileDataId},{Column.ParentId}, {Column.Timestamp})
                         SELECT temp.{"importItemMap"}.NewId,
-                               {Tables.Directories}.{Column.ID},
+                               {Tables.directory}.{Column.ID},
                                strftime('%s', 'now')
                         FROM connectDatabase.items_tags
                         JOIN temp.{"importItemMap"} ON temp.{"importItemMap"}.OldId = items_tags.item_id
-                        JOIN {Tables.Directories} ON {Tables.Directories}.tempTagID = items_tags.tag_id;
+                        JOIN {Tables.directory} ON {Tables.directory}.tempTagID = items_tags.tag_id;
                         ";
                         itemTagsInserted = command.ExecuteNonQuery();
                         // The map is dropped once the links have been inserted.
@@ -455,27 +454,27 @@ namespace VelroRen.Core.Services
                     else
                     {
                         command.CommandText = $@"
-                        DELETE FROM {Tables.Tags};
-                        DELETE FROM {Tables.Items};
-                        DELETE FROM {Tables.items_tags};
+                        DELETE FROM {Tables.keywords};
+                        DELETE FROM {Tables.filedata};
+                        DELETE FROM {Tables.file};
                         ";
                         command.ExecuteNonQuery();
 
                         // Replace mode copies the source item IDs as they are, which lets the link
                         // insert below use items_tags.item_id directly without a mapping table.
                         command.CommandText = $@"
-                        INSERT INTO {Tables.Items} ({Column.ID}, {Column.FullPath} , {Column.Description})
+                        INSERT INTO {Tables.filedata} ({Column.ID}, {Column.Path} , {Column.UserComment})
                         SELECT ID, FullPath, Description FROM connectDatabase.Items;
                         ";
                         itemsInserted = command.ExecuteNonQuery();
 
                         command.CommandText = $@"
-                        INSERT INTO {Tables.items_tags} ({Column.ItemId},{Column.ParentId}, {Column.Timestamp})
+                        INSERT INTO {Tables.file} ({Column.FileDataId},{Column.ParentId}, {Column.Timestamp})
                         SELECT items_tags.item_id,
-                               {Tables.Directories}.{Column.ID},
+                               {Tables.directory}.{Column.ID},
                                strftime('%s', 'now')
                         FROM connectDatabase.items_tags
-                        JOIN {Tables.Directories} ON {Tables.Directories}.tempTagID = items_tags.tag_id;
+                        JOIN {Tables.directory} ON {Tables.directory}.tempTagID = items_tags.tag_id;
                         ";
                         itemTagsInserted = command.ExecuteNonQuery();
                     }
@@ -489,8 +488,8 @@ namespace VelroRen.Core.Services
                 // видаляємо імпортом створені тимчасові колонки перенесених таблиць
                 var leftoverColumns = new System.Collections.Generic.Dictionary<Types.Tables, System.Collections.Generic.List<string>>
                 {
-                    { Tables.Repositories, new System.Collections.Generic.List<string> { "ExternalGuid" } },
-                    { Tables.Directories, new System.Collections.Generic.List<string> { "tempTagID", "tempTagParent_ID" } }
+                    { Tables.directorydata, new System.Collections.Generic.List<string> { "ExternalGuid" } },
+                    { Tables.directory, new System.Collections.Generic.List<string> { "tempTagID", "tempTagParent_ID" } }
                 };
                 foreach (var entry in leftoverColumns)
                 {

@@ -81,11 +81,11 @@ namespace VelroRen.Core.Services
             // walk early, and the index then holds only the ancestors found so far.
             while (nodeId.HasValue)
             {
-                string sqlString = string.Format($"SELECT {Tables.Node}.{Column.ParentId}, " +
-                                                 $"       {Tables.Nodeinfo}.{Column.Path} " +
-                                                 $"FROM {Tables.Node} " +
-                                                 $"JOIN {Tables.Nodeinfo} ON {Tables.Nodeinfo}.{Column.Id} = {Tables.Node}.{Column.NodeinfoId} " +
-                                                 $"WHERE {Tables.Node}.{Column.Id} = {nodeId.Value} LIMIT 1");
+                string sqlString = string.Format($"SELECT {Tables.directory}.{Column.ParentId}, " +
+                                                 $"       {Tables.directorydata}.{Column.Path} " +
+                                                 $"FROM {Tables.directory} " +
+                                                 $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId} " +
+                                                 $"WHERE {Tables.directory}.{Column.Id} = {nodeId.Value} LIMIT 1");
                 using (DataTable resultTable = DbConnector.GetTable(sqlString))
                 {
                     if (resultTable is null || resultTable.Rows.Count == 0) break;
@@ -152,7 +152,7 @@ namespace VelroRen.Core.Services
                     {
                         // None selects every filedata path, whatever its type. Types not listed in
                         // this switch are ignored.
-                        otherTypes = $"SELECT {Column.Path} FROM {Tables.Filedata}";
+                        otherTypes = $"SELECT {Column.Path} FROM {Tables.filedata}";
                         break;
                     }
                     case DbItemType.CameraRaw:
@@ -175,10 +175,10 @@ namespace VelroRen.Core.Services
                 // Drops the trailing comma left by the append loop.
                 filedataTypeValues.Remove(filedataTypeValues.Length - 1, 1);
 
-                outerQuery.Append(string.Format($"SELECT {Column.Path} FROM {Tables.Nodeinfo} " +
-                                                $"WHERE EXISTS (SELECT 1 FROM {Tables.Node} " +
-                                                $"WHERE {Tables.Node}.{Column.NodeinfoId}={Tables.Nodeinfo}.{Column.Id} " +
-                                                $"AND {Tables.Node}.{Column.FiledataType} IN({filedataTypeValues}))"));
+                outerQuery.Append(string.Format($"SELECT {Column.Path} FROM {Tables.directorydata} " +
+                                                $"WHERE EXISTS (SELECT 1 FROM {Tables.directory} " +
+                                                $"WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.Id} " +
+                                                $"AND {Tables.directory}.{Column.DirectoryType} IN({filedataTypeValues}))"));
 
                 // UNION, not UNION ALL, so a path found in both tables is returned once.
                 if (!string.IsNullOrWhiteSpace(otherTypes)) outerQuery.Append(" UNION ").Append(otherTypes);
@@ -241,7 +241,7 @@ namespace VelroRen.Core.Services
                                   : $" WHERE {Column.Path} IN " +
                                     $"({string.Join(",", localPaths.Select((path, index) => $"@uniquePath{index}"))})";
             string sqlString = "SELECT 1 " +
-                               $" FROM {Tables.Filedata} {filepathClauses}" +
+                               $" FROM {Tables.filedata} {filepathClauses}" +
                                $" GROUP BY {Column.Path} HAVING COUNT({Column.Id}) > 1 LIMIT 1";
 
             // A cheap existence probe that stops early when no path has two or more records,
@@ -253,7 +253,7 @@ namespace VelroRen.Core.Services
 
             sqlString =
                 $" WITH duplicate_paths AS ({string.Format($" SELECT {Column.Path}")}" +
-                $" FROM {Tables.Filedata} {filepathClauses}" +
+                $" FROM {Tables.filedata} {filepathClauses}" +
                 $" GROUP BY {Column.Path}" +
                 $" HAVING COUNT({Column.Id}) > 1)";
 
@@ -265,12 +265,12 @@ namespace VelroRen.Core.Services
             sqlString +=
                 $" SELECT {string.Format($" GROUP_CONCAT(f.{Column.Id}) as {Column.Id}, ")}" +
                 $" f.{Column.Path}, " +
-                $"{string.Format($" GROUP_CONCAT(f.{Column.Description}) as {Column.Description}, ")}" +
+                $"{string.Format($" GROUP_CONCAT(f.{Column.UserComment}) as {Column.UserComment}, ")}" +
                 $"{string.Format($" MAX(f.{Column.Rating}) as {Column.Rating}, ")}" +
                 $"{string.Format($" MAX(f.{Column.ColorLabel}) as {Column.ColorLabel}, ")}" +
                 $"{string.Format($" MAX(f.{Column.HasClassification}) as {Column.HasClassification}, ")}" +
                 $"{string.Format($" MAX(f.{Column.ClipVersion}) as {Column.ClipVersion}")}" +
-                $" FROM {string.Format($" {Tables.Filedata} f")}" +
+                $" FROM {string.Format($" {Tables.filedata} f")}" +
                 $" JOIN duplicate_paths dp ON" +
                 $"{string.Format($" f.{Column.Path} = dp.{Column.Path}")}" +
                 " GROUP BY" +
@@ -306,7 +306,7 @@ namespace VelroRen.Core.Services
                     duplicateFiledataIds.AddRange(removeIds);
                     duplicateCascadeGroups.Add(new KeyValuePair<long, List<long>>(keepId, removeIds));
 
-                    string description = row.Field<string>(Column.Description);
+                    string description = row.Field<string>(Column.UserComment);
                     long? rating = row.FieldConvert<long>(Column.Rating);
                     long? colorLabel = row.FieldConvert<long>(Column.ColorLabel);
                     long? hasClassification = row.FieldConvert<long>(Column.HasClassification);
@@ -332,8 +332,8 @@ namespace VelroRen.Core.Services
                         sqlParameters.Add(DbConnector.GetDbParameter($"@hasClassification{parameterIndex}", hasClassification ?? 0L));
                         sqlParameters.Add(DbConnector.GetDbParameter($"@clipVersion{parameterIndex}", clipVersion ?? 0L));
                         string sqlUpdate =
-                            $"UPDATE {Tables.Filedata} SET " +
-                            $"{Column.Description}=@description{parameterIndex}, " +
+                            $"UPDATE {Tables.filedata} SET " +
+                            $"{Column.UserComment}=@description{parameterIndex}, " +
                             $"{Column.Rating}=@rating{parameterIndex}, " +
                             $"{Column.ColorLabel}=@colorLabel{parameterIndex}, " +
                             $"{Column.HasClassification}=@hasClassification{parameterIndex}, " +
@@ -345,13 +345,13 @@ namespace VelroRen.Core.Services
                     // Media references are moved to the kept record before the duplicates are
                     // deleted. Otherwise they would point to rows that no longer exist.
                     string updateMediaSql =
-                        $"UPDATE {Tables.Media} SET {Column.FiledataId}={keepId} " +
-                        $"WHERE {Column.FiledataId} IN ({string.Join(",", removeIds)})";
+                        $"UPDATE {Tables.file} SET {Column.FileDataId}={keepId} " +
+                        $"WHERE {Column.FileDataId} IN ({string.Join(",", removeIds)})";
                     uniqueQueries.Add(updateMediaSql);
 
                     string updateUploadsSql =
-                        $"UPDATE {Tables.Media} SET {Column.UploadFiledataId}={keepId} " +
-                        $"WHERE {Column.UploadFiledataId} IN ({string.Join(",", removeIds)})";
+                        $"UPDATE {Tables.file} SET {Column.ParentFileId}={keepId} " +
+                        $"WHERE {Column.ParentFileId} IN ({string.Join(",", removeIds)})";
                     uniqueQueries.Add(updateUploadsSql);
 
                     // The counter advances for every merged group, not only for groups with a
@@ -367,7 +367,7 @@ namespace VelroRen.Core.Services
                 uniqueQueries.AddRange(BuildDuplicateMetadataQueries(duplicateCascadeGroups));
 
                 string deleteStatement =
-                    $"DELETE FROM {Tables.Filedata} WHERE {Column.Id} IN({string.Join(",", duplicateFiledataIds)})";
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN({string.Join(",", duplicateFiledataIds)})";
                 uniqueQueries.Add(deleteStatement);
 
                 // Triggers are off for both batches. The metadata updates run after the deletes
@@ -412,28 +412,28 @@ namespace VelroRen.Core.Services
 
                 // Take a preview from a removed duplicate when the retained file has none.
                 queries.Add(
-                    $"UPDATE {Tables.Filedata} SET {Column.TrackingPreview}=(" +
-                    $"SELECT src.preview FROM (SELECT MIN({Column.TrackingPreview}) AS preview FROM {Tables.Filedata} " +
-                    $"WHERE {Column.Id} IN ({removedIds}) AND {Column.TrackingPreview} IS NOT NULL " +
-                    $"AND {Column.TrackingPreview}<>{keepId} AND {Column.TrackingPreview} NOT IN ({removedIds})) AS src) " +
-                    $"WHERE {Column.Id}={keepId} AND {Column.TrackingPreview} IS NULL;");
+                    $"UPDATE {Tables.filedata} SET {Column.AIPreviewID}=(" +
+                    $"SELECT src.preview FROM (SELECT MIN({Column.AIPreviewID}) AS preview FROM {Tables.filedata} " +
+                    $"WHERE {Column.Id} IN ({removedIds}) AND {Column.AIPreviewID} IS NOT NULL " +
+                    $"AND {Column.AIPreviewID}<>{keepId} AND {Column.AIPreviewID} NOT IN ({removedIds})) AS src) " +
+                    $"WHERE {Column.Id}={keepId} AND {Column.AIPreviewID} IS NULL;");
 
                 // Move one thumbnail of the removed duplicates to the retained file when it has none.
                 queries.Add(
-                    $"UPDATE {Tables.Filedata_thumb} SET {Column.FiledataId}={keepId} " +
-                    $"WHERE {Column.FiledataId}=(SELECT src.id FROM (SELECT MIN({Column.FiledataId}) AS id FROM {Tables.Filedata_thumb} " +
-                    $"WHERE {Column.FiledataId} IN ({removedIds})) AS src) " +
-                    $"AND (SELECT kc.cnt FROM (SELECT COUNT(*) AS cnt FROM {Tables.Filedata_thumb} WHERE {Column.FiledataId}={keepId}) AS kc)=0;");
+                    $"UPDATE {Tables.filedata_embedding} SET {Column.FileDataId}={keepId} " +
+                    $"WHERE {Column.FileDataId}=(SELECT src.id FROM (SELECT MIN({Column.FileDataId}) AS id FROM {Tables.filedata_embedding} " +
+                    $"WHERE {Column.FileDataId} IN ({removedIds})) AS src) " +
+                    $"AND (SELECT kc.cnt FROM (SELECT COUNT(*) AS cnt FROM {Tables.filedata_embedding} WHERE {Column.FileDataId}={keepId}) AS kc)=0;");
 
                 // Thumbnails of the removed records that were not moved are deleted with them.
                 queries.Add(
-                    $"DELETE FROM {Tables.Filedata_thumb} WHERE {Column.FiledataId} IN ({removedIds});");
+                    $"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({removedIds});");
 
                 // Other records whose preview points to a removed id are repointed to the kept id.
                 // These statements are collected across all groups and appended last.
                 trashCleanupQueries.Add(
-                    $"UPDATE {Tables.Filedata} SET {Column.TrackingPreview}={keepId} " +
-                    $"WHERE {Column.TrackingPreview} IN ({removedIds}) AND {Column.Id}<>{keepId} AND {Column.Id} NOT IN ({removedIds});");
+                    $"UPDATE {Tables.filedata} SET {Column.AIPreviewID}={keepId} " +
+                    $"WHERE {Column.AIPreviewID} IN ({removedIds}) AND {Column.Id}<>{keepId} AND {Column.Id} NOT IN ({removedIds});");
             }
 
             queries.AddRange(trashCleanupQueries);
@@ -456,11 +456,11 @@ namespace VelroRen.Core.Services
 
             string dbItemTypes = string.Join(",", badStatuses);
 
-            string sqlString = string.Format($"SELECT {Tables.Nodeinfo}.{Column.Path}, COUNT({Tables.Nodeinfo}.{Column.Id}) dublicates, GROUP_CONCAT({Tables.Nodeinfo}.{Column.Id}) as origID") +
-                               string.Format($" FROM {Tables.Nodeinfo} ") +
-                               string.Format($" WHERE EXISTS (SELECT 1 FROM {Tables.Node} ") +
-                               $"   WHERE {Tables.Node}.{Column.NodeinfoId}={Tables.Nodeinfo}.{Column.Id} " +
-                               $"   AND {Tables.Node}.{Column.FiledataType} NOT IN({dbItemTypes}))" +
+            string sqlString = string.Format($"SELECT {Tables.directorydata}.{Column.Path}, COUNT({Tables.directorydata}.{Column.Id}) dublicates, GROUP_CONCAT({Tables.directorydata}.{Column.Id}) as origID") +
+                               string.Format($" FROM {Tables.directorydata} ") +
+                               string.Format($" WHERE EXISTS (SELECT 1 FROM {Tables.directory} ") +
+                               $"   WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.Id} " +
+                               $"   AND {Tables.directory}.{Column.DirectoryType} NOT IN({dbItemTypes}))" +
                                string.Format($" GROUP BY {Column.Path} HAVING dublicates > 1;");
 
             using (DataTable dataTable = DbConnector.GetTable(sqlString))
@@ -469,18 +469,17 @@ namespace VelroRen.Core.Services
                 {
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
-                        string duplicateIds = SplitOriginalIds(
-dataRow, out long keepId);
+                        string duplicateIds = SplitOriginalIds(dataRow, out long keepId);
 
                         if (!string.IsNullOrWhiteSpace(duplicateIds))
                         {
                             // Nodes are repointed before their nodeinfo is deleted, so no node is
                             // left referencing a removed record.
-                            sqlString = string.Format($"UPDATE {Tables.Node} SET {Column.NodeinfoId} = {keepId} WHERE {Column.NodeinfoId} IN({duplicateIds});");
+                            sqlString = string.Format($"UPDATE {Tables.directory} SET {Column.DirectoryDataId} = {keepId} WHERE {Column.DirectoryDataId} IN({duplicateIds});");
                             DbConnector.UpdateTable(sqlString, timeOut: 600);
 
                             DbConnector.UpdateTable(
-                                string.Format($"DELETE FROM {Tables.Nodeinfo} WHERE {Column.Id} IN({duplicateIds}) "), timeOut: 600);
+                                string.Format($"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN({duplicateIds}) "), timeOut: 600);
 
                             Logging.Instance.Info(Logging.GetCurrentMethod() + " " + dataRow.Field<string>(Column.Path));
                         }
@@ -494,9 +493,9 @@ dataRow, out long keepId);
 
             void RemoveDuplicateOnSameTreeLevel()
             {
-                sqlString = string.Format($"SELECT GROUP_CONCAT({Tables.Node}.{Column.Id}) as origID") +
-                            string.Format($" FROM {Tables.Node}") +
-                            string.Format($" GROUP BY {Column.ParentId}, {Column.NodeinfoId}") +
+                sqlString = string.Format($"SELECT GROUP_CONCAT({Tables.directory}.{Column.Id}) as origID") +
+                            string.Format($" FROM {Tables.directory}") +
+                            string.Format($" GROUP BY {Column.ParentId}, {Column.DirectoryDataId}") +
                             string.Format($" HAVING COUNT(*) > 1");
 
                 using (DataTable table = DbConnector.GetTable(sqlString))
@@ -505,13 +504,12 @@ dataRow, out long keepId);
                     {
                         foreach (DataRow row in table.Rows)
                         {
-                            string duplicateIds = SplitOriginalIds(
-row, out long keepId);
+                            string duplicateIds = SplitOriginalIds(row, out long keepId);
 
                             if (!string.IsNullOrWhiteSpace(duplicateIds))
                             {
                                 DbConnector.UpdateTable(
-                                    $"DELETE FROM {Tables.Node} WHERE {Column.Id} IN({duplicateIds}) ", timeOut: 600);
+                                    $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN({duplicateIds}) ", timeOut: 600);
                             }
                         }
                     }
@@ -530,13 +528,13 @@ row, out long keepId);
         /// <returns>
         /// The total count of rows in the specified table(s). If no valid table is specified, returns 0.
         /// </returns>
-        public int GetNumNodes(Tables tables = Tables.Node)
+        public int GetNumNodes(Tables tables = Tables.directory)
         {
             var usingTables = Enum.GetValues(typeof(Tables)).Cast<Tables>().ToList();
 
             // Zero is treated as Node. All and the zero member are removed, so only single flags
             // contained in the argument are counted.
-            tables = tables == 0 ? Tables.Node : tables;
+            tables = tables == 0 ? Tables.directory : tables;
             usingTables.RemoveAll(table => table == Tables.All || table == 0 || !tables.HasFlag(table));
 
             if (usingTables.Count < 1) return 0;
@@ -604,13 +602,13 @@ row, out long keepId);
         {
             // A record counts as orphaned only when no media references it and every user field is
             // empty: no description, label, classification, tracking id, or a rating of 0 or null.
-            string sqlString = string.Format($"SELECT {Column.Id} FROM {Tables.Filedata} ") +
-                               string.Format($"WHERE {Column.Id} NOT IN (SELECT {Column.FiledataId} FROM {Tables.Media} ") +
-                               string.Format($"WHERE {Column.FiledataId} IS NOT NULL) ") +
-                               string.Format($"AND ({Column.Description} IS NULL OR {Column.Description} = '') ") +
+            string sqlString = string.Format($"SELECT {Column.Id} FROM {Tables.filedata} ") +
+                               string.Format($"WHERE {Column.Id} NOT IN (SELECT {Column.FileDataId} FROM {Tables.file} ") +
+                               string.Format($"WHERE {Column.FileDataId} IS NOT NULL) ") +
+                               string.Format($"AND ({Column.UserComment} IS NULL OR {Column.UserComment} = '') ") +
                                string.Format($"AND ({Column.ColorLabel}=0) ") +
                                string.Format($"AND ({Column.HasClassification}=0) ") +
-                               string.Format($"AND ({Column.TrackingId} IS NULL) ") +
+                               string.Format($"AND ({Column.AIPreviewID} IS NULL) ") +
                                string.Format($"AND ({Column.Rating} IS NULL OR {Column.Rating} = 0)");
 
             var orphanedIds = new List<long>();

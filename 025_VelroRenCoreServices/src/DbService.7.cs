@@ -41,12 +41,12 @@ namespace VelroRen.Core.Services
             string key = "fpIndex:" + Crypto.GetMD5Hash(filePath.ToUpperInvariant());
             _cache.Set(key, dbIndex);
         }
-        public T GetOption<T>(OptionId option, Column column = Column.Int)
+        public T GetOption<T>(OptionId option, Column column = Column.Data)
         {
             // Returns default(T) rather than failing on a database that has no option table yet.
-            if (!IsTableExist(Tables.option)) { return default(T); }
+            if (!IsTableExist(Tables.options)) { return default(T); }
 
-            string sql = $"SELECT {Column.Int}, {Column.Text} FROM {Tables.option}" +
+            string sql = $"SELECT {Column.Data}, {Column.Updated} FROM {Tables.options}" +
                 $" WHERE {Column.Id}={(int)option};";
 
             using (var dataTable = DbConnector.GetTable(sql))
@@ -87,8 +87,7 @@ namespace VelroRen.Core.Services
             string sql;
             // AND search with a single colour behaves the same as OR, so it goes through the
             // simpler OR builder.
-            if (parameters.Search == ColorSearcher.SearchType.AND
- && palette.Count > 1)
+            if (parameters.Search == ColorSearcher.SearchType.AND && palette.Count > 1)
             {
                 // AND検索: 全色に一致するファイルのみ返す（EXISTS サブクエリ）
                 sql = BuildAndColorSql(palette, deltaAB, thresholdSq, parameters, filterById, sqlLimit, excludeIds, sqlOffset);
@@ -121,19 +120,18 @@ namespace VelroRen.Core.Services
             // areas from matching almost every image. AND search drops this floor and uses the
             // caller's value as is.
             int minP = Math.Max(parameters.Percentage, 200);
-            if (parameters.Search == ColorSearcher.SearchType.AND
-)
+            if (parameters.Search == ColorSearcher.SearchType.AND)
             {
                 minP = parameters.Percentage;
             }
             var conds = new List<string>();
             if (isGray)
             {
-                conds.Add($"{p}{Column.Chroma} = 0");
+                conds.Add($"{p}{Column.IsChromatic} = 0");
             }
             else
             {
-                conds.Add($"{p}{Column.Chroma} = 1");
+                conds.Add($"{p}{Column.IsChromatic} = 1");
             }
             // ×== 割合（どれだけ色が写っているか) --ここから
             if (isGray)
@@ -164,18 +162,18 @@ namespace VelroRen.Core.Services
             // The +1 offsets truncation of the double result to int, so a boundary colour is not
             // lost.
             int maxSq = (int)Math.Pow(term2 + term1, 2) + 1;
-            conds.Add($"{p}{Column.ColdSq} BETWEEN {minSq} AND {maxSq}");
-            conds.Add($"{p}{Column.Lightness} BETWEEN {target.L - scaledDeltaAB} AND {target.L + scaledDeltaAB}");
-            conds.Add($"{p}{Column.TintAxisA} BETWEEN {target.A - deltaAB} AND {target.A + deltaAB}");
-            conds.Add($"{p}{Column.TintAxisB} BETWEEN {target.B - deltaAB} AND {target.B + deltaAB}");
+            conds.Add($"{p}{Column.SqrLab} BETWEEN {minSq} AND {maxSq}");
+            conds.Add($"{p}{Column.L} BETWEEN {target.L - scaledDeltaAB} AND {target.L + scaledDeltaAB}");
+            conds.Add($"{p}{Column.A} BETWEEN {target.A - deltaAB} AND {target.A + deltaAB}");
+            conds.Add($"{p}{Column.B} BETWEEN {target.B - deltaAB} AND {target.B + deltaAB}");
             if (isGray)
             {
                 // 無彩色：L, A, B の3成分をすべて使い、半径 deltaAB の球内に入るか判定。
                 long q = (long)thresholdSq;
                 conds.Add(
-                    $"({p}{Column.Lightness}-({target.L}))*({p}{Column.Lightness}-({target.L}))+" +
-                    $"({p}{Column.TintAxisA}-({target.A}))*({p}{Column.TintAxisA}-({target.A}))+" +
-                    $"({p}{Column.TintAxisB}-({target.B}))*({p}{Column.TintAxisB}-({target.B}))" +
+                    $"({p}{Column.L}-({target.L}))*({p}{Column.L}-({target.L}))+" +
+                    $"({p}{Column.A}-({target.A}))*({p}{Column.A}-({target.A}))+" +
+                    $"({p}{Column.B}-({target.B}))*({p}{Column.B}-({target.B}))" +
                     $"<={q}");
             }
             else
@@ -183,9 +181,9 @@ namespace VelroRen.Core.Services
                 // 有彩色：L を 4、A・B を 9 で重み付けした楕円体内に入るか判定（+1で丸め誤差によるエッジ除外を防ぐ）
                 long k = (long)(thresholdSq * 9) + 1;
                 conds.Add(
-                    $"({p}{Column.Lightness}-({target.L}))*({p}{Column.Lightness}-({target.L}))*4+" +
-                    $"({p}{Column.TintAxisA}-({target.A}))*({p}{Column.TintAxisA}-({target.A}))*9+" +
-                    $"({p}{Column.TintAxisB}-({target.B}))*({p}{Column.TintAxisB}-({target.B}))*9" +
+                    $"({p}{Column.L}-({target.L}))*({p}{Column.L}-({target.L}))*4+" +
+                    $"({p}{Column.A}-({target.A}))*({p}{Column.A}-({target.A}))*9+" +
+                    $"({p}{Column.B}-({target.B}))*({p}{Column.B}-({target.B}))*9" +
                     $"<={k}");
             }
             return conds;
@@ -202,28 +200,28 @@ namespace VelroRen.Core.Services
             // search.
             bool applyCategory = (int)parameters.Category != 0;
             var sb = new StringBuilder();
-            sb.AppendLine($"SELECT DISTINCT {alias}.{Column.FileId}");
-            sb.AppendLine($"FROM {Tables.files_colors} {alias}");
+            sb.AppendLine($"SELECT DISTINCT {alias}.{Column.FileDataId}");
+            sb.AppendLine($"FROM {Tables.imageColors} {alias}");
 
             if (applyCategory)
             {
-                sb.AppendLine($"JOIN {Tables.files} ON {Tables.files}.{Column.Id} = {alias}.{Column.FileId}");
+                sb.AppendLine($"JOIN {Tables.filedata} ON {Tables.filedata}.{Column.Id} = {alias}.{Column.FileDataId}");
             }
 
             var whereParts = new List<string>();
             if (applyCategory)
             {
-                whereParts.Add($"{Tables.files}.{Column.Category} = {(int)parameters.Category}");
+                whereParts.Add($"{Tables.filedata}.{Column.Category} = {(int)parameters.Category}");
             }
             if (filterById != null && filterById.Length > 0)
             {
                 // The id arrays are long values joined straight into the SQL, so no quoting is
                 // needed. Very large arrays make the statement long.
-                whereParts.Add($"{alias}.{Column.FileId} IN ({string.Join(",", filterById)})");
+                whereParts.Add($"{alias}.{Column.FileDataId} IN ({string.Join(",", filterById)})");
             }
             if (excludeIds != null && excludeIds.Length > 0)
             {
-                whereParts.Add($"{alias}.{Column.FileId} NOT IN ({string.Join(",", excludeIds)})");
+                whereParts.Add($"{alias}.{Column.FileDataId} NOT IN ({string.Join(",", excludeIds)})");
             }
             var firstColorConds = BuildColorConditions(firstColor, deltaAB, thresholdSq, parameters, alias: alias);
             return (sb, whereParts, firstColorConds);
@@ -253,8 +251,8 @@ namespace VelroRen.Core.Services
                 var conds = BuildColorConditions(palette[i], deltaAB, thresholdSq, parameters, alias);
                 allWhere.Add(
                     $"EXISTS (\n" +
-                    $"      SELECT 1 FROM {Tables.files_colors} {alias}\n" +
-                    $"      WHERE {alias}.{Column.FileId} = c1.{Column.FileId}\n" +
+                    $"      SELECT 1 FROM {Tables.imageColors} {alias}\n" +
+                    $"      WHERE {alias}.{Column.FileDataId} = c1.{Column.FileDataId}\n" +
                     $"        AND " + string.Join("\n        AND ", conds) + "\n" +
                     $"    )");
             }
@@ -325,7 +323,7 @@ namespace VelroRen.Core.Services
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    long? fid = row.Field<long?>(Column.FileId);
+                    long? fid = row.Field<long?>(Column.FileDataId);
                     if (fid.HasValue)
                     {
                         ids.Add(fid.Value);
@@ -348,7 +346,7 @@ namespace VelroRen.Core.Services
 
             string labelList = string.Join(",", labels);
             string sql =
-                $"SELECT {Column.Id} FROM {Tables.files} WHERE {Column.ColorLabel} IN ({labelList})";
+                $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.ColorLabel} IN ({labelList})";
 
             var result = new List<long>();
             using (var dt = DbConnector.GetTable(sql))
@@ -375,30 +373,30 @@ namespace VelroRen.Core.Services
 
             string catSql = jc(group.AiCategories, "f1");
             string joinSql = group.HasStyles
-                ? $"\n                INNER JOIN {Tables.files_ai} f3 ON f1.{Column.FileId} = f3.{Column.FileId}"
+                ? $"\n                INNER JOIN {Tables.file} f3 ON f1.{Column.FileDataId} = f3.{Column.FileDataId}"
                 : "";
             // Styles are also rows with AiType 0, matched through a second self-join on the same
             // file.
             string styleSql = group.HasStyles
-                ? $"\n                AND f3.{Column.AiType} = 0 AND ({jc(group.AiStyles, "f3")})"
+                ? $"\n                AND f3.{Column.IsExcluded} = 0 AND ({jc(group.AiStyles, "f3")})"
                 : "";
             string excludeSql = excludeIds != null && excludeIds.Length > 0
-                ? $"\n                AND f1.{Column.FileId} NOT IN ({string.Join(",", excludeIds)})"
+                ? $"\n                AND f1.{Column.FileDataId} NOT IN ({string.Join(",", excludeIds)})"
                 : "";
             string limitSql = sqlLimit > 0
                 ? (sqlOffset > 0 ? $"\nLIMIT {sqlOffset}, {sqlLimit}" : $"\nLIMIT {sqlLimit}")
                 : string.Empty;
 
             string sql = "\r\n" +
-                $"                SELECT DISTINCT f1.{Column.FileId} FROM {Tables.files_ai} f1{joinSql}\r\n" +
-                $"                WHERE  f1.{Column.AiType} = 0 AND ({catSql}){styleSql}{excludeSql}{limitSql}";
+                $"                SELECT DISTINCT f1.{Column.FileDataId} FROM {Tables.file} f1{joinSql}\r\n" +
+                $"                WHERE  f1.{Column.IsExcluded} = 0 AND ({catSql}){styleSql}{excludeSql}{limitSql}";
 
             var result = new List<long>();
             using (var dt = DbConnector.GetTable(sql))
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    long? fid = row.Field<long?>(Column.FileId);
+                    long? fid = row.Field<long?>(Column.FileDataId);
                     if (fid.HasValue)
                         result.Add(fid.Value);
                 }
@@ -433,8 +431,8 @@ namespace VelroRen.Core.Services
                     var chunk = idList.GetRange(offset, Math.Min(filesSplitSize, idList.Count - offset));
                     using (var cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = $"SELECT {Column.FileId}, {Column.Embedding} FROM {Tables.files_embeddings} " +
-                            $"WHERE {Column.FileId} IN ({string.Join(",", chunk)})";
+                        cmd.CommandText = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding} " +
+                            $"WHERE {Column.FileDataId} IN ({string.Join(",", chunk)})";
                         using (var rdr = cmd.ExecuteReader())
                         {
                             while (rdr.Read())
@@ -556,8 +554,8 @@ namespace VelroRen.Core.Services
                     // a crashed build only leaves a temporary file, which is swept later.
                     Exec(targetConn, "PRAGMA journal_mode=WAL;");
                     Exec(targetConn, "PRAGMA synchronous=OFF;");
-                    Exec(targetConn, $"CREATE TABLE IF NOT EXISTS {Tables.files_embeddings} " +
-                        $"({Column.FileId} INTEGER PRIMARY KEY, {Column.Embedding} BLOB);");
+                    Exec(targetConn, $"CREATE TABLE IF NOT EXISTS {Tables.filedata_embedding} " +
+                        $"({Column.FileDataId} INTEGER PRIMARY KEY, {Column.Embedding} BLOB);");
                     Exec(targetConn, "CREATE TABLE IF NOT EXISTS mirror_meta (key TEXT PRIMARY KEY, value TEXT);");
                     using (var metaCmd = targetConn.CreateCommand())
                     {
@@ -585,8 +583,8 @@ namespace VelroRen.Core.Services
                         using (var cmd = targetConn.CreateCommand())
                         {
                             cmd.Transaction = tx;
-                            cmd.CommandText = $"INSERT INTO {Tables.files_embeddings} " +
-                                $"({Column.FileId}, {Column.Embedding}) VALUES (@id, @emb);";
+                            cmd.CommandText = $"INSERT INTO {Tables.filedata_embedding} " +
+                                $"({Column.FileDataId}, {Column.Embedding}) VALUES (@id, @emb);";
                             var pId = cmd.CreateParameter();
                             pId.ParameterName = "@id";
                             cmd.Parameters.Add(pId);
@@ -597,7 +595,7 @@ namespace VelroRen.Core.Services
                             // parameter values changing.
                             cmd.Prepare();
 
-                            string fetchSql = $"SELECT {Column.FileId}, {Column.Embedding} FROM {Tables.files_embeddings}";
+                            string fetchSql = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding}";
                             bool readerOpened = false;
                             Exception readError = null;
                             DbConnector.ExecuteReader(fetchSql, null, dr =>
@@ -631,7 +629,7 @@ namespace VelroRen.Core.Services
                             if (readError != null)
                             {
                                 throw new InvalidOperationException(
-                                    $"Reading {Tables.files_embeddings} from source failed after {copiedRows} rows", readError);
+                                    $"Reading {Tables.filedata_embedding} from source failed after {copiedRows} rows", readError);
                             }
                             // The reader body never ran, so the source query failed without an
                             // exception reaching this code. DbConnector.LastError supplies the
@@ -639,7 +637,7 @@ namespace VelroRen.Core.Services
                             if (!readerOpened)
                             {
                                 throw new InvalidOperationException(
-                                    $"Source query for {Tables.files_embeddings} did not run", DbConnector.LastError);
+                                    $"Source query for {Tables.filedata_embedding} did not run", DbConnector.LastError);
                             }
                         }
                         tx.Commit();
@@ -666,7 +664,7 @@ namespace VelroRen.Core.Services
                 if (reference > 0 && copiedRows + Math.Max(100, reference / 100) < reference)
                 {
                     throw new InvalidOperationException(
-                        $"Incomplete copy of {Tables.files_embeddings}: {copiedRows} rows, source had {sourceCount} before / {destCountAfter} after");
+                        $"Incomplete copy of {Tables.filedata_embedding}: {copiedRows} rows, source had {sourceCount} before / {destCountAfter} after");
                 }
 
                 // The live mirror is replaced only after the row count check passes. A failed

@@ -75,7 +75,7 @@
       {
         // -1 tells the caller that the count could not be read, as opposed to an empty table.
         long count = -1L;
-        DbConnector.ExecuteReader($"SELECT COUNT(*) FROM {Types.Tables.EPUBS_FILE_PAGES}", null, delegate(DbDataReader reader)
+        DbConnector.ExecuteReader($"SELECT COUNT(*) FROM {Types.Tables.filedata_embedding}", null, delegate(DbDataReader reader)
         {
           if (reader.Read()) count = Convert.ToInt64(reader.GetValue(0));
         });
@@ -89,7 +89,7 @@
           using SQLiteConnection conn = new SQLiteConnection("Data Source=" + sqlitePath + ";Read Only=True;");
           conn.Open();
           using SQLiteCommand command = conn.CreateCommand();
-          command.CommandText = $"SELECT COUNT(*) FROM {Types.Tables.EPUBS_FILE_PAGES};";
+          command.CommandText = $"SELECT COUNT(*) FROM {Types.Tables.filedata_embedding};";
           return Convert.ToInt64(command.ExecuteScalar());
         }
         catch (Exception ex)
@@ -533,7 +533,7 @@
         int dimensions = 0;
         using (SQLiteCommand sample = conn.CreateCommand())
         {
-          sample.CommandText = $"SELECT {Types.Column.EMBEDDING} FROM {Types.Tables.EPUBS_FILE_PAGES} WHERE {Types.Column.EMBEDDING} IS NOT NULL LIMIT 1;";
+          sample.CommandText = $"SELECT {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding} WHERE {Types.Column.EMBEDDING} IS NOT NULL LIMIT 1;";
           // The blob stores one two-byte half-precision value per dimension, so a 768-byte blob
           // gives 384 dimensions.
           if (sample.ExecuteScalar() is byte[] blob) dimensions = blob.Length / 2;
@@ -544,7 +544,7 @@
         Exec(conn, $"CREATE VIRTUAL TABLE {VecItemsTable} USING vec0({Types.Column.ID} INTEGER PRIMARY KEY, {Types.Column.EMBEDDING} int8[{dimensions}]);");
       
         using SQLiteCommand read = conn.CreateCommand();
-        read.CommandText = $"SELECT {Types.Column.ID}, {Types.Column.EMBEDDING} FROM {Types.Tables.EPUBS_FILE_PAGES}";
+        read.CommandText = $"SELECT {Types.Column.ID}, {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding}";
         using SQLiteTransaction tx = conn.BeginTransaction();
         using SQLiteCommand insert = conn.CreateCommand();
         insert.Transaction = tx;
@@ -634,7 +634,7 @@
             using SQLiteCommand deleteVec = hasVecItems ? conn.CreateCommand() : null;
             using SQLiteCommand insertVec = hasVecItems ? conn.CreateCommand() : null;
             update.Transaction = tx;
-            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.EPUBS_FILE_PAGES} ({Types.Column.ID}, {Types.Column.EMBEDDING}) VALUES (@id, @emb);";
+            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.filedata_embedding} ({Types.Column.ID}, {Types.Column.EMBEDDING}) VALUES (@id, @emb);";
             SQLiteParameter idParam = update.CreateParameter();
             idParam.ParameterName = "@id";
             update.Parameters.Add(idParam);

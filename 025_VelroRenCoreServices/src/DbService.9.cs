@@ -108,8 +108,8 @@ namespace VelroRen.Core.Services
             {
                 List<long> part = all.GetRange(offset, Math.Min(chunk, all.Count - offset));
                 string sql =
-                    $"SELECT {Column.FILE_DATA_ID}, {Column.EMBEDDING} FROM {Tables.FASTCONTENT} " +
-                    $"WHERE {Column.FILE_DATA_ID} IN ({string.Join(",", part)})";
+                    $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding} " +
+                    $"WHERE {Column.FileDataId} IN ({string.Join(",", part)})";
                 // The callback may never run, for example when the connector fails before opening
                 // a reader. readerOpened tells that case apart from an empty result, which would
                 // otherwise look like every id had vanished.
@@ -141,7 +141,7 @@ namespace VelroRen.Core.Services
                 if (readError != null || !readerOpened)
                 {
                     throw new InvalidOperationException(
-                        $"Reading {Tables.FASTCONTENT} for {part.Count} id(s) failed", readError ?? DbConnector.LastError);
+                        $"Reading {Tables.filedata_embedding} for {part.Count} id(s) failed", readError ?? DbConnector.LastError);
                 }
             }
             return result;
@@ -173,7 +173,7 @@ namespace VelroRen.Core.Services
                     using (SQLiteCommand vec = hasVecTable ? conn.CreateCommand() : null)
                     {
                         meta.Transaction = tx;
-                        meta.CommandText = $"DELETE FROM {Tables.FASTCONTENT} WHERE {Column.FILE_DATA_ID} = @id;";
+                        meta.CommandText = $"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} = @id;";
                         SQLiteParameter pMeta = meta.CreateParameter(); pMeta.ParameterName = "@id"; meta.Parameters.Add(pMeta);
                         // Each prepared statement is reused for every id, with only its parameter
                         // value changing.
@@ -182,7 +182,7 @@ namespace VelroRen.Core.Services
                         if (hasVecTable)
                         {
                             vec.Transaction = tx;
-                            vec.CommandText = $"DELETE FROM {VecItemsTable} WHERE {Column.FILE_DATA_ID} = @id;";
+                            vec.CommandText = $"DELETE FROM {VecItemsTable} WHERE {Column.FileDataId} = @id;";
                             pVec = vec.CreateParameter(); pVec.ParameterName = "@id"; vec.Parameters.Add(pVec);
                             vec.Prepare();
                         }
@@ -362,7 +362,7 @@ namespace VelroRen.Core.Services
                     int colCount = 0;
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = $"PRAGMA table_info({Tables.FASTCONTENT});";
+                        cmd.CommandText = $"PRAGMA table_info({Tables.filedata_embedding});";
                         using (SQLiteDataReader r = cmd.ExecuteReader())
                         {
                             while (r.Read()) colCount++;
@@ -378,7 +378,7 @@ namespace VelroRen.Core.Services
                     long mirrorRows;
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = $"SELECT COUNT(*) FROM {Tables.FASTCONTENT};";
+                        cmd.CommandText = $"SELECT COUNT(*) FROM {Tables.filedata_embedding};";
                         mirrorRows = Convert.ToInt64(cmd.ExecuteScalar());
                     }
                     // The row count must match the source exactly. Both missing rows and extra
@@ -452,7 +452,7 @@ namespace VelroRen.Core.Services
         #region search
 
         /// <summary>
-        /// Finds the <paramref name="topK"/> most similar <see cref="Tables.FASTCONTENT"/> rows of a standalone
+        /// Finds the <paramref name="topK"/> most similar <see cref="Tables.filedata_embedding"/> rows of a standalone
         /// embedding mirror file, using the vec0 index to pick the candidates.
         /// The query embedding is L2-normalized first, matching the stored rows.
         /// </summary>
@@ -518,8 +518,8 @@ namespace VelroRen.Core.Services
                 using (SQLiteCommand vecCmd = conn.CreateCommand())
                 {
                     vecCmd.CommandText =
-                        $"SELECT {Column.FILE_DATA_ID}, distance FROM {VecItemsTable} " +
-                        $"WHERE {Column.EMBEDDING} MATCH vec_int8(@q) AND k = @k ORDER BY distance;";
+                        $"SELECT {Column.FileDataId}, distance FROM {VecItemsTable} " +
+                        $"WHERE {Column.Embedding} MATCH vec_int8(@q) AND k = @k ORDER BY distance;";
                     SQLiteParameter p1 = vecCmd.CreateParameter();
                     p1.ParameterName = "@q"; p1.Value = qQ;
                     vecCmd.Parameters.Add(p1);
@@ -553,8 +553,8 @@ namespace VelroRen.Core.Services
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
                         cmd.CommandText =
-                            $"SELECT {Column.FILE_DATA_ID}, {Column.EMBEDDING} FROM {Tables.FASTCONTENT} " +
-                            $"WHERE {Column.FILE_DATA_ID} IN ({string.Join(",", chunk)})";
+                            $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding} " +
+                            $"WHERE {Column.FileDataId} IN ({string.Join(",", chunk)})";
                         using (SQLiteDataReader reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())
@@ -617,7 +617,7 @@ namespace VelroRen.Core.Services
                 conn.Open();
                 using (SQLiteCommand cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = $"SELECT {Column.FILE_DATA_ID}, {Column.EMBEDDING} FROM {Tables.FASTCONTENT}";
+                    cmd.CommandText = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding}";
                     using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
                         while (reader.Read())

@@ -219,20 +219,20 @@ namespace VelroRen.Core.Services
             if (parentId != null)
             {
 
-                query = $"DELETE FROM {Tables.MaterialNode} WHERE " +
-                        $" {Tables.MaterialNode}.{Column.ParentId}={parentId.Value} AND " +
-                        $" {Tables.MaterialNode}.{Column.MaterialId} IN " +
-                        $" (SELECT {Tables.Materials}.{Column.Id} FROM {Tables.Materials} " +
-                        $" WHERE {Tables.MaterialNode}.{Column.Id} IN({conditions}) " +
-                        $"  AND {Tables.MaterialNode}.{Column.MaterialId} = {Tables.Materials}.{Column.Id} )";
+                query = $"DELETE FROM {Tables.material} WHERE " +
+                        $" {Tables.material}.{Column.ParentId}={parentId.Value} AND " +
+                        $" {Tables.material}.{Column.MaterialDataId} IN " +
+                        $" (SELECT {Tables.materialdata}.{Column.Id} FROM {Tables.materialdata} " +
+                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) " +
+                        $"  AND {Tables.material}.{Column.MaterialDataId} = {Tables.materialdata}.{Column.Id} )";
 
 
             }
             else
             {
-                query = $"DELETE FROM {Tables.Materials} WHERE {Column.Id} IN" +
-                        $" (SELECT {Tables.MaterialNode}.{Column.MaterialId} FROM {Tables.MaterialNode} " +
-                        $" WHERE {Tables.MaterialNode}.{Column.Id} IN({conditions}) )";
+                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.Id} IN" +
+                        $" (SELECT {Tables.material}.{Column.MaterialDataId} FROM {Tables.material} " +
+                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) )";
             }
 
             try
@@ -407,7 +407,6 @@ namespace VelroRen.Core.Services
         public List<(long id, string path)> GetDataItemIDs(IEnumerable<string> files, bool includeEmpty = false)
         {
             var ids = this.GetDataItemIDs(files, Tables.filedata);
-
             // Without includeEmpty, paths not found are dropped, so the result can be shorter than
             // the input and no longer lines up with it by position.
             return includeEmpty ? ids : ids.Where(x => x.id > 0).ToList();
@@ -420,10 +419,10 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Tables.MaterialNode}.{Column.Id} FROM {Tables.MaterialNode} " +
-                        $" INNER JOIN {Tables.Materials} ON {Tables.Materials}.{Column.MatAttrib}={matAttrib} " +
-                        $" WHERE  {Tables.MaterialNode}.{Column.MaterialId}={Tables.Materials}.{Column.Id} " +
-                        $"AND {Tables.MaterialNode}.{Column.ParentId}={parentId};";
+            var query = $"SELECT {Tables.material}.{Column.Id} FROM {Tables.material} " +
+                        $" INNER JOIN {Tables.materialdata} ON {Tables.materialdata}.{Column.HashData}={matAttrib} " +
+                        $" WHERE  {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.Id} " +
+                        $"AND {Tables.material}.{Column.ParentId}={parentId};";
 
             // Returns the value from the Id column of the query result, which may be null when no
             // material under that parent has the attribute.
@@ -437,8 +436,8 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Column.Id} FROM {Tables.Materials} " +
-                        $" WHERE {Column.MatAttrib}={matAttrib} ";
+            var query = $"SELECT {Column.Id} FROM {Tables.materialdata} " +
+                        $" WHERE {Column.HashData}={matAttrib} ";
 
             return this.GetValue<long?>(query, Column.Id);
         }
@@ -449,7 +448,7 @@ namespace VelroRen.Core.Services
         /// </summary>
         public long[] GetMaterialDataID(IEnumerable<long> materialIds)
         {
-            var query = $"SELECT {Column.MaterialId} FROM {Tables.MaterialNode} " +
+            var query = $"SELECT {Column.MaterialDataId} FROM {Tables.material} " +
                         $" WHERE {Column.Id} IN({string.Join(",", materialIds)} )";
 
             using (var t = this.DbConnector.GetTable(query))
@@ -463,7 +462,7 @@ namespace VelroRen.Core.Services
                 var ids = new List<long>();
                 foreach (var row in rows)
                 {
-                    var id = ((DataRow)row).Field<long>(Column.MaterialId);
+                    var id = ((DataRow)row).Field<long>(Column.MaterialDataId);
                     ids.AddUnique(id);
                 }
 
@@ -499,10 +498,10 @@ namespace VelroRen.Core.Services
             for (int i = 0; i < ids.Count; i += filesSplitSize)
             {
                 var batchIds = string.Join(",", ids.Skip(i).Take(filesSplitSize));
-                var query = $"SELECT {Tables.FileData}.{Column.Id} FROM {Tables.FileData} " +
-                            $"WHERE {Tables.FileData}.{Column.Id} IN ({batchIds}) " +
-                            $"  AND (EXISTS (SELECT 1 FROM {Tables.Node} WHERE {Tables.Node}.{Column.DataItemId} = {Tables.FileData}.{Column.Id} AND {Tables.Node}.{Column.NodeType} = 0) " +
-                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.Node} WHERE {Tables.Node}.{Column.DataItemId} = {Tables.FileData}.{Column.Id}))";
+                var query = $"SELECT {Tables.filedata}.{Column.Id} FROM {Tables.filedata} " +
+                            $"WHERE {Tables.filedata}.{Column.Id} IN ({batchIds}) " +
+                            $"  AND (EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} AND {Tables.file}.{Column.IsExcluded} = 0) " +
+                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id}))";
 
                 // A failing batch is logged and skipped, so the result can silently lack the ids
                 // of that batch while the other batches still count.

@@ -123,6 +123,8 @@ namespace VelroRen.Core.Services
                     };
                     break;
                 case Tables.filedata:
+                    // The file name is computed from Path and kept on disk.
+                    string fileNameQuery = " GENERATED ALWAYS AS (" + DbConnector.GetFileNameQuery(Column.Path.ToString()) + ") STORED";
                     result = new MySqlTable
                     {
                         Name = table,
@@ -130,7 +132,7 @@ namespace VelroRen.Core.Services
                         {
                             idColumn,
                             new DbColumn(Column.Path, ColumnType.LongVarChar, notNull: true, nocase: true),
-                            new DbColumn(Column.UserComment, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.UserComment, ColumnType.Text, fulltext: true),
                             new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
                             new DbColumn(Column.ColorLabel, ColumnType.BigInt, defaultValue: "0"),
                             new DbColumn(Column.HasClassification, ColumnType.BigInt, defaultValue: "0"),
@@ -139,6 +141,8 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.FileVersion, ColumnType.BigInt, defaultValue: "0"),
                             new DbColumn(Column.FileRenderer, ColumnType.Text, defaultValue: "NULL"),
                             new DbColumn(Column.FileModified, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Category, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.FileName, ColumnType.Text, fulltext: true, virtualColumn: fileNameQuery),
                         },
                         Indexes = new List<DbIndex>
                         {
@@ -166,7 +170,7 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.FileDataId, ColumnType.BigInt),
                             new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
                             new DbColumn(Column.Score, ColumnType.BigInt, defaultValue: "0"),
-                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "0"),
                             new DbColumn(Column.IsExcluded, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
@@ -228,6 +232,7 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.HashData, ColumnType.BigInt, unique: true),
                             new DbColumn(Column.UserComment, ColumnType.Text, defaultValue: "NULL"),
                             new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.ColorLabel, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex> { new MySqlIndex(table, Column.Renderer) }
                     };

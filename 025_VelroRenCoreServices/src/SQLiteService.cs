@@ -132,6 +132,10 @@ namespace VelroRen.Core.Services
                     };
                     break;
                 case Tables.filedata:
+                    // The file name is computed from Path and kept on disk.
+                    string fileNameQuery = " GENERATED ALWAYS AS (" + DbConnector.GetFileNameQuery(Column.Path.ToString()) + ") STORED";
+                    // SQLite takes no parameters in a table definition, so the separator is written in.
+                    fileNameQuery = fileNameQuery.Replace("@SLASH_PARAM", "'\\'");
                     result = new SQLiteTable
                     {
                         Name = table,
@@ -148,6 +152,8 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.FileVersion, ColumnType.BigInt, defaultValue: "0"),
                             new DbColumn(Column.FileRenderer, ColumnType.LongVarChar, defaultValue: "NULL"),
                             new DbColumn(Column.FileModified, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.Category, ColumnType.BigInt, defaultValue: "0"),
+                            new DbColumn(Column.FileName, ColumnType.LongVarChar, virtualColumn: fileNameQuery),
                         },
                         Indexes = new List<DbIndex>
                         {
@@ -175,7 +181,7 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.FileDataId, ColumnType.BigInt),
                             new DbColumn(Column.ParentMaterialId, ColumnType.BigInt),
                             new DbColumn(Column.Score, ColumnType.BigInt, defaultValue: "0"),
-                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.KeywordId, ColumnType.BigInt, defaultValue: "0"),
                             new DbColumn(Column.IsExcluded, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
@@ -237,6 +243,7 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.HashData, ColumnType.BigInt, unique: true),
                             new DbColumn(Column.UserComment, ColumnType.LongVarChar, defaultValue: "NULL"),
                             new DbColumn(Column.Rating, ColumnType.BigInt, defaultValue: "NULL"),
+                            new DbColumn(Column.ColorLabel, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex> { new SQLiteIndex(table, Column.Renderer) }
                     };

@@ -706,8 +706,8 @@ namespace VelroRen.Core.Connectors
         {
             LastError = null;
 
-            // The pseudo-tables All and Unknown, and an empty batch, are no-ops.
-            if (targetTable == Tables.All || targetTable == Tables.Unknown || newColumns == null || newColumns.Length == 0)
+            // The pseudo-tables All and None, and an empty batch, are no-ops.
+            if (targetTable == Tables.All || targetTable == Tables.None || newColumns == null || newColumns.Length == 0)
             {
                 return;
             }

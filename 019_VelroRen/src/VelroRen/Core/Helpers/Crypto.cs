@@ -75,7 +75,6 @@ public static class Crypto
     }
 
     public static string GetMD5Hash(this string input)
-
     {
         // Blank or whitespace-only strings give null, not the digest of empty input.
         if (string.IsNullOrWhiteSpace(input))

@@ -165,8 +165,7 @@ namespace VelroRen.Core.Services
                 DbColumn colIdParent = new DbColumn( Column.ParentMaterialId, ColumnType.BigInt );
                 dbService.DbConnector.AddNewColumn( Tables.file, colIdParent, true );
                 DbColumn colId = new DbColumn( Column.ID, ColumnType.BigInt, true, true, true );
-                DbForeignKey key = new MySqlForeignKey( ForeignKeys.Directory_Material_Files, Column.ParentMaterialId, Column.ID, Tables.materialdata )
- { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE };
+                DbForeignKey key = new MySqlForeignKey( ForeignKeys.Directory_Material_Files, Column.ParentMaterialId, Column.ID, Tables.materialdata ) { OnDelete = DeleteUpdateAction.CASCADE, OnUpdate = DeleteUpdateAction.CASCADE };
 
                 // The result is a single ALTER that adds an index on the key's referenced column
                 // and then the foreign key. TrimEnd(',') removes the separator that
@@ -732,7 +731,7 @@ namespace VelroRen.Core.Services
                         switch ( oldCategory )
                         {
                             case (int)OldDbCategory.Nodes:
-                                directoryType = (byte)DbCategory.Nodes;
+                                directoryType = (byte)DbCategory.Models;
                                 break;
                             case (int)OldDbCategory.Textures:
                                 directoryType = (byte)DbCategory.Textures;
@@ -747,10 +746,10 @@ namespace VelroRen.Core.Services
                                 directoryType = (byte)DbCategory.Materials;
                                 break;
                             case (int)OldDbCategory.Ibl:
-                                directoryType = (byte)DbCategory.Ibl;
+                                directoryType = (byte)DbCategory.IES;
                                 break;
                             default:
-                                directoryType = (byte)DbCategory.Default;
+                                directoryType = (byte)DbCategory.Empty;
                                 break;
                         }
 

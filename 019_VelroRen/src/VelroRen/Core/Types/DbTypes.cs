@@ -19,16 +19,7 @@ public enum DbCategory
 
     IES = 0x10,
 
-    // Other names the code gives these categories.
-    None = Empty,
-    Default = Empty,
-    Nodes = Models,
-    Material = Materials,
-    Ibl = IES,
-    // Categories that the code names and the flags above do not hold.
-    Directory = 0x20,
-    Volume = 0x40,
-    Action = 0x80,
+    // Kinds of file that the code names and the flags above do not hold.
     Image = 0x100,
     StoryImages = 0x200,
     StoryAudio = 0x400,
