@@ -129,6 +129,14 @@ namespace Prinotix.Tests.Host
 
             Assert.True(File.Exists(Path.Combine(dir, "cache", "wide.png")));
             Assert.Null(Drawing.Thumbnail.ThumbnailFromFile(Path.Combine(dir, "missing.png"), null, null, 64));
+
+            // The picture's record: size, type and alpha, as the asset details show them.
+            var info = BitmapInfo.GetBitmapInfo(png);
+            Assert.Equal(200, info.Width);
+            Assert.Equal(100, info.Height);
+            Assert.Equal(BitmapTypes.BMM_TRUE_32, info.Type);
+            Assert.True(info.HasAlfa);
+            Assert.Equal(default(BitmapInfo), BitmapInfo.GetBitmapInfo(Path.Combine(dir, "missing.png")));
         }
     }
 }
