@@ -14,10 +14,7 @@ using Prinotix.Proxy;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities.Common;
-using VelroRen.Core.Exceptions;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Lask;
-using VelroRen.Core.Services.Configurations;
 using VelroRen.Core.Types;
 using Tables = VelroRen.Core.Types.Tables;
 
@@ -222,20 +219,20 @@ namespace VelroRen.Core.Services
             if (parentId != null)
             {
 
-                query = $"DELETE FROM {Tables.MaterialNode} WHERE " +
-                        $" {Tables.MaterialNode}.{Column.ParentId}={parentId.Value} AND " +
-                        $" {Tables.MaterialNode}.{Column.MaterialId} IN " +
-                        $" (SELECT {Tables.Materials}.{Column.Id} FROM {Tables.Materials} " +
-                        $" WHERE {Tables.MaterialNode}.{Column.Id} IN({conditions}) " +
-                        $"  AND {Tables.MaterialNode}.{Column.MaterialId} = {Tables.Materials}.{Column.Id} )";
+                query = $"DELETE FROM {Tables.material} WHERE " +
+                        $" {Tables.material}.{Column.ParentId}={parentId.Value} AND " +
+                        $" {Tables.material}.{Column.MaterialDataId} IN " +
+                        $" (SELECT {Tables.materialdata}.{Column.Id} FROM {Tables.materialdata} " +
+                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) " +
+                        $"  AND {Tables.material}.{Column.MaterialDataId} = {Tables.materialdata}.{Column.Id} )";
 
 
             }
             else
             {
-                query = $"DELETE FROM {Tables.Materials} WHERE {Column.Id} IN" +
-                        $" (SELECT {Tables.MaterialNode}.{Column.MaterialId} FROM {Tables.MaterialNode} " +
-                        $" WHERE {Tables.MaterialNode}.{Column.Id} IN({conditions}) )";
+                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.Id} IN" +
+                        $" (SELECT {Tables.material}.{Column.MaterialDataId} FROM {Tables.material} " +
+                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) )";
             }
 
             try
@@ -255,7 +252,7 @@ namespace VelroRen.Core.Services
             this._cache.Clear();
         }
 
-        public long? GetDataItemID(string path, Tables table = Tables.FileData, long? parentId = null)
+        public long? GetDataItemID(string path, Tables table = Tables.filedata, long? parentId = null)
         {
             if (string.IsNullOrWhiteSpace(path))
             {
@@ -329,7 +326,7 @@ namespace VelroRen.Core.Services
                     string query;
                     switch (table)
                     {
-                        case Tables.MediaList:
+                        case Tables.directory:
                             // A null parent only logs a warning with the caller's method name; the
                             // query still runs, and comparing ParentId with a NULL parameter
                             // matches no rows, so every path comes back with id 0.
@@ -342,21 +339,21 @@ namespace VelroRen.Core.Services
                             }
 
                             parameters.Add(DbConnector.GetDbParameter("@" + Column.ParentId.ToString(), parentId));
-                            query = $"SELECT {Tables.MediaList}.{Column.Id}, {Tables.MediaData}.{Column.Path} " +
-                                    $"FROM {Tables.MediaList} " +
-                                    $"LEFT JOIN {Tables.MediaData} ON {Tables.MediaData}.{Column.Id}={Tables.MediaList}.{Column.MediaDataId} " +
-                                    $"WHERE IFNULL({$"  {Tables.MediaList}.{Column.FavoritesType} NOT IN({hiddenTypesString})"}, true) " +
-                                    $"AND {Tables.MediaList}.{Column.ParentId}=@{Column.ParentId} " +
-                                    $"AND {Tables.MediaData}.{Column.Path} IN ({conditions})";
+                            query = $"SELECT {Tables.directory}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                                    $"FROM {Tables.directory} " +
+                                    $"LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
+                                    $"AND {Tables.directory}.{Column.ParentId}=@{Column.ParentId} " +
+                                    $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
 
                             break;
 
-                        case Tables.MediaData:
-                            query = $"SELECT {Tables.MediaData}.{Column.Id}, {Tables.MediaData}.{Column.Path} " +
-                                    $"FROM {Tables.MediaData} " +
-                                    $"LEFT JOIN {Tables.MediaList} ON {Tables.MediaData}.{Column.Id}={Tables.MediaList}.{Column.MediaDataId} " +
-                                    $"WHERE IFNULL({$"  {Tables.MediaList}.{Column.FavoritesType} NOT IN({hiddenTypesString})"}, true) " +
-                                    $"AND {Tables.MediaData}.{Column.Path} IN ({conditions})";
+                        case Tables.directorydata:
+                            query = $"SELECT {Tables.directorydata}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                                    $"FROM {Tables.directorydata} " +
+                                    $"LEFT JOIN {Tables.directory} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
+                                    $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
                             break;
 
                         default:
@@ -409,7 +406,7 @@ namespace VelroRen.Core.Services
 
         public List<(long id, string path)> GetDataItemIDs(IEnumerable<string> files, bool includeEmpty = false)
         {
-            var ids = this.GetDataItemIDs(files, Tables.FileData);
+            var ids = this.GetDataItemIDs(files, Tables.filedata);
             // Without includeEmpty, paths not found are dropped, so the result can be shorter than
             // the input and no longer lines up with it by position.
             return includeEmpty ? ids : ids.Where(x => x.id > 0).ToList();
@@ -422,10 +419,10 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Tables.MaterialNode}.{Column.Id} FROM {Tables.MaterialNode} " +
-                        $" INNER JOIN {Tables.Materials} ON {Tables.Materials}.{Column.MatAttrib}={matAttrib} " +
-                        $" WHERE  {Tables.MaterialNode}.{Column.MaterialId}={Tables.Materials}.{Column.Id} " +
-                        $"AND {Tables.MaterialNode}.{Column.ParentId}={parentId};";
+            var query = $"SELECT {Tables.material}.{Column.Id} FROM {Tables.material} " +
+                        $" INNER JOIN {Tables.materialdata} ON {Tables.materialdata}.{Column.HashData}={matAttrib} " +
+                        $" WHERE  {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.Id} " +
+                        $"AND {Tables.material}.{Column.ParentId}={parentId};";
 
             // Returns the value from the Id column of the query result, which may be null when no
             // material under that parent has the attribute.
@@ -439,8 +436,8 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Column.Id} FROM {Tables.Materials} " +
-                        $" WHERE {Column.MatAttrib}={matAttrib} ";
+            var query = $"SELECT {Column.Id} FROM {Tables.materialdata} " +
+                        $" WHERE {Column.HashData}={matAttrib} ";
 
             return this.GetValue<long?>(query, Column.Id);
         }
@@ -451,7 +448,7 @@ namespace VelroRen.Core.Services
         /// </summary>
         public long[] GetMaterialDataID(IEnumerable<long> materialIds)
         {
-            var query = $"SELECT {Column.MaterialId} FROM {Tables.MaterialNode} " +
+            var query = $"SELECT {Column.MaterialDataId} FROM {Tables.material} " +
                         $" WHERE {Column.Id} IN({string.Join(",", materialIds)} )";
 
             using (var t = this.DbConnector.GetTable(query))
@@ -465,7 +462,7 @@ namespace VelroRen.Core.Services
                 var ids = new List<long>();
                 foreach (var row in rows)
                 {
-                    var id = ((DataRow)row).Field<long>(Column.MaterialId);
+                    var id = ((DataRow)row).Field<long>(Column.MaterialDataId);
                     ids.AddUnique(id);
                 }
 
@@ -501,10 +498,10 @@ namespace VelroRen.Core.Services
             for (int i = 0; i < ids.Count; i += filesSplitSize)
             {
                 var batchIds = string.Join(",", ids.Skip(i).Take(filesSplitSize));
-                var query = $"SELECT {Tables.FileData}.{Column.Id} FROM {Tables.FileData} " +
-                            $"WHERE {Tables.FileData}.{Column.Id} IN ({batchIds}) " +
-                            $"  AND (EXISTS (SELECT 1 FROM {Tables.Node} WHERE {Tables.Node}.{Column.DataItemId} = {Tables.FileData}.{Column.Id} AND {Tables.Node}.{Column.NodeType} = 0) " +
-                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.Node} WHERE {Tables.Node}.{Column.DataItemId} = {Tables.FileData}.{Column.Id}))";
+                var query = $"SELECT {Tables.filedata}.{Column.Id} FROM {Tables.filedata} " +
+                            $"WHERE {Tables.filedata}.{Column.Id} IN ({batchIds}) " +
+                            $"  AND (EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} AND {Tables.file}.{Column.IsExcluded} = 0) " +
+                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id}))";
 
                 // A failing batch is logged and skipped, so the result can silently lack the ids
                 // of that batch while the other batches still count.
