@@ -96,7 +96,7 @@ namespace Prinotix.Manager.Forms {
 
             // Returns Rescale's result. The equal-size check above returns true without touching
             // the image.
-            return sourceImage.Rescale(outputSize, (FREE_IMAGE_FILTER)resample);
+            return sourceImage.Rescale(outputSize, resample);
         }
 
         /// <summary>

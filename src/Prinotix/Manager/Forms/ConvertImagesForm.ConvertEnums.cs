@@ -62,16 +62,6 @@ namespace Prinotix.Manager.Forms
                 Pixels,
             }
 
-            public enum ResampleFilter
-            {
-                FILTER_BOX = 0,
-                FILTER_BICUBIC = 1,
-                FILTER_BILINEAR = 2,
-                FILTER_BSPLINE = 3,
-                FILTER_CATMULLROM = 4,
-                FILTER_LANCZOS3 = 5,
-            }
-
             public enum PngCompression
             {
                 PNG_Z_BEST_SPEED = 0x0001,

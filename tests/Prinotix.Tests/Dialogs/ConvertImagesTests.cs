@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Manager.Forms;
+using Xunit;
+
+namespace Prinotix.Tests.Dialogs
+{
+    using Settings = Prinotix.Manager.Forms.Convert_Images.Properties.Settings;
+
+    public class ConvertImagesTests
+    {
+        internal static void Click(Control parent, string text)
+        {
+            var button = Find<System.Windows.Forms.Button>(parent, b => b.Text == text);
+            Assert.NotNull(button);
+            button.PerformClick();
+        }
+
+        internal static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T found && match(found)) return found;
+                var inner = Find(child, match);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void DialogConvertsAndResizesTheGivenImages()
+        {
+            var dir = TestFiles.NewFolder("convert");
+            var files = new[] { TestFiles.Png(dir, "red.png", Color.Red, 64, 32), TestFiles.Png(dir, "blue.png", Color.Blue, 40, 40) };
+            File.WriteAllText(Path.Combine(dir, "blue.bmp"), "taken");
+            var settings = Settings.Default;
+            settings.AllowConvert = true;
+            settings.OutFormat = "BMP";
+            settings.AllowResize = true;
+            settings.ModePrevSettings = "Width";
+            settings.ModeWidth = 16;
+            settings.AllowPrefix = settings.AllowSuffix = settings.DeleteOriginal = false;
+            settings.OutputPathSelected = string.Empty;
+            settings.Collision = "AutoRename";
+
+            using (var form = new ConvertImagesForm(files, false))
+            {
+                form.Show();
+                Click(form, Prinotix.Manager.Localization.Properties.Resources.ConvertImages_Start);
+                var watch = Stopwatch.StartNew();
+                while (form.Items.Count() < 2 && watch.Elapsed < TimeSpan.FromSeconds(30)) Application.DoEvents();
+
+                var outputs = form.Items.Select(mapping => mapping.NewPath).OrderBy(path => path).ToArray();
+                // blue.bmp is taken, so the new one is numbered.
+                Assert.Equal(new[] { Path.Combine(dir, "blue01.bmp"), Path.Combine(dir, "red.bmp") }, outputs);
+                using (var red = new Bitmap(Path.Combine(dir, "red.bmp")))
+                    Assert.Equal(new Size(16, 8), red.Size);
+                Assert.Equal("taken", File.ReadAllText(Path.Combine(dir, "blue.bmp")));
+            }
+        }
+    }
+}
