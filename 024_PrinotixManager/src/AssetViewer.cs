@@ -1215,6 +1215,8 @@ namespace Prinotix.Manager
             Media = 3,
             Model = 4,
             IES = 5,
+            /// <summary>The viewer program's name for Media (video and sound).</summary>
+            Video = Media,
         }
 
         /// <summary>

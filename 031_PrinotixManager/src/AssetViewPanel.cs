@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using Prinotix.Drawing;
 using Prinotix.Forms;
-using Prinotix.Forms.NativeMethods;
+using static Prinotix.Forms.NativeMethods;
 using Prinotix.Resources;
 using Label = Prinotix.Forms.Label;
 

@@ -2,14 +2,15 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Prinotix.Configuration.Settings;
+using static Prinotix.Configuration.Settings;
 using Prinotix.Drawing;
-using Prinotix.Drawing.Thumbnail;
+using Prinotix.Manager.Thumbnail;
 using Prinotix.Forms;
 
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 namespace Prinotix.Manager.AssetForms
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
+
     public sealed partial class IesRenderForm : UserControl
     {
         /// <summary>

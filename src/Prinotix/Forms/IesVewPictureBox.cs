@@ -7,8 +7,8 @@ namespace Prinotix.Forms
 {
     /// <summary>
     /// The IES preview's picture box: it draws its image fitted (FitAll) or filling the box
-    /// (FitMaximum), reports mouse-wheel zoom as ZoomChanged and left-button drags as Pan deltas,
-    /// and leaves the rendering to its owner.
+    /// (FitMaximum), reports mouse-wheel zoom as ZoomChanged and left-button drags as Pan deltas
+    /// (each while enabled), and leaves the rendering to its owner.
     /// </summary>
     public class IesVewPictureBox : PictureBox
     {
@@ -46,6 +46,12 @@ namespace Prinotix.Forms
 
         public double Zoom => _zoom;
 
+        /// <summary>Left-button drags raise Pan only while this is set.</summary>
+        public bool EnablePan { get; set; } = true;
+
+        /// <summary>The mouse wheel raises ZoomChanged only while this is set.</summary>
+        public bool EnableZoom { get; set; } = true;
+
         /// <summary>Sets the zoom without raising ZoomChanged (the owner already knows it).</summary>
         public void UpdateZoom(double zoom)
         {
@@ -55,6 +61,8 @@ namespace Prinotix.Forms
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
+            if (!EnableZoom)
+                return;
             UpdateZoom(e.Delta > 0 ? _zoom * ZoomStep : _zoom / ZoomStep);
             ZoomChanged?.Invoke(this, new ZoomChangedEventArgs(_zoom));
         }
@@ -62,7 +70,7 @@ namespace Prinotix.Forms
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (e.Button != MouseButtons.Left)
+            if (e.Button != MouseButtons.Left || !EnablePan)
                 return;
             Focus();
             _dragging = true;

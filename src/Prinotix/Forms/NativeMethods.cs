@@ -9,7 +9,7 @@ namespace Prinotix.Forms
     /// managed event per item. Where user32 is missing (Mono) the same state is set on the managed
     /// ListView items.
     /// </summary>
-    public static class NativeMethods
+    public static partial class NativeMethods
     {
         private const int LVM_SETITEMSTATE = 0x1000 + 43;
         private const uint LVIS_FOCUSED = 0x1;
