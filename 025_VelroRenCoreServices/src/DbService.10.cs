@@ -43,14 +43,14 @@ namespace VelroRen.Core.Services
                 long total;
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT COUNT(*) FROM {0};", Tables.text_embeddings);
+                    cmd.CommandText = string.Format("SELECT COUNT(*) FROM {0};", Tables.filedata_embedding);
                     total = Convert.ToInt64(cmd.ExecuteScalar());
                 }
 
                 int dim = 0;
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} IS NOT NULL LIMIT 1;", Column.Embedding, Tables.text_embeddings, Column.Embedding);
+                    cmd.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} IS NOT NULL LIMIT 1;", Column.Embedding, Tables.filedata_embedding, Column.Embedding);
                     if (cmd.ExecuteScalar() is byte[] first)
                     {
                         // Each half-precision float takes 2 bytes, so a 1536-byte blob gives dim
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
 
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = string.Format("SELECT {0}, {1} FROM {2}", Column.FileDataId, Column.Embedding, Tables.text_embeddings);
+                    cmd.CommandText = string.Format("SELECT {0}, {1} FROM {2}", Column.FileDataId, Column.Embedding, Tables.filedata_embedding);
                     using (var r = cmd.ExecuteReader())
                     {
                         while (r.Read())
@@ -1063,8 +1063,8 @@ namespace VelroRen.Core.Services
             var fixedTargetPath = NormalizeDir(targetPath);
             var parameters = new DbParameter[]
             {
-                DbConnector.GetDbParameter($"@{Column.DirectoryPath}", targetPath),
-                DbConnector.GetDbParameter($"@fix{Column.DirectoryPath}", fixedTargetPath + "%")
+                DbConnector.GetDbParameter($"@{Column.Path}", targetPath),
+                DbConnector.GetDbParameter($"@fix{Column.Path}", fixedTargetPath + "%")
             };
 
             try
@@ -1088,7 +1088,7 @@ namespace VelroRen.Core.Services
         /// Method that deletes multiple nodes by their given IDs
         /// </summary>
         /// <param name="nodeIDs">Array of IDs</param>
-        public void RemoveNodes(long[] nodeIDs, Tables table = Tables.directories)
+        public void RemoveNodes(long[] nodeIDs, Tables table = Tables.directory)
         {
             Logging.Instance.Debug($"{Logging.GetCurrentMethod()} has been invoked");
             switch (table)
@@ -1096,9 +1096,11 @@ namespace VelroRen.Core.Services
                 // The default case comes first but still applies only to tables other than the two
                 // listed.
                 default:
-                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directories} or {Tables.data_directories}");
-                case Tables.directories:
-                case Tables.data_directories:
+                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directory} or {Tables.directorydata
+}");
+                case Tables.directory:
+                case Tables.directorydata
+:
                     var ids = nodeIDs.ToList();
                     // Ids of zero or less are dropped, and an array with no positive ids is
                     // rejected. A null array throws from ToList.
@@ -1112,10 +1114,11 @@ namespace VelroRen.Core.Services
                     {
                         switch (table)
                         {
-                            case Tables.directories:
+                            case Tables.directory:
                                 RemoveDirectoryNodes(ids);
                                 break;
-                            case Tables.data_directories:
+                            case Tables.directorydata
+:
                                 RemoveDirectorydataNodes(ids);
                                 break;
                             // This branch can't be reached, because the outer switch has already
