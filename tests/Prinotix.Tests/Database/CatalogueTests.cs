@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VelroRen.Core.Connectors;
@@ -13,16 +14,28 @@ namespace Prinotix.Tests.Database
     /// </summary>
     public class CatalogueTests
     {
-        internal static DbService NewSqlite(string name) =>
-            new SQLiteService(new SQLiteConnector(Path.Combine(TestFiles.NewFolder(name), "catalogue.db")));
-
-        internal static DbService NewMariaDb(string name) =>
-            new MySqlService(new VelroRen.Core.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password,
-                MariaDb.NewDatabaseName(name), silent: true));
-
         public static TheoryData<string> Engines => new TheoryData<string> { "sqlite", "mariadb" };
 
-        internal static DbService New(string engine, string name) => engine == "sqlite" ? NewSqlite(name) : NewMariaDb(name);
+        internal static DbService New(string engine, string name) => engine == "sqlite"
+            ? new SQLiteService(new SQLiteConnector(Path.Combine(TestFiles.NewFolder(name), "catalogue.db")))
+            : new MySqlService(new VelroRen.Core.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password,
+                MariaDb.NewDatabaseName(name), silent: true));
+
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "assets");
+        private static readonly string Chair = Path.Combine(Root, "furniture", "chair.max");
+        private static readonly string Lamp = Path.Combine(Root, "lights", "lamp.max");
+
+        /// <summary>A name search over the whole catalogue, as the finder builds it.</summary>
+        private static DbService.SearchSettings ByName(string pattern) =>
+            new DbService.SearchSettings(pattern, new[] { pattern }, new List<DbService.SQLQuery>(),
+                SearchFlags.Regex | SearchFlags.EverywhereDatabase) { Columns = new[] { Column.FileName } };
+
+        private static long AddFolderWithFiles(DbService db, string folder, DbCategory tree, params string[] files)
+        {
+            var id = db.AddDirectory(DirectoryType.Directory, folder, null, 0, tree).Value;
+            foreach (var file in files) db.AddFile(file, id);
+            return id;
+        }
 
         [Theory, MemberData(nameof(Engines))]
         public void CreatePathMakesACatalogueAtTheCurrentVersion(string engine)
@@ -31,8 +44,83 @@ namespace Prinotix.Tests.Database
 
             Assert.Equal(DbService.PluginDbVersion, db.DbVersion);
             Assert.Equal(Tables.None, db.GetMissingTableNames() & ~Tables.changelog);
-            var tables = db.DbConnector.GetTables();
-            Assert.Contains("smartcategory", tables, System.StringComparer.OrdinalIgnoreCase);
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void AddedFilesAreFoundByName(string engine)
+        {
+            var db = New(engine, "byname");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            db.AddFiles(new List<string> { Lamp });
+
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByName("chair")));
+            Assert.Equal(new[] { Lamp }, db.FindFilesInSubFolders(ByName("lamp")));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void FilesAreFoundByCategory(string engine)
+        {
+            var db = New(engine, "bycategory");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            AddFolderWithFiles(db, Path.GetDirectoryName(Lamp), DbCategory.Textures, Lamp);
+
+            Assert.Equal(new[] { Chair }, db.FindFilesByCategories(ByName(".max"), DbCategory.Models));
+            Assert.Equal(new[] { Lamp }, db.FindFilesByCategories(ByName(".max"), DbCategory.Textures));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void FilesAreFoundByTag(string engine)
+        {
+            var db = New(engine, "bytag");
+            db.AddFiles(new List<string> { Chair, Lamp });
+            var tag = db.AddDirectory(DirectoryType.Favorites, "Wood", null, 0, DbCategory.Models).Value;
+
+            Assert.True(db.AddShortCuts(tag, new List<string> { Chair }));
+
+            Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { tag }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void DirectoryIsMovedUnderAnotherOne(string engine)
+        {
+            var db = New(engine, "move");
+            var target = AddFolderWithFiles(db, Root, DbCategory.Textures);
+            var moved = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+
+            db.MoveNode(moved, target, DbCategory.Textures, 0);
+
+            Assert.Equal(new[] { Chair }, db.FindFilesByCategories(ByName("chair"), DbCategory.Textures));
+            Assert.Empty(db.FindFilesByCategories(ByName("chair"), DbCategory.Models));
+            Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { moved }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void DeletedDirectoryTakesItsFilesAlong(string engine)
+        {
+            var db = New(engine, "delete");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            AddFolderWithFiles(db, Path.GetDirectoryName(Lamp), DbCategory.Models, Lamp);
+
+            db.DeleteNode(Path.GetDirectoryName(Chair));
+
+            Assert.Null(db.GetDataItemID(Path.GetDirectoryName(Chair), Tables.directorydata));
+            Assert.Null(db.GetDataItemID(Chair));
+            Assert.Equal(new[] { Lamp }, db.FindFilesInSubFolders(ByName(".max")));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void BackupIsWrittenAndRestored(string engine)
+        {
+            var db = New(engine, "catalogue-backup");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            var backup = Path.Combine(TestFiles.NewFolder("catalogue-backup"), "saved");
+
+            db.BackupDatabase(backup, inBackground: false);
+            db.DeleteNode(Path.GetDirectoryName(Chair));
+            Assert.True(db.DbConnector.ImportDatabase(backup + (engine == "sqlite" ? ".db" : ".sql")));
+
+            db.UpdateCache();
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByName("chair")));
         }
     }
 }
