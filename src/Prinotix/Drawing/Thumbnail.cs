@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -70,6 +71,68 @@ namespace Prinotix.Drawing
 
                 return thumb;
             }
+        }
+
+        /// <summary>
+        /// The preview a scene file keeps in its summary information (a DIB clipboard thumbnail),
+        /// scaled to fit the size; null when the file has none.
+        /// </summary>
+        public static Bitmap GetMaxImage(string file, Size size)
+        {
+            try
+            {
+                using (var compoundFile = AssetData.MaxStreamData.GetCompoundFile(file))
+                {
+                    var stream = compoundFile == null ? null : AssetData.MaxStreamData.GetSummaryInformationStream(compoundFile.RootStorage, "\u0005SummaryInformation");
+                    var data = stream?.GetData();
+                    if (data == null || !NPOI.HPSF.PropertySet.IsPropertySetStream(data, 0, data.Length))
+                        return null;
+
+                    var thumbnail = new NPOI.HPSF.SummaryInformation(new NPOI.HPSF.PropertySet(data)).Thumbnail;
+                    const int clipboardHeader = 8, dibFormat = 8;
+                    if (thumbnail == null || thumbnail.Length <= clipboardHeader + 40 || BitConverter.ToInt32(thumbnail, 4) != dibFormat)
+                        return null;
+
+                    // A packed DIB: add the file header that a BMP stream starts with.
+                    var headerSize = BitConverter.ToInt32(thumbnail, clipboardHeader);
+                    var colors = BitConverter.ToInt16(thumbnail, clipboardHeader + 14) <= 8 ? (1 << BitConverter.ToInt16(thumbnail, clipboardHeader + 14)) * 4 : 0;
+                    var dibLength = thumbnail.Length - clipboardHeader;
+                    using (var bmp = new MemoryStream())
+                    {
+                        bmp.Write(new byte[] { (byte)'B', (byte)'M' }, 0, 2);
+                        bmp.Write(BitConverter.GetBytes(14 + dibLength), 0, 4);
+                        bmp.Write(new byte[4], 0, 4);
+                        bmp.Write(BitConverter.GetBytes(14 + headerSize + colors), 0, 4);
+                        bmp.Write(thumbnail, clipboardHeader, dibLength);
+                        bmp.Position = 0;
+                        using (var image = Image.FromStream(bmp))
+                            return ImageUtils.ResizeImage(image, image.Size.GetSizedImageBounds(size).Width, image.Size.GetSizedImageBounds(size).Height);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Frames of an RPC (ArchVision) file. Its proprietary content has no reader here, so no
+        /// frame is given.
+        /// </summary>
+        public static List<Image> GetRPCAnimation(string file, Size size, int quality, out int frameCount)
+        {
+            frameCount = 0;
+            return new List<Image>();
+        }
+
+        /// <summary>
+        /// Frames of a Biped motion file, which only the host's character animation plays; no frame
+        /// is given here.
+        /// </summary>
+        public static List<Image> GetBipAnimation(string file, Size size)
+        {
+            return new List<Image>();
         }
 
         /// <summary>Writes the text into the image's description tag.</summary>
