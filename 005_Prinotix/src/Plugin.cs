@@ -66,7 +66,7 @@ namespace Prinotix
         public const string Directory = "Prinotix";
         public const string Category = "Prinotix";
 
-        public static string GetName(this Enum value)
+        public static string GetName(Enum value)
         {
             // Falls back to the member name when no description is set, as for Unknown; an
             // undefined numeric value has no field, so GetField returns null.

@@ -29,6 +29,8 @@ using Prinotix.Shared;
 using static Prinotix.Product;
 using Crypto = VelroRen.Core.Helpers.Crypto;
 using Directory = System.IO.Directory;
+using Button = Prinotix.Forms.Button;
+using Label = Prinotix.Forms.Label;
 
 namespace Prinotix.Manager.Forms
 {

@@ -76,7 +76,7 @@ namespace Prinotix.Manager.Forms
             _configFile = configFile;
             _version = version;
 
-            Text = string.Format(Resources.SupportRequest_TitleFormat, _plugin.GetName());
+            Text = string.Format(Resources.SupportRequest_TitleFormat, Product.GetName(_plugin));
             ShowIcon = false;
 
             linkLabelForum.LinkClicked += linkLabel_LinkClicked;

@@ -161,6 +161,8 @@ namespace Prinotix.Forms
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
+            // A form closed while it loads has no window left to queue on.
+            if (!IsHandleCreated) return;
             // Queued, so it runs after every Shown handler and the first paint.
             BeginInvoke(new Action(() =>
             {
