@@ -4,7 +4,7 @@ namespace Prinotix.Manager.Commands
     using System.Drawing;
     using System.Linq;
     using System.Windows.Forms;
-    using Prinotix.Product;
+    using static Prinotix.Product;
 
     public abstract class AbstractCommand
     {

@@ -5,7 +5,7 @@ namespace Prinotix.Manager.Commands
     using System.Linq;
     using Prinotix.Classes.Extensions;
     using Prinotix.Configuration;
-    using Prinotix.Product;
+    using static Prinotix.Product;
     using Prinotix.Proxy;
 
     using WinForm = System.Windows.Forms;

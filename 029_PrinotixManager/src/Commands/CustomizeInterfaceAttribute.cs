@@ -9,9 +9,20 @@ namespace Prinotix.Manager.Commands
 	/// Marks a command property for shortcut or toolbar customisation; applies to properties only,
 	/// once each, and is not inherited.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = false, AllowMultiple = false)]
 	public sealed class CustomizeInterfaceAttribute : Attribute
 	{
+		/// <summary>
+		/// For a MAXScript command (035): also whether it may go on a menu, and its caption there.
+		/// </summary>
+		public CustomizeInterfaceAttribute(bool shortcut, bool toolbar, bool menu, Plugin[] supportedPlugins, string caption)
+			: this(shortcut, toolbar, supportedPlugins)
+		{
+			Menu = menu;
+			Caption = caption;
+		}
+		public bool Menu { get; }
+		public string Caption { get; }
 		public CustomizeInterfaceAttribute(bool shortcut = false, bool toolbar = false, Plugin[] supportedPlugins = null)
 		{
 			Shortcut = shortcut;

@@ -1,5 +1,4 @@
-using Prinotix.ComponentModel;
-
+using Prinotix.Manager.Commands;
 namespace Prinotix.MaxOps
 {
     /// <summary>

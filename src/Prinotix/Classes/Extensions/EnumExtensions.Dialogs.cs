@@ -16,5 +16,11 @@ namespace Prinotix.Classes.Extensions
                 .OrderBy(field => field.MetadataToken)
                 .Select(field => (T)field.GetValue(null));
         }
+
+        /// <summary>The value's attribute of the given type, or null.</summary>
+        public static T GetAttribute<T>(this Enum value) where T : Attribute
+        {
+            return value.GetType().GetField(value.ToString())?.GetCustomAttribute<T>(false);
+        }
     }
 }
