@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ColorGridControl;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 
@@ -19,7 +18,7 @@ namespace Prinotix.Manager.Forms
 
         private System.ComponentModel.IContainer components;
 
-        private ColorGridControl.ColorGridControl _grid;
+        private ColorGridControl _grid;
 
         private Prinotix.Forms.TextBoxEx _txtName;
 
@@ -173,7 +172,7 @@ namespace Prinotix.Manager.Forms
             this.buttonReset = new Prinotix.Forms.Button();
             this.buttonCancel = new Prinotix.Forms.Button();
             this.buttonClose = new Prinotix.Forms.Button();
-            this._grid = new ColorGridControl.ColorGridControl();
+            this._grid = new ColorGridControl();
             this._txtName = new Prinotix.Forms.TextBoxEx();
             this._btnAdd = new Prinotix.Forms.Button();
             this._btnRemove = new Prinotix.Forms.Button();

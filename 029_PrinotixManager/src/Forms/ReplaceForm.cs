@@ -16,9 +16,9 @@ namespace Prinotix.Manager.Forms
     public class ReplaceForm : MetroForm
     {
         private System.Windows.Forms.Button clickedButton;
-        private readonly Configuration.Configuration _settings;
+        private readonly Manager.Configuration _settings;
 
-        public ReplaceForm(Configuration.Configuration settings)
+        public ReplaceForm(Manager.Configuration settings)
         {
             InitializeComponent();
             ShowIcon = false;
