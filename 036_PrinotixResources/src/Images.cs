@@ -144,7 +144,12 @@ namespace Prinotix.Resources
             [Description("24")]
             Medium = 120,
             [Description("30")]
-            Large = 140
+            Large = 140,
+            // The same buckets under the names 029's UserCustomizeInterface reads.
+            None = Unknown,
+            _96 = Small,
+            _120 = Medium,
+            _140 = Large
         }
 
         private static Dictionary<Dpi, ImageListStruct> _imageList;

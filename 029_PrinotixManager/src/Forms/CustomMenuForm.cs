@@ -11,6 +11,7 @@ using Prinotix.MaxOps;
 using Prinotix.Resources;
 
 using ManagedServices;
+using CheckBox = System.Windows.Forms.CheckBox;
 
 
 // ReSharper disable LoopCanBeConvertedToQuery
