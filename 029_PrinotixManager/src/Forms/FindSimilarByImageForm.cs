@@ -3,7 +3,7 @@ using Prinotix.Manager.Localization;
 using Prinotix.Shared;
 using static Prinotix.Shared.AssetAIQuery;
 using Prinotix.ImageStorage;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 
 using System;
 using System.Collections.Generic;
