@@ -152,7 +152,7 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
                         // directory is created and cached for later files.
                         if (cat.Equals(default(KeyValuePair<long, string>)))
                         {
-                            id = dbService.AddDirectory(DirectoryType.Tag, catName, parentId, 0, treeType);
+                            id = dbService.AddDirectory(DirectoryType.Favorites, catName, parentId, 0, treeType);
                             if (id != null)
                             {
                                 categories[id.Value] = catName;
@@ -237,10 +237,10 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
 
         private static long? GetParentId(DbService dbService, string parentCategory, DbCategory treeType)
         {
-            string sql = $"SELECT {Tables.Tree}.{Column.Id} FROM {Tables.Tree} " +
-                $" LEFT JOIN {Tables.Directories} ON {Column.DirectoryID}={Tables.Tree}.{Column.Id}" +
+            string sql = $"SELECT {Tables.directory}.{Column.Id} FROM {Tables.directory} " +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId}" +
                 $" WHERE Path=@{Column.Path} " +
-                $" AND {Column.DirectoryType}={(byte)DirectoryType.Tag} AND {Column.TreeType}={(byte)treeType}";
+                $" AND {Column.DirectoryType}={(byte)DirectoryType.Favorites} AND {Column.Category}={(byte)treeType}";
 
             var parameters = new System.Data.Common.DbParameter[]
             {
@@ -256,7 +256,7 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
             }
             else
             {
-                parentId = dbService.AddDirectory(DirectoryType.Tag, parentCategory, null, 0, treeType);
+                parentId = dbService.AddDirectory(DirectoryType.Favorites, parentCategory, null, 0, treeType);
             }
 
             return parentId;

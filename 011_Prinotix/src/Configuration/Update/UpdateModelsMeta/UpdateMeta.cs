@@ -8,6 +8,7 @@ using Prinotix.Configuration.Update.UpdateModelsMeta;
 
 using Prinotix.IO;
 using Prinotix.Update.IO;
+using MetaData = Prinotix.Update.IO.MetaData;
 
 using VelroRen.Core.Services;
 
@@ -62,10 +63,10 @@ public class UpdateMeta(string file, DbService dbService) : ModelMeta(file)
 
             // The comment is written to the model file before the database row, and only stored in
             // the database when AddFile yields an id.
-            long? id = _dbService.AddFile(ParentFile);
+            long? id = _dbService.AddFile(ParentFile, null);
             if (id != null)
             {
-                _dbService.AddItemData(id.Value, VelroRen.Core.Types.Tables.Files, VelroRen.Core.Types.Column.Comments, newValue);
+                _dbService.AddItemData(id.Value, VelroRen.Core.Types.Tables.filedata, VelroRen.Core.Types.Column.UserComment, newValue);
             }
         }
     }
@@ -126,12 +127,12 @@ public class UpdateMeta(string file, DbService dbService) : ModelMeta(file)
             byte[] streamData = stream.GetData();
             // A stream that is empty or not a property set counts as handled (true) and is left
             // untouched.
-            if (streamData == null || streamData.Length == 0 || !NPOIX.HPSF.PropertySet.IsPropertySetStream(streamData, 0, streamData.Length))
+            if (streamData == null || streamData.Length == 0 || !NPOI.HPSF.PropertySet.IsPropertySetStream(streamData, 0, streamData.Length))
             {
                 return true;
             }
 
-            NPOIX.HPSF.SummaryInformation summaryInformation = new(new NPOIX.HPSF.PropertySet(streamData));
+            NPOI.HPSF.SummaryInformation summaryInformation = new(new NPOI.HPSF.PropertySet(streamData));
             string newComment = Append(summaryInformation.Comments, comment);
             // When Append leaves the stored comment as it was, nothing is committed and the write
             // time is not restored.
@@ -141,7 +142,7 @@ public class UpdateMeta(string file, DbService dbService) : ModelMeta(file)
             }
 
             summaryInformation.Comments = newComment;
-            var streamIndex = summaryInformation.GetStream();
+            var streamIndex = summaryInformation.ToInputStream();
             // The property set is serialised again and replaces the whole summary stream before
             // the compound file is committed.
             stream.SetData(ReadAllBytes(streamIndex));
