@@ -1,5 +1,5 @@
 using Prinotix;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using VelroRen.Core.Types;
 using Microsoft.Win32;
 using System;

@@ -1,7 +1,7 @@
 using Prinotix.AssetAI.TextSearch;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using VelroRen.Core.Types;
 using Microsoft.Win32;
 using System;

@@ -2,21 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Prinotix.AssetAI.Progress;
-using Prinotix.Database;
-using Prinotix.Dependency;
 using Prinotix.Extensions;
 using Prinotix.Manager;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Thumbnail;
-using LanguageDetection;
-using Microsoft.ML;
-using Native;
 using static Prinotix.AssetAI.AnalizeFiles.AiComparison;
 using static Prinotix.AssetAI.CategoryLoader;
-using static Prinotix.AssetAI.Categorys;
-using static Prinotix.AssetAI.ModelInferenceConfigurationTags;
-using static Prinotix.AssetAI.Thumbnails;
 
 namespace Prinotix.AssetAI
 {

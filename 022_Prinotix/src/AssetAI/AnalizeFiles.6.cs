@@ -7,12 +7,9 @@ using System.Linq;
 using System.Threading;
 using VelroRen.Core;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Items;
 using VelroRen.Core.Types;
 using Prinotix.Configuration;
-using Prinotix.Logging.Proxy;
-using Prinotix.Shared.AssetAI;
-using Prinotix.Product.Plugin;
+using static Prinotix.Shared.AssetAI;
 
 
 namespace Prinotix.AssetAI

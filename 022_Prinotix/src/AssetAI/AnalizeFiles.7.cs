@@ -8,7 +8,7 @@ using Prinotix.FreeImage;
 using Prinotix.Logging.Proxy;
 using Prinotix.Manager;
 using Prinotix.Shared;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using Prinotix.StatusInformation;
 using Prinotix.Thumbnail;
 using NPOI.HSSF.Util;

@@ -8,18 +8,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Prinotix.Categories.Parser;
 using Prinotix.Extensions;
-using Prinotix.Extensions.CLI;
-using Prinotix.Logging.Proxy;
 using Prinotix.Manager.Localization;
-using Prinotix.Product.Plugin.Extensions;
-using Prinotix.Product.Plugin.Features.LocalAI;
-using Prinotix.Product.Plugin.Scripts;
-using Prinotix.Product.Plugin.Scripts.Parsers;
-using Prinotix.Shared.AssetAI;
-using Prinotix.Shared.Languages;
+using static Prinotix.Shared.AssetAI;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
-using Schema = VelroRen.Core.Types.Schema;
 
 namespace Prinotix.AssetAI
 {

@@ -1,5 +1,5 @@
 using Prinotix.AssetAI;
-using Prinotix.AssetAI.AnalizeFiles;
+using static Prinotix.AssetAI.AnalizeFiles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,8 +67,8 @@ namespace Prinotix.Categories.Parser
         public static List<Info> ProcessFile(
             string fileName,
             string pathNoRoot,
-            Categories categories,
-            Dictionary<string, CategoryIndexEntry> simpleIndex,
+            Parser.Categories categories,
+            Dictionary<string, Parser.CategoryIndexEntry> simpleIndex,
             Dictionary<string, List<string>> compoundKeywords, 
             List<MatchCategory> aiCategories=null)
         {
@@ -95,7 +95,7 @@ namespace Prinotix.Categories.Parser
             // --- Phase 1: Збір збігів ---
             foreach (var keyword in possibleKeywords)
             {
-                if (simpleIndex.TryGetValue(keyword, out CategoryIndexEntry entry))
+                if (simpleIndex.TryGetValue(keyword, out Parser.CategoryIndexEntry entry))
                 {
                     foreach (var category in entry.KeywordCategories)
                     {
@@ -210,8 +210,8 @@ namespace Prinotix.Categories.Parser
         /// <summary>
         /// --- Функція додавання категорії Brands ---
         /// </summary>
-        public static List<Info> AddBrandCategory(string fileName, string pathNoRoot, Categories categories, 
-            Dictionary<string, CategoryIndexEntry> simpleIndex, Dictionary<string, List<string>> compoundKeywords,
+        public static List<Info> AddBrandCategory(string fileName, string pathNoRoot, Parser.Categories categories, 
+            Dictionary<string, Parser.CategoryIndexEntry> simpleIndex, Dictionary<string, List<string>> compoundKeywords,
             List<MatchCategory> aiCategories)
         {
             List<string> nameParts = new(LexicalHelper.SplitIntoParts(fileName));
@@ -242,7 +242,7 @@ namespace Prinotix.Categories.Parser
             // --- Phase 1: Збір збігів ---
             foreach (var keyword in possibleKeywords)
             {
-                if (simpleIndex.TryGetValue(keyword, out CategoryIndexEntry entry))
+                if (simpleIndex.TryGetValue(keyword, out Parser.CategoryIndexEntry entry))
                 {
                     foreach (var category in entry.KeywordCategories)
                     {
@@ -277,7 +277,7 @@ namespace Prinotix.Categories.Parser
         /// <summary>
         /// --- ApplyParentBias (згідно з вашим кодом) ---
         /// </summary>
-        private static void ApplyParentBias(Dictionary<string, Info> matchDict, List<MatchCategory> aiCategories, Categories categories, string fileName)
+        private static void ApplyParentBias(Dictionary<string, Info> matchDict, List<MatchCategory> aiCategories, Parser.Categories categories, string fileName)
         {
             if(aiCategories == null || aiCategories.Count == 0 || matchDict.Count == 0) { return; }
             // Mutates the caller's list: AI entries with blank names are removed in place, so the
@@ -412,7 +412,7 @@ namespace Prinotix.Categories.Parser
         /// <summary>
         /// --- AddMatch (згідно з вашим кодом) ---
         /// </summary>
-        static void AddMatch(string fileName, string category, string keyword, Dictionary<string, Info> matchDictionary, Categories categories, int score = -1)
+        static void AddMatch(string fileName, string category, string keyword, Dictionary<string, Info> matchDictionary, Parser.Categories categories, int score = -1)
         {
             if (!matchDictionary.TryGetValue(category, out Info existingInfo))
             {
@@ -543,7 +543,7 @@ namespace Prinotix.Categories.Parser
         /// <summary>
         /// --- ApplyFlatIncludeExclude (згідно з вашим кодом + CACHE) ---
         /// </summary>
-        private static void ApplyFlatIncludeExclude(Categories categories, Dictionary<string, Info> matchDict, List<string> nameParts, List<string> pathParts, Dictionary<string, bool> patternMatchCache, HashSet<string> possibleKeywords)
+        private static void ApplyFlatIncludeExclude(Parser.Categories categories, Dictionary<string, Info> matchDict, List<string> nameParts, List<string> pathParts, Dictionary<string, bool> patternMatchCache, HashSet<string> possibleKeywords)
         {
             var index = categories.CategoryIndex;
 
