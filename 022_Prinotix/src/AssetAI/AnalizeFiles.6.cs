@@ -16,7 +16,7 @@ namespace Prinotix.AssetAI
 {
     public partial class AnalizeFiles
     {
-        public class AnalyzeData
+        public partial class AnalyzeData
         {
             public string? Path { get; set; }
             public string? Preview { get; set; }
