@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;

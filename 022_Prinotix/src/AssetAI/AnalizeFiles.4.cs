@@ -7,7 +7,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;

@@ -7,6 +7,8 @@ using Prinotix.Manager;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Thumbnail;
 using static Prinotix.AssetAI.AnalizeFiles.AiComparison;
+using static Prinotix.AssetAI.Database;
+using static Prinotix.AssetAI.Native;
 using static Prinotix.AssetAI.CategoryLoader;
 
 namespace Prinotix.AssetAI

@@ -1,14 +1,10 @@
-using FreeImageNET;
 using Prinotix;
-using Prinotix.AssetAI.IO;
 using Prinotix.AssetData;
-using Prinotix.Configuration.Proxy.Options.Platform;
 using Prinotix.DataBase;
 using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.ColorProvider.Models.Dto;
-using Prinotix.Platform.Mx;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using VelroRen.Core.Connectors;
@@ -16,7 +12,6 @@ using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Entities.SQLite;
-using VelroRen.Core.Extensions;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
@@ -28,7 +23,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -36,11 +31,11 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using TimeUtils;
 using static Prinotix.AssetData.BaseThumbnailRecord;
 using static Prinotix.AssetData.BasicAssetData;
 using static Prinotix.AssetData.MaxStreamData;
 using Task = System.Threading.Tasks.Task;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace Prinotix.AssetAI
 {

@@ -24,7 +24,16 @@ public enum DbCategory
     StoryImages = 0x200,
     StoryAudio = 0x400,
     StoryMovies = 0x800,
-    Multimedia = 0x1000
+    Multimedia = 0x1000,
+
+    // The AI indexer's names: 3D assets are the models, styles a category set of their own.
+    None = Empty,
+    Assets = Models,
+    _3D = Models,
+    ThreeD = Models,
+    Model3D = Models,
+    Material = Materials,
+    Styles = 0x2000
 }
 
 public enum CacheState
