@@ -1,13 +1,13 @@
 using Prinotix.AssetAI.TextSearch;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using VelroRen.Core.Types;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
