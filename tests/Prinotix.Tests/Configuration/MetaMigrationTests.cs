@@ -40,7 +40,7 @@ namespace Prinotix.Tests.Configuration
             var model = MaxFile(dir, "chair.max", "Chair");
             File.WriteAllText(model + ".dsk",
                 "<root><Tags><![CDATA[Furniture;Wood]]></Tags><Comment><![CDATA[Oak]]></Comment></root>");
-            var db = Database.CatalogueTests.NewSqlite("dsk");
+            var db = Database.CatalogueTests.New("sqlite", "dsk");
             // The run ends with a "Complete!" box unless it was stopped: stopping at Complete skips it.
             EventHandler stop = (s, e) => CommentsAndTags.Stop();
             CommentsAndTags.Complete += stop;
