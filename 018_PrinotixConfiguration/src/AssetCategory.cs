@@ -17,6 +17,11 @@ namespace Prinotix.Configuration
 		Unknown = 1 << 7,
 		// Members the code names that the enum did not hold.
 		BitmapLights = 1 << 8,
-		Asset = 1 << 9
+		Asset = 1 << 9,
+		// The "open with" programs' categories (012).
+		Max = 1 << 10,
+		Map = 1 << 11,
+		File = 1 << 12,
+		Directory = 1 << 13
 	}
 }
