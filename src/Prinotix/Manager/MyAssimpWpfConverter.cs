@@ -1,0 +1,12 @@
+using Elvozo.Assimp;
+
+namespace Prinotix.Manager
+{
+    /// <summary>
+    /// The asset viewer's converter of imported scenes to WPF models; its animation controller is
+    /// built over the same converter.
+    /// </summary>
+    public class MyAssimpWpfConverter : AssimpWpfConverter
+    {
+    }
+}
