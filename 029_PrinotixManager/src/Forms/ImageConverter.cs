@@ -1,4 +1,4 @@
-using ConvertImagesForm;
+using static Prinotix.Manager.Forms.ConvertImagesForm;
 using FreeImageAPI;
 using Prinotix.Classes.Extensions;
 using Prinotix.Drawing;
@@ -19,6 +19,7 @@ using System.Windows.Forms;
 namespace Prinotix.Manager.Forms
 {
     using LocalizationResources = Prinotix.Manager.Localization.Properties.Resources;
+    using Settings = Prinotix.Manager.Forms.Convert_Images.Properties.Settings;
 
     /// <summary>
     /// Performs conversion.
@@ -26,7 +27,7 @@ namespace Prinotix.Manager.Forms
     internal sealed class ImageConverter
     {
         private readonly List<NameMapping> _items = new();
-        private readonly List<ConvertEnums.NoWritingFormats> _noWritingFormats = EnumExtenstions.GetWithOrder<ConvertEnums.NoWritingFormats>().ToList();
+        private readonly List<ConvertEnums.NoWritingFormats> _noWritingFormats = EnumExtensions.GetWithOrder<ConvertEnums.NoWritingFormats>().ToList();
         private readonly ConvertLog _log;
         private readonly Action<string, string> _problem;
         private readonly Action<string> _skippedReport;
