@@ -491,9 +491,9 @@ namespace Prinotix.AssetAI
 
             ProcessAllDirectoriesCompleted?.Invoke(this, EventArgs.Empty);
 
-            if (assetType == DbCategory.Assets && Product.IsMaterialSupport(plugin))
+            if (assetType == DbCategory.Models && Product.IsMaterialSupport(plugin))
             {
-                return StartOnBackgroundThread(DbCategory.Material, AnalyzeMode.Auto);
+                return StartOnBackgroundThread(DbCategory.Materials, AnalyzeMode.Auto);
             }
 
             return AdvanceToNextDatabase();
@@ -548,7 +548,7 @@ namespace Prinotix.AssetAI
             DatabaseTarget nextTarget = _allDatabaseTargets[_currentDatabaseIndex];
             Logger.Print($"[Switching to DB {_currentDatabaseIndex + 1}/{_allDatabaseTargets.Count}] {nextTarget}", Logger.LogType.Info, true, true);
             _aiDatabase.SetPrimaryDatabase(nextTarget);
-            return StartOnBackgroundThread(DbCategory.Assets, AnalyzeMode.Default);
+            return StartOnBackgroundThread(DbCategory.Models, AnalyzeMode.Default);
         }
 
         private bool StartOnBackgroundThread(
@@ -796,7 +796,7 @@ namespace Prinotix.AssetAI
 
             try
             {
-                int applied = Auto.Categories.CategoryImporter.ApplyDefaultStyles(new Database(target, _aiDatabase.Categories), DbCategory.Assets, jsonPath);
+                int applied = Auto.Categories.CategoryImporter.ApplyDefaultStyles(new Database(target, _aiDatabase.Categories), DbCategory.Models, jsonPath);
                 if (applied > 0)
                 {
                     Proxy.Logging.Instance.Info($"[AnalizeFiles] Default AI category styles applied for {target}: {applied}");
@@ -824,16 +824,16 @@ namespace Prinotix.AssetAI
             styleNames.RemoveAll(string.IsNullOrWhiteSpace);
             List<string> styleKeywords = styleNames.ToList();
             database.CreateCategories(styleNames.ToArray(), styleKeywords.ToArray(), new string[styleNames.Count], new long[styleNames.Count],
-                null, null, level, DbCategory.Assets, DataBase.DbItemType.AiStyle);
+                null, null, level, DbCategory.Models, DataBase.DbItemType.AiStyle);
 
             List<string> objectNames = File.ReadAllLines(Path.Combine(_pathToConfig, Defaults.Name, "text_features", "class_names_a.txt")).ToList();
             objectNames.RemoveAll(string.IsNullOrWhiteSpace);
             List<string> objectKeywords = objectNames.ToList();
             database.CreateCategories(objectNames.ToArray(), objectKeywords.ToArray(), new string[objectNames.Count], new long[objectNames.Count],
-                null, null, level, DbCategory.Assets, DataBase.DbItemType.AiCategory);
+                null, null, level, DbCategory.Models, DataBase.DbItemType.AiCategory);
 
             database.SetClassifierVersion(Defaults.Name, Defaults.Version);
-            Auto.Categories.CategoryImporter.ImportFromJson(database, DbCategory.Assets, jsonPath);
+            Auto.Categories.CategoryImporter.ImportFromJson(database, DbCategory.Models, jsonPath);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Prinotix.AssetAI
             /// <summary>
             /// Assets are treated as 3D models unless the caller sets a different type.
             /// </summary>
-            public DbCategory AssetType { get; set; } = DbCategory.Model3D;
+            public DbCategory AssetType { get; set; } = DbCategory.Models;
             public List<AiResult> Result { get; set; } = new List<AiResult>();
             public List<AiData> AiObjectData { get; set; } = new List<AiData>();
             public List<AiData> AiStylesData { get; set; } = new List<AiData>();

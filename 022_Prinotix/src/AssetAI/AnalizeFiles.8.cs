@@ -230,7 +230,7 @@ namespace Prinotix.AssetAI
 
         public bool StartInBackground(DbCategory assetType, AnalyzeMode analyzeMode) => StartOnBackgroundThread(assetType, analyzeMode);
 
-        private bool StartOnBackgroundThread() => StartOnBackgroundThread(DbCategory.Assets, AnalyzeMode.Verify);
+        private bool StartOnBackgroundThread() => StartOnBackgroundThread(DbCategory.Models, AnalyzeMode.Verify);
 
         private bool StartOnBackgroundThread(DbCategory assetType) => StartOnBackgroundThread(assetType, AnalyzeMode.Verify);
 

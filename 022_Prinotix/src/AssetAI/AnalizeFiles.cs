@@ -25,7 +25,7 @@ namespace Prinotix.AssetAI
         /// the successor pass is started inline after the finally block.
         /// </summary>
         public void Start(
-            DbCategory assetType = DbCategory.ThreeD,
+            DbCategory assetType = DbCategory.Models,
             AnalyzeMode analyzeMode = AnalyzeMode.AnalyzeOnlyTagless,
             int batchLimit = 32)
         {
@@ -388,7 +388,7 @@ namespace Prinotix.AssetAI
                         // Inline the single next pass. Re-entering the generic launch path could
                         // find an already-running user/annotation successor or create a second
                         // request loop; this wrapper's finally decides whether a successor exists.
-                        startedSuccessorScan = StartOnBackgroundThread(DbCategory.ThreeD);
+                        startedSuccessorScan = StartOnBackgroundThread(DbCategory.Models);
                     }
                     else
                     {

@@ -2815,7 +2815,7 @@ namespace Prinotix.AssetAI
         /// insert gives -1. The preview row is created before the file, so its id can be stored on
         /// it.
         /// </summary>
-        public static (int fileDataId, int? previewId) InsertOrGetFileData(SQLiteConnection connection, string path, string preview, DbCategory assetType = DbCategory.None)
+        public static (int fileDataId, int? previewId) InsertOrGetFileData(SQLiteConnection connection, string path, string preview, DbCategory assetType = DbCategory.Empty)
         {
             int? previewId = null;
 
@@ -2869,7 +2869,7 @@ namespace Prinotix.AssetAI
                     var sets = new System.Collections.Generic.List<string>();
                     if (previewId != null)
                         sets.Add($"{Column.AiPreviewId} = @aiPreviewId");
-                    if (assetType != DbCategory.None)
+                    if (assetType != DbCategory.Empty)
                     {
                         // Chunk always wins; other categories only fill an empty one.
                         string catAssign = assetType == DbCategory.Chunk
@@ -2910,7 +2910,7 @@ namespace Prinotix.AssetAI
                 colNames.Add("AIPreviewID");
                 colValues.Add("@aiPreviewId");
             }
-            if (assetType != DbCategory.None)
+            if (assetType != DbCategory.Empty)
             {
                 colNames.Add("Category");
                 colValues.Add(((int)assetType).ToString());

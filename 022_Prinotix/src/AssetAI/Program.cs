@@ -396,7 +396,7 @@ namespace Prinotix.AssetAI
             var filelist         = (string)null;
             var maxVersion       = (int?)null;
             var cleanupDirsPath  = (string)null;
-            var assetType        = DbCategory._3D;
+            var assetType        = DbCategory.Models;
             var analyzeMode      = AnalyzeMode.Verify;
             // Set by `--action ByCustomer`; forwarded with the file list.
             var byCustomer       = false;
@@ -738,7 +738,7 @@ namespace Prinotix.AssetAI
                 }
             }
             else if (string.IsNullOrEmpty(cleanupDirsPath) && !isPaused)
-                analizer?.StartInBackground(DbCategory._3D, AnalyzeMode.Verify);
+                analizer?.StartInBackground(DbCategory.Models, AnalyzeMode.Verify);
         }
 
         private static void HandleTextSearchRequest(TextReader reader, TextWriter writer)
@@ -880,7 +880,7 @@ namespace Prinotix.AssetAI
             try
             {
                 // Builds a separate AnalizeFiles just to score categories in this one-off CLI run.
-                var categoryAnalizer = new AnalizeFiles(Prinotix.Shared.AssetAI.Constants.ConfigPath, DbCategory._3D);
+                var categoryAnalizer = new AnalizeFiles(Prinotix.Shared.AssetAI.Constants.ConfigPath, DbCategory.Models);
                 var categories = categoryAnalizer.GetCategoriesForEmbedding(embedding, query);
                 Console.WriteLine($"[textquery] categories ({categories.Length}):");
                 foreach (var category in categories.OrderByDescending(c => c.Score))
@@ -1080,7 +1080,7 @@ namespace Prinotix.AssetAI
                 // External image-query pipe server on a background thread.
                 StartImageQueryServer();
 
-                analizer = new AnalizeFiles(Prinotix.Shared.AssetAI.Constants.ConfigPath, DbCategory._3D);
+                analizer = new AnalizeFiles(Prinotix.Shared.AssetAI.Constants.ConfigPath, DbCategory.Models);
                 // An Exit received during the constructor clears isRunning. Returning here still
                 // runs the shutdown and mutex release in finally.
                 if (!isRunning)
@@ -1114,7 +1114,7 @@ namespace Prinotix.AssetAI
                 else
                 {
                     var start = DateTime.Now;
-                    analizer.Start(DbCategory._3D, AnalyzeMode.Verify);
+                    analizer.Start(DbCategory.Models, AnalyzeMode.Verify);
                     Console.WriteLine($"=== Minutes: {(System.DateTime.Now - start).TotalMinutes:F2} ===");
                 }
 

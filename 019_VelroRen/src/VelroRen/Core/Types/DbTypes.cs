@@ -26,13 +26,7 @@ public enum DbCategory
     StoryMovies = 0x800,
     Multimedia = 0x1000,
 
-    // The AI indexer's names: 3D assets are the models, styles a category set of their own.
-    None = Empty,
-    Assets = Models,
-    _3D = Models,
-    ThreeD = Models,
-    Model3D = Models,
-    Material = Materials,
+    // The AI indexer's style categories (its 3D assets are the models).
     Styles = 0x2000
 }
 
