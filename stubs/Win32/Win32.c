@@ -11,6 +11,7 @@
 #include <stdint.h>
 #include <string.h>
 #include <wchar.h>
+#include <dlfcn.h>
 
 typedef int (*EnumWindowsProc)(void *hwnd, void *lparam);
 
@@ -81,3 +82,16 @@ int QueryFullProcessImageName(void *handle, unsigned flags, uint16_t *name, int 
 {
     return QueryFullProcessImageNameW(handle, flags, name, size);
 }
+
+/* A library is found when the dynamic loader finds it under that name (a Windows DLL name never is). */
+void *LoadLibraryExW(const uint16_t *name, void *file, unsigned flags)
+{
+    char path[1024];
+    size_t i = 0;
+    for (; name[i] && i < sizeof path - 1; i++)
+        path[i] = (char)name[i];
+    path[i] = 0;
+    return dlopen(path, RTLD_LAZY);
+}
+void *LoadLibraryEx(const uint16_t *name, void *file, unsigned flags) { return LoadLibraryExW(name, file, flags); }
+int FreeLibrary(void *module) { return module && dlclose(module) == 0; }

@@ -9,12 +9,12 @@ using Xunit;
 
 namespace Prinotix.Tests
 {
-    /// <summary>The update helper (CheckUpdate.exe, 009) started through its Main, against stubs/UpdateServer.</summary>
-    public class UpdateHelperTests : IClassFixture<UpdateServer>
+    /// <summary>The update helper (CheckUpdate.exe, 009) started through its Main, against stubs/WebServer.</summary>
+    public class UpdateHelperTests : IClassFixture<WebServer>
     {
-        private readonly UpdateServer _server;
+        private readonly WebServer _server;
 
-        public UpdateHelperTests(UpdateServer server)
+        public UpdateHelperTests(WebServer server)
         {
             _server = server;
             WebInfo.Site = server.Site;

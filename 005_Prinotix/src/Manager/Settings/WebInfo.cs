@@ -22,11 +22,12 @@ namespace Prinotix.Manager.Settings
         /// <summary>
         /// The "WebInfo.Site" setting of the program's config file points the site root elsewhere
         /// (the build points it at the local stand-in server); without it the vendor's site is used.
+        /// The update check, the promotion (demo) and the registration addresses follow it.
         /// </summary>
         public static string Site { get; set; } = ConfigurationManager.AppSettings["WebInfo.Site"] ?? SITE;
         
         public static string ProductInfo { get { return PRODUCT_INFO; } }
-        public static string PromotionBaseUrl { get { return PROMOTION_URL; } }
+        public static string PromotionBaseUrl { get { return PROMOTION_URL.Replace(SITE, Site); } }
         /// <summary>
         /// The plugin id is appended unencoded as the query value, for example product 99 gives
         /// "product-info.php?product=99".
@@ -37,7 +38,7 @@ namespace Prinotix.Manager.Settings
         public static string GetManualLink(int plugin) { return ProductInfo + "?manual=" + plugin; }
         public static string GetForumLink(int plugin) { return ProductInfo + "?forum=" + plugin; }
         public static string LoginPage { get { return LOGIN_PAGE; } }
-        public static string Registration { get { return REGISTRATION; } }
+        public static string Registration { get { return REGISTRATION.Replace(SITE, Site); } }
         /// <summary>
         /// Built from Site, so it follows any change to the site root, unlike the other fixed
         /// links.

@@ -3,11 +3,13 @@ using Prinotix.Manager.Install.Localization;
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     /// <summary>
     /// Downloads an AI model archive and extracts it into the config folder. Validation after
     /// extraction rejects anything that does not look like the requested model variant.
@@ -16,8 +18,8 @@ namespace Prinotix.Manager.Install
     {
         #region Constants
 
-        internal const string DownloadUrl = "https://downloads.example/content/product-info.php?onnx";
-        internal const string TextEncoderDownloadUrl = "https://downloads.example/content/product-info.php?onnx-text_encoder";
+        internal static readonly string DownloadUrl = Settings.Address("https://downloads.example/content/product-info.php?onnx");
+        internal static readonly string TextEncoderDownloadUrl = Settings.Address("https://downloads.example/content/product-info.php?onnx-text_encoder");
 
         internal const string CacheFileNameFull = "clip-vit-l14-full.zip";
         internal const string CacheFileNameTextEncoder = "clip-vit-l14-text_encoder.zip";

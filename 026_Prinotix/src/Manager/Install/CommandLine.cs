@@ -1,7 +1,7 @@
 using Prinotix.Manager.Install.Helpers;
 using Prinotix.Manager.Install.Localization;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

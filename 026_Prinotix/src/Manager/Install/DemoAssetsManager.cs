@@ -18,6 +18,7 @@ using Microsoft.VisualBasic.FileIO;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     /// <summary>
     /// Downloads and installs demo asset packs and keeps their install, move and uninstall state in
     /// DemoAssets.ini under the local app data settings folder.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using Prinotix.Helpers;
+using static Prinotix.Helpers;
 
 namespace Prinotix.Manager.Install {
     /// <summary>

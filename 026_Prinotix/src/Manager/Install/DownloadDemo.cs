@@ -7,7 +7,7 @@ namespace Prinotix.Manager.Install
     /// This holds the request parameters that the demo asset downloads send with every signed
     /// request.
     /// </summary>
-    class DownloadDemo
+    public partial class DownloadDemo
     {
         public struct DownloadData
         {

@@ -8,10 +8,12 @@ using System.Windows.Forms;
 using Prinotix.Manager.Install.Helpers;
 using Prinotix.Manager.Install.Localization;
 using Prinotix.Manager.Install.Properties;
+using Prinotix.Manager.Install.Controls;
 using Prinotix.Forms;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     using Prinotix.Manager.Install.Properties;
     public class FormWizard : WrapperForm
     {

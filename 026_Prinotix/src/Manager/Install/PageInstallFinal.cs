@@ -2,7 +2,7 @@ using Prinotix.Manager.Install.Helpers;
 using Prinotix.Manager.Install.Localization;
 using Prinotix.IO;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,6 +13,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     public partial class PageInstallFinal : UserControl, WizardPage
     {
         public PageInstallFinal()
@@ -1176,6 +1177,6 @@ namespace Prinotix.Manager.Install
 
         #endregion
 
-        public Forms.Button DefaultButton => buttonSetup;
+        public Prinotix.Forms.Button DefaultButton => buttonSetup;
     }
 }

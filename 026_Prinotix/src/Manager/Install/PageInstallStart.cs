@@ -5,6 +5,7 @@ using Prinotix.Manager.Install.Localization;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     public partial class PageInstallStart : UserControl, WizardPage
     {
         private bool _languageComboInitialized;

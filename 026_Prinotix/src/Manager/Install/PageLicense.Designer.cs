@@ -63,7 +63,6 @@ namespace Prinotix.Manager.Install {
 
                 richTextBoxLicense.DetectUrls = false;
                 richTextBoxLicense.Rtf = string.Empty;
-                richTextBoxLicense.SelectedRtf = string.Empty;
 
                 richTextBoxLicense.LinkClicked += (s, ev) => {
                     Settings.Start(ev.LinkText);

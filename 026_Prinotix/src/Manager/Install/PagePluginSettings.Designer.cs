@@ -372,25 +372,25 @@ namespace Prinotix.Manager.Install
         private System.Windows.Forms.Panel panelBack;
         private System.Windows.Forms.Panel panelMain;
         private System.Windows.Forms.Panel panelSetup;
-        private Forms.Button buttonNext;
-        private Forms.Button buttonCancel;
+        private Prinotix.Forms.Button buttonNext;
+        private Prinotix.Forms.Button buttonCancel;
         private System.Windows.Forms.Panel panelImageHolder;
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.LinkLabel linkLabelImage;
-        private Forms.CheckBox chkUseDeleteKey;
-        private Forms.CheckBox chkInstall_menu;
-        private Forms.CheckBox chkAutoRelinkModels;
-        private Forms.CheckBox chkCheckUpdates;
+        private Prinotix.Forms.CheckBox chkUseDeleteKey;
+        private Prinotix.Forms.CheckBox chkInstall_menu;
+        private Prinotix.Forms.CheckBox chkAutoRelinkModels;
+        private Prinotix.Forms.CheckBox chkCheckUpdates;
         private System.Windows.Forms.Label labelAutoRelinkHelp;
         private System.Windows.Forms.Label labelInstalling;
-        private Forms.CheckBox chkAutoRelinkMaterials;
+        private Prinotix.Forms.CheckBox chkAutoRelinkMaterials;
         private System.Windows.Forms.ToolTip toolTipAdvanced1;
         private System.Windows.Forms.Panel panelEmailPanel;
-        private Forms.Button buttonBack;
+        private Prinotix.Forms.Button buttonBack;
         private System.Windows.Forms.Label labelInfo;
         private System.Windows.Forms.LinkLabel linkLabelEmail;
-        private Forms.GroupBox groupBoxOverrideSettings;
-        private Forms.CheckBox checkBoxOverrideSettings;
+        private Prinotix.Forms.GroupBox groupBoxOverrideSettings;
+        private Prinotix.Forms.CheckBox checkBoxOverrideSettings;
         private System.Windows.Forms.Panel panelAutoRelink;
     }
 }

@@ -6,6 +6,7 @@ using Prinotix.Manager.Install.Localization;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     public partial class PagePluginSettings : UserControl, WizardPage
     {
         public PagePluginSettings()

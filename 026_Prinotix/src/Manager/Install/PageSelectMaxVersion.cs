@@ -10,6 +10,7 @@ using Microsoft.Win32;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     public class PageSelectMaxVersion : UserControl, WizardPage
     {
         private const int MIN_SUPPORTED_VERSION = 2016;

@@ -7,13 +7,13 @@ using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Manager.Install.Helpers;
 using Prinotix.Manager.Install.Localization;
-using Prinotix.Shared.AssetAI;
-using Prinotix.Shared.SharedFunctions;
+using static Prinotix.Shared.AssetAI;
 
 using LanguageInfo = Prinotix.Shared.AssetAI.TranslateModels.LanguageInfo;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     /// <summary>
     /// Downloads the optional Offline Translation model of one language into
     /// the folder AssetAI's offline translation scans
@@ -30,7 +30,7 @@ namespace Prinotix.Manager.Install
     internal class TranslateModelDownloader
     {
         /// <summary>Per-language model archive URL; the short code is appended.</summary>
-        private const string DownloadUrlBase = "https://models.example/content/product-info.php?onnx-language=";
+        private static readonly string DownloadUrlBase = Settings.Address("https://models.example/content/product-info.php?onnx-language=");
 
         /// <summary>
         /// The presence of this file alone marks a model folder as installed.

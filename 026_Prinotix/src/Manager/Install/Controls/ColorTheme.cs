@@ -3,7 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using Prinotix.Manager.Install.Interop;
+using Prinotix.Drawing;
+using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Install.Properties;
 
 namespace Prinotix.Manager.Install.Controls

@@ -6,21 +6,21 @@ using System.Net.Sockets;
 
 namespace Prinotix.Tests
 {
-    /// <summary>Runs stubs/UpdateServer on a free local port, on an update XML and a folder of files.</summary>
-    public sealed class UpdateServer : IDisposable
+    /// <summary>Runs stubs/WebServer (web_server.py) on a free local port, on an update XML and a folder of files.</summary>
+    public sealed class WebServer : IDisposable
     {
         private readonly Process _process;
 
-        public UpdateServer()
+        public WebServer()
         {
-            Folder = TestFiles.NewFolder("update-server");
+            Folder = TestFiles.NewFolder("web-server");
             Directory.CreateDirectory(Path.Combine(Folder, "files"));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Site = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
             listener.Stop();
 
-            var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/UpdateServer/update_server.py"));
+            var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/WebServer/web_server.py"));
             _process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --port {new Uri(Site).Port} --xml \"{Xml}\" --files \"{Path.Combine(Folder, "files")}\"")
             {
                 UseShellExecute = false,
