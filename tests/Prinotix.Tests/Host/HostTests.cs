@@ -99,6 +99,22 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void FileVersion_RejectsFbxOlderThan7100()
+        {
+            var dir = TestFiles.NewFolder("fbx");
+            string Fbx(string name, int version)
+            {
+                var path = Path.Combine(dir, name);
+                var header = Encoding.ASCII.GetBytes("Kaydara FBX Binary  \0\x1a\0");
+                File.WriteAllBytes(path, header.Concat(BitConverter.GetBytes(version)).Concat(new byte[16]).ToArray());
+                return path;
+            }
+
+            Assert.True(Drawing.Render.FileVersion.IsSupported(Fbx("new.fbx", 7400)));
+            Assert.False(Drawing.Render.FileVersion.IsSupported(Fbx("old.fbx", 6100)));
+        }
+
+        [Fact]
         public void Thumbnail_IsMadeFromAPng()
         {
             var dir = TestFiles.NewFolder("thumbnail");
@@ -113,6 +129,14 @@ namespace Prinotix.Tests.Host
 
             Assert.True(File.Exists(Path.Combine(dir, "cache", "wide.png")));
             Assert.Null(Drawing.Thumbnail.ThumbnailFromFile(Path.Combine(dir, "missing.png"), null, null, 64));
+
+            // The picture's record: size, type and alpha, as the asset details show them.
+            var info = BitmapInfo.GetBitmapInfo(png);
+            Assert.Equal(200, info.Width);
+            Assert.Equal(100, info.Height);
+            Assert.Equal(BitmapTypes.BMM_TRUE_32, info.Type);
+            Assert.True(info.HasAlfa);
+            Assert.Equal(default(BitmapInfo), BitmapInfo.GetBitmapInfo(Path.Combine(dir, "missing.png")));
         }
     }
 }

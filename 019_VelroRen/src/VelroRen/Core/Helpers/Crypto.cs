@@ -8,7 +8,7 @@ namespace VelroRen.Core.Helpers;
 /// Computes MD5 digests as lowercase hex strings; every overload returns null for missing or null
 /// input instead of throwing.
 /// </summary>
-public static class Crypto
+public static partial class Crypto
 {
     public static string GetMD5HashFromFile(string fileName)
     {
@@ -74,7 +74,7 @@ public static class Crypto
         return GetMD5Hash(b);
     }
 
-    public static string GetMD5Hash(string input)
+    public static string GetMD5Hash(this string input)
     {
         // Blank or whitespace-only strings give null, not the digest of empty input.
         if (string.IsNullOrWhiteSpace(input))
