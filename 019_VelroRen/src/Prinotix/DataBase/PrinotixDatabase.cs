@@ -11,6 +11,18 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
+
+    // Other names the code gives these types: the server database is MySQL/MariaDB.
+    None = Unknown,
+    UNK = Unknown,
+    Undefined = Unknown,
+    Sqlite = SQLite,
+    MySql = MySQL,
+    Server = MySQL,
+    SQLServer = MySQL,
+    SqlTeamwork = MySQL,
+    Team = MySQL,
+    PostgreSQL = MySQL,
 }
 
 /// <summary>

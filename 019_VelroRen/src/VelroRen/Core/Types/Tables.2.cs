@@ -469,4 +469,21 @@ public enum ColumnType
     LongVarChar,
     Blob,
     MediumBlob,
+
+    // Other names the code gives these types. A type is written through its value (or its name,
+    // which names the same engine type), so equal values stand for one type.
+    INTEGER = BigInt,
+    Integer = BigInt,
+    BIGINT = BigInt,
+    BOOLEAN = Bit,
+    Boolean = Bit,
+    Binary = BigInt,
+    TEXT = LongVarChar,
+    LONGTEXT = Text,
+    VARCHAR = SmallVarChar,
+    String = SmallVarChar,
+    BLOB = Blob,
+    Vector = Blob,
+    LONGBLOB = MediumBlob,
+    LongBlob = MediumBlob,
 }

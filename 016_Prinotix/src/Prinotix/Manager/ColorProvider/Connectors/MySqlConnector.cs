@@ -6,14 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ColorProvider;
-using ColorProvider.Helpers;
-using ColorProvider.Models.Null;
 using VelroRen.Core.Entities.Common;
 using VelroRen.Core.Entities.MySql;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using MySqlConnector;
-using Proxy = Prinotix.Proxy.Logging;
 using Prinotix.Manager.ColorProvider.Models.Enums;
 using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
 using Column = ColorProvider.Models.Enums.Column;
@@ -21,6 +18,9 @@ using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
 
 namespace Prinotix.Manager.ColorProvider.Connectors
 {
+    using Proxy = Prinotix.Proxy.Logging;
+    using MySqlTable = VelroRen.Core.Entities.MySql.MySqlTable;
+
     /// <summary>
     /// MySql DbConnector
     /// </summary>
@@ -458,7 +458,7 @@ namespace Prinotix.Manager.ColorProvider.Connectors
                                                 ColumnType.INTEGER, true),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.Path, ColumnType.TEXT,
                                                 true, false,
-                                                true, index: true),
+                                                true),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.ColorIndex, ColumnType.INTEGER,
                                                 false, false, true, "0"),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.IsOverrideColor,
@@ -486,16 +486,13 @@ namespace Prinotix.Manager.ColorProvider.Connectors
                                         {
                                             idColumn,
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.data_svg, ColumnType.LONGTEXT,
-                                                notNull: false,
-                                                index: true,
-                                                isLobData: true),
+                                                notNull: false),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.data_char, ColumnType.BIGINT,
                                                 notNull: true, defaultValue: "0"),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.font_id, ColumnType.INTEGER),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.Name, ColumnType.VARCHAR,
                                                 notNull: false,
-                                                defaultValue: "NULL",
-                                                index: true),
+                                                defaultValue: "NULL"),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.data_svg_hash, ColumnType.VARCHAR,
                                                 notNull: false,
                                                 unique: true),
@@ -516,15 +513,13 @@ namespace Prinotix.Manager.ColorProvider.Connectors
                                         {
                                             idColumn,
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.Name, ColumnType.VARCHAR,
-                                                notNull: false,
-                                                index: true),
+                                                notNull: false),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.font_data, ColumnType.LONGBLOB,
                                                 notNull: false),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.font_data_hash, ColumnType.VARCHAR,
                                                 notNull: false),
                                             new DbColumn(global::ColorProvider.Models.Enums.Column.source, ColumnType.VARCHAR,
-                                                notNull: false,
-                                                index: true)
+                                                notNull: false)
                                         },
                                         Indexes = new List<DbIndex>()
                                         {

@@ -14,6 +14,7 @@ using System.Linq;
 using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
 using Column = ColorProvider.Models.Enums.Column;
 using DbColumn = VelroRen.Core.Entities.Common.DbColumn;
+using SQLiteIndex = VelroRen.Core.Entities.SQLite.SQLiteIndex;
 
 namespace Prinotix.Manager.ColorProvider.Connectors;
 

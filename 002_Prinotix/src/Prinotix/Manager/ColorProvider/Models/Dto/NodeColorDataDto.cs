@@ -15,12 +15,10 @@ namespace Prinotix.Manager.ColorProvider.Models.Dto
 
         public bool IsOverrideColor { get; set; }
 
-        /// <summary>
-        /// The enum has no zero member, so a new instance holds an unnamed value until TreeType is
-        /// set.
-        /// </summary>
-        public TreeViewType TreeType { get; set; }
+        public Prinotix.Configuration.AssetCategory TreeType { get; set; }
 
         public string Path { get; set; }
+
+        public long ImageKey { get; set; }
     }
 }

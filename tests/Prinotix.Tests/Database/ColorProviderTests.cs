@@ -1,0 +1,35 @@
+using System.IO;
+using System.Linq;
+using Prinotix.Configuration;
+using Prinotix.Manager.ColorProvider.Connectors;
+using Prinotix.Manager.ColorProvider.Models.Dto;
+using Xunit;
+
+namespace Prinotix.Tests.Database
+{
+    public class ColorProviderTests
+    {
+        public static TheoryData<string> Engines => CatalogueTests.Engines;
+
+        private static SQLAbsConnector NewConnector(string engine) => engine == "sqlite"
+            ? new SQLiteConnector(Path.Combine(TestFiles.NewFolder("colors"), "colors.db"))
+            : new Manager.ColorProvider.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, MariaDb.NewDatabaseName("colors"), silent: true);
+
+        [Theory, MemberData(nameof(Engines))]
+        public void ColourTagIsStoredAndReadBackWithItsSubfolders(string engine)
+        {
+            var colors = new Manager.ColorProvider.ColorProvider(NewConnector(engine), 2);
+            var folder = Path.Combine(Path.GetTempPath(), "assets", "furniture");
+
+            Assert.True(colors.Add(new NodeColorDataDto { Path = folder, DbIndex = 7, ColorIndex = 3, AreFilesInSubDirs = true, TreeType = AssetCategory.Models }));
+            Assert.True(colors.Add(new NodeColorDataDto { Path = Path.Combine(folder, "chairs"), DbIndex = 7, ColorIndex = 5, TreeType = AssetCategory.Models }));
+
+            var tag = colors.GetByPath(folder + Path.DirectorySeparatorChar, 7);
+            Assert.Equal(3, tag.ColorIndex);
+            Assert.True(tag.AreFilesInSubDirs);
+            Assert.Equal(AssetCategory.Models, tag.TreeType);
+            Assert.Null(colors.GetByPath(folder, 8));
+            Assert.Equal(new long[] { 5 }, colors.GetSubdirs(folder, 7, (int)AssetCategory.Models).Select(d => d.ColorIndex));
+        }
+    }
+}
