@@ -7,6 +7,7 @@ using OpenMcdf;
 using Prinotix.AssetData;
 using Prinotix.Drawing;
 using Prinotix.MaxBindings;
+using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Xunit;
 
@@ -137,6 +138,57 @@ namespace Prinotix.Tests.Host
             Assert.Equal(BitmapTypes.BMM_TRUE_32, info.Type);
             Assert.True(info.HasAlfa);
             Assert.Equal(default(BitmapInfo), BitmapInfo.GetBitmapInfo(Path.Combine(dir, "missing.png")));
+        }
+
+        [Fact]
+        public void PluginManager_ReadsTheShippedRendererAndMaterialFiles()
+        {
+            // LOCALAPPDATA is XDG_DATA_HOME here; without the two files the plug-in asks for a reinstall.
+            var localAppData = TestFiles.NewFolder("localappdata");
+            var xdgDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            const string materialQuery = "classOf Standardmaterial != UndefinedClass and Standardmaterial.creatable";
+            EventHandler<EventArgs> host = (sender, e) =>
+            {
+                if (e is ExecuteMaxScriptEventArgs<object> classes && classes.Script.Contains("RendererClass.Classes"))
+                    classes.Result = new object[] { new object[] { "Default_Scanline_Renderer", new object[] { 1, 0 } } };
+                else if (e is ExecuteMaxScriptEventArgs<string> current && current.Script == "(classOf renderers.current) as string")
+                    current.Result = "Default_Scanline_Renderer";
+            };
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", localAppData);
+            MaxScript.ExecuteMaxScript += host;
+            ManagedServices.MaxscriptSDK.Answers[materialQuery] = true;
+            try
+            {
+                var missing = Assert.Throws<FileNotFoundException>(() => PluginManager.Instance);
+                Assert.Contains("Renderer.xml", missing.Message);
+
+                // The files the build ships in data/assets/, where the installer puts them.
+                var assets = Directory.CreateDirectory(Path.Combine(localAppData, "Prinotix", "data", "assets")).FullName;
+                foreach (var file in new[] { "Renderer.xml", "Material.xml" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", file), Path.Combine(assets, file));
+
+                // The host's scanline renderer (class ID 1, 0) is the current one, with its material and the bitmap texture.
+                var current = PluginManager.Renderer.CurrentRenderer;
+                Assert.Equal(RenderFlags.Scanline, current.RenderFlags);
+                Assert.True(current.IsCreatable);
+                Assert.Equal("Standardmaterial", current.Material.ClassName);
+                Assert.True(current.Texture.IsRealWorldSupport);
+                Assert.Same(current.Material, PluginManager.Material.GetDefaultMaterial(PluginManager.DefaultMaterialDisplayText));
+                Assert.Same(current.Material, PluginManager.Material.GetDefaultMaterial("A material the host lacks"));
+
+                // Proxy files are known by their extensions, each with its renderer's flag.
+                Assert.Equal(RenderFlags.Corona, PluginManager.Proxy.GetProxyClass(@"C:\models\chair.CPROXY").RenderFlags);
+                Assert.True(PluginManager.Proxy.IsProxyExtension("tree.vrmesh"));
+                Assert.False(PluginManager.Proxy.IsProxyExtension("tree.max"));
+                Assert.Contains(".mod.thea", PluginManager.ProxyExtensions);
+                Assert.Null(PluginManager.Proxy.GetRenderer(PluginManager.Proxy.GetProxyClass("tree.vrmesh")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgDataHome);
+                MaxScript.ExecuteMaxScript -= host;
+                ManagedServices.MaxscriptSDK.Answers.Remove(materialQuery);
+            }
         }
     }
 }

@@ -25,7 +25,8 @@ namespace Prinotix.MaxBindings.Plugin
 
 		public override RenderFlags Parent { get; set; }
 
-		public override string ClassName { get; set; }
+		// Reads the field that SetClassName writes, so the host's class name replaces the XML one.
+		public override string ClassName { get { return _className; } set { _className = value; } }
 
 		public override string DisplayName { get; set; }
 
