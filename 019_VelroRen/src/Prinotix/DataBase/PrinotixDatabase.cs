@@ -11,8 +11,18 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
-    // The code names the same type under this spelling too.
+
+    // Other names the code gives these types: the server database is MySQL/MariaDB.
+    None = Unknown,
+    UNK = Unknown,
+    Undefined = Unknown,
+    Sqlite = SQLite,
     MySql = MySQL,
+    Server = MySQL,
+    SQLServer = MySQL,
+    SqlTeamwork = MySQL,
+    Team = MySQL,
+    PostgreSQL = MySQL,
 }
 
 /// <summary>
