@@ -7,19 +7,16 @@ using System.Linq;
 using System.Threading;
 using VelroRen.Core;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Items;
 using VelroRen.Core.Types;
 using Prinotix.Configuration;
-using Prinotix.Logging.Proxy;
-using Prinotix.Shared.AssetAI;
-using Prinotix.Product.Plugin;
+using static Prinotix.Shared.AssetAI;
 
 
 namespace Prinotix.AssetAI
 {
     public partial class AnalizeFiles
     {
-        public class AnalyzeData
+        public partial class AnalyzeData
         {
             public string? Path { get; set; }
             public string? Preview { get; set; }
@@ -27,7 +24,7 @@ namespace Prinotix.AssetAI
             /// <summary>
             /// Assets are treated as 3D models unless the caller sets a different type.
             /// </summary>
-            public DbCategory AssetType { get; set; } = DbCategory.Model3D;
+            public DbCategory AssetType { get; set; } = DbCategory.Models;
             public List<AiResult> Result { get; set; } = new List<AiResult>();
             public List<AiData> AiObjectData { get; set; } = new List<AiData>();
             public List<AiData> AiStylesData { get; set; } = new List<AiData>();

@@ -8,18 +8,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Prinotix.Categories.Parser;
 using Prinotix.Extensions;
-using Prinotix.Extensions.CLI;
-using Prinotix.Logging.Proxy;
 using Prinotix.Manager.Localization;
-using Prinotix.Product.Plugin.Extensions;
-using Prinotix.Product.Plugin.Features.LocalAI;
-using Prinotix.Product.Plugin.Scripts;
-using Prinotix.Product.Plugin.Scripts.Parsers;
-using Prinotix.Shared.AssetAI;
-using Prinotix.Shared.Languages;
+using static Prinotix.Shared.AssetAI;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
-using Schema = VelroRen.Core.Types.Schema;
 
 namespace Prinotix.AssetAI
 {
@@ -33,7 +25,7 @@ namespace Prinotix.AssetAI
         /// the successor pass is started inline after the finally block.
         /// </summary>
         public void Start(
-            DbCategory assetType = DbCategory.ThreeD,
+            DbCategory assetType = DbCategory.Models,
             AnalyzeMode analyzeMode = AnalyzeMode.AnalyzeOnlyTagless,
             int batchLimit = 32)
         {
@@ -396,7 +388,7 @@ namespace Prinotix.AssetAI
                         // Inline the single next pass. Re-entering the generic launch path could
                         // find an already-running user/annotation successor or create a second
                         // request loop; this wrapper's finally decides whether a successor exists.
-                        startedSuccessorScan = StartOnBackgroundThread(DbCategory.ThreeD);
+                        startedSuccessorScan = StartOnBackgroundThread(DbCategory.Models);
                     }
                     else
                     {

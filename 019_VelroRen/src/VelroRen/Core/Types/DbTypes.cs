@@ -24,7 +24,10 @@ public enum DbCategory
     StoryImages = 0x200,
     StoryAudio = 0x400,
     StoryMovies = 0x800,
-    Multimedia = 0x1000
+    Multimedia = 0x1000,
+
+    // The AI indexer's style categories (its 3D assets are the models).
+    Styles = 0x2000
 }
 
 public enum CacheState
