@@ -15,6 +15,7 @@ namespace Prinotix.Manager.Install
 {
     using Prinotix.Manager.Install.Localization;
     using Prinotix.Manager.Install.Properties;
+    using WrapperForm = Prinotix.Manager.Install.Controls.WrapperForm;
     public class FormWizard : WrapperForm
     {
         /// <summary>
