@@ -17,6 +17,9 @@ namespace Prinotix.Configuration
 		Unknown = 1 << 7,
 		// Members the code names that the enum did not hold.
 		BitmapLights = 1 << 8,
-		Asset = 1 << 9
+		Asset = 1 << 9,
+		// The singular names that most of the code uses.
+		Model = Models,
+		Material = Materials
 	}
 }

@@ -41,6 +41,8 @@ namespace Prinotix.Configuration
 		MaterialPreviewSize,
 		// The support request dialog's sender (029).
 		SupportRequestName,
-		SupportRequestEmail
+		SupportRequestEmail,
+		// The batch window's name for the logging preference.
+		LogKeepALogFile = MakeLog
 	}
 }
