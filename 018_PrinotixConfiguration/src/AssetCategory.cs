@@ -18,6 +18,11 @@ namespace Prinotix.Configuration
 		// Members the code names that the enum did not hold.
 		BitmapLights = 1 << 8,
 		Asset = 1 << 9,
+		// The "open with" programs' categories (012).
+		Max = 1 << 10,
+		Map = 1 << 11,
+		File = 1 << 12,
+		Directory = 1 << 13,
 		// The singular names that most of the code uses.
 		Model = Models,
 		Material = Materials
