@@ -120,6 +120,7 @@ namespace Prinotix.Tests
                 var settings = Path.Combine(home, ".local", "share", "Prinotix", "ProjectManager_4", "3ds Max " + Year, "Settings", "Settings.ini");
                 Assert.Equal("SQLite", IniSettings.GetIniSetting(settings, "DataBase", "SQLType"));
                 Assert.True(IniSettings.GetIniSettingType(settings, "install", "update", false));
+                Assert.True(File.Exists(Path.Combine(home, ".local", "share", "Prinotix", "data", "assets", "Renderer.xml")));
             }
             finally
             {

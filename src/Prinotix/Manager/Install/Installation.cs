@@ -59,9 +59,31 @@ namespace Prinotix.Manager.Install
                 Logger.Write($"{settings.PluginName} {version} installed for 3ds Max {year}: {root}", Logger.MessageType.Info);
             }
 
+            InstallDataAssets();
+
             if (settings.AIEnable)
             {
                 InstallAIEngine(settings.AIPath);
+            }
+        }
+
+        /// <summary>
+        /// The renderer and material definitions (data\assets: Renderer.xml, Material.xml) go where
+        /// PluginManager reads them: %LOCALAPPDATA%\Prinotix\data\assets.
+        /// </summary>
+        private static void InstallDataAssets()
+        {
+            var source = Path.Combine(Settings.PackagePath, "data", "assets");
+            if (!Directory.Exists(source))
+            {
+                return;
+            }
+
+            var target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Product.Directory, "data", "assets");
+            Directory.CreateDirectory(target);
+            foreach (var file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
             }
         }
 
