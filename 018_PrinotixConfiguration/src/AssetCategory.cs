@@ -22,6 +22,9 @@ namespace Prinotix.Configuration
 		Max = 1 << 10,
 		Map = 1 << 11,
 		File = 1 << 12,
-		Directory = 1 << 13
+		Directory = 1 << 13,
+		// The singular names that most of the code uses.
+		Model = Models,
+		Material = Materials
 	}
 }
