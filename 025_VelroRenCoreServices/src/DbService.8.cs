@@ -544,7 +544,7 @@
         Exec(conn, $"CREATE VIRTUAL TABLE {VecItemsTable} USING vec0({Types.Column.ID} INTEGER PRIMARY KEY, {Types.Column.EMBEDDING} int8[{dimensions}]);");
       
         using SQLiteCommand read = conn.CreateCommand();
-        read.CommandText = $"SELECT {Types.Column.ID}, {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding}";
+        read.CommandText = $"SELECT {Types.Column.FileDataId}, {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding}";
         using SQLiteTransaction tx = conn.BeginTransaction();
         using SQLiteCommand insert = conn.CreateCommand();
         insert.Transaction = tx;
@@ -634,7 +634,7 @@
             using SQLiteCommand deleteVec = hasVecItems ? conn.CreateCommand() : null;
             using SQLiteCommand insertVec = hasVecItems ? conn.CreateCommand() : null;
             update.Transaction = tx;
-            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.filedata_embedding} ({Types.Column.ID}, {Types.Column.EMBEDDING}) VALUES (@id, @emb);";
+            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.filedata_embedding} ({Types.Column.FileDataId}, {Types.Column.EMBEDDING}) VALUES (@id, @emb);";
             SQLiteParameter idParam = update.CreateParameter();
             idParam.ParameterName = "@id";
             update.Parameters.Add(idParam);

@@ -182,7 +182,7 @@ namespace VelroRen.Core.Services
                         if (hasVecTable)
                         {
                             vec.Transaction = tx;
-                            vec.CommandText = $"DELETE FROM {VecItemsTable} WHERE {Column.FileDataId} = @id;";
+                            vec.CommandText = $"DELETE FROM {VecItemsTable} WHERE {Column.ID} = @id;";
                             pVec = vec.CreateParameter(); pVec.ParameterName = "@id"; vec.Parameters.Add(pVec);
                             vec.Prepare();
                         }
@@ -518,7 +518,7 @@ namespace VelroRen.Core.Services
                 using (SQLiteCommand vecCmd = conn.CreateCommand())
                 {
                     vecCmd.CommandText =
-                        $"SELECT {Column.FileDataId}, distance FROM {VecItemsTable} " +
+                        $"SELECT {Column.ID}, distance FROM {VecItemsTable} " +
                         $"WHERE {Column.Embedding} MATCH vec_int8(@q) AND k = @k ORDER BY distance;";
                     SQLiteParameter p1 = vecCmd.CreateParameter();
                     p1.ParameterName = "@q"; p1.Value = qQ;

@@ -108,6 +108,26 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new[] { Lamp }, db.FindFilesInSubFolders(ByName(".max")));
         }
 
+        [Fact]
+        public void EmbeddingMirrorOfTheServerCatalogueFindsTheNearestFile()
+        {
+            var db = New("mariadb", "mirror");
+            var files = new List<string> { Chair, Lamp, Path.Combine(Root, "rug.max") };
+            db.AddFiles(files);
+            var ids = db.GetDataItemIDs(files).Select(item => item.id).ToArray();
+            // Unit vectors stored as little-endian half floats: (1,0,0,0), (0,1,0,0), (.5,.5,.5,.5).
+            var halves = new[] { new ushort[] { 0x3C00, 0, 0, 0 }, new ushort[] { 0, 0x3C00, 0, 0 }, new ushort[] { 0x3800, 0x3800, 0x3800, 0x3800 } };
+            for (var i = 0; i < ids.Length; i++)
+                db.DbConnector.UpdateTable($"INSERT INTO {Tables.filedata_embedding} ({Column.FileDataId}, {Column.Embedding}) VALUES ({ids[i]}, @e)",
+                    new[] { db.DbConnector.GetDbParameter("@e", halves[i].SelectMany(System.BitConverter.GetBytes).ToArray()) });
+            var mirror = Path.Combine(TestFiles.NewFolder("mirror"), "embeddings.db");
+
+            Assert.True(db.RebuildEmbeddingMirror(mirror, out var copied, warmVectorCache: false));
+
+            Assert.Equal(3, copied);
+            Assert.Equal(new[] { ids[0], ids[2] }, db.FindSimilarInEmbeddingMirror(mirror, new[] { 1f, 0.1f, 0f, 0f }, topK: 2).Select(item => item.FileDataId));
+        }
+
         [Theory, MemberData(nameof(Engines))]
         public void BackupIsWrittenAndRestored(string engine)
         {
