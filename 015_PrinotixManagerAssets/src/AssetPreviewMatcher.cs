@@ -50,7 +50,7 @@ namespace Prinotix.Manager.Assets
         protected override bool SameNameNeighborLimitsSearch => !_ignoreSameNameNeighbor;
 
         protected override bool UsesPdfCatalog(ParentItem asset) =>
-            ItemsFilter.FilterItem(AssetCategory.Model3D, asset.FullPath);
+            ItemsFilter.FilterItem(AssetCategory.Models, asset.FullPath);
 
         protected override bool HasOwnModel(PreviewFile preview)
         {
@@ -83,7 +83,7 @@ namespace Prinotix.Manager.Assets
                 {
                     // Archives are skipped even when the model filter would accept them.
                     if (FreeImagePreviewResolver.IsArchive(file)) continue;
-                    if (!ItemsFilter.FilterItem(AssetCategory.Model3D, file)) continue;
+                    if (!ItemsFilter.FilterItem(AssetCategory.Models, file)) continue;
 
                     models.Add(FreeImagePreviewResolver.GetModelGroupKey(System.IO.Path.GetFileName(file)));
                     // Once a second group appears, the result can only be false, so the scan stops
@@ -112,7 +112,7 @@ namespace Prinotix.Manager.Assets
             {
                 // "rock.jpg" looks for a model file named plain "rock", with no extension.
                 string exact = System.IO.Path.Combine(directory, baseName);
-                if (System.IO.File.Exists(exact) && ItemsFilter.FilterItem(AssetCategory.Model3D, exact)) return true;
+                if (System.IO.File.Exists(exact) && ItemsFilter.FilterItem(AssetCategory.Models, exact)) return true;
 
                 // The pattern "rock.*" also returns "rock.v2.obj", whose stem "rock.v2" is
                 // rejected by the check below.
@@ -121,7 +121,7 @@ namespace Prinotix.Manager.Assets
                     // The wildcard also matches longer stems; only the exact base name counts.
                     if (!string.Equals(System.IO.Path.GetFileNameWithoutExtension(file), baseName, StringComparison.OrdinalIgnoreCase)) continue;
 
-                    if (ItemsFilter.FilterItem(AssetCategory.Model3D, file)) return true;
+                    if (ItemsFilter.FilterItem(AssetCategory.Models, file)) return true;
                 }
             }
             catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException

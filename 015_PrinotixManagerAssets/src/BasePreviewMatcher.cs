@@ -12,10 +12,7 @@ using System.Windows.Media.Media3D;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
-using Prinotix.Logging.Proxy;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.Localization.Framework;
-using Prinotix.Product.Plugin.Messages.Media;
 
 namespace Prinotix.Manager.Assets
 {

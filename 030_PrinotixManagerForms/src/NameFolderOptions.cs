@@ -48,9 +48,9 @@ namespace Prinotix.Manager.Forms
         /// <summary>
         /// A new instance on each read: 3 names, a 50-model sample and a 0.2 share.
         /// </summary>
-        public static FolderNameOptions Default => new FolderNameOptions(3, 50, 0.2, AssetCategory.Object);
+        public static FolderNameOptions Default => new FolderNameOptions(3, 50, 0.2, AssetCategory.Models);
 
-        public FolderNameOptions(int maxCategories, int sampleSize, double minShare, AssetCategory category = AssetCategory.Object)
+        public FolderNameOptions(int maxCategories, int sampleSize, double minShare, AssetCategory category = AssetCategory.Models)
         {
             Category = category;
             // Counts below 1 are raised to 1, so at least one category and one sample are always

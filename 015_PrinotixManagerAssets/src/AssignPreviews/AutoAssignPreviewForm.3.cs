@@ -156,7 +156,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 .Select(preview => (Path.GetDirectoryName(preview) ?? string.Empty).TrimEnd('\\', '/'))
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .ToList();
-            var args = MaxScript.OnAddGalleryToDatabase(batch, AssetCategory.Object, true, _insertPreviewsFirst, directories);
+            var args = MaxScript.OnAddGalleryToDatabase(batch, AssetCategory.Models, true, _insertPreviewsFirst, directories);
             // Files whose first preview changed are collected even when the write reports an
             // error.
             if (args != null) { _reclassifyFiles.UnionWith(args.NewFirstPreviewFiles); }
@@ -211,7 +211,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
         private Dictionary<string, List<string>> FindFreeImages(string directory, IList<string> orphans, List<string> thumbExtensions, Func<string, bool> isExcluded, AutoLogger logger)
         {
             var modelFiles = GetFolderModelFiles(directory, orphans);
-            return FreeImagePreviewResolver.Resolve(directory, modelFiles, orphans, thumbExtensions, textBoxFallbackMask.Text, isExcluded, IsProcessingCancelled, message => logger.Write(message, false), checkBoxFallbackFreeImages.Checked, checkBoxFallbackPdf.Checked, file => ItemsFilter.FilterItem(AssetCategory.Image, file), checkBoxFallbackSharedProduct.Checked, IsPreferMaskFolders);
+            return FreeImagePreviewResolver.Resolve(directory, modelFiles, orphans, thumbExtensions, textBoxFallbackMask.Text, isExcluded, IsProcessingCancelled, message => logger.Write(message, false), checkBoxFallbackFreeImages.Checked, checkBoxFallbackPdf.Checked, file => ItemsFilter.FilterItem(AssetCategory.Textures, file), checkBoxFallbackSharedProduct.Checked, IsPreferMaskFolders);
         }
 
         private List<string> GetFolderModelFiles(string directory, IEnumerable<string> assets)
@@ -331,7 +331,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             var matched = batchData.Where(entry => entry.Value.Count > 0).ToDictionary(entry => entry.Key, entry => entry.Value, StringComparer.OrdinalIgnoreCase);
             if (matched.Count == 0) { return; }
             var modelFiles = GetFolderModelFiles(directory, matched.Keys);
-            var resolved = FreeImagePreviewResolver.FindPreviewFoldersAbove(directory, modelFiles, matched, thumbExtensions, textBoxFallbackMask.Text, matcher.IsExcluded, IsProcessingCancelled, message => logger.Write(message, false), file => ItemsFilter.FilterItem(AssetCategory.Image, file), checkBoxFallbackSharedProduct.Checked);
+            var resolved = FreeImagePreviewResolver.FindPreviewFoldersAbove(directory, modelFiles, matched, thumbExtensions, textBoxFallbackMask.Text, matcher.IsExcluded, IsProcessingCancelled, message => logger.Write(message, false), file => ItemsFilter.FilterItem(AssetCategory.Textures, file), checkBoxFallbackSharedProduct.Checked);
             foreach (var entry in resolved)
             {
                 List<string> previews;
