@@ -1,20 +1,19 @@
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
-using Prinotix.Logging;
 using Prinotix.MaxOps;
 using Prinotix.Configuration;
-using Prinotix.Manager.Controls;
 using Prinotix.Manager.Finder;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Prinotix.Manager.Configuration;
 using Prinotix.Configuration.UI;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using Resources = Prinotix.Configuration.UI.Resources;
+
     class AssignPreviewFiles : AssignPreviewBase<string, string>
     {
         /// <summary>
@@ -244,7 +243,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                         new Dictionary<string, List<string>>(
                             StringComparer.OrdinalIgnoreCase
                         ) { [file] = candidates.ToList() },
-                        AssetCategory.Thumbnails,
+                        AssetCategory.Models,
                         true,
                         InsertAtFirst,
                         null);

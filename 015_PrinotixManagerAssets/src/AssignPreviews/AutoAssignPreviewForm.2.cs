@@ -177,7 +177,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     {
                         runException = exception;
                         logger.Write(
-                            $"{Environment.NewLine}Processing failed: {exception}", consoleOutput: false);
+                            $"{Environment.NewLine}Processing failed: {exception}", false);
                         Prinotix.Proxy.Logging.Instance.Error(exception, "[AssignPreviews] Processing failed");
                     }
                     finally
@@ -193,7 +193,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                         {
                             runException = runException ?? exception;
                             logger.Write("Failed to write the last batch of previews: " + exception.Message,
-                                consoleOutput: false);
+                                false);
                         }
                         // Reclassification happens even after a failed or stopped run, for the
                         // models that already got a new first preview.
@@ -207,13 +207,13 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                             {
                                 logger.Write(
                                     $"Sending {reclassifyList.Count} models with a new first preview to AI reclassification",
-                                    consoleOutput: false);
+                                    false);
                                 MaxScript.OnReclassifyFiles(reclassifyList, AssetCategory.Models);
                             }
                             catch (Exception exception)
                             {
                                 logger.Write("Failed to send models to AI reclassification: " + exception.Message,
-                                    consoleOutput: false);
+                                    false);
                             }
                         }
                         // A database write failure recorded during the run is reported only when
@@ -224,7 +224,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                             logger.Write(
                                 string.Format("{0}Failed to write previews to the database: {1}",
                                     Environment.NewLine, _writeFailure),
-                                consoleOutput: false);
+                                false);
                         }
                         // Caches are reset on both sides of matching, so image data does not
                         // outlive a run or leak into the next one.
@@ -253,7 +253,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     var summary = assignedPreviews == 0
                         ? "No matches found"
                         : $"Assigned {assignedPreviews} previews to {assignedFiles} files, {withoutPreview} files left without previews";
-                    logger.Write(Environment.NewLine + processingSummary + ". " + summary, consoleOutput: false);
+                    logger.Write(Environment.NewLine + processingSummary + ". " + summary, false);
 
                     // This is kept so later code can tell whether the last run ended with an
                     // error.
