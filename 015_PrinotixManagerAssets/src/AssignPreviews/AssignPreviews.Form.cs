@@ -9,7 +9,6 @@ namespace Prinotix.Manager.Assets.AssignPreviews
 	using Prinotix.Configuration;
 	using Prinotix.Drawing;
 	using Prinotix.Extensions;
-	using Prinotix.Logging.Proxy;
 	using Prinotix.Manager;
 	using Prinotix.Manager.Assets;
 	using Prinotix.Manager.Localization;

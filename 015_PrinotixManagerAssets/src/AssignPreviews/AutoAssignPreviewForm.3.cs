@@ -400,7 +400,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             // The match runs on a worker thread while the UI thread polls every 50 ms to move the
             // progress bar. The stop callback reads the captured 'stopped' flag, so a cancel seen
             // in the loop reaches the search without blocking the UI.
-            var task = Task.Run(() => matcher.BuildMatchDatabase(minScore, true, stopSearch: () => stopped || matcher.IsStopped || !_processing));
+            var task = Task.Run(() => matcher.BuildMatchDatabase(minScore, true, isCancelled: () => stopped || matcher.IsStopped || !_processing));
             try
             {
                 while (!((IAsyncResult)task).AsyncWaitHandle.WaitOne(50))

@@ -1,12 +1,10 @@
 using Prinotix.Classes.Extensions;
-using Prinotix.Classes.PdfCatalog;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.MaxOps;
 using Prinotix.Manager.Assets.AssignPreviews.Properties;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Thumbnail;
-using Prinotix.Types;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -19,6 +17,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
 {
     using Prinotix.Manager.Assets.AssignPreviews.Properties;
     using Prinotix.Manager.Localization.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public partial class AutoAssignPreviewForm
     {
         /// <summary>
@@ -97,7 +96,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             // just been unchecked drops its flag.
             searchDirsData = SearchDirs.None;
 
-            foreach (CheckBox compo in checkBoxSearchDirectories)
+            foreach (System.Windows.Forms.CheckBox compo in checkBoxSearchDirectories)
             {
                 if (compo.Checked == true)
                     searchDirsData |= (SearchDirs)compo.Tag;

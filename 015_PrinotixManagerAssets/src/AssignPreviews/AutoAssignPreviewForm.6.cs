@@ -118,7 +118,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             tabPageAssignPreview.SuspendLayout();
             panelImageTypes.SuspendLayout();
             groupBoxFallback.SuspendLayout();
-            pictureBoxFallbackInfo.BeginInit();
+            ((System.ComponentModel.ISupportInitialize)pictureBoxFallbackInfo).BeginInit();
             tabPageSorting.SuspendLayout();
             groupBoxClearGallery.SuspendLayout();
             groupBoxSorting.SuspendLayout();
@@ -1167,7 +1167,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             panelImageTypes.ResumeLayout(false);
             groupBoxFallback.ResumeLayout(false);
             groupBoxFallback.PerformLayout();
-            pictureBoxFallbackInfo.EndInit();
+            ((System.ComponentModel.ISupportInitialize)pictureBoxFallbackInfo).EndInit();
             tabPageSorting.ResumeLayout(false);
             tabPageSorting.PerformLayout();
             groupBoxClearGallery.ResumeLayout(false);

@@ -19,6 +19,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
 {
     using Prinotix.Manager.Assets.AssignPreviews.Properties;
     using Prinotix.Manager.Localization.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public partial class AutoAssignPreviewForm : MetroForm
     {
         /// <summary>
