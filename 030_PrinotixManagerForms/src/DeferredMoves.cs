@@ -1,5 +1,3 @@
-using Prinotix.Manager.Controls;
-
 namespace Prinotix.Manager.Forms
 {
     /// <summary>One staged move: the original location and the name it was given.</summary>

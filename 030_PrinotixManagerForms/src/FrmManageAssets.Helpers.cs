@@ -4,7 +4,6 @@ namespace Prinotix.Manager.Forms
     using System.Linq;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
-    using Prinotix.IO.Meta;
     using Prinotix.IO.Shell;
 
     /// <summary>

@@ -62,4 +62,45 @@ namespace Prinotix.Tests.Dialogs
                 RenamePlanner.Plan(new[] { new RenameEntry(a, Path.Combine(dir, "CON.txt")) }, new RenamePlannerOptions { Exists = File.Exists }).Entries[0].Skip);
         }
     }
+    public class DeferredMovesTests
+    {
+        private sealed class Disk : IMoveFileSystem, IDeferredMoveHost<string>
+        {
+            public string FailOn;
+            public bool Exists(string path) => File.Exists(path);
+            public string Backup(string path) { var backup = path + ".bak"; File.Move(path, backup); return backup; }
+            public void RestoreBackup(string backupPath, string path) => File.Move(backupPath, path);
+            public void DeleteBackup(string backupPath) => File.Delete(backupPath);
+            public bool Move(string key, string source, ref string target, bool targetExists, ref bool cancelled)
+            {
+                if (key == FailOn) return false;
+                File.Move(source, target);
+                return true;
+            }
+            public bool MoveBack(string key, string currentPath, string restoreTo) { File.Move(currentPath, restoreTo); return true; }
+            public void Moved(string key, string finalPath) { }
+            public void Restored(string key, string source, string target) { }
+        }
+
+        [Fact]
+        public void AFailedMoveRollsBackTheDoneOnesAndRestoresWhatTheyReplaced()
+        {
+            var dir = TestFiles.NewFolder("deferred");
+            string a = Path.Combine(dir, "a.txt"), b = Path.Combine(dir, "b.txt"), taken = Path.Combine(dir, "x.txt");
+            File.WriteAllText(a, "a"); File.WriteAllText(b, "b"); File.WriteAllText(taken, "old x");
+            var disk = new Disk { FailOn = "b" };
+            var moves = new DeferredMoves<string>(disk);
+            Assert.True(moves.Register("a", a, taken));
+            Assert.True(moves.Register("b", b, Path.Combine(dir, "y.txt")));
+            var result = moves.Commit(disk);
+
+            Assert.False(result.Succeeded);
+            Assert.False(result.RollbackIncomplete);
+            Assert.Equal("a", File.ReadAllText(a));
+            Assert.Equal("old x", File.ReadAllText(taken));
+            // Both stay deferred for a retry; a rename back to the original drops its move.
+            Assert.False(moves.Register("b", b, b));
+            Assert.Equal(1, moves.Count);
+        }
+    }
 }
