@@ -1,17 +1,18 @@
 using System;
 using System.Windows.Forms;
+using Prinotix.Configuration;
 
 namespace Prinotix.Manager
 {
     public class TabChangeEventArgs : EventArgs
     {
-        public FormCategory NewCategory { get; private set; }
-        public FormCategory PrevCategory { get; private set; }
+        public AssetCategory NewCategory { get; private set; }
+        public AssetCategory PrevCategory { get; private set; }
 
         /// <summary>
         /// PrevCategory defaults to Unknown when there was no earlier tab.
         /// </summary>
-        public TabChangeEventArgs(FormCategory newCategory, FormCategory prevCategory = FormCategory.Unknown)
+        public TabChangeEventArgs(AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.Unknown)
         {
             NewCategory = newCategory;
             PrevCategory = prevCategory;
