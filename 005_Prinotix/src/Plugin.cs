@@ -61,6 +61,15 @@ namespace Prinotix
             VRay_for_Max_VRO_VRQ = 106,
             [Description("KeyShot 3ds Max")]
             KeyShot3DMax = 107,
+            [Description("File Scanner")]
+            FileScanner = 108,
+            [Description("Desktop Search")]
+            DesktopSearch = 109,
+            [Description("Collect Assets")]
+            CollectAssets = 110,
+            // The batch window's own name for its product (74: its manual and licence library).
+            [Description("Batch Render&Relink")]
+            BatchRenderRelink = BatchRenderRelink_2,
         };
 
         public const string Directory = "Prinotix";
