@@ -35,6 +35,7 @@ namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.Properties;
+    using Data = Prinotix.Manager.Commands.ZipArchive.Data;
     public sealed partial class BatchRenderRelink : MetroForm
     {
         private readonly PluginContext _commonProperties;
