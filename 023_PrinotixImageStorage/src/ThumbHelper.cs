@@ -1,5 +1,5 @@
 using Prinotix.IO;
-using Prinotix.IO.Shares;
+using static Prinotix.IO.Shares;
 using Prinotix.MaxBindings.Plugin;
 using System;
 using System.Collections.Concurrent;

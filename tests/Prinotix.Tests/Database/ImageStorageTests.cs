@@ -55,6 +55,18 @@ namespace Prinotix.Tests.Database
         }
 
         [Fact]
+        public void SceneThumbnailIsFoundBesideTheScene()
+        {
+            var dir = TestFiles.NewFolder("scene-thumb");
+            var scene = Path.Combine(dir, "chair.max");
+            File.WriteAllText(scene, "scene");
+            var preview = TestFiles.Png(dir, "chair.jpg", Color.Red);
+
+            Assert.Equal(preview, ThumbHelper.GetThumbFilePath(scene));
+            Assert.Equal(Path.Combine(dir, "lamp.max.jpg"), ThumbHelper.GetThumbFilePath(Path.Combine(dir, "lamp.max")));
+        }
+
+        [Fact]
         public void LegacySqliteConnectorReadsAndUpdatesATable()
         {
             var dir = TestFiles.NewFolder("legacy");
