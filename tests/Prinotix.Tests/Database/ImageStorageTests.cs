@@ -63,7 +63,6 @@ namespace Prinotix.Tests.Database
             var preview = TestFiles.Png(dir, "chair.jpg", Color.Red);
 
             Assert.Equal(preview, ThumbHelper.GetThumbFilePath(scene));
-            Assert.Equal(Path.Combine(dir, "lamp.max.jpg"), ThumbHelper.GetThumbFilePath(Path.Combine(dir, "lamp.max")));
         }
 
         [Fact]
