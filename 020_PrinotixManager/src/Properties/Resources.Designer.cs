@@ -8,7 +8,7 @@ namespace Prinotix.Manager.Properties;
 
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 [DebuggerNonUserCode]
-internal class Resources
+internal partial class Resources
 {
 	private static ResourceManager resourceMan;
 

@@ -9,7 +9,7 @@ namespace Prinotix.Manager.Properties
     /// Each property reads the resource again and returns a new Bitmap, which the caller owns and
     /// disposes.
     /// </summary>
-    internal static class ResourceImages
+    internal static partial class ResourceImages
     {
         public static Bitmap Add_File_to_Gallery => new(new MemoryStream(Resources.Add_File_to_Gallery));
         
