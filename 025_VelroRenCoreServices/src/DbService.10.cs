@@ -1096,11 +1096,9 @@ namespace VelroRen.Core.Services
                 // The default case comes first but still applies only to tables other than the two
                 // listed.
                 default:
-                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directory} or {Tables.directorydata
-}");
+                    throw new ArgumentException(nameof(table) + $": Must be {Tables.directory} or {Tables.directorydata}");
                 case Tables.directory:
-                case Tables.directorydata
-:
+                case Tables.directorydata:
                     var ids = nodeIDs.ToList();
                     // Ids of zero or less are dropped, and an array with no positive ids is
                     // rejected. A null array throws from ToList.
@@ -1117,8 +1115,7 @@ namespace VelroRen.Core.Services
                             case Tables.directory:
                                 RemoveDirectoryNodes(ids);
                                 break;
-                            case Tables.directorydata
-:
+                            case Tables.directorydata:
                                 RemoveDirectorydataNodes(ids);
                                 break;
                             // This branch can't be reached, because the outer switch has already
