@@ -88,6 +88,185 @@ namespace VelroRen.Core.Services
         }
 
         /// <summary>
+        /// Copies the links of the old parent (all of them, or those of the given paths) to the new
+        /// parent. Errors are logged.
+        /// </summary>
+        public void CopyShortCuts(long oldParentId, long newParentId, List<string> shortcutPaths = null)
+        {
+            var query = $"INSERT INTO {Tables.file} ({Column.Timestamp}, {Column.ParentId}, {Column.ImageId}, {Column.ParentFileId}, {Column.FileDataId}) " +
+                        $"SELECT {UnixTime.GetNowUnixTimestamp()}, {newParentId}, {Column.ImageId}, {Column.ParentFileId}, {Column.FileDataId} " +
+                        $"FROM {Tables.file} WHERE {Column.ParentId}={oldParentId}";
+            try
+            {
+                if (shortcutPaths != null && shortcutPaths.Count > 0)
+                {
+                    var queries = GetFilesQuery(ref shortcutPaths, query + " AND ");
+                    DbConnector.UpdateTable(queries.Item1, queries.Item2, false);
+                }
+                else DbConnector.UpdateTable(query, null, true);
+            }
+            catch (Exception ex)
+            {
+                Logging.Instance.Error(ex, query);
+            }
+            _cache.Clear();
+        }
+
+        /// <summary>
+        /// Moves the links of the old parent (all of them, or those of the given paths) to the new
+        /// parent.
+        /// </summary>
+        public void MoveShortCuts(long newParentId, long oldParentId, List<string> shortcutPaths = null)
+        {
+            var query = $"UPDATE {Tables.file} SET {Column.ParentId} = {newParentId} WHERE {Column.ParentId} = {oldParentId}";
+            try
+            {
+                if (shortcutPaths != null && shortcutPaths.Count > 0)
+                {
+                    var queries = GetFilesQuery(ref shortcutPaths, query + " AND ");
+                    DbConnector.UpdateTable(queries.Item1, queries.Item2, true);
+                }
+                else DbConnector.UpdateTable(query, null, true);
+            }
+            catch (Exception ex)
+            {
+                Logging.Instance.Error(ex, query);
+                throw;
+            }
+            _cache.Clear();
+        }
+
+        /// <summary>
+        /// Removes the links of the given paths from one parent, or, without a parent, the paths'
+        /// filedata rows everywhere. A link into an AI category (aiCategory) is kept as excluded,
+        /// so the classifier does not put the file back into it.
+        /// </summary>
+        public void RemoveShortCuts(List<string> shortcutPaths, long? parentId = null, bool aiCategory = false)
+        {
+            if (shortcutPaths == null || shortcutPaths.Count < 1) return;
+
+            var files = GetFilesQuery(ref shortcutPaths);
+            var byPath = $"(SELECT {Column.ID} FROM {Tables.filedata} WHERE {Column.Path} IN ({files.Item1}))";
+            var parentCondition = parentId.HasValue ? $"{Column.ParentId}={parentId.Value} AND " : string.Empty;
+            string query;
+            if (aiCategory)
+                query = $"UPDATE {Tables.file} SET {Column.IsExcluded}=1 WHERE {parentCondition}{Column.FileDataId} IN {byPath}";
+            else if (parentId.HasValue)
+                query = $"DELETE FROM {Tables.file} WHERE {parentCondition}{Column.FileDataId} IN {byPath}";
+            else
+                query = $"DELETE FROM {Tables.filedata} WHERE {Column.Path} IN ({files.Item1})";
+            try
+            {
+                DbConnector.UpdateTable(query, files.Item2, true);
+            }
+            catch (Exception ex)
+            {
+                Logging.Instance.Error(ex, query);
+                throw;
+            }
+            _cache.Clear();
+        }
+
+        /// <summary>
+        /// Renames filedata paths by pattern (old path as a LIKE pattern); with makeUnique the rows
+        /// that come to share a path are merged afterwards.
+        /// </summary>
+        public void RenameShortCuts(List<NameMapping> fileList, bool makeUnique = true)
+        {
+            if (fileList == null || fileList.Count < 1) return;
+
+            var queries = new List<string>(fileList.Count);
+            var parameters = new List<DbParameter>();
+            var index = 0;
+            foreach (var item in fileList.Where(item => !string.IsNullOrEmpty(item.OldPath)))
+            {
+                parameters.Add(DbConnector.GetDbParameter($"@newPath{index}", item.NewPath));
+                parameters.Add(DbConnector.GetDbParameter($"@oldPath{index}", item.OldPath));
+                queries.Add($"UPDATE {Tables.filedata} SET {Column.Path}=@newPath{index} WHERE {Column.Path} LIKE @oldPath{index} ESCAPE '|';");
+                index++;
+            }
+            try
+            {
+                DbConnector.UpdateTable(queries, parameters, true);
+            }
+            catch (Exception ex)
+            {
+                Logging.Instance.Error(ex, queries.FirstOrDefault());
+                throw;
+            }
+            _cache.Clear();
+            if (makeUnique) MakeFilesUnique(fileList.Select(item => item.NewPath).ToList());
+        }
+
+        /// <summary>
+        /// Sets the gallery position of each preview (filedata id → index) under one parent; a
+        /// material's gallery hangs on its materialdata row.
+        /// </summary>
+        public void ReorderShortCuts(long? parentFileId, Dictionary<long, int> itemsData, Column parentColumn = Column.ParentFileId)
+        {
+            if (itemsData == null || itemsData.Count < 2 || !parentFileId.HasValue) return;
+
+            if (parentColumn == Column.ParentMaterialId)
+            {
+                parentFileId = GetValue<long?>($"SELECT {Column.MaterialDataId} FROM {Tables.material} WHERE {Column.ID}={parentFileId.Value}",
+                    Column.MaterialDataId);
+                if (!parentFileId.HasValue) return;
+            }
+
+            var queries = itemsData.Select(item =>
+                $"UPDATE {Tables.file} SET {Column.ListIndex}={item.Value} WHERE {parentColumn}={parentFileId} AND {Column.FileDataId}={item.Key};").ToList();
+            DbConnector.UpdateTable(queries, null, true);
+            _cache.Clear();
+        }
+
+        /// <summary>
+        /// The paths of a parent's gallery in gallery order; a material's gallery hangs on its
+        /// materialdata row. With useCache a read of the last seconds is reused.
+        /// </summary>
+        public IEnumerable<string> GetGalleryShortCuts(long parentId, Column parentColumn = Column.ParentFileId, bool useCache = true)
+        {
+            var key = $"gallery:{parentColumn}:{parentId}";
+            if (useCache && _cache.Contains(key) && _cache.Get<List<string>>(key) is List<string> cached) return cached;
+
+            var parent = parentColumn == Column.ParentMaterialId
+                ? $"(SELECT {Column.MaterialDataId} FROM {Tables.material} WHERE {Column.ID}={parentId})"
+                : parentId.ToString();
+            var query = $"SELECT {Tables.filedata}.{Column.Path} FROM {Tables.file} " +
+                        $"JOIN {Tables.filedata} ON {Tables.filedata}.{Column.ID}={Tables.file}.{Column.FileDataId} " +
+                        $"WHERE {Tables.file}.{parentColumn}={parent} ORDER BY {Tables.file}.{Column.ListIndex}, {Tables.file}.{Column.ID}";
+            var paths = new List<string>();
+            using (var table = DbConnector.GetTable(query))
+            {
+                foreach (DataRow row in table?.Rows.Cast<DataRow>() ?? Enumerable.Empty<DataRow>())
+                    paths.Add(row.Field<string>(Column.Path));
+            }
+            _cache.Set(key, paths);
+            return paths;
+        }
+
+        /// <summary>The gallery paths of each of the given parents in one query, in gallery order.</summary>
+        public Dictionary<long, List<string>> GetGalleryShortCutsBatch(IEnumerable<long> parentIds, Column parentColumn = Column.ParentFileId)
+        {
+            var result = new Dictionary<long, List<string>>();
+            var ids = string.Join(",", parentIds ?? Enumerable.Empty<long>());
+            if (ids.Length == 0) return result;
+
+            var query = $"SELECT {Tables.file}.{parentColumn} AS Parent, {Tables.filedata}.{Column.Path} FROM {Tables.file} " +
+                        $"JOIN {Tables.filedata} ON {Tables.filedata}.{Column.ID}={Tables.file}.{Column.FileDataId} " +
+                        $"WHERE {Tables.file}.{parentColumn} IN ({ids}) ORDER BY {Tables.file}.{Column.ListIndex}, {Tables.file}.{Column.ID}";
+            using (var table = DbConnector.GetTable(query))
+            {
+                foreach (DataRow row in table?.Rows.Cast<DataRow>() ?? Enumerable.Empty<DataRow>())
+                {
+                    var parent = Convert.ToInt64(row["Parent"]);
+                    if (!result.TryGetValue(parent, out var paths)) result[parent] = paths = new List<string>();
+                    paths.Add(row.Field<string>(Column.Path));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Inserts the paths among the given parameters that filedata does not hold yet.
         /// </summary>
         private void AddUniqueFileDataPaths(string paramNames, List<DbParameter> parameters)

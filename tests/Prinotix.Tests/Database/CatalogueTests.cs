@@ -81,6 +81,40 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void GalleryPreviewsAreAttachedReorderedAndReadBack(string engine)
+        {
+            var db = New(engine, "gallery");
+            var chair = db.AddFile(Chair, null).Value;
+            var front = Path.ChangeExtension(Chair, ".front.jpg");
+            var side = Path.ChangeExtension(Chair, ".side.jpg");
+
+            Assert.True(db.AddAttachShortCuts(chair, new List<string> { front, side }));
+            Assert.Equal(new[] { front, side }, db.GetGalleryShortCuts(chair));
+
+            var ids = db.GetDataItemIDs(new[] { front, side }).ToDictionary(item => item.path, item => item.id);
+            db.ReorderShortCuts(chair, new Dictionary<long, int> { [ids[front]] = 2, [ids[side]] = 1 });
+            Assert.Equal(new[] { side, front }, db.GetGalleryShortCuts(chair, useCache: false));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void TagShortcutsAreCopiedMovedAndRemoved(string engine)
+        {
+            var db = New(engine, "shortcuts");
+            var wood = db.AddDirectory(DirectoryType.Favorites, "Wood", null, 0, DbCategory.Models).Value;
+            var oak = db.AddDirectory(DirectoryType.Favorites, "Oak", null, 0, DbCategory.Models).Value;
+            var old = db.AddDirectory(DirectoryType.Favorites, "Old", null, 0, DbCategory.Models).Value;
+            db.AddShortCuts(wood, new List<string> { Chair, Lamp });
+
+            db.CopyShortCuts(wood, oak, new List<string> { Chair });
+            db.MoveShortCuts(old, wood, new List<string> { Lamp });
+            db.RemoveShortCuts(new List<string> { Chair }, wood);
+
+            Assert.Empty(db.GetItemsByCategories(new[] { wood }));
+            Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { oak }).ToArray());
+            Assert.Equal(new[] { Lamp }, db.GetItemsByCategories(new[] { old }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void DirectoryIsMovedUnderAnotherOne(string engine)
         {
             var db = New(engine, "move");
