@@ -11,5 +11,9 @@ namespace Prinotix
         Keep,
         Activate,
         Maximized,
+        // The names the main window sends: no change, activate even when hidden, clear the viewer.
+        Unknown = Keep,
+        ActivateAlways = 3,
+        Unstatable = 4,
     }
 }
