@@ -55,6 +55,17 @@ namespace Prinotix.Tests.Database
         }
 
         [Fact]
+        public void SceneThumbnailIsFoundBesideTheScene()
+        {
+            var dir = TestFiles.NewFolder("scene-thumb");
+            var scene = Path.Combine(dir, "chair.max");
+            File.WriteAllText(scene, "scene");
+            var preview = TestFiles.Png(dir, "chair.jpg", Color.Red);
+
+            Assert.Equal(preview, ThumbHelper.GetThumbFilePath(scene));
+        }
+
+        [Fact]
         public void LegacySqliteConnectorReadsAndUpdatesATable()
         {
             var dir = TestFiles.NewFolder("legacy");
