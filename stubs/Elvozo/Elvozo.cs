@@ -186,6 +186,7 @@ namespace Elvozo.Visuals
 
     public class WireGridVisual3D : ModelVisual3D
     {
+        public Point3D CenterPosition { get; set; }
         public Size Size { get; set; }
         public int HeightCellsCount { get; set; }
         public int WidthCellsCount { get; set; }
@@ -238,6 +239,12 @@ namespace Elvozo.Assimp
         public Scene ReadFileToAssimpScene(string fileName)
         {
             return AssimpLibrary.Instance.IsExtensionSupported(Path.GetExtension(fileName)) ? new Scene() : null;
+        }
+
+        /// <summary>Reads a file's content by the format its extension (formatHint) names.</summary>
+        public Scene ReadFileToAssimpScene(Stream stream, string formatHint)
+        {
+            return AssimpLibrary.Instance.IsExtensionSupported(formatHint) ? new Scene() : null;
         }
 
         public void Dispose() { }
