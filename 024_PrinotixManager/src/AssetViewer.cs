@@ -1802,7 +1802,7 @@ namespace Prinotix.Manager
             {
                 Content = "Save image",
                 Background = new SolidColorBrush(gridColor),
-                Foreground = new SolidColorBrush(Colors.WhiteSmoke),
+                Foreground = new SolidColorBrush(System.Windows.Media.Colors.WhiteSmoke),
                 OverridesDefaultStyle = true,
             };
 

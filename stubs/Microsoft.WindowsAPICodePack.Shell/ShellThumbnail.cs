@@ -35,6 +35,9 @@ namespace Microsoft.WindowsAPICodePacks.Shell
 
         public ShellThumbnailFormatOption FormatOption { get; set; }
 
+        /// <summary>The thumbnail at the largest standard size (1024 x 1024).</summary>
+        public Bitmap ExtraLargeBitmap => CustomSizeBitmap(new System.Windows.Size(1024, 1024));
+
         /// <summary>The item's picture fitted into <paramref name="size"/>; null when it has none and only a thumbnail is wanted.</summary>
         public Bitmap CustomSizeBitmap(System.Windows.Size size)
         {

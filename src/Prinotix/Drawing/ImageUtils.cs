@@ -10,7 +10,7 @@ namespace Prinotix.Drawing
     /// <summary>
     /// Image tinting, cropping and sizing for icons and previews, and the screen's DPI.
     /// </summary>
-    public static class ImageUtils
+    public static partial class ImageUtils
     {
         /// <summary>
         /// Paints every pixel in <paramref name="color"/>, keeping its alpha. With
