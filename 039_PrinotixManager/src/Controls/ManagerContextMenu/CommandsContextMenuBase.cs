@@ -19,7 +19,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
     /// </summary>
     public abstract class CommandsContextMenuBase : UserControl
     {
-        protected CommonProperties                           CommonProperties { get; set; }
+        protected PluginContext                              PluginContext { get; set; }
 
         [
          System.ComponentModel.EditorBrowsable(
@@ -28,7 +28,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
          System.ComponentModel.DesignerSerializationVisibility(
               System.ComponentModel.DesignerSerializationVisibility.Content)
         ]
-        public abstract ContextMenuStrip         Menu { get; }
+        public ContextMenuStrip                  Menu { get; protected set; }
 
         public abstract void                     AddMenuCommands(Plugin plugin, Control parent);
         /// <summary>
@@ -37,6 +37,9 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
         /// </summary>
         public virtual void                      AddMenuCommands(Form parent) { Form = ParentForm as MainFormBase; }
         protected MainFormBase                   Form { get; set; }
+
+        /// <summary>Sets the items' texts in the current language.</summary>
+        protected virtual void                   ApplyLocalization() { }
 
         #region Event Handler
         protected virtual void ContextMenuOpening(System.Object sender, System.ComponentModel.CancelEventArgs e)

@@ -9,27 +9,6 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {
-    public class CommandsContextMenu : CommandsContextMenuBase
-    {
-        /// <summary>
-        /// A new strip is returned on every read, so handlers attached through this property never
-        /// reach a strip that is later shown.
-        /// </summary>
-        public override ContextMenuStrip Menu
-        {
-            get
-            {
-                return new ContextMenuStrip();
-            }
-        }
-
-
-        public override void AddMenuCommands(Plugin plugin, Control parent)
-        {
-            CommonProperties = CommonProperties.GetProperty(plugin);
-        }
-    }
-
     /// <summary>
     /// Context menu for the asset folder tree; every item must be bound to a named command before
     /// the menu is used.
