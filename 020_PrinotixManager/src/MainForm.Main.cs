@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Prinotix.Configuration;
+using Prinotix.Forms;
+using Prinotix.IO;
+using Prinotix.Manager.Commands;
+using Prinotix.Manager.Controls.ManagerContextMenu;
+using Prinotix.Manager.ShellControls;
+using Prinotix.MaxOps;
+using Prinotix.Proxy;
+using Prinotix.Thumbnail;
+using Plugin = Prinotix.Product.Plugin;
+
+namespace Prinotix.Manager;
+
+/// <summary>
+/// The main window's start and the members that only its older copy (039) held, in this copy's
+/// terms (PluginContext, AssetCategory tabs, the commands' names here).
+/// </summary>
+public sealed partial class MainForm
+{
+    /// <summary>
+    /// The host creates the window with the plug-in's number (Product.Plugin); the window then
+    /// hides instead of closing until the host shuts down.
+    /// </summary>
+    public MainForm(int plugin) : base((Plugin)plugin)
+    {
+        FormHide = true;
+        CheckSettings();
+        InitializeComponent();
+        // In the designer the form stops after building its controls, so no database, logging
+        // or tracking is set up.
+        if (CustomControls.IsInDesignMode())
+        {
+            _PanelSwichTab.SelectedTab = _Tab3DExplorer;
+            return;
+        }
+
+        AssetUtility = new Assets.Tracking.Utility(AssetFilesList);
+        _shelltMenu = new Shell.ShellContextMenu { AllowRename = true };
+        Load += MainForm_Load;
+        Shown += MainForm_Shown;
+
+        _programmName = Product.GetFullName(Plugin, GetVersion(), false);
+        DisplayTitle = false;
+        TitleFont = new Font(Font.FontFamily, 9f);
+        Text = _programmName;
+        Logging.Instance.Info("Start " + _programmName);
+        try
+        {
+            // Looking up the main module can throw, for example when access is denied. That only
+            // loses the log lines.
+            var path = Process.GetCurrentProcess().MainModule.FileName;
+            Logging.Instance.Info($"MainModule: {path}");
+            Logging.Instance.Info($"Version: {FileVersionInfo.GetVersionInfo(path).ProductVersion}");
+        }
+        catch
+        {
+        }
+
+        Logging.Instance.Info($"OS: {Environment.OSVersion}");
+        CreateDataBase();
+        Initialize();
+    }
+
+    /// <summary>
+    /// Builds each category tab's tree (tab i holds the AssetCategory in its Tag) with the shared
+    /// tree menus, and the material tree's menu. Runs once.
+    /// </summary>
+    private void InitCategoryInfo()
+    {
+        if (CategoryInfoDictionary.Count > 0)
+            return;
+
+        var treeMenu = new TreeViewMenu();
+        var catTreeMenu = new CategoryTreeViewMenu();
+        for (var i = 0; i < _CategoryTabs.TabPages.Count; i++)
+        {
+            InitTreeView(i, (AssetCategory)_CategoryTabs.TabPages[i].Tag, treeMenu, catTreeMenu);
+        }
+
+        new MaterialTreeViewMenu().AddMenuCommands(Plugin, ExplorerPanel.MaterialTree);
+    }
+
+    private void InitializeExplorerFilesList()
+    {
+        if (ExplorerFilesList == null)
+            return;
+
+        ExplorerFilesList.AfterLabelEdit += ExplorerFilesList_AfterLabelEdit;
+        ExplorerFilesList.KeyUp += ControlKeyUp;
+        ExplorerFilesList.MouseWheel += ListView_MouseWheel;
+        ExplorerFilesList.ColumnClick += ListViewColumnClick;
+        ExplorerFilesList.BeforeNavigate += ExplorerFilesListBeforeNavigate;
+        ExplorerFilesList.NavigationComplete += OnNavigationComplete;
+        ExplorerFilesList.MouseDoubleClick += ExplorerFilesList_MouseDoubleClick;
+        ExplorerFilesList.ItemsSelectionCompleted += ListView_SelectionComplete;
+        ExplorerFilesList.ItemMouseHover += ListView_ItemMouseHover;
+        ExplorerFilesList.ItemSubcontrolClick += ListView_ItemSubcontrolClick;
+        ExplorerFilesList.BeforeSortItems += ExplorerFilesList_BeforeSortItems;
+        ExplorerFilesList.ItemsChanged += ListView_ItemsChanged;
+        ExplorerFilesList.ItemChanged += ListView_ItemChanged;
+        ExplorerFilesList.CacheStart += ListView_CacheStart;
+        ExplorerFilesList.CacheComplete += ListView_CacheComplete;
+        ExplorerFilesList.InitItemControls += ListView_InitItemControls;
+        ExplorerFilesList.AllowDrop = true;
+        ExplorerFilesList.DragOver += ExplorerFilesList_DragOver;
+        ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
+        ExplorerFilesList.DragLeave += ExplorerFilesList_DragLeave;
+        MaxScript.RenderMaterialPreview += MaxScript_RenderMaterialPreview;
+        ExplorerFilesList.DisplayDescription = true;
+    }
+
+    private void MainForm_Load(object sender, EventArgs e)
+    {
+        // Runs the page-change handler once for the page restored from the settings.
+        PanelSwichTab_SelectedPageChanged(_PanelSwichTab, new TabControlEventArgs(_PanelSwichTab.SelectedTab, _PanelSwichTab.SelectedIndex, TabControlAction.Selected));
+    }
+
+    private void MainForm_Shown(object sender, EventArgs e)
+    {
+        InitContextMenus();
+        CurrentList?.FitColumns(false);
+        Activate();
+    }
+
+    /// <summary>
+    /// The host is shutting down: the window closes for good instead of hiding.
+    /// </summary>
+    private void MaxNotifications_ShutDownCallback(object sender, EventArgs e)
+    {
+        Visible = false;
+        FormHide = false;
+        Close();
+    }
+
+    private void Animator_UpdateFrame(object sender, Prinotix.Forms.ImageAnimator.ImageAnimatorEventArgs e)
+    {
+        if (Disposing || IsDisposed)
+            return;
+
+        // Frames are drawn only in non-Details views for an item still in the explorer list, and
+        // only while it is on screen.
+        if (e.Target is ListItemBase item && item.ListView != null && ExplorerFilesList != null &&
+            ExplorerFilesList.View != ListViewType.Details && ExplorerFilesList.Items.Contains(item) &&
+            ExplorerFilesList.ClientRectangle.IntersectsWith(item.Bounds))
+        {
+            item.Thumbnail = new Bitmap(e.Image);
+            item.Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// Renders a material's preview for the list when the material tree is shown and the item
+    /// has none yet; the preview is also kept in the item's cache file.
+    /// </summary>
+    private void MaxScript_RenderMaterialPreview(object sender, RenderEventArgs e)
+    {
+        if (MaxScript.MaxVersion <= 2012 || ExplorerFilesList == null || ExplorerFilesList.IsDisposed)
+            return;
+        if (!(e.Item is MaterialListItem materialListItem) || materialListItem.Thumbnail != null || materialListItem.MaterialInfo == null)
+            return;
+        if (!ExplorerPanel.IsMaterialTreeSupport(ExplorerFilesList.TreeView))
+            return;
+
+        var bitmap = RenderMaterial.Instance.Render(materialListItem, e.OutputSize.Width);
+        if (bitmap == null)
+            return;
+        if (!string.IsNullOrEmpty(materialListItem.DependentFiles.CacheFile))
+        {
+            using var small = new Bitmap(bitmap, new Size(160, 160));
+            small.SaveThumbnail(materialListItem.DependentFiles.CacheFile);
+        }
+
+        materialListItem.Thumbnail = bitmap;
+        materialListItem.ShowIcon = false;
+        materialListItem.Invalidate();
+    }
+
+    /// <summary>
+    /// Carries out what was chosen in the shell's menu on a tree node (e.Parent is the current
+    /// tree) or on the list's items, through the command each list or tree registers.
+    /// </summary>
+    private void ExecuteShellCommand(ExplorerMenu.ExplorerMenuEventArgs e, ShellTreeNode treeNode, ContextMenuResult menuResult)
+    {
+        var onTree = CurrentTreeView != null && e.Parent.Equals(CurrentTreeView);
+        AbstractCommand command = null;
+        switch (menuResult)
+        {
+            case ContextMenuResult.Rename:
+                command = CommandManager.GetCommand(Plugin, onTree ? CommandNames.RenameNode : CommandNames.Rename);
+                break;
+            case ContextMenuResult.Copy:
+                command = CommandManager.GetCommand(Plugin, onTree ? CommandNames.Copy : CommandNames.EditCommands_CopyCommand);
+                break;
+            case ContextMenuResult.Cut:
+                command = CommandManager.GetCommand(Plugin, onTree ? CommandNames.Cut : CommandNames.EditCommands_CutCommand);
+                break;
+            case ContextMenuResult.Paste:
+                command = CommandManager.GetCommand(Plugin, onTree ? CommandNames.Paste : CommandNames.EditCommands_PasteCommand);
+                break;
+            case ContextMenuResult.Delete:
+                command = CommandManager.GetCommand(Plugin, onTree ? CommandNames.DeleteAsset : CommandNames.DeleteFromDrive);
+                break;
+            // Refresh gives the shell a moment to finish, then drops tree nodes and list items
+            // whose paths no longer exist.
+            case ContextMenuResult.Refresh:
+                Thread.Sleep(250);
+                if (onTree)
+                {
+                    if (treeNode?.NodeShell == null || Directory.Exists(treeNode.NodeShell.ParsingName))
+                        break;
+                    if (treeNode.PrevNode != null && treeNode.Equals(CurrentTreeView.SelectedNode))
+                        CurrentTreeView.SelectedNode = treeNode.PrevNode;
+                    foreach (var info in CategoryInfoDictionary.Values.Where(info => info.IsInitialized))
+                    {
+                        foreach (var node in info.TreeView.Nodes.Find(treeNode.NodeShell.ParsingName, true))
+                            node.Remove();
+                    }
+                }
+                else
+                {
+                    var gone = CurrentList.SelectedIndices.Cast<int>()
+                        .Select(index => CurrentList.Items[index] as ListItemBase)
+                        .Where(item => item != null && (item.Shell == null || !File.Exists(item.Shell.ParsingName)))
+                        .ToList();
+                    foreach (var item in gone)
+                    {
+                        CurrentList.SelectedIndices.Remove(item.Index);
+                        item.Remove();
+                    }
+                }
+                break;
+        }
+
+        command?.Execute();
+    }
+}
