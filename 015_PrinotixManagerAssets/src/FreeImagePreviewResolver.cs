@@ -8,6 +8,7 @@ using Prinotix.AssetData;
 
 namespace Prinotix.Manager.Assets
 {
+    using AssetMetaData = Prinotix.AssetData.AssetMetaData;
     internal static class FreeImagePreviewResolver
     {
         /// <summary>

@@ -14,6 +14,7 @@ namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.Forms.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public sealed partial class AdvancedFileRenamerForm : FormAdvancedFileRenamerBase
     {
         private readonly Prinotix.Product.Plugin _plugin;

@@ -13,7 +13,6 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Controls.Dialog;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
@@ -23,6 +22,7 @@ using kf = Prinotix.Forms;
 
 namespace Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
+using AssetFile = Prinotix.IO.AssetFile;
 
 public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
 {
@@ -41,7 +41,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
         Font font = new Font(assetListView.Font, FontStyle.Bold);
         assetListView.BeginUpdate();
         int num = 0;
-        foreach (ListItemBase allItem in assetListView.GetAllItems(includeGroupItems: true))
+        foreach (ListItemBase allItem in assetListView.GetAllItems(true))
         {
             try
             {
@@ -614,7 +614,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
 
         // Rows are captured on the UI thread before the background work starts. A row with no
         // known item gets a placeholder with zero ids.
-        RenameItem[] items = assetListView.GetAllItems(includeGroupItems: true)
+        RenameItem[] items = assetListView.GetAllItems(true)
             .Select(item =>
             {
                 string oldFile = item.Tag?.ToString() ?? string.Empty;
@@ -637,7 +637,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
             }
 
             ApplyNewNamesToListView(computed);
-            MarkChangedRows(assetListView.GetAllItems(includeGroupItems: true).ToList(), computed);
+            MarkChangedRows(assetListView.GetAllItems(true).ToList(), computed);
         }
         catch (OperationCanceledException)
         {

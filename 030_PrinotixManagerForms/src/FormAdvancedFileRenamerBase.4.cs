@@ -11,10 +11,12 @@ using Prinotix.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using P = Prinotix.Manager.Localization.Properties.Resources;
-using Settings = Prinotix.Manager.Forms.Properties.Settings;
 
 namespace Prinotix.Manager.Forms
 {
+    using ProgressBar = Prinotix.Forms.ProgressBar;
+    using Settings = Prinotix.Manager.Forms.Properties.Settings;
+
     public abstract partial class FormAdvancedFileRenamerBase : MetroForm
     {
         public ITranslationProvider TranslationProvider { get; set; }

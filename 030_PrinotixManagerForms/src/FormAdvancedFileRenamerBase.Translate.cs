@@ -13,6 +13,7 @@ using Prinotix.Proxy;
 namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Forms.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// The "Translate" mode of the renamer: translates file names between languages,
@@ -202,7 +203,7 @@ namespace Prinotix.Manager.Forms
             }
             finally
             {
-                this.assetListView.ResumeDrawing(redraw: true);
+                this.assetListView.ResumeDrawing(true);
                 _translateChecksLoading = false;
             }
         }

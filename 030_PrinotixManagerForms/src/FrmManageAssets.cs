@@ -3,7 +3,6 @@ namespace Prinotix.Manager.Forms
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.Concurrent;
-	using Prinotix.IO.Meta;
 	using Prinotix.IO.Shell;
 	using Prinotix.Manager.Controls;
 

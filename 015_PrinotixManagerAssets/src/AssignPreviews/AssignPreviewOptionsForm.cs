@@ -17,6 +17,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
     using Prinotix.Manager.Assets.AssignPreviews.Properties;
     using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
+    using AssetFile = Prinotix.IO.AssetFile;
     public partial class AssignPreviewOptionsForm : MetroForm
     {
         private readonly AssetCategory _type;

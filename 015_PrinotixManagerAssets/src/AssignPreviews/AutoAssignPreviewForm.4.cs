@@ -18,6 +18,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
     using Prinotix.Manager.Assets.AssignPreviews.Properties;
     using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
+    using Configuration = Prinotix.Configuration;
     public partial class AutoAssignPreviewForm
     {
         /// <summary>

@@ -10,6 +10,7 @@ using Prinotix.IO;
 
 namespace Prinotix.Manager.Assets.AssignPreviews
 {
+    using AssetFile = Prinotix.IO.AssetFile;
     public partial class AutoAssignPreviewForm : MetroForm
     {
         /// <summary>

@@ -7,7 +7,7 @@ using Prinotix.IO.WinApi;
 
 namespace Prinotix.Manager.Finder
 {
-    public static class SystemSearch
+    public static partial class SystemSearch
     {
         /// <summary>
         /// The mask is matched against the file name only and ignores case; null accepts every
