@@ -23,10 +23,10 @@ namespace Prinotix.Configuration
 		Map = 1 << 11,
 		File = 1 << 12,
 		Directory = 1 << 13,
-		// The renamer's (030), the AI folder namer's (020) and the collector's (017) catch-all.
-		Other = 1 << 14,
 		// The singular names that most of the code uses.
 		Model = Models,
-		Material = Materials
+		Material = Materials,
+		// The renamer's (030), the AI folder namer's (020) and the collector's (017) catch-all.
+		Other = 1 << 27
 	}
 }
