@@ -8,7 +8,6 @@ using Prinotix.AssetData;
 
 namespace Prinotix.Manager.Assets
 {
-    using AssetMetaData = Prinotix.AssetData.AssetMetaData;
     internal static class FreeImagePreviewResolver
     {
         /// <summary>
@@ -618,7 +617,7 @@ namespace Prinotix.Manager.Assets
                     || extension.Equals(".maxc", StringComparison.OrdinalIgnoreCase))
                 {
                     maxFileCount++;
-                    List<AssetMetaData>? metadata = null;
+                    List<Prinotix.AssetData.AssetMetaData>? metadata = null;
                     try
                     {
                         metadata = MaxStreamData.GetAssetMetadata(file);
@@ -642,7 +641,7 @@ namespace Prinotix.Manager.Assets
                     }
                     readableFileCount++;
 
-                    foreach (AssetMetaData meta in metadata)
+                    foreach (Prinotix.AssetData.AssetMetaData meta in metadata)
                     {
                         if (!meta.IsRenderOutput)
                         {
@@ -1012,7 +1011,7 @@ namespace Prinotix.Manager.Assets
                             continue;
                         }
 
-                        List<AssetMetaData>? metadata = null;
+                        List<Prinotix.AssetData.AssetMetaData>? metadata = null;
                         try
                         {
                             metadata = MaxStreamData.GetAssetMetadata(file);
@@ -1046,7 +1045,7 @@ namespace Prinotix.Manager.Assets
                             continue;
                         }
 
-                        foreach (AssetMetaData meta in metadata)
+                        foreach (Prinotix.AssetData.AssetMetaData meta in metadata)
                         {
                             if (!meta.IsRenderOutput)
                             {
@@ -2003,12 +2002,12 @@ namespace Prinotix.Manager.Assets
                 try
                 {
                     // Unreadable files add no names, so one broken model does not stop the others.
-                    List<AssetMetaData>? metadata = MaxStreamData.GetAssetMetadata(file);
+                    List<Prinotix.AssetData.AssetMetaData>? metadata = MaxStreamData.GetAssetMetadata(file);
                     if (metadata == null)
                     {
                         continue;
                     }
-                    foreach (AssetMetaData meta in metadata)
+                    foreach (Prinotix.AssetData.AssetMetaData meta in metadata)
                     {
                         if (!meta.IsRenderOutput)
                         {

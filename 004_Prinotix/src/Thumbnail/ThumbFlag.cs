@@ -41,6 +41,9 @@ namespace Prinotix.Thumbnail
         /// Rendering error.
         /// </summary>
         Error = 256 | 128,
+        // The PDF export's (029) names: a blank image and a failed render.
+        ThumbIsBlank = No,
+        ThumbInvalid = Error,
         /// <summary>
         /// No Image in the database.
         /// <para>Not synced with ScenePairing.SyncImage().</para>

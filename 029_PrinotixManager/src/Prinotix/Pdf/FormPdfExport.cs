@@ -82,7 +82,7 @@ namespace Prinotix.Pdf
                 // Replaces the product-name placeholder in the saved footer with the name of the
                 // current plugin.
                 string s = Prinotix.Manager.Forms.Properties.Settings.Default.BottomText;
-                s = s.Replace("Project Manager", Plugin.Product.GetName(_listView.Plugin));
+                s = s.Replace("Project Manager", Product.GetName(_listView.Plugin));
                 textBoxBottom.Text = s;
             }
             catch

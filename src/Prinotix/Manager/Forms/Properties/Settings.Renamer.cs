@@ -251,5 +251,54 @@ namespace Prinotix.Manager.Forms.Properties
             set { this["TranslateCase"] = value; }
         }
 
+        // The AI name mode's parts, case, source and mask (the defaults are the reset's).
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool AiNameStyle {
+            get { return ((bool)(this["AiNameStyle"])); }
+            set { this["AiNameStyle"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool AiNameColor {
+            get { return ((bool)(this["AiNameColor"])); }
+            set { this["AiNameColor"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool AiNameMaterial {
+            get { return ((bool)(this["AiNameMaterial"])); }
+            set { this["AiNameMaterial"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4")]
+        public int AiNameCase {
+            get { return ((int)(this["AiNameCase"])); }
+            set { this["AiNameCase"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool AiNameSmart {
+            get { return ((bool)(this["AiNameSmart"])); }
+            set { this["AiNameSmart"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        public int AiNameSource {
+            get { return ((int)(this["AiNameSource"])); }
+            set { this["AiNameSource"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AiNameMask {
+            get { return ((string)(this["AiNameMask"])); }
+            set { this["AiNameMask"] = value; }
+        }
     }
 }
