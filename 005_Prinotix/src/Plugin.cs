@@ -70,6 +70,18 @@ namespace Prinotix
             // The batch window's own name for its product (74: its manual and licence library).
             [Description("Batch Render&Relink")]
             BatchRenderRelink = BatchRenderRelink_2,
+            // The tools that the preferences (029) set apart by their parent plug-in.
+            MgrRelink = 120,
+            MgrRelinkGui = 121,
+            MgrRelinkForMaterial = 122,
+            MgrRelinkXref = 123,
+            MgrRelinkRenameMaterial = 124,
+            Explorer = 125,
+            MgrExplorer = 126,
+            AssetManager = 127,
+            BriefManager = 128,
+            MovementManager = 129,
+            AutoCad = 130,
         };
 
         public const string Directory = "Prinotix";

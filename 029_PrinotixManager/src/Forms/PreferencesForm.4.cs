@@ -15,7 +15,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Forms.Win32;
 using Prinotix.Handlers.Cache;
 using Prinotix.IO;
-using Prinotix.IO.Shares;
+using static Prinotix.IO.Shares;
 using Prinotix.Manager.Controls.TreeViewOriginal;
 using Prinotix.Manager.Controls.TreeViewOriginal.Connector;
 using Prinotix.Manager.Controls.TreeViewOriginal.Node;

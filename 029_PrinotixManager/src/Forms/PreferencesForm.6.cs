@@ -13,8 +13,8 @@ namespace Prinotix.Manager.Forms
     using Prinotix.Manager.Database;
     using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.Settings;
-    using Prinotix.Product;
-    using Prinotix.Product.Plugin;
+    using static Prinotix.Product;
+    using static Prinotix.Product.Plugin;
     using Prinotix.Properties;
     using Prinotix.Proxy;
     using VelroRen.Core;

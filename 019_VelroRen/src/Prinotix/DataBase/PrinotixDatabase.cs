@@ -11,6 +11,8 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
+    // The preferences' import of a Connecter database file, beside the two kinds it can copy between.
+    Advanced,
 
     // Other names the code gives these types: the server database is MySQL/MariaDB.
     None = Unknown,
