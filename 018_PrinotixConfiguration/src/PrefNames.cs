@@ -43,6 +43,17 @@ namespace Prinotix.Configuration
 		SupportRequestName,
 		SupportRequestEmail,
 		// The batch window's name for the logging preference.
-		LogKeepALogFile = MakeLog
+		LogKeepALogFile = MakeLog,
+		// The preferences' (029) names: each key is read under the first and written under the second.
+		LOG_RELINKED = MakeLog,
+		REMOVE_MATERIAL_FROM_OBJECT = ClearMatEditor,
+		RemoveMaterials = ClearMatEditor,
+		REMOVE_MATERIAL_FROM_XREF = ClearMatxRef,
+		RemoveMaterials_inxRef = ClearMatxRef,
+		REFRESH_START = RefreshStart,
+		RefreshTreeOnStart = RefreshStart,
+		MAX_ICON = MaterialPreviewSize,
+		MaterialPreviewWindowSize = MaterialPreviewSize,
+		LBL_USE_MAPS = BitmapProxyDisable
 	}
 }

@@ -24,6 +24,7 @@ namespace Prinotix.Manager.Forms
     using Prinotix.Shared;
     using VelroRen.Core;
     using Paths = Prinotix.Manager.Settings.Paths;
+    using DuplicateFileCollect = Prinotix.Settings.DuplicateFileCollect;
     using Font = System.Drawing.Font;
     using Color = System.Drawing.Color;
 

@@ -32,6 +32,8 @@ namespace Prinotix.Manager.Forms
     using System.Text.RegularExpressions;
     using System.Threading;
     using System.Windows.Forms;
+    using NameMapping = Prinotix.IO.Shell.NameMapping;
+    using Tables = VelroRen.Core.Types.Tables;
 
     /// <summary>
     /// Main form for configure all the settings
@@ -385,7 +387,7 @@ namespace Prinotix.Manager.Forms
             // every mapping and table is done. If an update throws, they are not switched back on
             // here.
             connector.DisableTriggers = true;
-            var tables = new[] { Tables.Directory, Tables.Textures};
+            var tables = new[] { Tables.directorydata, Tables.filedata };
             foreach (var namePath in mappingPaths)
             {
                 foreach (var table in tables)
@@ -409,17 +411,17 @@ namespace Prinotix.Manager.Forms
 
                     if (isDirectory)
                     {
-                        // The batched pass rewrites the Directory column through the database's
+                        // The batched pass rewrites the Path column through the database's
                         // replace function. This second statement matches on exact equality with
                         // the old path minus its trailing separator, which a pattern ending in "%"
                         // can miss when the stored directory lacks that separator.
                         var sqlQueryDir = $"UPDATE {table} " +
-                                          $"SET {Column.Directory} = {connector.GetReplaceQuery($"@{Column.Directory}, @{Column.Directory}, @{Column.Directory}New")} " +
-                                          $"WHERE {Column.Directory}=@{Column.Directory};";
+                                          $"SET {Column.Path} = {connector.GetReplaceQuery($"@{Column.Path}, @{Column.Path}, @{Column.Path}New")} " +
+                                          $"WHERE {Column.Path}=@{Column.Path};";
                         var parametersDir = new DbParameter[]
                         {
-                            connector.GetDbParameter($"@{Column.Directory}", AssetPath.RemoveLastSeparator(namePath.OldPath)),
-                            connector.GetDbParameter($"@{Column.Directory}New", AssetPath.RemoveLastSeparator(namePath.NewPath))
+                            connector.GetDbParameter($"@{Column.Path}", AssetPath.RemoveLastSeparator(namePath.OldPath)),
+                            connector.GetDbParameter($"@{Column.Path}New", AssetPath.RemoveLastSeparator(namePath.NewPath))
                         };
 
                         connector.UpdateTable(sqlQueryDir, parametersDir, true, 600);
@@ -445,8 +447,8 @@ namespace Prinotix.Manager.Forms
             const int timeoutSec = 600;
             // The LIKE filter is applied together with the id window, so each batch rewrites only
             // rows whose directory matches the pattern.
-            var likeParam = $"@{Column.Directory}Like";
-            var whereClause = connector.GetLikeQuery(Column.Directory, likeParam, true);
+            var likeParam = $"@{Column.Path}Like";
+            var whereClause = connector.GetLikeQuery(Column.Path, likeParam, true);
 
             var queryMinMaxId = $"SELECT MIN({Column.Id}), MAX({Column.Id}) FROM {table}";
             long minId, maxId;
@@ -470,12 +472,12 @@ namespace Prinotix.Manager.Forms
             {
                 var hi = lo + batchSize;
                 var sqlQuery = $"UPDATE {table} " +
-                               $"SET {Column.Directory} = {connector.GetReplaceQuery($"{Column.Directory}, @{Column.Directory}, @{Column.Directory}New")} " +
+                               $"SET {Column.Path} = {connector.GetReplaceQuery($"{Column.Path}, @{Column.Path}, @{Column.Path}New")} " +
                                $"WHERE {whereClause} AND {Column.Id} >= @loId AND {Column.Id} < @hiId";
                 var parameters = new DbParameter[]
                 {
-                    connector.GetDbParameter($"@{Column.Directory}", oldPath),
-                    connector.GetDbParameter($"@{Column.Directory}New", newPath),
+                    connector.GetDbParameter($"@{Column.Path}", oldPath),
+                    connector.GetDbParameter($"@{Column.Path}New", newPath),
                     connector.GetDbParameter(likeParam, likePath),
                     connector.GetDbParameter("@loId", lo),
                     connector.GetDbParameter("@hiId", hi)
@@ -540,7 +542,7 @@ namespace Prinotix.Manager.Forms
             var tables = Tables.None;
             if (types.Contains(DbItemType.Directory))
             {
-                tables = Tables.DirectoryTree;
+                tables = Tables.directory;
             }
 
             if (types.Contains(DbItemType.Texture) || types.Contains(DbItemType.Asset))
@@ -548,13 +550,13 @@ namespace Prinotix.Manager.Forms
                 // Directories together with textures or assets means every table. Directories
                 // alone means only the directory tree, and textures or assets alone means only the
                 // texture file tables.
-                if (tables == Tables.DirectoryTree)
+                if (tables == Tables.directory)
                 {
                     tables = Tables.All;
                 }
                 else
                 {
-                    tables = Tables.TextureFiles;
+                    tables = Tables.file;
                 }
             }
 

@@ -85,10 +85,7 @@ namespace Prinotix.Manager.Forms
 
 			{
 				dbTarget = DataBaseSettings.GetDataBase(_properties, dbType, false);
-				tbs = VelroRen.Core.Types.Tables.ALLDATA;
-				// PROJECTS_SADDLE tables are left out of the count, so the number shown in the
-				// question covers only the remaining data tables.
-				tbs &= ~VelroRen.Core.Types.Tables.PROJECTS_SADDLE;
+				tbs = VelroRen.Core.Types.Tables.All;
 				resCnt = dbTarget.GetNumNodes(tbs);
 			}
 
@@ -151,8 +148,8 @@ namespace Prinotix.Manager.Forms
 						if (!appendMode)
 						{
 							// replace mode: recreate all tables before the import
-							dbTarget.DropTables(VelroRen.Core.Types.Tables.ALLDATA);
-							dbTarget.CreateTables(VelroRen.Core.Types.Tables.ALLDATA);
+							dbTarget.DropTables(VelroRen.Core.Types.Tables.All);
+							dbTarget.CreateTables(VelroRen.Core.Types.Tables.All);
 						}
 
 						// perform import via Database Service

@@ -20,6 +20,11 @@ namespace Prinotix.Settings
 		SetNewPathReplace = 5,
 		SetNewPathNotReplaceAutoRename = 3,
 		DisplayFileCompareDialog = 4,
-		StopRelink = 5
+		StopRelink = 5,
+		// The preferences' (029) names for the relink choices.
+		KeepExisting = KeepOldPath,
+		Rename = SetNewPath,
+		CopyRename = SetNewPathNotReplaceAutoRename,
+		Dialog = DisplayFileCompareDialog
 	}
 }

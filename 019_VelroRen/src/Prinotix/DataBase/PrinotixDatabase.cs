@@ -50,5 +50,9 @@ public enum DbItemType
     CameraRaw = 14,
     Item360 = 15,
     Video = 16,
-    Zip = 17
+    Zip = 17,
+    // The preferences' (029) names: textures and assets are file data, categories the catalogue.
+    Texture = File,
+    Asset = File,
+    Category = Catalog
 }

@@ -82,10 +82,5 @@ public enum Tables
     /// <summary>
     /// All sets every table bit from 0x2 through 0x20000.
     /// </summary>
-    All = 0x3fffe,
-
-    // The preferences' names for a Connecter import: every data table, and the project tables
-    // that this schema does not have.
-    ALLDATA = All,
-    PROJECTS_SADDLE = None
+    All = 0x3fffe
 }
