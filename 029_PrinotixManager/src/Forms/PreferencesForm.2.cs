@@ -13,11 +13,8 @@ namespace Prinotix.Manager.Forms
     using Prinotix.Forms;
     using Prinotix.IO;
     using Prinotix.IO.Shell;
-    using Prinotix.Manager.Classes;
     using Prinotix.Manager.Controls;
     using Prinotix.Manager.Settings;
-    using Prinotix.Manager.Settings.Doc;
-    using Prinotix.Manager.Settings.Explorer;
     using Prinotix.MaxBindings.Plugin;
     using Prinotix.MaxOps;
     using Prinotix.Settings;
@@ -25,6 +22,8 @@ namespace Prinotix.Manager.Forms
     using VelroRen.Core;
     using Paths = Prinotix.Manager.Settings.Paths;
     using DuplicateFileCollect = Prinotix.Settings.DuplicateFileCollect;
+    using RadioButton = System.Windows.Forms.RadioButton;
+    using Renderer = Prinotix.MaxBindings.Plugin.Renderer;
     using Font = System.Drawing.Font;
     using Color = System.Drawing.Color;
 
@@ -181,7 +180,7 @@ namespace Prinotix.Manager.Forms
                         if (!renderFlags.Contains(renderer.RenderFlags) && renderer.Proxy != null && !PluginManager.Renderer.HasParent(renderer))
                         {
                             ProxyView view = renderer.Proxy.ProxyView;
-                            if (view != null && view.Default != ProxyView.Display.None)
+                            if (view != null && view.Default != ProxyView.Display.Unknown)
                             {
                                 comboBoxProxyRenderer.AddItem(renderer.DisplayName, renderer);
                                 renderFlags.Add(renderer.RenderFlags);
@@ -235,7 +234,7 @@ namespace Prinotix.Manager.Forms
                         }
                         else
                         {
-                            this.comboBoxExtractOverwrite.SelectedIndex = (int)ArchiveHelper.ExtractPolicy.AlwaysOverwrite;
+                            this.comboBoxExtractOverwrite.SelectedIndex = (int)ExtractPolicy.AlwaysOverwrite;
                             strTip = "Extract file to the temp directory";
                         }
 
@@ -243,10 +242,10 @@ namespace Prinotix.Manager.Forms
                         this._toolTip1.Show(strTip, control, new Point(0, control.Height), 5000);
                     };
 
-                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractSkipIfExists, ArchiveHelper.ExtractPolicy.SkipIfExists);
-                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractOverwriteIfNewer, ArchiveHelper.ExtractPolicy.OverwriteIfNewer);
-                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAlwaysOverwrite, ArchiveHelper.ExtractPolicy.AlwaysOverwrite);
-                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAskUser, ArchiveHelper.ExtractPolicy.Ask);
+                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractSkipIfExists, ExtractPolicy.SkipIfExists);
+                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractOverwriteIfNewer, ExtractPolicy.OverwriteIfNewer);
+                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAlwaysOverwrite, ExtractPolicy.AlwaysOverwrite);
+                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAskUser, ExtractPolicy.Ask);
                     this.comboBoxExtractOverwrite.SelectedIndexChanged += this.ComboBoxExtractOverwrite_SelectedIndexChanged;
                     // Setting Text comes last, after the overwrite items exist. The TextChanged
                     // handler then runs right away and sets SelectedIndex on a filled list.
@@ -254,9 +253,9 @@ namespace Prinotix.Manager.Forms
                 }
             }
 
-            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropAlwaysAllow, DragDropDir.Yes);
-            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropAskBeforeCopy, DragDropDir.Ask);
-            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropDoNotAllow, DragDropDir.No);
+            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropAlwaysAllow, DragDropDir.Enable);
+            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropAskBeforeCopy, DragDropDir.AskUser);
+            this.comboBoxDragDropDirectory.AddItem(Manager.Localization.Properties.Resources.Preferences_DragDropDoNotAllow, DragDropDir.Disable);
 
             // SelectItem is called after the three items are added, so the stored DragDropDir
             // value can be matched.
@@ -408,7 +407,7 @@ namespace Prinotix.Manager.Forms
                 this.chkRefreshStart.Checked = settings.Preferences.GetSetting<bool>(PrefNames.REFRESH_START);
                 // The combo index comes from both the disable flag and the stored icon size. When
                 // MAX_ICON is unset, the size defaults to MaterialPreviewItemSizes[1].
-                this.comboBoxMaterialPreview.SelectedIndex = this.GetMaterialPreviewItem(SettingsMain.Explorer.DisableMatInteractiveRendering, settings.Preferences.GetSetting<int>(PrefNames.MAX_ICON, MaterialPreviewItemSizes[1]));
+                this.comboBoxMaterialPreview.SelectedIndex = GetMaterialPreviewItem(SettingsMain.Explorer.DisableMatInteractiveRendering, settings.Preferences.GetSetting<int>(PrefNames.MAX_ICON, MaterialPreviewItemSizes[1]));
                 this.checkBoxDisable3dInteractiveRendering.Checked = SettingsMain.Explorer.Disable3dInteractiveRendering;
 
                 this.checkBoxShowListViewToolTips.Checked = SettingsMain.Interface.ShowListViewToolTips;

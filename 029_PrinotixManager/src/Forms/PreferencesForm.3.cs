@@ -12,6 +12,8 @@ using Prinotix.Manager.Localization;
 
 namespace Prinotix.Manager.Forms
 {
+	using Configuration = Prinotix.Configuration;
+
 	public sealed partial class PreferencesForm : Prinotix.Forms.MetroForm
 	{
 		public Prinotix.Product.Plugin ParentPlugin { get; private set; }
@@ -135,9 +137,9 @@ namespace Prinotix.Manager.Forms
 			{
 				pw = rb.Proxy.ProxyView.NumElements[selectedData];
 			}
-			else if (rb.Proxy.ProxyView.NumElements.ContainsKey(Prinotix.MaxBindings.Plugin.ProxyView.Display.NumElements))
+			else if (rb.Proxy.ProxyView.NumElements.ContainsKey(Prinotix.MaxBindings.Plugin.ProxyView.Display.Any))
 			{
-				pw = rb.Proxy.ProxyView.NumElements[Prinotix.MaxBindings.Plugin.ProxyView.Display.NumElements];
+				pw = rb.Proxy.ProxyView.NumElements[Prinotix.MaxBindings.Plugin.ProxyView.Display.Any];
 			}
 			if (pw != null)
 			{
@@ -570,7 +572,7 @@ namespace Prinotix.Manager.Forms
 					_properties.Config.MergeOptions.DropMenu.ShowPlacePaintDialog = chkUsePlacePaintDialog.Checked;
 				}
 
-				Prinotix.Settings.IniSettings.SetIniSetting(_properties.Paths.CommonSettingsIniFile, "Update", nameof(Prinotix.Update.Updater.Settings.AutoCheckUpdates), chkAutoCheckUpdates.Checked);
+				Prinotix.Settings.IniSettings.SetIniSetting(_properties.Paths.CommonSettingsIniFile, "Update", nameof(Prinotix.Update.Settings.Version2Setting.FilePathfinder.AutoCheckUpdates), chkAutoCheckUpdates.Checked);
 
 				_settings.Save();
 			}

@@ -9,17 +9,10 @@ using Prinotix;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Updater;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Forms.Win32;
-using Prinotix.Handlers.Cache;
 using Prinotix.IO;
 using static Prinotix.IO.Shares;
-using Prinotix.Manager.Controls.TreeViewOriginal;
-using Prinotix.Manager.Controls.TreeViewOriginal.Connector;
-using Prinotix.Manager.Controls.TreeViewOriginal.Node;
-using Prinotix.Manager.Controls.TreeViewOriginal.PathNode;
 using Prinotix.Manager.Forms.Preferences;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
@@ -29,14 +22,14 @@ using VelroRen.Core;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Contracts;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.ImportExport;
-using VelroRen.Core.Models;
 using VelroRen.Core.Services;
 using static Prinotix.Manager.Forms.Preferences.ConvertDatabasePathsForm;
 
 namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Localization.Properties;
+    using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
+    using RadioButton = System.Windows.Forms.RadioButton;
 	public sealed partial class PreferencesForm : MetroForm
 	{
 		#region Methods
@@ -68,7 +61,7 @@ namespace Prinotix.Manager.Forms
 						checkBoxTeamWorkCachePath.CheckedChanged -= CheckBoxTeamWorkCachePath_CheckedChanged;
 						// A team cache must be on a remote or network drive. Local paths are
 						// refused and the box is unticked.
-						if (Drive.GetDriveType(FolderPath).HasAnyEnum(Drive.Type.Remote, Drive.Type.Network))
+						if (Drive.GetDriveType(FolderPath).HasAnyEnum(Drive.Type.Mapped, Drive.Type.Network))
 						{
 							DialogResult result = MessageBox.Show(this, Resources.Preferences_SetPathCommonTeamMessage, Resources.Preferences_PathToCacheCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 							if (result == DialogResult.Yes)
@@ -161,7 +154,7 @@ namespace Prinotix.Manager.Forms
 					checkBoxTeamWorkCachePath.Checked = true;
 					checkBoxTeamWorkCachePath.CheckedChanged += CheckBoxTeamWorkCachePath_CheckedChanged;
 				}
-				else if (!Drive.GetDriveType(FolderPath).HasAnyEnum(Drive.Type.Remote, Drive.Type.Network))
+				else if (!Drive.GetDriveType(FolderPath).HasAnyEnum(Drive.Type.Mapped, Drive.Type.Network))
 				{
 					MessageBox.Show(this, Resources.Preferences_LocalPathCantBeTeamworkMessage, Resources.Preferences_PathToCacheCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
@@ -215,18 +208,18 @@ namespace Prinotix.Manager.Forms
 
 			switch (type)
 			{
-				case CacheType.Drive:
+				case CacheType.Disk:
 					labelCacheLocation.Text = Resources.Preferences_CacheStoresOnDisk;
 					break;
-				case CacheType.DataBase:
+				case CacheType.Database:
 					labelCacheLocation.Text = Resources.Preferences_CacheStoresInDatabase;
 					break;
 			}
 
 			// The path, team and clear-cache controls only apply to disk caching. Clearing the
 			// database only applies to the database cache.
-			labelCache.Enabled = textBoxCache.Enabled = buttonSetPathCache.Enabled = buttonSetTeamWorkPath.Enabled = buttonClearCache.Enabled = checkBoxTeamWorkCachePath.Enabled = type == CacheType.Drive;
-			buttonClearDatabase.Enabled = type == CacheType.DataBase;
+			labelCache.Enabled = textBoxCache.Enabled = buttonSetPathCache.Enabled = buttonSetTeamWorkPath.Enabled = buttonClearCache.Enabled = checkBoxTeamWorkCachePath.Enabled = type == CacheType.Disk;
+			buttonClearDatabase.Enabled = type == CacheType.Database;
 		}
 
 		private string GetSQLiteDataBasePath()

@@ -26,6 +26,7 @@ namespace Prinotix.Manager.Forms
 {
 	using Localization = Prinotix.Manager.Localization.Properties.Resources;
 	using Logging = Prinotix.Proxy.Logging;
+	using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
 
 	public sealed partial class PreferencesForm : MetroForm
 	{

@@ -15,7 +15,6 @@ namespace Prinotix.Manager.Forms
     using Prinotix.Manager.Settings;
     using static Prinotix.Product;
     using static Prinotix.Product.Plugin;
-    using Prinotix.Properties;
     using Prinotix.Proxy;
     using VelroRen.Core;
     using VelroRen.Core.Connectors;
@@ -34,6 +33,7 @@ namespace Prinotix.Manager.Forms
     using System.Windows.Forms;
     using NameMapping = Prinotix.IO.Shell.NameMapping;
     using Tables = VelroRen.Core.Types.Tables;
+    using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
 
     /// <summary>
     /// Main form for configure all the settings
@@ -724,7 +724,7 @@ namespace Prinotix.Manager.Forms
                 {
                     const Tables tables = Tables.All;
                     // Options are left out of the row counts shown in the confirmation.
-                    const Tables excludeTable = tables & ~Tables.Options;
+                    const Tables excludeTable = tables & ~Tables.options;
                     var numDirectory = dbSource.GetNumNodes(excludeTable);
                     var numDirectoryNew = dbTarget.GetNumNodes(excludeTable);
                     if (MessageBox.Show(
@@ -770,7 +770,7 @@ namespace Prinotix.Manager.Forms
                                 return;
                             }
                             connectorTarget.DisableTriggers = true;
-                            var tablesDirectory = Tables.All & ~(Tables.Options | Tables.Thumbnails | Tables.Cache);
+                            var tablesDirectory = Tables.All & ~(Tables.options | Tables.image | Tables.directoriescache);
                             if (connectorTarget.CopyNodeTable(dbSource.GetDbService().DbConnector,
                                                               tablesDirectory))
                             {

@@ -3,27 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Forms;
-using Prinotix.Cache;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
-using Prinotix.Debug;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
-using Prinotix.Forms.Controllers;
 using Prinotix.Forms.Extensions;
 using Prinotix.ImageStorage;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.Encoder;
-using Prinotix.Manager.Forms.Controllers.Rendering;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Thumbnail;
 using ManagedServices;
-using VelroRen.Core.Extensions;
 using FreeImageAPI;
-using Prinotix.Logging.Proxy;
-using Prinotix.Manager.RelinkTools;
-using Prinotix.Manager.Thumbnail.Configs;
-using Prinotix.MaxBindings.Instance;
 using Prinotix.Proxy;
 using Prinotix.Resources;
 
@@ -377,11 +367,9 @@ namespace Prinotix.Manager.Forms
                 return;
             }
 
-            // The "always" item maps to DropMenuMode.Default, so the default mode shows the menu
-            // on every drop.
             comboBoxDropMenu.AddItem(Resources.Preferences_DropMenuOff, DropMenuMode.Off);
             comboBoxDropMenu.AddItem(Resources.Preferences_DropMenuWithCtrl, DropMenuMode.WithCtrl);
-            comboBoxDropMenu.AddItem(Resources.Preferences_DropMenuAlways, DropMenuMode.Default);
+            comboBoxDropMenu.AddItem(Resources.Preferences_DropMenuAlways, DropMenuMode.Always);
             // Items must be added before SelectItem, which looks up the stored mode among the item
             // values.
             comboBoxDropMenu.SelectItem(_properties.Config.MergeOptions.DropMenu.Mode);
