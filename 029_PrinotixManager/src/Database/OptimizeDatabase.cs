@@ -254,9 +254,9 @@ namespace Prinotix.Manager.Database
                         tempList.Add($"{Column.Path} = @{Column.Path}{j}");
                     }
                     
-                    var deleteQuery = $"DELETE FROM {Tables.FilePath} WHERE " + string.Join(" OR ", tempList);
+                    var deleteQuery = $"DELETE FROM {Tables.filedata} WHERE " + string.Join(" OR ", tempList);
                     using (_connector.BeginMaintenance()) {
-                        _connector.UpdateTable(deleteQuery, dbParameters, databaseLockExpirationSeconds: 600);
+                        _connector.UpdateTable(deleteQuery, dbParameters, timeOut: 600);
                     }
                 }
 
@@ -270,9 +270,9 @@ namespace Prinotix.Manager.Database
             {
                 if ( _connector.IsTableExist("nodeColordata")) {
                     // Drops colour rows whose DbIndex no longer matches a node primary key.
-                    var eachrowupdate = $"DELETE FROM {"nodeColordata"} WHERE DbIndex NOT IN (SELECT {Column.PrimaryKey} FROM {Tables.Node})";
+                    var eachrowupdate = $"DELETE FROM {"nodeColordata"} WHERE DbIndex NOT IN (SELECT {Column.ID} FROM {Tables.directory})";
                     using (_connector.BeginMaintenance()) {
-                        _connector.UpdateTable(eachrowupdate, null, true, databaseLockExpirationSeconds: 600);
+                        _connector.UpdateTable(eachrowupdate, null, true, timeOut: 600);
                     }
                 }
             }
@@ -283,7 +283,7 @@ namespace Prinotix.Manager.Database
 
             // Only paths containing a backslash are read; the ordinal ignore-case sort below puts
             // each parent before its children, so children of a missing directory are skipped.
-            var q = $"SELECT {Column.Path} FROM {Tables.NodePath} WHERE {Column.Path} LIKE '{"%\\%"}' ESCAPE '|' ORDER BY {Column.Path}";
+            var q = $"SELECT {Column.Path} FROM {Tables.directorydata} WHERE {Column.Path} LIKE '{"%\\%"}' ESCAPE '|' ORDER BY {Column.Path}";
             List<string> paths = new List<string>();
             using (var dt = _connector.GetTable(q)) {
                 if (dt != null) {
@@ -359,7 +359,7 @@ namespace Prinotix.Manager.Database
                         // Despite its name, this query only selects the keys of directory rows to
                         // delete.
                         var deleteQuery =
-                            $"SELECT {Column.PrimaryKey} FROM {Tables.NodePath} WHERE " + string.Join(" OR ", tempList);
+                            $"SELECT {Column.ID} FROM {Tables.directorydata} WHERE " + string.Join(" OR ", tempList);
                         using (var dt = _connector.GetTable(deleteQuery, dbParameters)) {
                             if (dt == null || dt.Rows.Count <= 0) {
                                 continue;
@@ -367,24 +367,18 @@ namespace Prinotix.Manager.Database
 
                             var intList = new List<long>();
                             foreach (DataRow row in dt.Rows) {
-                                intList.Add(row.Field<long>(Column.PrimaryKey));
+                                intList.Add(row.Field<long>(Column.ID));
                             }
 
                             using (_connector.BeginMaintenance()) {
-                                // These steps need to be done in this order in order to maintain referential integrity
                                 if (intList.Count > 0) {
                                     deleteQuery =
-                                        $"DELETE FROM {Tables.NodePathUserInfo} WHERE {Column.PrimaryKey} IN(" +
-                                        $"SELECT {Column.UserInfo_Id} FROM {Tables.NodeUserInfo} WHERE {Column.Node_Id} IN({string.Join(",", intList )}))";
-                                    _connector.UpdateTable(deleteQuery, databaseLockExpirationSeconds: 600);
-
-                                    deleteQuery =
-                                        $"DELETE FROM {Tables.NodePath} WHERE {Column.PrimaryKey} IN({string.Join(",", intList)})";
-                                    _connector.UpdateTable(deleteQuery, databaseLockExpirationSeconds: 600);
+                                        $"DELETE FROM {Tables.directorydata} WHERE {Column.ID} IN({string.Join(",", intList)})";
+                                    _connector.UpdateTable(deleteQuery, timeOut: 600);
                                 }
 
-                                deleteQuery = $"DELETE FROM {Tables.FilePath} WHERE " + string.Join(" OR ", tempList);
-                                _connector.UpdateTable(deleteQuery, dbParameters, databaseLockExpirationSeconds: 600);
+                                deleteQuery = $"DELETE FROM {Tables.filedata} WHERE " + string.Join(" OR ", tempList);
+                                _connector.UpdateTable(deleteQuery, dbParameters, timeOut: 600);
                             }
                         }
                     }
@@ -395,7 +389,7 @@ namespace Prinotix.Manager.Database
                 // The file scan runs only for the files variant; the directory variant stops here.
                 if (optimizeDb == OptimizeDb.RemoveMissingDirsFiles) {
                     worker.ReportProgress(0, Resources.Preferences_ProgressMissingFiles);
-                    paths = _database.GetPaths();
+                    paths = _database.GetPaths(Prinotix.DataBase.DbItemType.None);
                     paths.Sort(StringComparer.OrdinalIgnoreCase);
 
                     // Distinct removes duplicates so that a file path is not checked or deleted
@@ -443,31 +437,28 @@ namespace Prinotix.Manager.Database
             return missingCount;
         }
         /// <summary>
-        /// Deletes directory rows that no node refers to, except those whose State is 1. Returns
-        /// false if the update fails.
+        /// Deletes directory paths that no directory refers to. Returns false if the update fails.
         /// </summary>
         private bool RemoveExcessiveDirectoryData()
         {
-            var t4t = $"{Tables.NodePath}Temp";
-            var t2t = $"{Tables.Node}Temp";
+            var t4t = $"{Tables.directorydata}Temp";
+            var t2t = $"{Tables.directory}Temp";
             string query;
             // MySQL gets a join delete, since it does not allow a subquery that reads the table
             // being deleted from; other engines use IN with a subquery.
             if (_connector is VelroRen.Core.Connectors.MySqlConnector) {
                 query = $@"DELETE {t4t}
-                                FROM {Tables.NodePath} {t4t}
-                                LEFT JOIN {Tables.Node} {t2t} ON {t4t}.{Column.PrimaryKey} = {t2t}.{Column.NodePath_Id}
-                                WHERE {t2t}.{Column.NodePath_Id} IS NULL
-                                AND {Column.State}!=1;";
+                                FROM {Tables.directorydata} {t4t}
+                                LEFT JOIN {Tables.directory} {t2t} ON {t4t}.{Column.ID} = {t2t}.{Column.DirectoryDataId}
+                                WHERE {t2t}.{Column.DirectoryDataId} IS NULL;";
             } else {
-                query = $@"DELETE FROM {Tables.NodePath}
-                                    WHERE {Column.PrimaryKey} IN(
-                                    SELECT {t4t}.{Column.PrimaryKey}
-                                    FROM {Tables.NodePath} {t4t}
-                                    LEFT JOIN {Tables.Node} {t2t} ON {t4t}.{Column.PrimaryKey} = {t2t}.{Column.NodePath_Id}
-                                    WHERE {t2t}.{Column.NodePath_Id} IS NULL
-                                    )
-                                    AND {Column.State}!=1;";
+                query = $@"DELETE FROM {Tables.directorydata}
+                                    WHERE {Column.ID} IN(
+                                    SELECT {t4t}.{Column.ID}
+                                    FROM {Tables.directorydata} {t4t}
+                                    LEFT JOIN {Tables.directory} {t2t} ON {t4t}.{Column.ID} = {t2t}.{Column.DirectoryDataId}
+                                    WHERE {t2t}.{Column.DirectoryDataId} IS NULL
+                                    );";
             }
             // The previous trigger state is saved and restored, because RunOptimize calls this
             // while triggers are already off.
@@ -476,7 +467,7 @@ namespace Prinotix.Manager.Database
             try {
                 bool ok;
                 using (_connector.BeginMaintenance()) {
-                    ok = _connector.UpdateTable(query, databaseLockExpirationSeconds: 600);
+                    ok = _connector.UpdateTable(query, timeOut: 600);
                 }
                 if (!ok) {
                     Proxy.Logging.Instance.Warn($"RemoveExcessiveDirectoryData failed: {_connector.LastError?.Message}");

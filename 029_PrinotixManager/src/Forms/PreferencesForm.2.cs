@@ -245,7 +245,7 @@ namespace Prinotix.Manager.Forms
                     this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractSkipIfExists, ExtractPolicy.SkipIfExists);
                     this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractOverwriteIfNewer, ExtractPolicy.OverwriteIfNewer);
                     this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAlwaysOverwrite, ExtractPolicy.AlwaysOverwrite);
-                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAskUser, ExtractPolicy.Ask);
+                    this.comboBoxExtractOverwrite.AddItem(Manager.Localization.Properties.Resources.Preferences_ExtractAskUser, ExtractPolicy.AskUser);
                     this.comboBoxExtractOverwrite.SelectedIndexChanged += this.ComboBoxExtractOverwrite_SelectedIndexChanged;
                     // Setting Text comes last, after the overwrite items exist. The TextChanged
                     // handler then runs right away and sets SelectedIndex on a filled list.

@@ -78,7 +78,7 @@ namespace Prinotix.Manager.Forms
 			var s = (Prinotix.Configuration.Settings)_settings;
 			// When the renderer has no entry, dt is left at its default, which IsDefault detects,
 			// and a new entry is built.
-			s.MergeOptions.Proxy.TryGetValue(rb.RenderFlags, out Configuration.Settings.ProxyData dt);
+			s.MergeOptions.Proxy.TryGetValue((Configuration.Renderer)rb.RenderFlags, out Configuration.Settings.ProxyData dt);
 			if (dt.IsDefault)
 			{
 				dt = new Configuration.Settings.ProxyData()
@@ -96,7 +96,7 @@ namespace Prinotix.Manager.Forms
 				dt.PreviewType = comboBoxProxyPreview.SelectedIndex;
 			}
 			// The final true argument writes over any existing entry for these render flags.
-			s.MergeOptions.Proxy.AddUnique(rb.RenderFlags, dt, true);
+			s.MergeOptions.Proxy.AddUnique((Configuration.Renderer)rb.RenderFlags, dt, true);
 
 		}
 
@@ -129,7 +129,7 @@ namespace Prinotix.Manager.Forms
 				return;
 			}
 			var s = (Prinotix.Configuration.Settings)_settings;
-			s.MergeOptions.Proxy.TryGetValue(rb.RenderFlags, out Configuration.Settings.ProxyData dt);
+			s.MergeOptions.Proxy.TryGetValue((Configuration.Renderer)rb.RenderFlags, out Configuration.Settings.ProxyData dt);
 			Prinotix.MaxBindings.Plugin.ProxyView.Preview pw = null;
 			// A range defined for this view is used first. Otherwise the range shared under
 			// Display.NumElements is used.
@@ -191,7 +191,7 @@ namespace Prinotix.Manager.Forms
 			}
 			dt.Index = rb.Proxy.ProxyView.ViewType[selectedData];
 			dt.PreviewType = comboBoxProxyPreview.SelectedIndex;
-			s.MergeOptions.Proxy.AddUnique(rb.RenderFlags, dt, true);
+			s.MergeOptions.Proxy.AddUnique((Configuration.Renderer)rb.RenderFlags, dt, true);
 		}
 
 		private void comboBoxProxyRenderer_IndexChanged(object sender, EventArgs e)
@@ -237,7 +237,7 @@ namespace Prinotix.Manager.Forms
 			var s = (Prinotix.Configuration.Settings)_settings;
 			// A saved preview index overrides the renderer's default view. It is taken as stored,
 			// with no check against the item count.
-			if (s.MergeOptions.Proxy.TryGetValue(rb.RenderFlags, out Configuration.Settings.ProxyData dt))
+			if (s.MergeOptions.Proxy.TryGetValue((Configuration.Renderer)rb.RenderFlags, out Configuration.Settings.ProxyData dt))
 			{
 				selected = dt.PreviewType;
 			}

@@ -22,13 +22,17 @@ using Prinotix.Manager.Settings;
 using Prinotix.Proxy;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Services;
-using VelroRen.Core.Services.Updater;
+using static VelroRen.Core.Services.Updater;
 using VelroRen.Core.Types;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Forms.Properties;
+using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
+using ProgressBar = System.Windows.Forms.ProgressBar;
+using Resources = Prinotix.Manager.Localization.Properties.Resources;
+using Tables = VelroRen.Core.Types.Tables;
 
 public class RestoreDataBaseForm : WrapperForm
 {
@@ -179,7 +183,7 @@ public class RestoreDataBaseForm : WrapperForm
         {
             try
             {
-                if (dbService.RebuildEmbeddingMirror(mirrorPath, out var rowCount, forceRebuild: true))
+                if (dbService.RebuildEmbeddingMirror(mirrorPath, out var rowCount, true))
                 {
                     Logging.Instance.Info($"[EmbeddingMirror] rebuilt after restore: {rowCount} rows");
                 }
@@ -221,8 +225,8 @@ public class RestoreDataBaseForm : WrapperForm
 
         TableSet data;
         data.tables = Enum.GetValues(typeof(Tables)).Cast<Tables>().ToList();
-        // All and UNK are excluded because they name no real table.
-        data.tables.RemoveAll(tb => tb == Tables.All || tb == Tables.UNK);
+        // All and None are excluded because they name no real table.
+        data.tables.RemoveAll(tb => tb == Tables.All || tb == Tables.None);
 
         static bool StartsWithAny(string line, string[] prefixes)
         {
@@ -585,7 +589,7 @@ public class RestoreDataBaseForm : WrapperForm
         {
             try
             {
-                TreeDataBase dataBase = DataBaseSettings.GetDataBase(_properties, SQLType.MySQL, forceInitialize: false);
+                TreeDataBase dataBase = DataBaseSettings.GetDataBase(_properties, SQLType.MySQL, false);
                 if (dataBase?.GetDbService() is MySqlService mySqlService)
                 {
                     MySqlConnector dbConnector = (MySqlConnector)mySqlService.DbConnector;
@@ -659,7 +663,7 @@ public class RestoreDataBaseForm : WrapperForm
                         // imported data.
                         Version2.Update(dataBase.GetDbService(), dataBase.GetDbService());
                         dataBase.GetDbService().CreateTables(Tables.All);
-                        dataBase.UpdateDataBase(forceUpdate: true);
+                        dataBase.UpdateDataBase(true);
                         isSucces = true;
                     }
                 }

@@ -13,7 +13,6 @@ using Prinotix.DataBase;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Manager.Base.Dtos;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Classes.Extensions;
@@ -25,6 +24,7 @@ using VelroRen.Core.Types;
 namespace Prinotix.Manager.Forms.Preferences
 {
     using Prinotix.Manager.Localization.Properties;
+    using Tables = VelroRen.Core.Types.Tables;
     public sealed class CacheDirectoriesForm : MetroForm
     {
         #region Variables
@@ -136,9 +136,9 @@ namespace Prinotix.Manager.Forms.Preferences
             treeNodes.Clear();
             // Custom folders are Paths rows with no items, or rows flagged 1, always leaving out
             // rows flagged 2 (removed).
-            string query = $"SELECT {Column.Path} FROM {Tables.Paths}" +
-                           $"\r\n                                LEFT JOIN {Tables.Items} ON {Tables.Paths}.ID = {Tables.Items}.{Column.PathsId}" +
-                           $"\r\n                                WHERE ({Tables.Items}.{Column.PathsId} IS NULL" +
+            string query = $"SELECT {Column.Path} FROM {Tables.directorydata}" +
+                           $"\r\n                                LEFT JOIN {Tables.directory} ON {Tables.directorydata}.ID = {Tables.directory}.{Column.DirectoryDataId}" +
+                           $"\r\n                                WHERE ({Tables.directory}.{Column.DirectoryDataId} IS NULL" +
                            $"\r\n                               OR {Column.IsCacheDir}=1) AND {Column.IsCacheDir}!=2";
             // Starts empty, so a missing db service or a null table leaves no custom folders
             // rather than a null list.
@@ -268,7 +268,7 @@ namespace Prinotix.Manager.Forms.Preferences
                 string placeHolders = string.Join(",", parameters.Select(param => param.ParameterName));
                 // Removed folders are flagged 2 rather than deleted, and the load query skips rows
                 // flagged 2, so they stay hidden on the next open.
-                string query = $"UPDATE {Tables.Paths} " +
+                string query = $"UPDATE {Tables.directorydata} " +
                                $" SET {Column.IsCacheDir}=2" +
                                $" WHERE {Column.Path} IN({placeHolders})";
                 sqlConnector.UpdateTable(query, parameters, true, -1);
@@ -283,10 +283,10 @@ namespace Prinotix.Manager.Forms.Preferences
                 // flags the row as a cache folder whether it was just inserted or was already
                 // there.
                 string query =
-                    $"INSERT INTO {Tables.Paths}({Column.Path},{Column.IsCacheDir})" +
+                    $"INSERT INTO {Tables.directorydata}({Column.Path},{Column.IsCacheDir})" +
                     $"\r\n                        SELECT @{Column.Path}, 1" +
-                    $"\r\n                        WHERE NOT EXISTS(SELECT 1 FROM {Tables.Paths} WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)});" +
-                    $"\r\n                        Update {Tables.Paths} SET {Column.IsCacheDir}=1 WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}";
+                    $"\r\n                        WHERE NOT EXISTS(SELECT 1 FROM {Tables.directorydata} WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)});" +
+                    $"\r\n                        Update {Tables.directorydata} SET {Column.IsCacheDir}=1 WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}";
                 parameters = new List<DbParameter>(new[]
                 {
                     sqlConnector.GetDbParameter($"@{Column.Path}", path)
