@@ -23,6 +23,7 @@ using System.Windows.Forms;
 namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Localization.Properties;
+    using FileProcess = Prinotix.IO.Shell.FileProcess;
 	public sealed partial class PreferencesForm : MetroForm
 	{
 		/// <summary>
