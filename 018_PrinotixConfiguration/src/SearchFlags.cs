@@ -25,7 +25,16 @@ namespace Prinotix.Configuration
 		ByColorLabel = 1 << 13,
 		ByEmbedding = 1 << 14,
 		AiSearch = 1 << 15,
-		ByFilePaths = 1 << 16
+		ByFilePaths = 1 << 16,
+		SQL = 1 << 17,
+		FindList = 1 << 18,
+		ImageColor = ByColor,
+		AiCategory = ByAiCategories,
+		ColorLabel = ByColorLabel,
+		Embedding = ByEmbedding,
+		FilePaths = ByFilePaths,
+		FileNameAndLabel = FileName,
+		TagsAndCategory = Categories,
 	}
 
 	public enum SearchSort

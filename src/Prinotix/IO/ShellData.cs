@@ -19,7 +19,7 @@ namespace Prinotix.IO
             IsMissing = !file.Exists;
             if (!IsMissing)
             {
-                Size = file.Length;
+                Size = (ulong)file.Length;
                 Modified = file.LastWriteTime;
                 Created = file.CreationTime;
             }
@@ -33,7 +33,7 @@ namespace Prinotix.IO
         public ShellData(FileFindData data)
         {
             ParsingName = data.Path;
-            Size = data.Size;
+            Size = (ulong)data.Size;
             Modified = data.Modified;
             Created = data.Created;
             IsMissing = !File.Exists(data.Path);
@@ -41,7 +41,7 @@ namespace Prinotix.IO
 
         public string ParsingName { get; }
 
-        public long Size { get; }
+        public ulong Size { get; }
 
         public DateTime Modified { get; }
 

@@ -134,7 +134,7 @@ namespace Prinotix.Manager.Finder
                 // displays as 05:30.
                 timeLabel.Text = $@"{e.ElapsedTime.Minutes:00}:{e.ElapsedTime.Seconds:00}";
                 
-                if (SearchClass.SearchFlag == SearchFlags.FindList)
+                if (SearchClass.SearchFlag == Prinotix.Configuration.SearchFlags.FindList)
                 {
                     labelFound.Text = string.Format(Resources.SearchForm_FindItemsFromFormat, SearchClass.FoundFiles.Count, _searchFiles.Count, e.FoldersCount);
                 }
@@ -229,7 +229,7 @@ namespace Prinotix.Manager.Finder
 
                 // Starts the search on Load so the worker is running by the time the dialog is
                 // shown.
-                SearchClass.StartSearch(_plugin, _directories.ToArray(), _searchFiles.ToArray(), SearchFlags.FindList, level, _firstFileOnly, _optimizeDirectories);
+                SearchClass.StartSearch(_plugin, _directories.ToArray(), _searchFiles.ToArray(), Prinotix.Configuration.SearchFlags.FindList, level, _firstFileOnly, _optimizeDirectories);
             }
 
             /// <summary>

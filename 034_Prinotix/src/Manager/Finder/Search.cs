@@ -20,7 +20,7 @@ namespace Prinotix.Manager.Finder
     {
         private string _parentFile;
 
-        public override void StartSearch(Plugin plugin, string[] directories, string[] regexSearchPattern, SearchFlags searchFlag, int level = -1, bool firstFileOnly = false, bool optimizeDirectories = true)
+        public override void StartSearch(Plugin plugin, string[] directories, string[] regexSearchPattern, Prinotix.Configuration.SearchFlags searchFlag, int level = -1, bool firstFileOnly = false, bool optimizeDirectories = true)
         {
             Plugin = plugin;
 

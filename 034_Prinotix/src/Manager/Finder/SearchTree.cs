@@ -52,7 +52,7 @@ namespace Prinotix.Manager.Finder
             this.Stop();
         }
 
-        public override void StartSearch(Product.Plugin plugin, ShellTreeNode[] treeNodes, string[] regexSearchPattern, SearchFlags searchFlag, int level = -1, bool firstFileOnly = false, bool optimizeDirectories = true)
+        public override void StartSearch(Product.Plugin plugin, ShellTreeNode[] treeNodes, string[] regexSearchPattern, Prinotix.Configuration.SearchFlags searchFlag, int level = -1, bool firstFileOnly = false, bool optimizeDirectories = true)
         {
             this.Plugin = plugin;
             if (this.SearchParentNode is Catalog)
@@ -138,15 +138,15 @@ namespace Prinotix.Manager.Finder
 
             // Only one special search runs, picked in this order. Any other flag combination falls
             // through to the name and property search.
-            if (searchFlag.HasFlag(SearchFlags.ImageColor))
+            if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ImageColor))
                 this.DataBaseSearchByColor();
-            else if (searchFlag.HasFlag(SearchFlags.AiCategory))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.AiCategory))
                 this.DataBaseSearchByAiCategories();
-            else if (searchFlag.HasFlag(SearchFlags.ColorLabel))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ColorLabel))
                 this.DataBaseSearchByColorLabel();
-            else if (searchFlag.HasFlag(SearchFlags.Embedding))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.Embedding))
                 this.DataBaseSearchByEmbedding();
-            else if (searchFlag.HasFlag(SearchFlags.FilePaths))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FilePaths))
                 this.DisplayFilePaths();
             else
             {
@@ -724,9 +724,9 @@ namespace Prinotix.Manager.Finder
             }
 
             var columnsToSearch = new List<Column>();
-            if (searchSettings.SearchFlag.HasFlag(SearchFlags.FileNameAndLabel))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
                 columnsToSearch.Add(Column.ShortName);
-            if (searchSettings.SearchFlag.HasFlag(SearchFlags.SQL))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
                 columnsToSearch.Add(Column.Properties);
 
             var settings = new DbService.SearchSettings(searchSettings.RegexPattern,
@@ -740,7 +740,7 @@ namespace Prinotix.Manager.Finder
                         && (settings.Columns.Contains(Column.ShortName) || settings.Columns.Contains(Column.Properties));
 
             var searchDirs = searchSettings.Directories;
-            if (searchSettings.SearchFlag.HasFlag(SearchFlags.TagsAndCategory))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.TagsAndCategory))
             {
                 if (this.Categories?.Count > 0)
                     searchDirs = searchSettings.Directories.Concat(this.Categories.OfType<ShellTreeNode>()).Distinct();
@@ -865,9 +865,9 @@ namespace Prinotix.Manager.Finder
                 return;
 
             var columnsToSearch = new List<Column>();
-            if (searchSettings.SearchFlag.HasFlag(SearchFlags.FileNameAndLabel))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
                 columnsToSearch.Add(Column.MaterialName);
-            if (searchSettings.SearchFlag.HasFlag(SearchFlags.SQL))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
                 columnsToSearch.Add(Column.Properties);
 
             var settings = new DbService.SearchSettings(
@@ -876,7 +876,7 @@ namespace Prinotix.Manager.Finder
             settings.Columns = columnsToSearch.ToArray();
             // A non-blank regex pattern turns on regex matching even when the Regex flag is not
             // set.
-            settings.Regex = searchSettings.SearchFlag.HasFlag(SearchFlags.Regex) ||
+            settings.Regex = searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.Regex) ||
                     !string.IsNullOrWhiteSpace(settings.RegexPattern);
             using (var tbl = dataBase.FindMaterials(nodes, level, settings, Prinotix.MaxOps.Scene.Renderers.MeditRend))
             {

@@ -14,5 +14,19 @@ namespace Prinotix.Manager.ShellControls
             // Starts as changed. A handler clears it when it leaves Items as they were.
             this.IsChanged = true;
         }
+
+        /// <summary>One found file of a search, with the scene it is searched for; handlers clear IsFilter to leave it out.</summary>
+        public FilterItemsEventArgs(string parentFile, string path)
+        {
+            ParentFile = parentFile;
+            Path = path;
+            IsFilter = true;
+        }
+
+        public string ParentFile { get; }
+
+        public string Path { get; }
+
+        public bool IsFilter { get; set; }
     }
 }

@@ -7,25 +7,21 @@ namespace Prinotix.Manager.ShellControls {
     using System.Windows.Forms;
     using System.IO;
     using System.Diagnostics;
-    using Product;
+    using Plugin = Prinotix.Product.Plugin;
     using Classes.Extensions;
-    using Configuration;
+    using Prinotix.Configuration;
     using Controls;
-    using Forms;
-    using Forms.Design;
-    using Forms.Extensions;
-    using Forms.ShellControls;
-    using Thumbnail;
-    using Utils;
+    using Prinotix.Forms;
+    using Prinotix.Forms.Extensions;
+    using Prinotix.Forms.ShellControls;
+    using Prinotix.Thumbnail;
     using Assets;
     using IO;
     using IO.Shell;
-    using Logging;
     using MaxOps;
     using System.Drawing;
     using System.Collections.Specialized;
     using System.Windows.Forms.VisualStyles;
-    using Assets.Management;
     using Drawing;
     using Prinotix.Shared;
     using Localization;
@@ -40,7 +36,7 @@ namespace Prinotix.Manager.ShellControls {
     {
         private ListItemBase _hoveredItem;
 
-        private Forms.ImageAnimator animator;
+        private Prinotix.Forms.ImageAnimator animator;
 
         protected TreeviewAsset _treeView;
 
@@ -114,9 +110,9 @@ namespace Prinotix.Manager.ShellControls {
 
                         if (animator == null)
                         {
-                            animator = new Forms.ImageAnimator();
-                            animator.Type = Forms.ImageAnimator.AnimationType.ResizeFromZero;
-                            animator.AddImage(Properties.ResourceImages.Add_File_to_Gallery, false, true);
+                            animator = new Prinotix.Forms.ImageAnimator();
+                            animator.Type = Prinotix.Forms.ImageAnimator.AnimationType.ResizeFromZero;
+                            animator.AddImage(Manager.Properties.ResourceImages.Add_File_to_Gallery, false, true);
                             // The animation runs once; when it stops, Animator_StopAnimate clears
                             // the hover state.
                             animator.LoopTimes = 1;
@@ -144,7 +140,7 @@ namespace Prinotix.Manager.ShellControls {
         /// OnPaint, so the next Invalidate erases it. Drawing errors are swallowed so that a frame
         /// that fails never interrupts the drag.
         /// </summary>
-        private void Animator_UpdateFrame(object sender, Forms.ImageAnimator.ImageAnimatorEventArgs e)
+        private void Animator_UpdateFrame(object sender, Prinotix.Forms.ImageAnimator.ImageAnimatorEventArgs e)
         {
             if (Disposing || IsDisposed || animator == null)
             {
@@ -1377,7 +1373,7 @@ namespace Prinotix.Manager.ShellControls {
                             {
                                 if (treeNode.Nodes.Count == 0)
                                 {
-                                    treeNode.Nodes.Add(new Forms.ShellControls.DefaultNode());
+                                    treeNode.Nodes.Add(new Prinotix.Forms.ShellControls.DefaultNode());
                                 }
                             }
                             else

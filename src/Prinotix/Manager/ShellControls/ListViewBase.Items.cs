@@ -1,0 +1,195 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Prinotix.Manager.ShellControls
+{
+    public partial class ListViewBase
+    {
+        /// <summary>
+        /// The shown items. In virtual mode the list keeps them itself and hands them to the control by index;
+        /// otherwise they are the control's own. Adding and removing is reported through
+        /// <see cref="ItemsChanged"/>.
+        /// </summary>
+        public class ListItemCollection : ListViewItemCollection
+        {
+            private readonly ListViewBase _owner;
+            private readonly List<ListViewItem> _virtual = new List<ListViewItem>();
+
+            public ListItemCollection(ListViewBase owner) : base(owner)
+            {
+                _owner = owner;
+            }
+
+            private bool IsVirtual => _owner.VirtualMode;
+
+            public override ListViewItem this[int index]
+            {
+                get => IsVirtual ? _virtual[index] : base[index];
+                set
+                {
+                    if (IsVirtual)
+                    {
+                        _virtual[index] = value;
+                        _owner.Invalidate();
+                    }
+                    else
+                    {
+                        base[index] = value;
+                    }
+                }
+            }
+
+            internal ListViewItem GetVirtualItem(int index) => index >= 0 && index < _virtual.Count ? _virtual[index] : new ListViewItem();
+
+            /// <summary>Every shown item, in the shown order.</summary>
+            public IEnumerable<ListViewItem> GetAllItems()
+            {
+                if (IsVirtual)
+                {
+                    return _virtual.ToList();
+                }
+                var items = new ListViewItem[base.Count];
+                CopyTo(items, 0);
+                return items;
+            }
+
+            public override ListViewItem Add(ListViewItem value)
+            {
+                AddRange(new[] { value }, false);
+                return value;
+            }
+
+            public new void AddRange(ListViewItem[] items)
+            {
+                AddRange(items, false);
+            }
+
+            /// <summary>Shows the items; <paramref name="sort"/> sorts the list after.</summary>
+            public void AddRange(ListViewItem[] items, bool sort)
+            {
+                if (items == null || items.Length == 0)
+                {
+                    return;
+                }
+                if (IsVirtual)
+                {
+                    _virtual.AddRange(items);
+                    _owner.VirtualListSize = _virtual.Count;
+                }
+                else
+                {
+                    base.AddRange(items);
+                }
+                _owner.OnItemsUpdate(NotifyCollectionChangedAction.Add, items);
+                if (sort)
+                {
+                    Sort(false);
+                }
+            }
+
+            public override void Remove(ListViewItem item)
+            {
+                Remove(new[] { item });
+            }
+
+            public void Remove(ListViewItem[] items)
+            {
+                var removed = new List<ListViewItem>();
+                foreach (var item in items)
+                {
+                    if (IsVirtual ? _virtual.Remove(item) : item?.ListView == _owner)
+                    {
+                        if (!IsVirtual)
+                        {
+                            base.Remove(item);
+                        }
+                        removed.Add(item);
+                    }
+                }
+                if (IsVirtual)
+                {
+                    _owner.VirtualListSize = _virtual.Count;
+                }
+                if (removed.Count > 0)
+                {
+                    _owner.OnItemsUpdate(NotifyCollectionChangedAction.Remove, removed);
+                }
+            }
+
+            public override void RemoveAt(int index)
+            {
+                Remove(this[index]);
+            }
+
+            public override void Clear()
+            {
+                if (IsVirtual)
+                {
+                    _virtual.Clear();
+                    _owner.VirtualListSize = 0;
+                }
+                else
+                {
+                    base.Clear();
+                }
+            }
+
+            /// <summary>Sorts by the list's sorter, unless a handler of BeforeSortItems holds it back; the selection stays.</summary>
+            public void Sort(bool restoreSelection)
+            {
+                if (_owner.ListViewItemSorter == null || !_owner.OnBeforeSortItems(restoreSelection))
+                {
+                    return;
+                }
+                var selected = restoreSelection ? _owner.SelectedShellItems : new List<ListItemBase>();
+                if (IsVirtual)
+                {
+                    var comparer = _owner.ListViewItemSorter;
+                    var sorted = _virtual.OrderBy(item => item, Comparer<ListViewItem>.Create((x, y) => comparer.Compare(x, y))).ToList();
+                    _virtual.Clear();
+                    _virtual.AddRange(sorted);
+                    _owner.Invalidate();
+                }
+                else
+                {
+                    _owner.Sort();
+                }
+                if (selected.Count > 0)
+                {
+                    _owner.SelectedIndices.Clear();
+                    _owner.SelectItems(selected, false);
+                }
+            }
+
+            /// <summary>Shows the items in the given order (the same items, regrouped).</summary>
+            public void SetOrder(List<ListViewItem> ordered)
+            {
+                if (IsVirtual)
+                {
+                    _virtual.Clear();
+                    _virtual.AddRange(ordered);
+                    _owner.VirtualListSize = _virtual.Count;
+                    _owner.Invalidate();
+                    return;
+                }
+                var sorter = _owner.ListViewItemSorter;
+                _owner.ListViewItemSorter = null;
+                _owner.BeginUpdate();
+                try
+                {
+                    base.Clear();
+                    base.AddRange(ordered.ToArray());
+                }
+                finally
+                {
+                    _owner.EndUpdate();
+                    _owner.ListViewItemSorter = sorter;
+                }
+            }
+        }
+    }
+}
