@@ -44,6 +44,7 @@ namespace Prinotix
 
             // Members the code names that no copy of the enum held.
             None = -1,
+            NONE = None,
             [Description("Batch Render")]
             BatchRender = 100,
             [Description("Any Render Relink")]
@@ -52,12 +53,20 @@ namespace Prinotix
             ArnoldRenderRelink = 102,
             [Description("V-Ray Render Relink")]
             VRayRenderRelink = 103,
+            [Description("Arnold for Max")]
+            Arnold_for_Max = 104,
+            [Description("Material Migrator")]
+            MaterialMigrator = 105,
+            [Description("V-Ray for Max VRO/VRQ")]
+            VRay_for_Max_VRO_VRQ = 106,
+            [Description("KeyShot 3ds Max")]
+            KeyShot3DMax = 107,
         };
 
         public const string Directory = "Prinotix";
         public const string Category = "Prinotix";
 
-        public static string GetName(Enum value)
+        public static string GetName(this Enum value)
         {
             // Falls back to the member name when no description is set, as for Unknown; an
             // undefined numeric value has no field, so GetField returns null.
@@ -69,7 +78,7 @@ namespace Prinotix
             return value.ToString();
         }
 
-        public static bool SupportDataBase(Plugin plugin)
+        public static bool SupportDataBase(this Plugin plugin)
         {
             return IsProjectManager(plugin) || plugin == Plugin.MaterialsManager_2 || plugin == Plugin.ModelsManager_2;
         }

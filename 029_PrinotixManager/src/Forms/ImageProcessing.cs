@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using FreeImageAPI;
 using Prinotix.Drawing;
-using static ConvertImagesForm.ConvertEnums;
+using static Prinotix.Manager.Forms.ConvertImagesForm.ConvertEnums;
 
 namespace Prinotix.Manager.Forms {
     internal static class ImageProcessing {

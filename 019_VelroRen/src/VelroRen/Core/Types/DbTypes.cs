@@ -19,21 +19,21 @@ public enum DbCategory
 
     IES = 0x10,
 
-    // Other names the code gives these categories.
-    None = Empty,
-    Default = Empty,
-    Nodes = Models,
-    Material = Materials,
-    Ibl = IES,
-    // Categories that the code names and the flags above do not hold.
-    Directory = 0x20,
-    Volume = 0x40,
-    Action = 0x80,
+    // Kinds of file that the code names and the flags above do not hold.
     Image = 0x100,
     StoryImages = 0x200,
     StoryAudio = 0x400,
     StoryMovies = 0x800,
-    Multimedia = 0x1000
+    Multimedia = 0x1000,
+
+    // The AI indexer's names: 3D assets are the models, styles a category set of their own.
+    None = Empty,
+    Assets = Models,
+    _3D = Models,
+    ThreeD = Models,
+    Model3D = Models,
+    Material = Materials,
+    Styles = 0x2000
 }
 
 public enum CacheState
