@@ -11,7 +11,6 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Properties;
 using Prinotix.Resources;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Path = System.IO.Path;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using Prinotix.Forms.Controls;
 using Prinotix.Forms.VisualStyles;
 using System.ComponentModel;
 

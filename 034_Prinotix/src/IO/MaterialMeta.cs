@@ -1,5 +1,4 @@
 using System;
-using Prinotix.IFileStorage;
 
 namespace Prinotix.IO
 {

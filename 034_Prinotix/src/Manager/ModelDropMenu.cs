@@ -225,7 +225,7 @@ namespace Prinotix.Manager
             BuildItems();
             UpdateStates();
 
-            Forms.VisualStyles.ColorTheme.UpdateContextMenuColor(_menu);
+            Prinotix.Forms.VisualStyles.ColorTheme.UpdateContextMenuColor(_menu);
 
             // Handlers must be registered on every sub menu.
             PrepareSubMenus(_menu.Items);
@@ -244,7 +244,7 @@ namespace Prinotix.Manager
                     continue;
                 }
 
-                Forms.VisualStyles.ColorTheme.UpdateContextMenuColor(item.DropDown);
+                Prinotix.Forms.VisualStyles.ColorTheme.UpdateContextMenuColor(item.DropDown);
                 item.DropDown.ItemClicked += Menu_ItemClicked;
                 item.DropDown.Closing += Menu_Closing;
                 PrepareSubMenus(item.DropDownItems);

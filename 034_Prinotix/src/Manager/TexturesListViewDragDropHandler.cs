@@ -5,7 +5,7 @@ using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.WinApi;
 using Prinotix.IO;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings;

@@ -11,7 +11,6 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using VelroRen.Core.Types;
 using Microsoft.WindowsAPICodePacks.Shell;
-using ThumbnailGenerator.Cache;
 using Path = Prinotix.IO.Path;
 
 // ReSharper disable PossibleMultipleEnumeration

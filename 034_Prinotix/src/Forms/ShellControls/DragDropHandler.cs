@@ -16,12 +16,10 @@ using Prinotix.Drawing;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager;
-using Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.MaxOps.Scene;
-using Prinotix.Structures;
 
 using Microsoft.WindowsAPICodePacks.Shell;
 

@@ -16,7 +16,6 @@ namespace Prinotix.Forms.ShellControls
 	using Prinotix.Manager;
 	using Prinotix.Manager.Assets;
 	using Prinotix.Manager.ShellControls;
-	using Prinotix.ShellControls;
 
 	public class MaterialFolderDragDropHandler : DragDropHandler
 	{

@@ -12,7 +12,7 @@ using Prinotix.Forms.WinApi;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager;
-using Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Text.RegularExpressions;
 using Prinotix.Drawing;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 
 namespace Prinotix.Manager.AssetData

@@ -20,7 +20,7 @@ using Prinotix.AssetData;
 using Prinotix.Thumbnail;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Drawing;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.TimeUtils;
 using VelroRen.Core.Types;
 using DataBase = Prinotix.DataBase;

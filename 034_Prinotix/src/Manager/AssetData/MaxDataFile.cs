@@ -1,10 +1,8 @@
 using System.ComponentModel;
 using System.Linq;
 using Prinotix.Classes.Extensions;
-using Prinotix.ImageStorage.DataAccess;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Localization.Enums;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using Prinotix.Classes.Extensions;
-using Prinotix.Extensions.Forms.DialTabs;
 using Prinotix.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;

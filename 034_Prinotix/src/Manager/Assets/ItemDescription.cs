@@ -8,7 +8,6 @@ using Prinotix.Configuration;
 using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.AssetData;
-using Prinotix.Manager.AssetData.Max;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;

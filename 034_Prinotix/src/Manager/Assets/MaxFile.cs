@@ -2,7 +2,6 @@ using Autodesk.Max;
 using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.MaxOps;
-using Prinotix.MaxUi;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,7 +7,6 @@ using OpenMcdf;
 
 using Prinotix.AssetData;
 using Prinotix.IO;
-using Prinotix.Logging;
 
 namespace Prinotix.Manager.Assets
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text;
-using OpenMcdfT;
-using NPOIX.HPSF;
+using OpenMcdf;
+using NPOI.HPSF;
 using System.Text.RegularExpressions;
 using System.Threading;
 

@@ -8,10 +8,8 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
-using Prinotix.MaxUi;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
-using Prinotix.Thumbnail.Native;
 
 using System;
 using System.Collections.Generic;

@@ -563,12 +563,12 @@ namespace Prinotix.Manager.Controls
 
         }
 
-        private Forms.Label buttonClearFilter;
+        private Prinotix.Forms.Label buttonClearFilter;
 
         /// <summary>
         /// Gets the txtFilter control the user uses to enter their filter text.
         /// </summary>
-        public Forms.TextBoxEx textBoxFilter;
+        public Prinotix.Forms.TextBoxEx textBoxFilter;
         #endregion
 
         private struct NodeData

@@ -2,7 +2,6 @@ using Prinotix.Manager.Controls;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Resources.Properties;
 using VelroRen.Core.Services;
-using VelroRen.Core.Services.Interface;
 using System;
 using System.Threading;
 using System.Windows.Forms;

@@ -18,7 +18,6 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.UI;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
 

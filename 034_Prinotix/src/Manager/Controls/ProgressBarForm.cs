@@ -14,7 +14,7 @@ namespace Prinotix.Manager.Controls
         private CancellationTokenSource _cancellationTokenSource;
         private global::System.ComponentModel.IContainer components = null;
         public ProgressBar ProgressBar;
-        public Forms.Button ButtonCancel;
+        public Prinotix.Forms.Button ButtonCancel;
         public Label LabelInfo;
         private Panel panel1;
 
@@ -148,7 +148,7 @@ namespace Prinotix.Manager.Controls
         private void InitializeComponent()
         {
             this.ProgressBar = new ProgressBar();
-            this.ButtonCancel = new Forms.Button();
+            this.ButtonCancel = new Prinotix.Forms.Button();
             this.LabelInfo = new Label();
             this.panel1 = new Panel();
             this.panel1.SuspendLayout();

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
 using Prinotix.Forms;
-using Prinotix.Forms.Dialogs;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.Properties;

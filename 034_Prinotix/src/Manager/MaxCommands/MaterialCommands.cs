@@ -4,7 +4,7 @@ using Autodesk.Max;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms;
 using Prinotix.IO;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
@@ -14,7 +14,7 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.MaxCommands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     public static class MaterialCommands
     {

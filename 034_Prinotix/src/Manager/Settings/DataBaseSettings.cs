@@ -12,7 +12,7 @@ namespace Prinotix.Manager.Settings
 	using Prinotix.Classes.Extensions;
 	using Prinotix.DataBase;
 	using Prinotix.IO;
-	using Prinotix.IO.Shares;
+	using static Prinotix.IO.Shares;
 	using Prinotix.IO.Shell;
 	using Prinotix.Manager.Localization.Properties;
 	using Prinotix.Proxy;

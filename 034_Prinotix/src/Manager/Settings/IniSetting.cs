@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Manager.Settings;
 using Prinotix.Settings;
-using Manager.Properties;
 namespace Prinotix.Manager.Settings
 {
     /// <summary>

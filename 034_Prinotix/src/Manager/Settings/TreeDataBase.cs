@@ -6,7 +6,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;

@@ -1,11 +1,8 @@
 using System;
 using System.Timers;
 using System.Windows.Forms;
-using Prinotix.Controls;
 using Prinotix.IO;
-using Prinotix.Manager.Dialogs;
 using Prinotix.Manager.Settings;
-using Manager.Properties;
 
 namespace Prinotix.Manager.ShellControls
 {

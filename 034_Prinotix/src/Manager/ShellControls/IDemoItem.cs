@@ -1,4 +1,4 @@
-using Prinotix.Manager.Assets.DemoAssets;
+using static Prinotix.Manager.Assets.DemoAssets;
 
 namespace Prinotix.Manager.ShellControls;
 

@@ -2,7 +2,7 @@ using System;
 using System.CodeDom;
 using System.Windows.Forms;
 using Prinotix.Forms;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;

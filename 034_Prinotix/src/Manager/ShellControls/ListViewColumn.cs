@@ -5,12 +5,10 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
-using Prinotix.Forms.WinApi.Shell32;
+using static Prinotix.Forms.WinApi.Shell32;
 using Prinotix.Forms.WinApi.Shell32.Constants;
-using Prinotix.Forms.WinApi.User32;
+using static Prinotix.Forms.WinApi.User32;
 using Prinotix.IO;
-using Prinotix.Manager.Metadata;
-using TagLib;
 using GUID = System.Guid;
 
 namespace Prinotix.Manager.ShellControls

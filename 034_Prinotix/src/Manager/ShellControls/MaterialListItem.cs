@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Configuration;
 using Prinotix.IO;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Prinotix.Extensions;
-using Prinotix.Logging;
 using Prinotix.Thumbnail;
 using LVI = Prinotix.Shared.Constants.ListViewItem;
 

@@ -1,4 +1,4 @@
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Proxy;
 using System;
 using System.Drawing;

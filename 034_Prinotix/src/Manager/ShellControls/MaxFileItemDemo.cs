@@ -2,7 +2,7 @@ using System.IO;
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.DemoAssets;
+using static Prinotix.Manager.Assets.DemoAssets;
 
 namespace Prinotix.Manager.ShellControls
 {

@@ -2,7 +2,7 @@ using System;
 using System.Security;
 using System.Runtime.InteropServices;
 using Prinotix.IO;
-using Prinotix.Forms.WinApi.User32;
+using static Prinotix.Forms.WinApi.User32;
 using Prinotix.Forms;
 
 // ReSharper disable once CheckNamespace

@@ -8,9 +8,8 @@ using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using Prinotix.MaxLayers;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Metadata;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Maxscript = Prinotix.MaxLayers.Maxscript;
 // ReSharper disable PossibleUnintendedReferenceComparison

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 
 namespace Prinotix.Manager.ShellControls {
 

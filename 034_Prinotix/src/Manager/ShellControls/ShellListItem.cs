@@ -1,25 +1,18 @@
 using System.Windows.Forms;
-using ExpertGallery.Metadata;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Metadata;
-using Prinotix.Manager.Perforce;
 using Plugin = Prinotix.Product.Plugin;
-using VelroRen.Core.Omni.Types;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
-using VelroRen.Core.Omni;
 using System.Collections.Generic;
 using System;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.ShellControls.Windows.Dialogs;
-using Prinotix.Manager.Thumbnails;
 using ShellThumbnail = Prinotix.Manager.Thumbnail.Shell.Thumbnail;
 
 

@@ -1,5 +1,5 @@
 using Prinotix.Configuration;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization;
 using System;
 

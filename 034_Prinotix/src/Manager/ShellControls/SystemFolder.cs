@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System;
 using System.Security;
 using Prinotix.Forms.WinApi.Shell32.Constants;
-using Prinotix.Forms.WinApi.Shell32;
+using static Prinotix.Forms.WinApi.Shell32;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using System.Runtime.Serialization;

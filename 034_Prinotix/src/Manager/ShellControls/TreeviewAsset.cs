@@ -22,7 +22,6 @@ using Prinotix.Resources.Properties;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Prinotix.Logging.Proxy;
 using Prinotix.Forms.WinApi;
 
 namespace Prinotix.Manager.ShellControls
@@ -590,11 +589,11 @@ namespace Prinotix.Manager.ShellControls
                     && (_activateNode || node.IsSelected || SelectedNodes.Contains(node));
 
                 treeViewToolTip.BackColor = isSelected 
-                    ? Forms.VisualStyles.ColorTheme.HighlightBack
+                    ? Prinotix.Forms.VisualStyles.ColorTheme.HighlightBack
                     : this.BackColor;
 
                 treeViewToolTip.ForeColor = isSelected
-                    ? Forms.VisualStyles.ColorTheme.HighlightFore
+                    ? Prinotix.Forms.VisualStyles.ColorTheme.HighlightFore
                     : this.ForeColor;
             }
 

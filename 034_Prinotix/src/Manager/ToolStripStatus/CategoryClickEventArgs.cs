@@ -5,7 +5,6 @@ namespace Prinotix.Manager.ToolStripStatus
     using System.Windows.Forms;
 
     using Prinotix.Configuration;
-    using Prinotix.Logging.Proxy;
     using Prinotix.Manager.AssetData;
     using Prinotix.Manager.ToolStripStatus;
 

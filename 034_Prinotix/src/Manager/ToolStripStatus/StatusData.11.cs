@@ -11,20 +11,14 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Services;
-using VelroRen.AssetManager;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Logging;
 using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Shared;
-using Prinotix.Shared.Classes;
-using Prinotix.Shared.Controls;
-using Prinotix.Shared.Interfaces;
 
 namespace Prinotix.Manager.ToolStripStatus
 {

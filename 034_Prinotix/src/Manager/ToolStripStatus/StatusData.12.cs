@@ -10,14 +10,10 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Proxy;
 using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.DataBase;
-using Prinotix.Manager.Form.Properties;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings;
-using Prinotix.Preferences;
-using Prinotix.Preferences.Prf;
-using Prinotix.Product.Plugin;
+using Plugin = Prinotix.Product.Plugin;
 using VelroRen.Core.Types;
 using System;
 using System.Collections.Generic;
@@ -29,12 +25,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Uni.Shared;
 using static Prinotix.Configuration.FilterSettings;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
-    using Prinotix.Manager.Form.Properties;
     using Prinotix.Manager.Localization.Properties;
     /// <remarks>
     /// 설명 :작업 대상 파일의 상태와 에셋 정보를 보여주는 기능 제공\n

@@ -1,4 +1,3 @@
-using Prinotix.Localization;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,23 +8,14 @@ using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
-using Prinotix.Classes.Controls;
-using Prinotix.Collections;
 using Prinotix.DataBase;
-using Prinotix.Local;
-using Prinotix.Manager.Development;
 using Prinotix.Manager.Localization;
 using Prinotix.Forms;
-using Prinotix.Manager.MainForm;
-using Prinotix.Manager.MaxClasses;
-using Prinotix.Manager.Parsers;
-using Prinotix.Manager.Script;
+using static Prinotix.Manager.MainForm;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.ToolStripStatus.Controls;
-using Prinotix.ScriptSDK;
 using Prinotix.Thumbnail;
-using Prinotix.UI.Controls;
 
 namespace Prinotix.Manager.ToolStripStatus
 {

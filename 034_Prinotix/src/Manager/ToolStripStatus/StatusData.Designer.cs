@@ -2,10 +2,6 @@ using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
 using Prinotix.Forms;
-using Prinotix.Manager.Controls.Services;
-using Prinotix.Models;
-using Prinotix.Properties;
-using VelroRen.Core.Models;
 using VelroRen.Core.Services;
 
 namespace Prinotix.Manager.ToolStripStatus

@@ -1,7 +1,7 @@
 namespace Prinotix.Manager.ToolStripStatus {
     using System;
     using System.Windows.Forms;
-    using Forms;
+    using Prinotix.Forms;
     partial class StatusDataPanel {
         /// <summary> 
         /// Required designer variable.

@@ -6,12 +6,12 @@ namespace Prinotix.Manager.ToolStripStatus {
     using System.Linq;
     using System.Reflection;
     using System.Windows.Forms;
-    using Forms;
+    using Prinotix.Forms;
     using Manager.AssetData;
     using Manager.Assets;
     using ManagedServices;
     using Resources.Properties;
-    using _Forms_Extensions = Forms.Extensions.ControlExtensions;
+    using _Forms_Extensions = Prinotix.Forms.Extensions.ControlExtensions;
     using TextRenderer = System.Windows.Forms.TextRenderer;
     using Label = System.Windows.Forms.Label;
 
@@ -32,45 +32,45 @@ namespace Prinotix.Manager.ToolStripStatus {
         private TextureDataFile defaultTextureData;
         private IesDataFile defaultIesData;
 
-        private Forms.Label label3dsMax;
-        private Forms.WrapperRichTextBox commentTextBox;
+        private Prinotix.Forms.Label label3dsMax;
+        private Prinotix.Forms.WrapperRichTextBox commentTextBox;
         private Panel panelCommentButtons;
-        private Forms.GroupBox groupBoxInformation;
-        private Forms.Label labelCameras;
-        private Forms.Label labelCategories;
-        private Forms.Label labelCats;
-        private Forms.Label labelFaces;
-        private Forms.Label labelLights;
-        private Forms.Label labelModified;
-        private Forms.Label labelObjects;
-        private Forms.Label labelRenderer;
-        private Forms.Label labelVertices;
-        private Forms.GroupBox groupBoxDirectoryData;
+        private Prinotix.Forms.GroupBox groupBoxInformation;
+        private Prinotix.Forms.Label labelCameras;
+        private Prinotix.Forms.Label labelCategories;
+        private Prinotix.Forms.Label labelCats;
+        private Prinotix.Forms.Label labelFaces;
+        private Prinotix.Forms.Label labelLights;
+        private Prinotix.Forms.Label labelModified;
+        private Prinotix.Forms.Label labelObjects;
+        private Prinotix.Forms.Label labelRenderer;
+        private Prinotix.Forms.Label labelVertices;
+        private Prinotix.Forms.GroupBox groupBoxDirectoryData;
         private TableLayoutPanelEx tableLayoutPanelEx1;
-        private Forms.Label labelItemsNum;
-        private Forms.Label labelSelectionSize;
-        private Forms.Label labelTotalSize;
-        private Forms.Label labelTotSize;
-        private Forms.Label labelSelSize;
-        private Forms.Label labelItems;
+        private Prinotix.Forms.Label labelItemsNum;
+        private Prinotix.Forms.Label labelSelectionSize;
+        private Prinotix.Forms.Label labelTotalSize;
+        private Prinotix.Forms.Label labelTotSize;
+        private Prinotix.Forms.Label labelSelSize;
+        private Prinotix.Forms.Label labelItems;
         private TableLayoutPanelEx layoutPanelData1;
         private TableLayoutPanelEx layoutPanelData2;
         private TableLayoutPanelEx layoutPanelData3;
         private TableLayoutPanelEx layoutPanelDataTop;
-        private Forms.Label label1;
-        private Forms.Label label2;
-        private Forms.Label label3;
-        private Forms.Label label4;
-        private Forms.Label label5;
-        private Forms.Label label6;
-        private Forms.Label label7;
-        private Forms.Label label8;
+        private Prinotix.Forms.Label label1;
+        private Prinotix.Forms.Label label2;
+        private Prinotix.Forms.Label label3;
+        private Prinotix.Forms.Label label4;
+        private Prinotix.Forms.Label label5;
+        private Prinotix.Forms.Label label6;
+        private Prinotix.Forms.Label label7;
+        private Prinotix.Forms.Label label8;
         private ToolTipAdvanced _toolTip;
         private Panel panelRight;
-        public Forms.Label StatusTextLine;
-        public Forms.Label ProgrammTextLine;
-        private Forms.GroupBox groupBoxAssetButtons;
-        private Forms.CheckBox searchCollectBtn;
+        public Prinotix.Forms.Label StatusTextLine;
+        public Prinotix.Forms.Label ProgrammTextLine;
+        private Prinotix.Forms.GroupBox groupBoxAssetButtons;
+        private Prinotix.Forms.CheckBox searchCollectBtn;
         private Panel panelAssetButtons;
         private ToolStripEx toolStripSaveButtons;
         private ToolStripSplitButtonEx btnSaveDescription;
@@ -150,7 +150,7 @@ namespace Prinotix.Manager.ToolStripStatus {
         /// <summary>
         /// Get collect panel button
         /// </summary>
-        public Forms.CheckBox CollectPanelButton
+        public Prinotix.Forms.CheckBox CollectPanelButton
         {
             get { return searchCollectBtn; }
         }
@@ -272,7 +272,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // below.
             ClearToolTips();
 
-            (dataLabels[label6] as Forms.Label).Underline = false;
+            (dataLabels[label6] as Prinotix.Forms.Label).Underline = false;
             dataLabels[label6].Cursor = Cursors.Default;
 
             // UpdateFavorites, at the end of this method, attaches these category handlers again
@@ -429,14 +429,14 @@ namespace Prinotix.Manager.ToolStripStatus {
                 dataLabels[label3].Text = "Manage Assets";
             } else if (type == typeof(MaxDataFile)) {
                 dataLabels[label6].Text = string.Empty;
-                (dataLabels[label6] as Forms.Label).Underline = true;
+                (dataLabels[label6] as Prinotix.Forms.Label).Underline = true;
                 dataLabels[label6].Cursor = Cursors.Default;
             } else {
                 dataLabels[label3].Text = string.Empty;
-                (dataLabels[label3] as Forms.Label).Underline = false;
+                (dataLabels[label3] as Prinotix.Forms.Label).Underline = false;
                 dataLabels[label3].Cursor = Cursors.Default;
 
-                (dataLabels[label6] as Forms.Label).Underline = false;
+                (dataLabels[label6] as Prinotix.Forms.Label).Underline = false;
                 dataLabels[label6].Cursor = Cursors.Default;
             }
             dataLabels[label4].Text = string.Empty;
@@ -698,7 +698,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // Bitmaps is a string. HasBitmaps treats blank and "0" as none, and only otherwise
             // does the value become a link that raises ManageAssetsClick.
             dataLabels[l6].Cursor = HasBitmaps(maxData.Bitmaps) ? Cursors.Hand : Cursors.Default;
-            (dataLabels[l6] as Forms.Label).Underline = HasBitmaps(maxData.Bitmaps);
+            (dataLabels[l6] as Prinotix.Forms.Label).Underline = HasBitmaps(maxData.Bitmaps);
             if (HasBitmaps(maxData.Bitmaps)) {
                 dataLabels[l6].Click += ManageAssetsButton_Click;
             }
@@ -800,7 +800,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             var l3 = allLabels[index];
             dataLabels[l3].Enabled = true;
             dataLabels[l3].Cursor = Cursors.Hand;
-            (dataLabels[l3] as Forms.Label).Underline = true;
+            (dataLabels[l3] as Prinotix.Forms.Label).Underline = true;
             dataLabels[l3].Click -= ManageAssetsButton_Click;
             dataLabels[l3].Click += ManageAssetsButton_Click;
         }
@@ -834,11 +834,11 @@ namespace Prinotix.Manager.ToolStripStatus {
             if (materialData.IsCanRelink | allowMatRelink) {
                 dataLabels[l3].Enabled = true;
                 dataLabels[l3].Cursor = Cursors.Hand;
-                (dataLabels[l3] as Forms.Label).Underline = true;
+                (dataLabels[l3] as Prinotix.Forms.Label).Underline = true;
                 dataLabels[l3].Click += ManageAssetsButton_Click;
             } else {
                 dataLabels[l3].Enabled = false;
-                (dataLabels[l3] as Forms.Label).Underline = false;
+                (dataLabels[l3] as Prinotix.Forms.Label).Underline = false;
             }
 
             index++;
@@ -1276,7 +1276,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // a click at x = 60 picks the second name. No name is chosen when Tag holds no
             // FavoritesData[] or the click lies past the last name, and then an empty
             // FavoritesData is sent.
-            Forms.Label l = (sender as Forms.Label);
+            Prinotix.Forms.Label l = (sender as Prinotix.Forms.Label);
             FavoritesData favorites = new FavoritesData();
 
             FavoritesData[] arrFavorites = l.Tag as FavoritesData[];

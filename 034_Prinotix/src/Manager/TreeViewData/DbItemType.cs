@@ -1,6 +1,3 @@
-using Prinotix.Manager.DataBase.Tables.TableTypes;
-using Prinotix.Resources.Icons;
-using MctLogManager;
 
 namespace Prinotix.Manager.TreeViewData
 {

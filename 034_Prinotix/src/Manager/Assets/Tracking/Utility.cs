@@ -13,12 +13,12 @@ using Prinotix.Settings;
 using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager;
-using Prinotix.Product.Plugin;
+using Plugin = Prinotix.Product.Plugin;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.IO.Shell;
 using Prinotix.Drawing;
 using Prinotix.ImageStorage;
-using Prinotix.Product.Plugin;
+
 using Prinotix.Thumbnail.Assimp;
 // ReSharper disable PossibleNullReferenceException
 

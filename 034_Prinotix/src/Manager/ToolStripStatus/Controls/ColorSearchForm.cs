@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Managers;
 
 namespace Prinotix.Manager.ToolStripStatus.Controls
 {
