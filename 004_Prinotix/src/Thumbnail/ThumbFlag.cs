@@ -59,5 +59,24 @@ namespace Prinotix.Thumbnail
         /// Place Holder.
         /// </summary>
         Placeholder = 4096,
+        DeviceNotReady = 1 << 13,
+        LimitedFrames = 1 << 14,
+        External = 1 << 15 | Yes,
+        Gallery = 1 << 16 | Yes,
+        SingleFrame = 1 << 17,
+        Proxy = 1 << 18,
+        Cancel = 1 << 19,
+        Missing = 1 << 20,
+        Updating = 1 << 21,
+        TimedOut = 1 << 22,
+        Rendered = 1 << 23 | Yes,
+        ThumbContainer = 1 << 24,
+        Expired = 1 << 25,
+        LinkBroken = 1 << 26,
+        Get = 1 << 27,
+        TypeId = 1 << 28,
+        IsExistsFile = 1 << 29,
+        ShrinkToFit = 1 << 30,
+        KeepAspectRatio = 1 << 31,
     }
 }

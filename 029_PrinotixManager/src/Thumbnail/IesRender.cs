@@ -85,6 +85,9 @@ namespace Prinotix.Manager.Thumbnail {
         /// needs a restart. Only PATH folders whose name contains a Plugin enum name are checked. A
         /// folder that throws is logged and skipped.
         /// </summary>
+        /// <summary>Looks for the renderer again (a plug-in's folder has joined the PATH).</summary>
+        public static void UpdatePaths() => _isIesRender = null;
+
         private static bool ExistIesDll() {
             if (_isIesRender != null) return _isIesRender.Value;
             _isIesRender = false;

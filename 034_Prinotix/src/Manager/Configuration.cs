@@ -853,8 +853,8 @@ namespace Prinotix.Manager
             {
                 // Only Model and Material have extension lists. Any other category throws.
                 return type switch {
-                    AssetCategory.Model    => ModelsExtensions,
-                    AssetCategory.Material => MaterialClasses,
+                    AssetCategory.Models    => ModelsExtensions,
+                    AssetCategory.Materials => MaterialClasses,
                     _                      => throw new ArgumentOutOfRangeException(nameof(type), type, null)
                 };
             }
@@ -887,7 +887,7 @@ namespace Prinotix.Manager
             {
                 switch (type)
                 {
-                    case AssetCategory.Model:
+                    case AssetCategory.Models:
                         if (remove) {
                             ModelsExtensions.Remove(extension);
                         }
@@ -897,7 +897,7 @@ namespace Prinotix.Manager
 
                         ExtensionsManager.UpdateModelsExtensions(extension, remove, enabled);
                         break;
-                    case AssetCategory.Material:
+                    case AssetCategory.Materials:
                         if (remove) {
                             MaterialClasses.Remove(extension);
                         }

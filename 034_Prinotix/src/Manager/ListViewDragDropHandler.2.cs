@@ -358,7 +358,7 @@ namespace Prinotix.Manager
             return false;
         }
 
-        public override AssetCategory Type => AssetCategory.Material;
+        public override AssetCategory Type => AssetCategory.Materials;
 
         public override bool AllowDrag => true;
 

@@ -117,7 +117,7 @@ namespace Prinotix.Manager
                 return new NullListViewDragDropHandler();
             }
 
-            if (type == AssetCategory.Material)
+            if (type == AssetCategory.Materials)
             {
                 // Items with no list view pass this check, so a material drag coming from a tree
                 // node still gets the material handler.
@@ -140,9 +140,9 @@ namespace Prinotix.Manager
                     continue;
                 }
 
-                if (ItemsFilter.FilterItem(AssetCategory.Photometric, listItem))
+                if (ItemsFilter.FilterItem(AssetCategory.IES, listItem))
                 {
-                    filter |= AssetCategory.Photometric;
+                    filter |= AssetCategory.IES;
                     continue;
                 }
 
@@ -161,7 +161,7 @@ namespace Prinotix.Manager
                 }
             }
 
-            if (type == AssetCategory.Photometric && filter.HasFlag(AssetCategory.Photometric))
+            if (type == AssetCategory.IES && filter.HasFlag(AssetCategory.IES))
             {
                 return new IESListViewDragDropHandler(form, listView, dragData);
             }
@@ -179,7 +179,7 @@ namespace Prinotix.Manager
                 return new ModelListViewDragDropHandler(form, listView, dragData);
             }
 
-            if (filter.HasFlag(AssetCategory.Photometric))
+            if (filter.HasFlag(AssetCategory.IES))
             {
                 return new IESListViewDragDropHandler(form, listView, dragData);
             }

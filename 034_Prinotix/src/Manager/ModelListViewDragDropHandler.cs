@@ -109,7 +109,7 @@ namespace Prinotix.Manager
             dragDropTimer.Stop();
             if (DropTarget.Target == Target.TargetViewport)
             {
-                FilterItems(AssetCategory.Model);
+                FilterItems(AssetCategory.Models);
                 if (_showDropMenu)
                 {
                     // The drop menu replaces the direct merge, so MaxScript is not called here.
@@ -137,7 +137,7 @@ namespace Prinotix.Manager
             }
         }
 
-        public override AssetCategory Type => AssetCategory.Model;
+        public override AssetCategory Type => AssetCategory.Models;
 
         public override bool AllowDrag => true;
 

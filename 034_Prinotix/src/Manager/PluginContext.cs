@@ -223,7 +223,7 @@ namespace Prinotix.Manager
             // Thumbnail extensions are rebuilt after InitModelsExtensions so they see the final
             // model extension lists.
             ExtensionsManager.RebuildThumbExtensions();
-            Prinotix.Drawing.Thumbnail.IesRender.UpdatePaths();
+            Prinotix.Manager.Thumbnail.IesRender.UpdatePaths();
         }
 
         private void InitModelsExtensions()

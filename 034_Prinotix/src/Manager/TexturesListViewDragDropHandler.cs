@@ -170,14 +170,14 @@ namespace Prinotix.Manager
         {
             if (DropTarget.Target == Target.TargetMaterialEditorCustButton) return;
             dragDropTimer.Stop();
-            FilterItems(AssetCategory.Texturemap);
+            FilterItems(AssetCategory.Textures);
             // Textures are created from the bitmap info that MaxScript returns for the chosen
             // target, node handle, keys and cursor point.
             var bitmapInfo = MaxScript.OnDragDropTextures(ListView, DragData, Type, DropTarget.Target, DropTarget.TargetNodeHandle, KeyPressed, MousePoint);
             MaxScript.OnCreateTexture(bitmapInfo);
         }
 
-        public override AssetCategory Type => AssetCategory.Texturemap;
+        public override AssetCategory Type => AssetCategory.Textures;
 
         public override bool AllowDrag => true;
 

@@ -39,7 +39,7 @@ namespace Prinotix.Manager
 
             if (item.Shell == null || item.Name == null)
             {
-                thumbFlag = ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                thumbFlag = ThumbFlag.DeviceNotReady | ThumbFlag.Error;
                 return null;
             }
 
@@ -60,7 +60,7 @@ namespace Prinotix.Manager
                     thumb = MaxOps.MaxScript.OnRenderMaterialPreview(listView, materialData);
                 }
 
-                if (ItemsFilter.FilterItem(AssetCategory.Lights, item))
+                if (ItemsFilter.FilterItem(AssetCategory.IES, item))
                 {
                     var renderData = new RenderData(item, imageSize.Height);
                     thumb = MaxOps.MaxScript.OnRenderPreview(listView, renderData, singleThread, false);
@@ -96,7 +96,7 @@ namespace Prinotix.Manager
                 // Any image from the steps above wins over the stored preview type.
                 if (thumb != null)
                 {
-                    thumbFlag = ThumbFlag.Thumb | ThumbFlag.SingleFrame;
+                    thumbFlag = ThumbFlag.Yes | ThumbFlag.SingleFrame;
                     return thumb;
                 }
 
@@ -123,7 +123,7 @@ namespace Prinotix.Manager
                         thumb = GetEmbdedThumbnail(item.Name, imageSize);
                         if (singleThread)
                         {
-                            thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.LimitedFrames;
+                            thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.LimitedFrames;
                             return thumb;
                         }
 
@@ -134,7 +134,7 @@ namespace Prinotix.Manager
                         thumb = MaxOps.MaxScript.OnRenderPreview(listView, previewData, singleThread, true);
                         if (singleThread)
                         {
-                            thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.LimitedFrames;
+                            thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.LimitedFrames;
                             return thumb;
                         }
 
@@ -181,7 +181,7 @@ namespace Prinotix.Manager
 
                     if (singleThread)
                     {
-                        thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.LimitedFrames;
+                        thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.LimitedFrames;
                         return thumb;
                     }
 
@@ -200,7 +200,7 @@ namespace Prinotix.Manager
                     thumb = MaxOps.MaxScript.OnRenderPreview(listView, renderData, singleThread, true);
                     if (singleThread)
                     {
-                        thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.LimitedFrames;
+                        thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.LimitedFrames;
                         // The render is only written to the cache when bitmap details are known,
                         // and those details are stored inside the saved image.
                         if (thumb != null && item.BitmapInfo != default)
@@ -221,22 +221,22 @@ namespace Prinotix.Manager
                 Logging.Instance.Error(e);
                 // If an image was already produced before the failure, it is still returned and
                 // flagged as a thumbnail.
-                thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.DeviceNotReady | ThumbFlag.Error;
             }
             catch (NotSupportedException e)
             {
                 Logging.Instance.Error(e);
-                thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.DeviceNotReady | ThumbFlag.Error;
             }
             catch (ArgumentException e)
             {
                 Logging.Instance.Error(e);
-                thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.DeviceNotReady | ThumbFlag.Error;
             }
             catch (Exception e)
             {
                 Logging.Instance.Error(e);
-                thumbFlag = thumb != null ? ThumbFlag.Thumb : ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                thumbFlag = thumb != null ? ThumbFlag.Yes : ThumbFlag.DeviceNotReady | ThumbFlag.Error;
             }
 
             return thumb;
@@ -512,8 +512,8 @@ namespace Prinotix.Manager
             {
                 // A failure marks the item as not ready with a load error, so callers can tell it
                 // apart from a missing preview.
-                if (!item.HasThumbnail.HasThumbFlag(ThumbFlag.DeviceNotReady | ThumbFlag.LoadError))
-                    item.HasThumbnail = ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                if (!item.HasThumbnail.HasThumbFlag(ThumbFlag.DeviceNotReady | ThumbFlag.Error))
+                    item.HasThumbnail = ThumbFlag.DeviceNotReady | ThumbFlag.Error;
                 Logging.Instance.Error(e);
             }
             
@@ -571,7 +571,7 @@ namespace Prinotix.Manager
             catch (Exception)
             {
                 // Any failure marks the item with a load error and reports no thumbnail.
-                item.HasThumbnail = ThumbFlag.DeviceNotReady | ThumbFlag.LoadError;
+                item.HasThumbnail = ThumbFlag.DeviceNotReady | ThumbFlag.Error;
             }
 
             thumbImage = null;

@@ -5,12 +5,13 @@ using Prinotix.Manager.ItemMeta;
 namespace Prinotix.IO
 {
     /// <summary>
-    /// The comment (description) of one item, keyed by its path (or a material's id). It is read once, when first
-    /// asked for: the handlers of <see cref="GetMeta"/> fill it from the catalogue, else the file itself gives it
-    /// where its format holds one. <see cref="Save()"/> hands it to the handlers of <see cref="SaveMeta"/>, which
-    /// clear <see cref="CancelEventArgs.Cancel"/> once they stored it, else writes it into the file.
+    /// The comment (description) of one item, keyed by its path (or a material's id): a file meta whose comment is
+    /// read once, when first asked for. The handlers of <see cref="GetMeta"/> fill it from the catalogue, else the
+    /// file itself gives it where its format holds one. <see cref="Save()"/> hands it to the handlers of
+    /// <see cref="SaveMeta"/>, which clear <see cref="CancelEventArgs.Cancel"/> once they stored it, else writes it
+    /// into the file.
     /// </summary>
-    public class ItemMeta
+    public class ItemMeta : FileMetaBase
     {
         [Flags]
         public enum MetaSource
@@ -34,41 +35,26 @@ namespace Prinotix.IO
         /// <summary>Raised with the meta as sender to store it; a handler that stored it clears Cancel.</summary>
         public static event CancelEventHandler SaveMeta;
 
-        private string _description;
-        private bool _loaded;
-
-        public ItemMeta(string itemID)
+        public ItemMeta(string itemID) : base(itemID)
         {
-            ItemID = itemID;
         }
 
-        public string ItemID { get; }
+        public string ItemID => FileName;
 
         public MetaSource Source { get; set; }
 
         /// <summary>Whether the catalogue is left out (neither read nor written).</summary>
         public bool ExcludeDatabase { get; set; }
 
-        public string Description
-        {
-            get
-            {
-                if (!_loaded)
-                {
-                    Load();
-                }
-                return _description ?? string.Empty;
-            }
-        }
+        public string Description => Comment;
 
         /// <summary>Takes a new description (not saved yet).</summary>
         public void Update(string description)
         {
-            _loaded = true;
-            _description = description ?? string.Empty;
+            UpdateMeta(Meta.Comment, description ?? string.Empty);
         }
 
-        public bool Save()
+        public override bool Save()
         {
             return Save(UserComment.Save.Auto);
         }
@@ -91,19 +77,26 @@ namespace Prinotix.IO
             return WriteDescription(Description);
         }
 
-        private void Load()
+        public override FileMetaBase Clone()
         {
-            _loaded = true;
+            return (FileMetaBase)MemberwiseClone();
+        }
+
+        /// <summary>Asks the handlers of <see cref="GetMeta"/>, then the file.</summary>
+        protected override void ReadMeta()
+        {
+            _comment = string.Empty;
+            _tags ??= string.Empty;
             if (!ExcludeDatabase)
             {
                 GetMeta?.Invoke(this, EventArgs.Empty);
             }
-            if (string.IsNullOrEmpty(_description))
+            if (string.IsNullOrEmpty(_comment))
             {
                 var description = ReadDescription();
                 if (!string.IsNullOrEmpty(description))
                 {
-                    _description = description;
+                    _comment = description;
                     Source |= MetaSource.File;
                 }
             }

@@ -102,7 +102,7 @@ public abstract class DragDropHandler
 
 		// Categories
 		if ((targetNode is Favorites || (targetNode is null && tree is TreeviewCategory)) &&
-			tree.Type == AssetCategory.Material) {
+			tree.Type == AssetCategory.Materials) {
 			return new MaterialCategoriesDragDropHandler(tree, targetNode);
 		}
 		if (targetNode is Favorites || (targetNode is null && tree is TreeviewCategory)) {
@@ -233,7 +233,7 @@ public abstract class DragDropHandler
 			return null;
 		}
 		Type parentType = typeof(SystemFolder);
-		if (type == AssetCategory.Material) {
+		if (type == AssetCategory.Materials) {
 			parentType = typeof(MaterialFolder);
 		}
 		FolderBase? node = MakeNode(shell, parentType);

@@ -237,7 +237,7 @@ namespace Prinotix.Forms.ShellControls
                 // Clearing the thumbnail state on the new items forces the thumbnail to be
                 // generated again for the new path instead of reusing a cached one.
                 item.ItemData.ThumbFile = null;
-                item.HasThumbnail = ThumbFlag.NotExist;
+                item.HasThumbnail = ThumbFlag.Missing;
             }
 
             listView.EndUpdateRefresh();
@@ -571,7 +571,7 @@ namespace Prinotix.Forms.ShellControls
                 foreach (var item in insertedItems)
                 {
                     item.ItemData.ThumbFile = null;
-                    item.HasThumbnail = ThumbFlag.NotExist;
+                    item.HasThumbnail = ThumbFlag.Missing;
                 }
 
                 this.Tree.ListView.EndUpdateRefresh();
@@ -732,7 +732,7 @@ namespace Prinotix.Forms.ShellControls
                                     // location and its gallery links.
                                     listItem.SetShell(listItem.Shell);
                                     listItem.ItemData.ThumbFile = null;
-                                    listItem.HasThumbnail = ThumbFlag.NotExist;
+                                    listItem.HasThumbnail = ThumbFlag.Missing;
                                     listItem.ItemData.GalleryCount = null;
                                     hasRefresh = true;
                                 }

@@ -661,7 +661,7 @@ namespace Prinotix.Manager.AssetData
                     {
                         // Quarantined files are marked as image plus database so they are not sent
                         // to the 3D renderer again.
-                        _item.HasThumbnail = ThumbFlag.Image | ThumbFlag.DataBase;
+                        _item.HasThumbnail = ThumbFlag.Yes | ThumbFlag.Database;
                         return ThumbType.Default;
                     }
 

@@ -102,7 +102,7 @@ namespace Prinotix.Manager.AssetData
                     return _alfa.Value;
                 }
                 // A missing item is not cached, so a later read retries once the item exists.
-                if (item == null || item.ItemStatus == Status.NotExist)
+                if (item == null || item.ItemStatus == Status.Missing)
                 {
                     return null;
                 }

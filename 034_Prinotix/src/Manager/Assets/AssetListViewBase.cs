@@ -93,9 +93,9 @@ namespace Prinotix.Manager.Assets {
                 
                 // Missing parents are kept and marked for relinking rather than skipped.
                 if (FileEx.Exists( item.Name ))
-                    maxFile.FileStatus = Status.FoundResolved;
+                    maxFile.FileStatus = Status.Found;
                 else
-                    maxFile.FileStatus = Status.RelinkRequired;
+                    maxFile.FileStatus = Status.Missing;
 
                 this._parentFiles.Add( maxFile );
             }
@@ -261,7 +261,7 @@ namespace Prinotix.Manager.Assets {
 
                 // Files needing relinking never resolve a real path; they fall through to a
                 // placeholder item.
-                if (file.FileStatus != Status.RelinkRequired) {
+                if (file.FileStatus != Status.Missing) {
                     try {
                         string fullPath = AssetPath.GetFullPath( file.ResolvedFile );
                         item       = new AssetListItem( file, fullPath );
@@ -291,7 +291,7 @@ namespace Prinotix.Manager.Assets {
                     }
 
                     ShellData fakeShell = new ShellData( fakeFile );
-                    item = new AssetListItem( file, fakeShell ){ HasThumbnail = ThumbFlag.True };
+                    item = new AssetListItem( file, fakeShell ){ HasThumbnail = ThumbFlag.Yes };
                 }
 
                 if (item != null) {

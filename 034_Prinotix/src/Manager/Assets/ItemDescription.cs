@@ -44,7 +44,7 @@ namespace Prinotix.Manager.Assets
                           + ItemSize(item, suffix)
                           + ModifiedDate(item, string.Empty);
             }
-            else if (ItemsFilter.FilterItem(AssetCategory.Material, item))
+            else if (ItemsFilter.FilterItem(AssetCategory.Materials, item))
             {
                 tooltip = Filename(item, suffix, "Name: ")
                           + ItemSize(item, suffix)
@@ -367,7 +367,7 @@ namespace Prinotix.Manager.Assets
         {
             var label = string.Empty;
             // Only items in the material category with light-profile data are described.
-            if (!ItemsFilter.FilterItem(AssetCategory.Material, item) || !(item.ItemData.Asset is IesDataFile dataFile))
+            if (!ItemsFilter.FilterItem(AssetCategory.Materials, item) || !(item.ItemData.Asset is IesDataFile dataFile))
             {
                 return label;
             }

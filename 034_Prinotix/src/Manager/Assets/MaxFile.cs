@@ -104,7 +104,7 @@ namespace Prinotix.Manager.Assets
                         return fileInfo;
                     }
 
-                    if (FileStatus == Status.Resolved && AssetPath.IsPathEquals(fileInfo.FileName, ResolvedFile))
+                    if (FileStatus == Status.Found && AssetPath.IsPathEquals(fileInfo.FileName, ResolvedFile))
                     {
                         return fileInfo;
                     }
@@ -121,7 +121,7 @@ namespace Prinotix.Manager.Assets
                     case Status.Ok:
                         fileInfo = new MaxFileInfo(AssetFileName, true);
                         break;
-                    case Status.Resolved:
+                    case Status.Found:
                         fileInfo = new MaxFileInfo(ResolvedFile, true);
                         break;
                     case Status.Missing:
@@ -174,7 +174,7 @@ namespace Prinotix.Manager.Assets
         /// <summary>
         /// 取得已找到的依賴檔案
         /// </summary>
-        public string[] FoundFiles => AssetFileCollection.AssetToString(DependentFiles, false, (int)Status.Resolved);
+        public string[] FoundFiles => AssetFileCollection.AssetToString(DependentFiles, false, (int)Status.Found);
 
         /// <summary>
         /// 取得缺失的依賴檔案

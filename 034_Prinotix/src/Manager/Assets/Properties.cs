@@ -167,7 +167,7 @@ namespace Prinotix.Manager.Assets
 
             // Skips items with embedded or cached thumbnails, items not in a list view, additional
             // extensions and non-default asset types.
-            if (item == null || item.HasThumbnail.HasFlag(ThumbFlag.Embedded | ThumbFlag.Cache) || item.ListView == null || ExtensionsManager.IsAdditionalExtensions(item.Name) || !item.DependentFiles.AssetType.HasFlag(AssetType.Default))
+            if (item == null || item.HasThumbnail.HasFlag(ThumbFlag.Embded | ThumbFlag.Cache) || item.ListView == null || ExtensionsManager.IsAdditionalExtensions(item.Name) || !item.DependentFiles.AssetType.HasFlag(AssetType.Default))
             {
                 return false;
             }

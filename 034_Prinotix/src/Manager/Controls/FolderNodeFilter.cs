@@ -68,7 +68,7 @@ namespace Prinotix.Manager.Controls
         /// </summary>
         public TreeviewAsset TreeView => _treeView;
 
-        private bool IsMaterialsTree => _treeView?.Type == AssetCategory.Material;
+        private bool IsMaterialsTree => _treeView?.Type == AssetCategory.Materials;
 
         /// <summary>
         /// Gets the original nodes while filtering.
@@ -729,7 +729,7 @@ namespace Prinotix.Manager.Controls
         private FolderBase CreateFolderNode(string directory, bool hasSubfolders)
         {
             FolderBase node;
-            if (_treeView.Type == AssetCategory.Material)
+            if (_treeView.Type == AssetCategory.Materials)
             {
                 node = new MaterialFolder(directory);
                 // Material folders always get a placeholder, whatever hasSubfolders says.

@@ -155,7 +155,7 @@ namespace Prinotix.Manager.Finder
 
                 // Material searches use only the database, and disk folders are scanned only for
                 // other categories.
-                if (this.Filter != AssetCategory.Material)
+                if (this.Filter != AssetCategory.Materials)
                 {
                     if (Disposed || Cancelled)
                         return;
@@ -717,7 +717,7 @@ namespace Prinotix.Manager.Finder
         {
             var dataBase = PluginContext.Get(this.Plugin).DataBase;
 
-            if (this.Filter == AssetCategory.Material)
+            if (this.Filter == AssetCategory.Materials)
             {
                 this.DataBaseSearchMaterials(dataBase, searchSettings.Directories, searchSettings.Level);
                 return;

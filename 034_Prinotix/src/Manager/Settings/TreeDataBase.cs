@@ -887,7 +887,7 @@ namespace Prinotix.Manager.Settings
             if (maskList == null || !maskList.Any())
                 return;
 
-            var targetColumn = category == AssetCategory.Material ? Column.MatGalleryParentDataID : Column.GalleryParentDataID;
+            var targetColumn = category == AssetCategory.Materials ? Column.MatGalleryParentDataID : Column.GalleryParentDataID;
 
             // A null item list applies the masks to the whole category. An empty list does
             // nothing.
@@ -906,7 +906,7 @@ namespace Prinotix.Manager.Settings
             {
                 if (!databaseItems.Any())
                     return;
-                if (category == AssetCategory.Material)
+                if (category == AssetCategory.Materials)
                 {
                     // Material list items are translated to their material data IDs, because
                     // material galleries are keyed by those IDs.
@@ -1278,7 +1278,7 @@ namespace Prinotix.Manager.Settings
                 throw new ArgumentNullException(nameof(parent));
             var items = new List<long>();
             string sqlQuery;
-            if (treeType == AssetCategory.Material)
+            if (treeType == AssetCategory.Materials)
             {
                 // For materials, returns the Data rows under the parent node.
                 sqlQuery = $"SELECT {Tables.Data}.{Column.DBIndex} FROM {Tables.Data}" +
@@ -1446,7 +1446,7 @@ namespace Prinotix.Manager.Settings
             }
 
             var idColumnName = $"{Column.NodesType}{Column.DBIndex}";
-            if (treeType == AssetCategory.Material)
+            if (treeType == AssetCategory.Materials)
             {
                 var matIds = new List<long>();
                 foreach (var item in items)
@@ -1605,7 +1605,7 @@ namespace Prinotix.Manager.Settings
             }
 
             groupConcatMaxLen += $" LEFT JOIN {Tables.Nodes} ON {Tables.Nodes}.{Column.DirectoryType}=({(int)dirType}) " +
-                                 $" AND {Tables.Nodes}.{Column.NodesType} = {(int)AssetCategory.Material}" +
+                                 $" AND {Tables.Nodes}.{Column.NodesType} = {(int)AssetCategory.Materials}" +
                                  $" AND {"matParentData"}.{Column.ParentDataID}={Tables.Nodes}.{Column.DBIndex} " +
 
                                  $" LEFT JOIN {Tables.Nodes} as {"matlibNode"} ON {"matlibNode"}.{Column.DirectoryType}=({(int)DirectoryType.Material})" +
@@ -2756,7 +2756,7 @@ namespace Prinotix.Manager.Settings
         {
             treeView.BeginUpdate();
 
-            bool enableSceneMaterial = treeView.Type == AssetCategory.Material;
+            bool enableSceneMaterial = treeView.Type == AssetCategory.Materials;
 
             if (enableSceneMaterial)
             {
@@ -3128,7 +3128,7 @@ namespace Prinotix.Manager.Settings
             switch (nodeType)
             {
                 case DirectoryType.Null:
-                    if (treeType == AssetCategory.Material)
+                    if (treeType == AssetCategory.Materials)
                         node = new MaterialFolder(nodeName);
                     else
                         node = new SystemFolder(nodeName);
@@ -3160,7 +3160,7 @@ namespace Prinotix.Manager.Settings
                     break;
                 case DirectoryType.RecentTag2:
                     node = new RecentAssets(nodeName);
-                    if (treeType == AssetCategory.Material)
+                    if (treeType == AssetCategory.Materials)
                         node.Text = Localization.Properties.Resources.Recent_RecentMaterials;
                     else
                         node.Text = Localization.Properties.Resources.Recent_RecentAssets;
@@ -3266,7 +3266,7 @@ namespace Prinotix.Manager.Settings
         {
             // A library is in the material tree even when it is detached from any view.
             if (node is MaterialLibrary)
-                return AssetCategory.Material;
+                return AssetCategory.Materials;
             // A node not in any tree counts as AllTypes, which ConvertToDbCategory rejects with an
             // exception.
             if (node?.TreeView == null)
@@ -3278,8 +3278,8 @@ namespace Prinotix.Manager.Settings
         public static DbCategory ConvertToDbCategory(AssetCategory assetType) => assetType switch
         {
             AssetCategory.Asset => DbCategory.Asset,
-            AssetCategory.Material => DbCategory.Material,
-            AssetCategory.Texture => DbCategory.Texture,
+            AssetCategory.Materials => DbCategory.Material,
+            AssetCategory.Textures => DbCategory.Texture,
             AssetCategory.Scene => DbCategory.Scene,
             _ => throw new ArgumentException(assetType + ": Unknown category!")
         };

@@ -245,7 +245,7 @@ namespace Prinotix.Manager.ShellControls
         internal ShellTreeNode MakeNode(ShellObject shell, AssetCategory type)
         {
             var nodeType = typeof(SystemFolder);
-            if (type == AssetCategory.Material)
+            if (type == AssetCategory.Materials)
             {
                 nodeType = typeof(MaterialFolder);
             }

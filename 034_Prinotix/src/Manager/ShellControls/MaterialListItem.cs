@@ -70,18 +70,18 @@ namespace Prinotix.Manager.ShellControls
 					if (ParentNode == null)
 					{
 						// When resetting the list for a new scene or loading we may not have a parent
-						return Status.None;
+						return Status.Ok;
 					}
 					else if (ParentNode is SceneMaterialFolder)
 					{
-						_fileStatus = Status.None;
+						_fileStatus = Status.Ok;
 					}
 					else if (ParentNode is MaterialLibrary material)
 					{
 						// Library materials are Missing when the library file named by the parent
 						// is gone; scene materials never are. The result is cached until the
 						// setter runs or the cache flag is reset.
-						_fileStatus = FileEx.Exists(material.Name) ? Status.None : Status.Missing;
+						_fileStatus = FileEx.Exists(material.Name) ? Status.Ok : Status.Missing;
 					}
 
 					// Only reached when a parent exists, so a parentless item is checked again on

@@ -21,7 +21,7 @@ namespace Prinotix.Manager.ShellControls
         /// </summary>
         public MaxFileItemDemo(string text) : base(text)
         {
-            this.ItemStatus = Status.Normal;
+            this.ItemStatus = Status.Ok;
         }
 
         #endregion

@@ -1385,7 +1385,7 @@ namespace Prinotix.Manager.ShellControls {
                                         var newData = new ShellData(item);
                                         newData.IsMissing = false;
                                         var newItem = this.CreateListItem(newData);
-                                        newItem.ItemStatus = Status.None;
+                                        newItem.ItemStatus = Status.Ok;
                                         newItem.HasThumbnail = ThumbFlag.Cancel;
                                         newItems.Add(newItem);
                                     }
@@ -1431,7 +1431,7 @@ namespace Prinotix.Manager.ShellControls {
                             {
                                 var newData = new ShellData(item);
                                 var newItem = this.CreateListItem(newData);
-                                newItem.ItemStatus = Status.None;
+                                newItem.ItemStatus = Status.Ok;
                                 newItems.Add(newItem);
                             }
                         }

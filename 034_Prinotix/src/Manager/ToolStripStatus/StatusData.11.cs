@@ -339,9 +339,9 @@ namespace Prinotix.Manager.ToolStripStatus
             StatusSize.Visible = _treeType != AssetCategory.Materials;
 
             categoriesSectionPanel.Visible = !IsAssetTab;
-            materialsSectionPanel.Visible = !IsAssetTab && _treeType == AssetCategory.Max;
+            materialsSectionPanel.Visible = !IsAssetTab && _treeType == AssetCategory.Models;
             colorLabelsSectionPanel.Visible = !IsAssetTab;
-            colorsSectionPanel.Visible = !IsAssetTab && (_treeType == AssetCategory.Max || _treeType == AssetCategory.Texture);
+            colorsSectionPanel.Visible = !IsAssetTab && (_treeType == AssetCategory.Models || _treeType == AssetCategory.Textures);
         }
 
         public void UpdateData()
@@ -690,7 +690,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             switch (_treeType)
             {
-                case AssetCategory.Max:
+                case AssetCategory.Models:
                 {
                     type = typeof(MaxDataFile);
                     break;
@@ -703,12 +703,12 @@ namespace Prinotix.Manager.ToolStripStatus
                     type = typeof(MaterialDataFile);
                     break;
                 }
-                case AssetCategory.Texture:
+                case AssetCategory.Textures:
                 {
                     type = typeof(TextureDataFile);
                     break;
                 }
-                case AssetCategory.Ies:
+                case AssetCategory.IES:
                 {
                     type = typeof(IesDataFile);
                     break;

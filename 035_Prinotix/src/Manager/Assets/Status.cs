@@ -8,5 +8,8 @@ namespace Prinotix.Manager.Assets
         Ok,
         Found,
         Missing,
+        Invalid,
+        Error,
+        AutodeskReference,
     }
 }

@@ -170,7 +170,7 @@ namespace Prinotix.Manager.ShellControls
             {
                 if (_statusUnknown)
                 {
-                    _fileStatus = ExistFile ? Status.None : Status.Missing;
+                    _fileStatus = ExistFile ? Status.Ok : Status.Missing;
                     _statusUnknown = false;
                 }
                 return _fileStatus;
