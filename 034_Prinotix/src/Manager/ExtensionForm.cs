@@ -13,7 +13,7 @@ namespace Prinotix.Manager
     {
         private IContainer components;
 
-        private Label label1;
+        private System.Windows.Forms.Label label1;
 
         private Prinotix.Forms.Button buttonClose;
 

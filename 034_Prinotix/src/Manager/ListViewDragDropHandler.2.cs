@@ -29,7 +29,7 @@ namespace Prinotix.Manager
         /// </summary>
         protected override bool CanDragTo(Target dropTarget)
         {
-            if (dropTarget == Target.None)
+            if (dropTarget == Target.Unknown)
             {
                 return false;
             }
@@ -60,11 +60,11 @@ namespace Prinotix.Manager
             }
             switch (dropTarget)
             {
-                case Target.None:
-                case Target.TransferExplorer: //transfer to Windows Explorer folder   
-                case Target.ViewPortBG:
+                case Target.Unknown:
+                case Target.Explorer: //transfer to Windows Explorer folder   
+                case Target.ViewPort:
                     return false; //do nothing
-                case Target.Modifier:
+                case Target.CommandPanel:
                 {
                     // A null CanReceiveClass means the modifier panel has nothing that accepts a
                     // drop.
@@ -88,20 +88,20 @@ namespace Prinotix.Manager
                     }
                     return false;
                 }
-                case Target.Environment:
+                case Target.EnvironmentDialog:
                     return hasTexturemap;
-                case Target.Material:
+                case Target.MaterialEditorCurrentMaterial:
                     return hasTexturemap;
                 case Target.ViewPort:
                 {
                     return true;
                 }
-                case Target.SlateEditor: // Add to Slate Material Editor
+                case Target.SlateMaterialEditorView: // Add to Slate Material Editor
                 {
                     return true;
                 }
-                case Target.MateriaParameterEditor: //Add to Map Parameter Editor   
-                case Target.MaterialDialog:
+                case Target.SlateMaterialParameterEditor: //Add to Map Parameter Editor   
+                case Target.MaterialEditorDragDropWindow:
                 {
                     // A parameter editor or material dialog accepts the drop only if it has a
                     // sub-map or sub-material slot of the matching kind.
@@ -115,7 +115,7 @@ namespace Prinotix.Manager
                     }
                     return false;
                 }
-                case Target.MaterialSlot:
+                case Target.MaterialEditorCurrentMaterial:
                 {
                     return true;
                 }
@@ -123,7 +123,7 @@ namespace Prinotix.Manager
                 {
                     return false;
                 }
-                case Target.QTEditor:
+                case Target.MaterialQTeditor:
                 {
                     return true;
                 }
@@ -178,7 +178,7 @@ namespace Prinotix.Manager
                 Target target = this.GetDropTarget(rootWindow, targetWIndow);
                 // Setting the action to Cancel stops the OLE drag without a drop, so nothing lands
                 // in a window that cannot take these items.
-                if (target == Target.None || !this.CanDragTo(target))
+                if (target == Target.Unknown || !this.CanDragTo(target))
                 {
                     e.Action = DragAction.Cancel;
                     return;
@@ -195,20 +195,20 @@ namespace Prinotix.Manager
                         // moved.
                         handle = GetObjectAnimatableHandle(rootWindow);
                         break;
-                    case Target.SlateEditor:
+                    case Target.SlateMaterialEditorView:
                         e.Action = DragAction.Cancel;
                         break;
-                    case Target.Modifier:
+                    case Target.CommandPanel:
                         break;
-                    case Target.None:
-                    case Target.TransferExplorer:
-                    case Target.Environment:
-                    case Target.Material:
-                    case Target.ViewPortBG:
-                    case Target.MateriaParameterEditor:
-                    case Target.MaterialDialog:
+                    case Target.Unknown:
+                    case Target.Explorer:
+                    case Target.EnvironmentDialog:
+                    case Target.MaterialEditorCurrentMaterial:
+                    case Target.ViewPort:
+                    case Target.SlateMaterialParameterEditor:
+                    case Target.MaterialEditorDragDropWindow:
                         break;
-                    case Target.MaterialSlot:
+                    case Target.MaterialEditorCurrentMaterial:
                         e.Action = DragAction.Cancel;
                         // A click is sent so the slot under the cursor is selected before the
                         // material is assigned.
@@ -217,11 +217,11 @@ namespace Prinotix.Manager
                     case Target.ExplorerFiled:
                         e.Action = DragAction.Cancel;
                         break;
-                    case Target.QTEditor:
+                    case Target.MaterialQTeditor:
                         // The script may change the target; the drop is only cancelled if it stays
                         // QTEditor.
                         MaxScript.OnBeforeDragDropListItems(this.ListView, ref target);
-                        if (target == Target.QTEditor)
+                        if (target == Target.MaterialQTeditor)
                         {
                             e.Action = DragAction.Cancel;
                         }
@@ -374,15 +374,15 @@ namespace Prinotix.Manager
                 {
                     if (IsMaterialParameterEditor(targetWIndow))
                     {
-                        return Target.MateriaParameterEditor; //Add to a Map Parameter Editor
+                        return Target.SlateMaterialParameterEditor; //Add to a Map Parameter Editor
                     }
                     if (IsSlateMaterialEditorView(targetWIndow))
                     {
-                        return Target.SlateEditor; //Add to Slate Material Editor
+                        return Target.SlateMaterialEditorView; //Add to Slate Material Editor
                     }
                     if (IsMaterialQTeditor(rootWindow, targetWIndow))
                     {
-                        return Target.QTEditor;
+                        return Target.MaterialQTeditor;
                     }
                 }
                 else if (IsMaterialEditor(rootWindow)) //Material Editor
@@ -391,36 +391,36 @@ namespace Prinotix.Manager
                     // a sample slot.
                     if (targetWIndow.ClassName == "CustButton")
                     {
-                        return Target.MaterialDialog;
+                        return Target.MaterialEditorDragDropWindow;
                     }
                     if (targetWIndow.ClassName == "DragDropWindow")
                     {
-                        return Target.MaterialSlot;
+                        return Target.MaterialEditorCurrentMaterial;
                     }
                     if (IsMaterialQTeditor(rootWindow, targetWIndow))
                     {
-                        return Target.QTEditor;
+                        return Target.MaterialQTeditor;
                     }
                 }
                 else if (IsEnvironmentDialog(rootWindow))
                 {
                     if (targetWIndow.ClassName == "CustButton")
                     {
-                        return Target.Environment;
+                        return Target.EnvironmentDialog;
                     }
                 }
                 else if (IsRenderDialog(rootWindow))
                 {
-                    return Target.Material;
+                    return Target.MaterialEditorCurrentMaterial;
                 }
                 else if (IsCommandPanel(targetWIndow))
                 {
-                    return Target.Modifier;
+                    return Target.CommandPanel;
                 }
             }
             else if (IsMaterialQTeditor(rootWindow, targetWIndow))
             {
-                return Target.QTEditor;
+                return Target.MaterialQTeditor;
             }
             else if (IsViewport(rootWindow))
             {
@@ -431,9 +431,9 @@ namespace Prinotix.Manager
                 {
                     return Target.ViewPort;
                 }
-                return Target.ViewPortBG;
+                return Target.ViewPort;
             }
-            return Target.None;
+            return Target.Unknown;
         }
     }
 
@@ -450,11 +450,11 @@ namespace Prinotix.Manager
         /// </summary>
         protected override bool CanDragTo(Target dropTarget)
         {
-            if (dropTarget == Target.TransferExplorer || dropTarget == Target.ViewPortBG)
+            if (dropTarget == Target.Explorer || dropTarget == Target.ViewPort)
             {
                 return true;
             }
-            if (dropTarget == Target.Modifier)
+            if (dropTarget == Target.CommandPanel)
             {
                 // A zero AnimHandle means no object is loaded in the modifier panel.
                 if (ModPanelObject.CanReceiveClass == null || ModPanelObject.AnimHandle == 0)
@@ -503,20 +503,20 @@ namespace Prinotix.Manager
             else if (e.Action == DragAction.Drop)
             {
                 Target target = this.GetDropTarget(rootWindow, targetWIndow);
-                if (target == Target.ViewPortBG)
+                if (target == Target.ViewPort)
                 {
                     e.Action = DragAction.Cancel;
                     this.DropTarget = new DropTargetInfo(target, 0);
                     this.dragDropTimer.Start();
                 }
-                else if (target == Target.TransferExplorer)
+                else if (target == Target.Explorer)
                 {
                     e.Action = DragAction.Cancel;
                     // The item names are used as the file paths given to the explorer folder copy.
                     string[] files = this.DragData.ListItems.Select(item => item.Name).ToArray();
                     ShellDropHelper.CopyFilesToExplorerFolder(rootWindow.HWnd, files);
                 }
-                else if (target == Target.Modifier)
+                else if (target == Target.CommandPanel)
                 {
                     // The handle is checked again at drop time, as the panel object may have
                     // changed since CanDragTo.
@@ -536,7 +536,7 @@ namespace Prinotix.Manager
             Target target = this.DropTarget.Target;
             switch (target)
             {
-                case Target.Modifier: //Light
+                case Target.CommandPanel: //Light
                 {
                     // Only web file items are kept before the first one is assigned; one light
                     // takes one file.
@@ -544,7 +544,7 @@ namespace Prinotix.Manager
                     MaxScript.OnAssignWebFile(this.ListView, this.DragData.ListItems[0].Name);
                     break;
                 }
-                case Target.ViewPortBG:
+                case Target.ViewPort:
                     {
                         this.FilterItems(AssetCategory.WebFile);
                         MaxScript.OnDragDropListItems(this.ListView, this.DragData, this.Type, DropTarget.Target, 0);
@@ -563,20 +563,20 @@ namespace Prinotix.Manager
             // that window's handle.
             if (!SystemWindow.IsValid(rootWindow) || IsWinExplorerWindow(rootWindow))
             {
-                return Target.TransferExplorer; //transfer data to Windows Explorer folder
+                return Target.Explorer; //transfer data to Windows Explorer folder
             }
 
             if (IsViewport(rootWindow))
             {
-                return Target.ViewPortBG;
+                return Target.ViewPort;
             }
 
             if (IsCommandPanel(targetWIndow))
             {
-                return Target.Modifier;
+                return Target.CommandPanel;
             }
 
-            return Target.None;
+            return Target.Unknown;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Prinotix.Manager
 
         protected override bool CanDragTo(Target dropTarget)
         {
-            if (dropTarget == Target.TargetExplorer || dropTarget == Target.TargetViewport) return true;
+            if (dropTarget == Target.Explorer || dropTarget == Target.ViewPort) return true;
 
             return false;
         }
@@ -59,14 +59,14 @@ namespace Prinotix.Manager
             else if (e.Action == DragAction.Drop)
             {
                 var dropTarget = GetDropTarget(rootWindow, tWindow);
-                if (dropTarget == Target.NonTarget)
+                if (dropTarget == Target.Unknown)
                 {
                     // Cancelling the native drag stops OLE from delivering the data anywhere else.
                     e.Action = DragAction.Cancel;
                     return;
                 }
 
-                if (dropTarget == Target.TargetExplorer)
+                if (dropTarget == Target.Explorer)
                 {
                     // The drop is cancelled and the files are copied by shell call instead, so
                     // Explorer never sees a normal OLE drop.
@@ -78,7 +78,7 @@ namespace Prinotix.Manager
 
                 // Shift, or a copy drag that includes an .rpc file, skips this branch, and the
                 // drag is left to finish on its own.
-                if (dropTarget == Target.TargetViewport
+                if (dropTarget == Target.ViewPort
                     && Control.ModifierKeys != Keys.Shift
                     && (DragData.IsCopyListItems == false
                         || DragData.ListItems.Any(listItem => listItem.Name.EndsWith(".rpc", StringComparison.OrdinalIgnoreCase)) == false))
@@ -107,7 +107,7 @@ namespace Prinotix.Manager
         protected override void DragDrop(object sender, EventArgs e)
         {
             dragDropTimer.Stop();
-            if (DropTarget.Target == Target.TargetViewport)
+            if (DropTarget.Target == Target.ViewPort)
             {
                 FilterItems(AssetCategory.Models);
                 if (_showDropMenu)
@@ -145,9 +145,9 @@ namespace Prinotix.Manager
         {
             // An invalid root window counts as Explorer, as does an Explorer root or target
             // window.
-            if (!SystemWindow.IsValid(rootWindow) || IsWinExplorerWindow(rootWindow) || IsWinExplorerWindow(targetWIndow)) return Target.TargetExplorer;
-            if (IsViewport(rootWindow)) return Target.TargetViewport;
-            return Target.NonTarget;
+            if (!SystemWindow.IsValid(rootWindow) || IsWinExplorerWindow(rootWindow) || IsWinExplorerWindow(targetWIndow)) return Target.Explorer;
+            if (IsViewport(rootWindow)) return Target.ViewPort;
+            return Target.Unknown;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Prinotix.Manager
 
         protected override Target GetDropTarget(SystemWindow rootWindow, SystemWindow targetWIndow)
         {
-            return Target.NonTarget;
+            return Target.Unknown;
         }
 
         protected override bool CanDragTo(Target dropTarget)

@@ -30,36 +30,36 @@ namespace Prinotix.Manager
             var hasAdditionalExtensions = DragData.ListItems.Any(item => item != null && ExtensionsManager.IsAdditionalExtensions(item.Name));
             switch (dropTarget)
             {
-                case Target.NonTarget:
+                case Target.Unknown:
                     return false;
-                case Target.TargetViewport:
+                case Target.ViewPort:
                     return !hasAdditionalExtensions;
-                case Target.TargetExplorer:
+                case Target.Explorer:
                     return true;
-                case Target.TargetCommandPanel:
+                case Target.CommandPanel:
                     if (hasAdditionalExtensions) return false;
                     if (ModPanelObject.CanReceiveClass == null) return false;
                     // The command panel accepts textures only when the current modifier panel
                     // object lists TextureMap among the classes it can receive.
                     return ModPanelObject.CanReceiveClass.ContainsValue(DialogClassReceive.TextureMap);
-                case Target.TargetEnvPanel:
-                case Target.TargetRenderPanel:
+                case Target.EnvironmentDialog:
+                case Target.RenderDialog:
                     return !hasAdditionalExtensions;
-                case Target.TargetMaterial:
-                case Target.TargetModifierPanel:
+                case Target.MaterialEditorCurrentMaterial:
+                case Target.CommandPanel:
                     return true;
-                case Target.TargetMaterialParameterEditor:
-                case Target.TargetSlateMaterialEditorView:
+                case Target.SlateMaterialParameterEditor:
+                case Target.SlateMaterialEditorView:
                     if (hasAdditionalExtensions) return false;
                     // Material editors accept a texture only when the current material has at
                     // least one sub-texmap or sub-material slot.
                     if (NumSubTexmaps > 0 || NumSubMtls > 0) return true;
                     return false;
-                case Target.TargetViewportMaterialDropper:
+                case Target.ViewPortAssign:
                     return true;
-                case Target.TargetMaterialEditorCustButton:
+                case Target.BitmapTextureButton:
                     return true;
-                case Target.TargetMaterialQTeditor:
+                case Target.MaterialQTeditor:
                     return true;
                 default:
                     // A new Target value must be added here, or this throws during a drop.
@@ -96,13 +96,13 @@ namespace Prinotix.Manager
                 dragDropTimer.Stop();
                 var dropTarget = GetDropTarget(rootWindow, tWindow);
                 // Targets this selection cannot reach are cancelled before any MaxScript call.
-                if (dropTarget == Target.NonTarget || CanDragTo(dropTarget) == false)
+                if (dropTarget == Target.Unknown || CanDragTo(dropTarget) == false)
                 {
                     e.Action = DragAction.Cancel;
                     return;
                 }
 
-                if (dropTarget == Target.TargetExplorer)
+                if (dropTarget == Target.Explorer)
                 {
                     e.Action = DragAction.Cancel;
                     var files = DragData.ListItems.Select(listItem => listItem.Name).ToArray();
@@ -113,51 +113,51 @@ namespace Prinotix.Manager
                 var hNode = 0UL;
                 switch (dropTarget)
                 {
-                    case Target.TargetViewport:
+                    case Target.ViewPort:
                         e.Action = DragAction.Cancel;
                         break;
-                    case Target.TargetCommandPanel:
-                    case Target.TargetEnvPanel:
-                    case Target.TargetRenderPanel:
-                    case Target.TargetMaterialParameterEditor:
-                    case Target.TargetSlateMaterialEditorView:
+                    case Target.CommandPanel:
+                    case Target.EnvironmentDialog:
+                    case Target.RenderDialog:
+                    case Target.SlateMaterialParameterEditor:
+                    case Target.SlateMaterialEditorView:
                         // MaxScript may change dropTarget through the ref parameter, and the
                         // changed value is what is stored for DragDrop.
                         MaxScript.OnBeforeDragDropListItems(ListView, ref dropTarget);
                         break;
-                    case Target.TargetMaterial:
+                    case Target.MaterialEditorCurrentMaterial:
                         e.Action = DragAction.Cancel;
                         break;
-                    case Target.TargetModifierPanel:
+                    case Target.CommandPanel:
                         e.Action = DragAction.Cancel;
                         hNode = GetObjectAnimatableHandle(rootWindow);
                         break;
-                    case Target.TargetViewportMaterialDropper:
+                    case Target.ViewPortAssign:
                         e.Action = DragAction.Cancel;
                         // A simulated mouse click is sent so the dropper window receives input.
                         MouseHook.DoMouseClick(true);
                         break;
-                    case Target.TargetMaterialEditorCustButton:
+                    case Target.BitmapTextureButton:
                         // For a custom button the OLE drop is left in place and no timer is
                         // started; DragDrop also ignores this target.
                         return;
-                    case Target.TargetMaterialQTeditor:
+                    case Target.MaterialQTeditor:
                         MaxScript.OnBeforeDragDropListItems(ListView, ref dropTarget);
                         // The QT editor drop is cancelled only when MaxScript left the target
                         // unchanged; otherwise the native drop goes ahead.
-                        if (dropTarget == Target.TargetMaterialQTeditor)
+                        if (dropTarget == Target.MaterialQTeditor)
                         {
                             e.Action = DragAction.Cancel;
                         }
                         break;
-                    case Target.NonTarget:
-                    case Target.TargetExplorer:
+                    case Target.Unknown:
+                    case Target.Explorer:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
 
-                if (dropTarget != Target.TargetExplorer)
+                if (dropTarget != Target.Explorer)
                 {
                     MousePoint = Control.MousePosition;
                     DropTarget = new DropTargetInfo(dropTarget, hNode);
@@ -168,7 +168,7 @@ namespace Prinotix.Manager
 
         protected override void DragDrop(object sender, EventArgs e)
         {
-            if (DropTarget.Target == Target.TargetMaterialEditorCustButton) return;
+            if (DropTarget.Target == Target.BitmapTextureButton) return;
             dragDropTimer.Stop();
             FilterItems(AssetCategory.Textures);
             // Textures are created from the bitmap info that MaxScript returns for the chosen
@@ -183,7 +183,7 @@ namespace Prinotix.Manager
 
         protected override Target GetDropTarget(SystemWindow rootWindow, SystemWindow targetWIndow)
         {
-            if (!SystemWindow.IsValid(rootWindow) || IsWinExplorerWindow(rootWindow)) return Target.TargetExplorer;
+            if (!SystemWindow.IsValid(rootWindow) || IsWinExplorerWindow(rootWindow)) return Target.Explorer;
             // Windows that accept files are told apart by their root dialog, and the first
             // matching test wins.
             if (IsAcceptFiles(targetWIndow))
@@ -192,38 +192,38 @@ namespace Prinotix.Manager
                 // super class includes TextureMap.
                 if (IsBitmapTextureSlot(rootWindow, targetWIndow) && MeditCurrentSuperClass.HasFlag(MaterialSuperClass.TextureMap))
                 {
-                    return Target.TargetMaterialEditorCustButton;
+                    return Target.BitmapTextureButton;
                 }
                 if (IsNodeJoeMainWindow(rootWindow))
                 {
-                    if (IsMaterialParameterEditor(targetWIndow)) return Target.TargetMaterialParameterEditor;
+                    if (IsMaterialParameterEditor(targetWIndow)) return Target.SlateMaterialParameterEditor;
                     // In this window the slate view maps to TargetMaterial, not
                     // TargetSlateMaterialEditorView.
-                    if (IsSlateMaterialEditorView(targetWIndow)) return Target.TargetMaterial;
-                    if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.TargetMaterialQTeditor;
+                    if (IsSlateMaterialEditorView(targetWIndow)) return Target.MaterialEditorCurrentMaterial;
+                    if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.MaterialQTeditor;
                 }
                 else if (IsMaterialEditor(rootWindow))
                 {
-                    if (targetWIndow.ClassName == "CustButton") return Target.TargetSlateMaterialEditorView;
-                    if (targetWIndow.ClassName == "DragDropWindow") return Target.TargetViewportMaterialDropper;
-                    if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.TargetMaterialQTeditor;
+                    if (targetWIndow.ClassName == "CustButton") return Target.SlateMaterialEditorView;
+                    if (targetWIndow.ClassName == "DragDropWindow") return Target.ViewPortAssign;
+                    if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.MaterialQTeditor;
                 }
                 else if (IsEnvironmentDialog(rootWindow))
                 {
-                    if (targetWIndow.ClassName == "CustButton") return Target.TargetEnvPanel;
+                    if (targetWIndow.ClassName == "CustButton") return Target.EnvironmentDialog;
                 }
                 else if (IsRenderDialog(rootWindow))
                 {
-                    return Target.TargetRenderPanel;
+                    return Target.RenderDialog;
                 }
                 else if (IsCommandPanel(targetWIndow))
                 {
-                    return Target.TargetCommandPanel;
+                    return Target.CommandPanel;
                 }
             }
             else
             {
-                if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.TargetMaterialQTeditor;
+                if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.MaterialQTeditor;
                 if (IsViewport(rootWindow))
                 {
                     var modifierHandle = GetObjectAnimatableHandle(rootWindow);
@@ -231,13 +231,13 @@ namespace Prinotix.Manager
                     // modifier panel instead.
                     if (modifierHandle > 0)
                     {
-                        return Target.TargetModifierPanel;
+                        return Target.CommandPanel;
                     }
-                    return Target.TargetViewport;
+                    return Target.ViewPort;
                 }
             }
 
-            return Target.NonTarget;
+            return Target.Unknown;
         }
     }
 }

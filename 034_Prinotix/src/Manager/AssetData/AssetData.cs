@@ -35,7 +35,7 @@ namespace Prinotix.Manager.AssetData
             if (item is AssetListItem assetListItem && assetListItem.AssetFile.FileStatus == Assets.Status.Missing)
                 return false;
             if (item.Shell == null) return false;
-            return AssetFile.Exists(item.Name);
+            return IO.AssetFile.Exists(item.Name);
         }
 
         [Description("Status: ")]

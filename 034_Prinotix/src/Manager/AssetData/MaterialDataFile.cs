@@ -50,7 +50,7 @@ namespace Prinotix.Manager.AssetData
             get
             {
                 var matLib = _item?.ParentNode as MaterialLibrary;
-                return matLib != null && matLib.Type != MatLIbType.Library;
+                return matLib != null && matLib.Type != MatLIbType.Mat;
             }
         }
 
@@ -205,7 +205,7 @@ namespace Prinotix.Manager.AssetData
 
                 // A missing or blank modifier file caches an empty list so the check is not
                 // repeated.
-                if (string.IsNullOrWhiteSpace(_item.DependentFiles.MatModifierFile) || !AssetFile.Exists(_item.DependentFiles.MatModifierFile))
+                if (string.IsNullOrWhiteSpace(_item.DependentFiles.MatModifierFile) || !IO.AssetFile.Exists(_item.DependentFiles.MatModifierFile))
                 {
                     _modifiers = new List<string>();
                     return _modifiers.ToArray();

@@ -132,7 +132,7 @@ namespace Prinotix.Manager.Assets
             if (Item.SourceItem.DependentFiles.AssetType.HasAssetTypeFlag(AssetType.Model))
                 assetFile = Item.Name;
             long size;
-            string hash = Prinotix.Manager.Crypto.GetMD5HashFromFile(assetFile, 512, 512, out size);
+            string hash = VelroRen.Core.Helpers.Crypto.GetMD5HashFromFile(assetFile, 512, 512, out size);
             // Only images over 300 KB (307200 bytes) or models get a cache file; smaller images
             // return empty and are shown directly.
             if (size > 307200L || Item.SourceItem.DependentFiles.AssetType.HasAssetTypeFlag(AssetType.Model))

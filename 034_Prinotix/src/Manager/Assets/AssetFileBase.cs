@@ -64,7 +64,7 @@ namespace Prinotix.Manager.Assets
 	        {
 	            if (Parent == null)
 	                return false;
-	            return Parent.SceneType == SceneType.Max3dFile || Parent.IsMetadataSupport;
+	            return Parent.SceneType == SceneType.Root || Parent.IsMetadataSupport;
 	        }
         }
 

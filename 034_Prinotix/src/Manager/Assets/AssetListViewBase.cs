@@ -237,7 +237,7 @@ namespace Prinotix.Manager.Assets {
                 // Nested .max files become Xref MaxFiles and are expanded first, so their
                 // dependents enter currentItems before the parent's own list.
                 if (item.AssetFileName.EndsIgnoreCase( ".max" )) {
-                    assetFileBase = new MaxFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, SceneType.Xref, false, maxFile );
+                    assetFileBase = new MaxFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, SceneType.xRefFile, false, maxFile );
                     this.FillAssetFilesList( (MaxFile)assetFileBase );
                 }
                 else { assetFileBase = new AssetFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, maxFile ); }

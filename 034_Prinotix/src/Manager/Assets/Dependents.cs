@@ -234,12 +234,12 @@ namespace Prinotix.Manager.Assets
 
             // The hash covers only 512 bytes from the start and 512 from the end, so building the
             // cache name stays cheap on large files.
-            var hash = Crypto.GetMD5HashFromFile(fileName, 512, 512, out var fileSize);
+            var hash = VelroRen.Core.Helpers.Crypto.GetMD5HashFromFile(fileName, 512, 512, out var fileSize);
             // Files over 300 KB (307200 bytes), or in formats .NET cannot load, get a JPEG cache
             // name. For example, a 400000-byte "tex.tga" with hash H becomes
             // Cache\.tga\tex.tga.H.400000.jpeg. Size and hash in the name make it change when the
             // source changes.
-            if (fileSize > 307200 || !Thumbnail.Formats.IsDotnetImageFormat(fileName))
+            if (fileSize > 307200 || !Prinotix.Drawing.Thumbnail.Formats.IsDotnetImageFormat(fileName))
             {
                 fromCache = true;
                 var cacheFolder = AssetPath.Combine(PluginPaths.Cache, AssetPath.GetExtension(fileName));

@@ -263,7 +263,7 @@ namespace Prinotix.Manager.Assets
 
         public MaxFile[] GetXrefs()
         {
-            return GetXrefs(SceneType.Xref);
+            return GetXrefs(SceneType.xRefFile);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Prinotix.Manager.Assets
 
         /// <summary>
         /// Walks the whole nested tree but collects only direct children of this file.
-        /// SceneType.Xref acts as a wildcard that accepts any child scene type; non-MaxFile
+        /// SceneType.xRefFile acts as a wildcard that accepts any child scene type; non-MaxFile
         /// dependents arrive as null and stop the recursion.
         /// </summary>
         private void GetXrefs(MaxFile maxFile, SceneType type, ref List<MaxFile> files)
@@ -303,7 +303,7 @@ namespace Prinotix.Manager.Assets
             }
             if (maxFile.Parent == this)
             {
-                if (type == SceneType.Xref || maxFile.SceneType == type)
+                if (type == SceneType.xRefFile || maxFile.SceneType == type)
                 {
                     files.Add(maxFile);
                 }

@@ -1,6 +1,7 @@
 namespace Prinotix.Manager.ItemMeta
 {
     using Prinotix.IO;
+    using Prinotix.Extensions;
 
     /// <summary>
     /// Static cache of item metadata keyed by item name, created on first insert with a cacheTime

@@ -4,6 +4,6 @@ namespace Prinotix.Manager.ShellControls;
 
 public interface IDemoItem
 {
-    Asset AssetData {get; }
-    void SetFileData(Asset assetData);
+    Assets.DemoAssets.Asset AssetData {get; }
+    void SetFileData(Assets.DemoAssets.Asset assetData);
 }

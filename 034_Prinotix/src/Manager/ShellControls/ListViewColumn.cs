@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using static Prinotix.Forms.WinApi.Shell32;
-using Prinotix.Forms.WinApi.Shell32.Constants;
 using static Prinotix.Forms.WinApi.User32;
 using Prinotix.IO;
 using GUID = System.Guid;

@@ -316,7 +316,7 @@ namespace Prinotix.Manager.ShellControls
             var ext = Path.GetExtension(path).ToLowerInvariant();
             // Matches ".mat" and the extension taken from the V-Ray enum name, both compared in
             // lowercase.
-            return ext == ".mat" || ext == "."+MatLIbType.Vray.ToString().ToLowerInvariant();
+            return ext == ".mat" || ext == "."+MatLIbType.VrMat.ToString().ToLowerInvariant();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Prinotix.Manager.ShellControls
                 return "MaterialLibrary";
             }
         }
-        private bool IsVrMat => Name.EndsIgnoreCase("." + MatLIbType.Vray);
+        private bool IsVrMat => Name.EndsIgnoreCase("." + MatLIbType.VrMat);
         public override string DisplayName
         {
             get
@@ -176,7 +176,7 @@ namespace Prinotix.Manager.ShellControls
             {
                 if (IsVrMat)
                 {
-                    return MatLIbType.Vray;
+                    return MatLIbType.VrMat;
                 }
                 return MatLIbType.Mat;
             }

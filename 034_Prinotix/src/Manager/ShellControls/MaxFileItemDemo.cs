@@ -14,7 +14,7 @@ namespace Prinotix.Manager.ShellControls
     {
         #region primitive
 
-        private MaxFileDemoInfo fileInfo;
+        private Assets.MaxFileDemoInfo fileInfo;
 
         /// <summary>
         /// A new demo item starts at Normal status.
@@ -28,17 +28,17 @@ namespace Prinotix.Manager.ShellControls
 
         #region MaxFileItemDemo
 
-        public Asset AssetData { get; private set; }
+        public Assets.DemoAssets.Asset AssetData { get; private set; }
 
         /// <summary>
         /// Copies the bundled asset statistics into a demo file info. Call this before SetShell,
         /// because the demo path of SetShell reads AssetData.
         /// </summary>
-        public void SetFileData(Asset assetData)
+        public void SetFileData(Assets.DemoAssets.Asset assetData)
         {
             this.AssetData = assetData;
             // The second argument is true only when the file is a real .max file on disk.
-            fileInfo = new MaxFileDemoInfo(this.Name, !isDemo);
+            fileInfo = new Assets.MaxFileDemoInfo(this.Name, !isDemo);
             this.fileInfo.FileData.Faces = assetData.Faces;
             fileInfo.UpdateAssets(assetData.Bitmaps);
             this.fileInfo.FileData.Lights = assetData.Lights;

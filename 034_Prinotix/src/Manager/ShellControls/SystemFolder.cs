@@ -4,7 +4,6 @@ using Prinotix.Forms;
 using System.Windows.Forms;
 using System;
 using System.Security;
-using Prinotix.Forms.WinApi.Shell32.Constants;
 using static Prinotix.Forms.WinApi.Shell32;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;

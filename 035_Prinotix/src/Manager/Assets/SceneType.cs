@@ -8,6 +8,7 @@ namespace Prinotix.Manager.Assets
         Root,
         xRefScene,
         xRefFile,
-        Unknown
+        Unknown,
+        Backup,
     }
 }

@@ -11,5 +11,6 @@ namespace Prinotix.Manager.Assets
         Invalid,
         Error,
         AutodeskReference,
+        Restricted,
     }
 }

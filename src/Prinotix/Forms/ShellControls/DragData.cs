@@ -17,7 +17,7 @@ namespace Prinotix.Forms.ShellControls
 
         public DragData(IEnumerable<ShellTreeNode> nodes, List<ListViewItem> listItems, bool left)
         {
-            Nodes = nodes?.ToList() ?? new List<ShellTreeNode>();
+            Nodes = nodes?.ToArray() ?? new ShellTreeNode[0];
             ListItems = listItems ?? new List<ListViewItem>();
             Left = left;
         }
@@ -34,7 +34,7 @@ namespace Prinotix.Forms.ShellControls
         /// <summary>The node the items come from, or the first dragged node.</summary>
         public ShellTreeNode Node => Nodes.FirstOrDefault();
 
-        public List<ShellTreeNode> Nodes { get; }
+        public ShellTreeNode[] Nodes { get; }
 
         public List<ListViewItem> ListItems { get; }
 

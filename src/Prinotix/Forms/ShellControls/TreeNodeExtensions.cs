@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Prinotix.Forms.ShellControls
+{
+    /// <summary>Tree node helpers of the browser's trees.</summary>
+    public static class TreeNodeExtension
+    {
+        /// <summary>Scrolls the node into view, when it is in a tree.</summary>
+        public static void EnsureVisibleFixScrolling(this TreeNode node)
+        {
+            if (node?.TreeView != null)
+            {
+                node.EnsureVisible();
+            }
+        }
+
+        /// <summary>Every node below the node, parents before their children.</summary>
+        public static IEnumerable<TreeNode> GetAllSubNodes(this TreeNode node)
+        {
+            foreach (TreeNode child in node.Nodes)
+            {
+                yield return child;
+                foreach (var sub in child.GetAllSubNodes())
+                {
+                    yield return sub;
+                }
+            }
+        }
+    }
+
+    /// <summary>Adding, moving and copying nodes by their key (the node's Name, a path or a category).</summary>
+    public static class TreeNodeCollectionExtensions
+    {
+        /// <summary>Adds the node, unless one with its key is there already; returns the node that stands in the collection.</summary>
+        public static TreeNode AddNode(this TreeNodeCollection nodes, TreeNode node)
+        {
+            var existing = Find(nodes, node.Name, node);
+            if (existing != null)
+            {
+                return existing;
+            }
+            nodes.Add(node);
+            return node;
+        }
+
+        /// <summary>Moves the node (with its children) into the collection under <paramref name="name"/>; a node of that key there gives way.</summary>
+        public static TreeNode MoveNode(this TreeNodeCollection nodes, TreeNode node, string name)
+        {
+            Find(nodes, name, node)?.Remove();
+            if (node.TreeView != null || node.Parent != null)
+            {
+                node.Remove();
+            }
+            node.Name = name;
+            nodes.Add(node);
+            return node;
+        }
+
+        /// <summary>A copy of the node in the collection; an existing node of its key is given instead (<paramref name="added"/> false).</summary>
+        public static TreeNode CopyNode(this TreeNodeCollection nodes, TreeNode node, ref bool added)
+        {
+            var existing = Find(nodes, node.Name, null);
+            if (existing != null)
+            {
+                added = false;
+                return existing;
+            }
+            var copy = (TreeNode)node.Clone();
+            nodes.Add(copy);
+            added = true;
+            return copy;
+        }
+
+        /// <summary>Takes the node out of its tree.</summary>
+        public static void RemoveNode(TreeNode node)
+        {
+            node?.Remove();
+        }
+
+        private static TreeNode Find(TreeNodeCollection nodes, string key, TreeNode except)
+        {
+            if (string.IsNullOrEmpty(key))
+            {
+                return null;
+            }
+            return nodes.Cast<TreeNode>().FirstOrDefault(n => n != except && string.Equals(n.Name, key, System.StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}
