@@ -126,12 +126,12 @@ namespace Prinotix.Manager
             var settings = PluginContext.Get(ListView.Plugin).Config;
             switch (settings.MergeOptions.DropMenu.Mode)
             {
-                case DropMenuMode.Custom:
+                case DropMenuMode.WithCtrl:
                     // In Custom mode the menu appears only while Ctrl is held at drop time.
                     return (Control.ModifierKeys & Keys.Control) == Keys.Control;
                 case DropMenuMode.Always:
                     return true;
-                case DropMenuMode.Never:
+                case DropMenuMode.Off:
                 default:
                     return false;
             }

@@ -37,6 +37,12 @@ namespace Prinotix.Extensions
             _cache.Set(key, value, DateTimeOffset.Now.AddSeconds(_cacheTimeSeconds));
         }
 
+        public void Remove(string key)
+        {
+            if (key != null)
+                _cache.Remove(key);
+        }
+
         public void Clear()
         {
             foreach (var key in _cache.Select(entry => entry.Key).ToList())

@@ -13,7 +13,7 @@ namespace Prinotix.IO
         public const string PreferredDropEffect = "Preferred DropEffect";
 
         /// <summary>Reads the preferred effect of the data, if it carries one.</summary>
-        public static bool GetPreferredEffect(IDataObject data, ref DragDropEffects effect)
+        public static bool GetPreferredEffect(this IDataObject data, ref DragDropEffects effect)
         {
             if (data == null || !data.GetDataPresent(PreferredDropEffect))
             {

@@ -9,6 +9,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 namespace Prinotix.Manager.Controls
 {
     using Prinotix.Resources.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public class ProgressBarForm : System.Windows.Forms.Form
     {
         private CancellationTokenSource _cancellationTokenSource;

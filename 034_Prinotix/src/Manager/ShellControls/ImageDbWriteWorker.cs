@@ -97,7 +97,7 @@ namespace Prinotix.Manager.ShellControls
                         {
                             try
                             {
-                                SQLiteImageStore.Instance?.AddThumbs(images.ToArray(), keepAspectRatio: true, useJpegCompression: true, compressionQuality: 95, convertToPng: false);
+                                SQLiteImageStore.Instance?.AddThumbs(images.ToArray(), autoResize: true, dispose: false, jpegQuality: 95);
                             }
                             catch (Exception)
                             {

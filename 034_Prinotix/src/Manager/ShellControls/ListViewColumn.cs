@@ -115,6 +115,10 @@ namespace Prinotix.Manager.ShellControls
 		[DefaultValue(null), Browsable(false)]
 		public IComparer<ListItemBase> ExpListItemSorter { get; set; }
 
+		/// <summary>Whether the column is hidden: switched off, or shrunk to no width.</summary>
+		[Browsable(false)]
+		public bool Hidden => !Visible || Width == 0;
+
 		internal void SetText()
 		{
 			switch (_columnType)

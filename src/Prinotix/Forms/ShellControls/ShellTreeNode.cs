@@ -75,6 +75,12 @@ namespace Prinotix.Forms.ShellControls
 
         public virtual bool CanMove => CanDelete;
 
+        /// <summary>Tells the tree that the node was made as a copy of <paramref name="source"/>.</summary>
+        public void RaiseNodeCopied(TreeNode source)
+        {
+            (TreeView as TreeViewBase)?.RaiseNodesChanged(new NodeCollectionChangedEventArgs(Operation.Copy, Parent, this, source));
+        }
+
         /// <summary>Sets Name, Text, tooltip and image from <see cref="systemPath"/>.</summary>
         protected virtual void SetupNode()
         {

@@ -180,6 +180,8 @@ namespace Prinotix.Forms.ShellControls
 
         protected virtual void OnNodesChanged(NodeCollectionChangedEventArgs e) => NodesChanged?.Invoke(this, e);
 
+        internal void RaiseNodesChanged(NodeCollectionChangedEventArgs e) => OnNodesChanged(e);
+
         protected override void OnBeforeSelect(TreeViewCancelEventArgs e)
         {
             if (e.Action == TreeViewAction.ByMouse && MultiplySelection && (ModifierKeys & (Keys.Control | Keys.Shift)) != 0)
