@@ -11,11 +11,13 @@ namespace Prinotix.Configuration
 			/// <summary>
 			/// Any is Yes | No, which is 4 | 8 = 12.
 			/// </summary>
+			Ignore = 0,
 			Any = Yes | No,
 			Yes = 1 << 2,
 			No = 1 << 3,
 			Disable = 1 << 4,
-			Advanced = 1 << 5
+			Advanced = 1 << 5,
+			Selected = 1 << 6,
 		}
 
 		public enum AssetFilter

@@ -28,6 +28,7 @@ namespace Prinotix.Configuration
 		ByFilePaths = 1 << 16,
 		SQL = 1 << 17,
 		FindList = 1 << 18,
+		Highlight = 1 << 19,
 		ImageColor = ByColor,
 		AiCategory = ByAiCategories,
 		ColorLabel = ByColorLabel,

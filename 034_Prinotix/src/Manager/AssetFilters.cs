@@ -63,8 +63,8 @@ namespace Prinotix.Manager
 		{
 			Similarity = 600,      // Coincidence threshold
 			Percentage = 50,        // Dominant occupancy threshold
-			Search = ColorSearcher.SearchType.Dominant,
-			Lightness = ColorSearcher.Lightness.LightnesAB  // Ignore brightness
+			Search = ColorSearcher.SearchType.AND,
+			Lightness = ColorSearcher.Lightness.Ignore  // Ignore brightness
 		};
 
 		private readonly CacheCategories _cacheCategories = new CacheCategories();
@@ -199,7 +199,7 @@ namespace Prinotix.Manager
 		{
 			// With an empty palette, no colour counts as checked.
 			if (_colorFilterPalette == null || _colorFilterPalette.Count == 0) { return false; }
-			return ColorSearcher.HasClosestColors(_colorFilterPalette, new[] { color }, ColorSearcher.Lightness.LightnesAB, ColorSearcher.SearchType.Dominant, threshold, 0);
+			return ColorSearcher.HasClosestColors(_colorFilterPalette, new[] { color }, ColorSearcher.Lightness.Ignore, ColorSearcher.SearchType.AND, threshold, 0);
 		}
 
 		public bool HasFlag(FilterSettings.AssetFilter filter, FilterSettings.FilterHas filterHas)
@@ -212,7 +212,7 @@ namespace Prinotix.Manager
 				case FilterSettings.AssetFilter.Description:
 				return settings.Filters.Description.HasFlag(filterHas);
 
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 				return settings.Filters.Categories.HasFlag(filterHas);
 			}
 
@@ -236,7 +236,7 @@ namespace Prinotix.Manager
 
 			switch (filter)
 			{
-				case FilterSettings.AssetFilter.Selection:
+				case FilterSettings.AssetFilter.IsolateSelection:
 				if (IsolateSelection)
 				{
 					return item.Selected;
@@ -244,7 +244,7 @@ namespace Prinotix.Manager
 
 				break;
 
-				case FilterSettings.AssetFilter.Search:
+				case FilterSettings.AssetFilter.Text:
 				{
 					FilterQuery query = FilterQuery;
 
@@ -379,11 +379,11 @@ namespace Prinotix.Manager
 						// Miss | Have means both states are wanted, so the filter passes every
 						// item, the same as Ignore. Hide also passes everything. Combinations that
 						// include Hide are handled in the default branch.
-						case FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have:
-						case FilterSettings.FilterHas.Hide:
+						case FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes:
+						case FilterSettings.FilterHas.Disable:
 						return true;
 
-						case FilterSettings.FilterHas.Have:
+						case FilterSettings.FilterHas.Yes:
 						// .rpc items always count as having a preview, so the Have filter shows
 						// them and the Miss filter hides them.
 						if (listItem.Text.EndsIgnoreCase(".rpc"))
@@ -400,7 +400,7 @@ namespace Prinotix.Manager
 						// still exists on disk.
 						return !string.IsNullOrWhiteSpace(listItem.ItemData.ThumbFile) && System.IO.File.Exists(listItem.ItemData.ThumbFile);
 
-						case FilterSettings.FilterHas.Miss:
+						case FilterSettings.FilterHas.No:
 						if (listItem.Text.EndsIgnoreCase(".rpc"))
 						{
 							return false;
@@ -410,7 +410,7 @@ namespace Prinotix.Manager
 							(string.IsNullOrWhiteSpace(listItem.ItemData.ThumbFile) || !System.IO.File.Exists(listItem.ItemData.ThumbFile));
 
 						default:
-						if (settings.Filters.Preview.HasFlag(FilterSettings.FilterHas.Hide))
+						if (settings.Filters.Preview.HasFlag(FilterSettings.FilterHas.Disable))
 						{
 							return true;
 						}
@@ -427,11 +427,11 @@ namespace Prinotix.Manager
 					switch (settings.Filters.Description)
 					{
 						case FilterSettings.FilterHas.Ignore:
-						case FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have:
-						case FilterSettings.FilterHas.Hide:
+						case FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes:
+						case FilterSettings.FilterHas.Disable:
 						return true;
 
-						case FilterSettings.FilterHas.Have:
+						case FilterSettings.FilterHas.Yes:
 						if (!listItem.ItemData.IsInit)
 						{
 							_ = listItem.ItemData.GalleryCount;
@@ -439,7 +439,7 @@ namespace Prinotix.Manager
 
 						return listItem.ItemData.HasUserComment == ItemFlag.Yes;
 
-						case FilterSettings.FilterHas.Miss:
+						case FilterSettings.FilterHas.No:
 						if (!listItem.ItemData.IsInit)
 						{
 							_ = listItem.ItemData.GalleryCount;
@@ -448,7 +448,7 @@ namespace Prinotix.Manager
 						return listItem.ItemData.HasUserComment != ItemFlag.Yes;
 
 						default:
-						if (settings.Filters.Description.HasFlag(FilterSettings.FilterHas.Hide))
+						if (settings.Filters.Description.HasFlag(FilterSettings.FilterHas.Disable))
 						{
 							return true;
 						}
@@ -460,7 +460,7 @@ namespace Prinotix.Manager
 					break;
 				}
 
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 				{
 					if (!(listItem is IDataBaseItem dbItem))
 					{
@@ -470,16 +470,16 @@ namespace Prinotix.Manager
 					switch (settings.Filters.Categories)
 					{
 						case FilterSettings.FilterHas.Ignore:
-						case FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have:
-						case FilterSettings.FilterHas.Hide:
+						case FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes:
+						case FilterSettings.FilterHas.Disable:
 						return true;
 
-						case FilterSettings.FilterHas.Have:
+						case FilterSettings.FilterHas.Yes:
 						// An item with no database row, where DbIndex is 0, never counts as
 						// categorised.
 						return dbItem.DbIndex > 0 && listItem.ItemData.HasCategories == ItemFlag.Yes;
 
-						case FilterSettings.FilterHas.Miss:
+						case FilterSettings.FilterHas.No:
 						return dbItem.DbIndex == 0 || listItem.ItemData.HasCategories != ItemFlag.Yes;
 
 						case FilterSettings.FilterHas.Selected:
@@ -503,7 +503,7 @@ namespace Prinotix.Manager
 							// those materials.
 							if (_selectedCategories.Length == 0)
 							{
-								return itemCategories.Any(mat => mat.Type == DirectoryType.Material && _selectedMaterialsIds.Contains(mat.ID));
+								return itemCategories.Any(mat => mat.Type == DirectoryType.MaterialLibrary && _selectedMaterialsIds.Contains(mat.ID));
 							}
 
 							// When no materials are selected, the material condition starts out
@@ -530,7 +530,7 @@ namespace Prinotix.Manager
 									return true;
 								}
 
-								return itemCategories.Any(mat => mat.Type == DirectoryType.Material && _selectedMaterialsIds.Contains(mat.ID));
+								return itemCategories.Any(mat => mat.Type == DirectoryType.MaterialLibrary && _selectedMaterialsIds.Contains(mat.ID));
 							}
 
 							bool categoryMatch = false;
@@ -542,7 +542,7 @@ namespace Prinotix.Manager
 									categoryMatch = true;
 								}
 
-								if (!materialMatch && cat.Type == DirectoryType.Material && _selectedMaterialsIds.Contains(cat.ID))
+								if (!materialMatch && cat.Type == DirectoryType.MaterialLibrary && _selectedMaterialsIds.Contains(cat.ID))
 								{
 									materialMatch = true;
 								}
@@ -584,7 +584,7 @@ namespace Prinotix.Manager
 										categoryMatch = true;
 									}
 
-									if (!materialMatch && treeCat.Type == DirectoryType.Material && _selectedMaterialsIds.Contains(treeCat.ID))
+									if (!materialMatch && treeCat.Type == DirectoryType.MaterialLibrary && _selectedMaterialsIds.Contains(treeCat.ID))
 									{
 										materialMatch = true;
 									}
@@ -604,7 +604,7 @@ namespace Prinotix.Manager
 					}
 				}
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 				{
 					if (!EnableFilterColors || _colorFilterPalette.Count == 0)
 					{
@@ -619,14 +619,14 @@ namespace Prinotix.Manager
 					}
 
 					// Image groups take precedence over the flat palette. An item passes if any
-					// one group matches with SearchType.Any. Percentage is capped at 40 and
+					// one group matches with SearchType.OR. Percentage is capped at 40 and
 					// Similarity at 500, so with the defaults of 50 and 600 the values used are 40
 					// and 500.
 					if (_colorFilterGroups != null && _colorFilterGroups.Count > 0)
 					{
 						var groupParams = new ColorSearcher.Parameters
 						{
-							Search = ColorSearcher.SearchType.Any,
+							Search = ColorSearcher.SearchType.OR,
 							Lightness = ColorFilterParameters.Lightness,
 							Percentage = Math.Min(40, ColorFilterParameters.Percentage),
 							Similarity = Math.Min(500, ColorFilterParameters.Similarity)
@@ -844,10 +844,10 @@ namespace Prinotix.Manager
 				switch (node)
 				{
 					case AiFavorites ai:
-					return new Category(ai.DbIndex, ai.Text, DirectoryType.Favorite_3dsMaxAI);
+					return new Category(ai.DbIndex, ai.Text, DirectoryType.AiFavorites);
 
 					case Favorites fav:
-					return new Category(fav.DbIndex, fav.Text, DirectoryType.Favorite_3dsMax);
+					return new Category(fav.DbIndex, fav.Text, DirectoryType.Favorites);
 
 					default:
 					// Only these two favourites node types can be converted. Any other node
@@ -1090,11 +1090,11 @@ namespace Prinotix.Manager
 					var filterHas = settings.Filters.Categories;
 					// The Hide bit is removed from the returned value. When the filter is
 					// inactive, Hide alone is returned.
-					filterHas = filterHas & ~FilterSettings.FilterHas.Hide;
+					filterHas = filterHas & ~FilterSettings.FilterHas.Disable;
 					return filterHas;
 				}
 
-				return FilterSettings.FilterHas.Hide;
+				return FilterSettings.FilterHas.Disable;
 			}
 		}
 
@@ -1206,7 +1206,7 @@ namespace Prinotix.Manager
 
 				return colorLabels.ToArray();
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 				if (EnableFilterColors == false || _colorFilterPalette.Count == 0)
 				{
 					return Array.Empty<string>();
@@ -1226,11 +1226,11 @@ namespace Prinotix.Manager
 
 				if (disable)
 				{
-					settings.Filters.Preview |= FilterSettings.FilterHas.Hide;
+					settings.Filters.Preview |= FilterSettings.FilterHas.Disable;
 				}
 				else
 				{
-					settings.Filters.Preview &= ~FilterSettings.FilterHas.Hide;
+					settings.Filters.Preview &= ~FilterSettings.FilterHas.Disable;
 				}
 
 				break;
@@ -1238,11 +1238,11 @@ namespace Prinotix.Manager
 				case FilterSettings.AssetFilter.Description:
 				if (disable)
 				{
-					settings.Filters.Description |= FilterSettings.FilterHas.Hide;
+					settings.Filters.Description |= FilterSettings.FilterHas.Disable;
 				}
 				else
 				{
-					settings.Filters.Description &= ~FilterSettings.FilterHas.Hide;
+					settings.Filters.Description &= ~FilterSettings.FilterHas.Disable;
 				}
 
 				break;
@@ -1260,19 +1260,19 @@ namespace Prinotix.Manager
 				settings.Filters.EnableFilterColorLabels = disable == false;
 				break;
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 				EnableFilterColors = disable == false;
 				break;
 
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 
 				if (disable)
 				{
-					settings.Filters.Categories |= FilterSettings.FilterHas.Hide;
+					settings.Filters.Categories |= FilterSettings.FilterHas.Disable;
 				}
 				else
 				{
-					settings.Filters.Categories &= ~FilterSettings.FilterHas.Hide;
+					settings.Filters.Categories &= ~FilterSettings.FilterHas.Disable;
 				}
 
 				break;
@@ -1357,7 +1357,7 @@ namespace Prinotix.Manager
 				settings.Filters.ColorLabels.Clear();
 				break;
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 				_colorFilterPalette.Clear();
 				_colorFilterGroups = null;
 				break;
@@ -1369,8 +1369,8 @@ namespace Prinotix.Manager
 				_textVectorPredicate = null;
 				break;
 
-				case FilterSettings.AssetFilter.Search:
-				case FilterSettings.AssetFilter.Selection:
+				case FilterSettings.AssetFilter.Text:
+				case FilterSettings.AssetFilter.IsolateSelection:
 				break;
 
 				// Category is not reset here, so ClearFilters leaves the category mode and the
@@ -1379,16 +1379,16 @@ namespace Prinotix.Manager
 				FilterSettings.AssetFilter.Preview:
 
 				case FilterSettings.AssetFilter.Description:
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 
 				switch (filter)
 				{
 					case FilterSettings.AssetFilter.Preview:
-					settings.Filters.Preview = FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have;
+					settings.Filters.Preview = FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes;
 					break;
 
 					case FilterSettings.AssetFilter.Description:
-					settings.Filters.Description = FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have;
+					settings.Filters.Description = FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes;
 					break;
 				}
 
@@ -1415,16 +1415,16 @@ namespace Prinotix.Manager
 
 				if (flag == FilterSettings.FilterHas.Ignore)
 				{
-					filterSetting = FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have;
+					filterSetting = FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes;
 				}
 
 				if (enable)
 				{
-					filterSetting &= ~FilterSettings.FilterHas.Hide;
+					filterSetting &= ~FilterSettings.FilterHas.Disable;
 				}
 				else
 				{
-					filterSetting |= FilterSettings.FilterHas.Hide;
+					filterSetting |= FilterSettings.FilterHas.Disable;
 				}
 
 				return filterSetting;
@@ -1485,7 +1485,7 @@ namespace Prinotix.Manager
 
 				break;
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 
 				if (key is IEnumerable<FileColorInfo> colors)
 				{
@@ -1496,7 +1496,7 @@ namespace Prinotix.Manager
 
 				case FilterSettings.AssetFilter.Preview:
 				case FilterSettings.AssetFilter.Description:
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 
 				var filterHas = (FilterSettings.FilterHas)(object)key;
 
@@ -1510,7 +1510,7 @@ namespace Prinotix.Manager
 					settings.Filters.Description = GetUpdateFlag(settings.Filters.Description, filterHas);
 					break;
 
-					case FilterSettings.AssetFilter.Category:
+					case FilterSettings.AssetFilter.Categories:
 					settings.Filters.Categories = GetUpdateFlag(settings.Filters.Categories, filterHas);
 					break;
 				}
@@ -1536,7 +1536,7 @@ namespace Prinotix.Manager
 				case FilterSettings.AssetFilter.Description:
 					return IsFlagFilterActive(settings.Filters.Description);
 
-				case FilterSettings.AssetFilter.Category:
+				case FilterSettings.AssetFilter.Categories:
 					return IsFlagFilterActive(settings.Filters.Categories);
 
 				case FilterSettings.AssetFilter.Version:
@@ -1548,13 +1548,13 @@ namespace Prinotix.Manager
 				case FilterSettings.AssetFilter.ColorLabel:
 					return EnableFilterColorLabels;
 
-				case FilterSettings.AssetFilter.Colors:
+				case FilterSettings.AssetFilter.Color:
 					return EnableFilterColors;
 
-				case FilterSettings.AssetFilter.Search:
+				case FilterSettings.AssetFilter.Text:
 					return !string.IsNullOrWhiteSpace(FilterText);
 
-				case FilterSettings.AssetFilter.Selection:
+				case FilterSettings.AssetFilter.IsolateSelection:
 					return IsolateSelection;
 
 				case FilterSettings.AssetFilter.Embedding:
@@ -1594,13 +1594,13 @@ namespace Prinotix.Manager
 			}
 
 			// "Ignore" as a flag combination (Miss | Have) means no filtering
-			if (value.HasFlag(FilterSettings.FilterHas.Miss | FilterSettings.FilterHas.Have))
+			if (value.HasFlag(FilterSettings.FilterHas.No | FilterSettings.FilterHas.Yes))
 			{
 				return false;
 			}
 
 			// "Hide" means the filter is disabled
-			if (value.HasFlag(FilterSettings.FilterHas.Hide))
+			if (value.HasFlag(FilterSettings.FilterHas.Disable))
 			{
 				return false;
 			}
@@ -1614,15 +1614,15 @@ namespace Prinotix.Manager
 			// With no text, or with none of And, Or, RegularExpression or Custom set, text search
 			// passes every item.
 			if (string.IsNullOrWhiteSpace(FilterQuery.Text) || (
-				filterFlags.HasFlag(SearchFlags.And) == false &&
-				filterFlags.HasFlag(SearchFlags.Or) == false &&
-				filterFlags.HasFlag(SearchFlags.RegularExpression) == false &&
-				filterFlags.HasFlag(SearchFlags.Custom) == false))
+				filterFlags.HasFlag(SearchFlags.AND) == false &&
+				filterFlags.HasFlag(SearchFlags.OR) == false &&
+				filterFlags.HasFlag(SearchFlags.Regex) == false &&
+				filterFlags.HasFlag(SearchFlags.CustomRegex) == false))
 			{
 				return true;
 			}
 
-			if (filterFlags.HasFlag(SearchFlags.Custom))
+			if (filterFlags.HasFlag(SearchFlags.CustomRegex))
 			{
 				return MatchCustom(item, filterFlags);
 			}
@@ -1651,7 +1651,7 @@ namespace Prinotix.Manager
 				RegexOptions.IgnoreCase;
 
 			System.Func<string, bool> predicate;
-			if (filterFlags.HasFlag(SearchFlags.RegularExpression))
+			if (filterFlags.HasFlag(SearchFlags.Regex))
 			{
 				try
 				{
@@ -1678,7 +1678,7 @@ namespace Prinotix.Manager
 
 				bool anyF = false;
 				bool needsText    = filterFlags.HasFlag(SearchFlags.FileName);
-				bool needsFilePath  = filterFlags.HasFlag(SearchFlags.FileDirectory);
+				bool needsFilePath  = filterFlags.HasFlag(SearchFlags.DirectoryName);
 				if (needsText)
 				{
 					anyF |= predicate(item.Text) || predicate(item.DisplayText);
@@ -1699,13 +1699,13 @@ namespace Prinotix.Manager
 					}
 				}
 
-				if (filterFlags.HasFlag(SearchFlags.Description) &&
+				if (filterFlags.HasFlag(SearchFlags.UserComment) &&
 					item.ItemData.HasUserComment == ItemFlag.Yes)
 				{
 					anyF |= predicate(item.ItemData.Description);
 				}
 
-				if (filterFlags.HasFlag(SearchFlags.Category) &&
+				if (filterFlags.HasFlag(SearchFlags.Categories) &&
 					item.ItemData.HasCategories == ItemFlag.Yes)
 				{
 					anyF |= item.ItemData.Categories.Any(cat => IsStandartCategory(cat) && predicate(cat.GetName()));
@@ -1722,19 +1722,19 @@ namespace Prinotix.Manager
 				fieldValues.Add(item.DisplayText);
 			}
 
-			if (filterFlags.HasFlag(SearchFlags.FileDirectory)
+			if (filterFlags.HasFlag(SearchFlags.DirectoryName)
 				&& !string.IsNullOrWhiteSpace(item.Name) && AssetPath.IsPathRooted(item.Name))
 			{
 				fieldValues.Add(AssetPath.GetDirectoryName(item.Name));
 			}
 
-			if (filterFlags.HasFlag(SearchFlags.Description) &&
+			if (filterFlags.HasFlag(SearchFlags.UserComment) &&
 				item.ItemData.HasUserComment == ItemFlag.Yes)
 			{
 				fieldValues.Add(item.ItemData.Description);
 			}
 
-			if (filterFlags.HasFlag(SearchFlags.Category) &&
+			if (filterFlags.HasFlag(SearchFlags.Categories) &&
 				item.ItemData.HasCategories == ItemFlag.Yes)
 			{
 				fieldValues.AddRange(
@@ -1750,7 +1750,7 @@ namespace Prinotix.Manager
 			System.Func<string, bool> termMatches = term => fieldValues.Any(f => string.IsNullOrEmpty(f) == false && f.IndexOf(term, cmp) >= 0);
 
 			// Without Or every term must be found in some field
-			if (!filterFlags.HasFlag(SearchFlags.Or))
+			if (!filterFlags.HasFlag(SearchFlags.OR))
 			{
 				return terms.All(termMatches);
 			}
@@ -1772,7 +1772,7 @@ namespace Prinotix.Manager
 			if (!(item is MaterialListItem))
 			{
 				// Pass: File Path
-				if (filterFlags.HasFlag(SearchFlags.FileDirectory))
+				if (filterFlags.HasFlag(SearchFlags.DirectoryName))
 				{
 					string path = item.Name;
 					// Without FileName only the directory part of the path is searched. With
@@ -1810,7 +1810,7 @@ namespace Prinotix.Manager
 			}
 
 			// Pass: User Comment
-			if (filterFlags.HasFlag(SearchFlags.Description) &&
+			if (filterFlags.HasFlag(SearchFlags.UserComment) &&
 				item.ItemData.HasUserComment == ItemFlag.Yes &&
 				groups.Any(g => GroupMatches(item.ItemData.Description, g)))
 			{
@@ -1818,7 +1818,7 @@ namespace Prinotix.Manager
 			}
 
 			// Pass: Category names
-			if (filterFlags.HasFlag(SearchFlags.Category) &&
+			if (filterFlags.HasFlag(SearchFlags.Categories) &&
 				item.ItemData.HasCategories == ItemFlag.Yes &&
 				item.ItemData.Categories.Any(
 					cat => IsStandartCategory(cat) &&
@@ -1867,13 +1867,13 @@ namespace Prinotix.Manager
 		{
 			if (onlyObjects)
 			{
-				return (cat.Type == DirectoryType.Favorite_3dsMaxAI
-					|| cat.Type == DirectoryType.Favorite_3dsMax);
+				return (cat.Type == DirectoryType.AiFavorites
+					|| cat.Type == DirectoryType.Favorites);
 			}
 
-			return (cat.Type == DirectoryType.Favorite_3dsMaxAI
-					|| cat.Type == DirectoryType.Material
-					|| cat.Type == DirectoryType.Favorite_3dsMax);
+			return (cat.Type == DirectoryType.AiFavorites
+					|| cat.Type == DirectoryType.MaterialLibrary
+					|| cat.Type == DirectoryType.Favorites);
 		}
 
 		internal static string GetClosestKnownColorName(Color color)

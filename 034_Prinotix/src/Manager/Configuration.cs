@@ -292,8 +292,8 @@ namespace Prinotix.Manager
                         flags = (SearchFlags) 0x2;
                     }
 
-                    if (!flags.HasFlag(SearchFlags.Name) && !flags.HasFlag(SearchFlags.Length) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Color) && !flags.HasFlag(SearchFlags.Category)) {
-                        flags |= SearchFlags.Name;
+                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.Length) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Color) && !flags.HasFlag(SearchFlags.Categories)) {
+                        flags |= SearchFlags.FileName;
                     }
 
                     return flags;
@@ -312,8 +312,8 @@ namespace Prinotix.Manager
                         flags = (SearchFlags) 0x2;
                     }
 
-                    if (!flags.HasFlag(SearchFlags.Name) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Category) && !flags.HasFlag(SearchFlags.Length)) {
-                        flags |= SearchFlags.Name;
+                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Categories) && !flags.HasFlag(SearchFlags.Length)) {
+                        flags |= SearchFlags.FileName;
                     }
 
                     return flags;

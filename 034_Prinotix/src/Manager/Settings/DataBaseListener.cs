@@ -15,6 +15,7 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 using Timer = System.Timers.Timer;
+using Tables = VelroRen.Core.Types.Tables;
 
 namespace Prinotix.Manager.Settings
 {
@@ -259,27 +260,27 @@ namespace Prinotix.Manager.Settings
                     + " group_concat_max_len = 1000000;";
             }
 
-            query = query + $"SELECT changelog_recent.{Column.Folder}, changelog_recent."
-                          + $"{Column.Name}, changelog_recent.{Column.Exists}, "
+            query = query + $"SELECT changelog_recent.{Column.ObjectName}, changelog_recent."
+                          + $"{Column.ObjectId}, changelog_recent.{Column.State}, "
                           + $"changelog_recent.{Column.Timestamp}, "
-                          + $"COALESCE({Tables.i_file}.{Column.id}, {Tables.iv_file}.{Column.id}) AS {Column.id}, "
-                          + $"{Tables.iv_file}.{Column.ModelFile_id} AS {Column.ModelFile_id} FROM (" +
-                          $"SELECT {Tables.i_change_history}.{Column.Folder}, {Tables.i_change_history}.{Column.Name}"
-                          + $", {Tables.i_change_history}.{Column.Exists}," +
-                          $" MAX({Tables.i_change_history}.{Column.Timestamp}) AS {Column.Timestamp}" +
-                          $" FROM {Tables.i_change_history}" + $" WHERE {Tables.i_change_history}." +
+                          + $"COALESCE({Tables.filedata}.{Column.ID}, {Tables.file}.{Column.ID}) AS {Column.ID}, "
+                          + $"{Tables.file}.{Column.FileDataId} AS {Column.FileDataId} FROM (" +
+                          $"SELECT {Tables.changelog}.{Column.ObjectName}, {Tables.changelog}.{Column.ObjectId}"
+                          + $", {Tables.changelog}.{Column.State}," +
+                          $" MAX({Tables.changelog}.{Column.Timestamp}) AS {Column.Timestamp}" +
+                          $" FROM {Tables.changelog}" + $" WHERE {Tables.changelog}." +
                           $"{Column.Timestamp} > {serverChangeTime}" +
-                          $" AND ({Tables.i_change_history}.{Column.InstanceId} IS NULL OR " +
-                          $"{Tables.i_change_history}.{Column.InstanceId} <> '{MySqlConnector.ClientId}')" +
-                          $" GROUP BY" + $" {Tables.i_change_history}.{Column.Folder}," +
-                          $" {Tables.i_change_history}.{Column.Name}," +
-                          $" {Tables.i_change_history}.{Column.Exists}) changelog_recent" +
-                          $" LEFT JOIN {Tables.i_file} ON changelog_recent.{Column.Folder}" +
-                          $"='{Tables.i_file}'" +
-                          $" AND changelog_recent.{Column.Name}={Tables.i_file}.{Column.FileName}" +
-                          $" LEFT JOIN {Tables.iv_file} ON changelog_recent.{Column.Folder}" +
-                          $"='{Tables.iv_file}'" +
-                          $" AND changelog_recent.{Column.Name}={Tables.iv_file}.{Column.FileName}" +
+                          $" AND ({Tables.changelog}.{Column.ClientId} IS NULL OR " +
+                          $"{Tables.changelog}.{Column.ClientId} <> '{VelroRen.Core.Connectors.MySqlConnector.ClientId}')" +
+                          $" GROUP BY" + $" {Tables.changelog}.{Column.ObjectName}," +
+                          $" {Tables.changelog}.{Column.ObjectId}," +
+                          $" {Tables.changelog}.{Column.State}) changelog_recent" +
+                          $" LEFT JOIN {Tables.filedata} ON changelog_recent.{Column.ObjectName}" +
+                          $"='{Tables.filedata}'" +
+                          $" AND changelog_recent.{Column.ObjectId}={Tables.filedata}.{Column.ID}" +
+                          $" LEFT JOIN {Tables.file} ON changelog_recent.{Column.ObjectName}" +
+                          $"='{Tables.file}'" +
+                          $" AND changelog_recent.{Column.ObjectId}={Tables.file}.{Column.ID}" +
                           $" ORDER BY changelog_recent.{Column.Timestamp} ASC" +
                           $" LIMIT {MaxChangeRows};";
 
@@ -382,10 +383,10 @@ namespace Prinotix.Manager.Settings
                     return;
                 }
 
-                var query = $"DELETE FROM {Tables.i_change_history}" +
-                            $" WHERE {Tables.i_change_history}.{Column.Timestamp} <"
+                var query = $"DELETE FROM {Tables.changelog}" +
+                            $" WHERE {Tables.changelog}.{Column.Timestamp} <"
                             + $" UNIX_TIMESTAMP() - {ChangelogRetentionSeconds}" +
-                            $" ORDER BY {Tables.i_change_history}.{Column.Timestamp}" +
+                            $" ORDER BY {Tables.changelog}.{Column.Timestamp}" +
                             $" LIMIT {PurgeBatchRows};";
                 var result = connector.UpdateTable(new List<string> {query}, null, true, 60);
                 if (!result.IsSuccess)

@@ -342,7 +342,7 @@ namespace Prinotix.Manager.Settings
                 // Virtual nodes (favorites, recent, catalogs) have no file-system path, so they
                 // can only be found by their tree path inside the tree they were recorded from.
                 if (path.NodeType.HasAnyEnum(DirectoryType.Favorites, DirectoryType.Recent,
-                        DirectoryType.AIFavorites, DirectoryType.Catalog))
+                        DirectoryType.AiFavorites, DirectoryType.Catalog))
                 {
                     if (path.TreeView != null)
                     {
@@ -575,7 +575,7 @@ namespace Prinotix.Manager.Settings
             {
                 // Virtual nodes are looked up by tree path first; the database id is the fallback,
                 // for example after a catalog has been renamed.
-                if (path.NodeType.HasAnyEnum(DirectoryType.Favorites, DirectoryType.Recent, DirectoryType.AIFavorites, DirectoryType.Catalog))
+                if (path.NodeType.HasAnyEnum(DirectoryType.Favorites, DirectoryType.Recent, DirectoryType.AiFavorites, DirectoryType.Catalog))
                 {
                     var node = tree.FindNodeByPath(tree.Nodes, path.FullPath);
 
@@ -887,7 +887,7 @@ namespace Prinotix.Manager.Settings
 
                 if (node is AiFavorites)
                 {
-                    return DirectoryType.AIFavorites;
+                    return DirectoryType.AiFavorites;
                 }
 
                 if (node is Favorites)

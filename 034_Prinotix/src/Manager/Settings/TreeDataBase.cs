@@ -228,7 +228,7 @@ namespace Prinotix.Manager.Settings
             public SkipNodes(bool skip)
             {
                 Enable = skip;
-                Types = new[] { DirectoryType.AiCategory };
+                Types = new[] { DirectoryType.AiFavorites };
                 // SEARCH_ALL_SUBFOLDERS (-1) means every level deeper than the root, as
                 // interpreted in RecurseFill.
                 Level = SEARCH_ALL_SUBFOLDERS;
@@ -1539,7 +1539,7 @@ namespace Prinotix.Manager.Settings
             // the given row.
             var sqlQuery =
                 $" SELECT {Tables.NodesInfo}.{Column.Path},{Tables.Nodes}.{Column.DBIndex} FROM {Tables.Data} " +
-                $" LEFT JOIN {Tables.Nodes} ON {Column.DirectoryType}={(int)DirectoryType.Material}" +
+                $" LEFT JOIN {Tables.Nodes} ON {Column.DirectoryType}={(int)DirectoryType.MaterialLibrary}" +
                 $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={Tables.Nodes}.{Column.NodeInfo}" +
                 $" LEFT JOIN {Tables.Data} as matParentData ON matParentData.{Column.DBIndex}={materialDbIndex}" +
                 $" WHERE {Tables.Data}.{Column.ParentDataID}={Tables.Nodes}.{Column.DBIndex} AND IFNULL({Tables.NodesInfo}.{Column.Path},'')!='' " +
@@ -1608,7 +1608,7 @@ namespace Prinotix.Manager.Settings
                                  $" AND {Tables.Nodes}.{Column.NodesType} = {(int)AssetCategory.Materials}" +
                                  $" AND {"matParentData"}.{Column.ParentDataID}={Tables.Nodes}.{Column.DBIndex} " +
 
-                                 $" LEFT JOIN {Tables.Nodes} as {"matlibNode"} ON {"matlibNode"}.{Column.DirectoryType}=({(int)DirectoryType.Material})" +
+                                 $" LEFT JOIN {Tables.Nodes} as {"matlibNode"} ON {"matlibNode"}.{Column.DirectoryType}=({(int)DirectoryType.MaterialLibrary})" +
                                  $" AND {Tables.Data}.{Column.ParentDataID}={"matlibNode"}.{Column.DBIndex}" +
                                  $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={"matlibNode"}.{Column.NodeInfo}";
 
@@ -2703,20 +2703,20 @@ namespace Prinotix.Manager.Settings
             long? result = null;
             switch (nodeType)
             {
-                case DirectoryType.Null:
-                    result = DbService.AddDirectory(DirectoryType.Null, node.Name, parentId, node.Index, type);
+                case DirectoryType.Directory:
+                    result = DbService.AddDirectory(DirectoryType.Directory, node.Name, parentId, node.Index, type);
                     break;
-                case DirectoryType.RecentTag:
-                    result = DbService.AddDirectory(DirectoryType.RecentTag, node.Name, parentId, node.Index, type);
+                case DirectoryType.Catalog:
+                    result = DbService.AddDirectory(DirectoryType.Catalog, node.Name, parentId, node.Index, type);
                     break;
-                case DirectoryType.RecentCategory:
-                    result = DbService.AddDirectory(DirectoryType.RecentCategory, node.Name, parentId, node.Index, type);
+                case DirectoryType.DemoCatalog:
+                    result = DbService.AddDirectory(DirectoryType.DemoCatalog, node.Name, parentId, node.Index, type);
                     break;
-                case DirectoryType.RecentTag2:
-                    result = DbService.AddDirectory(DirectoryType.RecentTag2, node.Name, parentId, node.Index, type);
+                case DirectoryType.Recent:
+                    result = DbService.AddDirectory(DirectoryType.Recent, node.Name, parentId, node.Index, type);
                     break;
-                case DirectoryType.Category:
-                    result = DbService.AddDirectory(DirectoryType.Category, node.Name, parentId, node.Index, type);
+                case DirectoryType.Favorites:
+                    result = DbService.AddDirectory(DirectoryType.Favorites, node.Name, parentId, node.Index, type);
                     break;
                 case DirectoryType.SmartCategory:
                     // A smart category is stored with its query as JSON. Without a query it is not
@@ -2729,8 +2729,8 @@ namespace Prinotix.Manager.Settings
                     }
                     result = DbService.AddSmartCategory(node.Name, parentId, node.Index, type, query.ToJson());
                     break;
-                case DirectoryType.Material:
-                    result = DbService.AddDirectory(DirectoryType.Material, node.Name, parentId, node.Index, type);
+                case DirectoryType.MaterialLibrary:
+                    result = DbService.AddDirectory(DirectoryType.MaterialLibrary, node.Name, parentId, node.Index, type);
                     break;
             }
 
@@ -3127,7 +3127,7 @@ namespace Prinotix.Manager.Settings
             var nodeType = (DirectoryType)(int)row.Field<long>(Column.DirectoryType);
             switch (nodeType)
             {
-                case DirectoryType.Null:
+                case DirectoryType.Directory:
                     if (treeType == AssetCategory.Materials)
                         node = new MaterialFolder(nodeName);
                     else
@@ -3137,19 +3137,19 @@ namespace Prinotix.Manager.Settings
                     // loaded.
                     node.Nodes.Add(new DefaultNode());
                     break;
-                case DirectoryType.RecentTag:
+                case DirectoryType.Catalog:
                     node = new Catalog(nodeName);
                     break;
-                case DirectoryType.RecentCategory:
+                case DirectoryType.DemoCatalog:
                     node = new DemoCatalog(nodeName);
                     break;
-                case DirectoryType.Category:
+                case DirectoryType.Favorites:
                     node = new Favorites(nodeName);
                     break;
                 case DirectoryType.SmartCategory:
                     node = new SmartCategory(nodeName);
                     break;
-                case DirectoryType.AiCategory:
+                case DirectoryType.AiFavorites:
                     node = new AiFavorites(nodeName);
                     // Under a grandparent named "Brands", the localized name drops the category
                     // prefix.
@@ -3158,7 +3158,7 @@ namespace Prinotix.Manager.Settings
                     node.Text = AiNameLocalization.GetCategoryName(nodeName, skipCategoryPrefix);
                     node.ToolTipText = string.Format(Localization.Properties.Resources.AiFavorites_TooltipFormat, node.Text);
                     break;
-                case DirectoryType.RecentTag2:
+                case DirectoryType.Recent:
                     node = new RecentAssets(nodeName);
                     if (treeType == AssetCategory.Materials)
                         node.Text = Localization.Properties.Resources.Recent_RecentMaterials;
@@ -3166,7 +3166,7 @@ namespace Prinotix.Manager.Settings
                         node.Text = Localization.Properties.Resources.Recent_RecentAssets;
                     node.ToolTipText = string.Empty;
                     break;
-                case DirectoryType.Material:
+                case DirectoryType.MaterialLibrary:
                     // A material library row is turned into a node only under a catalog. Elsewhere
                     // it is dropped.
                     if (parent is Catalog)
@@ -3251,14 +3251,14 @@ namespace Prinotix.Manager.Settings
 
             return node switch
             {
-                RecentAssets => DirectoryType.RecentTag2,
-                AiFavorites => DirectoryType.AiCategory,
+                RecentAssets => DirectoryType.Recent,
+                AiFavorites => DirectoryType.AiFavorites,
                 SmartCategory => DirectoryType.SmartCategory,
-                Favorites => DirectoryType.Category,
-                Catalog => DirectoryType.RecentTag,
-                DemoCatalog => DirectoryType.RecentCategory,
-                MaterialLibrary => DirectoryType.Material,
-                _ => DirectoryType.Null
+                Favorites => DirectoryType.Favorites,
+                Catalog => DirectoryType.Catalog,
+                DemoCatalog => DirectoryType.DemoCatalog,
+                MaterialLibrary => DirectoryType.MaterialLibrary,
+                _ => DirectoryType.Directory
             };
         }
 

@@ -40,7 +40,7 @@ namespace Prinotix.Manager.ToolStripStatus
 		public static string GetName(AssetFilters.Category category)
 		{
 			// Handle Category (Material)
-			if (category.Type == VelroRen.Core.Types.DirectoryType.Category)
+			if (category.Type == VelroRen.Core.Types.DirectoryType.Favorites)
 			{
 				// Category types are materials, so they use the material table rather than the
 				// category table.
@@ -48,7 +48,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			}
 
 			// Handle CategoryBrand
-			if (category.Type == VelroRen.Core.Types.DirectoryType.Brand)
+			if (category.Type == VelroRen.Core.Types.DirectoryType.DemoCatalog)
 			{
 				// This overload has no FullPath, so the brand is never treated as a library-path
 				// brand here, unlike the CategoriesData version.
@@ -65,7 +65,7 @@ namespace Prinotix.Manager.ToolStripStatus
 		private static string GetLocalizedName(CategoriesData category, string defaultName)
 		{
 			// Handle Category (Material)
-			if (category.Type == VelroRen.Core.Types.DirectoryType.Category)
+			if (category.Type == VelroRen.Core.Types.DirectoryType.Favorites)
 			{
 				// The name passed in is translated, so callers choose whether raw or display text
 				// is localized.
@@ -73,7 +73,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			}
 
 			// Handle CategoryBrand
-			if (category.Type == VelroRen.Core.Types.DirectoryType.Brand)
+			if (category.Type == VelroRen.Core.Types.DirectoryType.DemoCatalog)
 			{
 				// Brand could be Character or Assets, determine by FullPath
 				return AiNameLocalization.GetCategoryName(defaultName, AiNameLocalization.IsBrandPath(category.FullPath));

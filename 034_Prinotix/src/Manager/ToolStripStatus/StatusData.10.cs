@@ -243,7 +243,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			};
 			// The tags hold the search mode, read back when these items are clicked or when the
 			// drop-down opens.
-			this.itemColorsMatchOrItem.Tag = ColorSearcher.SearchType.Any;
+			this.itemColorsMatchOrItem.Tag = ColorSearcher.SearchType.OR;
 			this.itemColorsMatchAndItem.Tag = ColorSearcher.SearchType.All;
 			this.itemColorsFilterOptions.DropDownItemClicked += delegate(object sender, ToolStripItemClickedEventArgs e)
 			{

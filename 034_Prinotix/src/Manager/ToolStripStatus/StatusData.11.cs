@@ -967,7 +967,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             switch (filter)
             {
-                case AssetFilter.Colors:
+                case AssetFilter.Color:
                 {
                     // With filtering by image on, only the indicator dot is updated; otherwise the
                     // filter item is checked and its click handler is run as if the user had

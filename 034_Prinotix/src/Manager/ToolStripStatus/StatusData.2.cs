@@ -244,7 +244,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 categories = SortCategories(GetConfig().Explorer.SortCategories, categories, selectedCategories, currenActiveCats);
                 FilterCategories(ref categories, true);
 
-                IEnumerable<CategoriesData> materials = categories.Where(cat => cat.Type == DbDirectoryType.Material);
+                IEnumerable<CategoriesData> materials = categories.Where(cat => cat.Type == DbDirectoryType.MaterialLibrary);
                 
                 CategoriesData[] mainCategories = GetMainCategories(categories);
                 // Categories are matched to the filter by ID here, while materials below are
@@ -475,7 +475,7 @@ namespace Prinotix.Manager.ToolStripStatus
                         // Brand rows are skipped, so a category whose only children are brands
                         // still counts as a leaf.
                         var childIds = dbTable.AsEnumerable()
-                            .Where(r => (int)r.Field<long>(DbColumn.Type) != (int)DbDirectoryType.Brand)
+                            .Where(r => (int)r.Field<long>(DbColumn.Type) != (int)DbDirectoryType.DemoCatalog)
                             .Select(r => r.Field<long?>(DbColumn.ParentID))
                             .Where(id => id.HasValue)
                             .Select(id => id.Value)

@@ -57,7 +57,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 {
                     // Only material categories are kept. AddUnique stops a category shared by
                     // several selected items from appearing twice.
-                    if (c.Type == DirectoryType.Materials)
+                    if (c.Type == DirectoryType.MaterialLibrary)
                         cats.AddUnique(c);
                 }
             }
@@ -356,7 +356,7 @@ private void UpdateMaterialsGeneralPanel()
                 var materials = new List<CategoriesData>();
 
                 using (DataTable dt = pct.DataBase.GetDbService()
-                    .GetAllCategories(TreeDataBase.ConvertToDbCategory(_treeType), DirectoryType.Materials))
+                    .GetAllCategories(TreeDataBase.ConvertToDbCategory(_treeType), DirectoryType.MaterialLibrary))
                 {
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -378,7 +378,7 @@ private void UpdateMaterialsGeneralPanel()
                                 // The type column is read as long and narrowed to int before it is
                                 // cast to the enum.
                                 DirectoryType dirType = (DirectoryType)(int)DataRowExtensions.Field<long>(row, Column.Type);
-                                if (dirType != DirectoryType.Materials)
+                                if (dirType != DirectoryType.MaterialLibrary)
                                     continue;
 
                                 long catID = DataRowExtensions.Field<long>(row, Column.ID);
@@ -430,7 +430,7 @@ private void UpdateMaterialsGeneralPanel()
                     if (item.ItemData?.Categories != null)
                     {
                         currentMaterials.AddRange(
-                            item.ItemData.Categories.Where(c => c.Type == DirectoryType.Materials));
+                            item.ItemData.Categories.Where(c => c.Type == DirectoryType.MaterialLibrary));
                     }
                 }
                 // Distinct and Contains rely on CategoriesData equality to match categories from

@@ -35,7 +35,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 categories.RemoveAll(cat => cat.Type == DirectoryType.Adobe || cat.Type == DirectoryType.ExternalSource);
 
             if(!GetConfig().Explorer.ShowUserCategories) 
-                categories.RemoveAll(cat => cat.Type == DirectoryType.Categories);
+                categories.RemoveAll(cat => cat.Type == DirectoryType.Favorites);
 
             // only display one category with the same name
             if(removeDuplicates)
@@ -59,7 +59,7 @@ namespace Prinotix.Manager.ToolStripStatus
         /// </summary>
         private static CategoriesData[] GetMainCategories(IEnumerable<CategoriesData> categories)
         {
-            DirectoryType[] limitedToType = { DirectoryType.Categories, DirectoryType.Adobe };
+            DirectoryType[] limitedToType = { DirectoryType.Favorites, DirectoryType.Adobe };
             List<CategoriesData> mainCategories = new List<CategoriesData>();
             foreach (CategoriesData category in categories)
             {
@@ -379,20 +379,20 @@ namespace Prinotix.Manager.ToolStripStatus
             catsFilterItemOr.Checked = !catsFilterItemAnd.Checked;
 
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
-            filterHasCategories.Checked = filterHas == FilterHas.True;
-            filterNoCategories.Checked = filterHas == FilterHas.False;
+            filterHasCategories.Checked = filterHas == FilterHas.Yes;
+            filterNoCategories.Checked = filterHas == FilterHas.No;
         }
 
         private void OnFilterHasCategoriesOnClick(object sender, EventArgs e)
         {
             // Clicking the active option turns it off; otherwise it is enabled and the
             // selected-category filter is cleared, since "has categories" replaces it.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.True;
+            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
             if (flag)
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.True, false);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
             else
             {
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.True, true);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
                 OnManageCategories(menuObjectCategories, Array.Empty<AssetFilters.Category>(), ManageType.Filter);
             }
             ShowHideCategoriesPanels(false);
@@ -402,12 +402,12 @@ namespace Prinotix.Manager.ToolStripStatus
         private void OnFilterNoCategoriesOnClick(object sender, EventArgs e)
         {
             // Same toggle as the "has categories" option, for items without categories.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.False;
+            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.No;
             if (flag)
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.False, false);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.No, false);
             else
             {
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.False, true);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.No, true);
                 OnManageCategories(menuObjectCategories, Array.Empty<AssetFilters.Category>(), ManageType.Filter);
             }
             ShowHideCategoriesPanels(false);
@@ -446,8 +446,8 @@ namespace Prinotix.Manager.ToolStripStatus
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
             filterCatsMenuItem.Checked =
                 filterHas == FilterHas.Something
-                || filterHas == FilterHas.True
-                || filterHas == FilterHas.False;
+                || filterHas == FilterHas.Yes
+                || filterHas == FilterHas.No;
 
             uncheckAllCatsMenuItem.Visible = true;
             uncheckAllCatsMenuItem.Enabled =

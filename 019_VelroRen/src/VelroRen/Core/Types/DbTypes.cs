@@ -61,6 +61,13 @@ public enum DirectoryType
     AiKeyWord = 9,
     AiStyles = 11,
     SmartCategory = 12,
+    BundlePack = 13,
+    CategoriesSeparator = 14,
+    Adobe = 15,
+    ExternalSource = 16,
+    SaveAllowed = 17,
+    Version = 18,
+    RemoveFonts = 19,
 
     // Other names the code gives these types.
     None = Default,
