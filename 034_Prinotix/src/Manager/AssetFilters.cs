@@ -982,16 +982,16 @@ namespace Prinotix.Manager
 				try
 				{
 					IEnumerable<DbCategory> enumValues = Enum.GetValues(typeof(DbCategory)).Cast<DbCategory>();
-					string castAsInt64Expression = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.ModifyDate);
+					string castAsInt64Expression = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.Timestamp);
 
-					string castToq = $"SELECT COALESCE(MAX({castAsInt64Expression}), 0) as {Column.ModifyDate} FROM {Tables.Directory} " +
-									 $"WHERE {Column.Type} IN ({string.Join(",", enumValues.Select(c => (int)c))})";
+					string castToq = $"SELECT COALESCE(MAX({castAsInt64Expression}), 0) as {Column.Timestamp} FROM {VelroRen.Core.Types.Tables.directory} " +
+									 $"WHERE {Column.Category} IN ({string.Join(",", enumValues.Select(c => (int)c))})";
 
 					using (var dbTable = dataBase.GetDbService().DbConnector.GetTable(castToq))
 					{
 						if (dbTable?.Rows.Count > 0)
 						{
-							return dbTable.Rows[0].Field<long?>(Column.ModifyDate) ?? 0;
+							return dbTable.Rows[0].Field<long?>(Column.Timestamp) ?? 0;
 						}
 					}
 				}
@@ -1022,10 +1022,10 @@ namespace Prinotix.Manager
 					string query =
 						// WITH RECURSIVE query walks the Directory tree downward (Parent -> Child) for all parents.
 						"WITH RECURSIVE cat_tree(catId) AS (" +
-						$"  SELECT {Column.ID} FROM {Tables.Directory} WHERE {Column.ID} IN ({ids})" +
+						$"  SELECT {Column.ID} FROM {VelroRen.Core.Types.Tables.directory} WHERE {Column.ID} IN ({ids})" +
 						"  UNION ALL" +
-						$"  SELECT d.{Column.ID} FROM {Tables.Directory} d" +
-						$"  INNER JOIN cat_tree ct ON d.{Column.Parent} = ct.catId" +
+						$"  SELECT d.{Column.ID} FROM {VelroRen.Core.Types.Tables.directory} d" +
+						$"  INNER JOIN cat_tree ct ON d.{Column.ParentId} = ct.catId" +
 						") " +
 						// Exclude the parents themselves — the caller already adds them.
 						$"SELECT catId FROM cat_tree WHERE catId NOT IN ({ids})";

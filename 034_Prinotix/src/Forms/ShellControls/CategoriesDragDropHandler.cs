@@ -11,7 +11,6 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using VelroRen.Core.Types;
 using Microsoft.WindowsAPICodePacks.Shell;
-using Path = Prinotix.IO.Path;
 
 // ReSharper disable PossibleMultipleEnumeration
 namespace Prinotix.Forms.ShellControls
@@ -237,7 +236,7 @@ namespace Prinotix.Forms.ShellControls
                             {
                                 string ids = string.Join(",", convertedNodes);
                                 string query = string.Format("UPDATE {0} SET {1}={2} WHERE {3} IN({4});"
-                                   , Tables.LINKINGS, Column.TABLE_TYPE, LinkingsType.Shortcuts, Column.ID, ids);
+                                   , VelroRen.Core.Types.Tables.directory, Column.DirectoryType, (int)DirectoryType.Favorites, Column.ID, ids);
                                 database.UpdateTable(query);
                             }
                         }

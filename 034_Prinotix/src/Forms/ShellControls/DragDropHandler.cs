@@ -443,12 +443,12 @@ public abstract class DragDropHandler
 		// Find child directory recursively
 		foreach (var item in matNodes) {
 			DbParameter[] parameter = { treeDataBase.GetDbService().DbConnector.GetDbParameter(
-				string.Format("@{0}", VelroRen.Core.Types.Column.ParsingPath), item.Name + "\\%")
+				string.Format("@{0}", VelroRen.Core.Types.Column.Path), item.Name + "\\%")
 			};
 			string cmd = string.Format("SELECT * FROM {0} WHERE {1} LIKE @{2} ESCAPE '|'",
-				VelroRen.Core.Types.Tables.Path,
-				VelroRen.Core.Types.Column.ParsingPath,
-				VelroRen.Core.Types.Column.ParsingPath);
+				VelroRen.Core.Types.Tables.directorydata,
+				VelroRen.Core.Types.Column.Path,
+				VelroRen.Core.Types.Column.Path);
 
 			using var table = treeDataBase.GetDbService().DbConnector.GetTable(cmd, parameter);
 			if (table is null || table.Rows.Count <= 0) {
@@ -457,7 +457,7 @@ public abstract class DragDropHandler
 			}
 
 			foreach (DataRow row in table.Rows) {
-				string file = row.Field<string>(VelroRen.Core.Types.Column.ParsingPath)!;
+				string file = row.Field<string>(VelroRen.Core.Types.Column.Path)!;
 				if (File.Exists(file) == false) {
 					continue;
 				}

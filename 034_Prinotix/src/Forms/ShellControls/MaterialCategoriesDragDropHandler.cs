@@ -231,7 +231,7 @@ namespace Prinotix.Forms.ShellControls
                                 // For a catalog source, the materials collected into ids by
                                 // ConvertNode are reset with media_type set to 3. Example: ids 4
                                 // and 9 give "IN(4,9)". An empty ids list would give "IN()".
-                                string seenSql = $"UPDATE {Tables.Materials} SET {Column.media_type}={3} WHERE {Column.id} IN({idIn});";
+                                string seenSql = $"UPDATE {VelroRen.Core.Types.Tables.directory} SET {Column.DirectoryType}={3} WHERE {Column.ID} IN({idIn});";
                                 dataBase.UpdateTable(seenSql);
                             }
                         }
@@ -575,9 +575,9 @@ namespace Prinotix.Forms.ShellControls
                 IEnumerable<long> ids = keyValue.Value.Cast<MaterialListItem>().Select(item => item.DbIndex);
 
                 // Delete query
-                string cmd = $"DELETE FROM {Tables.Nodes_Materials}" +
-                    $" WHERE {Tables.Nodes_Materials}.{Column.node_id}={keyValue.Key.DbIndex}" +
-                    $" AND {Tables.Nodes_Materials}.{Column.id} IN ({string.Join(",", ids)})";
+                string cmd = $"DELETE FROM {VelroRen.Core.Types.Tables.material}" +
+                    $" WHERE {VelroRen.Core.Types.Tables.material}.{Column.ParentId}={keyValue.Key.DbIndex}" +
+                    $" AND {VelroRen.Core.Types.Tables.material}.{Column.ID} IN ({string.Join(",", ids)})";
                 treeDataBase.UpdateTable(cmd);
             }
 

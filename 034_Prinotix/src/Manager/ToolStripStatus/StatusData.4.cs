@@ -80,14 +80,14 @@ namespace Prinotix.Manager.ToolStripStatus
             {
                 // The column is cast per database dialect so MAX compares numbers rather than
                 // text.
-                string castAs = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.LastAssignedTimestamp);
-                string sql = $"SELECT COALESCE(MAX({castAs}), 0) as {Column.LastAssignedTimestamp} FROM {Tables.Assigned_Categories} " +
-                             $"WHERE {Column.DatabaseNumber} = {(byte)TreeDataBase.ConvertToDbCategory(_treeType)}";
+                string castAs = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.Timestamp);
+                string sql = $"SELECT COALESCE(MAX({castAs}), 0) as {Column.Timestamp} FROM {VelroRen.Core.Types.Tables.directory} " +
+                             $"WHERE {Column.Category} = {(byte)TreeDataBase.ConvertToDbCategory(_treeType)}";
                 using(var dt = dataBase.GetDbService().DbConnector.GetTable(sql))
                 {
                     if(dt?.Rows.Count > 0)
                     {
-                        long? result = dt.Rows[0].Field<long?>(Column.LastAssignedTimestamp);
+                        long? result = dt.Rows[0].Field<long?>(Column.Timestamp);
                         return result ?? 0;
                     }
                 }

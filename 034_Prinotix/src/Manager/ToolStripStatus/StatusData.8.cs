@@ -248,10 +248,10 @@ namespace Prinotix.Manager.ToolStripStatus {
             var context = _currentListView != null ? PluginContext.Get(_currentListView.Plugin) : null;
             if (context?.DataBase != null)
             {
-                var cmd = $"SELECT {Column.ASSET_COLOR_LABEL},{Column.ASSET_COLOR_NAME} " +
-                    $"FROM {Tables.ASSETS} " +
-                    $"WHERE {Column.ASSET_IS_EXIST}={1} " +
-                    $"GROUP BY {Column.ASSET_COLOR_LABEL},{Column.ASSET_COLOR_NAME} ORDER BY MIN({Column.ID})";
+                var cmd = $"SELECT {Column.Color},{Column.Name} " +
+                    $"FROM {VelroRen.Core.Types.Tables.customColors} " +
+                    $"WHERE {Column.Type}={1} " +
+                    $"GROUP BY {Column.Color},{Column.Name} ORDER BY MIN({Column.ID})";
 
                 Prinotix.Proxy.Logging.Instance.Debug($"[ColorLabels] {Prinotix.Proxy.Logging.GetCurrentMethod()} Loading cache: " + cmd);
                 using (var tables = context.DataBase.GetDbService().DbConnector.GetTable(cmd))
@@ -260,11 +260,11 @@ namespace Prinotix.Manager.ToolStripStatus {
                     {
                         foreach (DataRow row in tables.Rows)
                         {
-                            var name = row.Field<string>(Column.ASSET_COLOR_NAME);
+                            var name = row.Field<string>(Column.Name);
                             // The label is read as a long and narrowed without a check. A value
                             // above int.MaxValue wraps to the negative int that Color.ToArgb
                             // returns; for example 4278190080 becomes -16777216 for opaque black.
-                            var value = (int) row.FieldConvert<long>(Column.ASSET_COLOR_LABEL).Value;
+                            var value = (int) row.FieldConvert<long>(Column.Color).Value;
                             // Rows with no name or a zero value are dropped. Zero is handled
                             // separately as the default entry.
                             if (!string.IsNullOrEmpty(name) && value != 0  /*black*/)
