@@ -66,7 +66,7 @@ namespace Prinotix.Proxy
         {
             _proxy.Debug(value?.ToString());
         }
-        public void TraceDebug<T>(T value, int levels, string message = null)
+        public void TraceDebug<T>(T value, int levels = 1, string message = null)
         {
             // not implemented
         }

@@ -35,6 +35,7 @@ using System.Windows.Forms;
 using VelroRen.Core;
 using TimeUtils = Prinotix.TimeUtils;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
+using Tables = VelroRen.Core.Types.Tables;
 
 
 namespace Prinotix.Manager.Settings
@@ -290,7 +291,7 @@ namespace Prinotix.Manager.Settings
                     return SQLType.SQLite;
                 if (DbService is MySqlService)
                     return SQLType.MySQL;
-                return SQLType.Undefined;
+                return SQLType.Unknown;
             }
         }
 
@@ -375,7 +376,7 @@ namespace Prinotix.Manager.Settings
             PrepareSearchParents(parentNodes, level, settings);
 
             var files = new List<string>();
-            var repSearch = settings.SearchFlags.HasFlag(SearchFlags.UseRepSearch);
+            var repSearch = settings.SearchFlags.HasFlag(VelroRen.Core.Services.SearchFlags.UseRepSearch);
             // The search is split only when directories and IDs together exceed 150. If either
             // array is null, the nullable sum is null and the comparison is false, so no split
             // happens.
@@ -544,28 +545,28 @@ namespace Prinotix.Manager.Settings
             var matLibraries = new List<MaterialLibrary>();
             foreach (DataRow localRow in dTable.Rows)
             {
-                var localName = localRow.Field<string>(Column.MATOrgName) ?? string.Empty;
+                var localName = localRow.Field<string>(Column.Class) ?? string.Empty;
                 var localRenderer = 2;
                 var localSlotindex = 0;
                 var localCustAttrib = 0;
                 // The Data row's ListBGColor is passed as the second slot index of the material.
-                var localSlotindex1 = (int)(localRow.Field<long?>(Column.ListBGColor) ?? 0);
-                var localMaterial = new Material(localRenderer, localName, localSlotindex, localSlotindex1, localCustAttrib);
-                var localRenderer1 = localRow.Field<long?>(Column.MATRenderer);
+                var localSlotindex1 = (int)(localRow.Field<long?>(Column.ListIndex) ?? 0);
+                var localMaterial = new Assets.Properties.Material(localRenderer, localName, localSlotindex, localSlotindex1, localCustAttrib);
+                var localRenderer1 = localRow.Field<long?>(Column.Renderer);
                 if (localRenderer1.HasValue)
                     localMaterial.Renderer = (RenderFlags)(int)localRenderer1.Value;
-                var localAnimhandle = localRow.Field<long?>(Column.MATCustAttrib);
+                var localAnimhandle = localRow.Field<long?>(Column.HashData);
                 if (localAnimhandle.HasValue)
                     localMaterial.CustAttrib = (int)localAnimhandle.Value;
 
-                var localText = localRow.Field<string>(Column.DisplayText) ?? string.Empty;
-                var localLocalizedname = localRow.Field<string>(Column.DBListName) ?? string.Empty;
+                var localText = localRow.Field<string>(Column.FullName) ?? string.Empty;
+                var localLocalizedname = localRow.Field<string>(Column.Name) ?? string.Empty;
                 var localMatLibraryNode = mNode;
                 if (localMatLibraryNode == null)
                 {
                     // The query aliases the library node's columns with a "matlibNode" prefix, so
                     // the column names are built the same way here.
-                    var parentDbIndex = localRow.Field<long?>($"{"matlibNode"}{Column.DBIndex}") ?? 0;
+                    var parentDbIndex = localRow.Field<long?>($"{"matlibNode"}{Column.ID}") ?? 0;
                     // Libraries already resolved are reused by DbIndex, so rows of the same
                     // library share one node.
                     localMatLibraryNode = matLibraries.FirstOrDefault(node => node.DbIndex == parentDbIndex);
@@ -591,8 +592,8 @@ namespace Prinotix.Manager.Settings
                     }
                 }
 
-                var localMaterialListItem = new MaterialListItem(localText, localLocalizedname, localMatLibraryNode, localMaterial) { DbIndex = localRow.Field<long?>(Column.DBIndex) ?? 0 };
-                var localDependentFiles = localRow.Field<string>(Column.MATDependentFiles) ?? string.Empty;
+                var localMaterialListItem = new MaterialListItem(localText, localLocalizedname, localMatLibraryNode, localMaterial) { DbIndex = localRow.Field<long?>(Column.ID) ?? 0 };
+                var localDependentFiles = localRow.Field<string>(Column.LinksArray) ?? string.Empty;
                 if (!string.IsNullOrWhiteSpace(localDependentFiles))
                 {
                     // Dependent files are stored one per line, joined with Environment.NewLine
@@ -601,11 +602,11 @@ namespace Prinotix.Manager.Settings
                     var localAssetItems = new List<AssetItem>();
                     foreach (var line in localLines)
                     {
-                        var status = Status.OK;
+                        var status = Status.Ok;
                         // The existence of each map is checked on disk here, while the table is
                         // read.
                         if (!File.Exists(line))
-                            status = Status.NOT_FOUND;
+                            status = Status.Missing;
                         var localAssetItem = new AssetItem(line, line, (int)status);
                         localAssetItems.Add(localAssetItem);
                     }
@@ -676,7 +677,7 @@ namespace Prinotix.Manager.Settings
                 return false;
             }
 
-            var result = DbService.AddAttachShortCuts(parentItem.DbIndex, shortcutPaths, Column.GalleryParentDataID, insertAtFirst, false);
+            var result = DbService.AddAttachShortCuts(parentItem.DbIndex, shortcutPaths, Column.ParentFileId, insertAtFirst, false);
             DbListener?.ResetTime();
             return result;
         }
@@ -708,7 +709,7 @@ namespace Prinotix.Manager.Settings
         private static IEnumerable<string> ProcessBatch(string[] batch, SQLAbsConnector connector)
         {
             var query = $"SELECT {Column.Path} ";
-            query += $" FROM {Tables.DataItems} ";
+            query += $" FROM {Tables.filedata} ";
 
             query += " WHERE ";
             var querys = new List<string>();
@@ -806,7 +807,7 @@ namespace Prinotix.Manager.Settings
                 return false;
             }
 
-            var result = DbService.AddAttachShortCuts(parentMaterialDataID.Value, shortcutPaths, Column.MatGalleryParentDataID, insertAtFirst, false);
+            var result = DbService.AddAttachShortCuts(parentMaterialDataID.Value, shortcutPaths, Column.ParentMaterialId, insertAtFirst, false);
             DbListener?.ResetTime();
             return result;
         }
@@ -829,8 +830,8 @@ namespace Prinotix.Manager.Settings
 
             // The gallery column depends on whether the parent is a material item.
             var targetColumn = parentIitem is MaterialListItem
-                ? Column.MatGalleryParentDataID
-                : Column.GalleryParentDataID;
+                ? Column.ParentMaterialId
+                : Column.ParentFileId;
             DbListener?.ResetTime();
             DbService.ReorderShortCuts(parentIitem.DbIndex, orderedItems, targetColumn);
         }
@@ -846,9 +847,9 @@ namespace Prinotix.Manager.Settings
 
             // If any item is a material, the material gallery column is used for the whole batch.
             if (databaseItems.Any(item => item is MaterialListItem))
-                targetColumn = Column.MatGalleryParentDataID;
+                targetColumn = Column.ParentMaterialId;
             else
-                targetColumn = Column.GalleryParentDataID;
+                targetColumn = Column.ParentFileId;
 
             // Without paths, every gallery link of the items is removed. With paths, only those
             // links are removed, one item at a time, so a failure on one item does not stop the
@@ -887,7 +888,7 @@ namespace Prinotix.Manager.Settings
             if (maskList == null || !maskList.Any())
                 return;
 
-            var targetColumn = category == AssetCategory.Materials ? Column.MatGalleryParentDataID : Column.GalleryParentDataID;
+            var targetColumn = category == AssetCategory.Materials ? Column.ParentMaterialId : Column.ParentFileId;
 
             // A null item list applies the masks to the whole category. An empty list does
             // nothing.
@@ -948,17 +949,17 @@ namespace Prinotix.Manager.Settings
                 return false;
             var ids = items.Select(item => item.DbIndex);
             // Finds the material data IDs behind the given Data rows.
-            var selectOldestMaterials = $"SELECT {Column.MatParentMaterialDataID} FROM  {Tables.Data}" +
-                                        $" WHERE {Column.DBIndex} IN({string.Join(",", ids)})";
+            var selectOldestMaterials = $"SELECT {Column.MaterialDataId} FROM  {Tables.material}" +
+                                        $" WHERE {Column.ID} IN({string.Join(",", ids)})";
             // Lists the rows of the target category that already reference one of those materials,
             // so the same material is not linked twice.
-            var sqlQuery = $"SELECT {Tables.Data}.{Column.DBIndex} AS {Tables.Data}{Column.DBIndex}, mm.{Column.DBIndex} AS DBIndex " +
-                           $"FROM {Tables.Data} " +
-                           $"LEFT JOIN {Tables.Data} AS mm " +
-                           $"ON mm.{Column.DBIndex} IN ({string.Join(",", ids)}) " +
-                           $"AND mm.{Column.MatParentMaterialDataID} = {Tables.Data}.{Column.MatParentMaterialDataID} " +
-                           $"WHERE {Tables.Data}.{Column.ParentDataID} = {parentNode.DbIndex} " +
-                           $"AND {Tables.Data}.{Column.MatParentMaterialDataID} IN ({selectOldestMaterials})";
+            var sqlQuery = $"SELECT {Tables.material}.{Column.ID} AS {Tables.material}{Column.ID}, mm.{Column.ID} AS DBIndex " +
+                           $"FROM {Tables.material} " +
+                           $"LEFT JOIN {Tables.material} AS mm " +
+                           $"ON mm.{Column.ID} IN ({string.Join(",", ids)}) " +
+                           $"AND mm.{Column.MaterialDataId} = {Tables.material}.{Column.MaterialDataId} " +
+                           $"WHERE {Tables.material}.{Column.ParentId} = {parentNode.DbIndex} " +
+                           $"AND {Tables.material}.{Column.MaterialDataId} IN ({selectOldestMaterials})";
 
 
             using (var dTable = DbService.DbConnector.GetTable(sqlQuery))
@@ -977,13 +978,13 @@ namespace Prinotix.Manager.Settings
             if (items.Count < 1)
                 return false;
             var date = TimeUtils.UnixTime.GetNowUnixTimestamp();
-            sqlQuery = $"INSERT INTO {Tables.Data} ({Column.TimeStamp}, {Column.ParentDataID},{Column.MatParentMaterialDataID}) " +
+            sqlQuery = $"INSERT INTO {Tables.material} ({Column.Timestamp}, {Column.ParentId},{Column.MaterialDataId}) " +
                        $" VALUES ";
             foreach (var item in items)
             {
-                selectOldestMaterials = $" SELECT {"subMat"}.{Column.MatParentMaterialDataID} " +
-                                        $"FROM ( SELECT {Tables.Data}.{Column.MatParentMaterialDataID} " +
-                                        $"FROM {Tables.Data} WHERE {Tables.Data}.{Column.DBIndex}={item.DbIndex} LIMIT 1) as  {"subMat"})";
+                selectOldestMaterials = $" SELECT {"subMat"}.{Column.MaterialDataId} " +
+                                        $"FROM ( SELECT {Tables.material}.{Column.MaterialDataId} " +
+                                        $"FROM {Tables.material} WHERE {Tables.material}.{Column.ID}={item.DbIndex} LIMIT 1) as  {"subMat"})";
                 // Each row resolves its material ID with its own subquery from the item's Data
                 // row. The trailing comma is trimmed below.
                 sqlQuery += $"({date},{parentNode.DbIndex},( {selectOldestMaterials} ),";
@@ -1003,7 +1004,7 @@ namespace Prinotix.Manager.Settings
             // On MySQL, renames always run on the file-operation queue and this call returns
             // before the rename is done. The list is copied so later changes by the caller do not
             // affect it.
-            if (DbService.DbConnector is MySqlConnector)
+            if (DbService.DbConnector is VelroRen.Core.Connectors.MySqlConnector)
             {
                 var queuedList = new List<NameMapping>(fileList);
                 EnqueueFileOperation(() => RenameShortCutsCore(queuedList));
@@ -1108,10 +1109,10 @@ namespace Prinotix.Manager.Settings
             // Only gallery members (targets of ShortCuts entries) are relevant.
             var sourceIds = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             foreach (var item in DbService.GetDataItemIDs(
-                         mappings.Select(m => m.OldPath).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), false))
+                         mappings.Select(m => m.OldPath).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), Tables.filedata))
             {
-                if (item.Id > 0 && !string.IsNullOrWhiteSpace(item.Text))
-                    sourceIds[item.Text] = item.Id;
+                if (item.id > 0 && !string.IsNullOrWhiteSpace(item.path))
+                    sourceIds[item.path] = item.id;
             }
 
             if (sourceIds.Count == 0)
@@ -1125,18 +1126,18 @@ namespace Prinotix.Manager.Settings
             for (var skip = 0; skip < sourceIdList.Count; skip += BatchSize)
             {
                 var batch = sourceIdList.Skip(skip).Take(BatchSize);
-                var gallerySql = $"SELECT {Column.GalleryParentDataID}, {Column.DataItemID} FROM {Tables.ShortCuts} " +
-                                 $"WHERE {Column.GalleryParentDataID} IN ({string.Join(",", batch)}) " +
-                                 $"ORDER BY {Column.GalleryParentDataID}, {Column.ListBGColor}";
+                var gallerySql = $"SELECT {Column.ParentFileId}, {Column.FileDataId} FROM {Tables.file} " +
+                                 $"WHERE {Column.ParentFileId} IN ({string.Join(",", batch)}) " +
+                                 $"ORDER BY {Column.ParentFileId}, {Column.ListIndex}";
                 using var galleryTable = DbService.DbConnector.GetTable(gallerySql);
                 if (galleryTable == null)
                     continue;
                 foreach (DataRow row in galleryTable.Rows)
                 {
-                    var itemId = row.Field<long?>(Column.DataItemID);
+                    var itemId = row.Field<long?>(Column.FileDataId);
                     if (!itemId.HasValue)
                         continue;
-                    var galleryId = row.Field<long>(Column.GalleryParentDataID);
+                    var galleryId = row.Field<long>(Column.ParentFileId);
                     if (!galleries.TryGetValue(galleryId, out var members))
                         galleries[galleryId] = members = new List<long>();
                     members.Add(itemId.Value);
@@ -1155,10 +1156,10 @@ namespace Prinotix.Manager.Settings
             DbService.AddFiles(mappingsWithGallery.Select(mapping => mapping.NewPath).Distinct(StringComparer.OrdinalIgnoreCase).ToList());
             var newIds = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             foreach (var item in DbService.GetDataItemIDs(
-                         mappingsWithGallery.Select(m => m.NewPath).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), false))
+                         mappingsWithGallery.Select(m => m.NewPath).Distinct(StringComparer.OrdinalIgnoreCase).ToList(), Tables.filedata))
             {
-                if (item.Id > 0 && !string.IsNullOrWhiteSpace(item.Text))
-                    newIds[item.Text] = item.Id;
+                if (item.id > 0 && !string.IsNullOrWhiteSpace(item.path))
+                    newIds[item.path] = item.id;
             }
 
             var galleriesForNewIds = new Dictionary<long, List<long>>();
@@ -1213,7 +1214,7 @@ namespace Prinotix.Manager.Settings
                 {
                     connector.GetDbParameter($"@{Column.Path}", directory + @"\%")
                 };
-                var countQuery = $"SELECT COUNT(*) as {Column.ValuesString} FROM {Tables.DataItems} " +
+                var countQuery = $"SELECT COUNT(*) as {Column.ValuesString} FROM {Tables.filedata} " +
                                  $"WHERE {Column.Path} LIKE @{Column.Path} ESCAPE '|'";
                 using var countTable = connector.GetTable(countQuery, countParameters);
                 var countRows = countTable?.Rows;
@@ -1265,7 +1266,7 @@ namespace Prinotix.Manager.Settings
             if (item == null)
                 return list;
 
-            var columns = item is MaterialListItem ? Column.MatGalleryParentDataID : Column.GalleryParentDataID;
+            var columns = item is MaterialListItem ? Column.ParentMaterialId : Column.ParentFileId;
             list = DbService.GetGalleryShortCuts(item.DbIndex, columns, true).ToList();
             return list;
         }
@@ -1281,16 +1282,16 @@ namespace Prinotix.Manager.Settings
             if (treeType == AssetCategory.Materials)
             {
                 // For materials, returns the Data rows under the parent node.
-                sqlQuery = $"SELECT {Tables.Data}.{Column.DBIndex} FROM {Tables.Data}" +
-                           $" LEFT JOIN {Tables.ShortCuts} ON {Tables.ShortCuts}.{Column.MatGalleryParentDataID} = {Tables.Data}.{Column.DBIndex}" +
-                           $" WHERE {Tables.Data}.{Column.ParentDataID}={parent}" +
-                           $" GROUP BY {Tables.Data}.{Column.DBIndex}";
+                sqlQuery = $"SELECT {Tables.material}.{Column.ID} FROM {Tables.material}" +
+                           $" LEFT JOIN {Tables.file} ON {Tables.file}.{Column.ParentMaterialId} = {Tables.material}.{Column.ID}" +
+                           $" WHERE {Tables.material}.{Column.ParentId}={parent}" +
+                           $" GROUP BY {Tables.material}.{Column.ID}";
                 using var dTable = DbService.DbConnector.GetTable(sqlQuery);
                 if (dTable is { Rows.Count: > 0 })
                 {
                     foreach (DataRow row in dTable.Rows)
                     {
-                        items.Add(row.Field<long?>(Column.DBIndex) ?? 0);
+                        items.Add(row.Field<long?>(Column.ID) ?? 0);
                     }
                 }
             }
@@ -1299,16 +1300,16 @@ namespace Prinotix.Manager.Settings
                 // For other categories, the parent is used as a path prefix: every gallery whose
                 // owner's path starts with it.
                 var pathFileName = DbService.DbConnector.GetDbParameter($"@{Column.Path}", $"{parent}%");
-                sqlQuery = $"SELECT {Tables.ShortCuts}.{Column.DBIndex} FROM {Tables.ShortCuts}" +
-                           $" LEFT JOIN {Tables.DataItems} ON {Tables.ShortCuts}.{Column.GalleryParentDataID} = {Tables.DataItems}.{Column.DBIndex}" +
-                           $" WHERE {Tables.DataItems}.{Column.Path} Like @{Column.Path}" +
-                           $" GROUP BY {Tables.DataItems}.{Column.DBIndex}";
+                sqlQuery = $"SELECT {Tables.file}.{Column.ID} FROM {Tables.file}" +
+                           $" LEFT JOIN {Tables.filedata} ON {Tables.file}.{Column.ParentFileId} = {Tables.filedata}.{Column.ID}" +
+                           $" WHERE {Tables.filedata}.{Column.Path} Like @{Column.Path}" +
+                           $" GROUP BY {Tables.filedata}.{Column.ID}";
                 using var dTable = DbService.DbConnector.GetTable(sqlQuery, new List<DbParameter> { pathFileName });
                 if (dTable is { Rows.Count: > 0 })
                 {
                     foreach (DataRow row in dTable.Rows)
                     {
-                        items.Add(row.Field<long?>(Column.DBIndex) ?? 0);
+                        items.Add(row.Field<long?>(Column.ID) ?? 0);
                     }
                 }
             }
@@ -1394,7 +1395,7 @@ namespace Prinotix.Manager.Settings
         {
             var categories = new List<CategoriesData>();
             using var dTable = GetCategoriesData(items, treeType, limit, excludeHidden);
-            var idColumnName = $"{Column.NodesType}{Column.DBIndex}";
+            var idColumnName = $"{Column.Category}{Column.ID}";
             if (dTable == null || dTable.Rows.Count <= 0)
                 return categories;
 
@@ -1406,8 +1407,8 @@ namespace Prinotix.Manager.Settings
                 if (!id.HasValue)
                     continue;
                 var nodeType = dataRow.Field<long>(Column.DirectoryType);
-                var pathIndex = dataRow.Field<string>(Column.QLabel);
-                var previousPath = dataRow.Field<string>(Column.AdvRef);
+                var pathIndex = dataRow.Field<string>(Column.Keyword);
+                var previousPath = dataRow.Field<string>(Column.SearchIndex);
                 var dbData = new CategoriesData(id.Value, dataRow.Field<string>(Column.Path),
                     (DirectoryType)(int)nodeType, pathIndex, previousPath);
                 categories.Add(dbData);
@@ -1437,7 +1438,7 @@ namespace Prinotix.Manager.Settings
             var sqlQuery = "";
             var dirTypes = string.Join(",", Prinotix.Classes.Extensions.EnumExtensions.ToArray<FavoritesType, int>());
 
-            if (DbService.DbConnector is MySqlConnector)
+            if (DbService.DbConnector is VelroRen.Core.Connectors.MySqlConnector)
             {
                 // On MySQL, the same session first allows non-aggregated columns in GROUP BY and
                 // raises the GROUP_CONCAT limit.
@@ -1445,7 +1446,7 @@ namespace Prinotix.Manager.Settings
                            "SET group_concat_max_len = 1000000;";
             }
 
-            var idColumnName = $"{Column.NodesType}{Column.DBIndex}";
+            var idColumnName = $"{Column.Category}{Column.ID}";
             if (treeType == AssetCategory.Materials)
             {
                 var matIds = new List<long>();
@@ -1459,18 +1460,18 @@ namespace Prinotix.Manager.Settings
                 var matIdString = string.Join(",", matIds);
                 var matAlt = "matParentData";
 
-                sqlQuery += $"SELECT {Tables.Nodes}.{Column.DBIndex} as {idColumnName}," +
-                            $" {Tables.NodesInfo}.{Column.Path}" +
-                            $", COUNT({matAlt}.{Column.DBIndex}) AS {Tables.DataItems}Count" +
-                            $", {Tables.Nodes}.{Column.DirectoryType}" +
-                            $", {Tables.Nodes}.{Column.AdvRef}" +
-                            $", NULL as {Column.QLabel}" +
-                            $" FROM {Tables.Data}" +
-                            $" LEFT JOIN {Tables.Data} as {matAlt} ON {matAlt}.{Column.DBIndex} IN({matIdString})" +
-                            $" LEFT JOIN {Tables.Nodes} ON {Tables.Nodes}.{Column.DBIndex}={Tables.Data}.{Column.ParentDataID} " +
-                            $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={Tables.Nodes}.{Column.NodeInfo} " +
-                            $" WHERE {Tables.Data}.{Column.MatParentMaterialDataID} = {matAlt}.{Column.MatParentMaterialDataID} " +
-                            $" AND {Tables.Nodes}.{Column.NodesType}={(int)ConvertToDbCategory(treeType)}" +
+                sqlQuery += $"SELECT {Tables.directory}.{Column.ID} as {idColumnName}," +
+                            $" {Tables.directorydata}.{Column.Path}" +
+                            $", COUNT({matAlt}.{Column.ID}) AS {Tables.filedata}Count" +
+                            $", {Tables.directory}.{Column.DirectoryType}" +
+                            $", {Tables.directory}.{Column.SearchIndex}" +
+                            $", NULL as {Column.Keyword}" +
+                            $" FROM {Tables.material}" +
+                            $" LEFT JOIN {Tables.material} as {matAlt} ON {matAlt}.{Column.ID} IN({matIdString})" +
+                            $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.ID}={Tables.material}.{Column.ParentId} " +
+                            $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} " +
+                            $" WHERE {Tables.material}.{Column.MaterialDataId} = {matAlt}.{Column.MaterialDataId} " +
+                            $" AND {Tables.directory}.{Column.Category}={(int)ConvertToDbCategory(treeType)}" +
                             $" AND {Column.DirectoryType} IN({dirTypes})" +
                             $" GROUP BY {idColumnName}";
             }
@@ -1484,26 +1485,26 @@ namespace Prinotix.Manager.Settings
 
                 var queryCommans = string.Join(",", commaSeparatedParams);
 
-                sqlQuery += $"SELECT {Tables.Nodes}.{Column.DBIndex} as { idColumnName}" +
-                            $", {Tables.NodesInfo}.{Column.Path}" +
-                            $", COUNT({Tables.DataItems}.{Column.Path}) AS {Tables.DataItems}Count" +
-                            $", {Tables.Nodes}.{Column.DirectoryType}" +
-                            $", {Tables.Nodes}.{Column.AdvRef}" +
-                            $", {Tables.Items}.{Column.QLabel}" +
-                            $" FROM {Tables.DataItems}" +
-                            $" LEFT JOIN {Tables.ShortCuts} ON {Tables.ShortCuts}.{Column.DataItemID}={Tables.DataItems}.{Column.DBIndex} " +
-                            $" LEFT JOIN {Tables.Nodes} ON {Tables.Nodes}.{Column.DBIndex}={Tables.ShortCuts}.{Column.ParentDataID} " +
-                            $" AND {Tables.Nodes}.{Column.NodesType}={(int)ConvertToDbCategory(treeType)}" +
+                sqlQuery += $"SELECT {Tables.directory}.{Column.ID} as { idColumnName}" +
+                            $", {Tables.directorydata}.{Column.Path}" +
+                            $", COUNT({Tables.filedata}.{Column.Path}) AS {Tables.filedata}Count" +
+                            $", {Tables.directory}.{Column.DirectoryType}" +
+                            $", {Tables.directory}.{Column.SearchIndex}" +
+                            $", {Tables.keywords}.{Column.Keyword}" +
+                            $" FROM {Tables.filedata}" +
+                            $" LEFT JOIN {Tables.file} ON {Tables.file}.{Column.FileDataId}={Tables.filedata}.{Column.ID} " +
+                            $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.ID}={Tables.file}.{Column.ParentId} " +
+                            $" AND {Tables.directory}.{Column.Category}={(int)ConvertToDbCategory(treeType)}" +
                             $" AND {Column.DirectoryType} IN({dirTypes})" +
-                            $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={Tables.Nodes}.{Column.NodeInfo} " +
-                            $" LEFT JOIN {Tables.Items} ON {Tables.Items}.{Column.DBIndex}={Tables.ShortCuts}.{Column.ItemID} " +
-                            $" WHERE {Tables.DataItems}.{Column.Path} IN ({queryCommans}) ";
+                            $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} " +
+                            $" LEFT JOIN {Tables.keywords} ON {Tables.keywords}.{Column.ID}={Tables.file}.{Column.KeywordId} " +
+                            $" WHERE {Tables.filedata}.{Column.Path} IN ({queryCommans}) ";
 
                 // Hidden links are left out by requiring IsHidden = 0 on the joined link row.
                 if (excludeHidden)
-                    sqlQuery += $" AND ({Tables.ShortCuts}.{Column.IsHidden} = 0) ";
+                    sqlQuery += $" AND ({Tables.file}.{Column.IsExcluded} = 0) ";
 
-                sqlQuery += $" GROUP BY {Tables.NodesInfo}.{Column.DBIndex}";
+                sqlQuery += $" GROUP BY {Tables.directorydata}.{Column.ID}";
             }
 
             // A limit of 0 or below means no limit.
@@ -1538,12 +1539,12 @@ namespace Prinotix.Manager.Settings
             // Finds the material library nodes that contain a Data row with the same material as
             // the given row.
             var sqlQuery =
-                $" SELECT {Tables.NodesInfo}.{Column.Path},{Tables.Nodes}.{Column.DBIndex} FROM {Tables.Data} " +
-                $" LEFT JOIN {Tables.Nodes} ON {Column.DirectoryType}={(int)DirectoryType.MaterialLibrary}" +
-                $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={Tables.Nodes}.{Column.NodeInfo}" +
-                $" LEFT JOIN {Tables.Data} as matParentData ON matParentData.{Column.DBIndex}={materialDbIndex}" +
-                $" WHERE {Tables.Data}.{Column.ParentDataID}={Tables.Nodes}.{Column.DBIndex} AND IFNULL({Tables.NodesInfo}.{Column.Path},'')!='' " +
-                $" AND {Tables.Data}.{Column.MatParentMaterialDataID}=matParentData.{Column.MatParentMaterialDataID}";
+                $" SELECT {Tables.directorydata}.{Column.Path},{Tables.directory}.{Column.ID} FROM {Tables.material} " +
+                $" LEFT JOIN {Tables.directory} ON {Column.DirectoryType}={(int)DirectoryType.MaterialLibrary}" +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId}" +
+                $" LEFT JOIN {Tables.material} as matParentData ON matParentData.{Column.ID}={materialDbIndex}" +
+                $" WHERE {Tables.material}.{Column.ParentId}={Tables.directory}.{Column.ID} AND IFNULL({Tables.directorydata}.{Column.Path},'')!='' " +
+                $" AND {Tables.material}.{Column.MaterialDataId}=matParentData.{Column.MaterialDataId}";
             return sqlQuery;
         }
 
@@ -1556,9 +1557,9 @@ namespace Prinotix.Manager.Settings
                 return null;
 
             var sqlQuery = "SELECT * " +
-                           $" FROM {Tables.Material} " +
-                           $" LEFT Join {Tables.Data} ON {Tables.Data}.{Column.MatParentMaterialDataID} = {Tables.Material}.{Column.DBIndex} " +
-                           $" WHERE {Tables.Data}.{Column.ParentDataID}={parentDbIndex}";
+                           $" FROM {Tables.materialdata} " +
+                           $" LEFT Join {Tables.material} ON {Tables.material}.{Column.MaterialDataId} = {Tables.materialdata}.{Column.ID} " +
+                           $" WHERE {Tables.material}.{Column.ParentId}={parentDbIndex}";
 
             DataTable dTable = null;
             try
@@ -1578,48 +1579,48 @@ namespace Prinotix.Manager.Settings
             var dirType = GetNodeType(node);
             var groupConcatMaxLen = string.Empty;
 
-            if (DbService.DbConnector is MySqlConnector)
+            if (DbService.DbConnector is VelroRen.Core.Connectors.MySqlConnector)
             {
                 // On MySQL, the same session settings as in GetCategoriesData are prepended.
                 groupConcatMaxLen = "SET sql_mode=(SELECT REPLACE(@@sql_mode, 'ONLY_FULL_GROUP_BY', ''));" +
                                     "SET group_concat_max_len = 1000000;";
             }
 
-            groupConcatMaxLen += $"SELECT {Tables.Material}.{Column.DBIndex} AS {Tables.Material}{Column.DBIndex}, {"matParentData"}.{Column.DBIndex}, " +
-                                 $" {"matParentData"}.{Column.ListBGColor}, {Column.MATOrgName},{Tables.Material}.{Column.MATRenderer}," +
-                                 $" {Column.DBListName}, {Column.DisplayText}, {Column.MATImage}, {Tables.Material}.{Column.MATDependentFiles}, " +
-                                 $"  {Tables.Material}.{Column.MATCustAttrib}, " +
-                                 $"{Tables.NodesInfo}.{Column.Path} as {"matlibNode"}{Column.Path}, " +
-                                 $"{Tables.Nodes}.{Column.DBIndex} as {Tables.Nodes}{Column.DBIndex}, " +
-                                 $" {"matlibNode"}.{Column.DBIndex} as { "matlibNode"}{Column.DBIndex}" +
-                                 $" FROM ({Tables.Data},{Tables.Material} )" +
-                                 $" LEFT Join {Tables.Data} as {"matParentData"} ON {"matParentData"}.{Column.ParentDataID} = {node.DbIndex} " +
-                                 $" LEFT Join {Tables.MaterialImages} ON {Tables.Material}.{Column.DBIndex} = {Tables.MaterialImages}.{Column.MatParentMaterialDataID} ";
+            groupConcatMaxLen += $"SELECT {Tables.materialdata}.{Column.ID} AS {Tables.materialdata}{Column.ID}, {"matParentData"}.{Column.ID}, " +
+                                 $" {"matParentData"}.{Column.ListIndex}, {Column.Class},{Tables.materialdata}.{Column.Renderer}," +
+                                 $" {Column.Name}, {Column.FullName}, {Column.Image}, {Tables.materialdata}.{Column.LinksArray}, " +
+                                 $"  {Tables.materialdata}.{Column.HashData}, " +
+                                 $"{Tables.directorydata}.{Column.Path} as {"matlibNode"}{Column.Path}, " +
+                                 $"{Tables.directory}.{Column.ID} as {Tables.directory}{Column.ID}, " +
+                                 $" {"matlibNode"}.{Column.ID} as { "matlibNode"}{Column.ID}" +
+                                 $" FROM ({Tables.material},{Tables.materialdata} )" +
+                                 $" LEFT Join {Tables.material} as {"matParentData"} ON {"matParentData"}.{Column.ParentId} = {node.DbIndex} " +
+                                 $" LEFT Join {Tables.matrenderimage} ON {Tables.materialdata}.{Column.ID} = {Tables.matrenderimage}.{Column.MaterialDataId} ";
             var parameters = new List<DbParameter>();
             // The renderer filter is part of the images join condition. Materials without an image
             // for that renderer are still listed, with a null image.
             if (!string.IsNullOrWhiteSpace(renderer))
             {
-                groupConcatMaxLen += $" AND {Tables.MaterialImages}.{Column.MATRenderer}=@{Column.MATRenderer} ";
-                parameters.Add(DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", renderer));
+                groupConcatMaxLen += $" AND {Tables.matrenderimage}.{Column.Renderer}=@{Column.Renderer} ";
+                parameters.Add(DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", renderer));
             }
 
-            groupConcatMaxLen += $" LEFT JOIN {Tables.Nodes} ON {Tables.Nodes}.{Column.DirectoryType}=({(int)dirType}) " +
-                                 $" AND {Tables.Nodes}.{Column.NodesType} = {(int)AssetCategory.Materials}" +
-                                 $" AND {"matParentData"}.{Column.ParentDataID}={Tables.Nodes}.{Column.DBIndex} " +
+            groupConcatMaxLen += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.DirectoryType}=({(int)dirType}) " +
+                                 $" AND {Tables.directory}.{Column.Category} = {(int)AssetCategory.Materials}" +
+                                 $" AND {"matParentData"}.{Column.ParentId}={Tables.directory}.{Column.ID} " +
 
-                                 $" LEFT JOIN {Tables.Nodes} as {"matlibNode"} ON {"matlibNode"}.{Column.DirectoryType}=({(int)DirectoryType.MaterialLibrary})" +
-                                 $" AND {Tables.Data}.{Column.ParentDataID}={"matlibNode"}.{Column.DBIndex}" +
-                                 $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={"matlibNode"}.{Column.NodeInfo}";
+                                 $" LEFT JOIN {Tables.directory} as {"matlibNode"} ON {"matlibNode"}.{Column.DirectoryType}=({(int)DirectoryType.MaterialLibrary})" +
+                                 $" AND {Tables.material}.{Column.ParentId}={"matlibNode"}.{Column.ID}" +
+                                 $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={"matlibNode"}.{Column.DirectoryDataId}";
 
             // Only materials that belong to a library node with a non-empty path are returned.
             groupConcatMaxLen += " WHERE " +
-                                 $" {Tables.Data}.{Column.MatParentMaterialDataID}={Tables.Material}.{Column.DBIndex} AND"
-                                 + $" {"matParentData"}.{Column.MatParentMaterialDataID}={Tables.Material}.{Column.DBIndex} AND" +
-                                 $" IFNULL({Tables.NodesInfo}.{Column.Path},'')!='' ";
-            groupConcatMaxLen += $" GROUP BY {Tables.Material}.{Column.DBIndex}";
+                                 $" {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.ID} AND"
+                                 + $" {"matParentData"}.{Column.MaterialDataId}={Tables.materialdata}.{Column.ID} AND" +
+                                 $" IFNULL({Tables.directorydata}.{Column.Path},'')!='' ";
+            groupConcatMaxLen += $" GROUP BY {Tables.materialdata}.{Column.ID}";
             // Rows are ordered by the slot index stored on the parent node's Data rows.
-            groupConcatMaxLen += $" ORDER BY {"matParentData"}.{Column.ListBGColor}";
+            groupConcatMaxLen += $" ORDER BY {"matParentData"}.{Column.ListIndex}";
             DataTable dTable = null;
             try
             {
@@ -1640,23 +1641,23 @@ namespace Prinotix.Manager.Settings
         {
             originalJpeg = null;
             Logging.Instance.Debug($"{Logging.GetCurrentMethod()} has been invoked");
-            var sqlQuery = $"SELECT {Column.MATImage} FROM {Tables.MaterialImages}" +
-                           $" LEFT JOIN {Tables.Data} ON {Tables.Data}.{Column.DBIndex}={materialId} " +
-                           $" WHERE {Tables.MaterialImages}.{Column.MatParentMaterialDataID}= {Tables.Data}.{Column.MatParentMaterialDataID}";
-            sqlQuery += $" AND {Column.MATRenderer}=@{Column.MATRenderer}";
+            var sqlQuery = $"SELECT {Column.Image} FROM {Tables.matrenderimage}" +
+                           $" LEFT JOIN {Tables.material} ON {Tables.material}.{Column.ID}={materialId} " +
+                           $" WHERE {Tables.matrenderimage}.{Column.MaterialDataId}= {Tables.material}.{Column.MaterialDataId}";
+            sqlQuery += $" AND {Column.Renderer}=@{Column.Renderer}";
             Image image = null;
             try
             {
                 var parameters = new List<DbParameter>
                 {
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", renderer)
+                    DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", renderer)
                 };
                 using var dTable = DbService.DbConnector.GetTable(sqlQuery, parameters);
                 if (dTable == null || dTable.Rows.Count == 0)
                     return null;
 
                 // Only the first row is used when several images match.
-                var imageData = dTable.Rows[0]?.Field<byte[]>(Column.MATImage);
+                var imageData = dTable.Rows[0]?.Field<byte[]>(Column.Image);
                 if (imageData != null)
                 {
                     using (var stream = new MemoryStream(imageData))
@@ -1722,21 +1723,21 @@ namespace Prinotix.Manager.Settings
                 // DUPLICATE KEY UPDATE with the same values.
                 if (DbService.DbConnector is SQLiteConnector)
                     sqlQuery += " OR REPLACE ";
-                sqlQuery += $"INTO {Tables.Material} ({Column.DBListName}, {Column.DisplayText}, {Column.MATOrgName}, {Column.MATRenderer}, {Column.MATDependentFiles}, {Column.MATCustAttrib}) " +
-                            $" VALUES ( @{Column.DBListName}, @{Column.DisplayText}, @{Column.MATOrgName}, @{Column.MATRenderer}, @{Column.MATDependentFiles}, {item.MaterialInfo.CustAttrib} ) ";
-                if (DbService.DbConnector is MySqlConnector)
+                sqlQuery += $"INTO {Tables.materialdata} ({Column.Name}, {Column.FullName}, {Column.Class}, {Column.Renderer}, {Column.LinksArray}, {Column.HashData}) " +
+                            $" VALUES ( @{Column.Name}, @{Column.FullName}, @{Column.Class}, @{Column.Renderer}, @{Column.LinksArray}, {item.MaterialInfo.CustAttrib} ) ";
+                if (DbService.DbConnector is VelroRen.Core.Connectors.MySqlConnector)
                 {
-                    sqlQuery += $" ON DUPLICATE KEY UPDATE {Column.DBListName}=@{Column.DBListName}, {Column.DisplayText}=@{Column.DisplayText},";
-                    sqlQuery += $" {Column.MATOrgName}=@{Column.MATOrgName}, {Column.MATRenderer}=@{Column.MATRenderer}, {Column.MATDependentFiles}=@{Column.MATDependentFiles} ";
+                    sqlQuery += $" ON DUPLICATE KEY UPDATE {Column.Name}=@{Column.Name}, {Column.FullName}=@{Column.FullName},";
+                    sqlQuery += $" {Column.Class}=@{Column.Class}, {Column.Renderer}=@{Column.Renderer}, {Column.LinksArray}=@{Column.LinksArray} ";
                 }
 
                 DbParameter[] dbParams =
                 {
-                    DbService.DbConnector.GetDbParameter($"@{Column.DBListName}", item.Name),
-                    DbService.DbConnector.GetDbParameter($"@{Column.DisplayText}", item.DisplayText),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATOrgName}", item.MaterialInfo.Localizedname),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", (long)item.MaterialInfo.Renderer),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATDependentFiles}", cells)
+                    DbService.DbConnector.GetDbParameter($"@{Column.Name}", item.Name),
+                    DbService.DbConnector.GetDbParameter($"@{Column.FullName}", item.DisplayText),
+                    DbService.DbConnector.GetDbParameter($"@{Column.Class}", item.MaterialInfo.Localizedname),
+                    DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", (long)item.MaterialInfo.Renderer),
+                    DbService.DbConnector.GetDbParameter($"@{Column.LinksArray}", cells)
                 };
 
                 try
@@ -1774,8 +1775,8 @@ namespace Prinotix.Manager.Settings
                 if (item.DbIndex <= 0)
                     item.DbIndex = -1;
 
-                sqlQuery = $"SELECT {Column.DBIndex} FROM {Tables.Data} " +
-                           $"WHERE {Column.MatParentMaterialDataID}={lastDataId} AND {Column.ParentDataID}={parentDbIndex};";
+                sqlQuery = $"SELECT {Column.ID} FROM {Tables.material} " +
+                           $"WHERE {Column.MaterialDataId}={lastDataId} AND {Column.ParentId}={parentDbIndex};";
 
                 // One Data row is kept per material and parent. It is updated if present, inserted
                 // otherwise.
@@ -1783,14 +1784,14 @@ namespace Prinotix.Manager.Settings
                 {
                     if (dTable == null || dTable.Rows.Count == 0)
                     {
-                        sqlQuery = $"INSERT INTO {Tables.Data} ({Column.ListBGColor}, {Column.TimeStamp}, {Column.ParentDataID}, {Column.MatParentMaterialDataID}) " +
+                        sqlQuery = $"INSERT INTO {Tables.material} ({Column.ListIndex}, {Column.Timestamp}, {Column.ParentId}, {Column.MaterialDataId}) " +
                                    $" VALUES ({item.MaterialInfo.SlotIndex}, {date}, {parentDbIndex}, {lastDataId});";
                     }
                     else
                     {
-                        sqlQuery = $"UPDATE {Tables.Data} SET {Column.ListBGColor}={item.MaterialInfo.SlotIndex}, {Column.TimeStamp}={date}," +
-                                   $" {Column.ParentDataID}={parentDbIndex}, {Column.MatParentMaterialDataID}={lastDataId} " +
-                                   $" WHERE {Column.DBIndex}={dTable.Rows[0].Field<long>(Column.DBIndex)}";
+                        sqlQuery = $"UPDATE {Tables.material} SET {Column.ListIndex}={item.MaterialInfo.SlotIndex}, {Column.Timestamp}={date}," +
+                                   $" {Column.ParentId}={parentDbIndex}, {Column.MaterialDataId}={lastDataId} " +
+                                   $" WHERE {Column.ID}={dTable.Rows[0].Field<long>(Column.ID)}";
                     }
                 }
 
@@ -1829,26 +1830,26 @@ namespace Prinotix.Manager.Settings
 
                 var mapNamesInfo = item.DependentFiles.UsedMaps.Select(map => map.AssetFileName);
                 var cells = string.Join(Environment.NewLine, mapNamesInfo);
-                var sqlQuery = $" UPDATE {Tables.Material} SET {Column.DBListName}=@{Column.DBListName}, {Column.DisplayText}=@{Column.DisplayText}," +
-                               $" {Column.MATOrgName}=@{Column.MATOrgName}, {Column.MATRenderer}=@{Column.MATRenderer}, {Column.MATDependentFiles}=@{Column.MATDependentFiles}, {Column.MATCustAttrib}={item.MaterialInfo.CustAttrib} " +
-                               $" WHERE {Tables.Material}.{Column.DBIndex}=" +
-                               $"( SELECT {Tables.Data}.{Column.MatParentMaterialDataID} " +
-                               $"FROM {Tables.Data} WHERE {Tables.Data}.{Column.DBIndex}={item.DbIndex} LIMIT 1 );";
+                var sqlQuery = $" UPDATE {Tables.materialdata} SET {Column.Name}=@{Column.Name}, {Column.FullName}=@{Column.FullName}," +
+                               $" {Column.Class}=@{Column.Class}, {Column.Renderer}=@{Column.Renderer}, {Column.LinksArray}=@{Column.LinksArray}, {Column.HashData}={item.MaterialInfo.CustAttrib} " +
+                               $" WHERE {Tables.materialdata}.{Column.ID}=" +
+                               $"( SELECT {Tables.material}.{Column.MaterialDataId} " +
+                               $"FROM {Tables.material} WHERE {Tables.material}.{Column.ID}={item.DbIndex} LIMIT 1 );";
 
                 DbParameter[] dbParams =
                 {
-                    DbService.DbConnector.GetDbParameter($"@{Column.DBListName}", item.Name),
-                    DbService.DbConnector.GetDbParameter($"@{Column.DisplayText}", item.DisplayText),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATOrgName}",
+                    DbService.DbConnector.GetDbParameter($"@{Column.Name}", item.Name),
+                    DbService.DbConnector.GetDbParameter($"@{Column.FullName}", item.DisplayText),
+                    DbService.DbConnector.GetDbParameter($"@{Column.Class}",
                         item.MaterialInfo.Localizedname),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", (long)item.MaterialInfo.Renderer),
-                    DbService.DbConnector.GetDbParameter($"@{Column.MATDependentFiles}", cells)
+                    DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", (long)item.MaterialInfo.Renderer),
+                    DbService.DbConnector.GetDbParameter($"@{Column.LinksArray}", cells)
                 };
 
                 // A second statement moves the Data row to the parent. Both run in one UpdateTable
                 // call with the same parameters.
-                sqlQuery += $" UPDATE {Tables.Data} SET {Column.ParentDataID}={parentNode.DbIndex}" +
-                            $" WHERE {Column.DBIndex}={item.DbIndex}";
+                sqlQuery += $" UPDATE {Tables.material} SET {Column.ParentId}={parentNode.DbIndex}" +
+                            $" WHERE {Column.ID}={item.DbIndex}";
                 try
                 {
                     DbService.DbConnector.UpdateTable(sqlQuery, dbParams);
@@ -1883,14 +1884,14 @@ namespace Prinotix.Manager.Settings
             var materialDataId = DbService.GetMaterialDataItemID(item.MaterialInfo.CustAttrib);
             if (materialDataId == null)
                 return false;
-            var sqlQuery = $"DELETE FROM {Tables.MaterialImages} " +
-                           $" WHERE {Column.MatParentMaterialDataID}={materialDataId.Value}";
+            var sqlQuery = $"DELETE FROM {Tables.matrenderimage} " +
+                           $" WHERE {Column.MaterialDataId}={materialDataId.Value}";
             var parameters = new List<DbParameter>();
             // A null renderer removes the material's images for every renderer.
             if (renderer != null)
             {
-                sqlQuery += $" AND {Column.MATRenderer}=@{Column.MATRenderer}";
-                parameters.Add(DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", renderer));
+                sqlQuery += $" AND {Column.Renderer}=@{Column.Renderer}";
+                parameters.Add(DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", renderer));
             }
 
             return DbService.DbConnector.UpdateTable(sqlQuery, parameters, true);
@@ -2093,28 +2094,28 @@ namespace Prinotix.Manager.Settings
             timeStamp = timeStamp == 0 ? TimeUtils.UnixTime.GetNowUnixTimestamp() : timeStamp;
             // The lookup ignores the renderer, so each material has one image row, and writing
             // another renderer replaces it.
-            var sqlQuery = $"SELECT {Column.DBIndex} FROM {Tables.MaterialImages} " +
-                           $" WHERE {Column.MatParentMaterialDataID}={materialDataId}";
+            var sqlQuery = $"SELECT {Column.ID} FROM {Tables.matrenderimage} " +
+                           $" WHERE {Column.MaterialDataId}={materialDataId}";
             using var dTable = DbService.DbConnector.GetTable(sqlQuery);
             var exists = dTable != null && dTable.Rows.Count > 0;
 
             string query;
             var parameters = new List<DbParameter>
             {
-                DbService.DbConnector.GetDbParameter($"@{Column.MATImage}", originalJpeg),
-                DbService.DbConnector.GetDbParameter($"@{Column.MATRenderer}", renderer)
+                DbService.DbConnector.GetDbParameter($"@{Column.Image}", originalJpeg),
+                DbService.DbConnector.GetDbParameter($"@{Column.Renderer}", renderer)
             };
             if (exists)
             {
-                var rowId = dTable.Rows[0].Field<long>(Column.DBIndex);
-                query = $"UPDATE {Tables.MaterialImages} SET {Column.TimeStamp}={timeStamp}, {Column.MATRenderer}=@{Column.MATRenderer}, " +
-                        $"{Column.MATImage}=@{Column.MATImage}" +
-                        $" WHERE {Column.DBIndex}={rowId}";
+                var rowId = dTable.Rows[0].Field<long>(Column.ID);
+                query = $"UPDATE {Tables.matrenderimage} SET {Column.Timestamp}={timeStamp}, {Column.Renderer}=@{Column.Renderer}, " +
+                        $"{Column.Image}=@{Column.Image}" +
+                        $" WHERE {Column.ID}={rowId}";
             }
             else
             {
-                query = $" INSERT INTO {Tables.MaterialImages} ({Column.TimeStamp}, {Column.MATRenderer}, {Column.MATImage}, {Column.MatParentMaterialDataID})" +
-                        $" VALUES ({timeStamp}, @{Column.MATRenderer}, @{Column.MATImage}, {materialDataId});";
+                query = $" INSERT INTO {Tables.matrenderimage} ({Column.Timestamp}, {Column.Renderer}, {Column.Image}, {Column.MaterialDataId})" +
+                        $" VALUES ({timeStamp}, @{Column.Renderer}, @{Column.Image}, {materialDataId});";
             }
 
             try
@@ -2189,7 +2190,7 @@ namespace Prinotix.Manager.Settings
                 return null;
 
             // The library stamp is stored in the MATCustAttrib column of the node info row.
-            return dTable.Rows[0].Field<string>(Column.MATCustAttrib);
+            return dTable.Rows[0].Field<string>(Column.HashData);
         }
 
         public bool DeleteMaterialPreviews(FolderBase matNode, out int deleted)
@@ -2198,8 +2199,8 @@ namespace Prinotix.Manager.Settings
             if (matNode == null || matNode.DbIndex < 1 || DbService?.DbConnector == null)
                 return false;
 
-            var sqlQuery = $"DELETE FROM {Tables.MaterialImages} WHERE {Column.MatParentMaterialDataID} IN " +
-                           $"(SELECT {Column.MatParentMaterialDataID} FROM {Tables.Data} WHERE {Column.ParentDataID} = {matNode.DbIndex});";
+            var sqlQuery = $"DELETE FROM {Tables.matrenderimage} WHERE {Column.MaterialDataId} IN " +
+                           $"(SELECT {Column.MaterialDataId} FROM {Tables.material} WHERE {Column.ParentId} = {matNode.DbIndex});";
 
             // Epochs are bumped before the delete and inside the lock, so any write that is in
             // flight or still to come with an older stamp is dropped.
@@ -2243,9 +2244,9 @@ namespace Prinotix.Manager.Settings
             if (custAttrib == 0)
                 return true;
 
-            var sqlQuery = $"DELETE FROM {Tables.MaterialImages} WHERE {Column.MatParentMaterialDataID} IN " +
-                           $"(SELECT {Column.DBIndex} FROM {Tables.Material} " +
-                           $"WHERE {Column.MATCustAttrib}={custAttrib.ToString(CultureInfo.InvariantCulture)});";
+            var sqlQuery = $"DELETE FROM {Tables.matrenderimage} WHERE {Column.MaterialDataId} IN " +
+                           $"(SELECT {Column.ID} FROM {Tables.materialdata} " +
+                           $"WHERE {Column.HashData}={custAttrib.ToString(CultureInfo.InvariantCulture)});";
 
             lock (MaterialImageWriteLock)
             {
@@ -2282,8 +2283,8 @@ namespace Prinotix.Manager.Settings
             {
                 var batch = string.Join(",", custAttribList.Skip(skip).Take(BatchSize)
                     .Select(custAttrib => custAttrib.ToString(CultureInfo.InvariantCulture)));
-                queries.Add($"DELETE FROM {Tables.MaterialImages} WHERE {Column.MatParentMaterialDataID} IN " +
-                            $"(SELECT {Column.DBIndex} FROM {Tables.Material} WHERE {Column.MATCustAttrib} IN ({batch}));");
+                queries.Add($"DELETE FROM {Tables.matrenderimage} WHERE {Column.MaterialDataId} IN " +
+                            $"(SELECT {Column.ID} FROM {Tables.materialdata} WHERE {Column.HashData} IN ({batch}));");
             }
 
             lock (MaterialImageWriteLock)
@@ -2311,9 +2312,9 @@ namespace Prinotix.Manager.Settings
 
         private void InvalidateLibraryPreviewEpochs(long libraryDbIndex)
         {
-            var sqlQuery = $"SELECT {Tables.Material}.{Column.MATCustAttrib} FROM {Tables.Data} " +
-                           $"INNER JOIN {Tables.Material} ON {Tables.Material}.{Column.DBIndex}={Tables.Data}.{Column.MatParentMaterialDataID} " +
-                           $"WHERE {Tables.Data}.{Column.ParentDataID}={libraryDbIndex}";
+            var sqlQuery = $"SELECT {Tables.materialdata}.{Column.HashData} FROM {Tables.material} " +
+                           $"INNER JOIN {Tables.materialdata} ON {Tables.materialdata}.{Column.ID}={Tables.material}.{Column.MaterialDataId} " +
+                           $"WHERE {Tables.material}.{Column.ParentId}={libraryDbIndex}";
             try
             {
                 using var dTable = DbService.DbConnector.GetTable(sqlQuery);
@@ -2361,11 +2362,11 @@ namespace Prinotix.Manager.Settings
             if (connector == null)
                 return false;
 
-            var sqlQuery = $"UPDATE {Tables.NodesInfo} SET {Column.MATCustAttrib}=@{Column.MATCustAttrib} " +
-                           $"WHERE {Tables.NodesInfo}.{Column.DBIndex}=(SELECT {Column.NodeInfo} FROM {Tables.Nodes} WHERE {Tables.Nodes}.{Column.DBIndex}={matNode.DbIndex} LIMIT 1 )";
+            var sqlQuery = $"UPDATE {Tables.directorydata} SET {Column.HashData}=@{Column.HashData} " +
+                           $"WHERE {Tables.directorydata}.{Column.ID}=(SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Tables.directory}.{Column.ID}={matNode.DbIndex} LIMIT 1 )";
             var parameters = new List<DbParameter>
             {
-                connector.GetDbParameter($"@{Column.MATCustAttrib}", hash)
+                connector.GetDbParameter($"@{Column.HashData}", hash)
             };
             var result = connector.UpdateTable(sqlQuery, parameters, true);
             if (result)
@@ -2388,15 +2389,15 @@ namespace Prinotix.Manager.Settings
             long? dataId = 0;
             if (matDbIndex > 0)
             {
-                var sqlQuery = $"SELECT {Column.MatParentMaterialDataID} FROM {Tables.Data} " +
-                               $" WHERE {Column.DBIndex}={matDbIndex} ";
-                dataId = DbService.GetValue<long?>(sqlQuery, Column.MatParentMaterialDataID);
+                var sqlQuery = $"SELECT {Column.MaterialDataId} FROM {Tables.material} " +
+                               $" WHERE {Column.ID}={matDbIndex} ";
+                dataId = DbService.GetValue<long?>(sqlQuery, Column.MaterialDataId);
             }
             else if (custAttrib > 0)
             {
-                var sqlQuery = $"SELECT {Column.DBIndex} FROM {Tables.Material} " +
-                               $" WHERE {Column.MATCustAttrib}={custAttrib} ";
-                dataId = DbService.GetValue<long?>(sqlQuery, Column.DBIndex);
+                var sqlQuery = $"SELECT {Column.ID} FROM {Tables.materialdata} " +
+                               $" WHERE {Column.HashData}={custAttrib} ";
+                dataId = DbService.GetValue<long?>(sqlQuery, Column.ID);
             }
 
             return dataId;
@@ -2417,7 +2418,7 @@ namespace Prinotix.Manager.Settings
                     break;
                 case Catalog:
                 case DemoCatalog:
-                    DbService.RemoveNodes(new[] { node.DbIndex }, Tables.NodesInfo);
+                    DbService.RemoveNodes(new[] { node.DbIndex }, Tables.directorydata);
                     break;
             }
 
@@ -2429,7 +2430,7 @@ namespace Prinotix.Manager.Settings
             if (node == null)
                 return;
 
-            DbService.RemoveNodes(new[] { node.DbIndex }, Tables.Nodes);
+            DbService.RemoveNodes(new[] { node.DbIndex }, Tables.directory);
             DbListener?.ResetTime();
         }
 
@@ -2438,7 +2439,7 @@ namespace Prinotix.Manager.Settings
             if (dbIndex < 1 || DbService?.DbConnector == null)
                 return false;
 
-            var queryString = $"SELECT COUNT(*) FROM {Tables.Nodes} WHERE {Column.ParentDataID} = {dbIndex};";
+            var queryString = $"SELECT COUNT(*) FROM {Tables.directory} WHERE {Column.ParentId} = {dbIndex};";
             var count = DbService.DbConnector.GetVar(queryString, 0, null);
             return count != null && Convert.ToInt64(count) > 0;
         }
@@ -2449,7 +2450,7 @@ namespace Prinotix.Manager.Settings
                 return;
 
             var type = ConvertToDbCategory(GetTreeType(node));
-            var queryString = $"SELECT {Column.NodesType} FROM {Tables.Nodes} WHERE {Column.DBIndex} = {node.DbIndex};";
+            var queryString = $"SELECT {Column.Category} FROM {Tables.directory} WHERE {Column.ID} = {node.DbIndex};";
 
             using var dTable = DbService.DbConnector.GetTable(queryString);
             DbCategory dbType;
@@ -2457,7 +2458,7 @@ namespace Prinotix.Manager.Settings
             {
                 // The stored category is read before the move, so a change of tree can be
                 // detected.
-                dbType = (DbCategory)dTable.Rows[0].Field<long>(Column.NodesType);
+                dbType = (DbCategory)dTable.Rows[0].Field<long>(Column.Category);
             }
             else
             {
@@ -2485,7 +2486,7 @@ namespace Prinotix.Manager.Settings
                 return;
 
             var type = ConvertToDbCategory(GetTreeType(node));
-            var queryString = $"SELECT {Column.NodesType} FROM {Tables.Nodes} WHERE {Column.DBIndex} = {node.DbIndex};";
+            var queryString = $"SELECT {Column.Category} FROM {Tables.directory} WHERE {Column.ID} = {node.DbIndex};";
             using var dTable = DbService.DbConnector.GetTable(queryString);
             if (dTable is { Rows.Count: > 0 })
                 DbService.MoveNode(node.DbIndex, GetParentId(node), type, node.Index);
@@ -2654,14 +2655,14 @@ namespace Prinotix.Manager.Settings
 
             // Without items, every Data row of the old parent is moved. With items, only rows of
             // their materials are moved.
-            var sqlQuery = $"UPDATE {Tables.Data} SET {Column.ParentDataID} = {parentNode.DbIndex} WHERE {Column.ParentDataID} = {oldParent.DbIndex}";
+            var sqlQuery = $"UPDATE {Tables.material} SET {Column.ParentId} = {parentNode.DbIndex} WHERE {Column.ParentId} = {oldParent.DbIndex}";
             var subMatsPresent = matItems != null && matItems.Count > 0;
             if (subMatsPresent)
             {
                 var ids = matItems.Select(item => item.DbIndex);
-                var selectOldestMaterials = $"SELECT {"subMat"}.{Column.MatParentMaterialDataID} FROM (SELECT {Column.MatParentMaterialDataID} " +
-                                            $"FROM {Tables.Data} WHERE {Column.DBIndex} IN ({string.Join(",", ids)})) as {"subMat"}";
-                sqlQuery += $" AND {Tables.Data}.{Column.MatParentMaterialDataID} IN ({selectOldestMaterials})";
+                var selectOldestMaterials = $"SELECT {"subMat"}.{Column.MaterialDataId} FROM (SELECT {Column.MaterialDataId} " +
+                                            $"FROM {Tables.material} WHERE {Column.ID} IN ({string.Join(",", ids)})) as {"subMat"}";
+                sqlQuery += $" AND {Tables.material}.{Column.MaterialDataId} IN ({selectOldestMaterials})";
                 try
                 {
                     DbService.DbConnector.UpdateTable(sqlQuery, null, true);
@@ -3066,7 +3067,7 @@ namespace Prinotix.Manager.Settings
             if (dTable == null || dTable.Columns.Count == 0)
                 return;
             var addNodes = new List<FolderBase>();
-            var levelNodes = dTable.AsEnumerable().Where(row => row.Field<long?>(Column.ParentDataID) == level);
+            var levelNodes = dTable.AsEnumerable().Where(row => row.Field<long?>(Column.ParentId) == level);
             if (!levelNodes.Any())
                 return;
 
@@ -3077,7 +3078,7 @@ namespace Prinotix.Manager.Settings
             HashSet<long> categoriesWithFiles = null;
             if (skip)
             {
-                var categoryIds = levelNodes.Select(row => row.Field<long>(Column.DBIndex)).ToList();
+                var categoryIds = levelNodes.Select(row => row.Field<long>(Column.ID)).ToList();
                 // A snapshot given by the caller is used instead of querying the database.
                 categoriesWithFiles = snapshotCategoriesWithFiles ?? DbService.GetCategoriesWithFiles(categoryIds);
             }
@@ -3184,7 +3185,7 @@ namespace Prinotix.Manager.Settings
 
             if (node != null)
             {
-                var dbIndex = row.Field<long>(Column.DBIndex);
+                var dbIndex = row.Field<long>(Column.ID);
                 node.DbIndex = dbIndex;
             }
 
@@ -3228,7 +3229,7 @@ namespace Prinotix.Manager.Settings
                     using var dTable = GetNodeData(node.DbIndex);
                     if (dTable != null && dTable.Rows.Count > 0)
                     {
-                        var parent = dTable.Rows[0].Field<long>(Column.ParentDataID);
+                        var parent = dTable.Rows[0].Field<long>(Column.ParentId);
 
                         return parent;
                     }
@@ -3277,10 +3278,10 @@ namespace Prinotix.Manager.Settings
         }
         public static DbCategory ConvertToDbCategory(AssetCategory assetType) => assetType switch
         {
-            AssetCategory.Asset => DbCategory.Asset,
-            AssetCategory.Materials => DbCategory.Material,
-            AssetCategory.Textures => DbCategory.Texture,
-            AssetCategory.Scene => DbCategory.Scene,
+            AssetCategory.Models => DbCategory.Models,
+            AssetCategory.Materials => DbCategory.Materials,
+            AssetCategory.Textures => DbCategory.Textures,
+            AssetCategory.IES => DbCategory.IES,
             _ => throw new ArgumentException(assetType + ": Unknown category!")
         };
 
@@ -3329,7 +3330,7 @@ namespace Prinotix.Manager.Settings
             DbListener?.ResetTime();
         }
 
-        public int GetNumNodes(Tables tables = Tables.Nodes)
+        public int GetNumNodes(Tables tables = Tables.directory)
         {
             return DbService.GetNumNodes(tables);
         }
@@ -3342,7 +3343,7 @@ namespace Prinotix.Manager.Settings
 
         public string GetOption(OptionId option)
         {
-            return DbService.GetOption<string>(option, Column.ValuesString);
+            return DbService.GetOption<string>(option, Column.Data);
         }
 
         private static void GetSubNodes(FolderBase node, int level, List<long> nodeIds)
@@ -3397,7 +3398,7 @@ namespace Prinotix.Manager.Settings
                 {
                     // The stored NodesType value is cast to AssetCategory to choose the node
                     // class.
-                    var type = (AssetCategory)(int)dataRow.Rows[0].Field<long>(Column.NodesType);
+                    var type = (AssetCategory)(int)dataRow.Rows[0].Field<long>(Column.Category);
                     node = MakeNode(dataRow.Rows[0], null, type);
                 }
             }
@@ -3407,9 +3408,9 @@ namespace Prinotix.Manager.Settings
 
         public DataTable GetNodeData(long nodeDbIndex)
         {
-            var query = $"SELECT * FROM {Tables.Nodes}" +
-                        $" LEFT JOIN {Tables.NodesInfo} ON {Tables.NodesInfo}.{Column.DBIndex}={Tables.Nodes}.{Column.NodeInfo}" +
-                        $" WHERE {Tables.Nodes}.{Column.DBIndex}={nodeDbIndex}";
+            var query = $"SELECT * FROM {Tables.directory}" +
+                        $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId}" +
+                        $" WHERE {Tables.directory}.{Column.ID}={nodeDbIndex}";
             return DbService?.DbConnector?.GetTable(query);
         }
     }

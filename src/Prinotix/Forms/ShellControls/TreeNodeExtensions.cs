@@ -73,6 +73,15 @@ namespace Prinotix.Forms.ShellControls
             return copy;
         }
 
+        /// <summary>Loads the children of each node of the collection (a folder lists its subfolders).</summary>
+        public static void UpdateSubnodes(this TreeNodeCollection nodes)
+        {
+            foreach (var node in nodes.OfType<ShellTreeNode>().ToList())
+            {
+                node.UpdateNodes(false, false);
+            }
+        }
+
         /// <summary>Takes the node out of its tree.</summary>
         public static void RemoveNode(TreeNode node)
         {
