@@ -19,14 +19,15 @@ namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Properties;
     using Prinotix.Manager.Localization.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public sealed class BitmapCompareForm : MetroForm
     {
         public static IWin32Window OwnerWindow { get; set; }
 
-        public static ActionDefault DefaultActions = ActionDefault.ShowDialog | ActionDefault.ApplyToAll |
-                                                ActionDefault.SetAsDefaultAction;
+        public static ActionDefault DefaultActions = ActionDefault.DoNotChange | ActionDefault.ApplyToSession |
+                                                ActionDefault.SetDefault;
 
-        public ActionDefault DefaultAction { get; private set; } = ActionDefault.ShowDialog;
+        public ActionDefault DefaultAction { get; private set; } = ActionDefault.DoNotChange;
 
         private readonly string _sourceDescription;
         private readonly string _targetDescription;
@@ -94,17 +95,17 @@ namespace Prinotix.Manager.Forms
 
             // The combo lists only the actions enabled in the shared static DefaultActions. That
             // field applies to every instance of this form.
-            if (DefaultActions.HasFlag(ActionDefault.ShowDialog))
+            if (DefaultActions.HasFlag(ActionDefault.DoNotChange))
             {
                 actions.Add(Resources.BitmapCompare_ShowDialog);
             }
 
-            if (DefaultActions.HasFlag(ActionDefault.ApplyToAll))
+            if (DefaultActions.HasFlag(ActionDefault.ApplyToSession))
             {
                 actions.Add(Resources.BitmapCompare_ApplyToAll);
             }
 
-            if (DefaultActions.HasFlag(ActionDefault.SetAsDefaultAction))
+            if (DefaultActions.HasFlag(ActionDefault.SetDefault))
             {
                 actions.Add(Resources.BitmapCompare_SetAsDefaultAction);
             }
@@ -125,7 +126,7 @@ namespace Prinotix.Manager.Forms
             // Skip is the result until a button picks another option. DestinationFile has no case
             // for Skip and throws ArgumentOutOfRangeException, so callers must check CollectOption
             // before reading it.
-            CollectOption = DuplicateFileCollect.Skip;
+            CollectOption = DuplicateFileCollect.DisplayFileCompareDialog;
 
             // This fires SelectedIndexChanged, which sets the enabled state of the rename panel
             // and the copy buttons. The items must already be in the list, or index 0 is out of
@@ -143,13 +144,13 @@ namespace Prinotix.Manager.Forms
             
             // The description goes straight into a readonly field through the out parameter. When
             // the thumbnail is null, the picture box stays empty with its grey background.
-            var image = ThumbnailsRender.GetThumbnail(sourceFile, size, out _sourceDescription, true);
+            var image = ThumbnailsRender.GetThumbnail(sourceFile, size, ref _sourceDescription, true);
             if (image != null)
             {
                 SetupPictureBox(pictureBoxCurrent, image);
             }
 
-            image = ThumbnailsRender.GetThumbnail(destinationFile, size, out _targetDescription, true);
+            image = ThumbnailsRender.GetThumbnail(destinationFile, size, ref _targetDescription, true);
             if (image != null)
             {
                 SetupPictureBox(pictureBoxDestination, image);
@@ -297,16 +298,16 @@ namespace Prinotix.Manager.Forms
             {
                 switch (CollectOption)
                 {
-                    case DuplicateFileCollect.Keep:
+                    case DuplicateFileCollect.KeepOldPath:
                         return _currentFile;
 
-                    case DuplicateFileCollect.Rename:
+                    case DuplicateFileCollect.SetNewPath:
                         return destinationPathOriginal;
 
-                    case DuplicateFileCollect.CopyReplace:
+                    case DuplicateFileCollect.SetNewPathReplace:
                         return destinationPathOriginal;
 
-                    case DuplicateFileCollect.CopyReplaceAndRename:
+                    case DuplicateFileCollect.SetNewPathNotReplaceAutoRename:
                         return AssetPath.Combine(
                             destinationDirectory, textBoxNewDestinationName.Text + labelExtension.Text);
 
@@ -472,25 +473,25 @@ namespace Prinotix.Manager.Forms
             switch (comboBoxDefaultAction.SelectedIndex)
             {
                 case 0:
-                    DefaultAction = ActionDefault.ShowDialog;
+                    DefaultAction = ActionDefault.DoNotChange;
                     break;
                 case 1:
-                    DefaultAction = ActionDefault.ApplyToAll;
+                    DefaultAction = ActionDefault.ApplyToSession;
                     break;
                 case 2:
-                    DefaultAction = ActionDefault.SetAsDefaultAction;
+                    DefaultAction = ActionDefault.SetDefault;
                     break;
             }
 
             // The name can only be edited while the dialog is still shown for each conflict. For
             // later conflicts the name is chosen automatically, which the button text below
             // reflects.
-            panelRenameEdit.Enabled = (DefaultAction == ActionDefault.ShowDialog);
+            panelRenameEdit.Enabled = (DefaultAction == ActionDefault.DoNotChange);
 
             // Copy, Replace and Relink is unavailable when the choice is meant to become the
             // default action.
-            buttonCopyRelink.Enabled = DefaultAction != ActionDefault.SetAsDefaultAction;
-            if (DefaultAction == ActionDefault.ShowDialog)
+            buttonCopyRelink.Enabled = DefaultAction != ActionDefault.SetDefault;
+            if (DefaultAction == ActionDefault.DoNotChange)
             {
                 buttonCopyRename.Text = Resources.BitmapCompare_CopyAndRename;
             }
@@ -511,19 +512,19 @@ namespace Prinotix.Manager.Forms
 
         private void buttonKeepCurrentLinks_Click(object sender, EventArgs e)
         {
-            CollectOption = DuplicateFileCollect.Keep;
+            CollectOption = DuplicateFileCollect.KeepOldPath;
             Close();
         }
 
         private void buttonUpdateAssetLink_Click(object sender, EventArgs e)
         {
-            CollectOption = DuplicateFileCollect.Rename;
+            CollectOption = DuplicateFileCollect.SetNewPath;
             Close();
         }
 
         private void buttonCopyRelink_Click(object sender, EventArgs e)
         {
-            CollectOption = DuplicateFileCollect.CopyReplace;
+            CollectOption = DuplicateFileCollect.SetNewPathReplace;
             Close();
         }
 
@@ -537,7 +538,7 @@ namespace Prinotix.Manager.Forms
                 return;
             }
 
-            CollectOption = DuplicateFileCollect.CopyReplaceAndRename;
+            CollectOption = DuplicateFileCollect.SetNewPathNotReplaceAutoRename;
 
             Close();
         }
