@@ -81,6 +81,40 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void GalleryPreviewsAreAttachedReorderedAndReadBack(string engine)
+        {
+            var db = New(engine, "gallery");
+            var chair = db.AddFile(Chair, null).Value;
+            var front = Path.ChangeExtension(Chair, ".front.jpg");
+            var side = Path.ChangeExtension(Chair, ".side.jpg");
+
+            Assert.True(db.AddAttachShortCuts(chair, new List<string> { front, side }));
+            Assert.Equal(new[] { front, side }, db.GetGalleryShortCuts(chair));
+
+            var ids = db.GetDataItemIDs(new[] { front, side }).ToDictionary(item => item.path, item => item.id);
+            db.ReorderShortCuts(chair, new Dictionary<long, int> { [ids[front]] = 2, [ids[side]] = 1 });
+            Assert.Equal(new[] { side, front }, db.GetGalleryShortCuts(chair, useCache: false));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void TagShortcutsAreCopiedMovedAndRemoved(string engine)
+        {
+            var db = New(engine, "shortcuts");
+            var wood = db.AddDirectory(DirectoryType.Favorites, "Wood", null, 0, DbCategory.Models).Value;
+            var oak = db.AddDirectory(DirectoryType.Favorites, "Oak", null, 0, DbCategory.Models).Value;
+            var old = db.AddDirectory(DirectoryType.Favorites, "Old", null, 0, DbCategory.Models).Value;
+            db.AddShortCuts(wood, new List<string> { Chair, Lamp });
+
+            db.CopyShortCuts(wood, oak, new List<string> { Chair });
+            db.MoveShortCuts(old, wood, new List<string> { Lamp });
+            db.RemoveShortCuts(new List<string> { Chair }, wood);
+
+            Assert.Empty(db.GetItemsByCategories(new[] { wood }));
+            Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { oak }).ToArray());
+            Assert.Equal(new[] { Lamp }, db.GetItemsByCategories(new[] { old }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void DirectoryIsMovedUnderAnotherOne(string engine)
         {
             var db = New(engine, "move");
@@ -106,6 +140,26 @@ namespace Prinotix.Tests.Database
             Assert.Null(db.GetDataItemID(Path.GetDirectoryName(Chair), Tables.directorydata));
             Assert.Null(db.GetDataItemID(Chair));
             Assert.Equal(new[] { Lamp }, db.FindFilesInSubFolders(ByName(".max")));
+        }
+
+        [Fact]
+        public void EmbeddingMirrorOfTheServerCatalogueFindsTheNearestFile()
+        {
+            var db = New("mariadb", "mirror");
+            var files = new List<string> { Chair, Lamp, Path.Combine(Root, "rug.max") };
+            db.AddFiles(files);
+            var ids = db.GetDataItemIDs(files).Select(item => item.id).ToArray();
+            // Unit vectors stored as little-endian half floats: (1,0,0,0), (0,1,0,0), (.5,.5,.5,.5).
+            var halves = new[] { new ushort[] { 0x3C00, 0, 0, 0 }, new ushort[] { 0, 0x3C00, 0, 0 }, new ushort[] { 0x3800, 0x3800, 0x3800, 0x3800 } };
+            for (var i = 0; i < ids.Length; i++)
+                db.DbConnector.UpdateTable($"INSERT INTO {Tables.filedata_embedding} ({Column.FileDataId}, {Column.Embedding}) VALUES ({ids[i]}, @e)",
+                    new[] { db.DbConnector.GetDbParameter("@e", halves[i].SelectMany(System.BitConverter.GetBytes).ToArray()) });
+            var mirror = Path.Combine(TestFiles.NewFolder("mirror"), "embeddings.db");
+
+            Assert.True(db.RebuildEmbeddingMirror(mirror, out var copied, warmVectorCache: false));
+
+            Assert.Equal(3, copied);
+            Assert.Equal(new[] { ids[0], ids[2] }, db.FindSimilarInEmbeddingMirror(mirror, new[] { 1f, 0.1f, 0f, 0f }, topK: 2).Select(item => item.FileDataId));
         }
 
         [Theory, MemberData(nameof(Engines))]

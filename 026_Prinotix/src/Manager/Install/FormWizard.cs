@@ -8,11 +8,14 @@ using System.Windows.Forms;
 using Prinotix.Manager.Install.Helpers;
 using Prinotix.Manager.Install.Localization;
 using Prinotix.Manager.Install.Properties;
+using Prinotix.Manager.Install.Controls;
 using Prinotix.Forms;
 
 namespace Prinotix.Manager.Install
 {
+    using Prinotix.Manager.Install.Localization;
     using Prinotix.Manager.Install.Properties;
+    using WrapperForm = Prinotix.Manager.Install.Controls.WrapperForm;
     public class FormWizard : WrapperForm
     {
         /// <summary>
