@@ -67,6 +67,8 @@ namespace Prinotix
             DesktopSearch = 109,
             [Description("Collect Assets")]
             CollectAssets = 110,
+            [Description("3ds Max")]
+            Max = 111,
             // The batch window's own name for its product (74: its manual and licence library).
             [Description("Batch Render&Relink")]
             BatchRenderRelink = BatchRenderRelink_2,

@@ -340,7 +340,7 @@ namespace Prinotix.Manager
 					}
 
 					listItem.ItemData.EnsureFileMetaCached();
-					string rendererShort = Renderer.GetRendererShort(listItem.ItemData.FileRenderer);
+					string rendererShort = Prinotix.MaxBindings.Plugin.Renderer.GetRendererShort(listItem.ItemData.FileRenderer);
 
 					// A file whose renderer has no short name always passes. So does a renderer
 					// missing from the dictionary, so renderers seen for the first time stay
@@ -1954,6 +1954,30 @@ namespace Prinotix.Manager
 			// initialise item data; the cheaper filters run first and the per-item check stops at
 			// the first filter that hides the item.
 			return allFilters.Except(leftFilters).Concat(leftFilters).ToArray();
+		}
+
+		/// <summary>Where the item's file lies: on an external (removable) drive, else on a local one.</summary>
+		public static NavCategory DetermineContentType(Prinotix.Manager.AssetData.ItemData data)
+		{
+			var path = data?.Item?.Name;
+			if (string.IsNullOrEmpty(path) || !System.IO.Path.IsPathRooted(path)) return NavCategory.Local;
+			try
+			{
+				var root = System.IO.Path.GetPathRoot(path);
+				return !string.IsNullOrEmpty(root) && new System.IO.DriveInfo(root).DriveType == System.IO.DriveType.Removable
+					? NavCategory.ExternalDevices
+					: NavCategory.Local;
+			}
+			catch (ArgumentException)
+			{
+				return NavCategory.Local;
+			}
+		}
+
+		/// <summary>Where the item is kept: <see cref="NavCategory.Local"/> while the catalogue holds no category for it.</summary>
+		public static NavCategory DetermineNavCategory(Prinotix.Manager.AssetData.ItemData data)
+		{
+			return data?.Categories == null || data.Categories.Length == 0 ? NavCategory.Local : DetermineContentType(data);
 		}
 	};
 }

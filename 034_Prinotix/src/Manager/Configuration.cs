@@ -21,6 +21,8 @@ using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
 using Prinotix.Shared;
 using Thumbnail = Prinotix.Drawing.Thumbnail;
+using ModelMerge = Prinotix.Configuration.ModelMerge;
+using MaterialMerge = Prinotix.Configuration.MaterialMerge;
 
 namespace Prinotix.Manager
 {
@@ -34,7 +36,7 @@ namespace Prinotix.Manager
             // from Prinotix.Configuration.Settings, so for that plugin every property below stays
             // null and only GetSettings() returns data.
             settings = plugin switch {
-                Plugin.BatchRenderStudio => BatchSettings.Load(paths.ConfigFile),
+                Plugin.BatchRenderRelink => BatchSettings.Load(paths.ConfigFile),
                 _ => Prinotix.Configuration.Settings.Load(paths.ConfigFile)
             };
 
@@ -142,18 +144,18 @@ namespace Prinotix.Manager
                 public string SubstanceRender {
                     get
                     {
-                        // Blank or missing paths are filled lazily from Thumbnail.SbsRenderPath
+                        // Blank or missing paths are filled lazily from Prinotix.Drawing.Thumbnail.SbsRenderPath
                         // and written back, so the first read also changes the stored settings.
                         if (string.IsNullOrWhiteSpace(settings.Explorer.SubstanceRender))
                         {
-                            settings.Explorer.SubstanceRender = Thumbnail.SbsRenderPath;
+                            settings.Explorer.SubstanceRender = Prinotix.Drawing.Thumbnail.SbsRenderPath;
                         }
 
                         return settings.Explorer.SubstanceRender;
                     }
-                    // The trimmed value goes both to the settings and to Thumbnail.SbsRenderPath,
+                    // The trimmed value goes both to the settings and to Prinotix.Drawing.Thumbnail.SbsRenderPath,
                     // which keeps the two in step. A null value stays null.
-                    set => settings.Explorer.SubstanceRender = Thumbnail.SbsRenderPath = value?.Trim();
+                    set => settings.Explorer.SubstanceRender = Prinotix.Drawing.Thumbnail.SbsRenderPath = value?.Trim();
                 }
 
                 public string GetCache()
@@ -292,7 +294,7 @@ namespace Prinotix.Manager
                         flags = (SearchFlags) 0x2;
                     }
 
-                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.Length) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Color) && !flags.HasFlag(SearchFlags.Categories)) {
+                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.UserComment) && !flags.HasFlag(SearchFlags.DirectoryName) && !flags.HasFlag(SearchFlags.ByColor) && !flags.HasFlag(SearchFlags.Categories)) {
                         flags |= SearchFlags.FileName;
                     }
 
@@ -312,7 +314,7 @@ namespace Prinotix.Manager
                         flags = (SearchFlags) 0x2;
                     }
 
-                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.Size) && !flags.HasFlag(SearchFlags.Categories) && !flags.HasFlag(SearchFlags.Length)) {
+                    if (!flags.HasFlag(SearchFlags.FileName) && !flags.HasFlag(SearchFlags.DirectoryName) && !flags.HasFlag(SearchFlags.Categories) && !flags.HasFlag(SearchFlags.UserComment)) {
                         flags |= SearchFlags.FileName;
                     }
 
@@ -435,7 +437,7 @@ namespace Prinotix.Manager
                 #region CollectExclude
 
                 // get
-                public string[] GetCollectExclude() { return settings.ExternalFiles.CollectExclude.Keys.SelectToArray(); }
+                public string[] GetCollectExclude() { return settings.ExternalFiles.CollectExclude.Keys.ToArray(); }
 
                 // get
                 public bool GetCollectExclude(string extension) {
@@ -512,7 +514,7 @@ namespace Prinotix.Manager
                         // file.
                         if (presetName == DEFAULT_PRESET && excludes.Length == 0)
                         {
-                            excludes = MaxScript.OnExecuteMaxScript<string[]>("PrinotixExcludeList.GetDefaultExcludes()", Plugin.MaxTools);
+                            excludes = MaxScript.OnExecuteMaxScript<string[]>("PrinotixExcludeList.GetDefaultExcludes()", Plugin.Max);
                             AddPreset(presetName, excludes);
                         }
 
@@ -577,7 +579,7 @@ namespace Prinotix.Manager
                     // The old section is deleted first, so the preset holds only what MaxScript
                     // returns now.
                     IniSettings.DelIniSetting(ExcludePresetIni, DEFAULT_PRESET);
-                    string[] excludes = MaxScript.OnExecuteMaxScript<string[]>("PrinotixExcludeList.GetDefaultExcludes()", Plugin.MaxTools);
+                    string[] excludes = MaxScript.OnExecuteMaxScript<string[]>("PrinotixExcludeList.GetDefaultExcludes()", Plugin.Max);
                     AddPreset(DEFAULT_PRESET, excludes);
                 }
 
@@ -607,12 +609,12 @@ namespace Prinotix.Manager
 
                 #region ProxyPreview
 
-                public int GetDefaultPreviewFaces(Proxy proxy)
+                public int GetDefaultPreviewFaces(Prinotix.MaxBindings.Plugin.Proxy proxy)
                 {
                     // 0 means no preview count. It is returned when there is no proxy view, the
                     // default display is Unset, there are no preview entries, or no renderer is
                     // found.
-                    if (proxy?.ProxyView == null || proxy.ProxyView.Default == ProxyView.Display.Unset) {
+                    if (proxy?.ProxyView == null || proxy.ProxyView.Default == ProxyView.Display.Unknown) {
                         return 0;
                     }
 
@@ -630,7 +632,7 @@ namespace Prinotix.Manager
                     // Order of choice: first the count saved for this renderer's flags, then the
                     // DefaultValue of the preview for the default display, then the DefaultValue
                     // of the first preview.
-                    if (settings.MergeOptions.Proxy.TryGetValue(renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
+                    if (settings.MergeOptions.Proxy.TryGetValue((Prinotix.Configuration.Renderer)renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
                         num = data.NumElements;
                     }
                     else if (renderer.Proxy.ProxyView.NumElements.ContainsKey(renderer.Proxy.ProxyView.Default)) {
@@ -652,11 +654,11 @@ namespace Prinotix.Manager
                     return num;
                 }
 
-                public int GetDefaultPreviewType(Proxy proxy)
+                public int GetDefaultPreviewType(Prinotix.MaxBindings.Plugin.Proxy proxy)
                 {
                     // -1 means no saved choice. Only a per-renderer entry in settings gives an
                     // index. The proxy's own data is used only to decide whether to look.
-                    if (proxy?.ProxyView == null || proxy.ProxyView.Default == ProxyView.Display.Unset) {
+                    if (proxy?.ProxyView == null || proxy.ProxyView.Default == ProxyView.Display.Unknown) {
                         return -1;
                     }
 
@@ -670,7 +672,7 @@ namespace Prinotix.Manager
                         return -1;
                     }
 
-                    if (settings.MergeOptions.Proxy.TryGetValue(renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
+                    if (settings.MergeOptions.Proxy.TryGetValue((Prinotix.Configuration.Renderer)renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
                         return data.Index;
                     }
 
@@ -686,14 +688,14 @@ namespace Prinotix.Manager
                 public bool RendererCanGenerateProxy {
                     get
                     {
-                        Proxy proxy = PluginManager.Renderer.CurrentRenderer.Proxy;
+                        Prinotix.MaxBindings.Plugin.Proxy proxy = PluginManager.Renderer.CurrentRenderer.Proxy;
                         return proxy != null && proxy.CanGenerate;
                     }
                 }
 
-                public bool IsSiniProxSiAvailable { get => MaxScript.OnExecuteMaxScript<bool>("classOf ProxSi == GeometryClass", Plugin.MaxTools); }
+                public bool IsSiniProxSiAvailable { get => MaxScript.OnExecuteMaxScript<bool>("classOf ProxSi == GeometryClass", Plugin.Max); }
 
-                public bool IsSmartRefsAvailable { get => MaxScript.OnExecuteMaxScript<bool>("classOf SmartRefs == Interface", Plugin.MaxTools); }
+                public bool IsSmartRefsAvailable { get => MaxScript.OnExecuteMaxScript<bool>("classOf SmartRefs == Interface", Plugin.Max); }
 
                 #endregion
 
@@ -701,8 +703,8 @@ namespace Prinotix.Manager
                     get
                     {
                         // Auto => Import when Renderer not support Proxy
-                        ModelMerge flag = settings.MergeOptions.ModelMerge == ModelMerge.Auto && !RendererSupportProxy
-                            ? ModelMerge.Import
+                        ModelMerge flag = settings.MergeOptions.ModelMerge == ModelMerge.AsProxy && !RendererSupportProxy
+                            ? ModelMerge.AsXref
                             : settings.MergeOptions.ModelMerge;
                         return flag;
                     }
@@ -714,8 +716,8 @@ namespace Prinotix.Manager
                     {
                         // A stored SceneMerge reads back as SceneFileMerge. The setter stores any
                         // value unchanged.
-                        MaterialMerge flag = settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.SceneMerge
-                            ? MaterialMerge.SceneFileMerge
+                        MaterialMerge flag = settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.KeepName
+                            ? MaterialMerge.UseMergedMaterial
                             : (MaterialMerge)settings.MergeOptions.SceneMaterialMerge;
                         return flag;
                     }

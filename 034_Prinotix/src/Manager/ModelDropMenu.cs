@@ -272,7 +272,7 @@ namespace Prinotix.Manager
             items.Add(new ToolStripSeparator());
 
             // --- Place & Paint --------------------------------------------------------
-            ToolStripMenuItem defaultItem = AddAction(items, Resources.ModelDropMenu_PlaceAndPaint, () => Run(ModelDropAction.PlacePaint));
+            ToolStripMenuItem defaultItem = AddAction(items, Resources.ModelDropMenu_PlaceAndPaint, () => Run(ModelDropAction.PlaceAndPaint));
             // The bold font is owned by this menu and disposed in Menu_Closed.
             _boldFont = new Font(defaultItem.Font, FontStyle.Bold);
             defaultItem.Font = _boldFont;
@@ -284,11 +284,11 @@ namespace Prinotix.Manager
             _paintOnItems = AddTargetItems(items,
                 Resources.ModelDropMenu_PlaceAndPaintOnObject,
                 Resources.ModelDropMenu_PlaceAndPaintOnGroup,
-                ModelDropAction.PlacePaintOnParent, ICON_FORMAT_PAINT);
+                ModelDropAction.PlaceAndPaintOnObject, ICON_FORMAT_PAINT);
             AddAction(items, Resources.ModelDropMenu_PlaceAtCursor, () => Run(ModelDropAction.PlaceAtCursor)).Image = GetIcon(ICON_PIN_DROP, IconColor);
-            AddAction(items, Resources.ModelDropMenu_MergeOriginalPosition, () => Run(ModelDropAction.MergeOriginalPosition)).Image = GetIcon(ICON_OPEN_WITH, IconColor);
+            AddAction(items, Resources.ModelDropMenu_MergeOriginalPosition, () => Run(ModelDropAction.MergeOriginal)).Image = GetIcon(ICON_OPEN_WITH, IconColor);
 
-            ToolStripMenuItem xrefMergeItem = AddAction(items, Resources.ExplorerMenu_MergeAsXRefScene, () => Run(ModelDropAction.MergeAsXRefScene));
+            ToolStripMenuItem xrefMergeItem = AddAction(items, Resources.ExplorerMenu_MergeAsXRefScene, () => Run(ModelDropAction.MergeXRefScene));
             xrefMergeItem.Enabled = _hasMaxFiles;
             xrefMergeItem.Image = GetIcon(ICON_LINK, IconColor);
             items.Add(new ToolStripSeparator());
@@ -301,7 +301,7 @@ namespace Prinotix.Manager
             foreach (ToolStripMenuItem item in AddTargetItems(items,
                 replaceObjectText,
                 Resources.ModelDropMenu_ReplaceGroup,
-                ModelDropAction.ReplaceObjectHead, ICON_MY_LOCATION))
+                ModelDropAction.ReplaceUnderCursor, ICON_MY_LOCATION))
             {
                 // Replacing an object needs exactly one file; AND keeps items that AddTargetItems
                 // already disabled, such as the one shown when nothing is under the cursor.
@@ -323,10 +323,10 @@ namespace Prinotix.Manager
             items.Add(new ToolStripSeparator());
 
             // --- Apply another method on the same files ------------------------------
-            _mergeDialogStepItem = AddStep(items, Resources.ModelDropMenu_MergeDialogStep, ModelDropAction.ShowMergeDialog);
+            _mergeDialogStepItem = AddStep(items, Resources.ModelDropMenu_MergeDialogStep, ModelDropAction.MergeDialogStep);
             _mergeDialogStepItem.Image = GetIcon(ICON_CALL_MERGE, IconColor);
 
-            var importItem = AddStep(items, Resources.ModelDropMenu_ImportWithOptions, ModelDropAction.ImportWithOptions);
+            var importItem = AddStep(items, Resources.ModelDropMenu_ImportWithOptions, ModelDropAction.ImportStep);
             importItem.Enabled = _hasImportFiles;
             importItem.Image = GetIcon(ICON_TUNE, IconColor);
 
@@ -407,7 +407,7 @@ namespace Prinotix.Manager
             {
                 // Release the paused session before the mode switch.
                 ReleaseSession();
-                Config.MergeOptions.DropMenu.Mode = Prinotix.Configuration.DropMenuMode.Disabled;
+                Config.MergeOptions.DropMenu.Mode = Prinotix.Configuration.DropMenuMode.Off;
             });
             _tooltip.SetToolTip(neverShowItem, Resources.ModelDropMenu_DontShowMenuTooltip);
             neverShowItem.Image = GetIcon(ICON_VISIBILITY_OFF, IconColor);
@@ -448,10 +448,10 @@ namespace Prinotix.Manager
                 OnMergeOptionsChanged();
             });
 
-            AddMergeAsRadio(dropDownItems, ModelMerge.Proxy, Resources.ModelDropMenu_Proxy);
-            AddMergeAsRadio(dropDownItems, ModelMerge.XrefObjects, Resources.ModelDropMenu_XrefObjects);
-            AddMergeAsRadio(dropDownItems, ModelMerge.SiniProxSi, Resources.ModelDropMenu_SiniProxSi);
-            AddMergeAsRadio(dropDownItems, ModelMerge.SmartRefs, Resources.ModelDropMenu_SmartRefs);
+            AddMergeAsRadio(dropDownItems, ModelMerge.AsProxy, Resources.ModelDropMenu_Proxy);
+            AddMergeAsRadio(dropDownItems, ModelMerge.AsXref, Resources.ModelDropMenu_XrefObjects);
+            AddMergeAsRadio(dropDownItems, ModelMerge.AsSiniProxSi, Resources.ModelDropMenu_SiniProxSi);
+            AddMergeAsRadio(dropDownItems, ModelMerge.AsSmartRefs, Resources.ModelDropMenu_SmartRefs);
 
             dropDownItems.Add(new ToolStripSeparator());
             _proxyFileUseItem = AddToggle(dropDownItems, Resources.ModelsPanel_UseExistingProxyFile, Config.MergeOptions.ProxyFileUse, value =>
@@ -493,10 +493,10 @@ namespace Prinotix.Manager
             MaterialMerge current = Config.Properties.MergeOptions.SceneMaterialMerge;
             foreach (KeyValuePair<MaterialMerge, string> option in new[]
             {
-                new KeyValuePair<MaterialMerge, string>(MaterialMerge.Current, Resources.ModelsPanel_UseSceneMaterial),
-                new KeyValuePair<MaterialMerge, string>(MaterialMerge.MergedReplaceDuplicate, Resources.ModelsPanel_UseMergedMaterial),
-                new KeyValuePair<MaterialMerge, string>(MaterialMerge.MergedRename, Resources.ModelsPanel_AutoRenameMergedMaterial),
-                new KeyValuePair<MaterialMerge, string>(MaterialMerge.Dialog, Resources.MergeOptions_DisplayDialog)
+                new KeyValuePair<MaterialMerge, string>(MaterialMerge.UseSceneMaterial, Resources.ModelsPanel_UseSceneMaterial),
+                new KeyValuePair<MaterialMerge, string>(MaterialMerge.UseMergedMaterial, Resources.ModelsPanel_UseMergedMaterial),
+                new KeyValuePair<MaterialMerge, string>(MaterialMerge.AutoRename, Resources.ModelsPanel_AutoRenameMergedMaterial),
+                new KeyValuePair<MaterialMerge, string>(MaterialMerge.AskUser, Resources.MergeOptions_DisplayDialog)
             })
             {
                 MaterialMerge materialMerge = option.Key;
@@ -642,19 +642,19 @@ namespace Prinotix.Manager
 
             // The merge dialog step needs .max files and is unavailable when SmartRefs proxy
             // merging is selected.
-            _mergeDialogStepItem.Enabled = _hasMaxFiles && !(proxy && merge == ModelMerge.SmartRefs);
+            _mergeDialogStepItem.Enabled = _hasMaxFiles && !(proxy && merge == ModelMerge.AsSmartRefs);
 
             _mergeRegularRadio.Checked = !proxy;
             foreach (KeyValuePair<ModelMerge, RadioToolStripMenuItem> radio in _mergeAsRadios)
             {
                 radio.Value.Checked = proxy && radio.Key == merge;
             }
-            _mergeAsRadios[ModelMerge.Proxy].Enabled = Config.Properties.MergeOptions.RendererCanGenerateProxy;
-            _mergeAsRadios[ModelMerge.XrefObjects].Enabled = _hasMaxFiles;
-            _mergeAsRadios[ModelMerge.SiniProxSi].Enabled = _isSiniProxSiAvailable;
-            _mergeAsRadios[ModelMerge.SmartRefs].Enabled = _isSmartRefsAvailable && _hasMaxFiles;
-            _proxyFileUseItem.Enabled = proxy && merge == ModelMerge.Proxy;
-            _xrefOptionsItem.Enabled = proxy && merge == ModelMerge.XrefObjects && _hasMaxFiles;
+            _mergeAsRadios[ModelMerge.AsProxy].Enabled = Config.Properties.MergeOptions.RendererCanGenerateProxy;
+            _mergeAsRadios[ModelMerge.AsXref].Enabled = _hasMaxFiles;
+            _mergeAsRadios[ModelMerge.AsSiniProxSi].Enabled = _isSiniProxSiAvailable;
+            _mergeAsRadios[ModelMerge.AsSmartRefs].Enabled = _isSmartRefsAvailable && _hasMaxFiles;
+            _proxyFileUseItem.Enabled = proxy && merge == ModelMerge.AsProxy;
+            _xrefOptionsItem.Enabled = proxy && merge == ModelMerge.AsXref && _hasMaxFiles;
             // _mergeAsRadios[merge] assumes the stored ModelMerge is one of the four radios added
             // in BuildMergeAsMenu; any other value throws here.
             _mergeAsItem.ShortcutKeyDisplayString = proxy ? _mergeAsRadios[merge].Text : _mergeRegularRadio.Text;
@@ -918,7 +918,7 @@ namespace Prinotix.Manager
 
         private int Run(ModelDropAction action, ulong targetHandle)
         {
-            return MaxScript.OnDragDropListItems(_listView, _dragData, _type, Target.Scene, targetHandle, _keys, _dropPoint, action);
+            return MaxScript.OnDragDropListItems(_listView, _dragData, _type, Target.ViewPort, targetHandle, _keys, _dropPoint, action);
         }
 
         private void Reopen(int sessionCount)
@@ -931,7 +931,7 @@ namespace Prinotix.Manager
         {
             if (_sessionCount > 0)
             {
-                Run(ModelDropAction.EndMergeSession);
+                Run(ModelDropAction.ReleaseSession);
             }
         }
 
@@ -1053,7 +1053,7 @@ namespace Prinotix.Manager
 
         private string GetIniValue(string key, string defaultValue)
         {
-            string value = Settings.IniSettings.GetIniSetting(_placeIniFile, PLACE_SECTION, key, "");
+            string value = Prinotix.Settings.IniSettings.GetIniSetting(_placeIniFile, PLACE_SECTION, key, "");
             // A blank or whitespace value counts as missing, so the caller's default applies.
             return string.IsNullOrWhiteSpace(value) ? defaultValue : value;
         }
@@ -1069,7 +1069,7 @@ namespace Prinotix.Manager
         {
             // Every ini write notifies the main panel with the changed key, so it can refresh the
             // matching control.
-            Settings.IniSettings.SetIniSetting(_placeIniFile, PLACE_SECTION, key, value, false);
+            Prinotix.Settings.IniSettings.SetIniSetting(_placeIniFile, PLACE_SECTION, key, value, false);
             RaiseNotification(NotificationKind.PlaceOption, key);
         }
 

@@ -78,6 +78,8 @@ namespace Prinotix.Manager.AssetData
 
         internal bool IsAsset => _item is AssetListItem;
 
+        internal ListItemBase Item => _item;
+
         /// <summary>
         /// Applies a database flag to each single control type contained in itemType, then shows or
         /// hides the matching badge. For example HasThumbnail | HasComment is handled as two

@@ -94,21 +94,21 @@ namespace Prinotix.Manager.Assets
 
                 switch (item.BitmapInfo.Type)
                 {
-                    case BitmapTypes.Targa:
-                    case BitmapTypes.Bmp:
-                    case BitmapTypes.Gif:
-                    case BitmapTypes.Jpg:
-                    case BitmapTypes.People:
-                    case BitmapTypes.Tiff:
-                    case BitmapTypes.ArticuleFour:
-                    case BitmapTypes.DdsTexture:
-                    case BitmapTypes.Png:
-                    case BitmapTypes.Jpeg2000:
-                    case BitmapTypes.TgaMultiImage:
-                    case BitmapTypes.JpgMultiImage:
-                    case BitmapTypes.Exr:
-                    case BitmapTypes.Ies:
-                    case BitmapTypes.MaxBitmap:
+                    case BitmapTypes.BMM_LINE_ART:
+                    case BitmapTypes.BMM_PALETTED:
+                    case BitmapTypes.BMM_GRAY_8:
+                    case BitmapTypes.BMM_GRAY_16:
+                    case BitmapTypes.BMM_TRUE_16:
+                    case BitmapTypes.BMM_TRUE_32:
+                    case BitmapTypes.BMM_TRUE_64:
+                    case BitmapTypes.BMM_TRUE_24:
+                    case BitmapTypes.BMM_TRUE_48:
+                    case BitmapTypes.BMM_BMP_4:
+                    case BitmapTypes.BMM_REALPIX_32:
+                    case BitmapTypes.BMM_FLOAT_RGBA_32:
+                    case BitmapTypes.BMM_FLOAT_GRAY_32:
+                    case BitmapTypes.BMM_FLOAT_RGB_32:
+                    case BitmapTypes.BMM_FLOAT_A_32:
                         description = item.BitmapInfo.Type.GetDescription();
                         break;
                 }
@@ -131,21 +131,21 @@ namespace Prinotix.Manager.Assets
                 // alpha flag.
                 switch (item.BitmapInfo.Type)
                 {
-                    case BitmapTypes.Targa:
-                    case BitmapTypes.Bmp:
-                    case BitmapTypes.Gif:
-                    case BitmapTypes.Jpg:
-                    case BitmapTypes.People:
-                    case BitmapTypes.Tiff:
-                    case BitmapTypes.ArticuleFour:
-                    case BitmapTypes.DdsTexture:
-                    case BitmapTypes.Png:
-                    case BitmapTypes.Jpeg2000:
-                    case BitmapTypes.TgaMultiImage:
-                    case BitmapTypes.JpgMultiImage:
-                    case BitmapTypes.Exr:
-                    case BitmapTypes.Ies:
-                    case BitmapTypes.MaxBitmap:
+                    case BitmapTypes.BMM_LINE_ART:
+                    case BitmapTypes.BMM_PALETTED:
+                    case BitmapTypes.BMM_GRAY_8:
+                    case BitmapTypes.BMM_GRAY_16:
+                    case BitmapTypes.BMM_TRUE_16:
+                    case BitmapTypes.BMM_TRUE_32:
+                    case BitmapTypes.BMM_TRUE_64:
+                    case BitmapTypes.BMM_TRUE_24:
+                    case BitmapTypes.BMM_TRUE_48:
+                    case BitmapTypes.BMM_BMP_4:
+                    case BitmapTypes.BMM_REALPIX_32:
+                    case BitmapTypes.BMM_FLOAT_RGBA_32:
+                    case BitmapTypes.BMM_FLOAT_GRAY_32:
+                    case BitmapTypes.BMM_FLOAT_RGB_32:
+                    case BitmapTypes.BMM_FLOAT_A_32:
                         hasAlpha = item.BitmapInfo.HasAlfa;
                         break;
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Windows.Automation;
+using System.Windows.Automation.Provider;
 using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;

@@ -19,6 +19,7 @@ using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Shared;
+using ItemData = Prinotix.Manager.AssetData.ItemData;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
@@ -370,7 +371,7 @@ namespace Prinotix.Manager.ToolStripStatus
             {
                 foreach (ListItemBase item in listItems)
                 {
-                    AssetMetaData md = item?.ItemData?.AssetMetaData;
+                    ItemData md = item?.ItemData;
 
                     if (md is null || !md.IsInit)
                     {
@@ -438,7 +439,7 @@ namespace Prinotix.Manager.ToolStripStatus
             // map items to their category key
             void Map(ListItemBase item)
             {
-                AssetMetaData md = item.ItemData.AssetMetaData;
+                ItemData md = item.ItemData;
                 NavCategory dbt = AssetFilters.DetermineContentType(md);
                 NavCategory target = realNav ?? dbt;
 
@@ -446,7 +447,7 @@ namespace Prinotix.Manager.ToolStripStatus
                     target == NavCategory.RecentFiles ||
                     target == NavCategory.ExternalDevices)
                 {
-                    currentCategories.Add(new CategoriesData(category: (int)dbt));
+                    currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
                     return;
                 }
 
@@ -456,15 +457,15 @@ namespace Prinotix.Manager.ToolStripStatus
 
                     if (stored == NavCategory.Local)
                     {
-                        currentCategories.Add(new CategoriesData(category: (int)dbt));
+                        currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
                         return;
                     }
 
-                    currentCategories.Add(new CategoriesData(category: (int)target));
+                    currentCategories.Add(new CategoriesData((int)target, null, default, null, null));
                     return;
                 }
 
-                currentCategories.Add(new CategoriesData(category: (int)dbt));
+                currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
             }
 
             try
@@ -493,7 +494,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 {
                     foreach (ListItemBase item in pending)
                     {
-                        AssetMetaData md = item.ItemData.AssetMetaData;
+                        ItemData md = item.ItemData;
 
                         NavCategory contentType = AssetFilters.DetermineContentType(md);
                         NavCategory targetNav = realNav ?? contentType;
@@ -653,7 +654,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             if (updateCategories && !itemList.Any())
             {
-                UpdateCategories(null, null);
+                UpdateCategories(null, null, false);
             }
 
             if (updateColorLabels && !itemList.Any())
@@ -984,7 +985,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
                     break;
                 }
-                case AssetFilter.ColorLabels:
+                case AssetFilter.ColorLabel:
                 {
                     UpdateColorLabelsFilterDot();
                     break;
@@ -996,12 +997,12 @@ namespace Prinotix.Manager.ToolStripStatus
                 }
               
                 // These filters have nothing shown in this panel, so they are ignored.
-                case AssetFilter.MaxType:
-                case AssetFilter.Tag:
-                case AssetFilter.Path:
-                case AssetFilter.Name:
+                case AssetFilter.Preview:
+                case AssetFilter.Version:
+                case AssetFilter.Renderer:
+                case AssetFilter.IsolateSelection:
                 case AssetFilter.Description:
-                case AssetFilter.ParentPath:
+                case AssetFilter.Text:
                 {
                     break;
                 }

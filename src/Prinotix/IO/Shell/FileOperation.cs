@@ -142,7 +142,7 @@ namespace Prinotix.IO.Shell
             return false;
         }
 
-        private static void CopyItem(string source, string target)
+        internal static void CopyItem(string source, string target)
         {
             if (File.Exists(source))
             {
@@ -156,7 +156,7 @@ namespace Prinotix.IO.Shell
             }
         }
 
-        private static string FreeName(string path)
+        internal static string FreeName(string path)
         {
             var folder = Path.GetDirectoryName(path) ?? string.Empty;
             var name = Path.GetFileNameWithoutExtension(path);

@@ -9,6 +9,7 @@ using Prinotix.Configuration.Update.UpdateModelsMeta;
 using Prinotix.IO;
 using Prinotix.Update.IO;
 using MetaData = Prinotix.Update.IO.MetaData;
+using ModelMeta = Prinotix.Update.IO.ModelMeta;
 
 using VelroRen.Core.Services;
 

@@ -107,7 +107,7 @@ namespace Prinotix.Manager.Assets.Tracking
                 || RefreshState == AssetsRefresh.FullRefresh
                 || _assetList.CurrentMaxFile is null
                 // When the asset tab first opens and there is no scene file loaded, the plugin defaults to the 3D Max MAX file (and that's how CurrentMaxFile get set).  In these circumstances, we still need to do a refresh.
-                || (_assetList.CurrentMaxFile.SceneType == SceneType.MaxFile  &&  !_assetList.CurrentMaxFile.AssetFileName.Equals(filename, StringComparison.OrdinalIgnoreCase))
+                || (_assetList.CurrentMaxFile.SceneType == SceneType.Root  &&  !_assetList.CurrentMaxFile.AssetFileName.Equals(filename, StringComparison.OrdinalIgnoreCase))
                 )
             {
                 // When the trigger is already an asset refresh, the paths are not refreshed a
@@ -200,12 +200,12 @@ namespace Prinotix.Manager.Assets.Tracking
 
             // Only move or copy requests reach the file handling below; a plain relink or a
             // cancelled request just updates the flag.
-            if (e.SetPathFlag == SetPath.None || e.Cancel) return;
+            if (e.SetPathFlag == SetPath.Default || e.Cancel) return;
             FileOperationType op = e.SetPathFlag == SetPath.Move ? FileOperationType.Move : FileOperationType.Copy;
 
             // File work is done only when the current asset exists on disk. Unresolved or missing
             // files are repathed without touching the file system.
-            if (e.ListItem.AssetFile.FileStatus != Status.Unresolved && FileEx.Exists(e.ListItem.AssetFile.ResolvedFile))
+            if (e.ListItem.AssetFile.FileStatus != Status.Missing && FileEx.Exists(e.ListItem.AssetFile.ResolvedFile))
             {
                 string newPath = e.NewPath;
                 var cancel = e.Cancel;
@@ -221,7 +221,7 @@ namespace Prinotix.Manager.Assets.Tracking
                     if (_duplicateOption.HasValue == true) duplicateCollectOption = _duplicateOption.Value;
                     else duplicateCollectOption = pluginContext.Config.Relink.DuplicateFileCollect;                    
 
-                    ActionDefault defaultAction = ActionDefault.ThisItemOnly;
+                    ActionDefault defaultAction = ActionDefault.DoNotChange;
 
                     var success = ShellFileProcessStart(e.ListItem, op, ref newPath, ref cancel, ref duplicateCollectOption, ref defaultAction);
 
@@ -230,18 +230,18 @@ namespace Prinotix.Manager.Assets.Tracking
                     // success check.
                     switch (defaultAction)
                     {
-                        case ActionDefault.ApplyToHandle:
+                        case ActionDefault.ApplyToSession:
                             _duplicateOption = duplicateCollectOption;
-                            goto case ActionDefault.ThisItemOnly;
+                            goto case ActionDefault.DoNotChange;
 
-                        case ActionDefault.SetAsDefault:
+                        case ActionDefault.SetDefault:
                             pluginContext.Config.Relink.DuplicateFileCollect = duplicateCollectOption;
-                            goto case ActionDefault.ThisItemOnly;
+                            goto case ActionDefault.DoNotChange;
 
                         default:
                             throw new ArgumentOutOfRangeException();
 
-                        case ActionDefault.ThisItemOnly:
+                        case ActionDefault.DoNotChange:
                             if (success == false)
                             {
                                 e.Cancel = true;
@@ -270,8 +270,8 @@ namespace Prinotix.Manager.Assets.Tracking
             // Content is compared by hash, so the same file written in a different path form
             // (case, slashes, relative) is treated as already in place. No file operation is made
             // and dependents are not updated.
-            string sourceContentHash = Crypto.GetMD5HashFromFile(item.Shell.ParsingName);
-            string destinationContentHash = Crypto.GetMD5HashFromFile(newAssetPath);
+            string sourceContentHash = VelroRen.Core.Helpers.Crypto.GetMD5HashFromFile(item.Shell.ParsingName);
+            string destinationContentHash = VelroRen.Core.Helpers.Crypto.GetMD5HashFromFile(newAssetPath);
 
             DuplicateFileCollect option = duplicateCollectOption;
             if (destinationContentHash == sourceContentHash)
@@ -283,7 +283,7 @@ namespace Prinotix.Manager.Assets.Tracking
 
             // Manual mode asks the user for each clash. Cancelling marks the item's link as broken
             // and aborts it.
-            if (option == DuplicateFileCollect.Manual)
+            if (option == DuplicateFileCollect.DisplayFileCompareDialog)
             {
                 var destinationFile = new ShellListItem(newAssetPath);
                 BitmapCompareForm comparisonForm = new BitmapCompareForm(item.Shell.ParsingName, destinationFile?.Shell?.ParsingName);
@@ -301,17 +301,17 @@ namespace Prinotix.Manager.Assets.Tracking
                 // The caller's option is only updated when the choice should outlive this item.
                 switch (defaultAction)
                 {
-                    case ActionDefault.SetAsDefault:
+                    case ActionDefault.SetDefault:
                         duplicateCollectOption = comparisonForm.CollectOption;
                         break;
 
-                    case ActionDefault.ApplyToHandle:
+                    case ActionDefault.ApplyToSession:
                         duplicateCollectOption = comparisonForm.CollectOption;
                         break;
 
                     default:
                         throw new ArgumentOutOfRangeException();
-                    case ActionDefault.ThisItemOnly:
+                    case ActionDefault.DoNotChange:
                         break;
                 }
 
@@ -324,18 +324,18 @@ namespace Prinotix.Manager.Assets.Tracking
             {
                 // SkipCopy and RenameCopy report success without any file operation here, so the
                 // asset is pointed at the destination path as it stands.
-                case DuplicateFileCollect.SkipCopy:
+                case DuplicateFileCollect.KeepOldPath:
                     return true;
 
-                case DuplicateFileCollect.RenameCopy:
+                case DuplicateFileCollect.SetNewPath:
                     return true;
 
-                case DuplicateFileCollect.OverwriteCopy:
+                case DuplicateFileCollect.SetNewPathNotReplaceAutoRename:
                     // Overwrite mode passes renameOnCollision, which adds NewName to the file
                     // options.
                     return ShellFileProcessEnd(item, operation, ref newAssetPath, true);
 
-                case DuplicateFileCollect.ReplacingCopy:
+                case DuplicateFileCollect.SetNewPathReplace:
                     return ShellFileProcessEnd(item, operation, ref newAssetPath);
 
                 default:
