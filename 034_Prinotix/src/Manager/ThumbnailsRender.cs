@@ -17,6 +17,8 @@ using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
 using Microsoft.WindowsAPICodePacks.Shell;
 using static Prinotix.Drawing.Thumbnail;
+using AssetFile = Prinotix.IO.AssetFile;
+using IesRender = Prinotix.Manager.Thumbnail.IesRender;
 
 namespace Prinotix.Manager
 {

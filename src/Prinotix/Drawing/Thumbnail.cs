@@ -12,7 +12,7 @@ namespace Prinotix.Drawing
     /// <summary>
     /// Thumbnails of image files: read, scaled to a size, tagged with a description and saved.
     /// </summary>
-    public static class Thumbnail
+    public static partial class Thumbnail
     {
         /// <summary>EXIF ImageDescription, where <see cref="BitmapInfo.GetBitmapInfo(Image)"/> reads its record.</summary>
         private const int ImageDescriptionTag = 270;

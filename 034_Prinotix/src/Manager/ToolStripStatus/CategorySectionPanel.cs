@@ -241,12 +241,12 @@ namespace Prinotix.Manager.ToolStripStatus
         private Panel _colorSwatchesPanel;
 
         /// <summary>Update the Filters row with category color labels. Uses centered text only when empty; otherwise colored swatches.</summary>
-        public void UpdateFiltersRow(IList<(string Name, Color Color)> colorLabels, bool isActive)
+        public void UpdateFiltersRow(IList<(string Name, Color Color)> colorLabels, bool active)
         {
             try
             {
-                // The dot follows isActive even when Configure has turned the Filters row off.
-                FilterDotVisible = isActive;
+                // The dot follows active even when Configure has turned the Filters row off.
+                FilterDotVisible = active;
                 if (!_showFiltersRow)
                 {
                     this.panelFilters.Visible = false;
@@ -256,9 +256,9 @@ namespace Prinotix.Manager.ToolStripStatus
 
                 // An active filter keeps the row visible even with no labels, where the row shows
                 // the empty marker.
-                this.panelFilters.Visible = isActive;
+                this.panelFilters.Visible = active;
                 FiltersRowColorItems.Clear();
-                if (!isActive || colorLabels == null || colorLabels.Count == 0)
+                if (!active || colorLabels == null || colorLabels.Count == 0)
                 {
                     _colorSwatchMode = false;
                     _colorSwatchesPanel.Visible = false;

@@ -54,7 +54,7 @@ namespace Prinotix.Manager.ToolStripStatus
 		/// this list with ToList on each call, so the form never holds this list itself.
 		/// </summary>
 		private List<FileColorInfo> _activeColors = new List<FileColorInfo>();
-		private List<(string, Color)> _activeSearchColorLabels = new List<(string, Color)>();
+		private List<(string Name, Color Color)> _activeSearchColorLabels = new List<(string Name, Color Color)>();
 		/// <summary>
 		/// Wires the four section panels (categories, materials, color labels, colors), their menus
 		/// and the global theme, filter and locale events. Localization runs before the design-mode
@@ -172,7 +172,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			{
 				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
 			this.materialsSectionPanel.Configure(Resources.StatusData_PanelMaterials, false, true, true, this._toolTip);
@@ -244,7 +244,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			// The tags hold the search mode, read back when these items are clicked or when the
 			// drop-down opens.
 			this.itemColorsMatchOrItem.Tag = ColorSearcher.SearchType.OR;
-			this.itemColorsMatchAndItem.Tag = ColorSearcher.SearchType.All;
+			this.itemColorsMatchAndItem.Tag = ColorSearcher.SearchType.AND;
 			this.itemColorsFilterOptions.DropDownItemClicked += delegate(object sender, ToolStripItemClickedEventArgs e)
 			{
 				RadioToolStripMenuItem radioToolStripMenuItem = e.ClickedItem as RadioToolStripMenuItem;
@@ -295,21 +295,21 @@ namespace Prinotix.Manager.ToolStripStatus
 			{
 				if (!string.IsNullOrWhiteSpace(toolStripItem2.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem2);
+					this._toolTip.SetToolTip(toolStripItem2, toolStripItem2.ToolTipText);
 				}
 			}
 			foreach (ToolStripItem toolStripItem3 in this.menuObjectCategories.Items)
 			{
 				if (!string.IsNullOrWhiteSpace(toolStripItem3.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem3);
+					this._toolTip.SetToolTip(toolStripItem3, toolStripItem3.ToolTipText);
 				}
 			}
 			foreach (ToolStripItem toolStripItem4 in this.menuMaterialCategories.Items)
 			{
 				if (!string.IsNullOrWhiteSpace(toolStripItem4.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem4);
+					this._toolTip.SetToolTip(toolStripItem4, toolStripItem4.ToolTipText);
 				}
 			}
 			// Sort items carry their SortCategoriesType in Tag. The materials menu has no Checked

@@ -107,7 +107,7 @@ namespace Prinotix.Manager.ToolStripStatus
                         // With these sort modes the category order depends on the selection, so
                         // the whole panel set is rebuilt from every item and the focused-item
                         // details are skipped here.
-                        if (GetConfig().Explorer.SortCategories == SortCategoriesType.SelectionFirst || GetConfig().Explorer.SortCategories == SortCategoriesType.CheckedFirst)
+                        if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selection || GetConfig().Explorer.SortCategories == SortCategoriesType.Checked)
                         {
                             var items = _currentListView.GetAllItems();
 
@@ -692,13 +692,13 @@ namespace Prinotix.Manager.ToolStripStatus
             IOrderedEnumerable<(CategoriesData Cat, int Count, bool isSelected, bool isChecked)> ordered = rows.OrderBy(x => x.Cat.GetName());
             switch (sortType)
             {
-                case SortCategoriesType.SelectionFirst:
+                case SortCategoriesType.Selection:
                     // LINQ OrderBy is stable, so re-sorting by selection and then checked state
                     // keeps the name order within each group.
                     ordered = ordered.OrderByDescending(x => x.isSelected)
                                      .ThenByDescending(x => x.isChecked);
                     break;
-                case SortCategoriesType.CheckedFirst:
+                case SortCategoriesType.Checked:
                     ordered = ordered.OrderByDescending(x => x.isChecked)
                                      .ThenByDescending(x => x.isSelected);
                     break;

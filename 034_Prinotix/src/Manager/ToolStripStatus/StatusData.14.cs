@@ -54,7 +54,7 @@ namespace Prinotix.Manager.ToolStripStatus
             /// Keyed by keyword, each entry keeps a count together with one CategoriesData used as
             /// its representative.
             /// </summary>
-            public readonly Dictionary<string, (int Count, CategoriesData Rep)> KeywordCounts =
+            public readonly Dictionary<string, (int Count, CategoriesData First)> KeywordCounts =
                 new Dictionary<string, (int, CategoriesData)>();
         }
 

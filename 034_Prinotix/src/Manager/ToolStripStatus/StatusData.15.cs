@@ -17,12 +17,9 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using Color = System.Drawing.Color;
-using CoreColor = Prinotix.Manager.Core.Color;
 using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
-using TreeViewExtension = Prinotix.Extensions.Tools.Classes.TreeViewExtension;
-using ClassCatalog = Prinotix.Manager.Localization.Localization.ClassCatalog;
 
 namespace Prinotix.Manager.ToolStripStatus
 {

@@ -32,11 +32,11 @@ namespace Prinotix.Manager.ToolStripStatus
             MaterialDataFile fileData = (MaterialDataFile)assetData;
             Type fileType = assetData.GetType();
 
-            keyTmp = GetCustomAttribute(fileType, nameof(AssetDataFile.Name));
+            keyTmp = GetCustomAttribute(fileType, nameof(MaterialDataFile.Name));
             valueTmp = fileData.Name;
             displayFileInfo.Add(keyTmp, valueTmp);
 
-            keyTmp = GetCustomAttribute(fileType, nameof(AssetDataFile.Type));
+            keyTmp = GetCustomAttribute(fileType, nameof(MaterialDataFile.Type));
             valueTmp = fileData.Type;
             displayFileInfo.Add(keyTmp, valueTmp);
 
@@ -197,7 +197,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
         private static string GetCustomAttribute(Type type, string name)
         {
-            return type.GetLocalizedPropertyDescription(name);
+            return LocalizedDescriptionExtensions.GetLocalizedPropertyDescription(type, name);
         }
 
         public void UpdateCategories(List<CategoriesData> categories, List<CategoriesData> selectedCategories, bool hasSelection, bool canAssignCategory = true)
@@ -272,7 +272,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
                 PopulatePanelWithCheckBoxes(categoriesSectionPanel.CurrentList, menuObjectCategories, mainCategories, filterAdditional, StatusPanel.Categories);
 
-                materials = SortCategories(GetConfig().Explorer.SortMaterials, materials, selectedCategories);
+                materials = SortCategories(GetConfig().Explorer.SortMaterials, materials, selectedCategories, currenActiveCats);
                 CategoriesData[] materialCategoriesArray = materials.ToArray();
 
                 if (filterAdditional.IsFilterCategories() && filterAdditional.SelectedMaterials.Length > 0)
@@ -309,7 +309,7 @@ namespace Prinotix.Manager.ToolStripStatus
             {    
                 // With no selection, the selection row is reset rather than left showing stale
                 // categories.
-                categoriesSectionPanel.UpdateSelectionRow();
+                categoriesSectionPanel.UpdateSelectionRow(new List<CategoriesData>());
                 return;
             }
 
@@ -345,13 +345,13 @@ namespace Prinotix.Manager.ToolStripStatus
 
             FilterSettings.FilterHas filterHas = GetConfig().AssetFilters.EnableFilterCategories;
 
-            if (filterHas == FilterSettings.FilterHas.Categorised)
+            if (filterHas == FilterSettings.FilterHas.Yes)
             {
                 categoriesSectionPanel.UpdateFiltersRow(Localization.Properties.Resources.StatusData_AnyCategorised, true);
                 return;
             }
 
-            if (filterHas == FilterSettings.FilterHas.Uncategorised)
+            if (filterHas == FilterSettings.FilterHas.No)
             {
                 categoriesSectionPanel.UpdateFiltersRow(Localization.Properties.Resources.StatusData_AllUncategorised, true);
                 return;
@@ -427,23 +427,23 @@ namespace Prinotix.Manager.ToolStripStatus
                         {
                             try
                             {
-                                string personalPath = row.Field<string>(DbColumn.PersonalPath);
+                                string personalPath = row.Field<string>(DbColumn.Path);
                                 if (string.IsNullOrWhiteSpace(personalPath))
                                     return null;
 
                                 // The column is stored as a 64-bit integer and narrowed to int
                                 // before the enum cast.
-                                DbDirectoryType type = (DbDirectoryType)(int)row.Field<long>(DbColumn.Type);
+                                DbDirectoryType type = (DbDirectoryType)(int)row.Field<long>(DbColumn.DirectoryType);
                                 long id = row.Field<long>(DbColumn.ID);
                                 string name = Path.GetFileName(personalPath);
                                 string fullPath = personalPath;
-                                string imagePath = row.Field<string>(DbColumn.IconPath);
+                                string imagePath = row.Field<string>(DbColumn.Path);
                                 // When an icon path exists it replaces the personal path as the
                                 // full path. The display name still comes from the personal path.
                                 if (!string.IsNullOrWhiteSpace(imagePath))
                                     fullPath = imagePath;
 
-                                return new CategoriesData(id, name, type, fullPath: fullPath);
+                                return new CategoriesData(id, name, type, keyword: null, fullPath: fullPath);
                             }
                             catch
                             {
@@ -496,7 +496,7 @@ namespace Prinotix.Manager.ToolStripStatus
                                     && keywordsMap.TryGetValue(kid, out string kw))
                                 {
                                     return new CategoriesData(cat.ID, cat.Name, cat.Type,
-                                        keyWord: kw, fullPath: cat.FullPath, score: cat.Score);
+                                        keyword: kw, fullPath: cat.FullPath, score: cat.Score);
                                 }
                                 return cat;
                             }).ToList();

@@ -356,7 +356,7 @@ private void UpdateMaterialsGeneralPanel()
                 var materials = new List<CategoriesData>();
 
                 using (DataTable dt = pct.DataBase.GetDbService()
-                    .GetAllCategories(TreeDataBase.ConvertToDbCategory(_treeType), DirectoryType.MaterialLibrary))
+                    .GetAllCategories(TreeDataBase.ConvertToDbCategory(_treeType), new[] { DirectoryType.MaterialLibrary }))
                 {
                     if (dt != null && dt.Rows.Count > 0)
                     {

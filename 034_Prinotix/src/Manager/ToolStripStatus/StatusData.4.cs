@@ -243,7 +243,7 @@ namespace Prinotix.Manager.ToolStripStatus
                     // Each keyword variant keeps its count and the first instance seen, which
                     // becomes the displayed instance if that variant wins.
                     if (agg.KeywordCounts.TryGetValue(cat.Keyword, out var info))
-                        agg.KeywordCounts[cat.Keyword] = (info.Count + 1, info.FirstOccurrence);
+                        agg.KeywordCounts[cat.Keyword] = (info.Count + 1, info.First);
                     else
                         agg.KeywordCounts[cat.Keyword] = (1, cat);
                 }
@@ -445,7 +445,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
             filterCatsMenuItem.Checked =
-                filterHas == FilterHas.Something
+                filterHas == FilterHas.Selected
                 || filterHas == FilterHas.Yes
                 || filterHas == FilterHas.No;
 

@@ -142,14 +142,14 @@ namespace Prinotix.Manager.ToolStripStatus
 						var checkeds = GetAllCheckBoxCategories(CheckState.Checked);
 						list = AssetFilters.Category
 							.FromCategoriesData(checkeds.SelectMany(checkbox => GetCategories(checkbox))).ToList();
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, true);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
 						PreserveNonPanelFilters(list);
 						OnManageCategories(menu, list.ToArray(), ManageType.Filter);
 						_checkboxUpdating = false;
 					}
 					else
 					{
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, false);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
 						// When the filter is turned off, the stored SelectedCategories are passed
 						// on unchanged. The materials menu passes an empty array here instead.
 						OnManageCategories(menu, GetConfig().AssetFilters.SelectedCategories.ToArray(), ManageType.Filter);
@@ -251,7 +251,7 @@ namespace Prinotix.Manager.ToolStripStatus
 						if (item.ItemData.IsInit)
 						{
 							CategoriesData[] cats = item.ItemData.Categories;
-							var filteredCats = cats?.Where(cat => cat.IsStandartCategory(false))
+							var filteredCats = cats?.Where(cat => AssetFilters.IsStandartCategory(cat, false))
 								.Distinct();
 
 							if (filteredCats != null)
@@ -318,7 +318,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
 			// The filter check mirrors the shared category filter flag, which the materials menu
 			// also uses.
-			filterMatsMenuItem.Checked = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Categories;
+			filterMatsMenuItem.Checked = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
 			uncheckAllMatsMenuItem.Visible = true;
 			// Uncheck All is only enabled when at least one material checkbox is checked.
 			uncheckAllMatsMenuItem.Enabled = materialsSectionPanel.GetCheckboxes(CheckState.Checked).Any();
@@ -437,13 +437,13 @@ namespace Prinotix.Manager.ToolStripStatus
 						// Here the non-panel filters are preserved before the filter flag is
 						// enabled, which is the reverse of the order in the categories branch.
 						PreserveNonPanelFilters(list);
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, true);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
 						OnManageCategories(menu, list.ToArray(), ManageType.Filter);
 						_checkboxUpdating = false;
 					}
 					else
 					{
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, false);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
 						OnManageCategories(menu, Array.Empty<AssetFilters.Category>(),
 								  ManageType.Filter);
 					}
@@ -505,7 +505,7 @@ namespace Prinotix.Manager.ToolStripStatus
 		{
 			ToolStripMenuItem mainMenu = (ToolStripMenuItem)sender;
 			var menus = mainMenu.DropDownItems.OfType<ToolStripMenuItem>();
-			var sort = SortCategoriesType.Default;
+			var sort = SortCategoriesType.None;
 
 			if (mainMenu == itemColorLabelsSort)
 			{

@@ -145,7 +145,7 @@ public partial class StatusData : UserControl
 					UpdateColorsFilterDot(null);
 				}
 
-				GetConfig().AssetFilters.ClearFilters(AssetFilter.ColorLabels);
+				GetConfig().AssetFilters.ClearFilters(AssetFilter.ColorLabel);
 				_activeSearchColorLabels = activeCheckBoxes
 					.Where(item => item.CheckboxColor.ToArgb() != 0)
 					.Select(item => (item.Text, item.CheckboxColor)).ToList();
@@ -168,7 +168,7 @@ public partial class StatusData : UserControl
 				foreach (var item in activeCheckBoxes)
 				{
 					item.Checked = false;
-					GetConfig().AssetFilters.Update(AssetFilter.ColorLabels, item.CheckboxColor.ToArgb(), false);
+					GetConfig().AssetFilters.Update(AssetFilter.ColorLabel, item.CheckboxColor.ToArgb(), false);
 				}
 				
 				colorLabelsSectionPanel.CurrentList.Invalidate();
@@ -282,7 +282,7 @@ public partial class StatusData : UserControl
 			if (item.Tag is not FileColorInfo colorInfo)
 				continue;
 
-			if (_activeColors.Any(c => c.CheckboxColor.ToArgb() == colorInfo.CheckboxColor.ToArgb()))
+			if (_activeColors.Any(c => c.ToRgb().ToArgb() == colorInfo.ToRgb().ToArgb()))
 				continue;
 
 			_activeColors.Add(colorInfo);

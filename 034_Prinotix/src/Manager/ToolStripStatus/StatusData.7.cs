@@ -195,7 +195,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 return height;
             }
 
-            var label = (Label)sender;
+            var label = (System.Windows.Forms.Label)sender;
             var screenPoint = label.PointToScreen(new Point(0, label.Height));
             var screen = Screen.FromPoint(screenPoint);
             var menu = label.ContextMenuStrip;
@@ -398,7 +398,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 PreserveNonPanelFilters(categories);
 
                 // rebuild the filter panel
-                OnManageCategories(menuObjectCategories, categories);
+                OnManageCategories(menuObjectCategories, categories, ManageType.Filter);
                 UpdateCategoriesFiltersPanel();
                 UpdateMaterialsFiltersPanel();
             }
@@ -411,8 +411,8 @@ namespace Prinotix.Manager.ToolStripStatus
             // Changes in the general list skip the resort. Under the Selected or Basename sort
             // modes, every other change rebuilds all panels from the unfiltered items.
             if (sender != categoriesSectionPanel.GeneralList)
-            if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selected ||
-                GetConfig().Explorer.SortCategories == SortCategoriesType.Basename)
+            if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selection ||
+                GetConfig().Explorer.SortCategories == SortCategoriesType.Checked)
             {
                 var allItems = _currentListView.GetAllItems(false);
                 UpdateData(allItems.ToArray(), StatusPanel.All);
@@ -552,7 +552,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 _cachedColorsItemCount = filteredItems.Length;
                 _cachedColorsTotalCount = allColorsData.Count;
                 // The current list shows up to 20 centroids, sorted by color.
-                var quantizedColors = GetColorsCentroids(allColorsData, portionSize, SortColors.Color);
+                var quantizedColors = GetColorsCentroids(allColorsData, portionSize, SortColors.Color, false);
                 PopulatePanelWithColors(colorsSectionPanel.CurrentList, quantizedColors);
             }
 

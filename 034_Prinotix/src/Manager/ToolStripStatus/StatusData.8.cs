@@ -15,7 +15,6 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using KCore = Prinotix.Product.PrinotixApp;
 using Prinotix.Resources;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
@@ -165,7 +164,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // threshold passed to the Euclidean search, so two different ARGB values can count as
             // the same color.
             var similarityThreshold = 950;
-            return ColorSearcher.HasClosestColors([c1], [c2], ColorSearcher.Lightness.Ignore, ColorSearcher.SearchType.Euclidean, similarityThreshold);
+            return ColorSearcher.HasClosestColors([c1], [c2], ColorSearcher.Lightness.Ignore, ColorSearcher.SearchType.AND, similarityThreshold);
         }
 
         private void PopulatePanelWithColorLabels(VirtualCheckBoxPanel panel, List<int> colors, List<int> selectedColors)
@@ -192,9 +191,9 @@ namespace Prinotix.Manager.ToolStripStatus {
                 {
                     foreach (var label in ColorLabelDefaults.Labels)
                     {
-                        var argb = label.Color.ToArgb();
+                        var argb = label.color.ToArgb();
                         if (colorsSet.Contains(argb))
-                            labelsData.Add((label.Name, argb));
+                            labelsData.Add((label.name, argb));
                     }
                 }
             }
@@ -278,7 +277,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // They are cached like database data until InvalidateColorLabelCache runs.
             if (result.Count == 0)
                 foreach (var label in ColorLabelDefaults.Labels)
-                    result.Add((label.Name, label.Color.ToArgb()));
+                    result.Add((label.name, label.color.ToArgb()));
 
             _cachedColorLabelData = result;
             // Both caches are filled together, so after this call _cachedGeneralColorLabels is
@@ -295,10 +294,10 @@ namespace Prinotix.Manager.ToolStripStatus {
 
             switch (GetConfig().Explorer.SortColorLabels)
             {
-                case SortCategoriesType.Alphabetic:
+                case SortCategoriesType.Alphabetical:
                     labelsData.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
                     break;
-                case SortCategoriesType.Count:
+                case SortCategoriesType.MostUsed:
                     // Descending by number of occurrences in colors; labels absent from it count
                     // as 0. List.Sort is not stable, so equal counts may swap.
                     labelsData.Sort((a, b) =>
@@ -308,7 +307,7 @@ namespace Prinotix.Manager.ToolStripStatus {
                         return cb.CompareTo(ca);
                     });
                     break;
-                case SortCategoriesType.Selected:
+                case SortCategoriesType.Selection:
                     labelsData.Sort((a, b) =>
                     {
                         var aSel = selectedColors.Contains(a.Value);
@@ -324,7 +323,7 @@ namespace Prinotix.Manager.ToolStripStatus {
                         return 0;
                     });
                     break;
-                case SortCategoriesType.Compared:
+                case SortCategoriesType.Checked:
                     labelsData.Sort((a, b) =>
                     {
                         var aComp = GetConfig().AssetFilters.IsColorLabelChecked(a.Value);
@@ -408,7 +407,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             if (GetConfig().AssetFilters.EnableFilterColorLabels)
             {
                 var colorLabels = GetConfig().AssetFilters.ColorLabels.Select(Color.FromArgb).ToList();
-                OnFilterUpdate(menuColorLabels, colorLabels);
+                OnFilterUpdate(menuColorLabels, colorLabels, ManageType.Filter);
             }
             UpdateColorLabelsFilterDot();
         }

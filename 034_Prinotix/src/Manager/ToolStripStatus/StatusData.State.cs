@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Forms;
 using Prinotix.DataBase;
 using Prinotix.Manager.ShellControls;
 using ItemData = Prinotix.Manager.AssetData.ItemData;
@@ -22,6 +24,58 @@ namespace Prinotix.Manager.ToolStripStatus
 
         private IEnumerable<ListItemBase> _selectedListItems =>
             _currentListView is null || _currentListView.IsDisposed ? Enumerable.Empty<ListItemBase>() : _currentListView.SelectedShellItems;
+
+        /// <summary>Whether the catalogue data of every selected item is loaded.</summary>
+        private bool SelectedItemsIsInit() => _selectedListItems.All(item => item.ItemData.IsInit);
+
+        /// <summary>Whether the list is still being filled: its cache thread loads the items' data and previews.</summary>
+        private bool IsFastLoadActive() => _currentListView?.CacheThread?.IsRunning == true;
+
+        private bool ColorLabelClearCheck(string caption) => HasCheckedColors(colorLabelsSectionPanel.GetCheckboxes(CheckState.Checked), caption);
+
+        private bool ColorsClearCheck(string caption) => HasCheckedColors(colorsSectionPanel.GetCheckboxes(CheckState.Checked), caption);
+
+        /// <summary>Whether a color is checked; else tells the user so.</summary>
+        private bool HasCheckedColors(IEnumerable<VirtualCheckItem> checkedItems, string caption)
+        {
+            if (checkedItems.Any()) return true;
+            ReleaseMenuDrawingFreeze();
+            MessageBox.Show(this, Prinotix.Manager.Localization.Properties.Resources.StatusData_NoItemsSelectedCheckColor, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return false;
+        }
+
+        /// <summary>Shows the color labels again after their filter changed.</summary>
+        private void OnResetColorLabelsFilter(object sender) => UpdateColorLabels();
+
+        /// <summary>Shows the colors again after their filter changed.</summary>
+        private void OnResetColorsFilter(object sender) => UpdateColors();
+
+        /// <summary>Reads a scene's filter statistics (and its asset files) for the filters' cache.</summary>
+        private static void CollectFilterMeta(FilterMetaCacheCollector collector, ListItemBase item, Prinotix.Manager.AssetData.AssetData asset)
+        {
+            if (item is MaxFileListItem maxItem)
+                CollectCategoryFilterStatistics(collector, maxItem);
+            else
+                collector.Collect(item);
+        }
+
+        /// <summary>Shows the scene's details again once its statistics are read, while it is still the focused item.</summary>
+        private void OnFilterMetaCollected(System.Threading.Tasks.Task task, FilterMetaCacheCollector collector, ListItemBase item,
+            Prinotix.Manager.AssetData.AssetData asset, Prinotix.Manager.AssetData.MaxDataFile maxData)
+        {
+            if (task.IsFaulted || IsDisposed || !IsHandleCreated) return;
+            this.BeginInvoke(new System.Action(() =>
+            {
+                if (!IsDisposed && _currentListView?.GetFocusedItem() == item)
+                    UpdateMaxData(asset);
+            }));
+        }
+
+        /// <summary>A scene's count or size, empty while the scene's data is not read (its version is then unknown).</summary>
+        private static string FormatMaxValue(Prinotix.Manager.AssetData.MaxDataFile maxData, string value) =>
+            maxData.MaxVersion == 0 ? string.Empty : value;
+
+        private void InvokeIfNeeded(System.Action action) => Prinotix.Forms.Extensions.ControlExtensions.InvokeIfNeeded(this, action);
 
         /// <summary>The view the list shows: the recent files, an external drive, a local folder; null for a catalogue category.</summary>
         private NavCategory? SnapCurrentNav()

@@ -37,10 +37,10 @@ namespace Prinotix.Manager.ToolStripStatus
 		private AssetCategory _treeType;
 		private bool _showCache;
 		private (List<CategoriesData>, AssetCategory, long) _cachedLeafCategories;
-		private (List<CategoriesData>, AssetCategory, long) _cachedLeafMaterialCategories;
+		private (List<CategoriesData> data, AssetCategory categoryType, long maxTimestamp) _cachedLeafMaterialCategories;
 		private VirtualCheckItem _cachedBrandItem;
 		private long[] _cachedBrandItemIds;
-		private Dictionary<long, (VirtualCheckItem, ToolStripMenuItem)> _brandItemMap;
+		private Dictionary<long, (VirtualCheckItem VItem, ToolStripMenuItem TsItem)> _brandItemMap;
 		private readonly AssetDataFile defaultAssetData;
 		private readonly MaxDataFile defaultMaxData;
 		private readonly ProxyDataFile defaultProxyData;

@@ -10,7 +10,7 @@ namespace Prinotix.Forms.Extensions
     /// Extensions for controls: running code on the control's thread, pausing its redraw while it
     /// is filled, and debounced invalidation.
     /// </summary>
-    public static class ControlExtensions
+    public static partial class ControlExtensions
     {
         private const int WM_SETREDRAW = 0x000B;
 

@@ -25,7 +25,7 @@ namespace Prinotix.Manager.ShellControls
     public partial class ListViewBase : ListView
     {
         /// <summary>Every item of the shown folder, those the filter hides included.</summary>
-        protected List<ListItemBase> currentItems = new List<ListItemBase>();
+        protected internal List<ListItemBase> currentItems = new List<ListItemBase>();
 
         /// <summary>Set while the items are being replaced, so that filtering waits.</summary>
         protected bool ItemsChanging;

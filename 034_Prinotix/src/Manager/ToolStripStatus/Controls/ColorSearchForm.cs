@@ -111,8 +111,8 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
             trackBarPercentage.Value = Math.Max(trackBarPercentage.Minimum, Math.Min(trackBarPercentage.Maximum, filter.Percentage));
             labelPercentageValue.Text = (trackBarPercentage.Value / 10).ToString()+"%";
 
-            radioMatchAny.Checked = filter.Search == Prinotix.MaxBindings.ColorSearcher.SearchType.OR;
-            radioMatchAll.Checked = filter.Search == Prinotix.MaxBindings.ColorSearcher.SearchType.AND;
+            radioMatchAny.Checked = filter.Search == Prinotix.Manager.ColorSearcher.SearchType.OR;
+            radioMatchAll.Checked = filter.Search == Prinotix.Manager.ColorSearcher.SearchType.AND;
 
             // Manual search is offered only while interactive search is off.
             buttonSearch.Enabled = !checkBoxInteractive.Checked;
