@@ -29,6 +29,6 @@ namespace VelroRen.Core.Services
         ByEmbedding = 1 << 14,
         AiSearch = 1 << 15,
         ByFilePaths = 1 << 16,
-        UseRepSearch = 1 << 17,
+        UseRepSearch = 1 << 20,
     }
 }

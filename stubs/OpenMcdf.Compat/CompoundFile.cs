@@ -94,6 +94,17 @@ namespace OpenMcdf
             _storage = storage;
         }
 
+        /// <summary>The stream of that name in this storage; null where there is none.</summary>
+        public CFStream GetStream(string streamName)
+        {
+            foreach (var entry in _storage.EnumerateEntries())
+            {
+                if (entry.Type == EntryType.Stream && entry.Name == streamName)
+                    return new CFStream(_storage, entry.Name, entry.Length);
+            }
+            return null;
+        }
+
         public void VisitEntries(Action<CFItem> action, bool recursive)
         {
             foreach (var entry in _storage.EnumerateEntries())

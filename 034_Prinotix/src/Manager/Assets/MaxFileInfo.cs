@@ -7,6 +7,7 @@ using OpenMcdf;
 
 using Prinotix.AssetData;
 using Prinotix.IO;
+using Prinotix.Classes.Extensions;
 
 namespace Prinotix.Manager.Assets
 {
@@ -98,7 +99,7 @@ namespace Prinotix.Manager.Assets
                 return;
             }
 
-            _ = MaxStreamData.GetSummaryInformation(FileData, cFile);
+            MaxStreamData.GetSummaryInformation(FileData, cFile);
             // Scene files older than version 2010 are treated as having no asset metadata. An
             // empty cached list is stored so later calls do not try to read them.
             if (FileData.Version < 2010)
@@ -188,7 +189,7 @@ namespace Prinotix.Manager.Assets
                                         if (!localAsset.EqualsIgnoreCase(asset.FileName) && FileEx.Exists(localAsset))
                                         {
                                             fileName = localAsset;
-                                            status = Status.RelativePath;
+                                            status = Status.Found;
                                         }
                                         else
                                         {
@@ -238,7 +239,7 @@ namespace Prinotix.Manager.Assets
                     var localAsset = FileCache.Instance.GetFullPath(item.AssetFileName, folder);
                     if (!localAsset.EqualsIgnoreCase(item.AssetFileName) && FileEx.Exists(localAsset))
                     {
-                        var newItem = new AssetItem(item.AssetFileName, localAsset, (int)Status.RelativePath);
+                        var newItem = new AssetItem(item.AssetFileName, localAsset, (int)Status.Found);
                         assetItems[i] = newItem;
                     }
                 }

@@ -189,7 +189,7 @@ namespace Prinotix.Manager.Assets
         /// </summary>
         /// <param name="fileInfo">Max file information.</param>
         /// <param name="stream">Summary stream.</param>
-        internal static void FillSummaryInformation(MaxFileInfo fileInfo, CFStream stream)
+        internal static void FillSummaryInformation(Prinotix.AssetData.MaxFileData fileInfo, CFStream stream)
         {
             if (stream == null)
             {

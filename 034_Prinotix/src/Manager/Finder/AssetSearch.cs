@@ -13,6 +13,9 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Resources;
+using Label = Prinotix.Forms.Label;
+using ProgressBar = Prinotix.Forms.ProgressBar;
+using WindowWrapper = Prinotix.Manager.Install.WindowWrapper;
 
 namespace Prinotix.Manager.Finder
 {
@@ -129,7 +132,7 @@ namespace Prinotix.Manager.Finder
 
             private void searchClass_FoundItemsHandler(object sender, AddItemsEventArgs e)
             {
-                searchDirectoryLabel.Text = AssetPath.GetShortPath(e.Directory);
+                searchDirectoryLabel.Text = Prinotix.Strings.GetShortPath(e.Directory, searchDirectoryLabel);
                 // Uses the Minutes and Seconds components only, so hours are not shown; 1:05:30
                 // displays as 05:30.
                 timeLabel.Text = $@"{e.ElapsedTime.Minutes:00}:{e.ElapsedTime.Seconds:00}";

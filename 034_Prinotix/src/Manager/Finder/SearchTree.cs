@@ -223,7 +223,7 @@ namespace Prinotix.Manager.Finder
                 // row each. A swatch of three colours reads 333 rows.
                 var swatchLimit = Math.Max(1, perGroupLimit / colors[ci].Count);
                 var ids = dbService?.GetFilesByColors(colors[ci], this.ColorParameters,
-                    limit: swatchLimit);
+                    sqlLimit: swatchLimit);
                 if (ids != null)
                 {
                     colorCounts[ci] = ids.Count;
@@ -305,8 +305,8 @@ namespace Prinotix.Manager.Finder
                 if (this.Cancelled)
                     break;
                 var chunk = dbService?.GetFilesByColors(groups[gi], this.ColorParameters,
-                    limit: sqlLimit,
-                    offset: offsets[gi]);
+                    sqlLimit: sqlLimit,
+                    sqlOffset: offsets[gi]);
                 if (chunk != null)
                 {
                     result.UnionWith(chunk);
@@ -344,7 +344,7 @@ namespace Prinotix.Manager.Finder
             var groupOffsets = new int[validGroups.Count];
             for (var gi = 0; gi < validGroups.Count; gi++)
             {
-                var ids = dbService?.GetFilesByAiCategories(validGroups[gi], limit: defaultLimit);
+                var ids = dbService?.GetFilesByAiCategories(validGroups[gi], sqlLimit: defaultLimit);
                 if (ids != null)
                 {
                     groupOffsets[gi] = ids.Count;
@@ -374,7 +374,7 @@ namespace Prinotix.Manager.Finder
                 if (this.Cancelled)
                     break;
                 var ids = dbService?.GetFilesByAiCategories(validGroups[gi],
-                    limit: expandedLimit, offset: groupOffsets[gi]);
+                    sqlLimit: expandedLimit, sqlOffset: groupOffsets[gi]);
                 if (ids != null)
                     expandedIds.UnionWith(ids);
             }
@@ -499,7 +499,7 @@ namespace Prinotix.Manager.Finder
                         if (preIds.Count > 0)
                         {
                             // Remember which query found each path.
-                            foreach (var itemData in dbService.GetFilesItemData(preIds, retrieveFile: true))
+                            foreach (var itemData in dbService.GetFilesItemData(preIds))
                             {
                                 if (!string.IsNullOrWhiteSpace(itemData.Name))
                                     this._embeddingGroupByPath[itemData.Name] = i;
@@ -620,7 +620,7 @@ namespace Prinotix.Manager.Finder
 
                         switch (result.State)
                         {
-                            case FileCheckState.Visible:
+                            case FileCheckState.Found:
                                 // Adding to shownIds here also marks the id for later queries.
                                 // Results past topK are dropped even when the file is visible.
                                 if (filePaths.Count >= topK || !shownIds.Add(item.FileDataId))
@@ -630,7 +630,7 @@ namespace Prinotix.Manager.Finder
                             // Files that are missing while their library root is reachable are
                             // queued for TakeEmbeddingMissingFiles. Files under an unreachable
                             // root are neither shown nor queued.
-                            case FileCheckState.RootAvailableButMissing:
+                            case FileCheckState.Removed:
                                 _embeddingMissingFiles.Enqueue(item.Path);
                                 missingCount++;
                                 break;
@@ -725,25 +725,25 @@ namespace Prinotix.Manager.Finder
 
             var columnsToSearch = new List<Column>();
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
-                columnsToSearch.Add(Column.ShortName);
+                columnsToSearch.Add(Column.FileName);
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
-                columnsToSearch.Add(Column.Properties);
+                columnsToSearch.Add(Column.UserComment);
 
             var settings = new DbService.SearchSettings(searchSettings.RegexPattern,
-                searchSettings.FileNames, searchSettings.SQLPatterns, searchSettings.SearchFlag,
+                searchSettings.FileNames, searchSettings.SQLPatterns, (VelroRen.Core.Services.SearchFlags)searchSettings.SearchFlag,
                 searchSettings.Level) { Columns = columnsToSearch.ToArray() };
 
             // Full-text search is used only on a MySQL connector, with file names given, without
             // Regex, and when the name or properties column is searched.
-            var fulltextSearch = settings.FileNames.Length > 0 && dataBase.GetDbService().DbConnector is MySqlConnector
+            var fulltextSearch = settings.FileNames.Length > 0 && dataBase.GetDbService().DbConnector is VelroRen.Core.Connectors.MySqlConnector
                         && !settings.SearchFlags.HasFlag(VelroRen.Core.Services.SearchFlags.Regex)
-                        && (settings.Columns.Contains(Column.ShortName) || settings.Columns.Contains(Column.Properties));
+                        && (settings.Columns.Contains(Column.FileName) || settings.Columns.Contains(Column.UserComment));
 
             var searchDirs = searchSettings.Directories;
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.TagsAndCategory))
             {
                 if (this.Categories?.Count > 0)
-                    searchDirs = searchSettings.Directories.Concat(this.Categories.OfType<ShellTreeNode>()).Distinct();
+                    searchDirs = searchSettings.Directories.Concat(this.Categories.OfType<ShellTreeNode>()).Distinct().ToList();
             }
 
             var idRangePaging = DbService.UseIdRangePaging(settings, DB_LIMIT);
@@ -831,7 +831,7 @@ namespace Prinotix.Manager.Finder
 
                 // The last chunk holds only the remaining ids, for example 500 of 4500.
                 var chunk = matchedIds.GetRange(offset, Math.Min(DB_LIMIT, matchedIds.Count - offset));
-                var itemDetails = dbService.GetFilesItemData(chunk, retrieveFile: true);
+                var itemDetails = dbService.GetFilesItemData(chunk);
 
                 var filePaths = new List<string>();
                 foreach (var item in itemDetails)
@@ -866,13 +866,13 @@ namespace Prinotix.Manager.Finder
 
             var columnsToSearch = new List<Column>();
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
-                columnsToSearch.Add(Column.MaterialName);
+                columnsToSearch.Add(Column.Name);
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
-                columnsToSearch.Add(Column.Properties);
+                columnsToSearch.Add(Column.UserComment);
 
             var settings = new DbService.SearchSettings(
                 searchSettings.RegexPattern, searchSettings.FileNames,
-                searchSettings.SQLPatterns, searchSettings.SearchFlag, searchSettings.Level);
+                searchSettings.SQLPatterns, (VelroRen.Core.Services.SearchFlags)searchSettings.SearchFlag, searchSettings.Level);
             settings.Columns = columnsToSearch.ToArray();
             // A non-blank regex pattern turns on regex matching even when the Regex flag is not
             // set.
@@ -890,9 +890,9 @@ namespace Prinotix.Manager.Finder
                     for (int i = tbl.Rows.Count - 1; i >= 0; i--)
                     {
                         var dbRow = tbl.Rows[i];
-                        var fileId = dbRow.Field<long?>($"{Tables.files}{Column.ID}");
-                        var materialId = dbRow.Field<long?>(Column.IDMaterial);
-                        var materialValue = dbRow.Field<string>(Column.MaterialName);
+                        var fileId = dbRow.Field<long?>($"{VelroRen.Core.Types.Tables.materialdata}{Column.Id}");
+                        var materialId = dbRow.Field<long?>(Column.Id);
+                        var materialValue = dbRow.Field<string>(Column.Name);
                         if (fileId.HasValue && foundId.Contains(fileId.Value))
                             dbRow.Delete();
                     }
@@ -1108,7 +1108,7 @@ namespace Prinotix.Manager.Finder
             if (this.TreeView == null)
                 return true;
             else if (item is string)
-                return this.TreeView.FilterNode((string)(object)item);
+                return this.TreeView.FilterNode(null, (string)(object)item);
             else if (item is ShellTreeNode)
                 return this.TreeView.FilterNode((ShellTreeNode)(object)item, "");
 

@@ -24,6 +24,7 @@ namespace Prinotix.Manager.Settings
 	using VelroRen.Core.Contracts;
 	using VelroRen.Core.Services;
 	using VelroRen.Core.Types;
+	using Tables = VelroRen.Core.Types.Tables;
 
 	public static class DataBaseSettings
 	{
@@ -58,10 +59,10 @@ namespace Prinotix.Manager.Settings
 			bool rebuildRequested = !mirrorMissing && DbService.IsMirrorRebuildRequested(mirrorPath);
 			bool schemaOutdated = !mirrorMissing && DbService.VecItemsSchemaOutdated(mirrorPath); // INT8-Migration
 			// Mirror stammt nicht von dieser Hauptdatenbank oder ist nicht zuordenbar: Neuaufbau.
-			bool foreignSource = sourceState == DbService.MirrorSourceState.ForeignSource
-				|| sourceState == DbService.MirrorSourceState.Unverifiable;
+			bool foreignSource = sourceState == DbService.MirrorSourceState.Foreign
+				|| sourceState == DbService.MirrorSourceState.Unreadable;
 			// Altbestand-Mirror absegnen oder neu aufbauen (unten).
-			bool legacySource = sourceState == DbService.MirrorSourceState.UnstrictLegacy;
+			bool legacySource = sourceState == DbService.MirrorSourceState.Legacy;
 			// A mirror that exists and is current only gets its binary cache warmed. Every other
 			// case goes to the single background rebuild below.
 			if (!mirrorMissing && !rebuildRequested && !schemaOutdated && !foreignSource && !legacySource) {
@@ -92,7 +93,7 @@ namespace Prinotix.Manager.Settings
 					// The reason chain follows the same order as the flags that triggered the
 					// rebuild. The last case can only be a legacy mirror, because the current
 					// state returned earlier.
-					if (dbService.RebuildEmbeddingMirror(mirrorPath, out long rows, replaceForeignSource: true)) {
+					if (dbService.RebuildEmbeddingMirror(mirrorPath, out long rows)) {
 						string reason = mirrorMissing ? "first-run"
 							: rebuildRequested ? "forced"
 							: schemaOutdated ? "int8-migration"
@@ -182,7 +183,7 @@ namespace Prinotix.Manager.Settings
 					string dbName = Product.GetDatabaseName(properties.Plugin, "prinotix_");
 
 					try {
-						SQLAbsConnector connector = new MySqlConnector(dbHost, dbPort, dbUser, dbPassword, dbName, silent);
+						SQLAbsConnector connector = new VelroRen.Core.Connectors.MySqlConnector(dbHost, dbPort, dbUser, dbPassword, dbName, silent);
 						if (connector.IsDatabaseAvalible) {
 							DbService dbService = new MySqlService(connector);
 							dbService.EmbeddingMirrorPath = ResolveEmbeddingMirrorPath(properties);
@@ -387,7 +388,7 @@ namespace Prinotix.Manager.Settings
 				// SetPathToCache can rewrite cachePath through ref, so the adjusted value is the
 				// one stored and passed on. copy is false because this only records the path and
 				// moves no files.
-				if (properties.Paths.SetPathToCache(ref cachePath, updateDataBase: true, forceUpdate: true)) {
+				if (properties.Paths.SetPathToCache(ref cachePath, checkIsEquals: false)) {
 					PluginPaths.CreateCacheDirectory(true);
 					properties.Config.Properties.Explorer.SetCache(cachePath);
 					UpdateDataBasePathToCache(properties, cachePath, copy: false);
@@ -469,8 +470,8 @@ namespace Prinotix.Manager.Settings
 				TreeDataBase dataBase = GetDataBase(properties, SQLType.Sqlite);
 
 				// Only update if the table is empty
-				if (dataBase != null && dataBase.GetNumNodes(Tables.Nodes) == 0) {
-					var connector = new SQLiteConnector(fileName, allowsDatabaseCreation: true);
+				if (dataBase != null && dataBase.GetNumNodes(Tables.directory) == 0) {
+					var connector = new SQLiteConnector(fileName, createIfMissing: true);
 					if (connector.IsDatabaseAvalible) {
 						var dbServiceAux = new SQLiteService(connector);
 						VelroRen.Core.Services.Updater.Version2.Update(dataBase.GetDbService(), dbServiceAux);
@@ -492,7 +493,7 @@ namespace Prinotix.Manager.Settings
 				// Only update if the table is empty
 				dataBase = GetDataBase(properties, SQLType.MySql, true);
 
-				if (dataBase != null && dataBase.GetNumNodes(Tables.Nodes) == 0) {
+				if (dataBase != null && dataBase.GetNumNodes(Tables.directory) == 0) {
 					string dbHost = IniSettings.GetIniSetting(settingsFile, "Update", "Host", "");
 					string dbPort = IniSettings.GetIniSetting(settingsFile, "Update", "Port", "");
 					string dbUser = IniSettings.GetIniSetting(settingsFile, "Update", "User", "");
@@ -505,7 +506,7 @@ namespace Prinotix.Manager.Settings
 					MySqlService dbServiceAux = null;
 
 					try {
-						var connector = new MySqlConnector(dbHost, dbPort, dbUser, dbPassword, dbName, false);
+						var connector = new VelroRen.Core.Connectors.MySqlConnector(dbHost, dbPort, dbUser, dbPassword, dbName, false);
 						if (connector.IsDatabaseAvalible) {
 							dbServiceAux = new MySqlService(connector);
 						}
@@ -860,7 +861,7 @@ namespace Prinotix.Manager.Settings
 				Drive.Type typeOfCachePath = Drive.GetDriveType(properties.Config.Properties.Explorer.GetCache());
 				// The shared option is only changed when the cache sits on a remote or UNC drive.
 				// A local path would not be reachable from other machines.
-				if (typeOfCachePath.HasAnyEnum(Drive.Type.Remote, Drive.Type.Unc))
+				if (typeOfCachePath.HasAnyEnum(Drive.Type.Mapped, Drive.Type.Network))
 					return properties.DataBase.UpdateOption(properties.Config.Properties.Explorer.GetCache(), OptionId.TeamWork);
 			}
 

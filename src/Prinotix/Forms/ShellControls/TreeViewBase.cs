@@ -375,7 +375,7 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>The node whose tree path (<see cref="TreeNode.FullPath"/>) is <paramref name="fullPath"/>, among the loaded nodes.</summary>
-        public TreeNode FindNodeByPath(TreeNodeCollection nodes, string fullPath)
+        public ShellTreeNode FindNodeByPath(TreeNodeCollection nodes, string fullPath)
         {
             if (string.IsNullOrEmpty(fullPath))
             {
@@ -385,7 +385,7 @@ namespace Prinotix.Forms.ShellControls
             {
                 if (string.Equals(node.FullPath, fullPath, StringComparison.OrdinalIgnoreCase))
                 {
-                    return node;
+                    return node as ShellTreeNode;
                 }
                 if (fullPath.StartsWith(node.FullPath + PathSeparator, StringComparison.OrdinalIgnoreCase))
                 {
@@ -400,13 +400,13 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>The node of a shell item, loading the folders on the way to it.</summary>
-        public TreeNode FindNodeByName(TreeNodeCollection nodes, ShellObject shell) => shell == null ? null : FindNodeByName(nodes, shell.ParsingName);
+        public ShellTreeNode FindNodeByName(TreeNodeCollection nodes, ShellObject shell) => shell == null ? null : FindNodeByName(nodes, shell.ParsingName);
 
         /// <summary>The node that stands for the same path as <paramref name="node"/>.</summary>
-        public TreeNode FindNodeByName(TreeNodeCollection nodes, TreeNode node) => node == null ? null : FindNodeByName(nodes, node.Name);
+        public ShellTreeNode FindNodeByName(TreeNodeCollection nodes, TreeNode node) => node == null ? null : FindNodeByName(nodes, node.Name);
 
         /// <summary>The node whose Name is the path <paramref name="name"/>, loading the folders on the way to it.</summary>
-        public TreeNode FindNodeByName(TreeNodeCollection nodes, string name)
+        public ShellTreeNode FindNodeByName(TreeNodeCollection nodes, string name)
         {
             if (string.IsNullOrEmpty(name))
             {
@@ -422,7 +422,7 @@ namespace Prinotix.Forms.ShellControls
                 var path = Trim(node.Name);
                 if (string.Equals(path, target, StringComparison.OrdinalIgnoreCase))
                 {
-                    return node;
+                    return node as ShellTreeNode;
                 }
             }
             foreach (TreeNode node in nodes)

@@ -153,8 +153,8 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
             // parameters and may schedule a search.
             trackBarSimilarity.Value = Math.Max(0, Math.Min(1000, newParams.Similarity));
             trackBarPercentage.Value = Math.Max(0, Math.Min(1000, newParams.Percentage));
-            radioMatchAny.Checked = newParams.Search == MaxBindings.ColorSearcher.SearchType.OR;
-            radioMatchAll.Checked = newParams.Search == MaxBindings.ColorSearcher.SearchType.AND;
+            radioMatchAny.Checked = newParams.Search == Prinotix.Manager.ColorSearcher.SearchType.OR;
+            radioMatchAll.Checked = newParams.Search == Prinotix.Manager.ColorSearcher.SearchType.AND;
             if (result == DialogResult.Yes)
             {
                 // The selection is cleared before rebuilding so no box comes back checked.
@@ -188,7 +188,7 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
                 return;
             }
 
-            _additionalFilters.ColorFilterParameters.Search = MaxBindings.ColorSearcher.SearchType.OR;
+            _additionalFilters.ColorFilterParameters.Search = Prinotix.Manager.ColorSearcher.SearchType.OR;
             TryInteractiveSearch();
         }
 
@@ -199,7 +199,7 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
                 return;
             }
 
-            _additionalFilters.ColorFilterParameters.Search = MaxBindings.ColorSearcher.SearchType.AND;
+            _additionalFilters.ColorFilterParameters.Search = Prinotix.Manager.ColorSearcher.SearchType.AND;
             TryInteractiveSearch();
         }
 
