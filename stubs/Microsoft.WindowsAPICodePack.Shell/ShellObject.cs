@@ -2,6 +2,7 @@
 // a shell item over a file-system path, with only the members the project calls.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Microsoft.WindowsAPICodePacks.Shell
 {
@@ -21,6 +22,13 @@ namespace Microsoft.WindowsAPICodePacks.Shell
     }
 
     /// <summary>An item of the shell: a file, a folder or a virtual folder.</summary>
+    /// <summary>The attributes <see cref="ShellObject.IsShellAttributes"/> asks about.</summary>
+    [Flags]
+    public enum ShellFileGetAttributesOptions : uint
+    {
+        HasSubFolder = 0x80000000,
+    }
+
     public abstract class ShellObject : IDisposable, IEquatable<ShellObject>
     {
         private ShellThumbnail _thumbnail;
@@ -46,6 +54,23 @@ namespace Microsoft.WindowsAPICodePacks.Shell
         }
 
         public virtual bool IsFileSystemObject => true;
+
+        /// <summary>Whether the item has all the given attributes (only the folder's having subfolders is known here).</summary>
+        public bool IsShellAttributes(ShellFileGetAttributesOptions options)
+        {
+            if (options.HasFlag(ShellFileGetAttributesOptions.HasSubFolder))
+            {
+                try
+                {
+                    return Directory.Exists(ParsingName) && Directory.EnumerateDirectories(ParsingName).Any();
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
 
         public abstract ShellObjectType Type { get; }
 

@@ -90,9 +90,9 @@ namespace Prinotix.Manager
                 }
                 case Target.EnvironmentDialog:
                     return hasTexturemap;
-                case Target.MaterialEditorCurrentMaterial:
+                case Target.RenderDialog:
                     return hasTexturemap;
-                case Target.ViewPort:
+                case Target.ViewPortAssign:
                 {
                     return true;
                 }
@@ -101,7 +101,7 @@ namespace Prinotix.Manager
                     return true;
                 }
                 case Target.SlateMaterialParameterEditor: //Add to Map Parameter Editor   
-                case Target.MaterialEditorDragDropWindow:
+                case Target.MaterialEditorCurrentMaterial:
                 {
                     // A parameter editor or material dialog accepts the drop only if it has a
                     // sub-map or sub-material slot of the matching kind.
@@ -115,11 +115,11 @@ namespace Prinotix.Manager
                     }
                     return false;
                 }
-                case Target.MaterialEditorCurrentMaterial:
+                case Target.MaterialEditorDragDropWindow:
                 {
                     return true;
                 }
-                case Target.ExplorerFiled:
+                case Target.BitmapTextureButton:
                 {
                     return false;
                 }
@@ -186,7 +186,7 @@ namespace Prinotix.Manager
                 ulong handle = 0;
                 switch (target)
                 {
-                    case Target.ViewPort:
+                    case Target.ViewPortAssign:
                         // Viewport, slate, slot, explorer file and QT editor drops cancel the OLE
                         // drop; the item is applied later through MaxScript instead.
                         e.Action = DragAction.Cancel;
@@ -203,18 +203,18 @@ namespace Prinotix.Manager
                     case Target.Unknown:
                     case Target.Explorer:
                     case Target.EnvironmentDialog:
-                    case Target.MaterialEditorCurrentMaterial:
+                    case Target.RenderDialog:
                     case Target.ViewPort:
                     case Target.SlateMaterialParameterEditor:
-                    case Target.MaterialEditorDragDropWindow:
-                        break;
                     case Target.MaterialEditorCurrentMaterial:
+                        break;
+                    case Target.MaterialEditorDragDropWindow:
                         e.Action = DragAction.Cancel;
                         // A click is sent so the slot under the cursor is selected before the
                         // material is assigned.
                         MouseHook.DoMouseClick(true);   
                         break;
-                    case Target.ExplorerFiled:
+                    case Target.BitmapTextureButton:
                         e.Action = DragAction.Cancel;
                         break;
                     case Target.MaterialQTeditor:
@@ -337,7 +337,7 @@ namespace Prinotix.Manager
                                             // Reset the thumbnail.
                                             targetItem.ItemData.ThumbFile = string.Empty;
                                             targetItem.Thumbnail = null;
-                                            targetItem.HasThumbnail = Thumbnail.ThumbFlag.Expired;
+                                            targetItem.HasThumbnail = Prinotix.Thumbnail.ThumbFlag.Expired;
                                         }
                                         //The Gallery for materialListItem is changed, reset the Gallery.
                                         targetItem.ItemData.GalleryCount = null;
@@ -391,11 +391,11 @@ namespace Prinotix.Manager
                     // a sample slot.
                     if (targetWIndow.ClassName == "CustButton")
                     {
-                        return Target.MaterialEditorDragDropWindow;
+                        return Target.MaterialEditorCurrentMaterial;
                     }
                     if (targetWIndow.ClassName == "DragDropWindow")
                     {
-                        return Target.MaterialEditorCurrentMaterial;
+                        return Target.MaterialEditorDragDropWindow;
                     }
                     if (IsMaterialQTeditor(rootWindow, targetWIndow))
                     {
@@ -411,7 +411,7 @@ namespace Prinotix.Manager
                 }
                 else if (IsRenderDialog(rootWindow))
                 {
-                    return Target.MaterialEditorCurrentMaterial;
+                    return Target.RenderDialog;
                 }
                 else if (IsCommandPanel(targetWIndow))
                 {
@@ -429,7 +429,7 @@ namespace Prinotix.Manager
                 ulong nodeHandle = GetObjectAnimatableHandle(rootWindow);
                 if (nodeHandle > 0)
                 {
-                    return Target.ViewPort;
+                    return Target.ViewPortAssign;
                 }
                 return Target.ViewPort;
             }
@@ -514,7 +514,7 @@ namespace Prinotix.Manager
                     e.Action = DragAction.Cancel;
                     // The item names are used as the file paths given to the explorer folder copy.
                     string[] files = this.DragData.ListItems.Select(item => item.Name).ToArray();
-                    ShellDropHelper.CopyFilesToExplorerFolder(rootWindow.HWnd, files);
+                    Prinotix.IO.ShellDropHelper.CopyFilesToExplorerFolder(rootWindow.HWnd, files);
                 }
                 else if (target == Target.CommandPanel)
                 {

@@ -211,7 +211,7 @@ namespace Prinotix.Manager
 
                 using (var interface13 = GlobalInterface.Instance.UtilGetCOREInterface13())
                 {
-                    mode = interface13.IsMtlDlgShowing ? MatEditorMode.Open : MatEditorMode.Closed;
+                    mode = interface13.IsMtlDlgShowing ? MatEditorMode.Open : MatEditorMode.Unknown;
                     // Mode 1 is the Slate editor, so only it gets a view name; mode 0 is the
                     // compact editor, and any other value leaves only Open or Closed set.
                     switch (interface13.MtlDlgMode)
@@ -465,7 +465,7 @@ namespace Prinotix.Manager
                 case DragAction.Cancel:
                     return true;
                 case DragAction.Drop:
-                    Plugin plugin = Plugin.Null;
+                    Plugin plugin = Plugin.None;
 
                     if (ListView != null)
                     {
@@ -480,7 +480,7 @@ namespace Prinotix.Manager
                         }
                     }
 
-                    if (plugin != Plugin.Null)
+                    if (plugin != Plugin.None)
                     {
                         // Add Target
                         TreeDataBase treeData = GetDatabase(plugin);

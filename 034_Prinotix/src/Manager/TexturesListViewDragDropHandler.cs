@@ -45,17 +45,17 @@ namespace Prinotix.Manager
                 case Target.EnvironmentDialog:
                 case Target.RenderDialog:
                     return !hasAdditionalExtensions;
-                case Target.MaterialEditorCurrentMaterial:
-                case Target.CommandPanel:
+                case Target.SlateMaterialEditorView:
+                case Target.ViewPortAssign:
                     return true;
                 case Target.SlateMaterialParameterEditor:
-                case Target.SlateMaterialEditorView:
+                case Target.MaterialEditorCurrentMaterial:
                     if (hasAdditionalExtensions) return false;
                     // Material editors accept a texture only when the current material has at
                     // least one sub-texmap or sub-material slot.
                     if (NumSubTexmaps > 0 || NumSubMtls > 0) return true;
                     return false;
-                case Target.ViewPortAssign:
+                case Target.MaterialEditorDragDropWindow:
                     return true;
                 case Target.BitmapTextureButton:
                     return true;
@@ -120,19 +120,19 @@ namespace Prinotix.Manager
                     case Target.EnvironmentDialog:
                     case Target.RenderDialog:
                     case Target.SlateMaterialParameterEditor:
-                    case Target.SlateMaterialEditorView:
+                    case Target.MaterialEditorCurrentMaterial:
                         // MaxScript may change dropTarget through the ref parameter, and the
                         // changed value is what is stored for DragDrop.
                         MaxScript.OnBeforeDragDropListItems(ListView, ref dropTarget);
                         break;
-                    case Target.MaterialEditorCurrentMaterial:
+                    case Target.SlateMaterialEditorView:
                         e.Action = DragAction.Cancel;
                         break;
-                    case Target.CommandPanel:
+                    case Target.ViewPortAssign:
                         e.Action = DragAction.Cancel;
                         hNode = GetObjectAnimatableHandle(rootWindow);
                         break;
-                    case Target.ViewPortAssign:
+                    case Target.MaterialEditorDragDropWindow:
                         e.Action = DragAction.Cancel;
                         // A simulated mouse click is sent so the dropper window receives input.
                         MouseHook.DoMouseClick(true);
@@ -199,13 +199,13 @@ namespace Prinotix.Manager
                     if (IsMaterialParameterEditor(targetWIndow)) return Target.SlateMaterialParameterEditor;
                     // In this window the slate view maps to TargetMaterial, not
                     // TargetSlateMaterialEditorView.
-                    if (IsSlateMaterialEditorView(targetWIndow)) return Target.MaterialEditorCurrentMaterial;
+                    if (IsSlateMaterialEditorView(targetWIndow)) return Target.SlateMaterialEditorView;
                     if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.MaterialQTeditor;
                 }
                 else if (IsMaterialEditor(rootWindow))
                 {
-                    if (targetWIndow.ClassName == "CustButton") return Target.SlateMaterialEditorView;
-                    if (targetWIndow.ClassName == "DragDropWindow") return Target.ViewPortAssign;
+                    if (targetWIndow.ClassName == "CustButton") return Target.MaterialEditorCurrentMaterial;
+                    if (targetWIndow.ClassName == "DragDropWindow") return Target.MaterialEditorDragDropWindow;
                     if (IsMaterialQTeditor(rootWindow, targetWIndow)) return Target.MaterialQTeditor;
                 }
                 else if (IsEnvironmentDialog(rootWindow))
@@ -231,7 +231,7 @@ namespace Prinotix.Manager
                     // modifier panel instead.
                     if (modifierHandle > 0)
                     {
-                        return Target.CommandPanel;
+                        return Target.ViewPortAssign;
                     }
                     return Target.ViewPort;
                 }

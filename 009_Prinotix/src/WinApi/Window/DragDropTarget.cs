@@ -5,7 +5,7 @@ using Product = Prinotix.Product;
 
 namespace Prinotix.WinApi.Window
 {
-    public static class DragDropTarget
+    public static partial class DragDropTarget
     {
         /// <summary>
         /// The native side calls back through this type with stdcall, so it must match BeginData's

@@ -25,6 +25,7 @@ using Microsoft.WindowsAPICodePacks.Shell;
 
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Services;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
 
 /// <summary> Handles drop data between treeviews. </summary>
 public abstract class DragDropHandler
@@ -479,10 +480,10 @@ public abstract class DragDropHandler
 				treeDataBase.AddNode(matNode, false);
 				// Add materials
 				if (rootNode is not null) {
-					using (var matTable = treeDataBase.GetMaterials(rootNode, Renderers.MeditRend)) {
+					using (var matTable = treeDataBase.GetMaterials(rootNode, Prinotix.MaxOps.Scene.Renderers.MeditRend)) {
 						var items = TreeDataBase.GetMaterialsFromDataBase(
 							matTable, new List<ShellTreeNode>(), out int _, rootNode);
-						treeDataBase.AddMaterials(items, matNode, Renderers.MeditRend);
+						treeDataBase.AddMaterials(items, matNode, Prinotix.MaxOps.Scene.Renderers.MeditRend);
 					}
 				}
 				// matNode is attached only so the database calls can see its parent. It is

@@ -499,7 +499,7 @@ namespace Prinotix.Forms.ShellControls
             if (materialNode.DbIndex < 1)
                 throw new InvalidDataException($"{Logging.GetCurrentMethod()} can't add material node {materialNode} to database");
 
-            treeDataBase.AddMaterials(matListItems, materialNode, Renderers.MeditRend);
+            treeDataBase.AddMaterials(matListItems, materialNode, Prinotix.MaxOps.Scene.Renderers.MeditRend);
         }
         /// <summary>
         /// Marks an item as seen when it lands in a Favorites category that has a database row.

@@ -17,6 +17,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
+using WindowWrapper = Prinotix.Manager.Install.WindowWrapper;
 
 
 namespace Prinotix.Forms.ShellControls
@@ -48,7 +49,7 @@ namespace Prinotix.Forms.ShellControls
 
                 // Only libraries of the Normal type can act as drag sources or drop targets; other
                 // library types are rejected here, and IsValidDropTarget relies on this too.
-                if ( TreeNode is MaterialLibrary && ( TreeNode as MaterialLibrary )!.Type != MatLIbType.Normal )
+                if ( TreeNode is MaterialLibrary && ( TreeNode as MaterialLibrary )!.Type != MatLIbType.Mat )
                 {
                     return false;
                 }
@@ -186,7 +187,7 @@ namespace Prinotix.Forms.ShellControls
             var data = dragData2.Node as MaterialLibrary;
 
             // 若拖入的是本地材质库
-            if ( data != null && data.Type == MatLIbType.LocalRenderMetaData )
+            if ( data != null && data.Type == MatLIbType.VrMat )
             {
                 // Materials from a LocalRenderMetaData library are always copied and never moved,
                 // whatever the preferred effect is.
@@ -230,7 +231,7 @@ namespace Prinotix.Forms.ShellControls
 
             if ( matOperation == Operation.Move )
             {
-                var items = matDictionary.Select( item => ( MaterialListItem )item.ListItem! )
+                var items = matDictionary.Select( item => ( MaterialListItem )item.Item! )
                                          .ToArray();
                 var database = GetDatabase();
 
@@ -284,7 +285,7 @@ namespace Prinotix.Forms.ShellControls
                 var fromLib = data.Node as MaterialLibrary;
                 // Local render metadata libraries report true here so that HandleDrop returns Copy
                 // without running its own paste.
-                if ( fromLib != null && fromLib.Type == MatLIbType.LocalRenderMetaData )
+                if ( fromLib != null && fromLib.Type == MatLIbType.VrMat )
                     return true;
                 if ( !data.IsCopyListItems )
                     return false;
@@ -323,7 +324,7 @@ namespace Prinotix.Forms.ShellControls
             {
                 // All new thumbnails are assumed to share one folder, so only the first item's
                 // folder is created.
-                var firstItem = ( MaterialListItem )matDictionary[ 0 ].ListItem!;
+                var firstItem = ( MaterialListItem )matDictionary[ 0 ].Item!;
                 var destDir   = AssetPath.GetDirectoryName( firstItem.DependentFiles!.ThumbFile );
 
                 if ( DirectoryEx.CreateDirectory( destDir, true ) )
@@ -331,7 +332,7 @@ namespace Prinotix.Forms.ShellControls
                     for ( int i = 0; i < matDictionary.Count; i++ )
                     {
                         var mat = matDictionary[ i ];
-                        if ( mat.ListItem is not MaterialListItem newItem )
+                        if ( mat.Item is not MaterialListItem newItem )
                             continue;
 
                         // This pairs files[i] with matDictionary[i], which relies on the paste
@@ -348,7 +349,7 @@ namespace Prinotix.Forms.ShellControls
                     }
                 }
 
-                var matDictionary2 = matDictionary.Select( item => ( MaterialListItem )item.ListItem! ).ToArray();
+                var matDictionary2 = matDictionary.Select( item => ( MaterialListItem )item.Item! ).ToArray();
                 // mat 写数据库
                 var db = GetDatabase();
                 // AddNode is called unconditionally here, unlike HandleDrop, and success is then
@@ -385,7 +386,7 @@ namespace Prinotix.Forms.ShellControls
         {
             if( matDictionary.Count <= 0 )
                 return;
-            var first = ( MaterialListItem )matDictionary[ 0 ].ListItem!;  
+            var first = ( MaterialListItem )matDictionary[ 0 ].Item!;  
 
             // IDs continue from the current item count. newId goes up once per column rather than
             // once per item, so with 3 columns and 5 existing items the first new item gets 5 and
@@ -395,7 +396,7 @@ namespace Prinotix.Forms.ShellControls
             var newItems = new List<ListItemBase>();
             foreach ( var item in matDictionary )
             {
-                var newItem = ( MaterialListItem )item.ListItem!;
+                var newItem = ( MaterialListItem )item.Item!;
                 var newSubItems = new List<string>();
 
                 foreach ( ListViewColumn column in Tree.ListView.Columns )
@@ -469,7 +470,7 @@ namespace Prinotix.Forms.ShellControls
 
             foreach ( var matItem in matDictionary )
             {
-                if ( matItem.ListItem is not MaterialListItem newItem )
+                if ( matItem.Item is not MaterialListItem newItem )
                 {
                     continue;
                 }
@@ -546,7 +547,7 @@ namespace Prinotix.Forms.ShellControls
                 {
                     // Dependents are only gathered when the user will be asked, so a silent delete
                     // skips the dependent file dialog.
-                    item.DependentFiles.GetAllDependents( ref missingDependent, ref dependentPaths, item.Name, TreeNode, deleteAction: true );
+                    item.DependentFiles.GetAllDependents( ref missingDependent, ref dependentPaths, item.Name, TreeNode, delete: true );
                 }
             }
 

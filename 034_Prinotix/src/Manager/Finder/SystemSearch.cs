@@ -24,6 +24,12 @@ namespace Prinotix.Manager.Finder
             GetFileEntry(rootfolder, ref files, level, false, regexMask1);
         }
 
+        /// <summary>Adds the matching files to <paramref name="files"/>; the root folder's own files are always searched.</summary>
+        public static void GetFiles(string rootfolder, List<string> files, int level, string regexMask, bool includeInitial)
+        {
+            GetFiles(rootfolder, ref files, level, regexMask);
+        }
+
         public static void GetDirectories(string rootfolder, ref List<string> directories, int level)
         {
             GetFileEntry(rootfolder, ref directories, level, true);

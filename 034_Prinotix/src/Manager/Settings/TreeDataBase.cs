@@ -344,7 +344,7 @@ namespace Prinotix.Manager.Settings
             return DbService.GetItemsByCategoriesWithId(nodesIds, null, excludeHidden, maxItems);
         }
 
-        public long? AddFile(string path, long? parentId, int nodeIndex)
+        public long? AddFile(string path, long? parentId = null, int nodeIndex = 0)
         {
             if (string.IsNullOrWhiteSpace(path))
                 return null;
@@ -1067,7 +1067,7 @@ namespace Prinotix.Manager.Settings
             }
         }
 
-        public bool WaitFileOperations(int timeoutMilliseconds = 30000)
+        public bool WaitFileOperations(int timeoutMs = 30000)
         {
             Task tail;
             lock (_fileOperationsLock)
@@ -1079,7 +1079,7 @@ namespace Prinotix.Manager.Settings
 
             try
             {
-                return tail.Wait(timeoutMilliseconds);
+                return tail.Wait(timeoutMs);
             }
             catch (Exception localE)
             {

@@ -74,6 +74,16 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>Loads the children of each node of the collection (a folder lists its subfolders).</summary>
+        /// <summary>Whether <paramref name="node"/> is among the nodes or below one of them.</summary>
+        public static bool ContainsRecursive(this TreeNodeCollection nodes, TreeNode node)
+        {
+            foreach (TreeNode child in nodes)
+            {
+                if (child == node || child.Nodes.ContainsRecursive(node)) return true;
+            }
+            return false;
+        }
+
         public static void UpdateSubnodes(this TreeNodeCollection nodes)
         {
             foreach (var node in nodes.OfType<ShellTreeNode>().ToList())

@@ -36,6 +36,11 @@ namespace Prinotix.IO.Shell
             _mappings = sources.Zip(targets, (source, target) => new NameMapping(source, target)).ToList();
         }
 
+        private ShellSystemDialogManager _dialogManager;
+
+        /// <summary>The check boxes the operation's confirmation offers; shown when an operation is not silent.</summary>
+        public void SetDialogManager(ShellSystemDialogManager dialogManager) => _dialogManager = dialogManager;
+
         /// <summary>The window that owns the operation's dialogs.</summary>
         public static IntPtr OwnerWindow { get; set; }
 
@@ -55,6 +60,7 @@ namespace Prinotix.IO.Shell
         /// <summary>Runs the operation on every mapping; false when one of them failed.</summary>
         public bool DoOperation(FileOperationType type, bool silent)
         {
+            if (!silent) _dialogManager?.Start();
             var results = new List<NameMapping>();
             var succeeded = true;
             foreach (var mapping in _mappings)
@@ -111,6 +117,7 @@ namespace Prinotix.IO.Shell
         /// <summary>Deletes files and folders (with their contents).</summary>
         public bool Delete(IEnumerable<string> paths, bool silent = false)
         {
+            if (!silent) _dialogManager?.Start();
             var deleted = false;
             foreach (var path in paths)
             {

@@ -96,8 +96,19 @@ namespace Prinotix.Manager.ShellControls
                 Remove(new[] { item });
             }
 
-            public void Remove(ListViewItem[] items)
+            public void Remove(ListViewItem[] items) => Remove(items, false);
+
+            /// <summary>
+            /// Removes the items from the view; with <paramref name="fromAllItems"/> also from the folder's items (so a
+            /// filter does not bring them back), and with <paramref name="notify"/> the list's handlers hear of it.
+            /// </summary>
+            public void Remove(ListViewItem[] items, bool fromAllItems, bool notify = true)
             {
+                if (fromAllItems)
+                {
+                    var gone = new HashSet<ListViewItem>(items);
+                    _owner.currentItems.RemoveAll(gone.Contains);
+                }
                 var removed = new List<ListViewItem>();
                 foreach (var item in items)
                 {
@@ -114,10 +125,17 @@ namespace Prinotix.Manager.ShellControls
                 {
                     _owner.VirtualListSize = _virtual.Count;
                 }
-                if (removed.Count > 0)
+                if (notify && removed.Count > 0)
                 {
                     _owner.OnItemsUpdate(NotifyCollectionChangedAction.Remove, removed);
                 }
+            }
+
+            /// <summary>Removes the items of those names (paths) from the view and from the folder's items.</summary>
+            public void RemoveByKey(string[] keys)
+            {
+                var names = new HashSet<string>(keys, StringComparer.OrdinalIgnoreCase);
+                Remove(GetAllItems().Concat(_owner.currentItems).Where(item => names.Contains(item.Name)).Distinct().ToArray(), true);
             }
 
             public override void RemoveAt(int index)
