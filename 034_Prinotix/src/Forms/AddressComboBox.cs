@@ -100,7 +100,7 @@ namespace Prinotix.Forms
 
             try
             {
-                DropDownHeight = Settings.Default.addressFormHeight;
+                DropDownHeight = Prinotix.Manager.Forms.Properties.Settings.Default.addressFormHeight;
             }
             catch
             {
@@ -273,7 +273,7 @@ namespace Prinotix.Forms
         private void AddressComboBox_DropDown(object sender, EventArgs e)
         {
             DropDownWidth = Width;
-            DropDownHeight = Settings.Default.addressFormHeight;
+            DropDownHeight = Prinotix.Manager.Forms.Properties.Settings.Default.addressFormHeight;
             buttonGoto.Visible = false;
 
             // The typed path is saved before the tree is refilled. When the drop-down closes
@@ -303,8 +303,8 @@ namespace Prinotix.Forms
         private void AddressComboBox_DropDownClosed(object sender, EventArgs e)
         {
             buttonGoto.Visible = false;
-            Settings.Default.addressFormHeight = DropDownHeight;
-            Settings.Default.Save();
+            Prinotix.Manager.Forms.Properties.Settings.Default.addressFormHeight = DropDownHeight;
+            Prinotix.Manager.Forms.Properties.Settings.Default.Save();
 
             var node = (ShellTreeNode)TreeView.SelectedNode;
             // Only a file system node that differs from the current one is navigated to. A new
@@ -379,7 +379,7 @@ namespace Prinotix.Forms
                 {
                     network = new ShellTreeNode(shell);
                     _networkNode.Nodes.Add(network);
-                    network.UpdateNodes(addDefaultNodesWhenEmpty: true);
+                    network.UpdateNodes(true);
                     TreeView.SetImageKey(network, shell);
                 }
             }
@@ -902,7 +902,7 @@ namespace Prinotix.Forms
             desktop.Expand();
             // The placeholder flag is set only when the node has no children yet, so filling the
             // tree again does not add it twice.
-            computer.UpdateNodes(addDefaultNodesWhenEmpty: computer.Nodes.Count == 0);
+            computer.UpdateNodes(computer.Nodes.Count == 0);
             computer.Expand();
             // The loop goes from the end so removing nodes does not shift indices still to be
             // visited. It keeps only disks under Computer.

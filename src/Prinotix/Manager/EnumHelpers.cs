@@ -25,5 +25,11 @@ namespace Prinotix.Manager
         {
             return (value & flags) != 0;
         }
+
+        /// <summary>The same test in the form of a plain call (a static import brings no extension methods).</summary>
+        public static bool HasAssetTypeFlag(AssetType value, params AssetType[] flags)
+        {
+            return flags.Any(flag => (value & flag) != 0);
+        }
     }
 }

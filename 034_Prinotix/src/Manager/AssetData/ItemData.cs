@@ -561,7 +561,7 @@ namespace Prinotix.Manager.AssetData
         {
             bool FileExists(string file)
             {
-                return AssetPath.IsLegalPath(file) && AssetFile.Exists(file);
+                return AssetPath.IsLegalPath(file) && Prinotix.IO.AssetFile.Exists(file);
             }
 
             if (_item == null)

@@ -120,7 +120,7 @@ namespace Prinotix.Manager.AssetData
         {
             // Proxy or animated items and missing files are not read, leaving model data at its
             // default.
-            if (!IsExist() || item.HasThumbnail.HasThumbFlag(Thumbnail.ThumbFlag.Proxy | Thumbnail.ThumbFlag.HasAnimation))
+            if (!IsExist() || item.HasThumbnail.HasThumbFlag(Prinotix.Thumbnail.ThumbFlag.Proxy | Prinotix.Thumbnail.ThumbFlag.HasAnimation))
             {
                 IsInit = true;
                 return;
@@ -130,7 +130,7 @@ namespace Prinotix.Manager.AssetData
             // Init calls skip it at the check above.
             if (Render3D.IsQuarantined(item.Name))
             {
-                item.HasThumbnail = Thumbnail.ThumbFlag.Proxy | Thumbnail.ThumbFlag.HasAnimation;
+                item.HasThumbnail = Prinotix.Thumbnail.ThumbFlag.Proxy | Prinotix.Thumbnail.ThumbFlag.HasAnimation;
                 IsInit = true;
                 return;
             }

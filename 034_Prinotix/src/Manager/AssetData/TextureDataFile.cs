@@ -27,7 +27,7 @@ namespace Prinotix.Manager.AssetData
             {
                 if (!_dimension.width.HasValue)
                 {
-                    _dimension = Properties.GetDimension(item);
+                    _dimension = Prinotix.Manager.Assets.Properties.GetDimension(item);
                 }
                 if (_dimension.width == 0)
                 {
@@ -46,7 +46,7 @@ namespace Prinotix.Manager.AssetData
                 // "unknown" rule.
                 if (!_dimension.width.HasValue)
                 {
-                    _dimension = Properties.GetDimension(item);
+                    _dimension = Prinotix.Manager.Assets.Properties.GetDimension(item);
                 }
                 if (_dimension.width == 0)
                 {
@@ -63,7 +63,7 @@ namespace Prinotix.Manager.AssetData
             {
                 if (_bitmapType == null)
                 {
-                    _bitmapType = Properties.GetDescription(item);
+                    _bitmapType = Prinotix.Manager.Assets.Properties.GetDescription(item);
                 }
                 if (_bitmapType == null)
                 {
@@ -82,7 +82,7 @@ namespace Prinotix.Manager.AssetData
             {
                 if (_bitmapType == null)
                 {
-                    _bitmapType = Properties.GetDescription(item);
+                    _bitmapType = Prinotix.Manager.Assets.Properties.GetDescription(item);
                 }
                 if (_bitmapType == null)
                 {
@@ -102,11 +102,11 @@ namespace Prinotix.Manager.AssetData
                     return _alfa.Value;
                 }
                 // A missing item is not cached, so a later read retries once the item exists.
-                if (item == null || item.ItemStatus == Status.Missing)
+                if (item == null || item.ItemStatus == Prinotix.Manager.Assets.Status.Missing)
                 {
                     return null;
                 }
-                _alfa = Properties.GeHasAlfa(item);
+                _alfa = Prinotix.Manager.Assets.Properties.GeHasAlfa(item);
                 return _alfa.Value;
             }
         }

@@ -378,7 +378,7 @@ namespace Prinotix.Manager.Assets
                 suffix);
             label += AddPrefixSuffix(GetCustomAttribute(dataFile.GetType(), "Lamps"), dataFile.Lamps, suffix);
             // Unknown light type is hidden rather than shown.
-            label += dataFile.Type != LightTypes.Unknown
+            label += dataFile.Type != Prinotix.Manager.Assets.Properties.IesData.LampType.Unknown
                 ? AddPrefixSuffix(GetCustomAttribute(dataFile.GetType(), "Type"), dataFile.Type.ToString(),
                     suffix)
                 : string.Empty;

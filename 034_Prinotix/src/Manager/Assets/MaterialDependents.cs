@@ -188,7 +188,7 @@ namespace Prinotix.Manager.Assets
             string animHandle = string.Empty;
             if (sourceItem?.MaterialInfo == null)
                 return string.Empty;
-            Prinotix.Properties.Material materialInfo = sourceItem.MaterialInfo;
+            Prinotix.Manager.Assets.Properties.Material materialInfo = sourceItem.MaterialInfo;
             bool flag1 = true;
             string str1 = string.Empty;
             if (this.Item.TreeNode is SceneMaterialFolder)

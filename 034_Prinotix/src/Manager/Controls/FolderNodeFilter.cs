@@ -20,6 +20,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
+using NativeMethods = Prinotix.IO.NativeMethods;
 
 namespace Prinotix.Manager.Controls
 {
@@ -854,7 +855,7 @@ namespace Prinotix.Manager.Controls
         private static IEnumerable<(string Name, bool HasSubfolders)> EnumerateSubfolders(string directory, CancellationToken token)
         {
             NativeMethods.WIN32_FIND_DATA findData = default;
-            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", ref findData);
+            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", out findData);
             // Folders that cannot be opened, such as ones denied or removed, yield nothing and do
             // not stop the search.
             if (!NativeMethods.IsValidHandle(handle))
@@ -889,7 +890,7 @@ namespace Prinotix.Manager.Controls
         private static bool HasSubfolders(string directory)
         {
             NativeMethods.WIN32_FIND_DATA findData = default;
-            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", ref findData);
+            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", out findData);
             if (!NativeMethods.IsValidHandle(handle))
             {
                 return false;

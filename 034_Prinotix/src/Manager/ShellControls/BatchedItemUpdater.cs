@@ -304,7 +304,7 @@ namespace Prinotix.Manager.ShellControls
             var totalBatches = (int)Math.Ceiling(allItems.Count / (double)batchSize);
             var batchCount = 0;
 
-            var dirCache = new Dictionary<string, Dictionary<string, WinApi.FileFindData>>(StringComparer.OrdinalIgnoreCase);
+            var dirCache = new Dictionary<string, Dictionary<string, Prinotix.IO.WinApi.FileFindData>>(StringComparer.OrdinalIgnoreCase);
             PrepareDirCache(allItems, dirCache, generation);
 
             for (var i = 0; i < allItems.Count; i += batchSize)
@@ -331,7 +331,7 @@ namespace Prinotix.Manager.ShellControls
         }
 
         // 배치 내 아이템들을 병렬로 처리
-        private void PreprocessBatchInParallel(IEnumerable<ListItemBase> batch, Dictionary<string, Dictionary<string, WinApi.FileFindData>> dirCache, int generation)
+        private void PreprocessBatchInParallel(IEnumerable<ListItemBase> batch, Dictionary<string, Dictionary<string, Prinotix.IO.WinApi.FileFindData>> dirCache, int generation)
         {
             var batchList = batch as IList<ListItemBase> ?? batch.ToList();
             // 코어 수 기준으로 병렬도를 제한한다.
@@ -365,7 +365,7 @@ namespace Prinotix.Manager.ShellControls
         }
 
         // 셸이 없는 항목이 dirEnumerateThreshold개 이상 모인 폴더는 한 번 열거해 캐시한다.
-        private void PrepareDirCache(IList<ListItemBase> allItems, Dictionary<string, Dictionary<string, WinApi.FileFindData>> dirCache, int generation)
+        private void PrepareDirCache(IList<ListItemBase> allItems, Dictionary<string, Dictionary<string, Prinotix.IO.WinApi.FileFindData>> dirCache, int generation)
         {
             Dictionary<string, int> missingCounts = null;
             foreach (var item in allItems)
@@ -423,9 +423,9 @@ namespace Prinotix.Manager.ShellControls
 
         // 와일드카드 FindFirstFile/FindNextFile로 폴더 내 파일을 열거해 FileFindData 캐시를 만든다;
         // 반복 사이에 stale 상태를 확인하고, 항목 수가 dirEnumerateMaxEntries를 넘으면 빈 캐시를 반환한다.
-        private Dictionary<string, WinApi.FileFindData> EnumerateDir(string dir, int generation)
+        private Dictionary<string, Prinotix.IO.WinApi.FileFindData> EnumerateDir(string dir, int generation)
         {
-            var result = new Dictionary<string, WinApi.FileFindData>(StringComparer.OrdinalIgnoreCase);
+            var result = new Dictionary<string, Prinotix.IO.WinApi.FileFindData>(StringComparer.OrdinalIgnoreCase);
             try
             {
                 // The pattern is the folder name with any trailing backslashes removed, plus "\*".
@@ -463,10 +463,10 @@ namespace Prinotix.Manager.ShellControls
                         // in that folder falls back to SetShell.
                         if (entries++ > dirEnumerateMaxEntries)
                         {
-                            return new Dictionary<string, WinApi.FileFindData>(StringComparer.OrdinalIgnoreCase);
+                            return new Dictionary<string, Prinotix.IO.WinApi.FileFindData>(StringComparer.OrdinalIgnoreCase);
                         }
 
-                        result[fullName] = WinApi.FileFindData.FromWin32FindData(dir, ffd);
+                        result[fullName] = Prinotix.IO.WinApi.FileFindData.FromWin32FindData(dir, ffd);
                     }
                     while (NativeMethods.FindNextFile(handle, out ffd));
                 }
@@ -482,7 +482,7 @@ namespace Prinotix.Manager.ShellControls
             return result;
         }
 
-        private bool TrySetShellFromCache(ListItemBase item, Dictionary<string, Dictionary<string, WinApi.FileFindData>> dirCache)
+        private bool TrySetShellFromCache(ListItemBase item, Dictionary<string, Dictionary<string, Prinotix.IO.WinApi.FileFindData>> dirCache)
         {
             var src = GetShellSourcePath(item);
             if (src == null)

@@ -44,7 +44,7 @@ namespace Prinotix.Manager.ShellControls
                     var context = PluginContext.Get(treeView.Plugin);
                     var dbValue = context.DataBase
                         .GetDbService()
-                        .GetDataItemID(Name, Tables.MtlLib, Parent?.DbIndex);
+                        .GetDataItemID(Name, Tables.directory, Parent?.DbIndex);
                     if (dbValue != null)
                         _dbIndex = dbValue.Value;
                 }

@@ -10,7 +10,6 @@ using Prinotix.IO;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Prinotix.Extensions;
 using Prinotix.Thumbnail;
-using LVI = Prinotix.Shared.Constants.ListViewItem;
 
 namespace Prinotix.Manager.ShellControls
 {
@@ -235,7 +234,7 @@ namespace Prinotix.Manager.ShellControls
 				{
 					MaterialTreeView treeView = node.TreeView as MaterialTreeView;
 
-					if (treeView != null && treeView.View != MaterialViewType.List)
+					if (treeView != null && treeView.View != MaterialViewType.Details)
 					{
 						// The material's animation handle keys the image, so each material gets
 						// its own entry in the tree's image list and a repeated key reuses that

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Forms.Extensions;
-using ShellThumbnail = Prinotix.Manager.Thumbnail.Shell.Thumbnail;
 
 
 namespace Prinotix.Manager.ShellControls
@@ -57,7 +56,7 @@ namespace Prinotix.Manager.ShellControls
 					if (Plugin != Plugin.None)
 					{
 						DbService dbService = PluginContext.Get(Plugin).DataBase.GetDbService();
-						long? dataItemID = dbService.GetDataItemID(Name, Tables.Files, null);
+						long? dataItemID = dbService.GetDataItemID(Name, Tables.filedata, null);
 						_dbIndex = dataItemID.GetValueOrDefault();
 					}
 					else
@@ -104,7 +103,7 @@ namespace Prinotix.Manager.ShellControls
 					{
 						if (shellList.CurrentNode != null)
 						{
-							this.dependentFiles = Dependents.GetDependentsClass(shellList.CurrentNode, this);
+							this.dependentFiles = Dependents.GetDependentsClass(shellList.CurrentNode as FolderBase, this);
 						}
 						else
 						{

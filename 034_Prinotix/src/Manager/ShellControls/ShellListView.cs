@@ -860,7 +860,7 @@ namespace Prinotix.Manager.ShellControls {
 
                 foreach (var category in categories)
                 {
-                    var files = context.DataBase.GetItemsByCategoryWithId(category, maxItemCount: 0).ToList();
+                    var files = context.DataBase.GetItemsByCategoryWithId(category, maxItems: 0).ToList();
                     categoryFiles.Add(files);
                 }
 
@@ -1249,7 +1249,7 @@ namespace Prinotix.Manager.ShellControls {
             var context = PluginContext.Get(this.Plugin);
 
             // One favourite loads at most 50000 items.
-            var files = context.DataBase.GetItemsByCategoryWithId(treeNode, maxItemCount: 50000);
+            var files = context.DataBase.GetItemsByCategoryWithId(treeNode, maxItems: 50000);
 
             return this.CreateListItems(files);
         }

@@ -341,9 +341,9 @@ namespace Prinotix.Manager.ShellControls
             else
             {
                 ImageList.Images.Add("CloseFolder"
-                    , Resources.ImageResources.directory_simple);
+                    , Prinotix.Resources.ImageResources.directory_simple);
                 ImageList.Images.Add("OpenFolder"
-                    , Resources.ImageResources.directory_simple);
+                    , Prinotix.Resources.ImageResources.directory_simple);
                 ImageList.Images.Add("DriveFixed"
                     , Prinotix.Resources.ImageResources.directory_simple);
                 ImageList.Images.Add("MaterialLibrary"
@@ -353,13 +353,13 @@ namespace Prinotix.Manager.ShellControls
                 ImageList.Images.Add("Material"
                     , ResourceImages.material);
                 ImageList.Images.Add("Catalog"
-                    , Resources.ImageResources.directory_catalog);
+                    , Prinotix.Resources.ImageResources.directory_catalog);
                 ImageList.Images.Add("ZipFile"
-                    , Resources.ImageResources.directory_zip);
+                    , Prinotix.Resources.ImageResources.directory_zip);
                 ImageList.Images.Add("Category"
-                    , Resources.ImageResources.directory_category);
+                    , Prinotix.Resources.ImageResources.directory_category);
                 ImageList.Images.Add("SmartCategory"
-                    , Resources.ImageResources.search);
+                    , Prinotix.Resources.ImageResources.search);
             }
         }
 

@@ -15,7 +15,7 @@ namespace Prinotix.Forms.ShellControls
         {
         }
 
-        public DragData(IEnumerable<ShellTreeNode> nodes, List<ListViewItem> listItems, bool left)
+        public DragData(IEnumerable<ShellTreeNode> nodes, List<ListViewItem> listItems = null, bool left = true)
         {
             Nodes = nodes?.ToArray() ?? new ShellTreeNode[0];
             ListItems = listItems ?? new List<ListViewItem>();

@@ -17,6 +17,13 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>Every node below the node, parents before their children.</summary>
+        /// <summary>Whether the node stands for an archive (a .zip, .rar or .7z file shown as a folder).</summary>
+        public static bool IsArchive(this ShellTreeNode node) => node?.NodeShell != null && node.NodeShell.IsArchive();
+
+        /// <summary>Whether the shell item is an archive file.</summary>
+        public static bool IsArchive(this Microsoft.WindowsAPICodePacks.Shell.ShellObject shell) =>
+            shell != null && Prinotix.IO.Shell.ArchiveHelper.IsArchive(shell.ParsingName);
+
         public static IEnumerable<TreeNode> GetAllSubNodes(this TreeNode node)
         {
             foreach (TreeNode child in node.Nodes)

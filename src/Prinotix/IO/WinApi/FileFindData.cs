@@ -20,5 +20,16 @@ namespace Prinotix.IO.WinApi
         public DateTime Created { get; }
 
         public DateTime Modified { get; }
+
+        /// <summary>The entry a directory listing gave for a file of <paramref name="directory"/>.</summary>
+        public static FileFindData FromWin32FindData(string directory, NativeMethods.WIN32_FIND_DATA data)
+        {
+            return new FileFindData(System.IO.Path.Combine(directory, data.cFileName),
+                ((long)data.nFileSizeHigh << 32) | data.nFileSizeLow,
+                FromFileTime(data.ftCreationTime), FromFileTime(data.ftLastWriteTime));
+        }
+
+        private static DateTime FromFileTime(System.Runtime.InteropServices.ComTypes.FILETIME time) =>
+            DateTime.FromFileTime(((long)time.dwHighDateTime << 32) | (uint)time.dwLowDateTime);
     }
 }

@@ -25,7 +25,7 @@ namespace VelroRen.Core.Services
     /// Поддерживает обновление версии в любую сторону и добавляет дополнительные таблицы и колонки
     /// </summary>
     [SuppressMessage("ReSharper", "CommentTypo")]
-    public static class Updater
+    public static partial class Updater
     {
         #region Public implementation
 
@@ -40,6 +40,7 @@ namespace VelroRen.Core.Services
             // table is converted in place. It drops and recreates every table first, and only
             // after that does the numbered chain below run. A step that fails reports false, so
             // the caller keeps the old version and the update runs again on the next start.
+            BeginUpdateDatabase?.Invoke( service, EventArgs.Empty );
             try
             {
                 Version2.Update( service, service );
@@ -50,6 +51,10 @@ namespace VelroRen.Core.Services
             {
                 Logger.Instance.Error( e );
                 return false;
+            }
+            finally
+            {
+                EndUpdateDatabase?.Invoke( service, EventArgs.Empty );
             }
         }
 
