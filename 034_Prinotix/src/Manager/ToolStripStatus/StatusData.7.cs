@@ -11,7 +11,6 @@ using Prinotix.Classes.Extensions;
 using Prinotix.DataBase;
 using Prinotix.Manager.Localization;
 using Prinotix.Forms;
-using static Prinotix.Manager.MainForm;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.ToolStripStatus.Controls;
