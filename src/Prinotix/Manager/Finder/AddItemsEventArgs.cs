@@ -6,36 +6,38 @@ using Prinotix.Configuration;
 namespace Prinotix.Manager.Finder
 {
     /// <summary>
-    /// A search's report: the folder it reached, what it found since the last report (found files, paths or list
-    /// items), how many folders it searched in what time, the category it lists, and how much of a list of names it
-    /// found (in percent).
+    /// A portion of a search's results, or its end: the items found, the folder the search is in
+    /// (or searched from), how many folders it has gone through and for how long, the asset type it
+    /// looks for, and whether it was cancelled.
     /// </summary>
     public class AddItemsEventArgs : EventArgs
     {
-        public AddItemsEventArgs(string directory, IEnumerable foundItems, long foldersCount, TimeSpan elapsedTime, AssetCategory filter, int found, bool cancel)
+        public AddItemsEventArgs(string directory, IEnumerable foundItems, long foldersCount, TimeSpan elapsedTime, AssetCategory filter, int accuracyCount, bool cancel)
         {
             Directory = directory;
-            FoundItems = foundItems?.Cast<object>().ToArray() ?? new object[0];
+            FoundItems = foundItems?.Cast<object>().ToArray() ?? Array.Empty<object>();
             FoldersCount = foldersCount;
             ElapsedTime = elapsedTime;
             Filter = filter;
-            Found = found;
+            AccuracyCount = accuracyCount;
             Cancel = cancel;
         }
 
         public string Directory { get; }
-
         public object[] FoundItems { get; }
-
         public long FoldersCount { get; }
-
         public TimeSpan ElapsedTime { get; }
-
         public AssetCategory Filter { get; }
 
-        /// <summary>The part of the names asked for that were found, in percent.</summary>
-        public int Found { get; }
+        /// <summary>How many of the items matched closely (the AI search's count).</summary>
+        public int AccuracyCount { get; }
 
         public bool Cancel { get; }
+
+        /// <summary>The folder count under the name the finished search's handler reads it.</summary>
+        public long Time => FoldersCount;
+
+        /// <summary>The elapsed time under the name the finished search's handler reads it.</summary>
+        public TimeSpan TotalTime => ElapsedTime;
     }
 }
