@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text;
-using OpenMcdf;
-using NPOI.HPSF;
+using OpenMcdfT;
+using NPOIX.HPSF;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -189,7 +189,7 @@ namespace Prinotix.Manager.Assets
         /// </summary>
         /// <param name="fileInfo">Max file information.</param>
         /// <param name="stream">Summary stream.</param>
-        internal static void FillSummaryInformation(Prinotix.AssetData.MaxFileData fileInfo, CFStream stream)
+        internal static void FillSummaryInformation(MaxFileInfo fileInfo, CFStream stream)
         {
             if (stream == null)
             {
