@@ -8,6 +8,7 @@ namespace Prinotix.Configuration
 	[Flags]
 	public enum AssetCategory
 	{
+		None = 0,
 		Models = 1 << 1,
 		Materials = 1 << 2,
 		Textures = 1 << 3,
@@ -23,6 +24,19 @@ namespace Prinotix.Configuration
 		Map = 1 << 11,
 		File = 1 << 12,
 		Directory = 1 << 13,
+		Bitmap = 1 << 14,
+		Video = 1 << 15,
+		Audio = 1 << 16,
+		WebFile = 1 << 17,
+		Systems = 1 << 18,
+		Property = 1 << 19,
+		ColorLabels = 1 << 20,
+		Catalog = 1 << 21,
+		Scene = 1 << 22,
+		GeometryAssert = 1 << 23,
+		MaxFiles = 1 << 24,
+		MaxFilesRecursively = 1 << 25,
+		AllTypes = 1 << 26,
 		// The singular names that most of the code uses.
 		Model = Models,
 		Material = Materials,

@@ -3,11 +3,9 @@ using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Models.AssetModel;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Scene;
 using Prinotix.Proxy;
 using VelroRen.Core.Types;
 using System;
@@ -233,7 +231,7 @@ namespace Prinotix.Forms.ShellControls
                                 // For a catalog source, the materials collected into ids by
                                 // ConvertNode are reset with media_type set to 3. Example: ids 4
                                 // and 9 give "IN(4,9)". An empty ids list would give "IN()".
-                                string seenSql = $"UPDATE {Tables.Materials} SET {Column.media_type}={3} WHERE {Column.id} IN({idIn});";
+                                string seenSql = $"UPDATE {VelroRen.Core.Types.Tables.directory} SET {Column.DirectoryType}={3} WHERE {Column.ID} IN({idIn});";
                                 dataBase.UpdateTable(seenSql);
                             }
                         }
@@ -501,7 +499,7 @@ namespace Prinotix.Forms.ShellControls
             if (materialNode.DbIndex < 1)
                 throw new InvalidDataException($"{Logging.GetCurrentMethod()} can't add material node {materialNode} to database");
 
-            treeDataBase.AddMaterials(matListItems, materialNode, Renderers.MeditRend);
+            treeDataBase.AddMaterials(matListItems, materialNode, Prinotix.MaxOps.Scene.Renderers.MeditRend);
         }
         /// <summary>
         /// Marks an item as seen when it lands in a Favorites category that has a database row.
@@ -577,9 +575,9 @@ namespace Prinotix.Forms.ShellControls
                 IEnumerable<long> ids = keyValue.Value.Cast<MaterialListItem>().Select(item => item.DbIndex);
 
                 // Delete query
-                string cmd = $"DELETE FROM {Tables.Nodes_Materials}" +
-                    $" WHERE {Tables.Nodes_Materials}.{Column.node_id}={keyValue.Key.DbIndex}" +
-                    $" AND {Tables.Nodes_Materials}.{Column.id} IN ({string.Join(",", ids)})";
+                string cmd = $"DELETE FROM {VelroRen.Core.Types.Tables.material}" +
+                    $" WHERE {VelroRen.Core.Types.Tables.material}.{Column.ParentId}={keyValue.Key.DbIndex}" +
+                    $" AND {VelroRen.Core.Types.Tables.material}.{Column.ID} IN ({string.Join(",", ids)})";
                 treeDataBase.UpdateTable(cmd);
             }
 

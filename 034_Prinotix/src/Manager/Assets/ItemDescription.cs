@@ -8,7 +8,6 @@ using Prinotix.Configuration;
 using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.AssetData;
-using Prinotix.Manager.AssetData.Max;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
@@ -45,7 +44,7 @@ namespace Prinotix.Manager.Assets
                           + ItemSize(item, suffix)
                           + ModifiedDate(item, string.Empty);
             }
-            else if (ItemsFilter.FilterItem(AssetCategory.Material, item))
+            else if (ItemsFilter.FilterItem(AssetCategory.Materials, item))
             {
                 tooltip = Filename(item, suffix, "Name: ")
                           + ItemSize(item, suffix)
@@ -368,7 +367,7 @@ namespace Prinotix.Manager.Assets
         {
             var label = string.Empty;
             // Only items in the material category with light-profile data are described.
-            if (!ItemsFilter.FilterItem(AssetCategory.Material, item) || !(item.ItemData.Asset is IesDataFile dataFile))
+            if (!ItemsFilter.FilterItem(AssetCategory.Materials, item) || !(item.ItemData.Asset is IesDataFile dataFile))
             {
                 return label;
             }
@@ -379,7 +378,7 @@ namespace Prinotix.Manager.Assets
                 suffix);
             label += AddPrefixSuffix(GetCustomAttribute(dataFile.GetType(), "Lamps"), dataFile.Lamps, suffix);
             // Unknown light type is hidden rather than shown.
-            label += dataFile.Type != LightTypes.Unknown
+            label += dataFile.Type != Prinotix.Manager.Assets.Properties.IesData.LampType.Unknown
                 ? AddPrefixSuffix(GetCustomAttribute(dataFile.GetType(), "Type"), dataFile.Type.ToString(),
                     suffix)
                 : string.Empty;

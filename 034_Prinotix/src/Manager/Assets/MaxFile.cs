@@ -2,7 +2,6 @@ using Autodesk.Max;
 using Prinotix.Extensions;
 using Prinotix.IO;
 using Prinotix.MaxOps;
-using Prinotix.MaxUi;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,7 +104,7 @@ namespace Prinotix.Manager.Assets
                         return fileInfo;
                     }
 
-                    if (FileStatus == Status.Resolved && AssetPath.IsPathEquals(fileInfo.FileName, ResolvedFile))
+                    if (FileStatus == Status.Found && AssetPath.IsPathEquals(fileInfo.FileName, ResolvedFile))
                     {
                         return fileInfo;
                     }
@@ -122,7 +121,7 @@ namespace Prinotix.Manager.Assets
                     case Status.Ok:
                         fileInfo = new MaxFileInfo(AssetFileName, true);
                         break;
-                    case Status.Resolved:
+                    case Status.Found:
                         fileInfo = new MaxFileInfo(ResolvedFile, true);
                         break;
                     case Status.Missing:
@@ -175,7 +174,7 @@ namespace Prinotix.Manager.Assets
         /// <summary>
         /// 取得已找到的依賴檔案
         /// </summary>
-        public string[] FoundFiles => AssetFileCollection.AssetToString(DependentFiles, false, (int)Status.Resolved);
+        public string[] FoundFiles => AssetFileCollection.AssetToString(DependentFiles, false, (int)Status.Found);
 
         /// <summary>
         /// 取得缺失的依賴檔案
@@ -264,7 +263,7 @@ namespace Prinotix.Manager.Assets
 
         public MaxFile[] GetXrefs()
         {
-            return GetXrefs(SceneType.Xref);
+            return GetXrefs(SceneType.xRefFile);
         }
 
         /// <summary>
@@ -293,7 +292,7 @@ namespace Prinotix.Manager.Assets
 
         /// <summary>
         /// Walks the whole nested tree but collects only direct children of this file.
-        /// SceneType.Xref acts as a wildcard that accepts any child scene type; non-MaxFile
+        /// SceneType.xRefFile acts as a wildcard that accepts any child scene type; non-MaxFile
         /// dependents arrive as null and stop the recursion.
         /// </summary>
         private void GetXrefs(MaxFile maxFile, SceneType type, ref List<MaxFile> files)
@@ -304,7 +303,7 @@ namespace Prinotix.Manager.Assets
             }
             if (maxFile.Parent == this)
             {
-                if (type == SceneType.Xref || maxFile.SceneType == type)
+                if (type == SceneType.xRefFile || maxFile.SceneType == type)
                 {
                     files.Add(maxFile);
                 }

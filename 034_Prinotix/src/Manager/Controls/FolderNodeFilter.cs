@@ -18,9 +18,9 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.UI;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
+using NativeMethods = Prinotix.IO.NativeMethods;
 
 namespace Prinotix.Manager.Controls
 {
@@ -69,7 +69,7 @@ namespace Prinotix.Manager.Controls
         /// </summary>
         public TreeviewAsset TreeView => _treeView;
 
-        private bool IsMaterialsTree => _treeView?.Type == AssetCategory.Material;
+        private bool IsMaterialsTree => _treeView?.Type == AssetCategory.Materials;
 
         /// <summary>
         /// Gets the original nodes while filtering.
@@ -730,7 +730,7 @@ namespace Prinotix.Manager.Controls
         private FolderBase CreateFolderNode(string directory, bool hasSubfolders)
         {
             FolderBase node;
-            if (_treeView.Type == AssetCategory.Material)
+            if (_treeView.Type == AssetCategory.Materials)
             {
                 node = new MaterialFolder(directory);
                 // Material folders always get a placeholder, whatever hasSubfolders says.
@@ -855,7 +855,7 @@ namespace Prinotix.Manager.Controls
         private static IEnumerable<(string Name, bool HasSubfolders)> EnumerateSubfolders(string directory, CancellationToken token)
         {
             NativeMethods.WIN32_FIND_DATA findData = default;
-            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", ref findData);
+            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", out findData);
             // Folders that cannot be opened, such as ones denied or removed, yield nothing and do
             // not stop the search.
             if (!NativeMethods.IsValidHandle(handle))
@@ -890,7 +890,7 @@ namespace Prinotix.Manager.Controls
         private static bool HasSubfolders(string directory)
         {
             NativeMethods.WIN32_FIND_DATA findData = default;
-            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", ref findData);
+            IntPtr handle = NativeMethods.FindFirstFileFast(directory + @"\*", out findData);
             if (!NativeMethods.IsValidHandle(handle))
             {
                 return false;

@@ -4,14 +4,12 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Configuration;
 using Prinotix.IO;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Prinotix.Extensions;
-using Prinotix.Logging;
 using Prinotix.Thumbnail;
-using LVI = Prinotix.Shared.Constants.ListViewItem;
 
 namespace Prinotix.Manager.ShellControls
 {
@@ -71,18 +69,18 @@ namespace Prinotix.Manager.ShellControls
 					if (ParentNode == null)
 					{
 						// When resetting the list for a new scene or loading we may not have a parent
-						return Status.None;
+						return Status.Ok;
 					}
 					else if (ParentNode is SceneMaterialFolder)
 					{
-						_fileStatus = Status.None;
+						_fileStatus = Status.Ok;
 					}
 					else if (ParentNode is MaterialLibrary material)
 					{
 						// Library materials are Missing when the library file named by the parent
 						// is gone; scene materials never are. The result is cached until the
 						// setter runs or the cache flag is reset.
-						_fileStatus = FileEx.Exists(material.Name) ? Status.None : Status.Missing;
+						_fileStatus = FileEx.Exists(material.Name) ? Status.Ok : Status.Missing;
 					}
 
 					// Only reached when a parent exists, so a parentless item is checked again on
@@ -236,7 +234,7 @@ namespace Prinotix.Manager.ShellControls
 				{
 					MaterialTreeView treeView = node.TreeView as MaterialTreeView;
 
-					if (treeView != null && treeView.View != MaterialViewType.List)
+					if (treeView != null && treeView.View != MaterialViewType.Details)
 					{
 						// The material's animation handle keys the image, so each material gets
 						// its own entry in the tree's image list and a repeated key reuses that

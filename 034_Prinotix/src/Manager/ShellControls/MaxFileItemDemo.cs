@@ -2,7 +2,7 @@ using System.IO;
 using Prinotix.Classes.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.DemoAssets;
+using static Prinotix.Manager.Assets.DemoAssets;
 
 namespace Prinotix.Manager.ShellControls
 {
@@ -14,31 +14,31 @@ namespace Prinotix.Manager.ShellControls
     {
         #region primitive
 
-        private MaxFileDemoInfo fileInfo;
+        private Assets.MaxFileDemoInfo fileInfo;
 
         /// <summary>
         /// A new demo item starts at Normal status.
         /// </summary>
         public MaxFileItemDemo(string text) : base(text)
         {
-            this.ItemStatus = Status.Normal;
+            this.ItemStatus = Status.Ok;
         }
 
         #endregion
 
         #region MaxFileItemDemo
 
-        public Asset AssetData { get; private set; }
+        public Assets.DemoAssets.Asset AssetData { get; private set; }
 
         /// <summary>
         /// Copies the bundled asset statistics into a demo file info. Call this before SetShell,
         /// because the demo path of SetShell reads AssetData.
         /// </summary>
-        public void SetFileData(Asset assetData)
+        public void SetFileData(Assets.DemoAssets.Asset assetData)
         {
             this.AssetData = assetData;
             // The second argument is true only when the file is a real .max file on disk.
-            fileInfo = new MaxFileDemoInfo(this.Name, !isDemo);
+            fileInfo = new Assets.MaxFileDemoInfo(this.Name, !isDemo);
             this.fileInfo.FileData.Faces = assetData.Faces;
             fileInfo.UpdateAssets(assetData.Bitmaps);
             this.fileInfo.FileData.Lights = assetData.Lights;

@@ -1,29 +1,12 @@
 using Autodesk.Max;
 using VelroRen.Core.Services;
-using VelroRen.Core.Services.Abstract;
 using VelroRen.Core.Types;
 using Prinotix.Configuration;
 using VelroRen.Core;
 using Prinotix.DataBase;
-using Prinotix.Extensions.Classes.Controls;
-using Prinotix.Extensions.Controls;
-using Prinotix.Extensions.Forms;
-using Prinotix.Extensions.Tools.Math;
 using Prinotix.Forms.Extensions;
-using Prinotix.Forms.Extensions.Tools;
-using Prinotix.Interfaces;
-using Prinotix.Manager.EventHandling;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Main;
-using Prinotix.Manager.main.Systems;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.ToolsControls;
-using Prinotix.Manager.ToolsControls.Search.FilterControl;
-using Prinotix.Manager.Tools;
-using Prinotix.Maxscript;
-using Prinotix.SDK.Audio.TagLib;
-using Prinotix.Thumbnail.Tools.Images;
-using Microsoft.WindowsAPICodePacks.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -34,12 +17,9 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using Color = System.Drawing.Color;
-using CoreColor = Prinotix.Manager.Core.Color;
 using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
-using TreeViewExtension = Prinotix.Extensions.Tools.Classes.TreeViewExtension;
-using ClassCatalog = Prinotix.Manager.Localization.Localization.ClassCatalog;
 
 namespace Prinotix.Manager.ToolStripStatus
 {

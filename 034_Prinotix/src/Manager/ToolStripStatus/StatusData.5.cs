@@ -1,17 +1,13 @@
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
-using Prinotix.Configuration.Settings;
+using static Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.Settings;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Localization.Enums;
-using Prinotix.DataBase.Services.StoreData;
 using Prinotix.Drawing;
-using Prinotix.Events;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Thumbnail.Base;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 using System;
@@ -146,14 +142,14 @@ namespace Prinotix.Manager.ToolStripStatus
 						var checkeds = GetAllCheckBoxCategories(CheckState.Checked);
 						list = AssetFilters.Category
 							.FromCategoriesData(checkeds.SelectMany(checkbox => GetCategories(checkbox))).ToList();
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, true);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
 						PreserveNonPanelFilters(list);
 						OnManageCategories(menu, list.ToArray(), ManageType.Filter);
 						_checkboxUpdating = false;
 					}
 					else
 					{
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, false);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
 						// When the filter is turned off, the stored SelectedCategories are passed
 						// on unchanged. The materials menu passes an empty array here instead.
 						OnManageCategories(menu, GetConfig().AssetFilters.SelectedCategories.ToArray(), ManageType.Filter);
@@ -255,7 +251,7 @@ namespace Prinotix.Manager.ToolStripStatus
 						if (item.ItemData.IsInit)
 						{
 							CategoriesData[] cats = item.ItemData.Categories;
-							var filteredCats = cats?.Where(cat => cat.IsStandartCategory(false))
+							var filteredCats = cats?.Where(cat => AssetFilters.IsStandartCategory(cat, false))
 								.Distinct();
 
 							if (filteredCats != null)
@@ -322,7 +318,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
 			// The filter check mirrors the shared category filter flag, which the materials menu
 			// also uses.
-			filterMatsMenuItem.Checked = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Categories;
+			filterMatsMenuItem.Checked = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
 			uncheckAllMatsMenuItem.Visible = true;
 			// Uncheck All is only enabled when at least one material checkbox is checked.
 			uncheckAllMatsMenuItem.Enabled = materialsSectionPanel.GetCheckboxes(CheckState.Checked).Any();
@@ -441,13 +437,13 @@ namespace Prinotix.Manager.ToolStripStatus
 						// Here the non-panel filters are preserved before the filter flag is
 						// enabled, which is the reverse of the order in the categories branch.
 						PreserveNonPanelFilters(list);
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, true);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
 						OnManageCategories(menu, list.ToArray(), ManageType.Filter);
 						_checkboxUpdating = false;
 					}
 					else
 					{
-						GetConfig().AssetFilters.Update(AssetFilter.EnableFilterCategories, FilterHas.Categories, false);
+						GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
 						OnManageCategories(menu, Array.Empty<AssetFilters.Category>(),
 								  ManageType.Filter);
 					}
@@ -509,7 +505,7 @@ namespace Prinotix.Manager.ToolStripStatus
 		{
 			ToolStripMenuItem mainMenu = (ToolStripMenuItem)sender;
 			var menus = mainMenu.DropDownItems.OfType<ToolStripMenuItem>();
-			var sort = SortCategoriesType.Default;
+			var sort = SortCategoriesType.None;
 
 			if (mainMenu == itemColorLabelsSort)
 			{

@@ -8,19 +8,13 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
-using Prinotix.Extensions.Core;
-using Prinotix.Extensions.ShellObject;
-using Prinotix.Extensions.WinForm;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Drawing;
-using Prinotix.Localization;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Product.Plugin;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using Prinotix.Logging.Proxy;
-using KCore = Prinotix.Product.PrinotixApp;
 using Prinotix.Resources;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
@@ -170,7 +164,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // threshold passed to the Euclidean search, so two different ARGB values can count as
             // the same color.
             var similarityThreshold = 950;
-            return ColorSearcher.HasClosestColors([c1], [c2], ColorSearcher.Lightness.Ignore, ColorSearcher.SearchType.Euclidean, similarityThreshold);
+            return ColorSearcher.HasClosestColors([c1], [c2], ColorSearcher.Lightness.Ignore, ColorSearcher.SearchType.AND, similarityThreshold);
         }
 
         private void PopulatePanelWithColorLabels(VirtualCheckBoxPanel panel, List<int> colors, List<int> selectedColors)
@@ -197,9 +191,9 @@ namespace Prinotix.Manager.ToolStripStatus {
                 {
                     foreach (var label in ColorLabelDefaults.Labels)
                     {
-                        var argb = label.Color.ToArgb();
+                        var argb = label.color.ToArgb();
                         if (colorsSet.Contains(argb))
-                            labelsData.Add((label.Name, argb));
+                            labelsData.Add((label.name, argb));
                     }
                 }
             }
@@ -253,10 +247,10 @@ namespace Prinotix.Manager.ToolStripStatus {
             var context = _currentListView != null ? PluginContext.Get(_currentListView.Plugin) : null;
             if (context?.DataBase != null)
             {
-                var cmd = $"SELECT {Column.ASSET_COLOR_LABEL},{Column.ASSET_COLOR_NAME} " +
-                    $"FROM {Tables.ASSETS} " +
-                    $"WHERE {Column.ASSET_IS_EXIST}={1} " +
-                    $"GROUP BY {Column.ASSET_COLOR_LABEL},{Column.ASSET_COLOR_NAME} ORDER BY MIN({Column.ID})";
+                var cmd = $"SELECT {Column.Color},{Column.Name} " +
+                    $"FROM {VelroRen.Core.Types.Tables.customColors} " +
+                    $"WHERE {Column.Type}={1} " +
+                    $"GROUP BY {Column.Color},{Column.Name} ORDER BY MIN({Column.ID})";
 
                 Prinotix.Proxy.Logging.Instance.Debug($"[ColorLabels] {Prinotix.Proxy.Logging.GetCurrentMethod()} Loading cache: " + cmd);
                 using (var tables = context.DataBase.GetDbService().DbConnector.GetTable(cmd))
@@ -265,11 +259,11 @@ namespace Prinotix.Manager.ToolStripStatus {
                     {
                         foreach (DataRow row in tables.Rows)
                         {
-                            var name = row.Field<string>(Column.ASSET_COLOR_NAME);
+                            var name = row.Field<string>(Column.Name);
                             // The label is read as a long and narrowed without a check. A value
                             // above int.MaxValue wraps to the negative int that Color.ToArgb
                             // returns; for example 4278190080 becomes -16777216 for opaque black.
-                            var value = (int) row.FieldConvert<long>(Column.ASSET_COLOR_LABEL).Value;
+                            var value = (int) row.FieldConvert<long>(Column.Color).Value;
                             // Rows with no name or a zero value are dropped. Zero is handled
                             // separately as the default entry.
                             if (!string.IsNullOrEmpty(name) && value != 0  /*black*/)
@@ -283,7 +277,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             // They are cached like database data until InvalidateColorLabelCache runs.
             if (result.Count == 0)
                 foreach (var label in ColorLabelDefaults.Labels)
-                    result.Add((label.Name, label.Color.ToArgb()));
+                    result.Add((label.name, label.color.ToArgb()));
 
             _cachedColorLabelData = result;
             // Both caches are filled together, so after this call _cachedGeneralColorLabels is
@@ -300,10 +294,10 @@ namespace Prinotix.Manager.ToolStripStatus {
 
             switch (GetConfig().Explorer.SortColorLabels)
             {
-                case SortCategoriesType.Alphabetic:
+                case SortCategoriesType.Alphabetical:
                     labelsData.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
                     break;
-                case SortCategoriesType.Count:
+                case SortCategoriesType.MostUsed:
                     // Descending by number of occurrences in colors; labels absent from it count
                     // as 0. List.Sort is not stable, so equal counts may swap.
                     labelsData.Sort((a, b) =>
@@ -313,7 +307,7 @@ namespace Prinotix.Manager.ToolStripStatus {
                         return cb.CompareTo(ca);
                     });
                     break;
-                case SortCategoriesType.Selected:
+                case SortCategoriesType.Selection:
                     labelsData.Sort((a, b) =>
                     {
                         var aSel = selectedColors.Contains(a.Value);
@@ -329,7 +323,7 @@ namespace Prinotix.Manager.ToolStripStatus {
                         return 0;
                     });
                     break;
-                case SortCategoriesType.Compared:
+                case SortCategoriesType.Checked:
                     labelsData.Sort((a, b) =>
                     {
                         var aComp = GetConfig().AssetFilters.IsColorLabelChecked(a.Value);
@@ -413,7 +407,7 @@ namespace Prinotix.Manager.ToolStripStatus {
             if (GetConfig().AssetFilters.EnableFilterColorLabels)
             {
                 var colorLabels = GetConfig().AssetFilters.ColorLabels.Select(Color.FromArgb).ToList();
-                OnFilterUpdate(menuColorLabels, colorLabels);
+                OnFilterUpdate(menuColorLabels, colorLabels, ManageType.Filter);
             }
             UpdateColorLabelsFilterDot();
         }
