@@ -692,7 +692,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
         finally
         {
             assetListView.ResumeDrawing(true);
-            assetListView.EndUpdateRefresh(preventRefreshWhenResuming: false);
+            assetListView.EndUpdateRefresh(refresh: true);
         }
 
         InvalidateVirtualList();
