@@ -83,14 +83,34 @@ int QueryFullProcessImageName(void *handle, unsigned flags, uint16_t *name, int 
     return QueryFullProcessImageNameW(handle, flags, name, size);
 }
 
-/* A library is found when the dynamic loader finds it under that name (a Windows DLL name never is). */
+/* The folder that a bare library name is looked for in first (SetDllDirectory; NULL or "" clears it). */
+static char dll_directory[1024];
+int SetDllDirectory(const char *path) { snprintf(dll_directory, sizeof dll_directory, "%s", path ? path : ""); return 1; }
+int SetDllDirectoryA(const char *path) { return SetDllDirectory(path); }
+int SetDllDirectoryW(const uint16_t *path)
+{
+    size_t i = 0;
+    for (; path && path[i] && i < sizeof dll_directory - 1; i++)
+        dll_directory[i] = (char)path[i];
+    dll_directory[i] = 0;
+    return 1;
+}
+
+/* A library is found when the dynamic loader finds it under that name (a Windows DLL name never is),
+ * a bare name first in the SetDllDirectory folder. */
 void *LoadLibraryExW(const uint16_t *name, void *file, unsigned flags)
 {
-    char path[1024];
+    char path[1024], full[2048];
     size_t i = 0;
     for (; name[i] && i < sizeof path - 1; i++)
         path[i] = (char)name[i];
     path[i] = 0;
+    if (dll_directory[0] && !strchr(path, '/')) {
+        snprintf(full, sizeof full, "%s/%s", dll_directory, path);
+        void *module = dlopen(full, RTLD_LAZY);
+        if (module)
+            return module;
+    }
     return dlopen(path, RTLD_LAZY);
 }
 void *LoadLibraryEx(const uint16_t *name, void *file, unsigned flags) { return LoadLibraryExW(name, file, flags); }

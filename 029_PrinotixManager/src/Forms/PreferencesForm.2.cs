@@ -265,9 +265,12 @@ namespace Prinotix.Manager.Forms
             this.InitDropMenuCombo();
 
 
-            // Proxy path and HDRI map choices are filled only for these three plugins.
+            // Proxy path and HDRI map choices are filled for these plugins; a project manager's
+            // close saves both, so its lists are filled too.
             switch (ParentPlugin)
             {
+                case Product.Plugin.ProjectManager_3:
+                case Product.Plugin.ProjectManager_4:
                 case Product.Plugin.Explorer:
                 case Product.Plugin.MgrRelinkGui:
                 case Product.Plugin.MgrExplorer:
