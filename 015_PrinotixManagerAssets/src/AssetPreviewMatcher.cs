@@ -116,7 +116,7 @@ namespace Prinotix.Manager.Assets
 
                 // The pattern "rock.*" also returns "rock.v2.obj", whose stem "rock.v2" is
                 // rejected by the check below.
-                foreach (var file in System.IO.Directory.EnumerateFiles(directory, baseName + ".*"))
+                foreach (var file in Prinotix.Manager.Finder.SystemSearch.EnumerateFiles(directory, baseName + ".*", System.IO.SearchOption.TopDirectoryOnly))
                 {
                     // The wildcard also matches longer stems; only the exact base name counts.
                     if (!string.Equals(System.IO.Path.GetFileNameWithoutExtension(file), baseName, StringComparison.OrdinalIgnoreCase)) continue;
@@ -168,7 +168,7 @@ namespace Prinotix.Manager.Assets
                 string[] files;
                 try
                 {
-                    files = System.IO.Directory.GetFiles(directory, ext, searchOption);
+                    files = Prinotix.Manager.Finder.SystemSearch.EnumerateFiles(directory, ext, searchOption).ToArray();
                 }
                 catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException
                     or NotSupportedException or ArgumentException)

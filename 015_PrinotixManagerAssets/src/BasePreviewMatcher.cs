@@ -627,7 +627,7 @@ namespace Prinotix.Manager.Assets
                     {
                         try
                         {
-                            files = Directory.EnumerateFiles(directory, extension, searchOption).ToList();
+                            files = SystemSearch.EnumerateFiles(directory, extension, searchOption).ToList();
                         }
                         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or NotSupportedException or ArgumentException)
                         {

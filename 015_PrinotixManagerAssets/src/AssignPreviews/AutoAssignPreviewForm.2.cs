@@ -515,6 +515,8 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 };
                 _matcher.ProgressChanged += ProgressChanged;
                 var matcher = (AssetPreviewMatcher)_matcher;
+                // The folder's models, and with subdirectory processing those below it.
+                matcher.ScanAssets(directory, _assetExtensions, _processSubdirectories);
                 processedDirs++;
                 _matcher.ScanPreviews(new List<string> { directory }, thumbExtensions, searchSettings);
                 // A failed store ends only this directory. The loop over the remaining directories

@@ -91,7 +91,10 @@ namespace Prinotix.Manager.Assets.AssignPreviews
         private void UpdateSleepBlock()
         {
             _lastSleepCheckTick = Environment.TickCount;
-            var offBattery = SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline;
+            bool offBattery;
+            // Mono's Windows Forms has no power status (it throws): the machine counts as on line power.
+            try { offBattery = SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline; }
+            catch (NotImplementedException) { offBattery = false; }
             // Sleep is held off only while at least one caller still wants it and the machine is
             // not on battery, so a run that goes on battery lets the computer sleep again.
             var block = _sleepBlockDepth > 0 && !offBattery;

@@ -52,6 +52,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
         public global::System.Collections.Specialized.StringCollection PreviewSorting {
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["PreviewSorting"]));
@@ -139,7 +140,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int ParentDirectoryLevel {
             get {
                 return ((int)(this["ParentDirectoryLevel"]));
