@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Prinotix.Manager;
 using Prinotix.Manager.Forms;
+using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.Shared;
 using Xunit;
@@ -50,6 +52,11 @@ namespace Prinotix.Tests.Dialogs
             thread.Start();
             var ended = thread.Join(TimeSpan.FromSeconds(60));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgDataHome);
+            // The window loads the host's renderers, which the plug-in keeps for the process: they
+            // are dropped again, so that the other tests find the plug-in as it starts.
+            foreach (var field in typeof(PluginManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, null);
 
             Assert.True(ended, "the preferences did not close");
             failure?.Throw();
