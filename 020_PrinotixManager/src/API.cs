@@ -5,7 +5,6 @@ using Prinotix.Proxy;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.SettingsUpdate;
-using Prinotix.Forms.Filters;
 using System;
 using System.Collections.Generic;
 using System.Linq;

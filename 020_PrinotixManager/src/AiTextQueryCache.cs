@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Prinotix.Shared.AssetAIQuery;
+using static Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager
 {

@@ -13,28 +13,17 @@ using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Resources;
-using Prinotix.Manager.SearchEngine.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.MaxBindings;
-using Prinotix.MaxBindings.UserProps;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Receiver;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Configuration;
 using Prinotix.Forms.Extensions;
-using Prinotix.Forms.Native.Mschn;
-using Prinotix.Forms.Shortcuts;
-using Prinotix.Forms.Splitter;
-using Prinotix.Manager.Classes.Math;
 using Prinotix.Manager.Localization;
-using Prinotix.MaxBindings.Win32;
 using Prinotix.Classes;
-using Prinotix.Manager.MaxBindings;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
-using Prinotix.Manager.Classes.Renamer;
 using static Prinotix.Manager.Extensions;
 
 namespace Prinotix.Manager

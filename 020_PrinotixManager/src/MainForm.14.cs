@@ -1,48 +1,24 @@
 using Autodesk.Max;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Controls;
 using Prinotix.DataBase;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
-using Prinotix.Forms.BaseForms;
 using Prinotix.IO;
 using Prinotix.IO.WinApi;
-using Prinotix.Manager.Annotations;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.BatchRelink;
+using static Prinotix.Manager.BatchRelink;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Components;
-using Prinotix.Manager.CustomizeInterface;
-using Prinotix.Manager.Export;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.FogBand;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.LibraryInfo;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Localization.Resources;
-using Prinotix.Manager.Models;
-using Prinotix.Manager.MSPlugs.ME;
-using Prinotix.Manager.Panels.PanelTags;
-using Prinotix.Manager.ParseTree;
-using Prinotix.Manager.RelinkComponents;
-using Prinotix.Manager.Renamer;
-using Prinotix.Manager.RenderFarm;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.Snapshot;
 using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.Manager.TreeViewData.NodeSettings;
-using Prinotix.Manager.UpdateInfo;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Product.Plugin;
-using Prinotix.Product.PlugView;
+using static Prinotix.Product.Plugin;
 using Prinotix.Thumbnail;
-using Prinotix.Writing;
-using VelroRen.Core.Synchronization.Initializers.Utilities;
-using Max;
-using Shell;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -55,8 +31,6 @@ using ListViewItem = System.Windows.Forms.ListViewItem;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
-    using ColorProvider.Core;
-    using Thumbnail.TrainX;
 
     public sealed partial class MainForm : MainFormBase
     {

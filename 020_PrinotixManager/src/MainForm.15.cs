@@ -1,35 +1,27 @@
 using Prinotix.Configuration;
-using Prinotix.Drawing.Converters;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Helpers;
+using static Prinotix.Helpers;
 using Prinotix.IO;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.Reflection;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.ContextMenus;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Controls.ToolMenuStrip;
 using static Prinotix.Manager.Extensions;
-using Prinotix.Manager.FilePanel;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Renamer.Conflicts;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.SceneMaterialGallery;
-using Prinotix.TexmapImageBrowser;
 using Prinotix.Thumbnail;
 using Prinotix.Forms;
-using Prinotix.Manager.UI;
 using Prinotix;
 using Prinotix.Resources;
 using System;
@@ -38,7 +30,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Prinotix.Manager.Interfaces;
 
 
 namespace Prinotix.Manager

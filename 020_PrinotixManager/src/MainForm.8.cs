@@ -9,7 +9,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.MaxCommands;

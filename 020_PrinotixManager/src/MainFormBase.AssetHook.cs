@@ -14,12 +14,12 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Assets.AssignPreviews;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Scene;
+using static Prinotix.MaxOps.Scene;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
@@ -29,7 +29,7 @@ using VelroRen.Core.Types;
 using Column = VelroRen.Core.Types.Column;
 
 namespace Prinotix.Manager;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization.Properties;
 
 /// <summary>

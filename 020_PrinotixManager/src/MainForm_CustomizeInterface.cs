@@ -11,28 +11,22 @@ namespace Prinotix.Manager
     using System.Windows.Forms;
     using System.Xml;
     using Autodesk.Max;
-    using Configuration;
+    using static Configuration;
     using Prinotix;
     using Prinotix.Classes.Extensions;
-    using Prinotix.Enums;
     using Prinotix.Forms;
     using Prinotix.Forms.ShellControls;
     using Prinotix.Forms.VisualStyles;
     using Prinotix.IO;
-    using Prinotix.Localization;
     using Prinotix.Manager;
     using Prinotix.Manager.Assets;
     using Prinotix.Manager.Controls;
-    using Prinotix.Manager.Controls.ContextMenu;
     using Prinotix.Manager.Forms;
-    using Prinotix.Manager.PivotPointAPI;
     using Prinotix.Manager.ShellControls;
     using Prinotix.Manager.TreeViewData;
     using Prinotix.MaxOps;
-    using Prinotix.Options;
-    using Prinotix.Product;
+    using static Prinotix.Product;
     using Prinotix.Settings;
-    using Managed;
     using Microsoft.WindowsAPICodePacks.Shell;
 
     public sealed partial class MainForm : MainFormBase

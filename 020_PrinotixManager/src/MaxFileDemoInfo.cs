@@ -1,6 +1,5 @@
 using Prinotix.AssetData;
 using Prinotix.Classes.Extensions;
-using Prinotix.DemoAssets;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using System.IO;

@@ -16,7 +16,6 @@ namespace Prinotix.Manager {
     using Prinotix.Forms;
     using Prinotix.Forms.VisualStyles;
     using Prinotix.IO;
-    using Prinotix.Log;
 
     using Prinotix.MaxLayers;
     using Prinotix.Manager;
@@ -28,8 +27,6 @@ namespace Prinotix.Manager {
     using Prinotix.Settings;
     using Prinotix.Manager.SettingsUpdate;
     using Prinotix.Manager.Localization.Properties;
-    using Prinotix.Manager.Forms.Graphics;
-    using Prinotix.Manager.Forms.ExtensionsManager;
 
     using static Prinotix.Configuration.KeyNames;
     using static Prinotix.MaxLayers.Relink;

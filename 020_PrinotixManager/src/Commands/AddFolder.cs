@@ -7,7 +7,6 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Properties;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 
 namespace Prinotix.Manager.Commands

@@ -12,7 +12,7 @@ using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
 using Prinotix.Manager.Forms;
 using Prinotix.Shared;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager.Commands
 {

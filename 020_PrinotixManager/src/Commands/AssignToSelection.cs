@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
@@ -13,7 +13,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define replace selection with object command.
     /// </summary>

@@ -9,8 +9,6 @@ using Plugin = Prinotix.Product.Plugin;
 using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Framework;
-using Prinotix.MaxOps.Indirect;
 
 namespace Prinotix.Manager.Commands
 {

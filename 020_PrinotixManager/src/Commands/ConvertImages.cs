@@ -1,4 +1,4 @@
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO.Shell;

@@ -11,7 +11,6 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.WorkSpaces;
 using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager.Commands

@@ -8,10 +8,7 @@ using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
 using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.IO;
-using Prinotix.MaxOps.Indirect;
-using Prinotix.Logging;
 using Prinotix.MaxOps;
-using Prinotix.Dll;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands

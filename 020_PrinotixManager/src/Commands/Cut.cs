@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using Prinotix.Forms.ShellControls;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.WorkSpaces;
 
 namespace Prinotix.Manager.Commands
 {

@@ -9,19 +9,13 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.WinApi;
 using Prinotix.IO.Shell;
-using Prinotix.Manager.Assets.Dependents;
-using Prinotix.Manager.AssetViewer;
-using Prinotix.Manager.AssetViewer.PreviewLoaders;
-using Prinotix.Manager.Classes;
-using Prinotix.Manager.Classes.Extensions;
+using static Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.AssetViewer;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Shared.Internals.Extensions;
-using Prinotix.Thumbnail.ModelLoaders;
 using Control = System.Windows.Forms.Control;
 
 namespace Prinotix.Manager.Commands

@@ -9,20 +9,12 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Forms.Shortcuts;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ColorProvider;
-using Prinotix.Manager.Core.Bindings;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.Attributes;
-using Prinotix.Manager.Forms.Favorites;
-using Prinotix.Manager.Forms.MainMenu;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Shortcuts.Services;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Max.Bindings;
-using Prinotix.Utils;
 using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands

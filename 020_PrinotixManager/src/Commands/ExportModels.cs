@@ -6,7 +6,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
-using Prinotix.MaxLayers.Utilities;
+using static Prinotix.MaxLayers.Utilities;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using System;

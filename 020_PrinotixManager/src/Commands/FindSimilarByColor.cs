@@ -1,9 +1,6 @@
-using Prinotix.DataBase.Editors;
 using Prinotix.Extensions;
 using Prinotix.Forms.Extensions;
-using Prinotix.Localization.Manager;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.ColorProvider.Defintions;
 
 using System;
 using System.Collections.Generic;

@@ -7,17 +7,15 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.Types;
 using Prinotix.Thumbnail;
 using VelroRen.Core;
-using VelroRen.Core.Extensions;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 

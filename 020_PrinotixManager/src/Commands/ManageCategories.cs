@@ -1,7 +1,7 @@
-using Prinotix.Manager.AssetFilters;
+using static Prinotix.Manager.AssetFilters;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.ToolStripStatus.StatusData;
+using static Prinotix.Manager.ToolStripStatus.StatusData;
 
 namespace Prinotix.Manager.Commands
 {

@@ -8,7 +8,6 @@ using Prinotix.Configuration;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.AssetData;
-using Prinotix.Manager.Classes;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;

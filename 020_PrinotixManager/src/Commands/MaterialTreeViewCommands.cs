@@ -11,9 +11,8 @@ using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ColorProvider;
-using Prinotix.Manager.Controls.Commands;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
@@ -24,7 +23,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Context-menu command that places the selected material on the plugin's internal clipboard,

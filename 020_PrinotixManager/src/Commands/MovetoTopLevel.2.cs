@@ -1,5 +1,4 @@
 using System;
-using Prinotix.Forms.QaToolBar;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.ShellControls;

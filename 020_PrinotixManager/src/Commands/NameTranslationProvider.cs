@@ -7,7 +7,7 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager.Commands
 {

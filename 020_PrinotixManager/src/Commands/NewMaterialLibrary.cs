@@ -7,7 +7,6 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Properties;
 using Microsoft.WindowsAPICodePacks.Shell;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 

@@ -6,7 +6,6 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Windows.Forms;
 using Microsoft.WindowsAPICodePacks.Shell;
 using System;
 using System.Collections.Generic;

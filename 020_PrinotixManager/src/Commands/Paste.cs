@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.WorkSpaces;
 
 namespace Prinotix.Manager.Commands
 {

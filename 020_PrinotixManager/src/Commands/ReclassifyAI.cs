@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Configuration;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
-using Prinotix.Manager.ContextMenu;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;

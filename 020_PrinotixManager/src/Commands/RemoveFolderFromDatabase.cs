@@ -9,7 +9,6 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Properties;
 using DialogResult = System.Windows.Forms.DialogResult;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 

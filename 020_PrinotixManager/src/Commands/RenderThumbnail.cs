@@ -10,8 +10,7 @@ using Prinotix.MaxBindings;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.IO;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
@@ -21,7 +20,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define render thumbnail command.
     /// </summary>

@@ -10,11 +10,8 @@ using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Drawing;
 using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.IO;
-using Prinotix.MaxOps.Indirect;
-using Prinotix.Logging;
 using Prinotix.MaxOps;
 using Prinotix.Manager.Properties;
-using Prinotix.Dll;
 
 namespace Prinotix.Manager.Commands
 {

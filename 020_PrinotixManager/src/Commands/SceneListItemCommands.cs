@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Classes;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;

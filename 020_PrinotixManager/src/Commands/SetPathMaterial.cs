@@ -4,7 +4,7 @@ using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
@@ -12,7 +12,7 @@ using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     internal class SetPathMaterial : MaterialTreeViewCommand
     {

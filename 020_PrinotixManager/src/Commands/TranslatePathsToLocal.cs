@@ -14,10 +14,7 @@ namespace Prinotix.Manager.Commands
     using Prinotix.MaxOps;
 
     using Prinotix.Manager.Controls;
-    using Prinotix.Manager.Resources;
     using Prinotix.Manager.ShellControls;
-    using Prinotix.Manager.ShellControls.FormTools;
-    using VelroRen.Core.Materials;
     using Prinotix.Manager.Assets;
 
     /// <summary>

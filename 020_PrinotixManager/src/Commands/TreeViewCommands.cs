@@ -1,29 +1,16 @@
 using Autodesk.Max;
 using Prinotix.Configuration;
-using Prinotix.Configuration.Controls;
-using Prinotix.Configuration.Properties;
 using Prinotix.Extensions;
-using Prinotix.Extensions.Windows;
 using Prinotix.Forms;
-using Prinotix.Forms.Controls;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.Controls.Extensions;
-using Prinotix.Manager.Emailing;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.PlaceDialog;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Properties;
 using Prinotix.Proxy;
-using Prinotix.Storage;
 using Prinotix.Thumbnail;
-using Prinotix.Thumbnail.Metadata;
-using Prinotix.Windows.Forms;
-using VelroRen.Core.Context;
-using VelroRen.Core.DataModels;
 using Microsoft.WindowsAPICodePacks.Shell;
 using System;
 using System.Collections.Generic;
@@ -36,9 +23,7 @@ using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Configuration.Properties;
     using Prinotix.Manager.Localization.Properties;
-    using Prinotix.Properties;
     public abstract class TreeViewCommand : EditCommand
     {
         TreeviewAsset _defaultTree;

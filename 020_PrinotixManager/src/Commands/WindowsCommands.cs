@@ -11,7 +11,6 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Settings;
 using Prinotix.Thumbnail;
-using Prinotix.WindowsControls.Items.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

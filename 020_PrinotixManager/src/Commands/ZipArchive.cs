@@ -22,13 +22,9 @@ namespace Prinotix.Manager.Commands
     using Prinotix.MaxOps;
 
     using Prinotix.Manager.Assets;
-    using Prinotix.Manager.Forms.Authorization;
-    using Prinotix.Manager.Resources;
     using Prinotix.Manager.ShellControls;
-    using Prinotix.Manager.ShellControls.FormTools;
 
-    using Prinotix.Manager.Relink;
-    using Prinotix.Manager.Forms.Resizer;
+    using static Prinotix.Manager.Relink;
     using Prinotix.Resources;
     using Prinotix.Proxy;
 

@@ -5,21 +5,16 @@ using Prinotix.Forms;
 using Prinotix.Forms.AssetViewer;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
-using Prinotix.Localization;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.MAX;
-using Prinotix.MatLibScan;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.Render;
-using Prinotix.Threads;
-using Prinotix.UtilsLibrary;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -29,7 +24,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     public sealed partial class ExplorerPanel : UserControl
     { 

@@ -17,7 +17,6 @@ using Prinotix.Manager.Controls.ManagerContextMenu;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Placeholders;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Threads;
 using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager.Controls;

@@ -1,11 +1,8 @@
 #nullable enable
 
-using Prinotix.Configuration.Utility;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Manager.TreeViewControl;
 using Prinotix.MaxBindings;
-using Prinotix.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,9 +11,7 @@ using System.Windows.Forms;
 using Try = Prinotix.Logging.Utility;
 using static Prinotix.Manager.Framework.Native.Interop;
 using static Prinotix.Manager.StringConstants;
-using Prinotix.Forms.ScrollControls.Animation;
 using Prinotix.Resources;
-using Prinotix.Manager.TreeViewControl.Types;
 using Prinotix.Forms;
 
 namespace Prinotix.Manager.Controls;

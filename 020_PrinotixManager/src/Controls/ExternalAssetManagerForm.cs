@@ -19,7 +19,6 @@ using Prinotix.IO.WinApi;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Tracking;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.ExternalAsset.Configuration;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;

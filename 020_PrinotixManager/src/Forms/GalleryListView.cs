@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.Extensions;
 using Prinotix.Forms;
-using Prinotix.Manager.PluginContext;
+using static Prinotix.Manager.PluginContext;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Thumbnail;
 

@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 using Autodesk.Max;
-using Prinotix.Controls.Interface;
-using Prinotix.Controls.Interface.Flyout;
 using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Placeholders;

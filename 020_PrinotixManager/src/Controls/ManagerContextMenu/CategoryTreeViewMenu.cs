@@ -4,7 +4,6 @@ using Prinotix.Manager.Commands;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Utils;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {

@@ -11,7 +11,6 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Commands.Archiving;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;

@@ -7,17 +7,12 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.WinApi;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Classes.ContextMenu;
-using Prinotix.Manager.Classes.Converters;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Config;
 using Prinotix.Manager.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Pdf;
 using Prinotix.Shared;
-using Prinotix.Shared.Extensions;
 using MaxCustomControls;
 using Plugin = Prinotix.Product.Plugin;
 

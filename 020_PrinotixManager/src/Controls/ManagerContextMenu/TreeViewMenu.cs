@@ -12,7 +12,6 @@ using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.MaxLayer;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Shortcut = Prinotix.Configuration.Shortcut;

@@ -3,7 +3,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using Prinotix.Configuration.Settings;
+using static Prinotix.Configuration.Settings;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 

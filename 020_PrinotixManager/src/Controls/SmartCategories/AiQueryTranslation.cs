@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Prinotix.Forms.Extensions;
-using Prinotix.Shared.AssetAIQuery;
+using static Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories
 {

@@ -8,7 +8,7 @@ using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Forms;
 using Prinotix.Drawing;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Shared.AssetAIQuery;
+using static Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories;
 using Prinotix.Manager.Localization.Properties;

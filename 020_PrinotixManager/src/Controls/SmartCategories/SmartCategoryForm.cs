@@ -17,7 +17,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using Prinotix.Resources;
-using Prinotix.Shared.AssetAIQuery;
+using static Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories
 {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {

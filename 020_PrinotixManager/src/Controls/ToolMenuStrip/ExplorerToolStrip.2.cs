@@ -14,17 +14,14 @@ using Prinotix.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Configuration.Categories;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.ColorGridControl;
+using static Prinotix.Manager.Forms.ColorGridControl;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Product.Extensions;
-using Prinotix.Properties;
 using Prinotix.Proxy;
 using Prinotix.Resources;
 

@@ -12,18 +12,15 @@ using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
-using Prinotix.Logging;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Forms.Properties;
 using Prinotix.Manager.ShellControls;
 using static Prinotix.Manager.ShellControls.ItemsFilter;
-using Prinotix.Dialog;
-using Prinotix.Properties;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip;
 

@@ -1,5 +1,5 @@
 using Autodesk.Max;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Drawing2D;

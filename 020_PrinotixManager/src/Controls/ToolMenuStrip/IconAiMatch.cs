@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 using Prinotix.Configuration;
-using Prinotix.Imaging;
 using Prinotix.Manager.Assets;
-using VelroRen.Core.Extensions;
-using VelroRen.Core.Io;
 using VelroRen.Core.Services;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip;

@@ -11,7 +11,7 @@ using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Localization;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {

@@ -8,7 +8,6 @@ using Prinotix.DataBase;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Jpegs;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.ColorProvider.Connectors;
 using Prinotix.Manager.ColorProvider.Models.Enums;

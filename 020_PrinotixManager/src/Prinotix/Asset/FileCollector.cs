@@ -11,7 +11,7 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Relink;
+using static Prinotix.Manager.Relink;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Settings;
 

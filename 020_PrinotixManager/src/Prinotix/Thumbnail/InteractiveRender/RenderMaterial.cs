@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Forms.Extensions;
 using Prinotix.Thumbnail;
 using Prinotix.Drawing;
