@@ -61,6 +61,7 @@ namespace Prinotix
             VRay_for_Max_VRO_VRQ = 106,
             [Description("KeyShot 3ds Max")]
             KeyShot3DMax = 107,
+            Blender = 108,
         };
 
         public const string Directory = "Prinotix";

@@ -102,6 +102,7 @@ namespace VelroRen.Core.Services
                             new DbColumn(Column.ParentId, ColumnType.BigInt),
                             new DbColumn(Column.DirectoryDataId, ColumnType.BigInt),
                             new DbColumn(Column.SearchIndex, ColumnType.Text, defaultValue: "NULL"),
+                            new DbColumn(Column.AiLevel, ColumnType.BigInt, defaultValue: "0"),
                         },
                         Indexes = new List<DbIndex>
                         {

@@ -214,7 +214,7 @@ namespace Prinotix.AssetAI
                     var filteredFiles = files.Where(f => FilterItem(assetType, f)).ToList();
                     if (filteredFiles.Count > 0)
                     {
-                        newAnalyzeData.AddRange(FillAnalyzeData(assetType, filteredFiles, embeddingsMissingOnly: true));
+                        newAnalyzeData.AddRange(FillAnalyzeData(assetType, filteredFiles, skipClassified: true));
                     }
 
                     // Plain file-index files are gathered in a single batch after the loop,
@@ -740,9 +740,9 @@ namespace Prinotix.AssetAI
                         ImportAiCategories(database, jsonPath);
 
                         target.Service.DbConnector.UpdateTable(
-                            $"UPDATE {Tables.Assets} SET {Column.AiState} = 0, " +
-                            $"{Column.AiVersion} = 0, {Column.AiDate} = NULL " +
-                            $"WHERE {Column.AiState} <> 0 OR {Column.AiVersion} > 0;",
+                            $"UPDATE {Tables.filedata} SET {Column.HasClassification} = 0, " +
+                            $"{Column.ClipVersion} = 0 " +
+                            $"WHERE {Column.HasClassification} <> 0 OR {Column.ClipVersion} > 0;",
                             null, false, -1);
                         if (target.Service.DbConnector.LastError != null)
                         {

@@ -21,6 +21,8 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.AssetAI
 {  
+    using MySqlConnector = Prinotix.Manager.ColorProvider.Connectors.MySqlConnector;
+
     public partial class AnalizeFiles
     {
         /// <summary>
@@ -119,7 +121,7 @@ namespace Prinotix.AssetAI
                     var connector = CreateColorProviderConnector(db, settings);
                     // Each database gets its own colour provider, backed by either a MySQL or a
                     // SQLite connector chosen from its settings.
-                    var colorProvider = new ColorProvider(connector, 2);
+                    var colorProvider = new Manager.ColorProvider.ColorProvider(connector, 2);
 
                     databaseTargets.Add(new DatabaseTarget
                     {
@@ -538,7 +540,7 @@ namespace Prinotix.AssetAI
                                 {
                                     // Always mark as Complete even if classification produced no results.
                                     // This prevents the file from being re-queued forever on every analyze.
-                                    UpdateDatabase(connection, itemId, Classification.Complete, null);
+                                    UpdateClassification(itemId, Classification.Complete, connection, null);
                                     uncategorizedCount++;
                                     continue;
                                 }
@@ -691,7 +693,7 @@ namespace Prinotix.AssetAI
 
                             // Preview type + date_modified already updated in InsertOrGetFileData above.
                             // Final UPDATE sets classification status + embedding.
-                            UpdateDatabase(connection, itemId, classType, data.Embedding);
+                            UpdateClassification(itemId, classType, connection, data.Embedding);
                         }
                         catch (Exception inner) {
                             // The file still receives a status row, Empty, after the failure. Its
@@ -702,7 +704,7 @@ namespace Prinotix.AssetAI
                             Logging.Instance.Error(inner, err);
 
                             // Make sure something is stored even on mid-file failure.
-                            UpdateDatabase(connection, itemId, Classification.Empty, null);
+                            UpdateClassification(itemId, Classification.Empty, connection, null);
                             batchErrorCount++;
                         }
                     } // end foreach (var data in batch)

@@ -292,19 +292,19 @@ namespace Prinotix.AssetAI
         {
             // The values are built into the SQL text from the numeric id and enum value; only the
             // embedding blob is passed as a parameter.
-            using (var cmd = new SQLiteCommand($"UPDATE {Tables.Files} SET {Column.Classification} = {(int)classification}, {Column.Version} = {Defaults.Version}" +
+            using (var cmd = new SQLiteCommand($"UPDATE {Tables.filedata} SET {Column.HasClassification} = {(int)classification}, {Column.ClipVersion} = {Defaults.Version}" +
                 $" WHERE {Column.ID} = {fileDataId}", connection))
             {
                 cmd.ExecuteNonQuery();
             }
 
-            byte[] blob = EmbeddingCodec.Encode(embedding);
+            byte[] blob = Manager.Controls.ToolMenuStrip.IconEmbeddingCodec.Encode(embedding);
             // The classification is updated even when the embedding does not encode; the embedding
             // row is then left as it was.
             if (blob == null) return;
             // INSERT OR REPLACE keeps at most one embedding row per data id, replacing the old
             // vector on reanalysis.
-            using (var cmd = new SQLiteCommand($"INSERT OR REPLACE INTO {Tables.AssetEmbedding} ({Column.DataId}, {Column.Embedding}) " +
+            using (var cmd = new SQLiteCommand($"INSERT OR REPLACE INTO {Tables.filedata_embedding} ({Column.FileDataId}, {Column.Embedding}) " +
                 $"VALUES ({fileDataId}, @emb)", connection))
             {
                 cmd.Parameters.Add("@emb", System.Data.DbType.Binary).Value = blob;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prinotix.Extensions;
+using Prinotix.Classes.Extensions;
 using Prinotix.Manager;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Thumbnail;

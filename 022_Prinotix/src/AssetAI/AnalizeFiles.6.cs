@@ -481,6 +481,15 @@ namespace Prinotix.AssetAI
                     Multiplier = multiplier;
                     ExpandLevels = expand;
                 }
+
+                /// <summary>
+                /// The older form: the class, its multiplier, the category it raises and further
+                /// categories; the flags and the last value do not take part in the newer logic.
+                /// </summary>
+                public Amplifier(string @class, float multiplier, string amplifiedCategory, List<Category> categories, bool singleClass, bool expand, float threshold)
+                    : this(@class, new[] { amplifiedCategory }.Concat(categories.Select(c => c.Class)), null, multiplier, expand)
+                {
+                }
             }
 
             #endregion

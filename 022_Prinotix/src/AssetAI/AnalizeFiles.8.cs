@@ -580,6 +580,9 @@ namespace Prinotix.AssetAI
         {
             /// <summary>The loaded preview while the file is being analysed; released right after.</summary>
             public Bitmap Texture { get; set; }
+
+            /// <summary>Set by Database.EvaluateHasTagsForItems once the file is analysed.</summary>
+            public bool HasTags { get; set; }
         }
 
         public static partial class AiComparison
@@ -637,13 +640,36 @@ namespace Prinotix.AssetAI
                 return result.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             }
 
-            private static List<string> GetChildCategoriesL2(string level1, string[] excluded)
+            private static List<string> GetChildCategoriesL2(string level1, string[] excluded = null)
             {
                 return _levelToParents
                     .Where(kvp => kvp.Value.Contains(level1, StringComparer.OrdinalIgnoreCase)
                                   && (excluded == null || !excluded.Any(word => kvp.Key.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0)))
                     .Select(kvp => kvp.Key)
                     .ToList();
+            }
+
+            /// <summary>Level-1 categories must score above this before their materials are checked.</summary>
+            private const float THRESHOLD_MATERIALS = 0.1f;
+
+            /// <summary>Whether the material is ruled out for the category by the material blacklist.</summary>
+            private static bool IsMaterialBlacklisted(string category, string material) =>
+                MaterialBlacklist.TryGetValue(category, out List<string> materials) && materials.Contains(material, StringComparer.OrdinalIgnoreCase);
+
+            /// <summary>
+            /// The catch-all subcategories of a level-1 category ("Other seating furniture") give way
+            /// to any other category under the same parent.
+            /// </summary>
+            private static void RemoveOtherCategories(List<Database.CategoryData> categories)
+            {
+                foreach (var other in _otherCategories)
+                {
+                    bool specificFound = categories.Any(c => !other.Value.Contains(c.AiCategoryName, StringComparer.OrdinalIgnoreCase)
+                                                             && _levelToParents.TryGetValue(c.AiCategoryName, out string[] parents)
+                                                             && parents.Contains(other.Key, StringComparer.OrdinalIgnoreCase));
+                    if (specificFound)
+                        categories.RemoveAll(c => other.Value.Contains(c.AiCategoryName, StringComparer.OrdinalIgnoreCase));
+                }
             }
 
             /// <summary>Styles far below the best style (under half its score) are doubtful and dropped.</summary>

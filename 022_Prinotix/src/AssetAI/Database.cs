@@ -7,6 +7,7 @@ using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.ColorProvider.Models.Dto;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
+using VelroRen.Core;
 using VelroRen.Core.Connectors;
 using VelroRen.Core.Contracts;
 using VelroRen.Core.Entities;
@@ -31,15 +32,15 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using static Prinotix.AssetData.BaseThumbnailRecord;
-using static Prinotix.AssetData.BasicAssetData;
 using static Prinotix.AssetData.MaxStreamData;
 using Task = System.Threading.Tasks.Task;
 using Tables = VelroRen.Core.Types.Tables;
 
 namespace Prinotix.AssetAI
 {
-    public sealed class Database
+    using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
+
+    public sealed partial class Database
     {
         private volatile bool _syncShutdownRequested;
         private SQLiteService Service { get; }
@@ -51,7 +52,7 @@ namespace Prinotix.AssetAI
                 return _pluginDatabases.Count > 0 ? _pluginDatabases[0].Service : null;
             }
         }
-        public ColorProvider ColorProvider
+        public Manager.ColorProvider.ColorProvider ColorProvider
         {
             get
             {
@@ -452,10 +453,10 @@ namespace Prinotix.AssetAI
             var roots = new List<(string, int)>();
 
             string query = $@"
-                SELECT {Tables.DirectoryData}.{Column.DataItemPath}, {Tables.DirectoryRelation}.{Column.ItemCategory}
-                FROM {Tables.DirectoryRelation}
-                INNER JOIN {Tables.DirectoryData} ON {Tables.DirectoryRelation}.{Column.DataItemId} = {Tables.DirectoryData}.{Column.Id}
-                WHERE {Tables.DirectoryRelation}.{Column.DirectoryType} = {(int)DirectoryType.RelativeRoot}";
+                SELECT {Tables.directorydata}.{Column.Path}, {Tables.directory}.{Column.Category}
+                FROM {Tables.directory}
+                INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id}
+                WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.RelativeRoot}";
             using (var dt = db.DbConnector.GetTable(query))
             {
                 // A failed read throws instead of returning an empty list. An empty list would
@@ -470,10 +471,10 @@ namespace Prinotix.AssetAI
 
                 foreach (DataRow row in dt.Rows)
                 {
-                    string rootPath = row.Field<string>(Column.DataItemPath);
+                    string rootPath = row.Field<string>(Column.Path);
                     if (string.IsNullOrWhiteSpace(rootPath))
                         continue;
-                    int cat = (int)(row.FieldConvert<long>(Column.ItemCategory) ?? 0L);
+                    int cat = (int)(row.FieldConvert<long>(Column.Category) ?? 0L);
                     roots.Add((rootPath.Replace('/', '\\').TrimEnd('\\') + "\\", cat));
                 }
             }
@@ -547,7 +548,7 @@ namespace Prinotix.AssetAI
                     valueParts.Add($"({paramName})");
                 }
 
-                string insertSql = $"INSERT INTO {Tables.Files} ({Column.DataItemPath}) VALUES {string.Join(", ", valueParts)}";
+                string insertSql = $"INSERT INTO {Tables.filedata} ({Column.Path}) VALUES {string.Join(", ", valueParts)}";
 
                 targetDb.DbConnector.UpdateTable(insertSql, parameters, false);
 
@@ -591,8 +592,8 @@ namespace Prinotix.AssetAI
 
             string tempIds = string.Join(",", existingFiles.Select(f => f.TempDbId));
             string metaQueryStr =
-                $"SELECT {Column.Id}, {Column.FileRendererVersion}, {Column.FileRenderer}, {Column.FileModified} " +
-                $"FROM {Tables.Files} WHERE {Column.Id} IN ({tempIds}) AND {Column.FileRendererVersion} != 0";
+                $"SELECT {Column.Id}, {Column.FileVersion}, {Column.FileRenderer}, {Column.FileModified} " +
+                $"FROM {Tables.filedata} WHERE {Column.Id} IN ({tempIds}) AND {Column.FileVersion} != 0";
 
             // Reads from the temp store through Service. Writes go to the target, one UPDATE per
             // row.
@@ -604,12 +605,12 @@ namespace Prinotix.AssetAI
                     long tempFileId = row.Field<long>(Column.Id);
                     if (!targetIdByTempId.TryGetValue(tempFileId, out long mainFileId)) continue;
 
-                    long version = row.FieldConvert<long>(Column.FileRendererVersion) ?? 0L;
+                    long version = row.FieldConvert<long>(Column.FileVersion) ?? 0L;
                     long modified = row.FieldConvert<long>(Column.FileModified) ?? 0L;
                     string renderer = row.IsNull("FileRenderer") ? string.Empty : row.Field<string>(Column.FileRenderer);
 
-                    string updateSql = $"UPDATE {Tables.Files} SET " +
-                        $"{Column.FileRendererVersion}=@v, {Column.FileRenderer}=@r, {Column.FileModified}=@m " +
+                    string updateSql = $"UPDATE {Tables.filedata} SET " +
+                        $"{Column.FileVersion}=@v, {Column.FileRenderer}=@r, {Column.FileModified}=@m " +
                         $"WHERE {Column.Id}={mainFileId}";
 
                     var parameters = new List<DbParameter>
@@ -625,8 +626,8 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// Copies AI category, modification time and preview id from temp rows into existing target
-        /// rows. ItemCategory is merged instead of overwritten.
+        /// Copies AI category and preview id from temp rows into existing target rows. Category is
+        /// merged instead of overwritten.
         /// </summary>
         private void BatchUpdateFileDataAiFields(DbService targetDb, List<TempFileInfo> existingFiles)
         {
@@ -635,9 +636,9 @@ namespace Prinotix.AssetAI
             var tempFileIds = string.Join(",", existingFiles.Select(f => f.TempDbId));
 
             string selectTempQuery = $@"
-                            SELECT {Column.Id}, {Column.DataItemPath}, {Column.AiModelCategory},
-                            {Column.AiModelModified}, {Column.AiPreviewId}, {Column.ItemCategory}
-                            FROM {Tables.Files}
+                            SELECT {Column.Id}, {Column.Path}, {Column.HasClassification},
+                            {Column.AIPreviewID}, {Column.Category}
+                            FROM {Tables.filedata}
                             WHERE {Column.Id} IN ({tempFileIds})";
 
             using (var tempDataTable = Service.DbConnector.GetTable(selectTempQuery))
@@ -665,7 +666,6 @@ namespace Prinotix.AssetAI
                     {
                         var batch = rows.GetRange(offset, Math.Min(UPDATE_BATCH_SIZE, rows.Count - offset));
                         var aiCategoryValues = new List<string>();
-                        var aiModifiedValues = new List<string>();
                         var aiPreviewValues = new List<string>();
                         var itemCategoryValues = new List<string>();
                         var validMainIds = new List<long>();
@@ -680,21 +680,19 @@ namespace Prinotix.AssetAI
                                 continue;
                             }
 
-                            long aiModelCategory = row.Field<long>(Column.AiModelCategory);
-                            long aiModelModified = row.Field<long>(Column.AiModelModified);
+                            long aiModelCategory = row.Field<long>(Column.HasClassification);
                             previewIdMap.TryGetValue(tempFileId, out long? aiPreviewId);
-                            int itemCat = (int)row.Field<long>(Column.ItemCategory);
+                            int itemCat = (int)row.Field<long>(Column.Category);
 
                             validMainIds.Add(mainFileId);
                             aiCategoryValues.Add($"WHEN {mainFileId} THEN {aiModelCategory}");
-                            aiModifiedValues.Add($"WHEN {mainFileId} THEN {aiModelModified}");
                             aiPreviewValues.Add(aiPreviewId.HasValue
                                 ? $"WHEN {mainFileId} THEN {aiPreviewId.Value}"
                                 : $"WHEN {mainFileId} THEN NULL");
                             // Category 2 always wins; other categories only fill an empty one.
                             string catSql = itemCat == 2
                                 ? $"WHEN {mainFileId} THEN {itemCat}"
-                                : $"WHEN {mainFileId} THEN IF({Column.ItemCategory} = 0, {itemCat}, {Column.ItemCategory})";
+                                : $"WHEN {mainFileId} THEN IF({Column.Category} = 0, {itemCat}, {Column.Category})";
                             itemCategoryValues.Add(catSql);
                         }
 
@@ -706,11 +704,10 @@ namespace Prinotix.AssetAI
                         string caseColumn = Column.Id.ToString();
                         string idList = string.Join(",", validMainIds);
                         string updateQuery = $@"
-                                UPDATE {Tables.Files}
-                                SET {Column.AiModelCategory} = CASE {caseColumn} {string.Join(" ", aiCategoryValues)} END,
-                                    {Column.AiModelModified} = CASE {caseColumn} {string.Join(" ", aiModifiedValues)} END,
-                                    {Column.AiPreviewId} = CASE {caseColumn} {string.Join(" ", aiPreviewValues)} END,
-                                    {Column.ItemCategory} = CASE {caseColumn} {string.Join(" ", itemCategoryValues)} END
+                                UPDATE {Tables.filedata}
+                                SET {Column.HasClassification} = CASE {caseColumn} {string.Join(" ", aiCategoryValues)} END,
+                                    {Column.AIPreviewID} = CASE {caseColumn} {string.Join(" ", aiPreviewValues)} END,
+                                    {Column.Category} = CASE {caseColumn} {string.Join(" ", itemCategoryValues)} END
                                 WHERE {Column.Id} IN ({idList})";
 
                         targetDb.DbConnector.UpdateTable(updateQuery, null, false);
@@ -727,28 +724,26 @@ namespace Prinotix.AssetAI
                         // Uses the indexer, so a temp id with no mapping throws here. The MySQL
                         // branch skips it instead.
                         long mainFileId = tempToMainIdMap[tempFileId];
-                        long aiModelCategory = row.Field<long>(Column.AiModelCategory);
-                        long aiModelModified = row.Field<long>(Column.AiModelModified);
+                        long aiModelCategory = row.Field<long>(Column.HasClassification);
                         previewIdMap.TryGetValue(tempFileId, out long? aiPreviewId);
-                        int itemCat = (int)row.Field<long>(Column.ItemCategory);
+                        int itemCat = (int)row.Field<long>(Column.Category);
 
                         string previewIdValue = aiPreviewId.HasValue ? aiPreviewId.Value.ToString() : "NULL";
                         // Category 2 always wins; other categories only fill an empty one.
                         string catUpdate;
                         if (itemCat == 2)
                         {
-                            catUpdate = $"{Column.ItemCategory} = {itemCat}";
+                            catUpdate = $"{Column.Category} = {itemCat}";
                         }
                         else
                         {
-                            catUpdate = $"{Column.ItemCategory} = CASE WHEN {Column.ItemCategory} = 0 THEN {itemCat} ELSE {Column.ItemCategory} END";
+                            catUpdate = $"{Column.Category} = CASE WHEN {Column.Category} = 0 THEN {itemCat} ELSE {Column.Category} END";
                         }
 
                         string query = $@"
-                    UPDATE {Tables.Files}
-                    SET {Column.AiModelCategory} = {aiModelCategory},
-                        {Column.AiModelModified} = {aiModelModified},
-                        {Column.AiPreviewId} = {previewIdValue},
+                    UPDATE {Tables.filedata}
+                    SET {Column.HasClassification} = {aiModelCategory},
+                        {Column.AIPreviewID} = {previewIdValue},
                         {catUpdate}
                     WHERE {Column.Id} = {mainFileId}";
 
@@ -775,7 +770,7 @@ namespace Prinotix.AssetAI
                 .ToDictionary(g => g.Key, g => g.First().MainDbId);
 
             var tempIds = string.Join(",", files.Select(f => f.TempDbId));
-            string selectTempQuery = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.Embeddings} WHERE {Column.FileDataId} IN ({tempIds})";
+            string selectTempQuery = $"SELECT {Column.FileDataId}, {Column.Embedding} FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({tempIds})";
 
             bool targetIsMySql = targetDb is MySqlService;
 
@@ -794,9 +789,9 @@ namespace Prinotix.AssetAI
                     if (valueParts.Count == 0) return;
 
                     string sql = targetIsMySql
-                        ? $"INSERT INTO {Tables.Embeddings} ({Column.FileDataId}, {Column.Embedding}) VALUES {string.Join(", ", valueParts)} " +
+                        ? $"INSERT INTO {Tables.filedata_embedding} ({Column.FileDataId}, {Column.Embedding}) VALUES {string.Join(", ", valueParts)} " +
                           $"AS new ON DUPLICATE KEY UPDATE {Column.Embedding} = new.{Column.Embedding}"
-                        : $"INSERT OR REPLACE INTO {Tables.Embeddings} ({Column.FileDataId}, {Column.Embedding}) VALUES {string.Join(", ", valueParts)}";
+                        : $"INSERT OR REPLACE INTO {Tables.filedata_embedding} ({Column.FileDataId}, {Column.Embedding}) VALUES {string.Join(", ", valueParts)}";
 
                     targetDb.DbConnector.UpdateTable(sql, parameters, false);
                     valueParts.Clear();
@@ -915,20 +910,20 @@ namespace Prinotix.AssetAI
                         idBatch.Select((id, index) => index == 0 ? $"SELECT {id} AS {Column.FileDataId}" : $"SELECT {id}"));
                     deleteQueryToRun = $@"DELETE f
                        FROM ({idSource}) AS sync_ids
-                       STRAIGHT_JOIN {Tables.FileAssignment} AS f
+                       STRAIGHT_JOIN {Tables.file} AS f
                            ON f.{Column.FileDataId} = sync_ids.{Column.FileDataId}
-                       STRAIGHT_JOIN {Tables.DirectoryRelation} AS d
+                       STRAIGHT_JOIN {Tables.directory} AS d
                            ON d.{Column.Id} = f.{Column.ParentId}
                           AND d.{Column.DirectoryType} IN ({aiParentList})
-                       WHERE f.{Column.UniqueId} > 0";
+                       WHERE f.{Column.Score} > 0";
                 }
                 else
                 {
-                    deleteQueryToRun = $@"DELETE FROM {Tables.FileAssignment}
+                    deleteQueryToRun = $@"DELETE FROM {Tables.file}
                        WHERE {Column.FileDataId} IN ({idBatchStr})
-                       AND {Column.UniqueId} > 0
+                       AND {Column.Score} > 0
                        AND {Column.ParentId} IN (
-                           SELECT {Column.Id} FROM {Tables.DirectoryRelation}
+                           SELECT {Column.Id} FROM {Tables.directory}
                            WHERE {Column.DirectoryType} IN ({aiParentList})
                        )";
                 }
@@ -936,7 +931,7 @@ namespace Prinotix.AssetAI
                 var queriesToRun = new List<string>
                 {
                     deleteQueryToRun,
-                    $"DELETE FROM {Tables.ImageColors} WHERE {Column.FileDataId} IN ({idBatchStr})"
+                    $"DELETE FROM {Tables.imageColors} WHERE {Column.FileDataId} IN ({idBatchStr})"
                 };
 
                 var deleteResult = targetDb.DbConnector.UpdateTable(
@@ -970,12 +965,12 @@ namespace Prinotix.AssetAI
 
             string getQuery = $@"
                             SELECT
-                                {Tables.Files}.{Column.Id} as {Column.FileDataId},
-                                {Tables.Files}.{Column.DataItemPath},
-                                {Tables.Files}.{Column.ItemCategory},
-                                preview.{Column.DataItemPath} as PreviewPath
-                            FROM {Tables.Files}
-                            LEFT JOIN {Tables.Files} preview ON {Tables.Files}.{Column.AiPreviewId} = preview.{Column.Id}
+                                {Tables.filedata}.{Column.Id} as {Column.FileDataId},
+                                {Tables.filedata}.{Column.Path},
+                                {Tables.filedata}.{Column.Category},
+                                preview.{Column.Path} as PreviewPath
+                            FROM {Tables.filedata}
+                            LEFT JOIN {Tables.filedata} preview ON {Tables.filedata}.{Column.AIPreviewID} = preview.{Column.Id}
                             LIMIT {SYNC_CHUNK_SIZE}";
 
             using (var tempDataTable = Service.DbConnector.GetTable(getQuery))
@@ -985,8 +980,8 @@ namespace Prinotix.AssetAI
                     tempFiles.Add(new TempFileInfo
                     {
                         TempDbId = row.Field<long>(Column.FileDataId),
-                        Path = row.Field<string>(Column.DataItemPath),
-                        Category = (int)(row.FieldConvert<long>(Column.ItemCategory) ?? 0L),
+                        Path = row.Field<string>(Column.Path),
+                        Category = (int)(row.FieldConvert<long>(Column.Category) ?? 0L),
                         PreviewPath = row[nameof(TempFileInfo.PreviewPath)] as string
                     });
                 }
@@ -1022,14 +1017,14 @@ namespace Prinotix.AssetAI
                     parameters.Add(targetDb.DbConnector.GetDbParameter(paramName, batch[i]));
                 }
 
-                string query = $"SELECT {Column.Id}, {Column.DataItemPath} FROM {Tables.Files} WHERE {Column.DataItemPath} IN ({string.Join(",", paramNames)})";
+                string query = $"SELECT {Column.Id}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", paramNames)})";
 
                 using (var dataTable = targetDb.DbConnector.GetTable(query, parameters))
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
                         long mediaFileId = row.Field<long>(Column.Id);
-                        string databasePath = row.Field<string>(Column.DataItemPath);
+                        string databasePath = row.Field<string>(Column.Path);
                         // If two rows differ only by case, the later one wins.
                         fileIdMap[databasePath] = mediaFileId;
                     }
@@ -1052,7 +1047,7 @@ namespace Prinotix.AssetAI
 
             var tempFileIds = string.Join(",", newFiles.Select(f => f.TempDbId));
 
-            string selectAllQuery = $"SELECT * FROM {Tables.Files} WHERE {Column.Id} IN ({tempFileIds}) ORDER BY {Column.Id}";
+            string selectAllQuery = $"SELECT * FROM {Tables.filedata} WHERE {Column.Id} IN ({tempFileIds}) ORDER BY {Column.Id}";
 
             using (var tempDataTable = Service.DbConnector.GetTable(selectAllQuery))
             {
@@ -1094,7 +1089,7 @@ namespace Prinotix.AssetAI
                     {
                         var rowValueParts = new List<string>();
 
-                        tempPaths.Add(row.Field<string>(Column.DataItemPath));
+                        tempPaths.Add(row.Field<string>(Column.Path));
 
                         foreach (string colName in columnNames)
                         {
@@ -1127,7 +1122,7 @@ namespace Prinotix.AssetAI
                         valueParts.Add($"({string.Join(", ", rowValueParts)})");
                     }
 
-                    string sql = $"INSERT INTO {Tables.Files} ({string.Join(", ", columnNames)}) VALUES {string.Join(", ", valueParts)}";
+                    string sql = $"INSERT INTO {Tables.filedata} ({string.Join(", ", columnNames)}) VALUES {string.Join(", ", valueParts)}";
                     targetDb.DbConnector.UpdateTable(sql, parameters, false);
 
                     // Retrieve inserted IDs for the entire batch at once
@@ -1141,7 +1136,7 @@ namespace Prinotix.AssetAI
                         pathParameters.Add(targetDb.DbConnector.GetDbParameter(paramName, tempPaths[i]));
                     }
 
-                    string getIdsQuery = $"SELECT {Column.Id}, {Column.DataItemPath} FROM {Tables.Files} WHERE {Column.DataItemPath} IN ({string.Join(",", pathParamNames)})";
+                    string getIdsQuery = $"SELECT {Column.Id}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", pathParamNames)})";
 
                     using (var idTable = targetDb.DbConnector.GetTable(getIdsQuery, pathParameters))
                     {
@@ -1149,7 +1144,7 @@ namespace Prinotix.AssetAI
                         foreach (DataRow idRow in idTable.Rows)
                         {
                             long mediaFileId = idRow.Field<long>(Column.Id);
-                            string path = idRow.Field<string>(Column.DataItemPath);
+                            string path = idRow.Field<string>(Column.Path);
                             pathToIdMap[path] = mediaFileId;
                         }
 
@@ -1210,7 +1205,7 @@ namespace Prinotix.AssetAI
             }
 
             BatchCopyTableData(
-                targetDb, files, Tables.FileAssignment,
+                targetDb, files, Tables.file,
                 useReplace: false, parentIdMap, keywordIdMap);
         }
 
@@ -1248,12 +1243,12 @@ namespace Prinotix.AssetAI
             // types with a non-empty value take part.
             string aiTypesList = string.Join(",", ((int[])Enum.GetValues(typeof(AIFavoritesType))));
             string query = $@"
-                SELECT d.{Column.Id} AS DirId, dd.{Column.DirectoryMd5Hash} AS HashData
-                FROM {Tables.DirectoryRelation} d
-                INNER JOIN {Tables.DirectoryData} dd ON d.{Column.DataItemId} = dd.{Column.Id}
+                SELECT d.{Column.Id} AS DirId, dd.{Column.HashData} AS HashData
+                FROM {Tables.directory} d
+                INNER JOIN {Tables.directorydata} dd ON d.{Column.DirectoryDataId} = dd.{Column.Id}
                 WHERE d.{Column.DirectoryType} IN ({aiTypesList})
-                  AND dd.{Column.DirectoryMd5Hash} IS NOT NULL
-                  AND dd.{Column.DirectoryMd5Hash} <> ''";
+                  AND dd.{Column.HashData} IS NOT NULL
+                  AND dd.{Column.HashData} <> ''";
 
             var primaryDirs = LoadDirIdHashMap(primary, query);
             var targetByHash = LoadDirHashIdMap(targetDb.Service, query);
@@ -1328,7 +1323,7 @@ namespace Prinotix.AssetAI
         private Dictionary<long, long> BuildKeywordIdMap(
             DatabaseTarget targetDb, DbService primary)
         {
-            string query = $"SELECT {Column.Id}, {Column.Keyword} FROM {Tables.Keywords}";
+            string query = $"SELECT {Column.Id}, {Column.Keyword} FROM {Tables.keywords}";
 
             var primaryKeywords = LoadKeywordIdNameMap(primary, query);
             var targetKwByName = LoadKeywordNameIdMap(targetDb.Service, query);
@@ -1388,7 +1383,7 @@ namespace Prinotix.AssetAI
                 missing.Select(name => "('" + name.Replace("'", "''") + "')"));
 
             targetDb.Service.DbConnector.UpdateTable(
-                $"{insertCmd} INTO {Tables.Keywords} " +
+                $"{insertCmd} INTO {Tables.keywords} " +
                 $"({Column.Keyword})" +
                 $" VALUES {values};",
                 null,
@@ -1467,7 +1462,7 @@ namespace Prinotix.AssetAI
             // The query reads the temp store, where ParentId holds primary directory ids.
             string query = $@"
                 SELECT DISTINCT {Column.ParentId}
-                FROM {Tables.FileAssignment}
+                FROM {Tables.file}
                 WHERE {Column.FileDataId} IN ({tempIds}) AND {Column.ParentId} IS NOT NULL";
             int missed = 0;
             using (var dt = Service.DbConnector.GetTable(query))
@@ -1484,7 +1479,7 @@ namespace Prinotix.AssetAI
 
         private void BatchCopyImageColors(DatabaseTarget targetDb, List<TempFileInfo> files)
         {
-            BatchCopyTableData(targetDb, files, Tables.ImageColors, useReplace: true);
+            BatchCopyTableData(targetDb, files, Tables.imageColors, useReplace: true);
         }
 
         /// <summary>
@@ -1668,10 +1663,10 @@ namespace Prinotix.AssetAI
                     $"lockWaitMs={swLock.ElapsedMilliseconds} ids={tempFileDataIds.Count}");
                 Service.DbConnector.UpdateTable(new List<string>
                 {
-                    $"DELETE FROM {Tables.FileAssignment} WHERE {Column.FileDataId} IN ({idList});",
-                    $"DELETE FROM {Tables.Embeddings} WHERE {Column.FileDataId} IN ({idList});",
-                    $"DELETE FROM {Tables.ImageColors} WHERE {Column.FileDataId} IN ({idList});",
-                    $"DELETE FROM {Tables.Files} WHERE {Column.Id} IN ({idList});"
+                    $"DELETE FROM {Tables.file} WHERE {Column.FileDataId} IN ({idList});",
+                    $"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({idList});",
+                    $"DELETE FROM {Tables.imageColors} WHERE {Column.FileDataId} IN ({idList});",
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN ({idList});"
                 }, null, false);
             }
         }
@@ -1915,11 +1910,11 @@ namespace Prinotix.AssetAI
                     // Any value except Unclassified counts as classified.
                     string validCategories = string.Join(",", AllClassified.Select(c => (int)c));
                     string query = $@"
-                    SELECT {Tables.Files}.{Column.DataItemPath}
-                    FROM {Tables.Files}
+                    SELECT {Tables.filedata}.{Column.Path}
+                    FROM {Tables.filedata}
                     {EmbeddingJoin(assetType)}
-                    WHERE {Tables.Files}.{Column.DataItemPath} IN ({string.Join(",", paramNames)})
-                    AND {Tables.Files}.{Column.AiModelCategory} IN ({validCategories})
+                    WHERE {Tables.filedata}.{Column.Path} IN ({string.Join(",", paramNames)})
+                    AND {Tables.filedata}.{Column.HasClassification} IN ({validCategories})
                     {EmbeddingCondition(assetType)}";
 
                     // Paths come back as stored in the database, so their case may differ from the
@@ -1928,7 +1923,7 @@ namespace Prinotix.AssetAI
                     {
                         foreach (DataRow row in dt.Rows)
                         {
-                            string path = row.Field<string>(Column.DataItemPath);
+                            string path = row.Field<string>(Column.Path);
                             if (!string.IsNullOrEmpty(path))
                                 classifiedFiles.Add(path);
                         }
@@ -1966,10 +1961,10 @@ namespace Prinotix.AssetAI
                     string validCategories = string.Join(",", AllClassified.Select(c => (int)c));
                     string query = $@"
                                 SELECT COUNT(*)
-                                FROM {Tables.Files}
+                                FROM {Tables.filedata}
                                 {EmbeddingJoin(assetType)}
-                                WHERE {Tables.Files}.{Column.DataItemPath} IN ({string.Join(",", paramNames)})
-                                AND {Tables.Files}.{Column.AiModelCategory} IN ({validCategories})
+                                WHERE {Tables.filedata}.{Column.Path} IN ({string.Join(",", paramNames)})
+                                AND {Tables.filedata}.{Column.HasClassification} IN ({validCategories})
                                 {EmbeddingCondition(assetType)}";
 
                     using (var dt = svc.DbConnector.GetTable(query, parameters))
@@ -1987,28 +1982,28 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// LEFT JOIN on the embeddings table, used for the chunk category only.
+        /// LEFT JOIN on the embeddings table, used for the models category only.
         /// </summary>
         private static string EmbeddingJoin(DbCategory assetType)
         {
-            if (assetType != DbCategory.Chunk) return string.Empty;
-            return $"LEFT JOIN {Tables.Embeddings} " +
-                   $"ON {Tables.Embeddings}.{Column.FileDataId} = {Tables.Files}.{Column.Id}";
+            if (assetType != DbCategory.Models) return string.Empty;
+            return $"LEFT JOIN {Tables.filedata_embedding} " +
+                   $"ON {Tables.filedata_embedding}.{Column.FileDataId} = {Tables.filedata}.{Column.Id}";
         }
 
         /// <summary>
-        /// For the chunk category, files whose classification needs an embedding
+        /// For the models category, files whose classification needs an embedding
         /// count as classified only when the embedding exists.
         /// </summary>
         private static string EmbeddingCondition(DbCategory assetType)
         {
-            if (assetType != DbCategory.Chunk) return string.Empty;
+            if (assetType != DbCategory.Models) return string.Empty;
             string chunkRequired = string.Join(",", EmbeddingRequired.Select(c => (int)c));
-            // Chunk-category files count when the category is ModelWithoutPreview or does not need
+            // Model files count when the category is ModelWithoutPreview or does not need
             // an embedding, or when the embedding row exists.
-            return $"AND ({Tables.Files}.{Column.AiModelCategory} = {(int)Classification.ModelWithoutPreview} " +
-                   $"OR {Tables.Files}.{Column.AiModelCategory} NOT IN ({chunkRequired}) " +
-                   $"OR {Tables.Embeddings}.{Column.FileDataId} IS NOT NULL)";
+            return $"AND ({Tables.filedata}.{Column.HasClassification} = {(int)Classification.ModelWithoutPreview} " +
+                   $"OR {Tables.filedata}.{Column.HasClassification} NOT IN ({chunkRequired}) " +
+                   $"OR {Tables.filedata_embedding}.{Column.FileDataId} IS NOT NULL)";
         }
 
         private static readonly Classification[] AllClassified = ((Classification[])Enum.GetValues(typeof(Classification)))
@@ -2084,7 +2079,7 @@ namespace Prinotix.AssetAI
             // The row count of the target's embeddings table is the reference that
             // MirrorNeedsRebuild compares each mirror against.
             target.Service.DbConnector.ExecuteReader(
-                "SELECT COUNT(*) FROM " + Tables.Embeddings, null,
+                "SELECT COUNT(*) FROM " + Tables.filedata_embedding, null,
                 reader => { if (reader.Read()) sourceCount = reader.GetInt64(0); });
             foreach (var mirrorPath in mirrorPaths)
             {
@@ -2284,8 +2279,8 @@ namespace Prinotix.AssetAI
             // Returns without writing when the connection is null or the id is not positive.
             if (connection == null || fileDataId <= 0) return;
             using (var cmd = new SQLiteCommand(
-                $"UPDATE {Tables.Files} " +
-                $"SET {Column.FileRendererVersion}={meta.Version}, " +
+                $"UPDATE {Tables.filedata} " +
+                $"SET {Column.FileVersion}={meta.Version}, " +
                 $"{Column.FileRenderer}=@renderer, {Column.FileModified}={meta.Modified} " +
                 $"WHERE {Column.Id}={fileDataId}", connection, transaction))
             {
@@ -2329,10 +2324,10 @@ namespace Prinotix.AssetAI
             StartEmbeddingMirrorWatchdog();
 
             // Always rebuild temporary scan tables on startup.
-            RecreateTable(Tables.FileAssignment);
-            RecreateTable(Tables.Files);
-            RecreateTable(Tables.Embeddings);
-            RecreateTable(Tables.UpdatedDirs);
+            RecreateTable(Tables.file);
+            RecreateTable(Tables.filedata);
+            RecreateTable(Tables.filedata_embedding);
+            RecreateTable(Tables.ai_directoriescache);
 
             void RecreateTable(Tables table)
             {
@@ -2491,11 +2486,11 @@ namespace Prinotix.AssetAI
         public string[] GetDirectories(DbCategory category)
         {
             if (PluginDatabase == null) return Array.Empty<string>();
-            string whereQuery = $"SELECT {Column.DataItemId} FROM {Tables.DirectoryRelation} WHERE {Column.DirectoryType}={(int)DirectoryType.RelativeRoot}"
-                + $" AND {Column.ItemCategory} = {(int)category}";
+            string whereQuery = $"SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType}={(int)DirectoryType.RelativeRoot}"
+                + $" AND {Column.Category} = {(int)category}";
 
-            string query = $"SELECT {Column.DataItemPath} FROM {Tables.DirectoryData}"
-                + $" WHERE {Tables.DirectoryData}.{Column.Id} IN ({whereQuery})";
+            string query = $"SELECT {Column.Path} FROM {Tables.directorydata}"
+                + $" WHERE {Tables.directorydata}.{Column.Id} IN ({whereQuery})";
 
             List<string> result = new List<string>();
 
@@ -2503,7 +2498,7 @@ namespace Prinotix.AssetAI
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    string directoryPath = row.Field<string>(Column.DataItemPath);
+                    string directoryPath = row.Field<string>(Column.Path);
                     result.Add(directoryPath);
                 }
             }
@@ -2532,7 +2527,7 @@ namespace Prinotix.AssetAI
                 {
                     string ignoreCmd = target.Service.DbConnector is MySqlConnector ? "INSERT IGNORE" : "INSERT OR IGNORE";
                     string insertNew =
-                        $"{ignoreCmd} INTO {Tables.Keywords} ({Column.Keyword}) VALUES {keywordValues};";
+                        $"{ignoreCmd} INTO {Tables.keywords} ({Column.Keyword}) VALUES {keywordValues};";
                     target.Service.DbConnector.UpdateTable(insertNew, null, true);
                 });
 
@@ -2544,7 +2539,7 @@ namespace Prinotix.AssetAI
         private Dictionary<string, long> LoadKeywordsFromDb()
         {
             var map = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
-            string query = $"SELECT {Column.Id},{Column.Keyword} FROM {Tables.Keywords}";
+            string query = $"SELECT {Column.Id},{Column.Keyword} FROM {Tables.keywords}";
             using (var dt = PluginDatabase.DbConnector.GetTable(query))
             {
                 foreach (DataRow row in dt.Rows)
@@ -2629,16 +2624,16 @@ namespace Prinotix.AssetAI
             var types = ((int[])Enum.GetValues(typeof(AIFavoritesType))).ToArray();
             string query = $@"
                         SELECT 
-                            {Tables.DirectoryRelation}.{Column.Id}, 
-                            {Tables.DirectoryData}.{Column.DataItemPath}, 
-                            {Tables.DirectoryData}.{Column.DirectoryMd5Hash} as FullPath, 
-                            {Tables.DirectoryRelation}.{Column.DirectoryType}, 
-                            {Tables.DirectoryRelation}.{Column.ParentId}, 
-                            {Tables.DirectoryRelation}.{Column.MarkedIndex}, 
-                            {Tables.DirectoryRelation}.{Column.ItemLevel} 
-                        FROM {Tables.DirectoryRelation} 
-                        INNER JOIN {Tables.DirectoryData} ON {Tables.DirectoryRelation}.{Column.DataItemId} = {Tables.DirectoryData}.{Column.Id} 
-                        WHERE {Tables.DirectoryRelation}.{Column.DirectoryType} IN ({string.Join(",", types)})";
+                            {Tables.directory}.{Column.Id}, 
+                            {Tables.directorydata}.{Column.Path}, 
+                            {Tables.directorydata}.{Column.HashData} as FullPath, 
+                            {Tables.directory}.{Column.DirectoryType}, 
+                            {Tables.directory}.{Column.ParentId}, 
+                            {Tables.directory}.{Column.ListIndex}, 
+                            {Tables.directory}.{Column.AiLevel} 
+                        FROM {Tables.directory} 
+                        INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id} 
+                        WHERE {Tables.directory}.{Column.DirectoryType} IN ({string.Join(",", types)})";
 
             try
             {
@@ -2652,7 +2647,7 @@ namespace Prinotix.AssetAI
                             ID = id,
                             FullPath = row.Field<string>(nameof(CategoryInfo.FullPath)),
                             DirectoryType = (DbItemType)(int)row.Field<long>(Column.DirectoryType),
-                            Level = (int)row.Field<long>(Column.ItemLevel)
+                            Level = (int)row.Field<long>(Column.AiLevel)
                         });
                     }
                 }
@@ -2684,7 +2679,7 @@ namespace Prinotix.AssetAI
 
         public int GetClassifierVersion()
         {
-            string json = PluginDatabase.GetOption<string>(OptionId.AssetAI, Column.OptionSerializedData);
+            string json = PluginDatabase.GetOption<string>(OptionId.AssetAI, Column.Data);
             // Reads the "version" number from the stored JSON. Missing or unmatched text gives 1.
             var match = System.Text.RegularExpressions.Regex.Match(json, @"""version""\s*:\s*(\d+)");
             if (match.Success)
@@ -2701,8 +2696,8 @@ namespace Prinotix.AssetAI
             ForEachDatabase(target =>
             {
                 string upsertSql = target.Service is MySqlService
-                    ? $"INSERT INTO {Tables.Options} ({Column.Id}, {Column.OptionName}, {Column.OptionSerializedData}, {Column.OptionImportTimestamp}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.OptionName}='Classifier', {Column.OptionSerializedData}=@data, {Column.OptionImportTimestamp}=@timestamp"
-                    : $"INSERT OR REPLACE INTO {Tables.Options} ({Column.Id}, {Column.OptionName}, {Column.OptionSerializedData}, {Column.OptionImportTimestamp}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp)";
+                    ? $"INSERT INTO {Tables.options} ({Column.Id}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.DataName}='Classifier', {Column.Data}=@data, {Column.Updated}=@timestamp"
+                    : $"INSERT OR REPLACE INTO {Tables.options} ({Column.Id}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp)";
 
                 var parameters = new DbParameter[]
                 {
@@ -2723,9 +2718,9 @@ namespace Prinotix.AssetAI
         public void CopyTables()
         {
             using (var keywordSrc = PluginDatabase.DbConnector.GetTable(
-                $"SELECT * FROM  {Tables.Keywords}"))
+                $"SELECT * FROM  {Tables.keywords}"))
             {
-                Service.DbConnector.TryReplaceTableData(Tables.Keywords, keywordSrc, 2500);
+                Service.DbConnector.TryReplaceTableData(Tables.keywords, keywordSrc, 2500);
             }
 
             var directoryTypes = new List<DirectoryType>
@@ -2735,16 +2730,16 @@ namespace Prinotix.AssetAI
             };
             string idsStr = string.Join(",", directoryTypes.Select(d => (int)d));
             using (var dirRelationSrc = PluginDatabase.DbConnector.GetTable(
-                $"SELECT * FROM  {Tables.DirectoryRelation} WHERE {Column.DirectoryType} IN({idsStr})"))
+                $"SELECT * FROM  {Tables.directory} WHERE {Column.DirectoryType} IN({idsStr})"))
             {
-                Service.DbConnector.TryReplaceTableData(Tables.DirectoryRelation, dirRelationSrc, 2500);
+                Service.DbConnector.TryReplaceTableData(Tables.directory, dirRelationSrc, 2500);
             }
 
-            string qIds = $"SELECT {Column.DataItemId} FROM  {Tables.DirectoryRelation} GROUP BY {Column.DataItemId}";
+            string qIds = $"SELECT {Column.DirectoryDataId} FROM  {Tables.directory} GROUP BY {Column.DirectoryDataId}";
             using (var dirDataSrc = PluginDatabase.DbConnector.GetTable(
-                $"SELECT * FROM  {Tables.DirectoryData} WHERE {Column.Id} IN({qIds})"))
+                $"SELECT * FROM  {Tables.directorydata} WHERE {Column.Id} IN({qIds})"))
             {
-                Service.DbConnector.TryReplaceTableData(Tables.DirectoryData, dirDataSrc, 2500);
+                Service.DbConnector.TryReplaceTableData(Tables.directorydata, dirDataSrc, 2500);
             }
         }
 
@@ -2792,8 +2787,8 @@ namespace Prinotix.AssetAI
             long keywordId = GetKeywordId(keyword);
 
             long unixTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            string query = $@"INSERT INTO {Tables.FileAssignment} 
-                    ({Column.FileDataId}, {Column.ParentId}, {Column.MarkedIndex}, {Column.LastOpenedAt}, {Column.UniqueId}, {Column.KeywordId}) 
+            string query = $@"INSERT INTO {Tables.file} 
+                    ({Column.FileDataId}, {Column.ParentId}, {Column.ListIndex}, {Column.Timestamp}, {Column.Score}, {Column.KeywordId}) 
                     VALUES ({fileDataId}, {parentId}, {listIndex}, {unixTime}, {probability}, {keywordId})";
 
             try
@@ -2821,7 +2816,7 @@ namespace Prinotix.AssetAI
 
             if (!string.IsNullOrEmpty(preview) && !string.Equals(path, preview, StringComparison.OrdinalIgnoreCase))
             {
-                string getPrevQuery = $"SELECT {Column.Id} FROM {Tables.Files} WHERE {Column.DataItemPath} = @previewPath";
+                string getPrevQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.Path} = @previewPath";
                 using (var prevCommand = new SQLiteCommand(getPrevQuery, connection))
                 {
                     prevCommand.Parameters.AddWithValue("@previewPath", preview);
@@ -2833,7 +2828,7 @@ namespace Prinotix.AssetAI
                     }
                     else
                     {
-                        string insertPrev = $@"INSERT INTO {Tables.Files} ({Column.DataItemPath})
+                        string insertPrev = $@"INSERT INTO {Tables.filedata} ({Column.Path})
                                             VALUES (@previewPath);
                                             SELECT last_insert_rowid();";
                         try
@@ -2855,7 +2850,7 @@ namespace Prinotix.AssetAI
             }
 
             // If the file exists, update it and return its ID
-            string getFileQuery = $"SELECT {Column.Id} FROM {Tables.Files} WHERE {Column.DataItemPath} = @path";
+            string getFileQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.Path} = @path";
             using (var command = new SQLiteCommand(getFileQuery, connection))
             {
                 command.Parameters.AddWithValue("@path", path);
@@ -2868,19 +2863,19 @@ namespace Prinotix.AssetAI
                     // Refresh the preview link and the category.
                     var sets = new System.Collections.Generic.List<string>();
                     if (previewId != null)
-                        sets.Add($"{Column.AiPreviewId} = @aiPreviewId");
+                        sets.Add($"{Column.AIPreviewID} = @aiPreviewId");
                     if (assetType != DbCategory.Empty)
                     {
-                        // Chunk always wins; other categories only fill an empty one.
-                        string catAssign = assetType == DbCategory.Chunk
-                            ? $"{Column.ItemCategory} = {(int)assetType}"
-                            : $"{Column.ItemCategory} = CASE WHEN {Column.ItemCategory} = 0 THEN {(int)assetType} ELSE {Column.ItemCategory} END";
+                        // Models always win; other categories only fill an empty one.
+                        string catAssign = assetType == DbCategory.Models
+                            ? $"{Column.Category} = {(int)assetType}"
+                            : $"{Column.Category} = CASE WHEN {Column.Category} = 0 THEN {(int)assetType} ELSE {Column.Category} END";
                         sets.Add(catAssign);
                     }
 
                     if (sets.Count > 0)
                     {
-                        string updateQuery = $@"UPDATE {Tables.Files} SET {string.Join(", ", sets)} WHERE {Column.Id} = @id";
+                        string updateQuery = $@"UPDATE {Tables.filedata} SET {string.Join(", ", sets)} WHERE {Column.Id} = @id";
                         try
                         {
                             using (var updateCmd = new SQLiteCommand(updateQuery, connection))
@@ -2916,7 +2911,7 @@ namespace Prinotix.AssetAI
                 colValues.Add(((int)assetType).ToString());
             }
 
-            string insertQuery = $@"INSERT INTO {Tables.Files} ({string.Join(", ", colNames)})
+            string insertQuery = $@"INSERT INTO {Tables.filedata} ({string.Join(", ", colNames)})
              VALUES ({string.Join(", ", colValues)});
              SELECT last_insert_rowid();";
 
@@ -3048,7 +3043,7 @@ namespace Prinotix.AssetAI
                 DbIndex = rootId,
                 IsOverrideColor = true,
                 Path = fullPath,
-                TreeType = assetType,
+                TreeType = (Prinotix.Configuration.AssetCategory)assetType,
                 ImageKey = imageKey
             };
         }
@@ -3142,12 +3137,12 @@ namespace Prinotix.AssetAI
                 }
             }
             // Query to retrieve all existing directories
-            string query = $@"SELECT {Tables.DirectoryRelation}.{Column.Id}, {Tables.DirectoryData}.{Column.DataItemPath},
-                    {Tables.DirectoryData}.{Column.DirectoryMd5Hash} as FullPath,
-                    {Tables.DirectoryRelation}.{Column.DirectoryType}
-                    FROM {Tables.DirectoryRelation}
-                    INNER JOIN {Tables.DirectoryData} ON {Tables.DirectoryRelation}.{Column.DataItemId} = {Tables.DirectoryData}.{Column.Id}
-                    WHERE {Tables.DirectoryRelation}.{Column.DirectoryType} = {(int)dirType}";
+            string query = $@"SELECT {Tables.directory}.{Column.Id}, {Tables.directorydata}.{Column.Path},
+                    {Tables.directorydata}.{Column.HashData} as FullPath,
+                    {Tables.directory}.{Column.DirectoryType}
+                    FROM {Tables.directory}
+                    INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id}
+                    WHERE {Tables.directory}.{Column.DirectoryType} = {(int)dirType}";
 
             try
             {
@@ -3161,7 +3156,7 @@ namespace Prinotix.AssetAI
                     foreach (DataRow row in dt.Rows)
                     {
                         long id = row.Field<long>(Column.Id);
-                        string rowPath = row.Field<string>(Column.DataItemPath);
+                        string rowPath = row.Field<string>(Column.Path);
                         string fullPath = row.Field<string>("FullPath");
                         DbItemType type = (DbItemType)(int)row.Field<long>(Column.DirectoryType);
                         string key = CreateCategoryKey(rowPath, fullPath, type);
@@ -3262,13 +3257,13 @@ namespace Prinotix.AssetAI
 
                 for (int i = 0; i < categoryNames.Length; i++)
                 {
-                    // Flags are always 0, and the full path goes into the DirectoryMd5Hash column.
-                    values.Add($"(@path{i}, @fullPath{i}, 0)");
+                    // The full path goes into the HashData column.
+                    values.Add($"(@path{i}, @fullPath{i})");
                     parameters.Add(service.DbConnector.GetDbParameter($"@path{i}", categoryNames[i]));
                     parameters.Add(service.DbConnector.GetDbParameter($"@fullPath{i}", fullPaths[i]));
                 }
 
-                string insertSql = $@"INSERT INTO {Tables.DirectoryData} ({Column.DataItemPath}, {Column.DirectoryMd5Hash}, {Column.DataItemFlags})
+                string insertSql = $@"INSERT INTO {Tables.directorydata} ({Column.Path}, {Column.HashData})
                                   VALUES {string.Join(", ", values)}";
 
                 service.DbConnector.UpdateTable(insertSql, parameters.ToArray());
@@ -3281,13 +3276,13 @@ namespace Prinotix.AssetAI
 
                 for (int i = 0; i < categoryNames.Length; i++)
                 {
-                    selectConditions.Add($"({Column.DataItemPath} = @selPath{i} AND {Column.DirectoryMd5Hash} = @selFullPath{i})");
+                    selectConditions.Add($"({Column.Path} = @selPath{i} AND {Column.HashData} = @selFullPath{i})");
                     selectParams.Add(service.DbConnector.GetDbParameter($"@selPath{i}", categoryNames[i]));
                     selectParams.Add(service.DbConnector.GetDbParameter($"@selFullPath{i}", fullPaths[i]));
                 }
 
-                string getIdsSql = $@"SELECT {Column.Id}, {Column.DataItemPath}, {Column.DirectoryMd5Hash} as FullPath
-                             FROM {Tables.DirectoryData}
+                string getIdsSql = $@"SELECT {Column.Id}, {Column.Path}, {Column.HashData} as FullPath
+                             FROM {Tables.directorydata}
                              WHERE {string.Join(" OR ", selectConditions)}";
 
                 var existingData = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
@@ -3296,7 +3291,7 @@ namespace Prinotix.AssetAI
                     foreach (DataRow row in rows.Rows)
                     {
                         long id = row.Field<long>(Column.Id);
-                        string path = row.Field<string>(Column.DataItemPath);
+                        string path = row.Field<string>(Column.Path);
                         string fullPath = row.Field<string>("FullPath");
                         string mapKey = path + "|" + fullPath;
                         // This lookup keeps case, unlike the key built by CreateCategoryKey. An
@@ -3334,9 +3329,9 @@ namespace Prinotix.AssetAI
 
                 if (relationValues.Count > 0)
                 {
-                    string relSql = $@"INSERT INTO {Tables.DirectoryRelation}
-                                    ({Column.MarkedIndex}, {Column.ItemCategory}, {Column.LastOpenedAt}, {Column.DirectoryType},
-                                    {Column.ItemLevel}, {Column.ParentId}, {Column.DataItemId}, {Column.SearchIndex})
+                    string relSql = $@"INSERT INTO {Tables.directory}
+                                    ({Column.ListIndex}, {Column.Category}, {Column.Timestamp}, {Column.DirectoryType},
+                                    {Column.AiLevel}, {Column.ParentId}, {Column.DirectoryDataId}, {Column.SearchIndex})
                                     VALUES {string.Join(", ", relationValues)}";
 
                     service.DbConnector.UpdateTable(relSql, relationParameters.ToArray());
@@ -3345,12 +3340,12 @@ namespace Prinotix.AssetAI
 
                     // 4. Read back the relation ids in insertion order
                     string dataIds = string.Join(",", existingData.Values);
-                    string getRelIdsSql = $@"SELECT {Column.Id}, {Column.DataItemId}
-                                    FROM {Tables.DirectoryRelation}
-                                    WHERE {Column.DataItemId} IN ({dataIds})
+                    string getRelIdsSql = $@"SELECT {Column.Id}, {Column.DirectoryDataId}
+                                    FROM {Tables.directory}
+                                    WHERE {Column.DirectoryDataId} IN ({dataIds})
                                       AND {Column.DirectoryType} = {(int)dirType}
-                                      AND {Column.LastOpenedAt} = {unixTime}
-                                    ORDER BY {Column.MarkedIndex}, {Column.Id}";
+                                      AND {Column.Timestamp} = {unixTime}
+                                    ORDER BY {Column.ListIndex}, {Column.Id}";
 
                     using (var rows = service.DbConnector.GetTable(getRelIdsSql))
                     {
@@ -3403,20 +3398,20 @@ namespace Prinotix.AssetAI
             {
                 using (var cmd = new SQLiteCommand(
                     $@"
-                INSERT OR REPLACE INTO {Tables.ImageColors} (
-                    {Column.FileDataId}, {Column.ColorIndex}, {Column.ColorFragmentR}, {Column.ColorFragmentG}, {Column.ColorFragmentB}, {Column.ColorFragmentA}, {Column.ColorFragmentSum}, {Column.IsLegacySelection}
+                INSERT OR REPLACE INTO {Tables.imageColors} (
+                    {Column.FileDataId}, {Column.ColorIndex}, {Column.L}, {Column.A}, {Column.B}, {Column.Percent}, {Column.SqrLab}, {Column.IsChromatic}
                 )
-                VALUES (@{Column.FileDataId}, @{Column.ColorIndex}, @{Column.ColorFragmentR}, @{Column.ColorFragmentG}, @{Column.ColorFragmentB}, @{Column.ColorFragmentA}, @{Column.ColorFragmentSum}, @{Column.IsLegacySelection});",
+                VALUES (@{Column.FileDataId}, @{Column.ColorIndex}, @{Column.L}, @{Column.A}, @{Column.B}, @{Column.Percent}, @{Column.SqrLab}, @{Column.IsChromatic});",
                     connection, transaction))
                 {
                     cmd.Parameters.Add($"@{Column.FileDataId}", DbType.Int32);
                     cmd.Parameters.Add($"@{Column.ColorIndex}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.ColorFragmentR}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.ColorFragmentG}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.ColorFragmentB}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.ColorFragmentA}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.ColorFragmentSum}", DbType.Int32);
-                    cmd.Parameters.Add($"@{Column.IsLegacySelection}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.L}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.A}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.B}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.Percent}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.SqrLab}", DbType.Int32);
+                    cmd.Parameters.Add($"@{Column.IsChromatic}", DbType.Int32);
 
                     for (int i = 0; i < colors.Count; i++)
                     {
@@ -3430,12 +3425,12 @@ namespace Prinotix.AssetAI
 
                         cmd.Parameters[$"@{Column.FileDataId}"].Value = fileDataId;
                         cmd.Parameters[$"@{Column.ColorIndex}"].Value = i;
-                        cmd.Parameters[$"@{Column.ColorFragmentR}"].Value = r;
-                        cmd.Parameters[$"@{Column.ColorFragmentG}"].Value = g;
-                        cmd.Parameters[$"@{Column.ColorFragmentB}"].Value = b;
-                        cmd.Parameters[$"@{Column.ColorFragmentA}"].Value = a;
-                        cmd.Parameters[$"@{Column.ColorFragmentSum}"].Value = sum;
-                        cmd.Parameters[$"@{Column.IsLegacySelection}"].Value = isGrayscale;
+                        cmd.Parameters[$"@{Column.L}"].Value = r;
+                        cmd.Parameters[$"@{Column.A}"].Value = g;
+                        cmd.Parameters[$"@{Column.B}"].Value = b;
+                        cmd.Parameters[$"@{Column.Percent}"].Value = a;
+                        cmd.Parameters[$"@{Column.SqrLab}"].Value = sum;
+                        cmd.Parameters[$"@{Column.IsChromatic}"].Value = isGrayscale;
 
                         cmd.ExecuteNonQuery();
                     }
@@ -3465,7 +3460,7 @@ namespace Prinotix.AssetAI
             SQLiteTransaction transaction = null)
         {
             using (var cmd = new SQLiteCommand(
-                $"DELETE FROM {Tables.ImageColors} WHERE {Column.FileDataId} = @fileDataId",
+                $"DELETE FROM {Tables.imageColors} WHERE {Column.FileDataId} = @fileDataId",
                 connection, transaction))
             {
                 cmd.Parameters.AddWithValue("@fileDataId", fileDataId);
@@ -3476,7 +3471,7 @@ namespace Prinotix.AssetAI
         /// <summary>
         /// Finds a preview image for each file id with one batch query.
         /// </summary>
-        public Dictionary<string, string> GetPreviewsBatch(Dictionary<string, long> fileToIdMap, Column parentColumn = Column.FileId)
+        public Dictionary<string, string> GetPreviewsBatch(Dictionary<string, long> fileToIdMap, Column parentColumn = Column.ParentFileId)
         {
             var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (fileToIdMap == null || fileToIdMap.Count == 0) return result;
@@ -3540,7 +3535,7 @@ namespace Prinotix.AssetAI
 
                     for (int i = 0; i < batchSize; i++)
                     {
-                        string paramName = $"@{Column.DataItemPath}{start + i}";
+                        string paramName = $"@{Column.Path}{start + i}";
                         parameters.Add(svc.DbConnector.GetDbParameter(paramName, directories[start + i]));
                         // The time is inlined as a quoted string.
                         valueParts.Add($"({paramName},'{updatedTime}',{(int)state})");
@@ -3549,16 +3544,16 @@ namespace Prinotix.AssetAI
                     if (svc is MySqlService)
                     {
                         queries.Add(
-                            $"INSERT INTO {Tables.UpdatedDirs} ({Column.DataItemPath},{updatedColumn},{stateColumn}) " +
+                            $"INSERT INTO {Tables.ai_directoriescache} ({Column.Path},{updatedColumn},{stateColumn}) " +
                             $"VALUES {string.Join(",", valueParts)} " +
                             $"ON DUPLICATE KEY UPDATE {updatedColumn}='{updatedTime}',{stateColumn}={(int)state}");
                     }
                     else
                     {
                         queries.Add(
-                            $"INSERT INTO {Tables.UpdatedDirs} ({Column.DataItemPath},{updatedColumn},{stateColumn}) " +
+                            $"INSERT INTO {Tables.ai_directoriescache} ({Column.Path},{updatedColumn},{stateColumn}) " +
                             $"VALUES {string.Join(",", valueParts)} " +
-                            $"ON CONFLICT({Column.DataItemPath}) DO UPDATE SET " +
+                            $"ON CONFLICT({Column.Path}) DO UPDATE SET " +
                             $"{updatedColumn}=excluded.{updatedColumn}," +
                             $"{stateColumn}=excluded.{stateColumn}");
                     }
@@ -3579,7 +3574,7 @@ namespace Prinotix.AssetAI
             if (directories == null || directories.Count == 0)
             {
                 svc.DbConnector.UpdateTable(
-                    $"DELETE FROM {Tables.UpdatedDirs} WHERE {stateColumn} = {(int)CacheState.Completed};");
+                    $"DELETE FROM {Tables.ai_directoriescache} WHERE {stateColumn} = {(int)CacheState.Completed};");
                 return;
             }
 
@@ -3602,9 +3597,9 @@ namespace Prinotix.AssetAI
                 paramNames.Add(paramName);
             }
 
-            var sql = $"DELETE FROM {Tables.UpdatedDirs} " +
+            var sql = $"DELETE FROM {Tables.ai_directoriescache} " +
                       $"WHERE {stateColumn} = {(int)CacheState.Completed} " +
-                      $"AND {Column.DataItemPath} IN ({string.Join(",", paramNames)});";
+                      $"AND {Column.Path} IN ({string.Join(",", paramNames)});";
 
             svc.DbConnector.UpdateTable(
                 new List<string> { sql },
@@ -3620,7 +3615,7 @@ namespace Prinotix.AssetAI
             string stateColumn = $"State{assetType}";
             var svc = GetDbConnector();
             svc.DbConnector.UpdateTable(
-                $"DELETE FROM {Tables.UpdatedDirs} " +
+                $"DELETE FROM {Tables.ai_directoriescache} " +
                 $"WHERE {stateColumn} IN ({(int)CacheState.Processing},{(int)CacheState.Completed});");
         }
 
@@ -3639,12 +3634,12 @@ namespace Prinotix.AssetAI
                     {
                         foreach (var path in paths)
                         {
-                            // Each file is stored with the Chunk category and then marked
+                            // Each file is stored with the Models category and then marked
                             // ModelWithoutPreview. Sync copies both values.
-                            var tuple = InsertOrGetFileData(connection, path, String.Empty, DbCategory.Chunk);
+                            var tuple = InsertOrGetFileData(connection, path, String.Empty, DbCategory.Models);
                             using (var cmd = new SQLiteCommand(
-                                $"UPDATE {Tables.Files} " +
-                                $"SET {Column.AiModelCategory} = {(int)Classification.ModelWithoutPreview} " +
+                                $"UPDATE {Tables.filedata} " +
+                                $"SET {Column.HasClassification} = {(int)Classification.ModelWithoutPreview} " +
                                 $"WHERE {Column.Id} = {tuple.Item1}", connection))
                             {
                                 cmd.ExecuteNonQuery();
@@ -3676,8 +3671,8 @@ namespace Prinotix.AssetAI
             string states = string.Join(",", cacheStates.Select(s => ((long)s).ToString()));
 
             string query = $@"
-                    SELECT {Column.DataItemPath}, {stateCol}, {updatedCol}
-                    FROM {Tables.UpdatedDirs}
+                    SELECT {Column.Path}, {stateCol}, {updatedCol}
+                    FROM {Tables.ai_directoriescache}
                     WHERE {stateCol} IN ({states})";
 
             using (var dt = GetDbConnector().DbConnector.GetTable(query))
@@ -3687,7 +3682,7 @@ namespace Prinotix.AssetAI
                 long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600;
                 foreach (DataRow row in dt.Rows)
                 {
-                    string path = row.Field<string>(Column.DataItemPath);
+                    string path = row.Field<string>(Column.Path);
                     long state = row.Field<long>(stateCol);
                     long updatedRaw = row.Field<long>(updatedCol);
 
@@ -3735,8 +3730,8 @@ namespace Prinotix.AssetAI
         public void ResetScanCache(string reason = null)
         {
             Prinotix.Proxy.Logging.Instance.Info(
-                $"[Database] Resetting scan cache ({Tables.UpdatedDirs} + temp " +
-                $"{Tables.Files}/{Tables.FileAssignment}/{Tables.ImageColors}). Reason: {reason ?? "manual"}");
+                $"[Database] Resetting scan cache ({Tables.ai_directoriescache} + temp " +
+                $"{Tables.filedata}/{Tables.file}/{Tables.imageColors}). Reason: {reason ?? "manual"}");
 
             bool sharedWipeDone = false;
             foreach (var target in _pluginDatabases)
@@ -3746,12 +3741,12 @@ namespace Prinotix.AssetAI
                     try
                     {
                         target.Service.DbConnector.UpdateTable(
-                            $"DELETE FROM {Tables.UpdatedDirs};");
+                            $"DELETE FROM {Tables.ai_directoriescache};");
                     }
                     catch (Exception ex)
                     {
                         Prinotix.Proxy.Logging.Instance.Error(ex,
-                            $"[Database] Failed to clear {Tables.UpdatedDirs} on {target}");
+                            $"[Database] Failed to clear {Tables.ai_directoriescache} on {target}");
                     }
                     continue;
                 }
@@ -3761,13 +3756,13 @@ namespace Prinotix.AssetAI
                     try
                     {
                         Service.DbConnector.UpdateTable(
-                            $"DELETE FROM {Tables.UpdatedDirs};");
+                            $"DELETE FROM {Tables.ai_directoriescache};");
                         sharedWipeDone = true;
                     }
                     catch (Exception ex)
                     {
                         Prinotix.Proxy.Logging.Instance.Error(ex,
-                            $"[Database] Failed to clear SQLite {Tables.UpdatedDirs}");
+                            $"[Database] Failed to clear SQLite {Tables.ai_directoriescache}");
                     }
                 }
             }
@@ -3777,12 +3772,12 @@ namespace Prinotix.AssetAI
                 try
                 {
                     Service.DbConnector.UpdateTable(
-                        $"DELETE FROM {Tables.UpdatedDirs};");
+                        $"DELETE FROM {Tables.ai_directoriescache};");
                 }
                 catch (Exception ex)
                 {
                     Prinotix.Proxy.Logging.Instance.Error(ex,
-                        $"[Database] Failed to clear SQLite {Tables.UpdatedDirs} (fallback)");
+                        $"[Database] Failed to clear SQLite {Tables.ai_directoriescache} (fallback)");
                 }
             }
 
@@ -3791,15 +3786,15 @@ namespace Prinotix.AssetAI
             {
                 Service.DbConnector.UpdateTable(new List<string>
                 {
-                    $"DELETE FROM {Tables.FileAssignment};",
-                    $"DELETE FROM {Tables.ImageColors};",
-                    $"DELETE FROM {Tables.Files};"
+                    $"DELETE FROM {Tables.file};",
+                    $"DELETE FROM {Tables.imageColors};",
+                    $"DELETE FROM {Tables.filedata};"
                 }, new List<DbParameter>(), true);
             }
             catch (Exception ex)
             {
                 Prinotix.Proxy.Logging.Instance.Error(ex,
-                    $"[Database] Failed to clear temp {Tables.Files}/{Tables.FileAssignment}/{Tables.ImageColors}");
+                    $"[Database] Failed to clear temp {Tables.filedata}/{Tables.file}/{Tables.imageColors}");
             }
 
             // The flag is reset and the id maps are dropped even if a delete above failed.
@@ -3873,14 +3868,14 @@ namespace Prinotix.AssetAI
                                 .Replace("_", "|_");
                             string exactName = $"@cde{i}";
                             parameters.Add(svc.DbConnector.GetDbParameter(exactName, rawPath));
-                            conditions.Add($"{Column.DataItemPath} = {exactName}");
+                            conditions.Add($"{Column.Path} = {exactName}");
                             string prefixName = $"@cdl{i}";
                             parameters.Add(svc.DbConnector.GetDbParameter(
                                 prefixName, escaped + Path.DirectorySeparatorChar + "%"));
-                            conditions.Add($"{Column.DataItemPath} LIKE {prefixName} ESCAPE '|'");
+                            conditions.Add($"{Column.Path} LIKE {prefixName} ESCAPE '|'");
                         }
 
-                        string sql = $"DELETE FROM {Tables.UpdatedDirs} WHERE {string.Join(" OR ", conditions)};";
+                        string sql = $"DELETE FROM {Tables.ai_directoriescache} WHERE {string.Join(" OR ", conditions)};";
                         svc.DbConnector.UpdateTable(
                             new List<string> { sql },
                             parameters,
@@ -3890,7 +3885,7 @@ namespace Prinotix.AssetAI
                 catch (Exception ex)
                 {
                     Prinotix.Proxy.Logging.Instance.Error(ex,
-                        $"[Database] Failed to clear {Tables.UpdatedDirs} for directories on service");
+                        $"[Database] Failed to clear {Tables.ai_directoriescache} for directories on service");
                 }
             }
         }
@@ -3908,7 +3903,7 @@ namespace Prinotix.AssetAI
             string aiTypesList = string.Join(",", aiTypes);
 
             using (var aiDirs = connector.GetTable(
-                $"SELECT {Column.Id}, {Column.DataItemId} FROM {Tables.DirectoryRelation} WHERE {Column.DirectoryType} IN ({aiTypesList})"))
+                $"SELECT {Column.Id}, {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypesList})"))
             {
                 if (connector.LastError != null || aiDirs == null)
                     throw new InvalidOperationException(
@@ -3921,13 +3916,13 @@ namespace Prinotix.AssetAI
                     aiDirs.Rows.Cast<DataRow>().Select(row => row.Field<long>(Column.Id)));
                 string dataItemIds = string.Join(",",
                     aiDirs.Rows.Cast<DataRow>()
-                        .Select(row => row.Field<long>(Column.DataItemId))
+                        .Select(row => row.Field<long>(Column.DirectoryDataId))
                         .Distinct());
 
                 foreach (string cleanup in new[] {
-                    $"DELETE FROM {Tables.FileAssignment} WHERE {Column.ParentId} IN ({aiDirIds});",
-                    $"DELETE FROM {Tables.DirectoryRelation} WHERE {Column.Id} IN ({aiDirIds});",
-                    $"DELETE FROM {Tables.DirectoryData} WHERE {Column.Id} IN ({dataItemIds}) AND {Column.Id} NOT IN (SELECT {Column.DataItemId} FROM {Tables.DirectoryRelation} WHERE {Column.DataItemId} IS NOT NULL);"
+                    $"DELETE FROM {Tables.file} WHERE {Column.ParentId} IN ({aiDirIds});",
+                    $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({aiDirIds});",
+                    $"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN ({dataItemIds}) AND {Column.Id} NOT IN (SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IS NOT NULL);"
                 })
                 {
                     connector.UpdateTable(cleanup);
@@ -3954,7 +3949,7 @@ namespace Prinotix.AssetAI
             int[] aiTypes = (int[])Enum.GetValues(typeof(AIFavoritesType));
             string aiTypesList = string.Join(",", aiTypes);
             string sql =
-                $"SELECT COUNT(*) FROM {Tables.DirectoryRelation} " +
+                $"SELECT COUNT(*) FROM {Tables.directory} " +
                 $"WHERE {Column.DirectoryType} IN ({aiTypesList})";
 
             try

@@ -1,4 +1,3 @@
-using Prinotix.Manager.ColorProvider;
 using VelroRen.Core.Services;
 
 namespace Prinotix.AssetAI
@@ -13,7 +12,7 @@ namespace Prinotix.AssetAI
 
         public DbService Service { get; set; }
 
-        public ColorProvider ColorProvider { get; set; }
+        public Manager.ColorProvider.ColorProvider ColorProvider { get; set; }
 
         public override string ToString() => Discovery?.ToString() ?? "database";
     }

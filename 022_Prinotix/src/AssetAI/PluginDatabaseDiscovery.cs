@@ -12,6 +12,8 @@ using VelroRen.Core.Services;
 
 namespace Prinotix.AssetAI
 {
+    using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
+
     /// <summary>
     /// Finds the catalogue databases of the installed plug-ins: every plug-in that keeps a database
     /// has a settings file per 3ds Max version under the app data folder

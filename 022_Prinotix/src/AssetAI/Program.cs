@@ -512,7 +512,7 @@ namespace Prinotix.AssetAI
                                     Logging.Instance.Info("Action: Exit (skip sync, install) triggered");
                                     isRunning = false;
                                     isExitSkipSync = true;
-                                    try { analizer?.Shutdown(skipDatabaseSync: true); } catch (Exception exUpdate) { Logging.Instance.Warn("Shutdown failed: " + exUpdate.Message); }
+                                    try { analizer?.Shutdown(skipSync: true); } catch (Exception exUpdate) { Logging.Instance.Warn("Shutdown failed: " + exUpdate.Message); }
                                     _shutdownEvent.Set();
                                     return;
                                 case Prinotix.Shared.AssetAI.Actions.ReloadCfg:
@@ -1132,7 +1132,7 @@ namespace Prinotix.AssetAI
             finally
             {
                 // runs on any exit path — wait-return or exception
-                try { analizer?.Shutdown(skipDatabaseSync: isExitSkipSync); } catch (Exception ex) { Logging.Instance.Warn("Shutdown failed: " + ex.Message); }
+                try { analizer?.Shutdown(skipSync: isExitSkipSync); } catch (Exception ex) { Logging.Instance.Warn("Shutdown failed: " + ex.Message); }
                 ReleaseAndDisposeMutex();
             }
         }

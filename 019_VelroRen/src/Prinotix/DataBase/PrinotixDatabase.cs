@@ -38,5 +38,14 @@ public enum DbItemType
     CameraRaw = 14,
     Item360 = 15,
     Video = 16,
-    Zip = 17
+    Zip = 17,
+
+    // The AI indexer's names for its category trees: objects, materials and styles.
+    Models = AiFavorites,
+    Materials = AiMaterialFavorites,
+    Styles = AiStyles,
+    AiCategory = AiFavorites,
+    AiStyle = AiStyles,
+    Category = AiFavorites,
+    RootClassifier = AiFavorites
 }

@@ -6,7 +6,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
     /// Plain IEEE 754 binary16 codec for icon embedding blobs (dim * 2 bytes, little-endian)
     /// — half the DB size of float32.
     /// </summary>
-    internal static class IconEmbeddingCodec
+    public static class IconEmbeddingCodec
     {
         public static byte[] Encode(float[] embedding)
         {

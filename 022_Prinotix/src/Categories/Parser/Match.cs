@@ -3,6 +3,7 @@ using static Prinotix.AssetAI.AnalizeFiles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Prinotix.Classes.Extensions;
 
 namespace Prinotix.Categories.Parser
 {
@@ -403,7 +404,7 @@ namespace Prinotix.Categories.Parser
             foreach (var s in norm)
             {
                 // Collapses repeats case-insensitively, so "A\a\B" becomes ["A", "B"].
-                if (dedup.Count == 0 || !s.Equals(dedup[^1], StringComparison.OrdinalIgnoreCase))
+                if (dedup.Count == 0 || !s.Equals(dedup[dedup.Count - 1], StringComparison.OrdinalIgnoreCase))
                     dedup.Add(s);
             }
             return dedup.ToArray();

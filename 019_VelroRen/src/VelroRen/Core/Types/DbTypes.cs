@@ -35,6 +35,12 @@ public enum CacheState
     Default = 0,
     Processed = 1,
     Completed = 2,
+
+    // Other names the AI indexer gives these states: a directory whose files were collected, and
+    // one whose files are all classified.
+    Processing = Processed,
+    ClassifiedHasTags = Processed,
+    ClassifiedNoTags = Completed,
 }
 
 /// <summary>
@@ -63,6 +69,9 @@ public enum DirectoryType
     TextDocument = Catalog,
     imported = Catalog,
     favoritesImported = Favorites,
+    RelativeRoot = Directory,
+    RootMax = Directory,
+    RootClassifier = AiFavorites,
 }
 
 public enum Classification
@@ -71,7 +80,16 @@ public enum Classification
     OnlyCategory,
     OnlyColor,
     CategoryAndColor,
-    Empty
+    Empty,
+
+    // The AI indexer's states: analysed with nothing to keep, and a model without a preview; its
+    // other names for the states above.
+    Complete,
+    ModelWithoutPreview,
+    Classified = OnlyCategory,
+    AllDone = CategoryAndColor,
+    Source = OnlyCategory,
+    Chunk = CategoryAndColor
 }
 
 public enum EntityState
