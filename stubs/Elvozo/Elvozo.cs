@@ -191,6 +191,7 @@ namespace Elvozo.Visuals
         public int WidthCellsCount { get; set; }
         public double LineThickness { get; set; } = 1;
         public Color LineColor { get; set; }
+        public Point3D CenterPosition { get; set; }
     }
 
     public class SphereVisual3D : ModelVisual3D

@@ -32,7 +32,7 @@ using Image = System.Drawing.Image;
 
 namespace Prinotix.Drawing
 {
-  public sealed class Render3D : IDisposable
+  public sealed partial class Render3D : IDisposable
   {
     #region Constructor
     public enum Antialiasing
@@ -425,10 +425,10 @@ namespace Prinotix.Drawing
         }
       }
       if (!mark) return;
-      DiffuseMaterial diffuseMaterial = new DiffuseMaterial(new SolidColorBrush(Colors.White))
+      DiffuseMaterial diffuseMaterial = new DiffuseMaterial(new SolidColorBrush(System.Windows.Media.Colors.White))
       {
-        AmbientColor = Colors.White,
-        Brush = new SolidColorBrush(Colors.White)
+        AmbientColor = System.Windows.Media.Colors.White,
+        Brush = new SolidColorBrush(System.Windows.Media.Colors.White)
       };
       ModelIterator.IterateGeometryModel3DObjects(rootModel3D, null,
           (model3D, transform3D) =>
@@ -442,8 +442,8 @@ namespace Prinotix.Drawing
             // Only diffuse materials are recolored to white. Other material kinds stay as
             // imported, and meshes without a material get the shared white one.
             if (!(model3D.Material is DiffuseMaterial diffuseMateria)) return;
-            diffuseMateria.Color = Colors.White;
-            diffuseMateria.Brush = new SolidColorBrush(Colors.White);
+            diffuseMateria.Color = System.Windows.Media.Colors.White;
+            diffuseMateria.Brush = new SolidColorBrush(System.Windows.Media.Colors.White);
           });
     }
 
@@ -491,10 +491,10 @@ namespace Prinotix.Drawing
     {
       LightingRigVisual3D lightingRig = new LightingRigVisual3D
       {
-        AmbientLightColor = Colors.DarkBlue,
-        KeyLightColor = Colors.DarkSlateGray,
-        FillLightColor = Colors.DarkSlateGray,
-        BackLightColor = Colors.DarkSlateGray
+        AmbientLightColor = System.Windows.Media.Colors.DarkBlue,
+        KeyLightColor = System.Windows.Media.Colors.DarkSlateGray,
+        FillLightColor = System.Windows.Media.Colors.DarkSlateGray,
+        BackLightColor = System.Windows.Media.Colors.DarkSlateGray
       };
       lightingRig.SetKeyLightDirection(120, 160);
       _viewport3D.Children.Add(lightingRig);

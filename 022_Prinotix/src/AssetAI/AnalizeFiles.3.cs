@@ -296,7 +296,7 @@ namespace Prinotix.AssetAI
             {
                 var dbName = Product.GetDatabaseName(plugin, "prinotix_");
                 var dbClass = settings.DataBase;
-                return new MySqlConnector(dbClass.Host, dbClass.Port, dbClass.User, dbClass.Password, dbName, tables: true);
+                return new MySqlConnector(dbClass.Host, dbClass.Port, dbClass.User, dbClass.Password, dbName, true);
             }
             else
             {

@@ -94,10 +94,10 @@ namespace Prinotix.AssetAI
         /// The SQLite mirrors of a MySQL database's embeddings: one per installation, in its settings
         /// folder. A SQLite catalogue has none.
         /// </summary>
-        public static IEnumerable<string> ResolveEmbeddingMirrorPaths(DiscoveredDatabase database)
+        public static IReadOnlyList<string> ResolveEmbeddingMirrorPaths(DiscoveredDatabase database)
         {
             if (database == null || database.SqlType != SQLType.MySql)
-                return Enumerable.Empty<string>();
+                return new List<string>();
             return database.Installations
                            .Select(i => Path.Combine(i.SettingsPath, "embedding_mirror.db"))
                            .Distinct(StringComparer.OrdinalIgnoreCase)
