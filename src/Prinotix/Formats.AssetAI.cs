@@ -70,8 +70,5 @@ namespace Prinotix
 
         /// <summary>Video and sound: listed in the catalogue, not classified.</summary>
         public static bool IsIndexOnlyFile(string file) => file.IsMediaFormat();
-
-        /// <summary>The thumbnail saved beside a file: its name with ".jpg" appended.</summary>
-        public static string GetThumbPath(string file) => file + ".jpg";
     }
 }

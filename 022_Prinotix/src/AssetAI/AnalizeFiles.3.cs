@@ -34,20 +34,31 @@ namespace Prinotix.AssetAI
         {
             _wpfThread = new Thread(() =>
             {
-                // Installing a DispatcherSynchronizationContext makes awaits started on this
-                // thread resume on it, which keeps WPF objects on their owning thread.
-                SynchronizationContext.SetSynchronizationContext(
-                    new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
+                try
+                {
+                    // Installing a DispatcherSynchronizationContext makes awaits started on this
+                    // thread resume on it, which keeps WPF objects on their owning thread.
+                    SynchronizationContext.SetSynchronizationContext(
+                        new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
                 
-                // The dispatcher and renderer must both be assigned before _wpfReady is set,
-                // because the caller reads them as soon as the wait returns.
-                _wpfDispatcher = Dispatcher.CurrentDispatcher;
-                _render3D = new Drawing.Render3D();
-                Prinotix.Drawing.Render3D.EnableLogging = false;
-                _wpfReady.Set();
-                // Dispatcher.Run blocks and pumps messages until shutdown, so any setup placed
-                // after this line would never run in time.
-                Dispatcher.Run();
+                    // The dispatcher and renderer must both be assigned before _wpfReady is set,
+                    // because the caller reads them as soon as the wait returns.
+                    _wpfDispatcher = Dispatcher.CurrentDispatcher;
+                    _render3D = new Drawing.Render3D();
+                    Prinotix.Drawing.Render3D.EnableLogging = false;
+                    _wpfReady.Set();
+                    // Dispatcher.Run blocks and pumps messages until shutdown, so any setup placed
+                    // after this line would never run in time.
+                    Dispatcher.Run();
+                }
+                catch (Exception ex)
+                {
+                    // Without a working WPF dispatcher (Mono's is incomplete) no renderer exists:
+                    // models whose preview must be rendered get none, and the rest goes on.
+                    _render3D = null;
+                    Logging.Instance.Warn("3D preview renderer unavailable: " + ex.Message);
+                    _wpfReady.Set();
+                }
             });
             
             // WPF objects require a single-threaded apartment, and the apartment state can only be
@@ -57,8 +68,7 @@ namespace Prinotix.AssetAI
             // threads end.
             _wpfThread.IsBackground = true;
             _wpfThread.Start();
-            // Blocks the caller until the renderer exists on the STA thread. If the thread throws
-            // before Set, this wait never returns.
+            // Blocks the caller until the renderer exists on the STA thread, or could not be made.
             _wpfReady.Wait();
         }
 
@@ -474,7 +484,7 @@ namespace Prinotix.AssetAI
             }
 
             // Check if a thumbnail was previously generated for this file
-            var thumbPath = Formats.GetThumbPath(file);
+            var thumbPath = ImageStorage.ThumbHelper.GetThumbFilePath(file);
             if (System.IO.File.Exists(thumbPath))
             {
                 return thumbPath;

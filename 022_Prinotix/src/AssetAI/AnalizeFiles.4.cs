@@ -77,6 +77,9 @@ namespace Prinotix.AssetAI
                 WithTrailingSeparator(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)),
                 WithTrailingSeparator(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)),
             };
+            // A special folder the platform lacks (Windows' own off Windows) is empty, and its
+            // entry, the bare separator, would skip every directory.
+            _skipDirectories.Remove(Path.DirectorySeparatorChar.ToString());
 
             _defaultExcludePatterns = new string[] { "\\Prinotix\\cache\\", "\\Prinotix\\data\\cache\\" };
             // The working list starts as a copy, so changes to it never alter the defaults.

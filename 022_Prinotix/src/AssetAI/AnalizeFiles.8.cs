@@ -493,7 +493,7 @@ namespace Prinotix.AssetAI
                     if (_render3D == null)
                         return null;
                     Image rendered = null;
-                    _wpfDispatcher.Invoke(() => rendered = _render3D.GetImage(preview, new Size(imageSize, imageSize)));
+                    _wpfDispatcher.Invoke(DispatcherPriority.Normal, new Action(() => rendered = _render3D.GetImage(preview, new Size(imageSize, imageSize))));
                     return rendered == null ? null : new Bitmap(rendered);
                 }
                 using (var stream = new MemoryStream(File.ReadAllBytes(preview)))

@@ -674,7 +674,7 @@ namespace Prinotix.AssetAI
             // are empty; per-root GetUnprocessedAt/GetFirstInCache queries made the classifier look
             // stopped after a fast area finished.
             var completedDirectories = new HashSet<string>(
-                _aiDatabase.GetCacheDirectories(new[] { CacheState.ClassifiedHasTags, CacheState.ClassifiedNoTags }, assetType, checkDate: true),
+                _aiDatabase.GetCacheDirectories(new[] { CacheState.ClassifiedHasTags, CacheState.ClassifiedNoTags }, assetType, checkDate: false),
                 StringComparer.OrdinalIgnoreCase);
 
             foreach (var dir in dirs)
