@@ -160,8 +160,8 @@ namespace Prinotix.Shared
         }
 
         /// <summary>
-        /// The service counts as running when its named single-instance mutex exists. Any failure
-        /// to open the mutex, including a missing one, reads as not running.
+        /// The service counts as running when its named single-instance mutex exists (under Mono,
+        /// when its query pipe accepts a connection). Any other failure reads as not running.
         /// </summary>
         public static bool IsServiceRunning()
         {
@@ -172,7 +172,20 @@ namespace Prinotix.Shared
             }
             catch (Exception)
             {
-                return false;
+                // Named mutexes do not span processes under Mono: there the query pipe accepting a
+                // connection tells that the service runs.
+                if (Type.GetType("Mono.Runtime") == null)
+                    return false;
+                try
+                {
+                    using (var pipe = new NamedPipeClientStream(".", QueryPipeName, PipeDirection.InOut))
+                        pipe.Connect(100);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
             }
         }
 

@@ -455,6 +455,9 @@ namespace Prinotix.AssetAI
                         analizer?.UpdateSQLType();
                         break;
 
+                    // The tray sends its commands as "--Settings Export|Excluded|Pause|Close": the same
+                    // actions under its names.
+                    case Prinotix.Shared.AssetAI.Arguments.Settings:
                     case Prinotix.Shared.AssetAI.Arguments.action:
                         if (i + 1 < args.Length)
                         {
@@ -497,6 +500,7 @@ namespace Prinotix.AssetAI
                                     }
                                     return;
                                 case Prinotix.Shared.AssetAI.Actions.Exit:
+                                case Prinotix.Shared.AssetAI.Actions.Close:
                                     // Once Exit2 has run, a plain Exit must not start a second
                                     // shutdown that syncs the database.
                                     if (isExitSkipSync)
@@ -516,12 +520,14 @@ namespace Prinotix.AssetAI
                                     _shutdownEvent.Set();
                                     return;
                                 case Prinotix.Shared.AssetAI.Actions.ReloadCfg:
+                                case Prinotix.Shared.AssetAI.Actions.Export:
                                     analizer?.ReconfigureDevice();
                                     // "continue" goes on to the next argument of the outer loop,
                                     // so settings-only actions can be combined with --filelist and
                                     // similar.
                                     continue;
                                 case Prinotix.Shared.AssetAI.Actions.ReloadExcludedDirectories:
+                                case Prinotix.Shared.AssetAI.Actions.Excluded:
                                     analizer?.ReloadExcludedDirectories();
                                     continue;
                                 case Prinotix.Shared.AssetAI.Actions.ResetScanCache:

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using Prinotix.Shared;
+using VelroRen.Core.Types;
+using Xunit;
+
+namespace Prinotix.Tests.AssetAI
+{
+    /// <summary>
+    /// The AI indexer (022) as its own process on a plug-in catalogue: its scan, its command line,
+    /// and what the plug-in's side (008) sends and asks over the named pipes.
+    /// </summary>
+    public class IndexerTests
+    {
+        private static long Classification(Indexer indexer, string file) =>
+            indexer.Query($"SELECT HasClassification FROM filedata WHERE Path LIKE '%/{file}'").Select(r => Convert.ToInt64(r[0])).FirstOrDefault();
+
+        [Fact]
+        public void ScanWritesClassificationColoursAndCategoriesIntoTheCatalogueAndExitEndsIt()
+        {
+            using (var indexer = new Indexer("ai-scan"))
+            {
+                indexer.Start();
+                Indexer.Until(() => new[] { "red_chair.png", "lamp.obj", "table.obj" }.All(f => Classification(indexer, f) != 0), "the scan wrote nothing");
+
+                // The classifier stand-in finds no classes, so a picture keeps its colours and is
+                // linked to the categories whose keywords its name holds; a model without preview is marked.
+                Assert.Equal((long)VelroRen.Core.Types.Classification.ModelWithoutPreview, Classification(indexer, "table.obj"));
+                var red = indexer.Query("SELECT L, A, B, Percent FROM imageColors JOIN filedata ON filedata.ID = imageColors.FileDataId WHERE Path LIKE '%/red_chair.png'").Single();
+                Assert.InRange(Convert.ToInt64(red[0]), 50, 56);
+                Assert.InRange(Convert.ToInt64(red[1]), 75, 85);
+                Assert.Equal(100L, Convert.ToInt64(red[3]));
+                Assert.Equal(new[] { "Furniture\\Chairs" }, indexer.Query(
+                    "SELECT directorydata.HashData FROM file JOIN filedata ON filedata.ID = file.FileDataId JOIN directory ON directory.ID = file.ParentId " +
+                    "JOIN directorydata ON directorydata.ID = directory.DirectoryDataId WHERE filedata.Path LIKE '%/red_chair.png'").Select(r => (string)r[0]));
+                // The model's preview picture beside it was analysed for it.
+                Assert.Single(indexer.Query("SELECT 1 FROM imageColors JOIN filedata ON filedata.ID = imageColors.FileDataId WHERE Path LIKE '%/lamp.obj'"));
+
+                Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
+                Assert.True(indexer.Process.WaitForExit(30000), "Exit did not end the indexer");
+            }
+        }
+
+        [Fact]
+        public void ThePlugInsQueriesAreAnsweredAndPauseReachesTheIndexer()
+        {
+            using (var indexer = new Indexer("ai-query"))
+            {
+                indexer.Start();
+
+                Assert.True(AssetAIQuery.IsServiceRunning());
+                var text = AssetAIQuery.QueryTextSearch("red chair", "en", "en");
+                Assert.True(text.Success, text.Error);
+                Assert.Equal(8, text.Embedding.Length);
+                var image = AssetAIQuery.QueryAnalyzeImages(new[] { System.IO.Path.Combine(indexer.Assets, "furniture", "red_chair.png") }).Single();
+                Assert.True(image.Success);
+                Assert.InRange(image.Colors.Single().A, 75, 85);
+                Assert.Equal("NO_MODEL", AssetAIQuery.QueryTranslateNames(new[] { "Stuhl" }, "deu_Latn", "eng_Latn").Error);
+
+                Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Pause" });
+                Indexer.Until(() => indexer.ReadLog().Contains("Action: Pause"), "Pause did not reach the indexer", 15);
+                Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
+                Assert.True(indexer.Process.WaitForExit(30000));
+            }
+        }
+
+        [Fact]
+        public void TheCommandLineModesAnswer()
+        {
+            using (var indexer = new Indexer("ai-cli"))
+            {
+                string textQuery = indexer.Run("-textquery \"red chair\" en");
+                Assert.Contains("[textquery] models present: True", textQuery);
+                Assert.Contains("embedding[8], L2-norm = 1.0000", textQuery);
+                Assert.Contains("Furniture\\Chairs", textQuery);
+
+                Assert.Contains("error=NO_MODEL", indexer.Run("-translatenames deu_Latn eng_Latn Stuhl"));
+                Assert.Contains("Florence-2 model is not installed", indexer.Run("-florence red_chair.png"));
+            }
+        }
+    }
+}
