@@ -61,7 +61,30 @@ namespace Prinotix
             VRay_for_Max_VRO_VRQ = 106,
             [Description("KeyShot 3ds Max")]
             KeyShot3DMax = 107,
-            Blender = 108,
+            [Description("File Scanner")]
+            FileScanner = 108,
+            [Description("Desktop Search")]
+            DesktopSearch = 109,
+            [Description("Collect Assets")]
+            CollectAssets = 110,
+            [Description("3ds Max")]
+            Max = 111,
+            // The batch window's own name for its product (74: its manual and licence library).
+            [Description("Batch Render&Relink")]
+            BatchRenderRelink = BatchRenderRelink_2,
+            // The tools that the preferences (029) set apart by their parent plug-in.
+            MgrRelink = 120,
+            MgrRelinkGui = 121,
+            MgrRelinkForMaterial = 122,
+            MgrRelinkXref = 123,
+            MgrRelinkRenameMaterial = 124,
+            Explorer = 125,
+            MgrExplorer = 126,
+            AssetManager = 127,
+            BriefManager = 128,
+            MovementManager = 129,
+            AutoCad = 130,
+            Blender = 131,
         };
 
         public const string Directory = "Prinotix";

@@ -27,16 +27,16 @@ namespace Assimp
     public sealed class Scene
     {
         public List<Animation> Animations { get; } = new List<Animation>();
-        public List<Mesh> Meshes { get; } = new List<Mesh>();
-        public int LightCount { get; set; }
-        public int CameraCount { get; set; }
         public int AnimationCount => Animations.Count;
         public bool HasAnimations => Animations.Count > 0;
-        public int MeshCount { get; set; }
+        public List<Mesh> Meshes { get; } = new List<Mesh>();
+        public int MeshCount => Meshes.Count;
         public bool HasMeshes => MeshCount > 0;
         public int MaterialCount { get; set; }
         public bool HasMaterials => MaterialCount > 0;
         public int TextureCount { get; set; }
         public bool HasTextures => TextureCount > 0;
+        public int LightCount { get; set; }
+        public int CameraCount { get; set; }
     }
 }

@@ -12,15 +12,13 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.MaxLayers;
-using Prinotix.MaxLayers.Drawing;
 using Prinotix.MaxOps;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Properties;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
 using Prinotix.WinApi.Window;
@@ -119,7 +117,7 @@ namespace Prinotix.Manager
                 return new NullListViewDragDropHandler();
             }
 
-            if (type == AssetCategory.Material)
+            if (type == AssetCategory.Materials)
             {
                 // Items with no list view pass this check, so a material drag coming from a tree
                 // node still gets the material handler.
@@ -142,9 +140,9 @@ namespace Prinotix.Manager
                     continue;
                 }
 
-                if (ItemsFilter.FilterItem(AssetCategory.Photometric, listItem))
+                if (ItemsFilter.FilterItem(AssetCategory.IES, listItem))
                 {
-                    filter |= AssetCategory.Photometric;
+                    filter |= AssetCategory.IES;
                     continue;
                 }
 
@@ -163,7 +161,7 @@ namespace Prinotix.Manager
                 }
             }
 
-            if (type == AssetCategory.Photometric && filter.HasFlag(AssetCategory.Photometric))
+            if (type == AssetCategory.IES && filter.HasFlag(AssetCategory.IES))
             {
                 return new IESListViewDragDropHandler(form, listView, dragData);
             }
@@ -181,7 +179,7 @@ namespace Prinotix.Manager
                 return new ModelListViewDragDropHandler(form, listView, dragData);
             }
 
-            if (filter.HasFlag(AssetCategory.Photometric))
+            if (filter.HasFlag(AssetCategory.IES))
             {
                 return new IESListViewDragDropHandler(form, listView, dragData);
             }
@@ -213,7 +211,7 @@ namespace Prinotix.Manager
 
                 using (var interface13 = GlobalInterface.Instance.UtilGetCOREInterface13())
                 {
-                    mode = interface13.IsMtlDlgShowing ? MatEditorMode.Open : MatEditorMode.Closed;
+                    mode = interface13.IsMtlDlgShowing ? MatEditorMode.Open : MatEditorMode.Unknown;
                     // Mode 1 is the Slate editor, so only it gets a view name; mode 0 is the
                     // compact editor, and any other value leaves only Open or Closed set.
                     switch (interface13.MtlDlgMode)
@@ -467,7 +465,7 @@ namespace Prinotix.Manager
                 case DragAction.Cancel:
                     return true;
                 case DragAction.Drop:
-                    Plugin plugin = Plugin.Null;
+                    Plugin plugin = Plugin.None;
 
                     if (ListView != null)
                     {
@@ -482,7 +480,7 @@ namespace Prinotix.Manager
                         }
                     }
 
-                    if (plugin != Plugin.Null)
+                    if (plugin != Plugin.None)
                     {
                         // Add Target
                         TreeDataBase treeData = GetDatabase(plugin);

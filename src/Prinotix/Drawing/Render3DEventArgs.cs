@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace Prinotix.Drawing
 {
-    /// <summary>A 3D scene that Render3D has just read, with the file it came from.</summary>
+    /// <summary>A 3D file's scene, as soon as Render3D has read it.</summary>
     public class Read3dSceneEventArgs : EventArgs
     {
         public Read3dSceneEventArgs(Assimp.Scene scene, string fileName)
@@ -13,11 +13,10 @@ namespace Prinotix.Drawing
         }
 
         public Assimp.Scene Scene { get; }
-
         public string FileName { get; }
     }
 
-    /// <summary>One frame of an animation that Render3D has drawn, with the share done so far.</summary>
+    /// <summary>One rendered frame of an animated 3D file, with the share of frames done (0-100).</summary>
     public class RenderFrameEventArgs : EventArgs
     {
         public RenderFrameEventArgs(string fileName, Image image, double progress, double framesPerSecond)
@@ -29,11 +28,8 @@ namespace Prinotix.Drawing
         }
 
         public string FileName { get; }
-
         public Image Image { get; }
-
         public double Progress { get; }
-
         public double FramesPerSecond { get; }
     }
 }

@@ -11,6 +11,8 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
+    // The preferences' import of a Connecter database file, beside the two kinds it can copy between.
+    Advanced,
 
     // Other names the code gives these types: the server database is MySQL/MariaDB.
     None = Unknown,
@@ -49,6 +51,10 @@ public enum DbItemType
     Item360 = 15,
     Video = 16,
     Zip = 17,
+    // The preferences' (029) names: textures and assets are file data, categories the catalogue.
+    Texture = File,
+    Asset = File,
+    Category = Catalog,
 
     // The AI indexer's names for its category trees: objects, materials and styles.
     Models = AiFavorites,
@@ -56,6 +62,5 @@ public enum DbItemType
     Styles = AiStyles,
     AiCategory = AiFavorites,
     AiStyle = AiStyles,
-    Category = AiFavorites,
     RootClassifier = AiFavorites
 }

@@ -16,17 +16,16 @@ using Prinotix.Drawing;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager;
-using Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.MaxOps.Scene;
-using Prinotix.Structures;
 
 using Microsoft.WindowsAPICodePacks.Shell;
 
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Services;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
 
 /// <summary> Handles drop data between treeviews. </summary>
 public abstract class DragDropHandler
@@ -104,7 +103,7 @@ public abstract class DragDropHandler
 
 		// Categories
 		if ((targetNode is Favorites || (targetNode is null && tree is TreeviewCategory)) &&
-			tree.Type == AssetCategory.Material) {
+			tree.Type == AssetCategory.Materials) {
 			return new MaterialCategoriesDragDropHandler(tree, targetNode);
 		}
 		if (targetNode is Favorites || (targetNode is null && tree is TreeviewCategory)) {
@@ -235,7 +234,7 @@ public abstract class DragDropHandler
 			return null;
 		}
 		Type parentType = typeof(SystemFolder);
-		if (type == AssetCategory.Material) {
+		if (type == AssetCategory.Materials) {
 			parentType = typeof(MaterialFolder);
 		}
 		FolderBase? node = MakeNode(shell, parentType);
@@ -445,12 +444,12 @@ public abstract class DragDropHandler
 		// Find child directory recursively
 		foreach (var item in matNodes) {
 			DbParameter[] parameter = { treeDataBase.GetDbService().DbConnector.GetDbParameter(
-				string.Format("@{0}", VelroRen.Core.Types.Column.ParsingPath), item.Name + "\\%")
+				string.Format("@{0}", VelroRen.Core.Types.Column.Path), item.Name + "\\%")
 			};
 			string cmd = string.Format("SELECT * FROM {0} WHERE {1} LIKE @{2} ESCAPE '|'",
-				VelroRen.Core.Types.Tables.Path,
-				VelroRen.Core.Types.Column.ParsingPath,
-				VelroRen.Core.Types.Column.ParsingPath);
+				VelroRen.Core.Types.Tables.directorydata,
+				VelroRen.Core.Types.Column.Path,
+				VelroRen.Core.Types.Column.Path);
 
 			using var table = treeDataBase.GetDbService().DbConnector.GetTable(cmd, parameter);
 			if (table is null || table.Rows.Count <= 0) {
@@ -459,7 +458,7 @@ public abstract class DragDropHandler
 			}
 
 			foreach (DataRow row in table.Rows) {
-				string file = row.Field<string>(VelroRen.Core.Types.Column.ParsingPath)!;
+				string file = row.Field<string>(VelroRen.Core.Types.Column.Path)!;
 				if (File.Exists(file) == false) {
 					continue;
 				}
@@ -481,10 +480,10 @@ public abstract class DragDropHandler
 				treeDataBase.AddNode(matNode, false);
 				// Add materials
 				if (rootNode is not null) {
-					using (var matTable = treeDataBase.GetMaterials(rootNode, Renderers.MeditRend)) {
+					using (var matTable = treeDataBase.GetMaterials(rootNode, Prinotix.MaxOps.Scene.Renderers.MeditRend)) {
 						var items = TreeDataBase.GetMaterialsFromDataBase(
 							matTable, new List<ShellTreeNode>(), out int _, rootNode);
-						treeDataBase.AddMaterials(items, matNode, Renderers.MeditRend);
+						treeDataBase.AddMaterials(items, matNode, Prinotix.MaxOps.Scene.Renderers.MeditRend);
 					}
 				}
 				// matNode is attached only so the database calls can see its parent. It is

@@ -20,7 +20,7 @@ using Prinotix.AssetData;
 using Prinotix.Thumbnail;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Drawing;
-using Prinotix.Drawing.Thumbnail;
+using static Prinotix.Drawing.Thumbnail;
 using Prinotix.TimeUtils;
 using VelroRen.Core.Types;
 using DataBase = Prinotix.DataBase;
@@ -77,6 +77,8 @@ namespace Prinotix.Manager.AssetData
         }
 
         internal bool IsAsset => _item is AssetListItem;
+
+        internal ListItemBase Item => _item;
 
         /// <summary>
         /// Applies a database flag to each single control type contained in itemType, then shows or
@@ -559,7 +561,7 @@ namespace Prinotix.Manager.AssetData
         {
             bool FileExists(string file)
             {
-                return AssetPath.IsLegalPath(file) && AssetFile.Exists(file);
+                return AssetPath.IsLegalPath(file) && Prinotix.IO.AssetFile.Exists(file);
             }
 
             if (_item == null)
@@ -661,7 +663,7 @@ namespace Prinotix.Manager.AssetData
                     {
                         // Quarantined files are marked as image plus database so they are not sent
                         // to the 3D renderer again.
-                        _item.HasThumbnail = ThumbFlag.Image | ThumbFlag.DataBase;
+                        _item.HasThumbnail = ThumbFlag.Yes | ThumbFlag.Database;
                         return ThumbType.Default;
                     }
 

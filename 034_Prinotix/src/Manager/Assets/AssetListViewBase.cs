@@ -93,9 +93,9 @@ namespace Prinotix.Manager.Assets {
                 
                 // Missing parents are kept and marked for relinking rather than skipped.
                 if (FileEx.Exists( item.Name ))
-                    maxFile.FileStatus = Status.FoundResolved;
+                    maxFile.FileStatus = Status.Found;
                 else
-                    maxFile.FileStatus = Status.RelinkRequired;
+                    maxFile.FileStatus = Status.Missing;
 
                 this._parentFiles.Add( maxFile );
             }
@@ -237,7 +237,7 @@ namespace Prinotix.Manager.Assets {
                 // Nested .max files become Xref MaxFiles and are expanded first, so their
                 // dependents enter currentItems before the parent's own list.
                 if (item.AssetFileName.EndsIgnoreCase( ".max" )) {
-                    assetFileBase = new MaxFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, SceneType.Xref, false, maxFile );
+                    assetFileBase = new MaxFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, SceneType.xRefFile, false, maxFile );
                     this.FillAssetFilesList( (MaxFile)assetFileBase );
                 }
                 else { assetFileBase = new AssetFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, maxFile ); }
@@ -261,7 +261,7 @@ namespace Prinotix.Manager.Assets {
 
                 // Files needing relinking never resolve a real path; they fall through to a
                 // placeholder item.
-                if (file.FileStatus != Status.RelinkRequired) {
+                if (file.FileStatus != Status.Missing) {
                     try {
                         string fullPath = AssetPath.GetFullPath( file.ResolvedFile );
                         item       = new AssetListItem( file, fullPath );
@@ -291,7 +291,7 @@ namespace Prinotix.Manager.Assets {
                     }
 
                     ShellData fakeShell = new ShellData( fakeFile );
-                    item = new AssetListItem( file, fakeShell ){ HasThumbnail = ThumbFlag.True };
+                    item = new AssetListItem( file, fakeShell ){ HasThumbnail = ThumbFlag.Yes };
                 }
 
                 if (item != null) {

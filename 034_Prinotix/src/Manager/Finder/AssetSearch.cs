@@ -13,6 +13,9 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Resources;
+using Label = Prinotix.Forms.Label;
+using ProgressBar = Prinotix.Forms.ProgressBar;
+using WindowWrapper = Prinotix.Manager.Install.WindowWrapper;
 
 namespace Prinotix.Manager.Finder
 {
@@ -129,12 +132,12 @@ namespace Prinotix.Manager.Finder
 
             private void searchClass_FoundItemsHandler(object sender, AddItemsEventArgs e)
             {
-                searchDirectoryLabel.Text = AssetPath.GetShortPath(e.Directory);
+                searchDirectoryLabel.Text = Prinotix.Strings.GetShortPath(e.Directory, searchDirectoryLabel);
                 // Uses the Minutes and Seconds components only, so hours are not shown; 1:05:30
                 // displays as 05:30.
                 timeLabel.Text = $@"{e.ElapsedTime.Minutes:00}:{e.ElapsedTime.Seconds:00}";
                 
-                if (SearchClass.SearchFlag == SearchFlags.FindList)
+                if (SearchClass.SearchFlag == Prinotix.Configuration.SearchFlags.FindList)
                 {
                     labelFound.Text = string.Format(Resources.SearchForm_FindItemsFromFormat, SearchClass.FoundFiles.Count, _searchFiles.Count, e.FoldersCount);
                 }
@@ -229,7 +232,7 @@ namespace Prinotix.Manager.Finder
 
                 // Starts the search on Load so the worker is running by the time the dialog is
                 // shown.
-                SearchClass.StartSearch(_plugin, _directories.ToArray(), _searchFiles.ToArray(), SearchFlags.FindList, level, _firstFileOnly, _optimizeDirectories);
+                SearchClass.StartSearch(_plugin, _directories.ToArray(), _searchFiles.ToArray(), Prinotix.Configuration.SearchFlags.FindList, level, _firstFileOnly, _optimizeDirectories);
             }
 
             /// <summary>

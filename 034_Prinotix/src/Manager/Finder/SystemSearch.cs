@@ -7,7 +7,7 @@ using Prinotix.IO.WinApi;
 
 namespace Prinotix.Manager.Finder
 {
-    public static class SystemSearch
+    public static partial class SystemSearch
     {
         /// <summary>
         /// The mask is matched against the file name only and ignores case; null accepts every
@@ -22,6 +22,12 @@ namespace Prinotix.Manager.Finder
             }
 
             GetFileEntry(rootfolder, ref files, level, false, regexMask1);
+        }
+
+        /// <summary>Adds the matching files to <paramref name="files"/>; the root folder's own files are always searched.</summary>
+        public static void GetFiles(string rootfolder, List<string> files, int level, string regexMask, bool includeInitial)
+        {
+            GetFiles(rootfolder, ref files, level, regexMask);
         }
 
         public static void GetDirectories(string rootfolder, ref List<string> directories, int level)

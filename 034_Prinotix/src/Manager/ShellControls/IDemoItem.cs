@@ -1,9 +1,9 @@
-using Prinotix.Manager.Assets.DemoAssets;
+using static Prinotix.Manager.Assets.DemoAssets;
 
 namespace Prinotix.Manager.ShellControls;
 
 public interface IDemoItem
 {
-    Asset AssetData {get; }
-    void SetFileData(Asset assetData);
+    Assets.DemoAssets.Asset AssetData {get; }
+    void SetFileData(Assets.DemoAssets.Asset assetData);
 }

@@ -5,12 +5,9 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
-using Prinotix.Forms.WinApi.Shell32;
-using Prinotix.Forms.WinApi.Shell32.Constants;
-using Prinotix.Forms.WinApi.User32;
+using static Prinotix.Forms.WinApi.Shell32;
+using static Prinotix.Forms.WinApi.User32;
 using Prinotix.IO;
-using Prinotix.Manager.Metadata;
-using TagLib;
 using GUID = System.Guid;
 
 namespace Prinotix.Manager.ShellControls
@@ -117,6 +114,10 @@ namespace Prinotix.Manager.ShellControls
 		/// </summary>
 		[DefaultValue(null), Browsable(false)]
 		public IComparer<ListItemBase> ExpListItemSorter { get; set; }
+
+		/// <summary>Whether the column is hidden: switched off, or shrunk to no width.</summary>
+		[Browsable(false)]
+		public bool Hidden => !Visible || Width == 0;
 
 		internal void SetText()
 		{

@@ -1,26 +1,18 @@
 using System.Windows.Forms;
-using ExpertGallery.Metadata;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Metadata;
-using Prinotix.Manager.Perforce;
 using Plugin = Prinotix.Product.Plugin;
-using VelroRen.Core.Omni.Types;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
-using VelroRen.Core.Omni;
 using System.Collections.Generic;
 using System;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.ShellControls.Windows.Dialogs;
-using Prinotix.Manager.Thumbnails;
-using ShellThumbnail = Prinotix.Manager.Thumbnail.Shell.Thumbnail;
 
 
 namespace Prinotix.Manager.ShellControls
@@ -64,7 +56,7 @@ namespace Prinotix.Manager.ShellControls
 					if (Plugin != Plugin.None)
 					{
 						DbService dbService = PluginContext.Get(Plugin).DataBase.GetDbService();
-						long? dataItemID = dbService.GetDataItemID(Name, Tables.Files, null);
+						long? dataItemID = dbService.GetDataItemID(Name, Tables.filedata, null);
 						_dbIndex = dataItemID.GetValueOrDefault();
 					}
 					else
@@ -111,7 +103,7 @@ namespace Prinotix.Manager.ShellControls
 					{
 						if (shellList.CurrentNode != null)
 						{
-							this.dependentFiles = Dependents.GetDependentsClass(shellList.CurrentNode, this);
+							this.dependentFiles = Dependents.GetDependentsClass(shellList.CurrentNode as FolderBase, this);
 						}
 						else
 						{

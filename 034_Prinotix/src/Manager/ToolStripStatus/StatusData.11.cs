@@ -11,20 +11,15 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Services;
-using VelroRen.AssetManager;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Logging;
 using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Shared;
-using Prinotix.Shared.Classes;
-using Prinotix.Shared.Controls;
-using Prinotix.Shared.Interfaces;
+using ItemData = Prinotix.Manager.AssetData.ItemData;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
@@ -345,9 +340,9 @@ namespace Prinotix.Manager.ToolStripStatus
             StatusSize.Visible = _treeType != AssetCategory.Materials;
 
             categoriesSectionPanel.Visible = !IsAssetTab;
-            materialsSectionPanel.Visible = !IsAssetTab && _treeType == AssetCategory.Max;
+            materialsSectionPanel.Visible = !IsAssetTab && _treeType == AssetCategory.Models;
             colorLabelsSectionPanel.Visible = !IsAssetTab;
-            colorsSectionPanel.Visible = !IsAssetTab && (_treeType == AssetCategory.Max || _treeType == AssetCategory.Texture);
+            colorsSectionPanel.Visible = !IsAssetTab && (_treeType == AssetCategory.Models || _treeType == AssetCategory.Textures);
         }
 
         public void UpdateData()
@@ -376,7 +371,7 @@ namespace Prinotix.Manager.ToolStripStatus
             {
                 foreach (ListItemBase item in listItems)
                 {
-                    AssetMetaData md = item?.ItemData?.AssetMetaData;
+                    ItemData md = item?.ItemData;
 
                     if (md is null || !md.IsInit)
                     {
@@ -444,7 +439,7 @@ namespace Prinotix.Manager.ToolStripStatus
             // map items to their category key
             void Map(ListItemBase item)
             {
-                AssetMetaData md = item.ItemData.AssetMetaData;
+                ItemData md = item.ItemData;
                 NavCategory dbt = AssetFilters.DetermineContentType(md);
                 NavCategory target = realNav ?? dbt;
 
@@ -452,7 +447,7 @@ namespace Prinotix.Manager.ToolStripStatus
                     target == NavCategory.RecentFiles ||
                     target == NavCategory.ExternalDevices)
                 {
-                    currentCategories.Add(new CategoriesData(category: (int)dbt));
+                    currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
                     return;
                 }
 
@@ -462,15 +457,15 @@ namespace Prinotix.Manager.ToolStripStatus
 
                     if (stored == NavCategory.Local)
                     {
-                        currentCategories.Add(new CategoriesData(category: (int)dbt));
+                        currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
                         return;
                     }
 
-                    currentCategories.Add(new CategoriesData(category: (int)target));
+                    currentCategories.Add(new CategoriesData((int)target, null, default, null, null));
                     return;
                 }
 
-                currentCategories.Add(new CategoriesData(category: (int)dbt));
+                currentCategories.Add(new CategoriesData((int)dbt, null, default, null, null));
             }
 
             try
@@ -499,7 +494,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 {
                     foreach (ListItemBase item in pending)
                     {
-                        AssetMetaData md = item.ItemData.AssetMetaData;
+                        ItemData md = item.ItemData;
 
                         NavCategory contentType = AssetFilters.DetermineContentType(md);
                         NavCategory targetNav = realNav ?? contentType;
@@ -659,7 +654,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             if (updateCategories && !itemList.Any())
             {
-                UpdateCategories(null, null);
+                UpdateCategories(null, null, false);
             }
 
             if (updateColorLabels && !itemList.Any())
@@ -696,7 +691,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             switch (_treeType)
             {
-                case AssetCategory.Max:
+                case AssetCategory.Models:
                 {
                     type = typeof(MaxDataFile);
                     break;
@@ -709,12 +704,12 @@ namespace Prinotix.Manager.ToolStripStatus
                     type = typeof(MaterialDataFile);
                     break;
                 }
-                case AssetCategory.Texture:
+                case AssetCategory.Textures:
                 {
                     type = typeof(TextureDataFile);
                     break;
                 }
-                case AssetCategory.Ies:
+                case AssetCategory.IES:
                 {
                     type = typeof(IesDataFile);
                     break;
@@ -973,7 +968,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
             switch (filter)
             {
-                case AssetFilter.Colors:
+                case AssetFilter.Color:
                 {
                     // With filtering by image on, only the indicator dot is updated; otherwise the
                     // filter item is checked and its click handler is run as if the user had
@@ -990,7 +985,7 @@ namespace Prinotix.Manager.ToolStripStatus
 
                     break;
                 }
-                case AssetFilter.ColorLabels:
+                case AssetFilter.ColorLabel:
                 {
                     UpdateColorLabelsFilterDot();
                     break;
@@ -1002,12 +997,12 @@ namespace Prinotix.Manager.ToolStripStatus
                 }
               
                 // These filters have nothing shown in this panel, so they are ignored.
-                case AssetFilter.MaxType:
-                case AssetFilter.Tag:
-                case AssetFilter.Path:
-                case AssetFilter.Name:
+                case AssetFilter.Preview:
+                case AssetFilter.Version:
+                case AssetFilter.Renderer:
+                case AssetFilter.IsolateSelection:
                 case AssetFilter.Description:
-                case AssetFilter.ParentPath:
+                case AssetFilter.Text:
                 {
                     break;
                 }

@@ -10,14 +10,10 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Proxy;
 using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.DataBase;
-using Prinotix.Manager.Form.Properties;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings;
-using Prinotix.Preferences;
-using Prinotix.Preferences.Prf;
-using Prinotix.Product.Plugin;
+using Plugin = Prinotix.Product.Plugin;
 using VelroRen.Core.Types;
 using System;
 using System.Collections.Generic;
@@ -29,12 +25,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Uni.Shared;
 using static Prinotix.Configuration.FilterSettings;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
-    using Prinotix.Manager.Form.Properties;
     using Prinotix.Manager.Localization.Properties;
     /// <remarks>
     /// 설명 :작업 대상 파일의 상태와 에셋 정보를 보여주는 기능 제공\n
@@ -113,7 +107,7 @@ namespace Prinotix.Manager.ToolStripStatus
                         // With these sort modes the category order depends on the selection, so
                         // the whole panel set is rebuilt from every item and the focused-item
                         // details are skipped here.
-                        if (GetConfig().Explorer.SortCategories == SortCategoriesType.SelectionFirst || GetConfig().Explorer.SortCategories == SortCategoriesType.CheckedFirst)
+                        if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selection || GetConfig().Explorer.SortCategories == SortCategoriesType.Checked)
                         {
                             var items = _currentListView.GetAllItems();
 
@@ -698,13 +692,13 @@ namespace Prinotix.Manager.ToolStripStatus
             IOrderedEnumerable<(CategoriesData Cat, int Count, bool isSelected, bool isChecked)> ordered = rows.OrderBy(x => x.Cat.GetName());
             switch (sortType)
             {
-                case SortCategoriesType.SelectionFirst:
+                case SortCategoriesType.Selection:
                     // LINQ OrderBy is stable, so re-sorting by selection and then checked state
                     // keeps the name order within each group.
                     ordered = ordered.OrderByDescending(x => x.isSelected)
                                      .ThenByDescending(x => x.isChecked);
                     break;
-                case SortCategoriesType.CheckedFirst:
+                case SortCategoriesType.Checked:
                     ordered = ordered.OrderByDescending(x => x.isChecked)
                                      .ThenByDescending(x => x.isSelected);
                     break;

@@ -2,22 +2,17 @@ using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using VelroRen.Core.Services;
 using Prinotix.Configuration;
-using Prinotix.Configuration.ExtExtensions;
 using Prinotix.DataBase;
 using Prinotix.Drawing;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.AssetData;
-using Prinotix.Manager.ContextMenus.Coloring;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Resources;
-using Prinotix.UI.SpectrumColorPicker;
-using Microsoft.WindowsAPICodePacks.Dialogs;
 using Microsoft.WindowsAPICodePacks.Shell;
-using Microsoft.WindowsAPICodePacks.Shell.Interop;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -40,7 +35,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 categories.RemoveAll(cat => cat.Type == DirectoryType.Adobe || cat.Type == DirectoryType.ExternalSource);
 
             if(!GetConfig().Explorer.ShowUserCategories) 
-                categories.RemoveAll(cat => cat.Type == DirectoryType.Categories);
+                categories.RemoveAll(cat => cat.Type == DirectoryType.Favorites);
 
             // only display one category with the same name
             if(removeDuplicates)
@@ -64,7 +59,7 @@ namespace Prinotix.Manager.ToolStripStatus
         /// </summary>
         private static CategoriesData[] GetMainCategories(IEnumerable<CategoriesData> categories)
         {
-            DirectoryType[] limitedToType = { DirectoryType.Categories, DirectoryType.Adobe };
+            DirectoryType[] limitedToType = { DirectoryType.Favorites, DirectoryType.Adobe };
             List<CategoriesData> mainCategories = new List<CategoriesData>();
             foreach (CategoriesData category in categories)
             {
@@ -85,14 +80,14 @@ namespace Prinotix.Manager.ToolStripStatus
             {
                 // The column is cast per database dialect so MAX compares numbers rather than
                 // text.
-                string castAs = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.LastAssignedTimestamp);
-                string sql = $"SELECT COALESCE(MAX({castAs}), 0) as {Column.LastAssignedTimestamp} FROM {Tables.Assigned_Categories} " +
-                             $"WHERE {Column.DatabaseNumber} = {(byte)TreeDataBase.ConvertToDbCategory(_treeType)}";
+                string castAs = dataBase.GetDbService().DbConnector.GetCastAsInt64Query(Column.Timestamp);
+                string sql = $"SELECT COALESCE(MAX({castAs}), 0) as {Column.Timestamp} FROM {VelroRen.Core.Types.Tables.directory} " +
+                             $"WHERE {Column.Category} = {(byte)TreeDataBase.ConvertToDbCategory(_treeType)}";
                 using(var dt = dataBase.GetDbService().DbConnector.GetTable(sql))
                 {
                     if(dt?.Rows.Count > 0)
                     {
-                        long? result = dt.Rows[0].Field<long?>(Column.LastAssignedTimestamp);
+                        long? result = dt.Rows[0].Field<long?>(Column.Timestamp);
                         return result ?? 0;
                     }
                 }
@@ -248,7 +243,7 @@ namespace Prinotix.Manager.ToolStripStatus
                     // Each keyword variant keeps its count and the first instance seen, which
                     // becomes the displayed instance if that variant wins.
                     if (agg.KeywordCounts.TryGetValue(cat.Keyword, out var info))
-                        agg.KeywordCounts[cat.Keyword] = (info.Count + 1, info.FirstOccurrence);
+                        agg.KeywordCounts[cat.Keyword] = (info.Count + 1, info.First);
                     else
                         agg.KeywordCounts[cat.Keyword] = (1, cat);
                 }
@@ -384,20 +379,20 @@ namespace Prinotix.Manager.ToolStripStatus
             catsFilterItemOr.Checked = !catsFilterItemAnd.Checked;
 
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
-            filterHasCategories.Checked = filterHas == FilterHas.True;
-            filterNoCategories.Checked = filterHas == FilterHas.False;
+            filterHasCategories.Checked = filterHas == FilterHas.Yes;
+            filterNoCategories.Checked = filterHas == FilterHas.No;
         }
 
         private void OnFilterHasCategoriesOnClick(object sender, EventArgs e)
         {
             // Clicking the active option turns it off; otherwise it is enabled and the
             // selected-category filter is cleared, since "has categories" replaces it.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.True;
+            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
             if (flag)
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.True, false);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
             else
             {
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.True, true);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, true);
                 OnManageCategories(menuObjectCategories, Array.Empty<AssetFilters.Category>(), ManageType.Filter);
             }
             ShowHideCategoriesPanels(false);
@@ -407,12 +402,12 @@ namespace Prinotix.Manager.ToolStripStatus
         private void OnFilterNoCategoriesOnClick(object sender, EventArgs e)
         {
             // Same toggle as the "has categories" option, for items without categories.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.False;
+            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.No;
             if (flag)
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.False, false);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.No, false);
             else
             {
-                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.False, true);
+                GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.No, true);
                 OnManageCategories(menuObjectCategories, Array.Empty<AssetFilters.Category>(), ManageType.Filter);
             }
             ShowHideCategoriesPanels(false);
@@ -450,9 +445,9 @@ namespace Prinotix.Manager.ToolStripStatus
 
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
             filterCatsMenuItem.Checked =
-                filterHas == FilterHas.Something
-                || filterHas == FilterHas.True
-                || filterHas == FilterHas.False;
+                filterHas == FilterHas.Selected
+                || filterHas == FilterHas.Yes
+                || filterHas == FilterHas.No;
 
             uncheckAllCatsMenuItem.Visible = true;
             uncheckAllCatsMenuItem.Enabled =

@@ -8,23 +8,13 @@ using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
-using Prinotix.Classes.Controls;
-using Prinotix.Collections;
 using Prinotix.DataBase;
-using Prinotix.Local;
-using Prinotix.Manager.Development;
 using Prinotix.Manager.Localization;
 using Prinotix.Forms;
-using Prinotix.Manager.MainForm;
-using Prinotix.Manager.MaxClasses;
-using Prinotix.Manager.Parsers;
-using Prinotix.Manager.Script;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.ToolStripStatus.Controls;
-using Prinotix.ScriptSDK;
 using Prinotix.Thumbnail;
-using Prinotix.UI.Controls;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
@@ -204,7 +194,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 return height;
             }
 
-            var label = (Label)sender;
+            var label = (System.Windows.Forms.Label)sender;
             var screenPoint = label.PointToScreen(new Point(0, label.Height));
             var screen = Screen.FromPoint(screenPoint);
             var menu = label.ContextMenuStrip;
@@ -407,7 +397,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 PreserveNonPanelFilters(categories);
 
                 // rebuild the filter panel
-                OnManageCategories(menuObjectCategories, categories);
+                OnManageCategories(menuObjectCategories, categories, ManageType.Filter);
                 UpdateCategoriesFiltersPanel();
                 UpdateMaterialsFiltersPanel();
             }
@@ -420,8 +410,8 @@ namespace Prinotix.Manager.ToolStripStatus
             // Changes in the general list skip the resort. Under the Selected or Basename sort
             // modes, every other change rebuilds all panels from the unfiltered items.
             if (sender != categoriesSectionPanel.GeneralList)
-            if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selected ||
-                GetConfig().Explorer.SortCategories == SortCategoriesType.Basename)
+            if (GetConfig().Explorer.SortCategories == SortCategoriesType.Selection ||
+                GetConfig().Explorer.SortCategories == SortCategoriesType.Checked)
             {
                 var allItems = _currentListView.GetAllItems(false);
                 UpdateData(allItems.ToArray(), StatusPanel.All);
@@ -561,7 +551,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 _cachedColorsItemCount = filteredItems.Length;
                 _cachedColorsTotalCount = allColorsData.Count;
                 // The current list shows up to 20 centroids, sorted by color.
-                var quantizedColors = GetColorsCentroids(allColorsData, portionSize, SortColors.Color);
+                var quantizedColors = GetColorsCentroids(allColorsData, portionSize, SortColors.Color, false);
                 PopulatePanelWithColors(colorsSectionPanel.CurrentList, quantizedColors);
             }
 

@@ -8,5 +8,9 @@ namespace Prinotix.Manager.Assets
         Ok,
         Found,
         Missing,
+        Invalid,
+        Error,
+        AutodeskReference,
+        Restricted,
     }
 }

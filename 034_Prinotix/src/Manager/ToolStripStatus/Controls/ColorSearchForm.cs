@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Managers;
 
 namespace Prinotix.Manager.ToolStripStatus.Controls
 {
@@ -112,8 +111,8 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
             trackBarPercentage.Value = Math.Max(trackBarPercentage.Minimum, Math.Min(trackBarPercentage.Maximum, filter.Percentage));
             labelPercentageValue.Text = (trackBarPercentage.Value / 10).ToString()+"%";
 
-            radioMatchAny.Checked = filter.Search == Prinotix.MaxBindings.ColorSearcher.SearchType.OR;
-            radioMatchAll.Checked = filter.Search == Prinotix.MaxBindings.ColorSearcher.SearchType.AND;
+            radioMatchAny.Checked = filter.Search == Prinotix.Manager.ColorSearcher.SearchType.OR;
+            radioMatchAll.Checked = filter.Search == Prinotix.Manager.ColorSearcher.SearchType.AND;
 
             // Manual search is offered only while interactive search is off.
             buttonSearch.Enabled = !checkBoxInteractive.Checked;
@@ -154,8 +153,8 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
             // parameters and may schedule a search.
             trackBarSimilarity.Value = Math.Max(0, Math.Min(1000, newParams.Similarity));
             trackBarPercentage.Value = Math.Max(0, Math.Min(1000, newParams.Percentage));
-            radioMatchAny.Checked = newParams.Search == MaxBindings.ColorSearcher.SearchType.OR;
-            radioMatchAll.Checked = newParams.Search == MaxBindings.ColorSearcher.SearchType.AND;
+            radioMatchAny.Checked = newParams.Search == Prinotix.Manager.ColorSearcher.SearchType.OR;
+            radioMatchAll.Checked = newParams.Search == Prinotix.Manager.ColorSearcher.SearchType.AND;
             if (result == DialogResult.Yes)
             {
                 // The selection is cleared before rebuilding so no box comes back checked.
@@ -189,7 +188,7 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
                 return;
             }
 
-            _additionalFilters.ColorFilterParameters.Search = MaxBindings.ColorSearcher.SearchType.OR;
+            _additionalFilters.ColorFilterParameters.Search = Prinotix.Manager.ColorSearcher.SearchType.OR;
             TryInteractiveSearch();
         }
 
@@ -200,7 +199,7 @@ namespace Prinotix.Manager.ToolStripStatus.Controls
                 return;
             }
 
-            _additionalFilters.ColorFilterParameters.Search = MaxBindings.ColorSearcher.SearchType.AND;
+            _additionalFilters.ColorFilterParameters.Search = Prinotix.Manager.ColorSearcher.SearchType.AND;
             TryInteractiveSearch();
         }
 
