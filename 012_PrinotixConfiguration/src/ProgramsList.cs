@@ -249,7 +249,7 @@ namespace Prinotix.Configuration
             Programm[] programsByType = GetProgramsByType(type);
             foreach (Programm obj in programsByType)
             {
-                AssetCategory[] defaultForCategory = obj.Element?.DefaultForCategory;
+                AssetCategory[] defaultForCategory = obj.Element.DefaultForCategory;
                 if (defaultForCategory != null && defaultForCategory.Contains(type))
                 {
                     _defaultProgramsList.Add(type, obj);
@@ -281,8 +281,8 @@ namespace Prinotix.Configuration
             {
                 foreach (Programm programm in InterfaceElements)
                 {
-                    InterfaceElement element = programm?.Element;
-                    if (element != null)
+                    InterfaceElement element = programm?.Element ?? default;
+                    if (programm != null)
                     {
                         List<AssetCategory> list = element.DefaultForCategory?.ToList() ?? [];
 

@@ -18,7 +18,7 @@ namespace Prinotix.Manager.Forms {
     /// equal when their paths match; the other fields are ignored.
     /// </summary>
     [Serializable]
-    public struct InterfaceElement {
+    public partial struct InterfaceElement {
 
         [XmlElement]
 		public string Path;
