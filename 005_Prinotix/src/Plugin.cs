@@ -84,6 +84,7 @@ namespace Prinotix
             BriefManager = 128,
             MovementManager = 129,
             AutoCad = 130,
+            Blender = 131,
         };
 
         public const string Directory = "Prinotix";

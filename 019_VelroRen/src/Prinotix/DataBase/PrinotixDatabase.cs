@@ -54,5 +54,13 @@ public enum DbItemType
     // The preferences' (029) names: textures and assets are file data, categories the catalogue.
     Texture = File,
     Asset = File,
-    Category = Catalog
+    Category = Catalog,
+
+    // The AI indexer's names for its category trees: objects, materials and styles.
+    Models = AiFavorites,
+    Materials = AiMaterialFavorites,
+    Styles = AiStyles,
+    AiCategory = AiFavorites,
+    AiStyle = AiStyles,
+    RootClassifier = AiFavorites
 }
