@@ -90,7 +90,7 @@ namespace Prinotix.Manager
             if (!_embeddingGroupsActive || searchClass == null) return;
             // Grouping applies only to combined embedding searches with at least two queries. With
             // a single query every item would fall into one group.
-            if (!searchClass.SearchFlag.HasFlag(Configuration.SearchFlags.EmbeddingCombined) ||
+            if (!searchClass.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.EmbeddingCombined) ||
                 (searchClass.QueryEmbeddings?.Count ?? 0) <= 1) return;
 
             var sc = searchClass;
@@ -170,7 +170,7 @@ namespace Prinotix.Manager
                 // keeps this check cheap on large result sets.
                 var requiredInit = items.Count > 100 ? items.Take(100) : items;
                 if (requiredInit.Any(x => !x.ItemData.IsInit || x.Size == 0))
-                    InitFilesList((Configuration.AssetCategory)CurrentCategoryInfo.TreeView.Tag, CurrentCategoryInfo.TreeView.Type, false, filter);
+                    InitFilesList((Prinotix.Configuration.AssetCategory)CurrentCategoryInfo.TreeView.Tag, CurrentCategoryInfo.TreeView.Type, false, filter);
 
                 if (_isFilterItems)
                 {
@@ -188,7 +188,7 @@ namespace Prinotix.Manager
 
         private async Task<List<ListItemBase>> AddSearchItemsOffUiAsync(
             object[] foundItems,
-            Configuration.AssetCategory activeAssetType,
+            Prinotix.Configuration.AssetCategory activeAssetType,
             SearchTree searchClass)
         {
             var hiddenPathPredicate = GetHiddenPathPredicate(activeAssetType);
@@ -229,7 +229,7 @@ namespace Prinotix.Manager
 
         private List<ListItemBase> AddSearchItems(
             object[] foundItems,
-            Configuration.AssetCategory activeAssetType,
+            Prinotix.Configuration.AssetCategory activeAssetType,
             SearchTree searchClass,
             ref bool cancel)
         {
@@ -242,7 +242,7 @@ namespace Prinotix.Manager
         /// The hidden path predicate is built on the UI thread even when the caller is a worker,
         /// because it reads TreeNodesData; the returned delegate is then used off the UI thread.
         /// </summary>
-        private Func<string, bool> GetHiddenPathPredicate(Configuration.AssetCategory activeAssetType)
+        private Func<string, bool> GetHiddenPathPredicate(Prinotix.Configuration.AssetCategory activeAssetType)
         {
             return this.InvokeIfNeeded(() => TreeNodesData.CreateHiddenPathPredicate(activeAssetType));
         }
@@ -492,7 +492,7 @@ namespace Prinotix.Manager
             return result;
         }
 
-        internal override Dictionary<Configuration.AssetCategory, CategoryInfo> CategoryInfoDictionary
+        internal override Dictionary<Prinotix.Configuration.AssetCategory, CategoryInfo> CategoryInfoDictionary
         {
             get
             {
@@ -508,22 +508,22 @@ namespace Prinotix.Manager
         /// This throws if the selected tab's Tag is not a key in the dictionary.
         /// TryGetCurrentCategoryInfo returns null in that case instead.
         /// </summary>
-        internal override CategoryInfo CurrentCategoryInfo => CategoryInfoDictionary[(Configuration.AssetCategory)_CategoryTabs.SelectedTab.Tag];
+        internal override CategoryInfo CurrentCategoryInfo => CategoryInfoDictionary[(Prinotix.Configuration.AssetCategory)_CategoryTabs.SelectedTab.Tag];
 
         private CategoryInfo TryGetCurrentCategoryInfo()
         {
-            if (_CategoryTabs?.SelectedTab?.Tag is not Configuration.AssetCategory category)
+            if (_CategoryTabs?.SelectedTab?.Tag is not Prinotix.Configuration.AssetCategory category)
                 return null;
             CategoryInfo info = null;
             CategoryInfoDictionary?.TryGetValue(category, out info);
             return info;
         }
 
-        public override Configuration.AssetCategory CurrentCategory
+        public override Prinotix.Configuration.AssetCategory CurrentCategory
         {
             get
             {
-                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Configuration.AssetCategory.Assets;
+                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Prinotix.Configuration.AssetCategory.Assets;
                 return CurrentCategoryInfo.TreeView.Type;
             }
         }

@@ -273,7 +273,7 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void StartClassification()
     {
-        if (ActiveTreeView == null || !ActiveTreeView.Type.HasAnyEnum(AssetCategory.Models, AssetCategory.Images))
+        if (ActiveTreeView == null || !ActiveTreeView.Type.HasAnyEnum(AssetCategory.Models, AssetCategory.Textures))
         {
             return;
         }
@@ -293,7 +293,7 @@ public sealed partial class MainForm : MainFormBase
             }
             // An initialised item needs work if it is an image without colour data, or a model
             // with no category of a known AI type scored above zero.
-            return ActiveTreeView.Type == AssetCategory.Images ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
+            return ActiveTreeView.Type == AssetCategory.Textures ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
         }).ToList();
         if (!list.Any())
         {
@@ -329,7 +329,7 @@ public sealed partial class MainForm : MainFormBase
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
             return;
         }
-        if (ActiveTreeView.Type == AssetCategory.Images)
+        if (ActiveTreeView.Type == AssetCategory.Textures)
         {
             list2.Add($"--{AssetAI.Arguments.Mode}\n{AssetAI.AnalyzeMode.ModelColors}");
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());

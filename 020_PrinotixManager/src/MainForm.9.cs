@@ -602,7 +602,7 @@ namespace Prinotix.Manager
         {
             if (sender is MassRename massRename)
             {
-                if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.MaterialLibrary)
+                if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.Materials)
                 {
                     List<NameMapping> renameData = e.Data as List<NameMapping>;
                     if (renameData != null)

@@ -176,7 +176,7 @@ namespace Prinotix.Manager
       this._Textures.Text = "Textures";
       this._Textures.Dock = System.Windows.Forms.DockStyle.Fill;
       this._Textures.Location = new System.Drawing.Point(21, 0);
-      this._Textures.Tag = Prinotix.Configuration.AssetCategory.Texture;
+      this._Textures.Tag = Prinotix.Configuration.AssetCategory.Textures;
       // 
       // _IES
       // 

@@ -120,7 +120,7 @@ namespace Prinotix.Manager
       // Every item is cast to MaterialListItem, so the list must contain only material items when
       // this passes.
       if ((CurrentTreeView != null &&
-           CurrentTreeView.Type != AssetCategory.Library_Materials) ||
+           CurrentTreeView.Type != AssetCategory.Materials) ||
            IsClosing) return;
       for (var i = 0; i < items.Count; i++)
       {
@@ -553,8 +553,8 @@ namespace Prinotix.Manager
 
         // Materials have no size, date or folder sort; the folder sort appears only for
         // favourites, search and library nodes.
-        sortBySizeToolStripMenuItem.Visible = CurrentTreeView.Type != AssetCategory.Library_Materials;
-        if (CurrentTreeView.Type == AssetCategory.Library_Materials)
+        sortBySizeToolStripMenuItem.Visible = CurrentTreeView.Type != AssetCategory.Materials;
+        if (CurrentTreeView.Type == AssetCategory.Materials)
           sortByDateModifiedToolStripMenuItem.Visible = sortByFolderToolStripMenuItem.Visible = false;
         else
         {
@@ -564,7 +564,7 @@ namespace Prinotix.Manager
           else
             sortByFolderToolStripMenuItem.Visible = false;
         }
-        if (CurrentTreeView.Type == AssetCategory.Library_Materials)
+        if (CurrentTreeView.Type == AssetCategory.Materials)
         {
           sortByTypeToolStripMenuItem.Text = Resources.InitCommonControls_MaterialType;
           sortMaterialsByDefaultToolStripMenuItem.Visible = true;
@@ -592,7 +592,7 @@ namespace Prinotix.Manager
         sortSearchContinuous.Visible =
           sortSearchFinalOnly.Visible =
             sortSearchDisabled.Visible =
-              CurrentList == ExplorerFilesList && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Library_Materials;
+              CurrentList == ExplorerFilesList && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials;
       var sortColumnType = CurrentList.SortColumn?.ColumnType;
       foreach (var item in SortItemsButton.DropDownItems)
       {

@@ -44,7 +44,7 @@ namespace Prinotix.Manager
             Prinotix.Manager.ShellControls.TreeviewAsset tree = this.CurrentTreeView;
             if (tree == null)
                 return false;
-            return tree.Type == AssetCategory.Scenes;
+            return tree.Type == AssetCategory.Models;
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace Prinotix.Manager
 
         public void SetupDemoCatalogs(TreeviewAsset treeView)
         {
-            if (treeView.Type != AssetCategory.Scenes)
+            if (treeView.Type != AssetCategory.Models)
                 return;
             //Force TreeView Node Filter to change Demo NODE text and Icon
             MaxScript.BeforeMergeItems -= MaxScript_BeforeMergeItems;

@@ -196,7 +196,7 @@ namespace Prinotix.Manager
         {
             return type.HasAnyEnum(
                 AssetCategory.Projects,
-                AssetCategory.MaterialLibrary,
+                AssetCategory.Materials,
                 AssetCategory.Categories,
                 AssetCategory.Preview);
         }

@@ -316,7 +316,7 @@ namespace Prinotix.Manager
             this.ModelFolders.Size = new System.Drawing.Size(472, 132);
             this.ModelFolders.Sorting = System.Windows.Forms.SortOrder.Ascending;
             this.ModelFolders.TabIndex = 0;
-            this.ModelFolders.Tag = Configuration.AssetCategory.Models;
+            this.ModelFolders.Tag = Prinotix.Configuration.AssetCategory.Models;
             this.ModelFolders.UseCompatibleStateImageBehavior = false;
             this.ModelFolders.View = System.Windows.Forms.View.Details;
             //
@@ -494,7 +494,7 @@ namespace Prinotix.Manager
             this.MaterialFolders.Size = new System.Drawing.Size(472, 132);
             this.MaterialFolders.Sorting = System.Windows.Forms.SortOrder.Ascending;
             this.MaterialFolders.TabIndex = 0;
-            this.MaterialFolders.Tag = Configuration.AssetCategory.Materials;
+            this.MaterialFolders.Tag = Prinotix.Configuration.AssetCategory.Materials;
             this.MaterialFolders.UseCompatibleStateImageBehavior = false;
             this.MaterialFolders.View = System.Windows.Forms.View.Details;
             //

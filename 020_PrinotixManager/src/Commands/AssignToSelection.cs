@@ -44,7 +44,7 @@ namespace Prinotix.Manager.Commands
             var selectedItem = ((ListView)this.ListView).GetSelectedItem(0);
             // IES web files are assigned directly to lights and skip the material drag-and-drop
             // path.
-            if (ItemsFilter.FilterItem(AssetCategory.Ies, selectedItem as ListItemBase))
+            if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem as ListItemBase))
             {
                 //  Web files
                 MaxScript.OnAssignWebFile(this.ListView, selectedItem.Name);
@@ -104,7 +104,7 @@ namespace Prinotix.Manager.Commands
             }
             else   // IES menu
             {
-                if (this.ListView.SelectedShellItems.Any(item => ItemsFilter.FilterItem(AssetCategory.Ies, item)))
+                if (this.ListView.SelectedShellItems.Any(item => ItemsFilter.FilterItem(AssetCategory.IES, item)))
                 {
                     this.Visible = true;
                 }
@@ -129,7 +129,7 @@ namespace Prinotix.Manager.Commands
             else
             {
                 var selectedItem = this.ListView.GetSelectedItem(0)  as ListItemBase;
-                if (ItemsFilter.FilterItem(AssetCategory.Ies, selectedItem))
+                if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem))
                 {
                     //  Check whether there is any light selected in 3DSMax environment
                     selected = MaxScript.OnExecuteMaxScript<bool>("(local iesObjects = for obj in selection where superClassOf obj == light collect obj;iesObjects.Count > 0)");

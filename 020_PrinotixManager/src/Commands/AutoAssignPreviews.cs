@@ -83,8 +83,8 @@ namespace Prinotix.Manager.Commands
                     // processExtensions stays empty. The default extensions are filled in later.
                     switch (treeType)
                     {
-                        case AssetCategory.SceneGeometry:
-                            var extGeom = PluginContext.Config.Extensions.GetExtensions(AssetCategory.SceneGeometry)
+                        case AssetCategory.Models:
+                            var extGeom = PluginContext.Config.Extensions.GetExtensions(AssetCategory.Models)
                                 .Keys;
                             using (var processOptsForm = new AssignPreviewOptionsForm(treeType, extGeom.ToArray()))
                             {
@@ -100,7 +100,7 @@ namespace Prinotix.Manager.Commands
                             }
 
                             break;
-                        case AssetCategory.Lights:
+                        case AssetCategory.IES:
                             using (var processOptsForm =
                                    new AssignPreviewOptionsForm(treeType, new[] { ".ies", ".ldt" }))
                             {
@@ -114,7 +114,7 @@ namespace Prinotix.Manager.Commands
                             }
 
                             break;
-                        case AssetCategory.Maps:
+                        case AssetCategory.Textures:
                             var exts = ExtensionsManager.GetAdditionalTextureExtensions().ToList();
                             exts.AddUnique(".hdr");
                             exts.AddUnique(".exr");
@@ -519,13 +519,13 @@ namespace Prinotix.Manager.Commands
                     string catParam = null;
                     switch (tree.Type)
                     {
-                        case AssetCategory.SceneGeometry:
+                        case AssetCategory.Models:
                             // Scene geometry covers both object and file asset types. Other tree
                             // types add no category filter.
                             catParam = $"{(int)EnumAssetType.Object},{(int)EnumAssetType.File}";
                             break;
-                        case AssetCategory.Lights:
-                        case AssetCategory.Maps:
+                        case AssetCategory.IES:
+                        case AssetCategory.Textures:
                             catParam = $"{(int)tree.Type.ConvertToDbCategory()}";
                             break;
                     }
@@ -607,10 +607,10 @@ namespace Prinotix.Manager.Commands
 
                 switch (tree.Type)
                 {
-                    case AssetCategory.SceneGeometry:
+                    case AssetCategory.Models:
                     case AssetCategory.Materials:
-                    case AssetCategory.Lights:
-                    case AssetCategory.Maps:
+                    case AssetCategory.IES:
+                    case AssetCategory.Textures:
                         break;
                     default:
                         // For other tree types the command is hidden, which also makes this method
@@ -641,11 +641,11 @@ namespace Prinotix.Manager.Commands
         {
             switch (treeType)
             {
-                case AssetCategory.SceneGeometry:
-                    return PluginContext.Config.Extensions.GetExtensions(AssetCategory.SceneGeometry).Keys.ToArray();
-                case AssetCategory.Lights:
+                case AssetCategory.Models:
+                    return PluginContext.Config.Extensions.GetExtensions(AssetCategory.Models).Keys.ToArray();
+                case AssetCategory.IES:
                     return [".ies", ".ldt"];
-                case AssetCategory.Maps:
+                case AssetCategory.Textures:
                     var exts = ExtensionsManager.GetAdditionalTextureExtensions().ToList();
                     exts.AddUnique(".hdr");
                     exts.AddUnique(".exr");

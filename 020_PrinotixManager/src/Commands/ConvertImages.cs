@@ -231,8 +231,8 @@ namespace Prinotix.Manager.Commands
             else if (MainForm.CurrentList is ShellListView shList)
             {
                 // Material and AI trees, or lists with no tree, hide the command.
-                if (shList.TreeView is null || shList.TreeView.Type == Configuration.AssetCategory.Material ||
-                    shList.TreeView.Type == Configuration.AssetCategory.AI)
+                if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Material ||
+                    shList.TreeView.Type == Prinotix.Configuration.AssetCategory.AI)
                 {
                     Enabled = false;
                     Visible = false;
@@ -244,7 +244,7 @@ namespace Prinotix.Manager.Commands
                 {
                     Enabled = false;
                     // In Maps the command stays visible but disabled when no image is selected.
-                    Visible = shList.TreeView.Type == Configuration.AssetCategory.Maps;
+                    Visible = shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Textures;
                     return;
                 }
                 Visible = true;

@@ -341,7 +341,7 @@ namespace Prinotix.Manager.Commands
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
-					enums = new List<AssetCategory> { AssetCategory.Material, AssetCategory.Texture };
+					enums = new List<AssetCategory> { AssetCategory.Material, AssetCategory.Textures };
 					break;
 				case Plugin.ProjectAttach:
 				case Plugin.ProjectPlacementSubMenu:
@@ -445,7 +445,7 @@ namespace Prinotix.Manager.Commands
 		   .Cast<AssetCategory>()
 		   .ToList();
 
-			return enums.IndexOf(AssetCategory.Texture);
+			return enums.IndexOf(AssetCategory.Textures);
 		}
 
 		protected override ListViewBase ListView => _treeList?.ListView;

@@ -299,7 +299,7 @@ namespace Prinotix.Manager.Commands
                 // Select the database table for the current category.
                 if (currentCategory == AssetCategory.Scene)
                     commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.DbMode, AssetAI.AnalyzeMode.ScenesTable));
-                else if (currentCategory == AssetCategory.Maps)
+                else if (currentCategory == AssetCategory.Textures)
                     commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.DbMode, AssetAI.AnalyzeMode.MaterialTable));
             }
 

@@ -84,7 +84,7 @@ namespace Prinotix.Manager.Commands
                         continue;
                     }
 
-                    if (ItemsFilter.FilterItem(AssetCategory.Ies, item))
+                    if (ItemsFilter.FilterItem(AssetCategory.IES, item))
                     {
                         images.Add(item.Name);
                     }
@@ -94,7 +94,7 @@ namespace Prinotix.Manager.Commands
                     }
                 }
 
-                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Ies, images, ref stringBuilder1,
+                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.IES, images, ref stringBuilder1,
                     true);
                 // Lists are cleared after each pass since the render call receives them by
                 // reference.

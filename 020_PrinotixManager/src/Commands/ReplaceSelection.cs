@@ -59,7 +59,7 @@ namespace Prinotix.Manager.Commands
             }
 
             this.Visible = ListView.TreeView != null
-                && (ListView.TreeView.Type == AssetCategory.Model || ListView.TreeView.Type == AssetCategory.Ies || ListView.AssetCategory == AssetCategory.MaterialSettings);
+                && (ListView.TreeView.Type == AssetCategory.Model || ListView.TreeView.Type == AssetCategory.IES || ListView.AssetCategory == AssetCategory.MaterialSettings);
 
             if (!this.Visible)
             {
@@ -69,7 +69,7 @@ namespace Prinotix.Manager.Commands
 
             // Requires exactly one selected Model or IES item plus at least one selected scene
             // node; the Info message names the first unmet condition.
-            bool enableCommand = ListView.SelectedIndices.Count == 1 && (ItemsFilter.FilterItem(AssetCategory.Model, ListView.GetSelectedItem(0) as ListItemBase) || ItemsFilter.FilterItem(AssetCategory.Ies, ListView.GetSelectedItem(0) as ListItemBase)) &&
+            bool enableCommand = ListView.SelectedIndices.Count == 1 && (ItemsFilter.FilterItem(AssetCategory.Model, ListView.GetSelectedItem(0) as ListItemBase) || ItemsFilter.FilterItem(AssetCategory.IES, ListView.GetSelectedItem(0) as ListItemBase)) &&
                 AbstractCommand.GetNumSelectedNodesFromScene() > 0;
             if (!enableCommand)
             {

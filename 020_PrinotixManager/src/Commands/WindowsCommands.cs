@@ -186,7 +186,7 @@ namespace Prinotix.Manager.Commands
                 TreeviewAsset view = shellList.TreeView;
                 // Hidden entirely in material views; the returned empty Arguments leaves Enabled
                 // unchanged from its previous value.
-                Visible = view != null && view.Type != Configuration.AssetCategory.Material;
+                Visible = view != null && view.Type != Prinotix.Configuration.AssetCategory.Material;
                 if (!Visible)
                 {
                     return new Arguments();
@@ -333,7 +333,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeview = TargetTree;
-                Visible = treeview != null && treeview.Type == Configuration.AssetCategory.Material;
+                Visible = treeview != null && treeview.Type == Prinotix.Configuration.AssetCategory.Material;
                 if (!Visible || IsSeveralTreeNodesProcessed())
                 {
                     Enabled = false;
@@ -370,7 +370,7 @@ namespace Prinotix.Manager.Commands
                 }
 
                 ShellListView shellList = (ShellListView)Subject;
-                Visible = shellList.TreeView != null && shellList.TreeView.Type != Configuration.AssetCategory.Material;
+                Visible = shellList.TreeView != null && shellList.TreeView.Type != Prinotix.Configuration.AssetCategory.Material;
                 ShellListItem item2 = null;
                 if (shellList.SelectedIndices.Count == 1)
                 {
@@ -406,7 +406,7 @@ namespace Prinotix.Manager.Commands
 
             // The value -1 marks "no category"; it is only replaced on the tree path, where the
             // tree type supplies the real category.
-            Configuration.AssetCategory category = (Configuration.AssetCategory)(-1);
+            Prinotix.Configuration.AssetCategory category = (Prinotix.Configuration.AssetCategory)(-1);
             List<string> filesToSend = new List<string>();
 
             if (Subject is TreeviewAsset)
@@ -469,9 +469,9 @@ namespace Prinotix.Manager.Commands
                 // command and GetTreeNodes returns false.
                 switch (targetTree.Type)
                 {
-                    case Configuration.AssetCategory.Material:
-                    case Configuration.AssetCategory.Map:
-                    case Configuration.AssetCategory.VideoPost:
+                    case Prinotix.Configuration.AssetCategory.Material:
+                    case Prinotix.Configuration.AssetCategory.Map:
+                    case Prinotix.Configuration.AssetCategory.VideoPost:
                         break;
 
                     default:
@@ -498,7 +498,7 @@ namespace Prinotix.Manager.Commands
             ShellListView shellList = Subject as ShellListView;
             if (shellList != null)
             {
-                Visible = shellList.TreeView != null && shellList.TreeView.Type == Configuration.AssetCategory.Map;
+                Visible = shellList.TreeView != null && shellList.TreeView.Type == Prinotix.Configuration.AssetCategory.Map;
                 if (!Visible)
                 {
                     Enabled = false;
@@ -508,7 +508,7 @@ namespace Prinotix.Manager.Commands
                 // the others are skipped later in Execute.
                 bool validSelectedItemsCount =
                     shellList.SelectedShellItems.Count(itm =>
-                    ItemsFilter.FilterItem(Configuration.AssetCategory.Map, itm)
+                    ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Map, itm)
                     && RenderThumbnail.IsRenderableItem(itm)
                     ) > 0;
                 Enabled = validSelectedItemsCount;
@@ -518,7 +518,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeView = TargetTree;
-                if (treeView == null || !treeView.Type.HasAnyEnum(Configuration.AssetCategory.Material, Configuration.AssetCategory.Map))
+                if (treeView == null || !treeView.Type.HasAnyEnum(Prinotix.Configuration.AssetCategory.Material, Prinotix.Configuration.AssetCategory.Map))
                 {
                     Enabled = false;
                     Visible = false;
@@ -533,7 +533,7 @@ namespace Prinotix.Manager.Commands
 
 
 
-        private void AddFilestoBatch(Control sender, IEnumerable<string> files, Configuration.AssetCategory type)
+        private void AddFilestoBatch(Control sender, IEnumerable<string> files, Prinotix.Configuration.AssetCategory type)
         {
             // The batch file list sits next to the batch config file, under the name taken from
             // the resources.
@@ -555,20 +555,20 @@ namespace Prinotix.Manager.Commands
             {
                 foreach (string file in files)
                 {
-                    Configuration.AssetCategory fileType = (Configuration.AssetCategory)(-1);
+                    Prinotix.Configuration.AssetCategory fileType = (Prinotix.Configuration.AssetCategory)(-1);
 
                     // List files are classified by name, with Map checked before VideoPost; files
                     // that match neither are skipped.
-                    if (ItemsFilter.FilterItem(Configuration.AssetCategory.Map, file))
+                    if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Map, file))
                     {
-                        fileType = Configuration.AssetCategory.Map;
+                        fileType = Prinotix.Configuration.AssetCategory.Map;
                     }
-                    else if (ItemsFilter.FilterItem(Configuration.AssetCategory.VideoPost, file))
+                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.VideoPost, file))
                     {
-                        fileType = Configuration.AssetCategory.VideoPost;
+                        fileType = Prinotix.Configuration.AssetCategory.VideoPost;
                     }
 
-                    if (fileType == (Configuration.AssetCategory)(-1)) continue;
+                    if (fileType == (Prinotix.Configuration.AssetCategory)(-1)) continue;
                     IniSettings.SetIniSetting(batchFileListPath, fileType.ToString() + "Folders", file, true, false);
                 }
             }

@@ -170,7 +170,7 @@ public sealed partial class ExplorerPanel : UserControl
 	{
 		// Node labels may be edited only in the material library category; everywhere else the
 		// edit is cancelled before it begins.
-		if (this._parentForm.CurrentCategory != AssetCategory.MaterialLibrary)
+		if (this._parentForm.CurrentCategory != AssetCategory.Materials)
 		{
 			e.CancelEdit = true;
 		}
@@ -340,13 +340,13 @@ public sealed partial class ExplorerPanel : UserControl
 			return;
 		}
 		UpdateGalleryPanel(ignoreIfSameType: true, GalleryPanelType.List);
-		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.MaterialLibrary;
+		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.Materials;
 		bool panelVisible = _properties.Config.Properties.Interface.GetPanelVisible(explorerListView.TreeView.Type);
 		OptionSplitterButton.Checked = panelVisible;
 		SetOptionPanelVisibility(panelVisible);
 		// The object placement panel is offered only for the Objects category; other categories
 		// always hide it.
-		ObjectPlaceSplitterButton.Visible = explorerListView.TreeView.Type == AssetCategory.Objects;
+		ObjectPlaceSplitterButton.Visible = explorerListView.TreeView.Type == AssetCategory.Models;
 		if (ObjectPlaceSplitterButton.Visible)
 		{
 			// The placement panel has a single global visibility setting, while the option panel's
@@ -386,7 +386,7 @@ public sealed partial class ExplorerPanel : UserControl
 		((Control)explorerListView).ForeColor = Color.Black;
 		((Control)explorerListView).Dock = DockStyle.Fill;
 		((ScrollListView)explorerListView).BorderStyle = BorderStyle.None;
-		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Objects;
+		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Models;
 		((ListView)explorerListView).FullRowSelect = true;
 		((ScrollListView)explorerListView).GridLines = true;
 		((ListView)explorerListView).HideSelection = false;

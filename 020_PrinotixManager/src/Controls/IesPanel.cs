@@ -180,7 +180,7 @@ namespace Prinotix.Manager.Controls
 
         public AssetCategory Type
         {
-            get { return AssetCategory.Ies; }
+            get { return AssetCategory.IES; }
         }
 
         bool ICategoryType.Visible

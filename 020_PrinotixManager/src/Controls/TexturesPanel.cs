@@ -583,7 +583,7 @@ namespace Prinotix.Manager.Controls
 
         public Manager.Configuration Setting { get => PluginContext.Get(_plugin).Config; }
 
-        public AssetCategory Type { get => AssetCategory.Texture; }
+        public AssetCategory Type { get => AssetCategory.Textures; }
 
         private void HeightValueChanged(object sender, EventArgs e)
         {

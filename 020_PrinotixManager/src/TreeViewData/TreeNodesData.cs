@@ -39,7 +39,7 @@ public class TreeNodesData
     private readonly ImageList _nodesCustomImageList = new ImageList();
     private string _rootPath;
     private Prinotix.Manager.ColorProvider.ColorProvider _colorProvider;
-    private AssetCategory _categoryFilter = AssetCategory.ALL;
+    private AssetCategory _categoryFilter = AssetCategory.AllTypes;
 
     internal const long ColorProviderDbVersion = 2;
     
@@ -823,7 +823,7 @@ public class TreeNodesData
 
     private static AssetCategory GetTreeType(TreeNode node)
     {
-        if (!(node.TreeView is TreeviewAsset treeView)) return AssetCategory.ALL;
+        if (!(node.TreeView is TreeviewAsset treeView)) return AssetCategory.AllTypes;
         return treeView.Type;
     }
 
@@ -1193,7 +1193,7 @@ public class TreeNodesData
             // category being left. This has to run before _categoryFilter changes, because
             // ExcludeDirsFile is built from _categoryFilter. The ALL category and an empty list
             // are never written back.
-            if (_categoryFilter != AssetCategory.ALL && _hiddenNodes != null && _hiddenNodes.Count > 0)
+            if (_categoryFilter != AssetCategory.AllTypes && _hiddenNodes != null && _hiddenNodes.Count > 0)
             {
                 // The whole section is deleted and rewritten, so entries removed in memory also
                 // disappear from the file.

@@ -304,7 +304,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				_exportToLdtMenuItem.Enabled = photometry.Any(file => file.EndsWith(".ies", StringComparison.OrdinalIgnoreCase));
 
 				var isMaterialList = _currentList?.TreeView != null
-				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Objects);
+				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Models);
 				filterSimilarMenuItem.Visible = toolStripSeparatorFindSimilar.Visible = findSimilarMenuItem.Visible = isMaterialList;
 
 				var assetFilters = PluginContext?.Config?.AssetFilters;

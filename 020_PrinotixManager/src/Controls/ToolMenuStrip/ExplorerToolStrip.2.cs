@@ -154,7 +154,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					else
 					{
 						MainForm.CurrentCategoryInfo.AssetFilter &= ~AssetCategory.Models;
-						MainForm.ExplorerFilesList.AssetCategory = AssetCategory.All;
+						MainForm.ExplorerFilesList.AssetCategory = AssetCategory.AllTypes;
 					}
 					break;
 				case AssetCategory.Textures:

@@ -312,7 +312,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Configuration.FilterSettings.AssetFilter.SimilarObjects);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SimilarObjects);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -320,10 +320,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             if (e.ClickedItem == clearFilterByColor)
             {
                 _properties.Config.AssetFilters.EnableFilterColors = false;
-                _properties.Config.AssetFilters.ClearFilters(Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -428,7 +428,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials));
                     break;
-                case AssetCategory.Texture:
+                case AssetCategory.Textures:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures));

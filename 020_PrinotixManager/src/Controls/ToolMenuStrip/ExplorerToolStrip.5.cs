@@ -253,17 +253,17 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             //==================================
             // new filter button
             modelsByExtensionsFilter.Visible = e.NewCategory == AssetCategory.Models;
-            explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Texmaps;
+            explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Textures;
             // With the filter strip shown, the texture filter's checked state follows the
             // category's asset filter flags; with it hidden, every filter except Extension is set
             // to ignored.
             if (FilterModelsMenuStrip.Visible)
             {
                 modelsByExtensionsFilter.Visible = e.NewCategory == AssetCategory.Models;
-                explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Texmaps;
+                explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Textures;
                 var info = MainForm.CurrentCategoryInfo;
                 if (info != null && explorerTexturesFilter.Visible)
-                    explorerTexturesFilter.Checked = info.AssetFilter.HasFlag(AssetCategory.Texmaps);
+                    explorerTexturesFilter.Checked = info.AssetFilter.HasFlag(AssetCategory.Textures);
                 UpdateButtonsState(MainForm.ExplorerFilesList.CurrentNode, e.NewCategory);
             }
             // disable filter
@@ -278,10 +278,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             }
             //==================================
 
-            textures_settings.Visible = e.NewCategory == AssetCategory.Texmaps;
-            MassConvertImagesItem.Visible = e.NewCategory == AssetCategory.Texmaps;
+            textures_settings.Visible = e.NewCategory == AssetCategory.Textures;
+            MassConvertImagesItem.Visible = e.NewCategory == AssetCategory.Textures;
 
-            textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Texmaps;
+            textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Textures;
 
             explorer_IES_button.Visible = e.NewCategory == AssetCategory.PhotometricLights;
 

@@ -440,7 +440,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_AiFilter.Name = "MenuItemFilter_AiFilter";
         this.MenuItemFilter_AiFilter.Size = new Size(133, 22);
         this.MenuItemFilter_AiFilter.Text = "AI Filter";
-        this.MenuItemFilter_AiFilter.Tag = Configuration.SearchFlags.AiFilter;
+        this.MenuItemFilter_AiFilter.Tag = Prinotix.Configuration.SearchFlags.AiFilter;
         this.MenuItemFilter_AiFilter.Visible = false;
         //
         // MenuItemFilter_AiLanguage
@@ -464,7 +464,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_And.Name = "MenuItemFilter_And";
         this.MenuItemFilter_And.Size = new Size(133, 22);
         this.MenuItemFilter_And.Text = "AND";
-        this.MenuItemFilter_And.Tag = Configuration.SearchFlags.And;
+        this.MenuItemFilter_And.Tag = Prinotix.Configuration.SearchFlags.And;
         this.MenuItemFilter_And.ToolTipText = "Example:\nword1,word2,word3,word4";
 
         //
@@ -474,7 +474,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Or.Name = "MenuItemFilter_Or";
         this.MenuItemFilter_Or.Size = new Size(133, 22);
         this.MenuItemFilter_Or.Text = "OR";
-        this.MenuItemFilter_Or.Tag = Configuration.SearchFlags.Or;
+        this.MenuItemFilter_Or.Tag = Prinotix.Configuration.SearchFlags.Or;
         this.MenuItemFilter_Or.ToolTipText = "Example:\nword1,word2,word3,word4";
 
         //
@@ -484,7 +484,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_SimpleRegex.Name = "MenuItemFilter_SimpleRegex";
         this.MenuItemFilter_SimpleRegex.Size = new Size(133, 22);
         this.MenuItemFilter_SimpleRegex.Text = "Advanced";
-        this.MenuItemFilter_SimpleRegex.Tag = Configuration.SearchFlags.SimpleRegex;
+        this.MenuItemFilter_SimpleRegex.Tag = Prinotix.Configuration.SearchFlags.SimpleRegex;
         this.MenuItemFilter_SimpleRegex.ToolTipText = "Advanced Filters.\nExample:\nword1+word2|word3+word4\nword1+word2|word3-exclude1,exclude2";
 
         //
@@ -493,7 +493,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Regex.CheckOnClick = true;
         this.MenuItemFilter_Regex.Name = "MenuItemFilter_Regex";
         this.MenuItemFilter_Regex.Size = new Size(133, 22);
-        this.MenuItemFilter_Regex.Tag = Configuration.SearchFlags.Regex;
+        this.MenuItemFilter_Regex.Tag = Prinotix.Configuration.SearchFlags.Regex;
         this.MenuItemFilter_Regex.Text = "Regex";
 
         //
@@ -559,7 +559,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_FileName.Name = "MenuItemFilter_FileName";
         this.MenuItemFilter_FileName.Size = new Size(133, 22);
         this.MenuItemFilter_FileName.Text = "Name";
-        this.MenuItemFilter_FileName.Tag = Configuration.SearchFlags.FileName;
+        this.MenuItemFilter_FileName.Tag = Prinotix.Configuration.SearchFlags.FileName;
         this.MenuItemFilter_FileName.ToolTipText = "Filter by Name";
         //
         // MenuItemFilter_Directory
@@ -568,7 +568,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Directory.Name = "MenuItemFilter_Directory";
         this.MenuItemFilter_Directory.Size = new Size(133, 22);
         this.MenuItemFilter_Directory.Text = "Full Path";
-        this.MenuItemFilter_Directory.Tag = Configuration.SearchFlags.Directory;
+        this.MenuItemFilter_Directory.Tag = Prinotix.Configuration.SearchFlags.Directory;
         this.MenuItemFilter_Directory.ToolTipText = "Filter by Full Path";
         //
         // MenuItemFilter_Comments
@@ -577,14 +577,14 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Comments.Name = "MenuItemFilter_Comments";
         this.MenuItemFilter_Comments.Size = new Size(133, 22);
         this.MenuItemFilter_Comments.Text = "Description";
-        this.MenuItemFilter_Comments.Tag = Configuration.SearchFlags.Comments;
+        this.MenuItemFilter_Comments.Tag = Prinotix.Configuration.SearchFlags.Comments;
         this.MenuItemFilter_Comments.ToolTipText = "Filter by description";
 
         this.MenuItemFilter_Category.CheckOnClick = true;
         this.MenuItemFilter_Category.Name = "MenuItemFilter_Category";
         this.MenuItemFilter_Category.Size = new Size(133, 22);
         this.MenuItemFilter_Category.Text = "Categories";
-        this.MenuItemFilter_Category.Tag = Configuration.SearchFlags.Categories;
+        this.MenuItemFilter_Category.Tag = Prinotix.Configuration.SearchFlags.Categories;
         this.MenuItemFilter_Category.ToolTipText = "Filter by Categories";
         //
         // ExplorerToolStrip
