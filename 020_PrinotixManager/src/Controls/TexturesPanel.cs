@@ -310,32 +310,32 @@ namespace Prinotix.Manager.Controls
             MaxScript.CreateTexture += CommonProperties_CreateTexture;
             MaxOps.Scene.FilePostOpen += CommonProperties_NotFoundTexture;
             chkBtnEditLastMaterial.CheckedChanged += chkBtnEditLastMaterial_CheckedChanged;
-            toolTip1.SetToolTip(chkBtnEditLastMaterial, Properties.Resources.TexturesPanel_EditLastAppliedTextureTooltip);
+            toolTip1.SetToolTip(chkBtnEditLastMaterial, Localization.Properties.Resources.TexturesPanel_EditLastAppliedTextureTooltip);
             this.textureInfo = null;
             this.ParentChanged += TexturesPanel_ParentChanged;
             // This is run once by hand so the spinner increments match the starting real-world
             // state. It returns early when the current renderer lacks real-world support.
             RealWorld_CheckedChanged(chkRealWorld, EventArgs.Empty);
-            Properties.Resources.LocaleChanged += (s, e) => ApplyLocalization();
+            Localization.Properties.Resources.LocaleChanged += (s, e) => ApplyLocalization();
         }
 
         private void ApplyLocalization()
         {
-            groupBoxTextureMap.Text = Properties.Resources.TexturesPanel_TextureMapOptionsColon;
-            chkBtnEditLastMaterial.Text = Properties.Resources.TexturesPanel_EditTexture;
-            chkProportion.Text = Properties.Resources.MaterialsPanel_ConstrainProportions;
-            chkRealWorld.Text = Properties.Resources.MaterialsPanel_UseRealWorld;
-            label2.Text = Properties.Resources.ConvertImages_Height;
-            label1.Text = Properties.Resources.ConvertImages_Width;
-            mat_default_settings_group.Text = Properties.Resources.TexturesPanel_NewMaterialColon;
-            chkUseExistingMat.Text = Properties.Resources.TexturesPanel_UseSceneMaterialMap;
-            chkReplaceExistingMat.Text = Properties.Resources.TexturesPanel_UseMergedMaterialMap;
-            chkKeepNameNewMat.Text = Properties.Resources.TexturesPanel_CreateNewMaterialMap;
-            chkShowDialog.Text = Properties.Resources.MergeOptions_DisplayDialog;
-            toolTip1.SetToolTip(chkUseExistingMat, Properties.Resources.TexturesPanel_UseSceneMaterialTooltip);
-            toolTip1.SetToolTip(chkReplaceExistingMat, Properties.Resources.TexturesPanel_UseMergedMaterialTooltip);
-            toolTip1.SetToolTip(chkKeepNameNewMat, Properties.Resources.TexturesPanel_CreateNewMaterialTooltip);
-            toolTip1.SetToolTip(chkShowDialog, Properties.Resources.MergeOptions_ShowDialogTooltip);
+            groupBoxTextureMap.Text = Localization.Properties.Resources.TexturesPanel_TextureMapOptionsColon;
+            chkBtnEditLastMaterial.Text = Localization.Properties.Resources.TexturesPanel_EditTexture;
+            chkProportion.Text = Localization.Properties.Resources.MaterialsPanel_ConstrainProportions;
+            chkRealWorld.Text = Localization.Properties.Resources.MaterialsPanel_UseRealWorld;
+            label2.Text = Localization.Properties.Resources.ConvertImages_Height;
+            label1.Text = Localization.Properties.Resources.ConvertImages_Width;
+            mat_default_settings_group.Text = Localization.Properties.Resources.TexturesPanel_NewMaterialColon;
+            chkUseExistingMat.Text = Localization.Properties.Resources.TexturesPanel_UseSceneMaterialMap;
+            chkReplaceExistingMat.Text = Localization.Properties.Resources.TexturesPanel_UseMergedMaterialMap;
+            chkKeepNameNewMat.Text = Localization.Properties.Resources.TexturesPanel_CreateNewMaterialMap;
+            chkShowDialog.Text = Localization.Properties.Resources.MergeOptions_DisplayDialog;
+            toolTip1.SetToolTip(chkUseExistingMat, Localization.Properties.Resources.TexturesPanel_UseSceneMaterialTooltip);
+            toolTip1.SetToolTip(chkReplaceExistingMat, Localization.Properties.Resources.TexturesPanel_UseMergedMaterialTooltip);
+            toolTip1.SetToolTip(chkKeepNameNewMat, Localization.Properties.Resources.TexturesPanel_CreateNewMaterialTooltip);
+            toolTip1.SetToolTip(chkShowDialog, Localization.Properties.Resources.MergeOptions_ShowDialogTooltip);
         }
 
         private IEnumerable<KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>> MergeOptionButtons

@@ -955,5 +955,23 @@ namespace Prinotix.Manager.Localization.Properties {
                 return ResourceManager.GetString("StatusData_NameLabel", resourceCulture);
             }
         }
+
+        public static string MainForm_Item {
+            get {
+                return ResourceManager.GetString("MainForm_Item", resourceCulture);
+            }
+        }
+
+        public static string MainForm_Items {
+            get {
+                return ResourceManager.GetString("MainForm_Items", resourceCulture);
+            }
+        }
+
+        public static string MainForm_ObjectsCount {
+            get {
+                return ResourceManager.GetString("MainForm_ObjectsCount", resourceCulture);
+            }
+        }
     }
 }
