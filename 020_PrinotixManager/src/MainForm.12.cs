@@ -39,6 +39,7 @@ using Microsoft.WindowsAPICodePacks.Shell;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using SearchFlags = Prinotix.Configuration.SearchFlags;
 	public sealed partial class MainForm : MainFormBase
 	{
 		/// <summary>

@@ -25,6 +25,7 @@ using Prinotix.Classes;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
 using static Prinotix.Manager.Extensions;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager
 {

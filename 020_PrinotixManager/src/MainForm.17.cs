@@ -27,6 +27,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
+using Tables = Prinotix.DataBase.Tables;
 namespace Prinotix.Manager;
 
 public sealed partial class MainForm : MainFormBase
@@ -356,20 +357,6 @@ public sealed partial class MainForm : MainFormBase
 			defaultView.Dispose();
 		}
 		return list;
-	}
-
-	private sealed class ReadyAiFilterState
-	{
-		public ReadyAiFilterState(float[] vector, float[] gate, int generation)
-		{
-			Vector = vector;
-			Gate = gate;
-			Generation = generation;
-		}
-
-		public float[] Vector { get; }
-		public float[] Gate { get; }
-		public int Generation { get; }
 	}
 
 	private struct MatItemData : IEquatable<MatItemData>

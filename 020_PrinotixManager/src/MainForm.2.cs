@@ -33,6 +33,7 @@ using Prinotix.Thumbnail;
 
 namespace Prinotix.Manager;
 using Prinotix.Manager.Localization.Properties;
+using NativeMethods = Prinotix.Forms.NativeMethods;
 
 public sealed partial class MainForm : MainFormBase
 {

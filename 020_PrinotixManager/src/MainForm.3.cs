@@ -34,6 +34,10 @@ using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
+using Button = System.Windows.Forms.Button;
+using AssetFile = Prinotix.IO.AssetFile;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
+using Tables = Prinotix.DataBase.Tables;
 
 
 namespace Prinotix.Manager

@@ -31,6 +31,7 @@ using System.Windows.Forms;
 using Prinotix.Manager.TreeViewData;
 using Prinotix.MaxBindings;
 using VelroRen.Core;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager;
 

@@ -11,6 +11,7 @@ using Prinotix.Forms.WinApi;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Classes.Extensions;
+using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
 
 namespace Prinotix.Manager
 {

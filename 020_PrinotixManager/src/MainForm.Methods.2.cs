@@ -381,9 +381,6 @@ namespace Prinotix.Manager
     #endregion
 
     #region Controls
-    private ToolStripTrackBar _imageSizeSlider;
-    private ToolStripSplitButtonEx _viewStyleButton;
-    private ToolStripItem[] _viewStyleButtons;
 
     internal override ToolStripTrackBar ImageSizeSlider
     {

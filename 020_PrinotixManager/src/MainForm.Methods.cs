@@ -25,6 +25,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager
 {

@@ -31,6 +31,8 @@ using Column = VelroRen.Core.Types.Column;
 namespace Prinotix.Manager;
 using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization.Properties;
+using ProgressBar = System.Windows.Forms.ProgressBar;
+using Tables = Prinotix.DataBase.Tables;
 
 /// <summary>
 /// Gallery sorting, preview attachment and material preview upscaling for the 3ds Max Explorer main form.

@@ -30,6 +30,7 @@ using Prinotix.ImageStorage;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Shared;
 using VelroRen.Core.Services;
+using SettingsBase = Prinotix.Configuration.SettingsBase;
 
 namespace Prinotix.Manager
 {

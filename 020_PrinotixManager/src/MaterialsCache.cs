@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using static Prinotix.Manager.Settings.TreeDataBase;
+using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager
 {

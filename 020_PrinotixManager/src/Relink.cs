@@ -29,6 +29,7 @@ using Prinotix.WinApi.Window;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using SearchFlags = Prinotix.Configuration.SearchFlags;
     public class Relink
     {
         private FileCollector fileCollector;

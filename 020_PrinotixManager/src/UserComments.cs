@@ -29,6 +29,7 @@ using Prinotix.Manager.Localization.Properties;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
     public sealed class UserComments
     {
         #region Fields

@@ -149,7 +149,11 @@ namespace Prinotix.Resources
             None = Unknown,
             _96 = Small,
             _120 = Medium,
-            _140 = Large
+            _140 = Large,
+            // And under the names 020's TreeNodesData reads.
+            Dpi96 = Small,
+            Dpi120 = Medium,
+            Dpi144 = Large
         }
 
         private static Dictionary<Dpi, ImageListStruct> _imageList;

@@ -29,6 +29,7 @@ namespace Prinotix.Manager
     using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.Properties;
     using Data = Prinotix.Manager.Commands.ZipArchive.Data;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public sealed partial class BatchRenderRelink : MetroForm
     {
         private readonly PluginContext _commonProperties;

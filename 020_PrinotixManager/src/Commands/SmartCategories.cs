@@ -15,6 +15,7 @@ using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using static Prinotix.Configuration.FilterSettings;
 using static Prinotix.Manager.AssetFilters;
+using Category = Prinotix.Manager.AssetFilters.Category;
 
 namespace Prinotix.Manager.Commands
 {

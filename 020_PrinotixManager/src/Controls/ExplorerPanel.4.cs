@@ -15,6 +15,7 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Microsoft.WindowsAPICodePacks.Shell;
+using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager.Controls
 {

@@ -23,6 +23,7 @@ using static Prinotix.MaxOps.MaxScript;
 using static Prinotix.Manager.Configuration.ConfigClass;
 using MaterialLibrary = Prinotix.Manager.ShellControls.MaterialLibrary;
 using MaterialViewType = Prinotix.Configuration.MaterialViewType;
+using PreferencesClass = Prinotix.Manager.Configuration.PropertiesClass.PreferencesClass;
 
 namespace Prinotix.Manager.Controls
 {

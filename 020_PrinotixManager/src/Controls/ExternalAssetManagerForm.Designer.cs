@@ -19,6 +19,7 @@ using Prinotix.Manager.Localization.Properties;
 
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 using Settings = Prinotix.Manager.ExternalAsset.Configuration.Settings;
+using AssetFile = Prinotix.Manager.Assets.AssetFile;
 
 public sealed partial class ExternalAssetManagerForm
 {

@@ -35,6 +35,8 @@ using Prinotix.Manager.Localization.Properties;
 using FilterItemsEventArgs = Prinotix.Manager.Finder.FilterItemsEventArgs;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 using Settings = Prinotix.Manager.ExternalAsset.Configuration.Settings;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
+using DuplicateFileCollect = Prinotix.Settings.DuplicateFileCollect;
 
 public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 {

@@ -22,6 +22,7 @@ namespace Prinotix.Manager.Controls
     using Prinotix.Forms.VisualStyles;
     using Prinotix.Forms;
     using Prinotix.Forms.ShellControls;
+    using Renderer = Prinotix.MaxBindings.Plugin.Renderer;
 
     /// <summary>
     /// User control for managing model settings.

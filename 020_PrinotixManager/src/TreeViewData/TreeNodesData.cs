@@ -99,7 +99,7 @@ public class TreeNodesData
             {
                 string sharedDbName = Product.GetDatabaseName(properties.Plugin);
                 var db = properties.Config.DataBase;
-                return new MySqlConnector(db.Host, db.Port, db.User, db.Password, sharedDbName);
+                return new Prinotix.Manager.ColorProvider.Connectors.MySqlConnector(db.Host, db.Port, db.User, db.Password, sharedDbName);
             }
             return new SQLiteConnector(dbPath);
         }

@@ -34,9 +34,9 @@ namespace Prinotix.Manager.Commands
             if (found == null)
                 return;
             if (fileName != null)
-                MaxScript.OnSaveMaterialLibrary(fileName, found.AnimHandle, TreeView.ListView.Plugin);
+                MaxScript.OnSaveMaterialLibrary(found.AnimHandle, fileName, false);
             else
-                MaxScript.OnSaveMaterialLibrary(found, found.AnimHandle, TreeView.ListView.Plugin);
+                MaxScript.OnSaveMaterialLibrary(found.AnimHandle, ((TreeNode)found).Name, false);
 
         }
 
@@ -57,7 +57,7 @@ namespace Prinotix.Manager.Commands
             {
                 item.Thumbnail.Dispose();
                 item.Thumbnail = null;
-                item.Invalidate();
+                item.Invalidate(false);
             }
             TreeView.ListView.SelectedIndices.Clear();
             item.MaterialNode = null;

@@ -26,7 +26,7 @@ namespace Prinotix.Manager.Commands
             TreeView.SelectedNode.BeginEdit();
         }
 
-        public override void UpdateState()
+        public override void UpdateState(bool fastLook = false)
         {
             // VRayVRmatMtl materials cannot be renamed.
             var node = TreeView.SelectedNode as MaterialNode;

@@ -10,7 +10,12 @@ namespace Prinotix.Settings
 	{
 		DoNotChange = 1 << 1,
 		ApplyToSession = 1 << 2,
-		SetDefault = 1 << 3
+		SetDefault = 1 << 3,
+		// The asset collector's (020) names: no remembered choice, this file, the session, saved.
+		Ask = 0,
+		This = DoNotChange,
+		Session = ApplyToSession,
+		Save = SetDefault
 	}
 
 	public enum DuplicateFileCollect
@@ -25,6 +30,13 @@ namespace Prinotix.Settings
 		KeepExisting = KeepOldPath,
 		Rename = SetNewPath,
 		CopyRename = SetNewPathNotReplaceAutoRename,
-		Dialog = DisplayFileCompareDialog
+		Dialog = DisplayFileCompareDialog,
+		// The asset collector's (020) names for what it does with a file already at the target.
+		Ignore = KeepOldPath,
+		RemapTarget = SetNewPathNotReplaceAutoRename,
+		RemapSourceAlpha = SetNewPathReplace,
+		Ask = DisplayFileCompareDialog,
+		// The asset tracking window's (020) choice: copy each file under a new name.
+		AllForceCopyRename = SetNewPathNotReplaceAutoRename
 	}
 }

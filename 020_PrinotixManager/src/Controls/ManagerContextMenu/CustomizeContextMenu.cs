@@ -27,6 +27,7 @@ using Prinotix.Shared;
 using System.Globalization;
 using System.IO;
 using Shortcut = Prinotix.Configuration.Shortcut;
+using Constants = Prinotix.Shared.AssetAI.Constants;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {

@@ -30,6 +30,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
     using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Logging = Prinotix.Proxy.Logging;
+    using CheckBox = System.Windows.Forms.CheckBox;
 
     public class TreeSettings : UserControl
     {

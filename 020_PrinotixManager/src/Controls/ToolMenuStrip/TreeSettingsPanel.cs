@@ -20,6 +20,7 @@ using ListView = System.Windows.Forms.ListView;
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
     using Prinotix.Manager.Localization.Properties;
+    using Tables = Prinotix.DataBase.Tables;
 	public partial class TreeSettingsPanel : UserControl
 	{
 		private PluginContext _properties;

@@ -14,6 +14,9 @@ using Prinotix.Manager.Forms;
 using static Prinotix.Manager.Relink;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Settings;
+using VelroRen.Core.Helpers;
+using Crypto = VelroRen.Core.Helpers.Crypto;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
 
 namespace Prinotix.Asset
 {

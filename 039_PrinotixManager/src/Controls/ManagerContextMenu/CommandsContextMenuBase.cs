@@ -28,7 +28,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
          System.ComponentModel.DesignerSerializationVisibility(
               System.ComponentModel.DesignerSerializationVisibility.Content)
         ]
-        public ContextMenuStrip                  Menu { get; protected set; }
+        public virtual ContextMenuStrip          Menu { get; protected set; }
 
         public abstract void                     AddMenuCommands(Plugin plugin, Control parent);
         /// <summary>
@@ -84,7 +84,10 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                                     node.TreeView.Invalidate();
                             }
 
-                            EditCommand.SetFocusedNode(treeNode);
+                            // The menu's target: the node under the mouse, or the tree's root for
+                            // empty space.
+                            TreeCommandTargetState.Set(Menu.SourceControl as Prinotix.Forms.ShellControls.TreeViewBase,
+                                treeNode as Prinotix.Forms.ShellControls.ShellTreeNode, CommandInvocation.MenuMouse);
                         }
                         else
                             menuItem.Command.UpdateState();
@@ -121,7 +124,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                     {
                         if (command.Command is EditCommand)
                         {
-                            EditCommand.SetFocusedNode(null);
+                            TreeCommandTargetState.Reset();
                         }
                     }
                 }

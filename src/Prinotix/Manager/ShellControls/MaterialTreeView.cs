@@ -8,18 +8,18 @@ namespace Prinotix.Manager.ShellControls
     /// The tree of the materials in the library a list shows: one node per material, its preview as the node's
     /// icon in the size <see cref="View"/> names.
     /// </summary>
-    public class MaterialTreeView : TreeView
+    public partial class MaterialTreeView : TreeView
     {
         private MaterialViewType _view = MaterialViewType.Details;
 
-        public MaterialTreeView(ListViewBase listView)
+        public MaterialTreeView(ShellListView listView)
         {
             ListView = listView;
             ImageList = NewImageList(_view);
         }
 
         /// <summary>The list whose library the tree shows.</summary>
-        public ListViewBase ListView { get; }
+        public ShellListView ListView { get; }
 
         /// <summary>The size of the icons (the view's value is their edge in pixels); the icons are dropped on a change.</summary>
         public MaterialViewType View
@@ -40,6 +40,7 @@ namespace Prinotix.Manager.ShellControls
         {
             if (ImageList.Images.ContainsKey(key)) ImageList.Images.RemoveByKey(key);
             ImageList.Images.Add(key, image);
+            PreviewImageChanged?.Invoke(this, key);
         }
 
         private static ImageList NewImageList(MaterialViewType view) =>
