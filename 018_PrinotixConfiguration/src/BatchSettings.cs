@@ -155,7 +155,9 @@ namespace Prinotix.Configuration
         public enum FilterType
         {
             Exclude,
-            Include
+            Include,
+            // The asset tracking window's (020) name: only the listed ones.
+            Filter = Include
         }
 
         public FilterType ExcludeCollectType { get; set; }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
+using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.MaxOps;
@@ -21,7 +22,7 @@ namespace Prinotix.Manager.Forms
     public partial class CustomMenuForm : WrapperForm
     {
         private readonly UserCustomizeInterface _customizeInterface;
-        private readonly TreeViewType _currentCategory;
+        private readonly AssetCategory _currentCategory;
 
         /// <summary>
         /// While true, the check box handlers ignore changes, so that filling the controls from the
@@ -32,7 +33,7 @@ namespace Prinotix.Manager.Forms
         private readonly CheckBox[] _checkBoxes;
         private const int ICONS_SIZE = 30;
 
-        public CustomMenuForm(UserCustomizeInterface customizeInterface, TreeViewType currentCategory)
+        public CustomMenuForm(UserCustomizeInterface customizeInterface, AssetCategory currentCategory)
         {
             InitializeComponent();
 
@@ -200,7 +201,7 @@ namespace Prinotix.Manager.Forms
                 {
                     cb.Enabled = true;
                     bool add = false;
-                    foreach (TreeViewType type in script.Category)
+                    foreach (AssetCategory type in script.Category)
                     {
                         if (!add)
                         {
@@ -247,9 +248,9 @@ namespace Prinotix.Manager.Forms
             {
                 int length = script.Category.Length;
                 Array.Resize(ref script.Category, length + 1);
-                // The box caption is parsed as a TreeViewType name, so each caption must match an
+                // The box caption is parsed as a AssetCategory name, so each caption must match an
                 // enum member exactly.
-                script.Category[length] = (TreeViewType)Enum.Parse(typeof(TreeViewType), cb.Text);
+                script.Category[length] = (AssetCategory)Enum.Parse(typeof(AssetCategory), cb.Text);
             }
             else
             {
@@ -276,9 +277,9 @@ namespace Prinotix.Manager.Forms
                 {
                     // The new array is one shorter than the old one, which assumes the unchecked
                     // category occurs exactly once in the entry's list.
-                    TreeViewType[] newAssemblyPaths = new TreeViewType[script.Category.Length - 1];
+                    AssetCategory[] newAssemblyPaths = new AssetCategory[script.Category.Length - 1];
                     int i = 0;
-                    foreach (TreeViewType path in script.Category)
+                    foreach (AssetCategory path in script.Category)
                     {
                         if (path.ToString() == cb.Text)
                         {

@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Plugin = Prinotix.Product.Plugin;
@@ -57,7 +58,7 @@ namespace Prinotix.Manager.Forms {
         }
 
         [XmlElement]
-		public TreeViewType[] Category;
+		public AssetCategory[] Category;
 
         /// <summary>
         /// Returns a new bitmap scaled for the current DPI (20, 24 or 30 pixels square), or null
