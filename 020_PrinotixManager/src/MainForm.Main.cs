@@ -241,4 +241,26 @@ public sealed partial class MainForm
 
         command?.Execute();
     }
+
+    /// <summary>
+    /// The badges of a list item, built the first time the list asks for them: the colour label, the
+    /// favourite star, and the gallery, category and comment marks, each shown once its data says so.
+    /// Material items and the small-icon view get none.
+    /// </summary>
+    private void ListView_InitItemControls(object sender, ItemControlEventArgs e)
+    {
+        if (e.Item is not ListItemBase listItem || listItem is MaterialListItem || listItem.ItemControls.Count > 0
+            || (sender as ListViewBase)?.View == ListViewType.SmallIcon)
+            return;
+
+        void Add(Image image, Image checkedImage, ItemControlType type, AnchorStyles anchor, bool visible = false) =>
+            listItem.ItemControls.Add(new ListItemControl(image, checkedImage, type, false) { Anchor = anchor, Visible = visible });
+
+        Add(Prinotix.Resources.ImageResources.color_label_default_small, null, ItemControlType.OverLay1, AnchorStyles.Top | AnchorStyles.Left);
+        Add(Prinotix.Resources.ImageResources.star_active, Prinotix.Resources.ImageResources.star_white, ItemControlType.InFavorities,
+            AnchorStyles.Bottom | AnchorStyles.Right);
+        Add(Prinotix.Resources.ImageResources.gallery, null, ItemControlType.HasThumbnail, AnchorStyles.Top | AnchorStyles.Right);
+        Add(Prinotix.Resources.ImageResources.category, null, ItemControlType.HasCategory, AnchorStyles.Bottom | AnchorStyles.Left);
+        Add(Prinotix.Resources.ImageResources.description, null, ItemControlType.HasComment, AnchorStyles.Bottom | AnchorStyles.Right);
+    }
 }
