@@ -18,52 +18,28 @@ using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Forms.Win32;
 using Prinotix.IO;
-using Prinotix.Manager.Controls.Dock;
-using Prinotix.Manager.CustomizeInterface;
-using Prinotix.Manager.ExplorerControls;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.ManagerRoot.Settings;
-using Prinotix.Max.Utils.Scripting;
-using Prinotix.Max.Utils.Scripting.MaxObjects;
-using Prinotix.Max.Utils.Scripting.MaxObjects.Bitmaps;
-using Prinotix.Max.Utils.Scripting.Viewports;
-using Prinotix.Models;
-using Prinotix.Product.Plugin;
+using static Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using Prinotix.Proxy.License;
-using Prinotix.Proxy.Localization;
-using Prinotix.Proxy.Logging;
-using Prinotix.Proxy.Max;
-using Prinotix.Proxy.Max.Enums;
-using Prinotix.Resources.Images;
+using static Prinotix.Proxy.Logging;
+using static Prinotix.Resources.Images;
 using Prinotix.Shared;
-using Prinotix.SQL;
-using Prinotix.SQL.Services;
 using ManagedServices;
 using MaxCustomControls;
 using Prinotix.Classes.Extensions;
-using Prinotix.Forms.Interface;
-using Prinotix.Manager.CustomAttribs;
-using Prinotix.Manager.Dialogs;
-using Prinotix.Manager.Finder.EventArg;
-using Prinotix.Min.Max.Utils.Scripting.Interfaces;
-using Prinotix.Models.Paths;
-using Prinotix.Product.Plugin.Events.Interfaces;
-using Prinotix.Proxy.Localization.Enums;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
-using Prinotix.Thumbnail.Thumbnails.RenderJobs;
 using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using SearchFlags = Prinotix.Configuration.SearchFlags;
 	public sealed partial class MainForm : MainFormBase
 	{
 		/// <summary>

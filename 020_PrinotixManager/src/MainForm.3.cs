@@ -12,7 +12,6 @@ using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Config;
 using Prinotix.Shared;
 using Prinotix.DataBase;
 using Prinotix.Drawing;
@@ -21,22 +20,24 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
-using Prinotix.IO.Shares;
+using static Prinotix.IO.Shares;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
-using Prinotix.Tools.Extensions;
 using VelroRen.Core;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
+using Button = System.Windows.Forms.Button;
+using AssetFile = Prinotix.IO.AssetFile;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
+using Tables = Prinotix.DataBase.Tables;
 
 
 namespace Prinotix.Manager

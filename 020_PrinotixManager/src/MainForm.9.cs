@@ -1,95 +1,38 @@
 #region
 
-using AssetFilters;
 using Autodesk.Max;
-using Prinotix.Adapters;
-using Prinotix.Audio;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Services;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
-using Prinotix.IO.Files;
 using Prinotix.IO.Shell;
 using Prinotix.ImageStorage;
 using Prinotix.MaxBindings;
-using Prinotix.MaxEntities.Materials;
-using Prinotix.MaxLayer;
-using Prinotix.MaxLayer.IO.MatLib;
-using Prinotix.MaxLayer.RenderColors;
 using Prinotix.MaxOps;
 using Prinotix.Settings;
 using Prinotix.Shared;
-using Prinotix.Thumbnail.Factory;
-using Prinotix.Thumbnail.Texture;
-using Prinotix.Ui.Essentials.ThemeView.Interface;
-using Prinotix.Ui.FlyoutPanel;
-using Prinotix.Ui.Forms;
-using Prinotix.Ui.Forms.ColorSelector;
-using Prinotix.Ui.Forms.ColorSelector.GridControl;
-using Prinotix.Ui.ThemeView;
-using Prinotix.Ui.ThemeView.ThemeDialog;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.Controls.EditBox;
-using Prinotix.Manager.Controls.ListViewToolStrip;
 using Prinotix.Manager.Controls.ManagerContextMenu;
-using Prinotix.Manager.Controls.Navigators;
-using Prinotix.Manager.Controls.Navigators.Asset;
-using Prinotix.Manager.Converter;
-using Prinotix.Manager.Events;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.ColorGridControl;
-using Prinotix.Manager.Forms.MessageBoxes;
+using static Prinotix.Manager.Forms.ColorGridControl;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.MaterialRenamer;
-using Prinotix.Manager.Options;
 using Prinotix.Manager.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.ToolStripStatus;
-using Prinotix.Manager.UI;
-using Prinotix.Processing;
-using Prinotix.Properties;
-using Prinotix.Storage;
 using MaxCustomControls;
 using Microsoft.VisualBasic;
 using Microsoft.WindowsAPICodePacks.Shell;
-using SharpCompress.Archives;
-using SharpCompress.Common;
 using Prinotix.Manager.Commands;
 using Prinotix.Thumbnail;
-using Prinotix.Thumbnail.Assimp.PreviewGenerator;
-using Prinotix.Thumbnail.Controls;
-using Prinotix.Thumbnail.Converter;
-using Prinotix.Thumbnail.Factory.Cache;
-using Prinotix.Thumbnail.Texture.TextureInfo;
-using Prinotix.Thumbnail.Texture.TextureInfo.Data;
-using Prinotix.Thumbnail.Texture.TextureInfo.Factory;
-using Prinotix.Thumbnail.Texture.TextureInfo.Records;
-using Prinotix.Ui.Essential.ThemeView.Interface;
-using Prinotix.Ui.Essentials.ThemeView;
-using Prinotix.Ui.Essentials.ThemeView.Concrete;
-using Prinotix.Ui.Essentials.ThemeView.Factory;
-using Prinotix.Ui.Forms.ColorSelector.ColorPalette;
-using Prinotix.Ui.ThemeView.ThemeDialog.States;
-using Prinotix.Ui.ViewportRender;
-using MaxEntities.Adapters.Render;
-using MaxEntities.Adapters.RenderChannels;
-using MaxEntities.Adapters.Sequence;
-using MaxEntities.Adapters.Texture;
-using MaxEntities.Channels;
-using MaxEntities.Properties;
 using Microsoft.VisualBasic.CompilerServices;
-using ShellContextMenu;
-using ShellLibOps;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -659,7 +602,7 @@ namespace Prinotix.Manager
         {
             if (sender is MassRename massRename)
             {
-                if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.MaterialLibrary)
+                if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.Materials)
                 {
                     List<NameMapping> renameData = e.Data as List<NameMapping>;
                     if (renameData != null)

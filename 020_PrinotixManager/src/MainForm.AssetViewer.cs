@@ -4,15 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Services;
 using System.Drawing;
-using Prinotix.Manager.Enums;
 using Prinotix.Proxy;
 using static Prinotix.Forms.WinApi.User32;
 using Prinotix.Forms.WinApi;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Classes.Extensions;
+using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
 
 namespace Prinotix.Manager
 {
@@ -162,7 +161,7 @@ namespace Prinotix.Manager
                     {
                         // Material selections are not opened in Windows Explorer. They fall
                         // through to the current folder when the list is a shell list.
-                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Configuration.AssetCategory.Material)
+                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Prinotix.Configuration.AssetCategory.Material)
                         {
                             new Commands.BrowseInWindowsExplorer(Plugin, CurrentList)?.Execute();
                         }

@@ -17,9 +17,8 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.MaxLayers;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.MaxPaths;
+using static Prinotix.MaxOps.MaxPaths;
 using Prinotix.Classes.Extensions;
-using Prinotix.Class.Extensions;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Localization.Properties;
@@ -30,6 +29,7 @@ using Prinotix.WinApi.Window;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using SearchFlags = Prinotix.Configuration.SearchFlags;
     public class Relink
     {
         private FileCollector fileCollector;

@@ -13,7 +13,6 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Forms;
-using Prinotix.Forms.Controls.Metadata;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.VisualStyles;
@@ -21,7 +20,7 @@ using Prinotix.IO;
 using Prinotix.Manager.ItemMeta;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Scene;
+using static Prinotix.MaxOps.Scene;
 using Prinotix.Proxy;
 using static Prinotix.IO.ItemMeta;
 using static Prinotix.Manager.Assets.ItemDescription;
@@ -30,6 +29,7 @@ using Prinotix.Manager.Localization.Properties;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
     public sealed class UserComments
     {
         #region Fields
@@ -197,7 +197,7 @@ namespace Prinotix.Manager
         {
             return type.HasAnyEnum(
                 AssetCategory.Projects,
-                AssetCategory.MaterialLibrary,
+                AssetCategory.Materials,
                 AssetCategory.Categories,
                 AssetCategory.Preview);
         }

@@ -4,19 +4,12 @@ using Prinotix.Drawing;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.IO;
-using Prinotix.Logging;
-using Prinotix.Logging.Proxy;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Properties;
-using Prinotix.MaxLayer.PathHelpers;
-using Prinotix.MaxLayer.TaskService;
-using Prinotix.Screenshot;
 using Prinotix.Shared;
-using Prinotix.StaticData;
 using Prinotix.WinApi;
-using PrinoTix.Win11FileCopyDialog;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -36,6 +29,7 @@ namespace Prinotix.Manager
     using Prinotix.Manager.Localization.Properties;
     using Prinotix.Manager.Properties;
     using Data = Prinotix.Manager.Commands.ZipArchive.Data;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     public sealed partial class BatchRenderRelink : MetroForm
     {
         private readonly PluginContext _commonProperties;

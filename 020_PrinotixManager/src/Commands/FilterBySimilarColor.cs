@@ -1,9 +1,6 @@
-using Prinotix.DataBase.Editors;
 using Prinotix.Extensions;
 using Prinotix.Forms.Extensions;
-using Prinotix.Localization.Manager;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.ColorProvider.Defintions;
 
 using System;
 using System.Collections.Generic;
@@ -97,7 +94,7 @@ namespace Prinotix.Manager.Commands
             // ApplyFilters then runs after the new groups are stored.
             parent.InvokeIfNeeded(delegate
             {
-                Manager.AssetFilters.RaiseFiltersChanged(this, Configuration.FilterSettings.AssetFilter.Colors);
+                Manager.AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Colors);
             });
 
             parent.ApplyFilters();
@@ -112,7 +109,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // The command is shown only for the Documents and Black asset categories.
-            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Configuration.AssetCategory.Documents || ListView.TreeView.Type == Configuration.AssetCategory.Black);
+            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Documents || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Black);
 
             if (!Visible || ListView.SelectedIndices.Count == 0)
             {

@@ -10,8 +10,7 @@ using Prinotix.MaxBindings;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.IO;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
@@ -21,7 +20,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define render thumbnail command.
     /// </summary>
@@ -85,7 +84,7 @@ namespace Prinotix.Manager.Commands
                         continue;
                     }
 
-                    if (ItemsFilter.FilterItem(AssetCategory.Ies, item))
+                    if (ItemsFilter.FilterItem(AssetCategory.IES, item))
                     {
                         images.Add(item.Name);
                     }
@@ -95,7 +94,7 @@ namespace Prinotix.Manager.Commands
                     }
                 }
 
-                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Ies, images, ref stringBuilder1,
+                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.IES, images, ref stringBuilder1,
                     true);
                 // Lists are cleared after each pass since the render call receives them by
                 // reference.

@@ -6,8 +6,7 @@ using Autodesk.Max;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.AssetViewer;
-using Prinotix.Manager.Classes;
+using static Prinotix.Manager.AssetViewer;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
@@ -16,6 +15,7 @@ using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using static Prinotix.Configuration.FilterSettings;
 using static Prinotix.Manager.AssetFilters;
+using Category = Prinotix.Manager.AssetFilters.Category;
 
 namespace Prinotix.Manager.Commands
 {

@@ -3,10 +3,9 @@ using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.Configuration.PropertiesClass;
+using static Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Configuration.PropertiesClass;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Properties;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
@@ -24,6 +23,7 @@ using static Prinotix.MaxOps.MaxScript;
 using static Prinotix.Manager.Configuration.ConfigClass;
 using MaterialLibrary = Prinotix.Manager.ShellControls.MaterialLibrary;
 using MaterialViewType = Prinotix.Configuration.MaterialViewType;
+using PreferencesClass = Prinotix.Manager.Configuration.PropertiesClass.PreferencesClass;
 
 namespace Prinotix.Manager.Controls
 {

@@ -19,7 +19,6 @@ using Prinotix.IO.WinApi;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Tracking;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.ExternalAsset.Configuration;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
@@ -36,6 +35,8 @@ using Prinotix.Manager.Localization.Properties;
 using FilterItemsEventArgs = Prinotix.Manager.Finder.FilterItemsEventArgs;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 using Settings = Prinotix.Manager.ExternalAsset.Configuration.Settings;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
+using DuplicateFileCollect = Prinotix.Settings.DuplicateFileCollect;
 
 public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 {

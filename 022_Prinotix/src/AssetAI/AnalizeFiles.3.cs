@@ -21,6 +21,8 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.AssetAI
 {  
+    using MySqlConnector = Prinotix.Manager.ColorProvider.Connectors.MySqlConnector;
+
     public partial class AnalizeFiles
     {
         /// <summary>
@@ -32,20 +34,31 @@ namespace Prinotix.AssetAI
         {
             _wpfThread = new Thread(() =>
             {
-                // Installing a DispatcherSynchronizationContext makes awaits started on this
-                // thread resume on it, which keeps WPF objects on their owning thread.
-                SynchronizationContext.SetSynchronizationContext(
-                    new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
+                try
+                {
+                    // Installing a DispatcherSynchronizationContext makes awaits started on this
+                    // thread resume on it, which keeps WPF objects on their owning thread.
+                    SynchronizationContext.SetSynchronizationContext(
+                        new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
                 
-                // The dispatcher and renderer must both be assigned before _wpfReady is set,
-                // because the caller reads them as soon as the wait returns.
-                _wpfDispatcher = Dispatcher.CurrentDispatcher;
-                _render3D = new Drawing.Render3D();
-                Prinotix.Drawing.Render3D.EnableLogging = false;
-                _wpfReady.Set();
-                // Dispatcher.Run blocks and pumps messages until shutdown, so any setup placed
-                // after this line would never run in time.
-                Dispatcher.Run();
+                    // The dispatcher and renderer must both be assigned before _wpfReady is set,
+                    // because the caller reads them as soon as the wait returns.
+                    _wpfDispatcher = Dispatcher.CurrentDispatcher;
+                    _render3D = new Drawing.Render3D();
+                    Prinotix.Drawing.Render3D.EnableLogging = false;
+                    _wpfReady.Set();
+                    // Dispatcher.Run blocks and pumps messages until shutdown, so any setup placed
+                    // after this line would never run in time.
+                    Dispatcher.Run();
+                }
+                catch (Exception ex)
+                {
+                    // Without a working WPF dispatcher (Mono's is incomplete) no renderer exists:
+                    // models whose preview must be rendered get none, and the rest goes on.
+                    _render3D = null;
+                    Logging.Instance.Warn("3D preview renderer unavailable: " + ex.Message);
+                    _wpfReady.Set();
+                }
             });
             
             // WPF objects require a single-threaded apartment, and the apartment state can only be
@@ -55,8 +68,7 @@ namespace Prinotix.AssetAI
             // threads end.
             _wpfThread.IsBackground = true;
             _wpfThread.Start();
-            // Blocks the caller until the renderer exists on the STA thread. If the thread throws
-            // before Set, this wait never returns.
+            // Blocks the caller until the renderer exists on the STA thread, or could not be made.
             _wpfReady.Wait();
         }
 
@@ -119,7 +131,7 @@ namespace Prinotix.AssetAI
                     var connector = CreateColorProviderConnector(db, settings);
                     // Each database gets its own colour provider, backed by either a MySQL or a
                     // SQLite connector chosen from its settings.
-                    var colorProvider = new ColorProvider(connector, 2);
+                    var colorProvider = new Manager.ColorProvider.ColorProvider(connector, 2);
 
                     databaseTargets.Add(new DatabaseTarget
                     {
@@ -294,7 +306,7 @@ namespace Prinotix.AssetAI
             {
                 var dbName = Product.GetDatabaseName(plugin, "prinotix_");
                 var dbClass = settings.DataBase;
-                return new MySqlConnector(dbClass.Host, dbClass.Port, dbClass.User, dbClass.Password, dbName, tables: true);
+                return new MySqlConnector(dbClass.Host, dbClass.Port, dbClass.User, dbClass.Password, dbName, true);
             }
             else
             {
@@ -472,7 +484,7 @@ namespace Prinotix.AssetAI
             }
 
             // Check if a thumbnail was previously generated for this file
-            var thumbPath = Formats.GetThumbPath(file);
+            var thumbPath = ImageStorage.ThumbHelper.GetThumbFilePath(file);
             if (System.IO.File.Exists(thumbPath))
             {
                 return thumbPath;
@@ -538,7 +550,7 @@ namespace Prinotix.AssetAI
                                 {
                                     // Always mark as Complete even if classification produced no results.
                                     // This prevents the file from being re-queued forever on every analyze.
-                                    UpdateDatabase(connection, itemId, Classification.Complete, null);
+                                    UpdateClassification(itemId, Classification.Complete, connection, null);
                                     uncategorizedCount++;
                                     continue;
                                 }
@@ -691,7 +703,7 @@ namespace Prinotix.AssetAI
 
                             // Preview type + date_modified already updated in InsertOrGetFileData above.
                             // Final UPDATE sets classification status + embedding.
-                            UpdateDatabase(connection, itemId, classType, data.Embedding);
+                            UpdateClassification(itemId, classType, connection, data.Embedding);
                         }
                         catch (Exception inner) {
                             // The file still receives a status row, Empty, after the failure. Its
@@ -702,7 +714,7 @@ namespace Prinotix.AssetAI
                             Logging.Instance.Error(inner, err);
 
                             // Make sure something is stored even on mid-file failure.
-                            UpdateDatabase(connection, itemId, Classification.Empty, null);
+                            UpdateClassification(itemId, Classification.Empty, connection, null);
                             batchErrorCount++;
                         }
                     } // end foreach (var data in batch)

@@ -8,14 +8,13 @@ using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
-using Prinotix.Logging;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxOps;
 using Prinotix.Settings;
-using Prinotix.Shared.AssetAI;
+using static Prinotix.Shared.AssetAI;
 using Prinotix.Thumbnail.InteractiveRender;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,6 +27,7 @@ using Prinotix.Shared;
 using System.Globalization;
 using System.IO;
 using Shortcut = Prinotix.Configuration.Shortcut;
+using Constants = Prinotix.Shared.AssetAI.Constants;
 
 namespace Prinotix.Manager.Controls.ManagerContextMenu
 {

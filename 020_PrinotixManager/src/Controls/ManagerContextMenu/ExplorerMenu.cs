@@ -11,7 +11,6 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Commands.Archiving;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
@@ -305,7 +304,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				_exportToLdtMenuItem.Enabled = photometry.Any(file => file.EndsWith(".ies", StringComparison.OrdinalIgnoreCase));
 
 				var isMaterialList = _currentList?.TreeView != null
-				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Objects);
+				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Models);
 				filterSimilarMenuItem.Visible = toolStripSeparatorFindSimilar.Visible = findSimilarMenuItem.Visible = isMaterialList;
 
 				var assetFilters = PluginContext?.Config?.AssetFilters;

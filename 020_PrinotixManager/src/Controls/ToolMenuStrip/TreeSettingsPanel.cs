@@ -8,7 +8,6 @@ using Prinotix.DataBase;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Jpegs;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.ColorProvider.Connectors;
 using Prinotix.Manager.ColorProvider.Models.Enums;
@@ -21,6 +20,7 @@ using ListView = System.Windows.Forms.ListView;
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
     using Prinotix.Manager.Localization.Properties;
+    using Tables = Prinotix.DataBase.Tables;
 	public partial class TreeSettingsPanel : UserControl
 	{
 		private PluginContext _properties;
