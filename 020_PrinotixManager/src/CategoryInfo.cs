@@ -266,7 +266,7 @@ namespace Prinotix.Manager
                         }
                         else
                         {
-                            listView.AssetCategory = AssetCategory.General;
+                            listView.AssetCategory = AssetCategory.AllTypes;
                         }
                     }
                     break;

@@ -29,6 +29,7 @@ using Prinotix.ImageStorage;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
+using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager
 {
@@ -107,7 +108,7 @@ namespace Prinotix.Manager
 		{
 			// The wait message appears only for drops from a DragDropHandler onto a
 			// material-libraries tree, and never for the Favorites node.
-			if (CurrentTreeView != null && CurrentTreeView.Type == AssetCategory.MaterialsLibraries
+			if (CurrentTreeView != null && CurrentTreeView.Type == AssetCategory.Materials
 			                            && sender is DragDropHandler && e.Node is not Favorites) {
 				string message = string.Concat("Search for material libraries", Environment.NewLine, "Please Wait...");
 				PushStatusMessage("Please Wait...", ADD_FILES_PORTION, message);

@@ -523,7 +523,7 @@ namespace Prinotix.Manager
         {
             get
             {
-                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Prinotix.Configuration.AssetCategory.Assets;
+                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Prinotix.Configuration.AssetCategory.AssetTracking;
                 return CurrentCategoryInfo.TreeView.Type;
             }
         }

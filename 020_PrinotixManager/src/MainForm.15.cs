@@ -377,7 +377,7 @@ namespace Prinotix.Manager
                 menuStrip = this.ExplorerUtilityToolStrip.ExplorerMenuStrip;
                 // The open-file drop-down is disabled only for the SME category in the explorer.
                 // On the asset tab it is always enabled.
-                ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.SME;
+                ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.MaterialEditorLibrary;
                 ExplorerUtilityToolStrip.AddFileDropDown(ExplorerNavigationPanel.OpenFileDropDown);
             }
             else
@@ -566,7 +566,7 @@ namespace Prinotix.Manager
 
             ImageSizeSlider.Value = CurrentCategoryInfo.ImageSize;
 
-            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.SME;
+            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.MaterialEditorLibrary;
             ExplorerNavigationPanel.AddressComboBox.UpdateNode(null, false);
 
             CurrentCategoryInfo.RestoreSettings(ExplorerFilesList);
@@ -589,7 +589,7 @@ namespace Prinotix.Manager
             UpdateViewStyleButton();
 
             ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null 
-                || CurrentTreeView.Type != AssetCategory.SME
+                || CurrentTreeView.Type != AssetCategory.MaterialEditorLibrary
                 || CurrentList == AssetFilesList && AssetFilesList != null;
 
             ExplorerFilesList.EndUpdateRefresh(true);
@@ -618,7 +618,7 @@ namespace Prinotix.Manager
             }
             // Set again after RestoreSettings and the layout pass, so the address box ends up
             // enabled only outside SME.
-            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.SME;
+            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.MaterialEditorLibrary;
             StatusDataPanel.UpdateCurrentList(ExplorerFilesList, currTreeView.Type, -1, !this.BeforeLoad);
             ExplorerNavigationPanel.UpdateSearchPlaceholder();
             ExplorerUtilityToolStrip.UpdateFilterPlaceholder();
@@ -638,7 +638,7 @@ namespace Prinotix.Manager
                     return true;
                 }
 
-                return treeview.Type == AssetCategory.SME && treeview.Nodes.Count <= 1;
+                return treeview.Type == AssetCategory.MaterialEditorLibrary && treeview.Nodes.Count <= 1;
             }
         }
 

@@ -453,7 +453,7 @@ public sealed partial class MainForm : MainFormBase
 
     private void ExplorerFilesList_DragLeave(object sender, EventArgs e)
     {
-        if (CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.ImageStorage)
+        if (CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Textures)
         {
             PushStatusMessage("Hold Shift-key for use standard method of drag&drop", 2000);
         }

@@ -273,12 +273,12 @@ namespace Prinotix.Manager {
                                     }
                                     break;
                                 }
-                            case AssetCategory.Files: {
-                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Files, path)));
+                            case AssetCategory.Explorer: {
+                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Explorer, path)));
                                     break;
                                 }
-                            case AssetCategory.Audios: {
-                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Audios, path)));
+                            case AssetCategory.Audio: {
+                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Audio, path)));
                                     break;
                                 }
                         }

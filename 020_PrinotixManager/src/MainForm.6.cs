@@ -552,22 +552,22 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void TurnOffComplexFilters(AssetFilter[] filters = null)
     {
-        if (filters == null || filters.Contains(AssetFilter.ColorsByImage))
+        if (filters == null || filters.Contains(AssetFilter.Color))
         {
             if (PluginContext.Config.AssetFilters.EnableFilterColorsByImage)
             {
                 PluginContext.Config.AssetFilters.EnableFilterColors = false;
-                PluginContext.Config.AssetFilters.ClearFilters(AssetFilter.ColorsByImage);
-                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.ColorsByImage));
+                PluginContext.Config.AssetFilters.ClearFilters(AssetFilter.Color);
+                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.Color));
             }
         }
 
-        if (filters == null || filters.Contains(AssetFilter.SimilarObject))
+        if (filters == null || filters.Contains(AssetFilter.Embedding))
         {
             if (PluginContext.Config.AssetFilters.FilterSimilarObjects)
             {
                 FindSimilarObjects.ClearImageEmbeddingFilter(PluginContext.Config.AssetFilters);
-                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.SimilarObject));
+                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.Embedding));
             }
         }
     }

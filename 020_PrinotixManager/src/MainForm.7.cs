@@ -69,7 +69,7 @@ public sealed partial class MainForm : MainFormBase
         this.PluginContext.Config.AssetFilters.EnableFilterColors = false;
         this.PluginContext.Config.AssetFilters.EnableFilterColorLabels = false;
         FindSimilarObjects.ClearEmbeddingFilter(this.PluginContext.Config.AssetFilters, ExplorerFilesList);
-        this.PluginContext.Config.AssetFilters.Update(AssetFilter.Additional, FilterHas.Query, false);
+        this.PluginContext.Config.AssetFilters.Update(AssetFilter.Additional, FilterHas.Advanced, false);
         ExplorerUtilityToolStrip.TextBoxFilter.Text = string.Empty;
         ExplorerUtilityToolStrip.ApplyFilters();
         ExplorerFilesList.ResumeDrawing(true);
@@ -99,7 +99,7 @@ public sealed partial class MainForm : MainFormBase
 
         // Inventory items may not have their controls yet. The filter checks need them, so they
         // are created first.
-        if (CurrentTreeView.Type == AssetCategory.Inventory)
+        if (CurrentTreeView.Type == AssetCategory.Catalog)
         {
             foreach (ListItemBase listItem in e.Items)
             {
@@ -422,7 +422,7 @@ public sealed partial class MainForm : MainFormBase
 
             switch (CurrentCategoryInfo.TreeView.Type)
             {
-                case AssetCategory.Maxscripts:
+                case AssetCategory.Scripts:
                     if (e.NextNode is null)
                     {
                         break;

@@ -27,6 +27,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager;
 

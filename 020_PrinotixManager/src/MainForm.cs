@@ -359,7 +359,7 @@ namespace Prinotix.Manager
                 this.InvokeIfNeeded(() =>
                 {
                     FindSimilarObjects.ClearTextVectorFilter(filters, this.ExplorerFilesList);
-                    AssetFilters.RaiseFiltersChanged(this, AssetFilter.Similarity);
+                    AssetFilters.RaiseFiltersChanged(this, AssetFilter.Embedding);
                 });
                 // Filters are re-applied only when a text-vector filter was actually active. A
                 // clear that only cancels a pending query does not re-run filtering.

@@ -62,7 +62,7 @@ namespace Prinotix.Manager
 		/// Raises AssetTabPageChanged only when there are subscribers; prevCategory defaults to
 		/// Undefined when the caller has no previous tab.
 		/// </summary>
-		internal void OnAssetTabPageChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.Undefined)
+		internal void OnAssetTabPageChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.None)
 		{
 			if (AssetTabPageChanged != null)
 			{
@@ -71,7 +71,7 @@ namespace Prinotix.Manager
 			}
 		}
 
-		internal void OnCategoryChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.Undefined)
+		internal void OnCategoryChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.None)
 		{
 			if (CategoryChanged != null)
 			{

@@ -529,7 +529,7 @@ namespace Prinotix.Manager
                 }
             }
 
-            var search = new Search(AssetCategory.Assets);
+            var search = new Search(AssetCategory.AssetTracking);
             search.FoundItems += searchClass_FoundItems;
             search.FilterFile += SearchClass_IsFilterItem;
             search.Completed += SearchClass_Completed;
@@ -1134,7 +1134,7 @@ namespace Prinotix.Manager
             static bool _allowMessage = true;
             public static string GetDirectoryNameByAsset(AssetData.AssetData asset, AssetCategory assetType, RelinkSettings settings)
             {
-                if (settings == null || assetType == AssetCategory.Assets) return string.Empty;
+                if (settings == null || assetType == AssetCategory.AssetTracking) return string.Empty;
                 if (settings.EnableSortModels == false && assetType == AssetCategory.Model ||
                     settings.EnableSortMaterials == false && assetType == AssetCategory.Material ||
                     settings.GetActiveSortSettings().Count == 0) return string.Empty;

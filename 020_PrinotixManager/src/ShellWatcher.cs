@@ -979,7 +979,7 @@ namespace Prinotix.Manager
         {
             // The settings page stops watching. Any other page restarts it and moves the label
             // edit hook to the new tree.
-            if (e.NewCategory == AssetCategory.Settings)
+            if (e.NewCategory == AssetCategory.Systems)
             {
                 Stop();
                 return;

@@ -196,10 +196,10 @@ namespace Prinotix.Manager
         private static bool IsUserDescriptionSupport(AssetCategory type)
         {
             return type.HasAnyEnum(
-                AssetCategory.Projects,
+                AssetCategory.Project,
                 AssetCategory.Materials,
-                AssetCategory.Categories,
-                AssetCategory.Preview);
+                AssetCategory.Catalog,
+                AssetCategory.Bitmap);
         }
 
         /// <summary>

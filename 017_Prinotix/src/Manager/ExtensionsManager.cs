@@ -79,7 +79,7 @@ namespace Prinotix.Manager
                         extensions = extensions.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 
                         break;
-                    case AssetCategory.Matlib:
+                    case AssetCategory.Materials:
 
                         extensions = GetMatlibExtensions();
                         extensions.AddRange(additionalExtensions);

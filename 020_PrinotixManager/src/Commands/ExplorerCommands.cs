@@ -356,7 +356,7 @@ namespace Prinotix.Manager.Commands
 			result = -1;
 			// Scans backwards from FileType, so the highest matching category wins; items matching
 			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.FileType); i >= 0; i--)
+			for (int i = enums.IndexOf(AssetCategory.File); i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{

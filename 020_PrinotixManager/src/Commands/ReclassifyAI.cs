@@ -25,6 +25,7 @@ using Control = System.Windows.Forms.Control;
 namespace Prinotix.Manager.Commands
 {
     using Prinotix.Manager.Localization.Properties;
+    using AssetAI = Prinotix.Shared.AssetAI;
 
     internal class ReclassifyAI : EditCommand
     {

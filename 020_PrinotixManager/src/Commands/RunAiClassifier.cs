@@ -10,6 +10,7 @@ using Prinotix.Shared;
 namespace Prinotix.Manager.Commands
 {
     using Prinotix.Manager.Localization.Properties;
+    using AssetAI = Prinotix.Shared.AssetAI;
     /// <summary>
     /// Launches the AssetAI tray application and asks it to open its window.
     /// </summary>

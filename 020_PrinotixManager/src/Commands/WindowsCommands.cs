@@ -471,7 +471,7 @@ namespace Prinotix.Manager.Commands
                 {
                     case Prinotix.Configuration.AssetCategory.Material:
                     case Prinotix.Configuration.AssetCategory.Map:
-                    case Prinotix.Configuration.AssetCategory.VideoPost:
+                    case Prinotix.Configuration.AssetCategory.POST_PROCESS:
                         break;
 
                     default:
@@ -563,9 +563,9 @@ namespace Prinotix.Manager.Commands
                     {
                         fileType = Prinotix.Configuration.AssetCategory.Map;
                     }
-                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.VideoPost, file))
+                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.POST_PROCESS, file))
                     {
-                        fileType = Prinotix.Configuration.AssetCategory.VideoPost;
+                        fileType = Prinotix.Configuration.AssetCategory.POST_PROCESS;
                     }
 
                     if (fileType == (Prinotix.Configuration.AssetCategory)(-1)) continue;

@@ -45,7 +45,7 @@ namespace Prinotix.Manager.Controls
             this.linkLabelExcludeReplace = linkLabelExcludeReplace;
             // Distribution panels hide the sort label, but it still gets its click handler and
             // tooltip below.
-            if (assetType == AssetCategory.Distribution)
+            if (assetType == AssetCategory.Unknown)
             {
                 this.linkLabelSort.Hide();
             }

@@ -292,7 +292,7 @@ public sealed partial class ExplorerPanel : UserControl
 		_parentForm.Shown += MainForm_Shown;
 		// Runs the category handler once straight away, so the layout and panel visibility match
 		// the current tree before any real category change happens.
-		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.MplScripts);
+		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.Scripts);
 		MainForm_CategoryChanged(explorerListView.TreeView, e);
 		// The object placement settings file lives beside the configuration file.
 		string path = AssetPath.Combine(AssetPath.GetDirectoryName(_properties.Paths.ConfigFile), "ObjectsPlace.ini");

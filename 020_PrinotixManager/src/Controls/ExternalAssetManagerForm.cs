@@ -731,7 +731,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 				return;
 			}
 		}
-		searchClass = new Search(AssetCategory.ExternalAssets);
+		searchClass = new Search(AssetCategory.AssetTracking);
 		searchClass.FoundItems += searchClass_FoundItems;
 		searchClass.FilterFile += SearchClass_IsFilterItem;
 		searchClass.SetParentFile(ParentFile);

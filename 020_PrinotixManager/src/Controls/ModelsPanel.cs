@@ -122,7 +122,7 @@ namespace Prinotix.Manager.Controls
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseExisting, chkUseExistingMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ReplaceExisting, chkReplaceExistingMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.RenameNew, chkRenameNewMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ShowDialog, chkShowDialog);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AskUser, chkShowDialog);
             }
         }
 
@@ -165,8 +165,8 @@ namespace Prinotix.Manager.Controls
             var merge = MergeOptionButton(Setting.Properties.MergeOptions.SceneMaterialMerge);
             if (merge == null)
             {
-                Setting.Properties.MergeOptions.SceneMaterialMerge = MaterialMerge.ShowDialog;
-                merge = MergeOptionButton(MaterialMerge.ShowDialog);
+                Setting.Properties.MergeOptions.SceneMaterialMerge = MaterialMerge.AskUser;
+                merge = MergeOptionButton(MaterialMerge.AskUser);
             }
 
             merge.Checked = true;
@@ -202,8 +202,8 @@ namespace Prinotix.Manager.Controls
             var merge = MergeOptionButton(Setting.Properties.MergeOptions.SceneMaterialMerge);
             if (merge == null)
             {
-                Setting.Properties.MergeOptions.SceneMaterialMerge = MaterialMerge.ShowDialog;
-                merge = MergeOptionButton(MaterialMerge.ShowDialog);
+                Setting.Properties.MergeOptions.SceneMaterialMerge = MaterialMerge.AskUser;
+                merge = MergeOptionButton(MaterialMerge.AskUser);
             }
 
             // When the right button is already checked, the handlers stay attached and nothing

@@ -90,6 +90,11 @@ namespace Prinotix.Forms
                 item.ToolTipText = caption;
         }
 
+        /// <summary>
+        /// The item shows the tooltip text it holds (the main window sets it when it localizes).
+        /// </summary>
+        public void SetToolTip(ToolStripItem item) => SetToolTip(item, item?.ToolTipText);
+
         public new void Show(string text, IWin32Window window, Point point, int duration)
         {
             _shownOn = window;

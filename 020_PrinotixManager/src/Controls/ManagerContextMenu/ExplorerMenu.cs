@@ -379,10 +379,10 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 			clearFilterByColorMenuItem.Click += (s, e) =>
 			{
 				PluginContext.Config.AssetFilters.EnableFilterColors = false;
-				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.ImageColors);
+				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.Color);
 				// Filter listeners are notified on the UI thread before the list re-applies its
 				// filters.
-				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.ImageColors));
+				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.Color));
 				Form?.ApplyFilters();
 			};
 

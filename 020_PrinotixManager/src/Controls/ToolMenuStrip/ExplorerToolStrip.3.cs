@@ -298,17 +298,17 @@ public partial class ExplorerToolStrip : UserControl
     {
         switch (filter)
         {
-            case AssetFilter.ColorLabels:
+            case AssetFilter.ColorLabel:
                 colorLabelMenuItem.Checked = _properties.Config.AssetFilters.EnableFilterColorLabels;
                 break;
-            case AssetFilter.Category:
+            case AssetFilter.Categories:
                 categoryMenuItem.Checked =
-                    _properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Category);
+                    _properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Categories);
                 break;
-            case AssetFilter.Colors:
+            case AssetFilter.Color:
                 colorsMenuItem.Checked = _properties.Config.AssetFilters.EnableFilterColors;
                 break;
-            case AssetFilter.SimilarObjects:
+            case AssetFilter.Embedding:
                 similarObjectsMenuItem.Checked =
                     _properties.Config.AssetFilters.FilterSimilarObjects;
                 break;

@@ -283,7 +283,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Textures;
 
-            explorer_IES_button.Visible = e.NewCategory == AssetCategory.PhotometricLights;
+            explorer_IES_button.Visible = e.NewCategory == AssetCategory.IES;
 
             // load filter history
             TextBoxFilter.AutoCompleteCustomSource.Clear();
