@@ -37,9 +37,8 @@ namespace Prinotix.Configuration
 		MaxFiles = 1 << 24,
 		MaxFilesRecursively = 1 << 25,
 		AllTypes = 1 << 26,
-		// The singular names that most of the code uses.
+		// The singular name that most of the code uses.
 		Model = Models,
-		Material = Materials,
 		// The renamer's (030), the AI folder namer's (020) and the collector's (017) catch-all.
 		Other = 1 << 27,
 		// The main window's (020) tree and tab kinds: 3ds Max's plug-in classes, the project, the

@@ -117,7 +117,7 @@ namespace Prinotix.Manager
         public CategoryPanel FilterPanelCategory { get; }
         public Forms.SplitContainerAdvanced Splitter { get; private set; }
 
-        public AssetCategory AssetFilter = AssetCategory.Material | AssetCategory.MaterialEditorLibrary | AssetCategory.Plugin | AssetCategory.Scene;
+        public AssetCategory AssetFilter = AssetCategory.Materials | AssetCategory.MaterialEditorLibrary | AssetCategory.Plugin | AssetCategory.Scene;
         public bool GalleryOpen { get; private set; }
 
         public int GalleryWidth { get; private set; }
@@ -258,9 +258,9 @@ namespace Prinotix.Manager
 
             switch (TreeView.Type)
             {
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     {
-                        if (AssetFilter.HasFlag(AssetCategory.Material))
+                        if (AssetFilter.HasFlag(AssetCategory.Materials))
                         {
                             listView.AssetCategory = TreeView.Type;
                         }

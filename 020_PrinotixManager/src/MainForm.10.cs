@@ -240,7 +240,7 @@ namespace Prinotix.Manager
             // would produce "IN()".
             var categoriesStr = string.Join(",", categories);
             
-            if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+            if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
             {
                 foreach (var materialListItem in selItems.OfType<MaterialListItem>().ToArray())
                 {
@@ -324,7 +324,7 @@ namespace Prinotix.Manager
             foreach (var categoryId in categories)
             {
                 FolderBase folderNode = CurrentCategoryInfo.CatTreeView.FindNode(categoryId);
-                if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+                if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
                 {
                     var dragDropHandler = DragDropHandler.GetDragDropHandler(CurrentCategoryInfo.CatTreeView, folderNode);
                     // Items are grouped by their parent library, because each DragData carries a

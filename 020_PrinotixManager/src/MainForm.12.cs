@@ -576,7 +576,7 @@ namespace Prinotix.Manager
 			}
 
 			// Materials bypass the buffer and the debounce and are added as each batch arrives.
-			if (e.Filter == AssetCategory.Material)
+			if (e.Filter == AssetCategory.Materials)
 			{
 				List<ListItemBase> items =
 					e.FoundItems.Cast<ListItemBase>().ToList();
@@ -933,7 +933,7 @@ namespace Prinotix.Manager
 						searchClass.ItemsAccuracyCounter,
 						searchClass.Cancelled);
 
-					if (searchAssetTypeFilter != AssetCategory.Material)
+					if (searchAssetTypeFilter != AssetCategory.Materials)
 						StatusDataPanel.InfoPanelLabelText = string.Format(Resources.MainForm_ObjectsCount, ExplorerFilesList.Items.Count);
 
 					if (finishedEventArgs.FoundItems.Length == 0)
@@ -966,7 +966,7 @@ namespace Prinotix.Manager
 
 					UpdateControlsAppearance();
 
-					if (searchAssetTypeFilter == AssetCategory.Material)
+					if (searchAssetTypeFilter == AssetCategory.Materials)
 						FindEmbeddedMatOnDisk(searchClass);
 
 			}

@@ -126,7 +126,7 @@ public sealed partial class MainForm : MainFormBase
 
 	private void AddRecentItems(ref RecentItemsContext context)
 	{
-		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
 			List<MatItemData> list = GetMaterialItems(context.recentNode);
 			MaterialCategoriesDragDropHandler materialCategoriesDragDropHandler = new MaterialCategoriesDragDropHandler(CurrentCategoryInfo.CatTreeView, (FolderBase)context.recentNode);
@@ -218,7 +218,7 @@ public sealed partial class MainForm : MainFormBase
 	/// </summary>
 	private bool TrimRecentItems(ref RecentItemsContext context)
 	{
-		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
 			List<MatItemData> list = GetMaterialItems(context.recentNode);
 			if (list.Count <= 25)
@@ -539,7 +539,7 @@ public sealed partial class MainForm : MainFormBase
 
 		public void AddAdvancedMtlLibs()
 		{
-			if (_treeview.Type != AssetCategory.Material || !System.IO.File.Exists(_iniFile))
+			if (_treeview.Type != AssetCategory.Materials || !System.IO.File.Exists(_iniFile))
 			{
 				return;
 			}

@@ -219,7 +219,7 @@ namespace Prinotix.Manager
 
                 // Materials bypass the timed chunking: the whole buffer is flushed, expanded into
                 // sub-items and inserted at once.
-                if (e.Filter == AssetCategory.Material)
+                if (e.Filter == AssetCategory.Materials)
                 {
                     var flattenedMats = itemsPortion.Flush()
                         .Cast<ListItemBase>()

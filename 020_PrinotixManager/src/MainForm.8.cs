@@ -95,7 +95,7 @@ public sealed partial class MainForm : MainFormBase
         bool flag = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
-        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Material && !e.FilterMode)
+        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
         {
             if (((TreeNode)e.CurrentNode).Nodes.Count == 0)
             {
@@ -368,7 +368,7 @@ public sealed partial class MainForm : MainFormBase
                 MaxScript.OnInsertModel(shellListView, dd);
             }
         }
-        else if (ItemsFilter.FilterItem(AssetCategory.Material, listItemBase) || ItemsFilter.FilterItem(AssetCategory.Textures, listItemBase))
+        else if (ItemsFilter.FilterItem(AssetCategory.Materials, listItemBase) || ItemsFilter.FilterItem(AssetCategory.Textures, listItemBase))
         {
             CommandManager.GetCommand(base.Plugin, CommandNames.OpenInExternalApplication)?.Execute();
         }
@@ -565,7 +565,7 @@ public sealed partial class MainForm : MainFormBase
     {
         // Dropping files is allowed only onto a material library, in the material tree, when
         // scanned materials are supported. DragOver and DragDrop use the same checks.
-        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Material || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
+        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Materials || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
         {
             return;
         }
@@ -583,7 +583,7 @@ public sealed partial class MainForm : MainFormBase
 
     private void ExplorerFilesList_DragDrop(object sender, DragEventArgs e)
     {
-        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Material || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
+        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Materials || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
         {
             return;
         }

@@ -161,7 +161,7 @@ namespace Prinotix.Manager
                     {
                         // Material selections are not opened in Windows Explorer. They fall
                         // through to the current folder when the list is a shell list.
-                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Prinotix.Configuration.AssetCategory.Material)
+                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Prinotix.Configuration.AssetCategory.Materials)
                         {
                             new Commands.BrowseInWindowsExplorer(Plugin, CurrentList)?.Execute();
                         }

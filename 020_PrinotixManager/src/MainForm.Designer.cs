@@ -164,7 +164,7 @@ namespace Prinotix.Manager
       this._Materials.Enabled = true;
       this._Materials.Name = "Materials";
       this._Materials.Text = "Materials";
-      this._Materials.Tag = Prinotix.Configuration.AssetCategory.Material;
+      this._Materials.Tag = Prinotix.Configuration.AssetCategory.Materials;
       this._Materials.Dock = System.Windows.Forms.DockStyle.Fill;
       this._Materials.Location = new System.Drawing.Point(21, 0);
       // 

@@ -59,7 +59,7 @@ namespace Prinotix.Manager
             // Material favorites are served entirely from the database, so the list view's own
             // enumeration is suppressed by setting Handled.
             if (e.Node is Favorites favNode && favNode.TreeView is TreeviewAsset tv &&
-                tv.Type == AssetCategory.Material) {
+                tv.Type == AssetCategory.Materials) {
                 e.ListItems.AddRange(GetMaterialItems(favNode));
                 e.Handled = true;
                 return;
@@ -155,7 +155,7 @@ namespace Prinotix.Manager
                 // The early returns inside try still run the finally block; snapshots is null at
                 // that point, so nothing is disposed twice.
                 if (isDisposed || _properties?.DataBase == null) return;
-                if (_listView.TreeView?.Type != AssetCategory.Material ||
+                if (_listView.TreeView?.Type != AssetCategory.Materials ||
         _listView.CurrentNode is not MaterialLibrary node) return;
                 if (!File.Exists(node.Name)) return;
                 // Capture live rendered previews now, because the list and its images are
@@ -210,7 +210,7 @@ namespace Prinotix.Manager
         }
 
         private void ListView_BeforeNavigate(object sender, NavigateEventArgs e) {
-            if (_listView.TreeView?.Type != AssetCategory.Material || _listView.CurrentNode is not MaterialLibrary) return;
+            if (_listView.TreeView?.Type != AssetCategory.Materials || _listView.CurrentNode is not MaterialLibrary) return;
             // The cast throws if the list holds any item that is not a MaterialListItem.
             var items = _listView.GetAllItems(false).Cast<MaterialListItem>().ToArray();
             if (items.Length == 0) return;

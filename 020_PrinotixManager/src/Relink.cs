@@ -1087,7 +1087,7 @@ namespace Prinotix.Manager
                     fileMask = fileMask.TrimEnd('|');
 
                     break;
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     // The material mask is lower-cased, so the caller needs to match without
                     // regard to case.
                     fileMask = @"\.mat$|\." + Extensions.MatLIbType.materiallibrary + @"$";
@@ -1136,7 +1136,7 @@ namespace Prinotix.Manager
             {
                 if (settings == null || assetType == AssetCategory.AssetTracking) return string.Empty;
                 if (settings.EnableSortModels == false && assetType == AssetCategory.Model ||
-                    settings.EnableSortMaterials == false && assetType == AssetCategory.Material ||
+                    settings.EnableSortMaterials == false && assetType == AssetCategory.Materials ||
                     settings.GetActiveSortSettings().Count == 0) return string.Empty;
 
                 // Only xref scenes are sorted. A top-level scene stays at the archive root.

@@ -101,7 +101,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
         /// its casing.
         /// </summary>
         readonly HashSet<string> _withoutPreviewFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        AssetCategory _galleryCategory = AssetCategory.Material;
+        AssetCategory _galleryCategory = AssetCategory.Materials;
         SearchDirs searchDirsData;
         bool _processing = false;
 

@@ -107,7 +107,7 @@ namespace Prinotix.Manager
             _batchListTypes = new Dictionary<AssetCategory, BatchlistType>
             {
                 { AssetCategory.Model, new BatchlistType(AssetCategory.Model, this) },
-                { AssetCategory.Material, new BatchlistType(AssetCategory.Material, this) },
+                { AssetCategory.Materials, new BatchlistType(AssetCategory.Materials, this) },
             };
 
             CheckBoxEnableBatchAssetTracking.Checked = Settings.Relink.EnableAssetTracking;

@@ -98,7 +98,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            if (this.ListView.TreeView.Type == AssetCategory.Material)
+            if (this.ListView.TreeView.Type == AssetCategory.Materials)
             {
                 this.Visible = true;
             }
@@ -149,7 +149,7 @@ namespace Prinotix.Manager.Commands
                 var message = string.Empty;
                 if (this.ListView.SelectedIndices.Count != 1 && this.ListView.TreeView != null)
                 {
-                    message = this.ListView.TreeView.Type == AssetCategory.Material
+                    message = this.ListView.TreeView.Type == AssetCategory.Materials
                         ? Resources.Commands_PleaseSelectOneMaterialMessage
                         : Resources.Commands_PleaseSelectOneIesFileMessage;
                 }

@@ -231,7 +231,7 @@ namespace Prinotix.Manager.Commands
             else if (MainForm.CurrentList is ShellListView shList)
             {
                 // Material and AI trees, or lists with no tree, hide the command.
-                if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Material ||
+                if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials ||
                     shList.TreeView.Type == Prinotix.Configuration.AssetCategory.AI)
                 {
                     Enabled = false;

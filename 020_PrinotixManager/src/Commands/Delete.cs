@@ -109,7 +109,7 @@ public class Delete : EditCommand
             var node = control.CurrentNode;
             // Scene material folders never allow delete.
             Enabled = control.SelectedIndices.Count > 0 && node is not SceneMaterialFolder;
-            if (baseTree != null && baseTree.Type == AssetCategory.Material)
+            if (baseTree != null && baseTree.Type == AssetCategory.Materials)
             {
                 Caption = Localization.Properties.Resources.EditCommand_DeleteFromMaterialLibrary;
                 // Libraries with a specific type cannot be deleted from.

@@ -94,7 +94,7 @@ namespace Prinotix.Manager.Commands
 
 			var selectedItem = ListView.GetSelectedItem();
 			var shellItem = selectedItem as ShellListItem;
-			if (explorerList.TreeView?.Type == AssetCategory.Material)
+			if (explorerList.TreeView?.Type == AssetCategory.Materials)
 			{
 				Enabled = ListView.SelectedIndices.Count == 1;
 				if (Enabled)
@@ -341,7 +341,7 @@ namespace Prinotix.Manager.Commands
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
-					enums = new List<AssetCategory> { AssetCategory.Material, AssetCategory.Textures };
+					enums = new List<AssetCategory> { AssetCategory.Materials, AssetCategory.Textures };
 					break;
 				case Plugin.ProjectAttach:
 				case Plugin.ProjectPlacementSubMenu:
@@ -350,7 +350,7 @@ namespace Prinotix.Manager.Commands
 
 			if (item is MaterialListItem)
 			{
-				return enums.IndexOf(AssetCategory.Material);
+				return enums.IndexOf(AssetCategory.Materials);
 			}
 
 			result = -1;

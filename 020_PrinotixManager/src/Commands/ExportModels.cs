@@ -56,7 +56,7 @@ namespace Prinotix.Manager.Commands
             {
                 var item = ListView.Items[index] as ListItemBase;
                 // For a material export only .max files are collected; otherwise Filter decides.
-                if (object.Equals(exportIdentity, AssetCategory.Material))
+                if (object.Equals(exportIdentity, AssetCategory.Materials))
                 {
                     if (item != null && item.Name.EndsIgnoreCase(".max"))
                     {
@@ -91,7 +91,7 @@ namespace Prinotix.Manager.Commands
 
             MaxScript.OnExportModels(ListView, exportDir, exportIdentity, selection);
 
-            if (object.Equals(exportIdentity, AssetCategory.Material) && this.MainForm != null)
+            if (object.Equals(exportIdentity, AssetCategory.Materials) && this.MainForm != null)
             {
                 // If no .mat file exists in the export folder, the tree is left as it is.
                 if (System.IO.Directory.GetFiles(exportDir, "*.mat").Length == 0)
@@ -99,14 +99,14 @@ namespace Prinotix.Manager.Commands
                     return;
                 }
 
-                TreeviewAsset mat = this.MainForm.CategoryInfoDictionary[AssetCategory.Material]?.TreeView;
+                TreeviewAsset mat = this.MainForm.CategoryInfoDictionary[AssetCategory.Materials]?.TreeView;
 
                 // Update the Material Tree view
                 if (mat == null)
                 {
                     return;
                 }
-                this.MainForm.FillCategoryTreeView(AssetCategory.Material);
+                this.MainForm.FillCategoryTreeView(AssetCategory.Materials);
 
                 // After the refill, the folder is added at the root only if it is still missing
                 // from the tree; it is also registered in the database.

@@ -43,7 +43,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            if (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Material)
+            if (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials)
             {
                 var folder = ListView.CurrentNode;
                 if (folder == null)
@@ -88,7 +88,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Textures || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Material);
+            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Textures || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials);
 
             if (!Visible)
             {

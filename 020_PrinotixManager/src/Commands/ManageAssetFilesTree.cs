@@ -79,7 +79,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            Visible = DefaultTree != null && MainForm.CurrentCategory == Prinotix.Configuration.AssetCategory.Material;
+            Visible = DefaultTree != null && MainForm.CurrentCategory == Prinotix.Configuration.AssetCategory.Materials;
 
             if (!Visible)
             {

@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -276,7 +276,7 @@ namespace Prinotix.Manager.Commands
 
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -439,7 +439,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -667,7 +667,7 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState(bool fastLook = false)
         {
             Visible = TreeView.ListView.TreeView is not null &&
-                TreeView.ListView.TreeView.Type == AssetCategory.Material &&
+                TreeView.ListView.TreeView.Type == AssetCategory.Materials &&
                 TreeView.ListView.CurrentNode?.Parent is SceneMaterialFolder;
 
             if (!Visible)

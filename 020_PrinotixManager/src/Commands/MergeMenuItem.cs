@@ -28,7 +28,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            this.Visible = ListView.TreeView != null && ListView.TreeView.Type != AssetCategory.Material;
+            this.Visible = ListView.TreeView != null && ListView.TreeView.Type != AssetCategory.Materials;
 
             if (!this.Visible)
             {

@@ -222,8 +222,8 @@ namespace Prinotix.Manager.Commands
                 return false;
             }
 
-            Visible = TreeView.Type == AssetCategory.Material;
-            if (TreeView.Type != AssetCategory.Material)
+            Visible = TreeView.Type == AssetCategory.Materials;
+            if (TreeView.Type != AssetCategory.Materials)
             {
                 return false;
             }

@@ -198,7 +198,7 @@ namespace Prinotix.Manager.Commands
             }
 
             this.Visible = ListView.TreeView != null &&
-                ListView.TreeView.Type != AssetCategory.Material &&
+                ListView.TreeView.Type != AssetCategory.Materials &&
                 ListView.SelectedIndices.Count > 0;
 
             if (!this.Visible)

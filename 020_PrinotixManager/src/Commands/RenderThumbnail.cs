@@ -108,7 +108,7 @@ namespace Prinotix.Manager.Commands
 
                 // Materials render only in material trees and only for items flagged Template or
                 // Gallery.
-                if (canceled == false && this.ListView.TreeView.Type == AssetCategory.Material)
+                if (canceled == false && this.ListView.TreeView.Type == AssetCategory.Materials)
                 {
                     foreach (var selectedItem in this.ListView.SelectedIndices)
                     {
@@ -120,7 +120,7 @@ namespace Prinotix.Manager.Commands
                         }
                     }
 
-                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Material, materials, ref stringBuilder3, true);
+                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Materials, materials, ref stringBuilder3, true);
                 }
 
                 // Each non-empty render log is printed to the script listener as its own block

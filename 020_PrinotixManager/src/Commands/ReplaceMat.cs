@@ -107,7 +107,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            Visible = ListView.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Material && (ListView.CurrentNode?.Parent is SceneMaterialFolder);
+            Visible = ListView.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials && (ListView.CurrentNode?.Parent is SceneMaterialFolder);
             if (!Visible)
             {
                 Enabled = false;

@@ -68,7 +68,7 @@ namespace Prinotix.Manager.Commands
                 return false;
             }
 
-            Visible = ListView.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Material;
+            Visible = ListView.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials;
             if (!Visible)
             {
                 Enabled = false;

@@ -160,7 +160,7 @@ namespace Prinotix.Manager.Commands
             }
 
             var focusedNode = GetFocusedNode();
-            Visible = TreeView.Type == AssetCategory.Material && focusedNode is SceneMaterialFolder &&
+            Visible = TreeView.Type == AssetCategory.Materials && focusedNode is SceneMaterialFolder &&
                       focusedNode is IMaterialLibrary;
 
             if (!Visible)

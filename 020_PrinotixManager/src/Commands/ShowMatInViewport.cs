@@ -33,7 +33,7 @@ namespace Prinotix.Manager.Commands
 
             // Visible only for a material tree whose current node sits under a
             // SceneMaterialFolder.
-            Visible = ListView?.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Material && ((ListView?.CurrentNode)?.Parent is SceneMaterialFolder);
+            Visible = ListView?.TreeView != null && ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials && ((ListView?.CurrentNode)?.Parent is SceneMaterialFolder);
 
             if (!Visible)
             {

@@ -186,7 +186,7 @@ namespace Prinotix.Manager.Commands
                 TreeviewAsset view = shellList.TreeView;
                 // Hidden entirely in material views; the returned empty Arguments leaves Enabled
                 // unchanged from its previous value.
-                Visible = view != null && view.Type != Prinotix.Configuration.AssetCategory.Material;
+                Visible = view != null && view.Type != Prinotix.Configuration.AssetCategory.Materials;
                 if (!Visible)
                 {
                     return new Arguments();
@@ -333,7 +333,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeview = TargetTree;
-                Visible = treeview != null && treeview.Type == Prinotix.Configuration.AssetCategory.Material;
+                Visible = treeview != null && treeview.Type == Prinotix.Configuration.AssetCategory.Materials;
                 if (!Visible || IsSeveralTreeNodesProcessed())
                 {
                     Enabled = false;
@@ -370,7 +370,7 @@ namespace Prinotix.Manager.Commands
                 }
 
                 ShellListView shellList = (ShellListView)Subject;
-                Visible = shellList.TreeView != null && shellList.TreeView.Type != Prinotix.Configuration.AssetCategory.Material;
+                Visible = shellList.TreeView != null && shellList.TreeView.Type != Prinotix.Configuration.AssetCategory.Materials;
                 ShellListItem item2 = null;
                 if (shellList.SelectedIndices.Count == 1)
                 {
@@ -469,7 +469,7 @@ namespace Prinotix.Manager.Commands
                 // command and GetTreeNodes returns false.
                 switch (targetTree.Type)
                 {
-                    case Prinotix.Configuration.AssetCategory.Material:
+                    case Prinotix.Configuration.AssetCategory.Materials:
                     case Prinotix.Configuration.AssetCategory.Map:
                     case Prinotix.Configuration.AssetCategory.POST_PROCESS:
                         break;
@@ -518,7 +518,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeView = TargetTree;
-                if (treeView == null || !treeView.Type.HasAnyEnum(Prinotix.Configuration.AssetCategory.Material, Prinotix.Configuration.AssetCategory.Map))
+                if (treeView == null || !treeView.Type.HasAnyEnum(Prinotix.Configuration.AssetCategory.Materials, Prinotix.Configuration.AssetCategory.Map))
                 {
                     Enabled = false;
                     Visible = false;

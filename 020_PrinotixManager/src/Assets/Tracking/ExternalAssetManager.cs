@@ -98,7 +98,7 @@ internal class ExternalAssetManager
 		case AssetCategory.Max:
 			RelinkMaxFile();
 			break;
-		case AssetCategory.Material:
+		case AssetCategory.Materials:
 			RelinkMaterials();
 			break;
 		}
@@ -160,7 +160,7 @@ internal class ExternalAssetManager
 
 	private void RelinkMaterials()
 	{
-		AssetCategory assetCategory = AssetCategory.Material;
+		AssetCategory assetCategory = AssetCategory.Materials;
 		if ((int)RelinkType == 128)
 		{
 			return;
@@ -208,7 +208,7 @@ internal class ExternalAssetManager
 		{
 			return;
 		}
-		if (assetCategory == AssetCategory.Material && shellListView.CurrentNode is MaterialLibrary materialLibrary)
+		if (assetCategory == AssetCategory.Materials && shellListView.CurrentNode is MaterialLibrary materialLibrary)
 		{
 			// A library changed by relinking is saved back to its file.
 			MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, false);
@@ -236,9 +236,9 @@ internal class ExternalAssetManager
 	{
 		get
 		{
-			if (listViewBase is ShellListView shellListView && shellListView.TreeView != null && shellListView.TreeView.Type == AssetCategory.Material)
+			if (listViewBase is ShellListView shellListView && shellListView.TreeView != null && shellListView.TreeView.Type == AssetCategory.Materials)
 			{
-				return AssetCategory.Material;
+				return AssetCategory.Materials;
 			}
 			if ((listViewBase.GetSelectedItem() as ListItemBase)?.ItemData.Asset is MaxDataFile)
 			{
@@ -275,7 +275,7 @@ internal class ExternalAssetManager
 		{
 			return false;
 		}
-		if (RelinkType == AssetCategory.Material)
+		if (RelinkType == AssetCategory.Materials)
 		{
 			if (!(listViewBase is ShellListView shellListView))
 			{

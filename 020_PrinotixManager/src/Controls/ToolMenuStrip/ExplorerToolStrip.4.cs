@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             // Unlike the line above, this reads CurrentCategoryInfo and TreeView without null
             // checks.
-            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Material;
+            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Materials;
 
             // New recent items are built fresh on each opening and appended at the end, after the
             // marker items the removal loop stops at.
@@ -423,7 +423,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels));
                     break;
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials));
@@ -619,7 +619,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             foreach (var mat in matList)
             {
                 var button = new ToolStripMenuItemWithCommand() { Text = mat.DisplayText };
-                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Material)
+                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Materials)
                 {
                     Image thumbnail = null;
                     // Materials and nodes get the material placeholder image; any other super

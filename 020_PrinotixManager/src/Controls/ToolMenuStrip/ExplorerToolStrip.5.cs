@@ -245,7 +245,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             ResetIsolation();
 
             // Menu item for materials
-            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Material;
+            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Materials;
             SaveExportSelectedItem.Visible = MergeObjectsToScene.Visible = replace_object_button.Visible = e.NewCategory == AssetCategory.Models;
 
             //==================================
