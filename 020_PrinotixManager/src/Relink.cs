@@ -529,7 +529,7 @@ namespace Prinotix.Manager
                 }
             }
 
-            var search = new Search(AssetCategory.Assets);
+            var search = new Search(AssetCategory.AssetTracking);
             search.FoundItems += searchClass_FoundItems;
             search.FilterFile += SearchClass_IsFilterItem;
             search.Completed += SearchClass_Completed;
@@ -1087,7 +1087,7 @@ namespace Prinotix.Manager
                     fileMask = fileMask.TrimEnd('|');
 
                     break;
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     // The material mask is lower-cased, so the caller needs to match without
                     // regard to case.
                     fileMask = @"\.mat$|\." + Extensions.MatLIbType.materiallibrary + @"$";
@@ -1134,9 +1134,9 @@ namespace Prinotix.Manager
             static bool _allowMessage = true;
             public static string GetDirectoryNameByAsset(AssetData.AssetData asset, AssetCategory assetType, RelinkSettings settings)
             {
-                if (settings == null || assetType == AssetCategory.Assets) return string.Empty;
+                if (settings == null || assetType == AssetCategory.AssetTracking) return string.Empty;
                 if (settings.EnableSortModels == false && assetType == AssetCategory.Model ||
-                    settings.EnableSortMaterials == false && assetType == AssetCategory.Material ||
+                    settings.EnableSortMaterials == false && assetType == AssetCategory.Materials ||
                     settings.GetActiveSortSettings().Count == 0) return string.Empty;
 
                 // Only xref scenes are sorted. A top-level scene stays at the archive root.

@@ -94,7 +94,7 @@ namespace Prinotix.Manager.Commands
 
 			var selectedItem = ListView.GetSelectedItem();
 			var shellItem = selectedItem as ShellListItem;
-			if (explorerList.TreeView?.Type == AssetCategory.Material)
+			if (explorerList.TreeView?.Type == AssetCategory.Materials)
 			{
 				Enabled = ListView.SelectedIndices.Count == 1;
 				if (Enabled)
@@ -341,7 +341,7 @@ namespace Prinotix.Manager.Commands
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
-					enums = new List<AssetCategory> { AssetCategory.Material, AssetCategory.Textures };
+					enums = new List<AssetCategory> { AssetCategory.Materials, AssetCategory.Textures };
 					break;
 				case Plugin.ProjectAttach:
 				case Plugin.ProjectPlacementSubMenu:
@@ -350,13 +350,13 @@ namespace Prinotix.Manager.Commands
 
 			if (item is MaterialListItem)
 			{
-				return enums.IndexOf(AssetCategory.Material);
+				return enums.IndexOf(AssetCategory.Materials);
 			}
 
 			result = -1;
 			// Scans backwards from FileType, so the highest matching category wins; items matching
 			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.FileType); i >= 0; i--)
+			for (int i = enums.IndexOf(AssetCategory.File); i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{

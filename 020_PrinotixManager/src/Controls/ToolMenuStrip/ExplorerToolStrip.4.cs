@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             // Unlike the line above, this reads CurrentCategoryInfo and TreeView without null
             // checks.
-            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Material;
+            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Materials;
 
             // New recent items are built fresh on each opening and appended at the end, after the
             // marker items the removal loop stops at.
@@ -312,7 +312,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SimilarObjects);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Embedding);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -320,10 +320,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             if (e.ClickedItem == clearFilterByColor)
             {
                 _properties.Config.AssetFilters.EnableFilterColors = false;
-                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -423,7 +423,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels));
                     break;
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials));
@@ -433,7 +433,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures));
                     break;
-                case AssetCategory.IesProfiles:
+                case AssetCategory.IES:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES));
@@ -619,7 +619,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             foreach (var mat in matList)
             {
                 var button = new ToolStripMenuItemWithCommand() { Text = mat.DisplayText };
-                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Material)
+                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Materials)
                 {
                     Image thumbnail = null;
                     // Materials and nodes get the material placeholder image; any other super

@@ -245,7 +245,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             ResetIsolation();
 
             // Menu item for materials
-            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Material;
+            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Materials;
             SaveExportSelectedItem.Visible = MergeObjectsToScene.Visible = replace_object_button.Visible = e.NewCategory == AssetCategory.Models;
 
             //==================================
@@ -283,7 +283,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Textures;
 
-            explorer_IES_button.Visible = e.NewCategory == AssetCategory.PhotometricLights;
+            explorer_IES_button.Visible = e.NewCategory == AssetCategory.IES;
 
             // load filter history
             TextBoxFilter.AutoCompleteCustomSource.Clear();
