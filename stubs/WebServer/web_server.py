@@ -11,11 +11,15 @@ download sites in the .exe.config files):
 - the demo assets list (download_demo) is that folder's demo-assets.txt, one "path;version;brand"
   line per pack; a pack request (redirect=<site>/<path>) gets the file named after the path;
 - the demo subscription check answers with no active date: no subscription is ever paid;
-- the licence server always refuses an activation.
+- the licence server always refuses an activation;
+- a support request (029 SupportRequest, ?bug_report=1) uploads its report archive, which is kept in
+  that folder under its own name.
 
     python3 web_server.py --port 8071 --xml update.xml --files folder
 """
 import argparse
+import email
+import email.policy
 import os
 import sys
 import urllib.parse
@@ -25,7 +29,11 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
         length = int(self.headers.get("Content-Length") or 0)
-        form = {k: v[0] for k, v in urllib.parse.parse_qs(self.rfile.read(length).decode("ascii")).items()}
+        body = self.rfile.read(length)
+        if "bug_report" in urllib.parse.parse_qs(urllib.parse.urlparse(self.path).query):
+            self.save_upload(body)
+            return
+        form = {k: v[0] for k, v in urllib.parse.parse_qs(body.decode("ascii")).items()}
         print("post:", self.path, {k: v for k, v in form.items() if k != "license_key"}, flush=True)
         if "license_key" in form:
             self.send_error(403, "license refused")
@@ -40,6 +48,20 @@ class Handler(BaseHTTPRequestHandler):
                 self.reply(file.read(), "text/xml; charset=utf-8")
         else:
             self.send_error(400, "unknown request")
+
+    def save_upload(self, body):
+        head = ("Content-Type: " + self.headers.get("Content-Type", "") + "\r\n\r\n").encode("ascii")
+        message = email.message_from_bytes(head + body, policy=email.policy.HTTP)
+        files = [part for part in message.iter_parts() if part.get_filename()] if message.is_multipart() else []
+        for part in files:
+            name = os.path.basename(part.get_filename().replace("\\", "/"))
+            with open(os.path.join(self.server.files, name), "wb") as file:
+                file.write(part.get_payload(decode=True))
+            print("upload:", name, flush=True)
+        if files:
+            self.reply(b"received", "text/plain")
+        else:
+            self.send_error(400, "no file")
 
     def do_GET(self):
         url = urllib.parse.urlparse(self.path)
