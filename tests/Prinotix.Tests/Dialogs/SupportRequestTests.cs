@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Manager.Forms;
@@ -21,41 +21,36 @@ namespace Prinotix.Tests.Dialogs
                 var site = WebInfo.Site;
                 WebInfo.Site = server.Site;
                 var settings = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder("support"), "Settings")).FullName;
-                ExceptionDispatchInfo failure = null;
-                var thread = new Thread(() =>
+                var closed = false;
+                try
                 {
-                    try
+                    using (var form = new SupportRequest((int)Product.Plugin.ProjectManager_4, "4.2.0", Path.Combine(settings, "ProjectManager_4.config")))
+                    using (var reader = new System.Windows.Forms.Timer { Interval = 200 })
                     {
-                        using (var form = new SupportRequest((int)Product.Plugin.ProjectManager_4, "4.2.0", Path.Combine(settings, "ProjectManager_4.config")))
+                        form.FormClosed += (sender, e) => closed = true;
+                        form.Show();
+                        ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxName").Text = "Ann Tester";
+                        ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxEmail").Text = "ann@example.test";
+                        ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxDescription").Text = "The gallery does not refresh after a rename.";
+                        // The answer shown after the upload is closed as its reader would.
+                        reader.Tick += (sender, e) =>
                         {
-                            form.Show();
-                            ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxName").Text = "Ann Tester";
-                            ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxEmail").Text = "ann@example.test";
-                            ConvertImagesTests.Find<TextBox>(form, t => t.Name == "textBoxDescription").Text = "The gallery does not refresh after a rename.";
-                            // The answer shown after the upload is closed as its reader would.
-                            var reader = new System.Windows.Forms.Timer { Interval = 200 };
-                            reader.Tick += (sender, e) =>
-                            {
-                                foreach (var box in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
-                                    box.Close();
-                            };
-                            reader.Start();
-                            ConvertImagesTests.Find<Button>(form, b => b.Name == "buttonSend").PerformClick();
-                            Application.Run(form);
-                        }
+                            foreach (var box in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
+                                box.Close();
+                        };
+                        reader.Start();
+                        ConvertImagesTests.Find<Button>(form, b => b.Name == "buttonSend").PerformClick();
+                        // The upload ends on the window's thread; the window closes once it is through.
+                        for (var waited = Stopwatch.StartNew(); !closed && waited.Elapsed < TimeSpan.FromSeconds(60); Thread.Sleep(20))
+                            Application.DoEvents();
                     }
-                    catch (Exception e)
-                    {
-                        failure = ExceptionDispatchInfo.Capture(e);
-                    }
-                }) { IsBackground = true };
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                var ended = thread.Join(TimeSpan.FromSeconds(120));
-                WebInfo.Site = site;
+                }
+                finally
+                {
+                    WebInfo.Site = site;
+                }
 
-                Assert.True(ended, "the support request did not close after its upload");
-                failure?.Throw();
+                Assert.True(closed, "the support request did not close after its upload");
                 var report = Directory.GetFiles(Path.Combine(server.Folder, "files"), "ProjectManager_4_annexample.test_*.zip").Single();
                 using (var archive = ZipFile.OpenRead(report))
                     Assert.Contains(archive.Entries, entry => entry.FullName == "temp/Debug/ProjectManager_4_Summary.info");

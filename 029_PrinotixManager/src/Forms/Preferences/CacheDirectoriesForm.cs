@@ -134,12 +134,12 @@ namespace Prinotix.Manager.Forms.Preferences
             }
             treeViewDefaultDirectories.Nodes.AddRange(treeNodes.ToArray());
             treeNodes.Clear();
-            // Custom folders are Paths rows with no items, or rows flagged 1, always leaving out
+            // Custom folders are directoriescache rows with no items, or rows flagged 1, always leaving out
             // rows flagged 2 (removed).
-            string query = $"SELECT {Column.Path} FROM {Tables.directorydata}" +
-                           $"\r\n                                LEFT JOIN {Tables.directory} ON {Tables.directorydata}.ID = {Tables.directory}.{Column.DirectoryDataId}" +
+            string query = $"SELECT {Column.Path} FROM {Tables.directoriescache}" +
+                           $"\r\n                                LEFT JOIN {Tables.directory} ON {Tables.directoriescache}.ID = {Tables.directory}.{Column.DirectoryDataId}" +
                            $"\r\n                                WHERE ({Tables.directory}.{Column.DirectoryDataId} IS NULL" +
-                           $"\r\n                               OR {Column.IsCacheDir}=1) AND {Column.IsCacheDir}!=2";
+                           $"\r\n                               OR {Column.CacheState}=1) AND {Column.CacheState}!=2";
             // Starts empty, so a missing db service or a null table leaves no custom folders
             // rather than a null list.
             _customPaths = new List<string>();
@@ -268,8 +268,8 @@ namespace Prinotix.Manager.Forms.Preferences
                 string placeHolders = string.Join(",", parameters.Select(param => param.ParameterName));
                 // Removed folders are flagged 2 rather than deleted, and the load query skips rows
                 // flagged 2, so they stay hidden on the next open.
-                string query = $"UPDATE {Tables.directorydata} " +
-                               $" SET {Column.IsCacheDir}=2" +
+                string query = $"UPDATE {Tables.directoriescache} " +
+                               $" SET {Column.CacheState}=2" +
                                $" WHERE {Column.Path} IN({placeHolders})";
                 sqlConnector.UpdateTable(query, parameters, true, -1);
             }
@@ -283,10 +283,10 @@ namespace Prinotix.Manager.Forms.Preferences
                 // flags the row as a cache folder whether it was just inserted or was already
                 // there.
                 string query =
-                    $"INSERT INTO {Tables.directorydata}({Column.Path},{Column.IsCacheDir})" +
+                    $"INSERT INTO {Tables.directoriescache}({Column.Path},{Column.CacheState})" +
                     $"\r\n                        SELECT @{Column.Path}, 1" +
-                    $"\r\n                        WHERE NOT EXISTS(SELECT 1 FROM {Tables.directorydata} WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)});" +
-                    $"\r\n                        Update {Tables.directorydata} SET {Column.IsCacheDir}=1 WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}";
+                    $"\r\n                        WHERE NOT EXISTS(SELECT 1 FROM {Tables.directoriescache} WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)});" +
+                    $"\r\n                        Update {Tables.directoriescache} SET {Column.CacheState}=1 WHERE {sqlConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}";
                 parameters = new List<DbParameter>(new[]
                 {
                     sqlConnector.GetDbParameter($"@{Column.Path}", path)

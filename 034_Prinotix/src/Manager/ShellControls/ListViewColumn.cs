@@ -165,6 +165,7 @@ namespace Prinotix.Manager.ShellControls
 					Width = 300;
 					break;
 				case ListColumnType.Path:
+				case ListColumnType.PATH:
 					Width = 300;
 					break;
 				case ListColumnType.Folder:
@@ -196,6 +197,11 @@ namespace Prinotix.Manager.ShellControls
 					TextAlign = HorizontalAlignment.Center;
 					break;
 				case ListColumnType.UnDefined:
+				// The renamers' (030) name, file and status columns, whose widths they set themselves.
+				case ListColumnType.CONTROL:
+				case ListColumnType.STATUS:
+				case ListColumnType.File:
+				case ListColumnType.Status:
 					break;
 				default:
 					throw new ArgumentOutOfRangeException();
