@@ -38,7 +38,13 @@ namespace Prinotix.Configuration
 			[Description("Color(s)")]
 			Color,
 			[Description("Similar Object(s)")]
-			Embedding
+			Embedding,
+			// The main window's filter buttons that have no setting of their own.
+			MissingFiles,
+			DuplicateFiles,
+			SmartNodes,
+			Extension,
+			ObjectsFilter
 		}
 	}
 }

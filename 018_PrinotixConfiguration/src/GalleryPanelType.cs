@@ -8,6 +8,8 @@ namespace Prinotix.Configuration
 		None,
 		MaterialTree,
 		Gallery,
-		Assets
+		Assets,
+		// The explorer panel's request to reopen the tab saved for the list's tree.
+		List
 	}
 }

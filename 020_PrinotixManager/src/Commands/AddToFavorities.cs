@@ -78,7 +78,7 @@ namespace Prinotix.Manager.Commands
                 {
                     foreach (ListItemBase item in selectedRemoveItems)
                     {
-                        item.ItemData.UpdateFlag(Forms.ItemControlType.InFavorities, ItemFlag.None);
+                        item.ItemData.UpdateFlag(Forms.ItemControlType.InFavorities, ItemFlag.No);
                     }
                 }
             }

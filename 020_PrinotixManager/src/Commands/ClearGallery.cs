@@ -37,7 +37,7 @@ namespace Prinotix.Manager.Commands
 
       // Material items are cleared straight away; file items are first refreshed from the database
       // so their gallery counts are current.
-      if (list.TreeView?.Type == Prinotix.Configuration.AssetCategory.MaxMaterials)
+      if (list.TreeView?.Type == Prinotix.Configuration.AssetCategory.Materials)
       {
         var dbItems = items.Cast<IDataBaseItem>().ToList();
         PluginContext.DataBase.RemoveGalleryShortCuts(dbItems);
@@ -103,7 +103,7 @@ namespace Prinotix.Manager.Commands
           return;
         }
 
-        if (list.TreeView?.Type == Prinotix.Configuration.AssetCategory.MaxMaterials)
+        if (list.TreeView?.Type == Prinotix.Configuration.AssetCategory.Materials)
         {
           // Only the first 250 selected materials are checked, which keeps the state check cheap
           // on large selections.

@@ -232,7 +232,7 @@ namespace Prinotix.Manager.Commands
             {
                 // Material and AI trees, or lists with no tree, hide the command.
                 if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Material ||
-                    shList.TreeView.Type == Prinotix.Configuration.AssetCategory.AI)
+                    shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown)
                 {
                     Enabled = false;
                     Visible = false;

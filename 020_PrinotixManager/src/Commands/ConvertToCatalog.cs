@@ -102,7 +102,7 @@ internal class ConvertToCatalog : TreeViewCommand
             return false;
         }
 
-        if (TreeView.Type == AssetCategory.MaterialLib)
+        if (TreeView.Type == AssetCategory.Materials)
         {
             base.Visible = false;
             return false;

@@ -67,7 +67,7 @@ namespace Prinotix.Manager.Commands
           Subject is ShellListView && selectedListItem != null;
 
         // List items inside a Slate editor library cannot be copied.
-        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.SlateEditor)
+        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.VrMat)
           Enabled = false;
       }
     }

@@ -44,7 +44,7 @@ namespace Prinotix.Manager.Commands
         Enabled = selectedItem != null && selectedItem is not SceneMaterialFolder;
 
         // List items inside a library can be cut only from a Material Editor library.
-        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type != MatLIbType.MaterialEditor)
+        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type != MatLIbType.Mat)
           Enabled = false;
       }
     }

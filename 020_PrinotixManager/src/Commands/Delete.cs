@@ -113,7 +113,7 @@ public class Delete : EditCommand
             {
                 Caption = Localization.Properties.Resources.EditCommand_DeleteFromMaterialLibrary;
                 // Libraries with a specific type cannot be deleted from.
-                if (node is MaterialLibrary library && library.Type != Extensions.MatLIbType.NotSpecified)
+                if (node is MaterialLibrary library && library.Type != Extensions.MatLIbType.Mat)
                     Enabled = false;
                 if (node is Catalog)
                     Enabled = false;

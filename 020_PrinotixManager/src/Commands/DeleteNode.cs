@@ -184,18 +184,18 @@ namespace Prinotix.Manager.Commands
                                     matLibDir
                                 };
 
-                                if (dictionaryFiles.ContainsKey(DependentsType.Directory))
+                                if (dictionaryFiles.ContainsKey(DependentsType.MapsFolder))
                                 {
-                                    dictionaryFiles[DependentsType.Directory].AddRange(dependents);
+                                    dictionaryFiles[DependentsType.MapsFolder].AddRange(dependents);
                                 }
                                 else
                                 {
-                                    dictionaryFiles.Add(DependentsType.Directory, dependents);
+                                    dictionaryFiles.Add(DependentsType.MapsFolder, dependents);
                                 }
 
                                 // Each found folder gets a checkbox in the delete dialog, so the
                                 // user can keep it.
-                                ShellSystemDialogManager.AddControls(new[] { matLibDir }, chkOpts, DependentsType.Directory);
+                                ShellSystemDialogManager.AddControls(new[] { matLibDir }, chkOpts, DependentsType.MapsFolder);
                             }
                         }
                         else

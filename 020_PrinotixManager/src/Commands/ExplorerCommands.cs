@@ -356,7 +356,7 @@ namespace Prinotix.Manager.Commands
 			result = -1;
 			// Scans backwards from FileType, so the highest matching category wins; items matching
 			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.FileType); i >= 0; i--)
+			for (int i = enums.IndexOf(AssetCategory.AllTypes); i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{
@@ -431,7 +431,7 @@ namespace Prinotix.Manager.Commands
 			var asset = _treeList.SelectedNode?.File;
 			Enabled = asset != null
 					  && !string.IsNullOrWhiteSpace(asset.ResolvedFile)
-					  && asset.FileStatus != Status.File_does_not_exist;
+					  && asset.FileStatus != Status.Missing;
 		}
 
 		/// <summary>
@@ -510,7 +510,7 @@ namespace Prinotix.Manager.Commands
 			if (ListView.SelectedIndices.Count == 1)
 			{
 				if (ListView.GetSelectedItem() is AssetListItem mitem &&
-					mitem.AssetFile.FileStatus != Status.File_does_not_exist &&
+					mitem.AssetFile.FileStatus != Status.Missing &&
 					FileEx.Exists(mitem.AssetFile.ResolvedFile))
 				{
 					Enabled = true;

@@ -94,7 +94,7 @@ namespace Prinotix.Manager.Commands
             // ApplyFilters then runs after the new groups are stored.
             parent.InvokeIfNeeded(delegate
             {
-                Manager.AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Colors);
+                Manager.AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Color);
             });
 
             parent.ApplyFilters();
@@ -109,7 +109,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // The command is shown only for the Documents and Black asset categories.
-            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Documents || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Black);
+            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown);
 
             if (!Visible || ListView.SelectedIndices.Count == 0)
             {

@@ -88,8 +88,8 @@ namespace Prinotix.Manager.Commands
             // near-duplicate sets. It is not the search threshold.
             var dedupParams = new ColorSearcher.Parameters
             {
-                Search       = ColorSearcher.SearchType.Colors,
-                Lightness    = ColorSearcher.Lightness.Exclude,
+                Search       = ColorSearcher.SearchType.AND,
+                Lightness    = ColorSearcher.Lightness.Ignore,
                 Similarity   = 850,
                 Percentage   = 0,
             };
@@ -121,7 +121,7 @@ namespace Prinotix.Manager.Commands
             // a configured 20%.
             var parameters = new ColorSearcher.Parameters
             {
-                Search       = ColorSearcher.SearchType.Colors,
+                Search       = ColorSearcher.SearchType.AND,
                 Lightness    = PluginContext.Config.AssetFilters.ColorFilterParameters.Lightness,
                 Similarity   = Math.Min(500, PluginContext.Config.AssetFilters.ColorFilterParameters.Similarity),
                 Percentage   = Math.Min(minPercentage, PluginContext.Config.AssetFilters.ColorFilterParameters.Percentage),

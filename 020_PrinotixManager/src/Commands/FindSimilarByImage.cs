@@ -123,7 +123,7 @@ internal class FindSimilarByImage : ShellListItemCommand
         if (form == null)
             return;
 
-        bool fontsMode = ListView.TreeView.Type == AssetCategory.Font;
+        bool fontsMode = ListView.TreeView.Type == AssetCategory.Unknown;
 
         string tempCaptureDir = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "SearchByImage");
 
@@ -272,7 +272,7 @@ internal class FindSimilarByImage : ShellListItemCommand
 
                 ColorSearcher.Parameters searchParam = new ColorSearcher.Parameters
                 {
-                    Search     = ColorSearcher.SearchType.First,
+                    Search     = ColorSearcher.SearchType.OR,
                     Lightness  = PluginContext.Config.AssetFilters.ColorFilterParameters.Lightness,
                     Similarity = Math.Min(500, PluginContext.Config.AssetFilters.ColorFilterParameters.Similarity),
                     Percentage = Math.Min(minPercent, PluginContext.Config.AssetFilters.ColorFilterParameters.Percentage)
@@ -356,7 +356,7 @@ internal class FindSimilarByImage : ShellListItemCommand
         }
 
         // Visible and enabled only in font or map browsers; fastLook is ignored.
-        bool isAiBrowser = ListView.TreeView != null && (ListView.TreeView.Type == AssetCategory.Font || ListView.TreeView.Type == AssetCategory.Map);
+        bool isAiBrowser = ListView.TreeView != null && (ListView.TreeView.Type == AssetCategory.Unknown || ListView.TreeView.Type == AssetCategory.Map);
 
         Visible = isAiBrowser;
         Enabled = isAiBrowser;

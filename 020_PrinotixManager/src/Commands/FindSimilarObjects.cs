@@ -53,7 +53,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
 
         // Null-safe: with no filters object the static state is still cleared, but nothing is
         // re-sorted.
-        filters?.ClearFilters(AssetFilter.FindSimilarByImage);
+        filters?.ClearFilters(AssetFilter.Embedding);
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
         // Only re-sort when a search filter was actually active.
         bool wasFiltering = filters?.FilterSimilarObjects == true || filters?.FilterByTextVector == true;
 
-        filters?.ClearFilters(AssetFilter.FindSimilarByImage);
+        filters?.ClearFilters(AssetFilter.Embedding);
 
         if (wasFiltering && listView?.SortColumn != null)
             listView.SetSortColumn(listView.SortColumn, autoSortOrder: true);

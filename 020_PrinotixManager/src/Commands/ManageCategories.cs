@@ -24,9 +24,9 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            // An empty category array with ManageType.Manage opens the manager without preselected
+            // An empty category array with ManageType.Dialog opens the manager without preselected
             // categories.
-            MainForm.ManageCategories(new Category[0], ManageType.Manage);
+            MainForm.ManageCategories(new Category[0], ManageType.Dialog);
         }
 
         public override void UpdateState(bool fastLook = false)

@@ -43,7 +43,7 @@ namespace Prinotix.Manager.Commands
             var allowedItems = context.AllowedItems;
             form.TranslationProvider = new NameTranslationProvider();
 
-            if (ListView is ShellListView shellListView && shellListView.TreeView?.Type == AssetCategory.Files)
+            if (ListView is ShellListView shellListView && shellListView.TreeView?.Type == AssetCategory.Explorer)
                 form.AiNameProvider = new AiNameProvider(ListView.Plugin, MapItemsByPath(allowedItems));
 
             // Immediate apply: the form renames through the handlers instead of returning the edited items.
@@ -250,7 +250,7 @@ namespace Prinotix.Manager.Commands
                 }
 
                 var showNamingType = ListView is ShellListView filesListView &&
-                                     filesListView.TreeView?.Type == AssetCategory.Files;
+                                     filesListView.TreeView?.Type == AssetCategory.Explorer;
                 var form = new AdvancedFileRenamerForm(items, ListView.Plugin, showNamingType);
                 if (MainForm is MainFormBase viewerOwner)
                 {

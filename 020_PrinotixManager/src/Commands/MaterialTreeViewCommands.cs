@@ -502,7 +502,7 @@ namespace Prinotix.Manager.Commands
         protected virtual Operation GetDragOperation(IDataObject dragData)
         {
             DragData data = (DragData)dragData.GetData(typeof(DragData));
-            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.Color)
+            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.VrMat)
             {
                 return Operation.LibraryCopy;
             }
@@ -577,7 +577,7 @@ namespace Prinotix.Manager.Commands
         protected override Operation GetDragOperation(IDataObject dragData)
         {
             DragData data = (DragData)dragData.GetData(typeof(DragData));
-            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.Color)
+            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.VrMat)
             {
                 return Operation.LibraryCopy;
             }

@@ -66,7 +66,7 @@ namespace Prinotix.Manager.Commands
         protected override List<AssetListItem> GetAllowedItems()
         {
             var items = base.GetAllowedItems();
-            items.RemoveAll(item => item.AssetFile.Parent.SceneType != Prinotix.MaxOps.Scene.SceneType.ThreeDsMax);
+            items.RemoveAll(item => item.AssetFile.Parent.SceneType != Prinotix.Manager.Assets.SceneType.Root);
 
             return items;
         }

@@ -162,7 +162,7 @@ public class Rename : EditCommand
         {
             var library = node as MaterialLibrary;
             // Items inside typed material libraries are not renameable from the list.
-            if (library != null && library.Type != Extensions.MatLIbType.NotSpecified)
+            if (library != null && library.Type != Extensions.MatLIbType.Mat)
                 Enabled = false;
         }
     }

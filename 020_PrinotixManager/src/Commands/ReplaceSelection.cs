@@ -59,7 +59,7 @@ namespace Prinotix.Manager.Commands
             }
 
             this.Visible = ListView.TreeView != null
-                && (ListView.TreeView.Type == AssetCategory.Model || ListView.TreeView.Type == AssetCategory.IES || ListView.AssetCategory == AssetCategory.MaterialSettings);
+                && (ListView.TreeView.Type == AssetCategory.Model || ListView.TreeView.Type == AssetCategory.IES || ListView.AssetCategory == AssetCategory.Materials);
 
             if (!this.Visible)
             {

@@ -77,7 +77,7 @@ namespace Prinotix.Manager.Commands
 
             // Requires an active material library, a nonempty scene selection, and at least one
             // selected object whose Mat property is a Material.
-            bool flag = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Active && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
+            bool flag = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Mat && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
             if (!flag)
             {
                 // The message names the first failing condition in order: empty selection, wrong

@@ -131,7 +131,7 @@ namespace Prinotix.Manager.Commands
             {
                 // Failed files and folders already listed are skipped, so each folder appears
                 // once.
-                if ( assetListItem.AssetFile.FileStatus == Assets.Status.Fail || paths.Contains( assetListItem.AssetFile.ResolvedPath ) )
+                if ( assetListItem.AssetFile.FileStatus == Assets.Status.Error || paths.Contains( assetListItem.AssetFile.ResolvedPath ) )
                 {
                     continue;
                 }

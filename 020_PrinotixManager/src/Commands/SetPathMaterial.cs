@@ -108,7 +108,7 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState(bool fastLook = false)
         {
             // The command is hidden everywhere except the material-map tree.
-            if (this.TreeView?.ListView?.TreeView?.Type != AssetCategory.MaterialMap)
+            if (this.TreeView?.ListView?.TreeView?.Type != AssetCategory.Textures)
             {
                 this.Enabled = false;
                 this.Visible = false;

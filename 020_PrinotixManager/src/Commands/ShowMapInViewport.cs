@@ -51,7 +51,7 @@ namespace Prinotix.Manager.Commands
         {
             var items = base.GetAllowedItems();
             // Any asset whose parent scene is not a 3ds Max scene is dropped.
-            items.RemoveAll(item => item.AssetFile.Parent.SceneType != Prinotix.MaxOps.Scene.SceneType.ThreeDsMax);
+            items.RemoveAll(item => item.AssetFile.Parent.SceneType != Prinotix.Manager.Assets.SceneType.Root);
 
             return items;
         }

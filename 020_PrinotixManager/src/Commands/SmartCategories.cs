@@ -109,7 +109,7 @@ namespace Prinotix.Manager.Commands
 
             MainForm.InvokeIfNeeded(() =>
             {
-                MainForm.ManageCategories(categories, StatusData.ManageType.Assigning);
+                MainForm.ManageCategories(categories, StatusData.ManageType.Assign);
             });
         }
 
@@ -183,7 +183,7 @@ namespace Prinotix.Manager.Commands
         protected override bool IsEnable()
         {
             // Hidden unless a smart category has focus, and never shown in the scan-trash tree.
-            Visible = GetFocusedNode() is SmartCategory && TreeView.Type != AssetCategory.ScanTrash;
+            Visible = GetFocusedNode() is SmartCategory && TreeView.Type != AssetCategory.Unknown;
 
             if (!Visible) return false;
             if (!base.IsEnable() || PluginContext.DataBase.ReadOnly) return false;

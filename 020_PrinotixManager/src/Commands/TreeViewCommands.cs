@@ -393,7 +393,7 @@ namespace Prinotix.Manager.Commands
 
             FolderBase node = GetFocusedNode();
 
-            if (TreeView.Type == AssetCategory.Personal || node == null || node is DemoCatalog)
+            if (TreeView.Type == AssetCategory.Unknown || node == null || node is DemoCatalog)
                 return false;
 
             if (node is Favorites)

@@ -349,7 +349,7 @@ namespace Prinotix.Manager.Commands
                     {
                         // Only local material libraries can be opened; other library types stay
                         // disabled even though they are material libraries.
-                        Enabled = matLib.Type == Extensions.MatLIbType.Local;
+                        Enabled = matLib.Type == Extensions.MatLIbType.Mat;
                     }
                 }
 
@@ -471,7 +471,7 @@ namespace Prinotix.Manager.Commands
                 {
                     case Prinotix.Configuration.AssetCategory.Material:
                     case Prinotix.Configuration.AssetCategory.Map:
-                    case Prinotix.Configuration.AssetCategory.VideoPost:
+                    case Prinotix.Configuration.AssetCategory.Unknown:
                         break;
 
                     default:
@@ -563,9 +563,9 @@ namespace Prinotix.Manager.Commands
                     {
                         fileType = Prinotix.Configuration.AssetCategory.Map;
                     }
-                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.VideoPost, file))
+                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Unknown, file))
                     {
-                        fileType = Prinotix.Configuration.AssetCategory.VideoPost;
+                        fileType = Prinotix.Configuration.AssetCategory.Unknown;
                     }
 
                     if (fileType == (Prinotix.Configuration.AssetCategory)(-1)) continue;

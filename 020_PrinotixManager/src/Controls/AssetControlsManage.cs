@@ -45,7 +45,7 @@ namespace Prinotix.Manager.Controls
             this.linkLabelExcludeReplace = linkLabelExcludeReplace;
             // Distribution panels hide the sort label, but it still gets its click handler and
             // tooltip below.
-            if (assetType == AssetCategory.Distribution)
+            if (assetType == AssetCategory.Unknown)
             {
                 this.linkLabelSort.Hide();
             }
@@ -90,7 +90,7 @@ namespace Prinotix.Manager.Controls
         {
             RequireUpdateSettings?.Invoke(this, EventArgs.Empty);
 
-            var form = new ExcludeCollectReplaceForm(Settings, ExcludeCollectReplaceForm.ExcludeType.Replace);
+            var form = new ExcludeCollectReplaceForm(Settings, ExcludeCollectReplaceForm.ExcludeType.Rename);
             form.ShowDialog(_parentWindow);
 
             UpdateExcludeTooltips(linkLabelExcludeReplace, Settings.ExcludeReplaceExtensions, Settings.DisableExcludeReplacextensions, Settings.ExcludeReplaceType);

@@ -292,7 +292,7 @@ public sealed partial class ExplorerPanel : UserControl
 		_parentForm.Shown += MainForm_Shown;
 		// Runs the category handler once straight away, so the layout and panel visibility match
 		// the current tree before any real category change happens.
-		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.MplScripts);
+		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.Unknown);
 		MainForm_CategoryChanged(explorerListView.TreeView, e);
 		// The object placement settings file lives beside the configuration file.
 		string path = AssetPath.Combine(AssetPath.GetDirectoryName(_properties.Paths.ConfigFile), "ObjectsPlace.ini");
@@ -417,7 +417,7 @@ public sealed partial class ExplorerPanel : UserControl
 		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
 		((ScrollListView)explorerListView).ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
 		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
-		MaterialViewType materialViewType = MaterialViewType.Name;
+		MaterialViewType materialViewType = MaterialViewType.Details;
 		// Before 3ds Max 2013 the view-type menu is hidden and the tree always uses Name view,
 		// whatever the saved setting.
 		if (Prinotix.MaxOps.MaxScript.MaxVersion >= 2013)

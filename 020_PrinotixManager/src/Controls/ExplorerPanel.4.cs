@@ -98,7 +98,7 @@ namespace Prinotix.Manager.Controls
 
             if (explorerListView.TreeView == null) { return; }
 
-            if (_parentForm.CurrentCategory != AssetCategory.Assets)
+            if (_parentForm.CurrentCategory != AssetCategory.AssetTracking)
             {
                 var visible = explorerListView.GetAllItems(true);
 
@@ -173,7 +173,7 @@ namespace Prinotix.Manager.Controls
 
                 UpdateGalleryPanel(false);
 
-                if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.Assets)
+                if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.AssetTracking)
                 {
                     UpdateAssetsGallery(true, null);
                 }

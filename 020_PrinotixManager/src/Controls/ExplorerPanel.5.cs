@@ -135,7 +135,7 @@ public sealed partial class ExplorerPanel : UserControl
         this.matViewBig.ImageScaling = ToolStripItemImageScaling.None;
         this.matViewBig.Name = "matViewBig";
         this.matViewBig.Size = new System.Drawing.Size(91, 24);
-        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Big;
+        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Large;
         //
         // PanelPlaceParent
         //

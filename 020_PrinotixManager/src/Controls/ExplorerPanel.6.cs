@@ -188,7 +188,7 @@ namespace Prinotix.Manager.Controls
 
                             if (System.IO.File.Exists(resolvedFile))
                             {
-                                status = Prinotix.Manager.Assets.Status.AssetFound;
+                                status = Prinotix.Manager.Assets.Status.Found;
                             }
                         }
 

@@ -466,7 +466,7 @@ public sealed partial class ExternalAssetManagerForm
 		assetListView.AllowDrop = false;
 		assetListView.SelectByKeyBoard = true;
 		assetListView.Dock = System.Windows.Forms.DockStyle.Fill;
-		assetListView.AssetCategory = AssetCategory.ExternalAssets;
+		assetListView.AssetCategory = AssetCategory.AssetTracking;
 		assetListView.FullRowSelect = true;
 		assetListView.GridLines = true;
 		assetListView.HideSelection = false;
@@ -612,7 +612,7 @@ public sealed partial class ExternalAssetManagerForm
 			menu.Menu.BackColor = BackColor;
 			menu.Menu.ForeColor = ForeColor;
 		}
-		menu.excludeToolStripMenuItem.Visible = _assetType == AssetCategory.Project;
+		menu.excludeToolStripMenuItem.Visible = _assetType == AssetCategory.Max;
 		menu.ExcludeItemClicked += Menu_ExcludeItemClicked;
 	}
 

@@ -28,7 +28,7 @@ public sealed partial class ExternalAssetManagerForm
 			{
 				return Utility.ShellFileProcessEnd(item, FileOperationType.Move, ref target, applyFileChanges: false);
 			}
-			ActionDefault fileAction = ActionDefault.Lock;
+			ActionDefault fileAction = ActionDefault.DoNotChange;
 			return Utility.ShellFileProcessStart(item, FileOperationType.Move, ref target, ref cancelled, ref _form.duplicateOption, ref fileAction);
 		}
 

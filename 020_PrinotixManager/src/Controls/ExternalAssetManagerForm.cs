@@ -405,7 +405,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			// the duplicate; otherwise the copy runs directly.
 			if (!e.ListItem.AssetFile.AssetFileName.Equals(text2, StringComparison.OrdinalIgnoreCase) && FileEx.Exists(text2))
 			{
-				ActionDefault fileAction = ActionDefault.Lock;
+				ActionDefault fileAction = ActionDefault.DoNotChange;
 				if (!Utility.ShellFileProcessStart(e.ListItem, FileOperationType.Copy, ref text2, ref cancel, ref duplicateOption, ref fileAction))
 				{
 					e.Cancel = true;
@@ -731,7 +731,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 				return;
 			}
 		}
-		searchClass = new Search(AssetCategory.ExternalAssets);
+		searchClass = new Search(AssetCategory.AssetTracking);
 		searchClass.FoundItems += searchClass_FoundItems;
 		searchClass.FilterFile += SearchClass_IsFilterItem;
 		searchClass.SetParentFile(ParentFile);
@@ -809,7 +809,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		case RelinkSettings.FilterType.Exclude:
 			e.IsFilter = !flag;
 			break;
-		case RelinkSettings.FilterType.Filter:
+		case RelinkSettings.FilterType.Include:
 			e.IsFilter = flag;
 			break;
 		}
@@ -906,7 +906,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		// a Maps folder for any category but Project; e.g. scene "Room.max" gives "Room\Maps".
 		if (text2.Contains("<FileName>", ignoreCase: true))
 		{
-			if (_assetType == AssetCategory.Project)
+			if (_assetType == AssetCategory.Max)
 			{
 				text2 = Path.GetFileNameWithoutExtension(ParentFile);
 			}

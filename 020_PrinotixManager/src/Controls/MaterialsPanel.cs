@@ -35,8 +35,8 @@ namespace Prinotix.Manager.Controls
 		    // are corrected too, so the panel and the configuration agree.
 		    if (optionButton == null)
 		    {
-		        Setting.MergeOptions.MaterialMerge = MaterialMerge.ShowDialog;
-		        optionButton = MergeOptionButton(MaterialMerge.ShowDialog);
+		        Setting.MergeOptions.MaterialMerge = MaterialMerge.AskUser;
+		        optionButton = MergeOptionButton(MaterialMerge.AskUser);
 		    }
             // Checking the button before the CheckedChanged handlers are attached keeps this
             // initial selection from being written back as a change.
@@ -117,11 +117,11 @@ namespace Prinotix.Manager.Controls
         {
             get
             {
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseExisting, this.chkUseExistingMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ReplaceExisting, this.chkReplaceExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseSceneMaterial, this.chkUseExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseMergedMaterial, this.chkReplaceExistingMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.KeepName, this.chkKeepNameNewMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AutoRename, this.chkRenameNewMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ShowDialog, this.chkShowDialog);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AskUser, this.chkShowDialog);
             }
         }
 
@@ -139,8 +139,8 @@ namespace Prinotix.Manager.Controls
             var button = MergeOptionButton(Setting.MergeOptions.MaterialMerge);
             if (button == null)
             {
-                Setting.MergeOptions.MaterialMerge = MaterialMerge.ShowDialog;
-                button = MergeOptionButton(MaterialMerge.ShowDialog);
+                Setting.MergeOptions.MaterialMerge = MaterialMerge.AskUser;
+                button = MergeOptionButton(MaterialMerge.AskUser);
             }
             // When the right button is already checked, nothing changes and the handlers are left
             // attached.

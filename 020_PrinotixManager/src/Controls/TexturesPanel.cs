@@ -279,8 +279,8 @@ namespace Prinotix.Manager.Controls
             var matBox = this.MergeOptionButton(Setting.MergeOptions.TextureMaterialMerge);
             if (matBox is null)
             {
-                Setting.MergeOptions.TextureMaterialMerge = MaterialMerge.ShowDialog;
-                matBox = this.MergeOptionButton(MaterialMerge.ShowDialog);
+                Setting.MergeOptions.TextureMaterialMerge = MaterialMerge.AskUser;
+                matBox = this.MergeOptionButton(MaterialMerge.AskUser);
             }
             matBox.Checked = true;
 
@@ -343,13 +343,13 @@ namespace Prinotix.Manager.Controls
             get
             {
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.RemapNewMat, chkUseExistingMat);
+                    MaterialMerge.UseSceneMaterial, chkUseExistingMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.InstanceSceneMat, chkReplaceExistingMat);
+                    MaterialMerge.UseMergedMaterial, chkReplaceExistingMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.DuplicateMat, chkKeepNameNewMat);
+                    MaterialMerge.KeepName, chkKeepNameNewMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.ShowDialog, chkShowDialog);
+                    MaterialMerge.AskUser, chkShowDialog);
             }
         }
 
@@ -367,8 +367,8 @@ namespace Prinotix.Manager.Controls
             var matBox = this.MergeOptionButton(Setting.MergeOptions.TextureMaterialMerge);
             if (matBox is null)
             {
-                Setting.MergeOptions.TextureMaterialMerge = MaterialMerge.ShowDialog;
-                matBox = this.MergeOptionButton(MaterialMerge.ShowDialog);
+                Setting.MergeOptions.TextureMaterialMerge = MaterialMerge.AskUser;
+                matBox = this.MergeOptionButton(MaterialMerge.AskUser);
             }
             // Returning when the button is already checked avoids a needless write. The handlers
             // are detached only around the forced check, so syncing from settings never writes

@@ -91,7 +91,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             this.autocollapseFolders.Visible = this.customizeToolbarMenuItem.Visible = !isAssetsCategory;
             // The material template item appears only in the folder view while the PBR textures
             // tree is current.
-            this.editMatTemplateMenuItem.Visible = !isAssetsCategory && this.Form.CurrentTreeView != null && this.Form.CurrentTreeView.Type == AssetCategory.PBRTextures;
+            this.editMatTemplateMenuItem.Visible = !isAssetsCategory && this.Form.CurrentTreeView != null && this.Form.CurrentTreeView.Type == AssetCategory.Textures;
             
             this.useDarkTheme.Visible = this.configureExternalFilePaths.Visible = this.preferences.Visible = this.languageMenuItem.Visible = true;
             

@@ -304,7 +304,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				_exportToLdtMenuItem.Enabled = photometry.Any(file => file.EndsWith(".ies", StringComparison.OrdinalIgnoreCase));
 
 				var isMaterialList = _currentList?.TreeView != null
-				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Models);
+				                     && (_currentList.TreeView.Type == AssetCategory.Materials || _currentList.TreeView.Type == AssetCategory.Models);
 				filterSimilarMenuItem.Visible = toolStripSeparatorFindSimilar.Visible = findSimilarMenuItem.Visible = isMaterialList;
 
 				var assetFilters = PluginContext?.Config?.AssetFilters;
@@ -379,10 +379,10 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 			clearFilterByColorMenuItem.Click += (s, e) =>
 			{
 				PluginContext.Config.AssetFilters.EnableFilterColors = false;
-				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.ImageColors);
+				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.Color);
 				// Filter listeners are notified on the UI thread before the list re-applies its
 				// filters.
-				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.ImageColors));
+				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.Color));
 				Form?.ApplyFilters();
 			};
 
@@ -461,7 +461,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				exporterMenu.Items.Add(new ToolStripSeparator());
 
 			// Insert Material Library Tool
-			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.MatLibFile };
+			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.Materials };
 			// Fixed entries are inserted at indices 0 to 3 ahead of the renderer entries: material
 			// library, separator, older version, separator.
 			exporterMenu.Items.Insert(0, miToolsMatLib);

@@ -287,7 +287,7 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
     /// </summary>
     private bool IsTranslationPending => IsAiSearchSelected && !IsSavedTranslationValid() &&
                                          !string.IsNullOrWhiteSpace(textBoxQuery.Text) &&
-                                         (_translation.State == AiQueryTranslation.TranslationState.NotStarted ||
+                                         (_translation.State == AiQueryTranslation.TranslationState.None ||
                                           _translation.IsPending);
 
     private void OnQueryChanged(bool retranslate)
@@ -328,7 +328,7 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
         if (IsAiSearchSelected && !IsSavedTranslationValid() && !IsTranslationFinished)
         {
             _previewAfterTranslation = true;
-            if (_translation.State == AiQueryTranslation.TranslationState.NotStarted)
+            if (_translation.State == AiQueryTranslation.TranslationState.None)
             {
                 _translation.Start(textBoxQuery.Text, _aiLanguage);
             }

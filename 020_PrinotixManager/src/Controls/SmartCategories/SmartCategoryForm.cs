@@ -174,7 +174,7 @@ namespace Prinotix.Manager.Controls.SmartCategories
             get
             {
                 return _request.IsAiSearch
-                    && (_translation.State == AiQueryTranslation.TranslationState.NotStarted || _translation.IsPending);
+                    && (_translation.State == AiQueryTranslation.TranslationState.None || _translation.IsPending);
             }
         }
 

@@ -192,13 +192,13 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				case FilterSettings.AssetFilter.Version:
 					button.Checked = _properties.Config.AssetFilters.EnableFilterVersion;
 					break;
-				case FilterSettings.AssetFilter.ColorLabels:
+				case FilterSettings.AssetFilter.ColorLabel:
 					button.Checked = _properties.Config.AssetFilters.EnableFilterColorLabels;
 					break;
 				default:
 					// For filters with no enable switch of their own, the button shows as checked
 					// only when the filter is neither disabled nor set to Any.
-					button.Checked = !(_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Disabled)
+					button.Checked = !(_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Disable)
 					                   || _properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Any));
 					break;
 			}
@@ -214,12 +214,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			switch (filter)
 			{
 				case FilterSettings.AssetFilter.Preview:
-					image = filterActive == FilterSettings.FilterHas.Without
+					image = filterActive == FilterSettings.FilterHas.No
 						? ImageResources.filter_no_preview
 						: ImageResources.filter_preview;
 					break;
 				case FilterSettings.AssetFilter.Description:
-					image = filterActive == FilterSettings.FilterHas.Without
+					image = filterActive == FilterSettings.FilterHas.No
 						? ImageResources.filter_no_description
 						: ImageResources.filter_description;
 					break;
@@ -237,23 +237,23 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			switch (filter)
 			{
 				// Isolate and Search keep their existing tooltip and are never given one here.
-				case FilterSettings.AssetFilter.Isolate:
-				case FilterSettings.AssetFilter.Search:
+				case FilterSettings.AssetFilter.IsolateSelection:
+				case FilterSettings.AssetFilter.Text:
 					return;
 				case FilterSettings.AssetFilter.Preview:
 				case FilterSettings.AssetFilter.Description:
 					string state;
 					switch (filterActive)
 					{
-						case FilterSettings.FilterHas.Without:
+						case FilterSettings.FilterHas.No:
 							state = "No";
 							tooltip = tooltip + ":" + Environment.NewLine + "[" + state + " " + filter.GetDescription() + "]";
 							break;
-						case FilterSettings.FilterHas.With:
+						case FilterSettings.FilterHas.Yes:
 							state = "With";
 							tooltip = tooltip + ":" + Environment.NewLine + "[" + state + " " + filter.GetDescription() + "]";
 							break;
-						case FilterSettings.FilterHas.Custom:
+						case FilterSettings.FilterHas.Advanced:
 							ToolStripItem item = GetItemByFlag(button, filterActive);
 							if (item != null)
 								tooltip = tooltip + ":" + Environment.NewLine + "[" + item.Text + "]";
@@ -274,7 +274,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						tooltip = tooltip + ".\nShow:" + Environment.NewLine + "[" + string.Join(",", shown) + (activeFilters.Length > 5 ? ",..." : "") + "]";
 					}
 					break;
-				case FilterSettings.AssetFilter.ColorLabels:
+				case FilterSettings.AssetFilter.ColorLabel:
 					if (activeFilters.Length != 0)
 					{
 						string[] shown = activeFilters.Take(5).ToArray();
@@ -334,7 +334,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
 		internal void ResetIsolation()
 		{
-			ToolStripButton isolateButton = (ToolStripButton)GetItemByFlag(FilterSettings.AssetFilter.Isolate);
+			ToolStripButton isolateButton = (ToolStripButton)GetItemByFlag(FilterSettings.AssetFilter.IsolateSelection);
 			if (isolateButton != null)
 				isolateButton.Checked = false;
 
@@ -377,7 +377,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				return;
 
 			if (e.ClickedItem.Text == CHECK_ALL
-			    && filter.HasAnyEnum(new Enum[] { FilterSettings.AssetFilter.Version, FilterSettings.AssetFilter.Renderer, FilterSettings.AssetFilter.ColorLabels }))
+			    && filter.HasAnyEnum(new Enum[] { FilterSettings.AssetFilter.Version, FilterSettings.AssetFilter.Renderer, FilterSettings.AssetFilter.ColorLabel }))
 			{
 				// "Check all" behaves as a toggle. If any eligible item is unchecked, every item
 				// is checked; otherwise every item is unchecked. Default colour labels are ignored
@@ -392,7 +392,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					ToolStripMenuItem menuItem = item as ToolStripMenuItem;
 					if (menuItem != null && menuItem.Tag != null && item != e.ClickedItem && !menuItem.Checked)
 					{
-						if (filter != FilterSettings.AssetFilter.ColorLabels || !IsDefaultColor(menuItem.Tag))
+						if (filter != FilterSettings.AssetFilter.ColorLabel || !IsDefaultColor(menuItem.Tag))
 						{
 							checkAll = true;
 							break;
@@ -407,7 +407,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					{
 						// When checking all colours, default colour labels are left as they are.
 						// When unchecking, they are cleared too.
-						if (filter != FilterSettings.AssetFilter.ColorLabels || !(IsDefaultColor(menuItem.Tag) & checkAll))
+						if (filter != FilterSettings.AssetFilter.ColorLabel || !(IsDefaultColor(menuItem.Tag) & checkAll))
 						{
 							menuItem.Checked = checkAll;
 							_properties.Config.AssetFilters.Update<object>(filter, menuItem.Tag, menuItem.Checked);
@@ -418,12 +418,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				// The handler is detached while the button state is refreshed, so that setting
 				// Checked does not re-run filter toggling. It is removed once more before being
 				// re-added so it is never attached twice.
-				if (filter == FilterSettings.AssetFilter.ColorLabels)
+				if (filter == FilterSettings.AssetFilter.ColorLabel)
 					button.CheckedChanged -= ButtonFilter_CheckedChanged;
 
 				UpdateFilterButton(button, FilterSettings.FilterHas.Any);
 
-				if (filter == FilterSettings.AssetFilter.ColorLabels)
+				if (filter == FilterSettings.AssetFilter.ColorLabel)
 				{
 					button.CheckedChanged -= ButtonFilter_CheckedChanged;
 					button.CheckedChanged += ButtonFilter_CheckedChanged;
@@ -459,7 +459,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 							button.Checked = _properties.Config.AssetFilters.EnableFilterRenderer = true;
 					}
 					break;
-				case FilterSettings.AssetFilter.ColorLabels:
+				case FilterSettings.AssetFilter.ColorLabel:
 					// Colour items without a Tag are not real labels and can never stay checked.
 					if (clicked.Tag == null)
 					{
@@ -546,12 +546,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			// first flag that is set decides the icon and the tooltip.
 			if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Any))
 				filterActive = FilterSettings.FilterHas.Any;
-			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Without))
-				filterActive = FilterSettings.FilterHas.Without;
-			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.With))
-				filterActive = FilterSettings.FilterHas.With;
-			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Custom))
-				filterActive = FilterSettings.FilterHas.Custom;
+			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.No))
+				filterActive = FilterSettings.FilterHas.No;
+			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Yes))
+				filterActive = FilterSettings.FilterHas.Yes;
+			else if (_properties.Config.AssetFilters.HasFlag(filter, FilterSettings.FilterHas.Advanced))
+				filterActive = FilterSettings.FilterHas.Advanced;
 
 			UpdateButtonTooltipAndImage(button, filterActive);
 			button.CheckedChanged += ButtonFilter_CheckedChanged;
@@ -630,16 +630,16 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						item.Enabled = !isSceneMaterial && type.HasAnyEnum(new Enum[] { AssetCategory.Models, AssetCategory.Materials });
 						item.Visible = _plugin.HasAnyEnum(new Enum[] { Plugin.Max3ds, Plugin.Max3dsDesign, Plugin.Standalone, Plugin.Browser });
 						break;
-					case FilterSettings.AssetFilter.Isolate:
+					case FilterSettings.AssetFilter.IsolateSelection:
 						item.Visible = true;
 						item.Enabled = true;
 						break;
-					case FilterSettings.AssetFilter.Tags:
+					case FilterSettings.AssetFilter.Categories:
 						item.Visible = true;
 						item.Enabled = !isSceneMaterial;
 						break;
 					case FilterSettings.AssetFilter.Description:
-					case FilterSettings.AssetFilter.ColorLabels:
+					case FilterSettings.AssetFilter.ColorLabel:
 						item.Visible = true;
 						item.Enabled = !isSceneMaterial;
 						break;

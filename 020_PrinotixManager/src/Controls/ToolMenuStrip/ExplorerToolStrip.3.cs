@@ -298,17 +298,17 @@ public partial class ExplorerToolStrip : UserControl
     {
         switch (filter)
         {
-            case AssetFilter.ColorLabels:
+            case AssetFilter.ColorLabel:
                 colorLabelMenuItem.Checked = _properties.Config.AssetFilters.EnableFilterColorLabels;
                 break;
-            case AssetFilter.Category:
+            case AssetFilter.Categories:
                 categoryMenuItem.Checked =
-                    _properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Category);
+                    _properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Categories);
                 break;
-            case AssetFilter.Colors:
+            case AssetFilter.Color:
                 colorsMenuItem.Checked = _properties.Config.AssetFilters.EnableFilterColors;
                 break;
-            case AssetFilter.SimilarObjects:
+            case AssetFilter.Embedding:
                 similarObjectsMenuItem.Checked =
                     _properties.Config.AssetFilters.FilterSimilarObjects;
                 break;
@@ -407,7 +407,7 @@ public partial class ExplorerToolStrip : UserControl
         // inserted text has the same shape on every machine.
         var sampleDate = DateTime.Today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
-        BuildConditionMenu(_dateModifiedMenuItem, FilterQuery.ConditionKind.Date,
+        BuildConditionMenu(_dateModifiedMenuItem, FilterQuery.ConditionKind.Modified,
             [
                 new("today", Manager.Localization.Properties.Resources.FilterMenu_Today),
                 new("yesterday", Manager.Localization.Properties.Resources.FilterMenu_Yesterday),
@@ -502,7 +502,7 @@ public partial class ExplorerToolStrip : UserControl
         if (!visible) return;
 
         var query = TextBoxFilter.Text;
-        UpdateConditionChecks(_dateModifiedMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Date));
+        UpdateConditionChecks(_dateModifiedMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Modified));
         UpdateConditionChecks(_sizeMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Size));
     }
 

@@ -312,7 +312,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SimilarObjects);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Embedding);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -320,10 +320,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             if (e.ClickedItem == clearFilterByColor)
             {
                 _properties.Config.AssetFilters.EnableFilterColors = false;
-                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -433,7 +433,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures));
                     break;
-                case AssetCategory.IesProfiles:
+                case AssetCategory.IES:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES));

@@ -221,7 +221,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         {
             // The two library items are enabled only when the new node is a material library of
             // type Sbsmtl.
-            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Sbsmtl;
+            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Mat;
             var treeView = e.CurrentNode?.TreeView;
             // When navigation lands in another tree, the current tree's selection is cleared so
             // two trees never show a selected node at once.
@@ -283,7 +283,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Textures;
 
-            explorer_IES_button.Visible = e.NewCategory == AssetCategory.PhotometricLights;
+            explorer_IES_button.Visible = e.NewCategory == AssetCategory.IES;
 
             // load filter history
             TextBoxFilter.AutoCompleteCustomSource.Clear();

@@ -20,14 +20,14 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
          // Raising with this control as sender and only the colour-label flag, so listeners learn
          // which filter group changed rather than re-reading every filter.
          AssetFilters.RaiseFiltersChanged(this,
-                                          AssetFilter.EnableFilterColorLabels);
+                                          AssetFilter.ColorLabel);
       }
 
       private void OnCheckAllVersionsChanged()
       {
          // Same pattern as the colour labels, but flagged as the version filter.
          AssetFilters.RaiseFiltersChanged(this,
-                                          AssetFilter.EnableFilterVersion);
+                                          AssetFilter.Version);
       }
       #endregion
       #region members                                                                                                   

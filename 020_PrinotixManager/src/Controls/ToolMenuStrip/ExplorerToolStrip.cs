@@ -211,27 +211,27 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			textureDimsFilter.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(textureDimsFilter.Image, accentColor, true);
 			ToolStripSplitButtonEx textureMapTypeFilter = this.CreateFilterMenuItem(AssetFilter.Description, ImageResources.filter_description, 6);
 			textureMapTypeFilter.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(textureMapTypeFilter.Image, accentColor, true);
-			ToolStripButtonEx filterMenuItemIsolate = this.CreateFilterMenuItemEx(AssetFilter.Isolate, ImageResources.filter_isolate, 6);
+			ToolStripButtonEx filterMenuItemIsolate = this.CreateFilterMenuItemEx(AssetFilter.IsolateSelection, ImageResources.filter_isolate, 6);
 			filterMenuItemIsolate.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(filterMenuItemIsolate.Image, accentColor, true);
 			filterMenuItemIsolate.CheckedChanged += this.ButtonIsolate_CheckedChanged;
 			this.FilterModelsMenuStrip.Items.Add(new ToolStripSeparator());
 
-			this.categoryMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Category, ImageResources.filter_category, 6);
+			this.categoryMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Categories, ImageResources.filter_category, 6);
 			this.categoryMenuItem.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(this.categoryMenuItem.Image, accentColor, true);
 			this.categoryMenuItem.CheckOnClick = false;
-			this.categoryMenuItem.ToolTipText = "Filter By " + AssetFilter.Category.GetDescription();
+			this.categoryMenuItem.ToolTipText = "Filter By " + AssetFilter.Categories.GetDescription();
 
 			this.colorLabelMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Color, ImageResources.filter_color_label_gray, 6);
 			this.colorLabelMenuItem.HoverImage = (this.colorLabelMenuItem.CheckedImage = ImageResources.filter_color_label);
 			this.colorLabelMenuItem.CheckOnClick = false;
 			this.colorLabelMenuItem.ToolTipText = "Filter By " + AssetFilter.Color.GetDescription();
 
-			this.colorsMenuItem = this.CreateFilterMenuItemEx(AssetFilter.AssetColors, Prinotix.Resources.ImageResources.gallery_view2, 6);
+			this.colorsMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Color, Prinotix.Resources.ImageResources.gallery_view2, 6);
 			this.colorsMenuItem.HoverImage = (this.colorsMenuItem.CheckedImage = Prinotix.Resources.ImageResources.filter_colors);
 			this.colorsMenuItem.CheckOnClick = false;
-			this.colorsMenuItem.ToolTipText = "Filter By " + AssetFilter.AssetColors.GetDescription();
+			this.colorsMenuItem.ToolTipText = "Filter By " + AssetFilter.Color.GetDescription();
 
-			this.similarObjectsMenuItem = this.CreateFilterMenuItem(AssetFilter.SimilarObjects, ImageResources.similar_objects, 6);
+			this.similarObjectsMenuItem = this.CreateFilterMenuItem(AssetFilter.Embedding, ImageResources.similar_objects, 6);
 			// Removing a handler that is not attached does nothing. This leaves the button driven
 			// only by the handlers attached further down.
 			this.similarObjectsMenuItem.DropDownItemClicked -= this.FilterAdditional_DropDownItemClicked;
@@ -255,12 +255,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			this.similarObjectsMenuItem.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(this.similarObjectsMenuItem.Image, accentColor, true);
 			this.similarObjectsMenuItem.CheckOnClick = false;
 			this.similarObjectsMenuItem.AdditionalArrowMode = false;
-			this.toolTip1.SetToolTip(this.similarObjectsMenuItem, "Filter " + AssetFilter.SimilarObjects.GetDescription());
+			this.toolTip1.SetToolTip(this.similarObjectsMenuItem, "Filter " + AssetFilter.Embedding.GetDescription());
 			this.toolTip1.SetToolTip(simThreshold, Prinotix.Manager.Localization.Properties.Resources.ExplorerToolStrip_SimilarityThresholdTooltip);
 			this.colorLabelMenuItem.Click += this.filterColorLabelButton_Click;
 			this.colorLabelMenuItem.Checked = this._properties.Config.AssetFilters.EnableFilterColorLabels;
 			this.categoryMenuItem.Click += this.filterCategoryButton_Click;
-			this.categoryMenuItem.Checked = this._properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Category);
+			this.categoryMenuItem.Checked = this._properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Categories);
 
 			this.colorsMenuItem.Click += this.colorButton_Click;
 			this.colorsMenuItem.Checked = this._properties.Config.AssetFilters.EnableFilterColors;
@@ -270,7 +270,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			this.similarObjectsMenuItem.Checked = this._properties.Config.AssetFilters.FilterSimilarObjects;
 			this.UpdateDimensionsFilterButton();
 			this.UpdateSizeFilterTooltip();
-			FilterHas filterHas = FilterHas.None;
+			FilterHas filterHas = FilterHas.Ignore;
 			// All FilterHas values in reverse declaration order, without Any. These become the
 			// radio options of the Preview and Description buttons.
 			List<FilterHas> sizes = Enum.GetValues(typeof(FilterHas)).Cast<FilterHas>().Reverse<FilterHas>().ToList<FilterHas>();

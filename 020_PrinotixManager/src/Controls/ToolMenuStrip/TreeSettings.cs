@@ -751,7 +751,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             this.stripButtonTreenodesColorPalette.Enabled = enabled && !this.MainForm.PluginContext.Config.Explorer.UseSystemIcons;
             // Showing subfolder files does not apply to the Obj category.
             this.buttonSubdirectories.Enabled = enabled && (this.MainForm.CurrentTreeView != null) &&
-                                                !(this.MainForm.CurrentTreeView.Type == AssetCategory.Obj);
+                                                !(this.MainForm.CurrentTreeView.Type == AssetCategory.Models);
 
             this.buttonSettings.Enabled = this.MainForm.CurrentTreeView != null;
 

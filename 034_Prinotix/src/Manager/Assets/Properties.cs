@@ -511,7 +511,17 @@ namespace Prinotix.Manager.Assets
             Material = 1 << 1,
             TextureMap = 1 << 2,
             Missing_Mtl = 1 << 3,
-            Missing_TextureMap = 1 << 4
+            Missing_TextureMap = 1 << 4,
+            // The main window's kinds of material list items.
+            Bitmap = TextureMap,
+            SceneMaterial = 1 << 5,
+            Template = 1 << 6,
+            Gallery = 1 << 7,
+            XRef = 1 << 8,
+            Color = 1 << 9,
+            OutputMap = 1 << 10,
+            Node = 1 << 11,
+            Sceneutilitypreset = 1 << 12
         }
 
         public class Material

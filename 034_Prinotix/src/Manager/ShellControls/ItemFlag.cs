@@ -5,5 +5,8 @@ public enum ItemFlag
     Unknown,
     ReAssign,
     Yes,
-    No
+    No,
+    // The favourites command's names.
+    True = Yes,
+    False = No
 }

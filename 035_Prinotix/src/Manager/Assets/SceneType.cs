@@ -10,5 +10,10 @@ namespace Prinotix.Manager.Assets
         xRefFile,
         Unknown,
         Backup,
+        // The main window's names for the current scene, an xref scene and a referenced scene file.
+        CurrentScene = Root,
+        Max = Root,
+        XRefScene = xRefScene,
+        MaxFile = xRefFile,
     }
 }

@@ -12,5 +12,7 @@ namespace Prinotix.Manager.Assets
         Error,
         AutodeskReference,
         Restricted,
+        // An asset in the temporary folder (the path resolver keeps only these).
+        TemporaryFile,
     }
 }

@@ -79,6 +79,7 @@ public enum DirectoryType
     RelativeRoot = Directory,
     RootMax = Directory,
     RootClassifier = AiFavorites,
+    Font = RemoveFonts,
 }
 
 public enum Classification
