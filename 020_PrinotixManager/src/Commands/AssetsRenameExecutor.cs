@@ -65,14 +65,14 @@ namespace Prinotix.Manager.Commands
             bool modifieds = false;
             bool multiple = list.Count > 1;
             // Keeps the earlier quiet-mode value so the finally block can restore it.
-            bool quietMode = MaxScript.SetQuietMode(quietMode: true);
+            bool quietMode = MaxScript.SetQuietMode(onOff: true);
             try
             {
                 foreach (ListItemRename item in list)
                 {
                     AssetListItem asset = (AssetListItem)item.Item;
                     string fileName = item.NewFileName;
-                    if (asset.AssetFile.SetAssetFileName(fileName, ref forceReset, multiple, updateListItems: true, setPath))
+                    if (asset.AssetFile.SetAssetFileName(fileName, ref forceReset, multiple, retargetAssets: true, setPath))
                     {
                         modifieds = true;
                     }

@@ -9,10 +9,10 @@ using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define replace selection with object command.

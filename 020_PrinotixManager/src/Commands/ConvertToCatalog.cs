@@ -25,7 +25,7 @@ internal class ConvertToCatalog : TreeViewCommand
 
     public override void Execute()
     {
-        UpdateState(processScroll: false);
+        UpdateState(fastLook: false);
         if (!base.Enabled)
         {
             return;
@@ -49,7 +49,7 @@ internal class ConvertToCatalog : TreeViewCommand
             Catalog catalog = new Catalog(text);
             if (((TreeNode)item).Nodes.Count > 0)
             {
-                ((ShellTreeNode)item).UpdateNodes(forceUpdate: true, addDefaultToEmptyFolder: false);
+                ((ShellTreeNode)item).UpdateNodes(refresh: true, invalidate: false);
                 TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(((TreeNode)item).Nodes));
                 ((TreeNode)item).Nodes.Clear();
                 ((TreeNode)catalog).Nodes.AddRange(nodes);

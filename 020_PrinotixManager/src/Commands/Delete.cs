@@ -6,7 +6,6 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
-using static Prinotix.Logging.Logger;
 
 namespace Prinotix.Manager.Commands;
 

@@ -3,10 +3,10 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define the Export Models to Materials Library command.
     /// </summary>

@@ -4,10 +4,10 @@ using Prinotix.Configuration;
 using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define the Export Models to 3DS Max command.
     /// </summary>

@@ -120,7 +120,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
             // autoSortOrder restores the user's column order; skipped when there is no list view
             // or no sort column.
             if (listView != null && !listView.IsDisposed && listView.SortColumn != null)
-                listView.SetSortColumn(listView.SortColumn, autoSortOrder: true);
+                listView.SetSortColumn(listView.SortColumn, ascending: false);
         }
     }
 
@@ -147,7 +147,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
         filters?.ClearFilters(AssetFilter.Embedding);
 
         if (wasFiltering && listView?.SortColumn != null)
-            listView.SetSortColumn(listView.SortColumn, autoSortOrder: true);
+            listView.SetSortColumn(listView.SortColumn, ascending: false);
     }
 
     public FindSimilarObjects(Plugin plugin, ShellListView listView) : base(plugin, listView)

@@ -39,7 +39,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
     /// </summary>
     public override void Execute()
     {
-        UpdateState(processScroll: false);
+        UpdateState(fastLook: false);
         if (!base.Enabled)
         {
             return;

@@ -1,6 +1,5 @@
 using Prinotix.Forms.Extensions;
 
-using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using System.Windows.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;

@@ -26,7 +26,7 @@ internal class MoveToTopLevel : TreeViewCommand
 
     public override void Execute()
     {
-        UpdateState(processScroll: false);
+        UpdateState(fastLook: false);
         if (!base.Enabled)
         {
             return;
@@ -96,7 +96,7 @@ internal class MoveToTopLevel : TreeViewCommand
             }
         }
 
-        MainForm.TreeNodesData.UpdateChildNodesOf((ShellTreeNode)focusedNode, forceUpdate: true);
+        MainForm.TreeNodesData.UpdateChildNodesOf((ShellTreeNode)focusedNode, update: true);
         // The new nodes are put back into display order before the selection is restored.
         list2.Reverse();
         RestoreSelection(shellTreeNode2 ?? shellTreeNode, list2);

@@ -6,10 +6,10 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxLayers;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define open preview command.
     /// </summary>

@@ -2,10 +2,10 @@ using Prinotix.MaxBindings;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define rebuild thumbnail command.
     /// </summary>

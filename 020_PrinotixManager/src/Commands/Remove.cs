@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
-using static Prinotix.Logging.Logger;
 
 namespace Prinotix.Manager.Commands;
 

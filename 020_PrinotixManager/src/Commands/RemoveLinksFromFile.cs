@@ -4,7 +4,6 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.MaxOps;
 
 namespace Prinotix.Manager.Commands

@@ -13,7 +13,6 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
-using static Prinotix.Logging.Logger;
 using Prinotix.Manager.ColorProvider;
 
 namespace Prinotix.Manager.Commands;

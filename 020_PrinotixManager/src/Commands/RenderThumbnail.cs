@@ -15,11 +15,11 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using ManagedServices;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 #pragma warning disable 618
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define render thumbnail command.

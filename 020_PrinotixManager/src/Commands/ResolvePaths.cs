@@ -8,7 +8,6 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Drawing;
-using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.IO;
 using Prinotix.MaxOps;
 using Prinotix.Manager.Properties;

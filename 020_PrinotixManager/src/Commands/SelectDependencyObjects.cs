@@ -6,10 +6,10 @@ using Prinotix.IO;
 using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define select dependency objects command.
     /// </summary>

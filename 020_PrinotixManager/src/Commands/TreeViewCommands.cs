@@ -18,8 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using static Prinotix.Manager.Commands.TreeViewCommand;
-using static Prinotix.Manager.Commands.VersionDiferenceCommand;
-using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {
@@ -49,7 +47,7 @@ namespace Prinotix.Manager.Commands
             set => base.Subject = _defaultTree = (TreeviewAsset)value;
         }
 
-        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name) : base(plugin, treeView, name)
+        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name = default) : base(plugin, treeView, name)
         {
             _defaultTree = treeView;
         }

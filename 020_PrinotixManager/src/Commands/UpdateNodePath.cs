@@ -25,14 +25,14 @@ internal class UpdateNodePath : TreeViewCommand
 
     public override void Execute()
     {
-        UpdateState(processScroll: false);
+        UpdateState(fastLook: false);
         if (!base.Enabled)
         {
             return;
         }
 
         FolderBase focusedNode = GetFocusedNode();
-        FolderBrowser folderBrowser = new FolderBrowser(string.Empty, createFolderButton: false);
+        FolderBrowser folderBrowser = new FolderBrowser(string.Empty, multiSelect: false);
         string initialDirectory = GetInitialDirectory(((TreeNode)focusedNode).Name);
         if (AssetPath.IsLegalPath(initialDirectory))
         {
@@ -52,7 +52,7 @@ internal class UpdateNodePath : TreeViewCommand
         string name = ((TreeNode)focusedNode).Name;
         ((ShellTreeNode)focusedNode).SetShell(ShellObject.FromParsingName(folderBrowser.SelectedPath));
         base.PluginContext.DataBase.UpdateNodeRename(focusedNode, name, null);
-        ((ShellTreeNode)focusedNode).UpdateNodes(forceUpdate: true, addDefaultToEmptyFolder: true);
+        ((ShellTreeNode)focusedNode).UpdateNodes(refresh: true, invalidate: true);
         TreeView.Invalidate(((TreeNode)focusedNode).Bounds);
         MainForm.RefreshFolder(false, false);
         folderBrowser.Dispose();

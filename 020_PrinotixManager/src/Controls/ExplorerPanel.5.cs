@@ -8,9 +8,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Try = Prinotix.Logging.Utility;
-using static Prinotix.Manager.Framework.Native.Interop;
-using static Prinotix.Manager.StringConstants;
 using Prinotix.Resources;
 using Prinotix.Forms;
 

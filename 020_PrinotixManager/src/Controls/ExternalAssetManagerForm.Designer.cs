@@ -687,7 +687,7 @@ public sealed partial class ExternalAssetManagerForm
 		}
 		assetListView.CurrentMaxFile.DependentFiles.AddRange(list.ToArray());
 		assetListView.SetCurrentMaxFile(assetListView.CurrentMaxFile);
-		ListItemBase[] items = assetListView.GetAllItems(fromItemDataMap: false).ToList().ToArray();
+		ListItemBase[] items = assetListView.GetAllItems(onlyVisible: false).ToList().ToArray();
 		for (int index = 0; index < items.Length; index++)
 		{
 			assetItemsRelation.Add(new AssetItemsInfo(items[index], (items[index] as AssetListItem).AssetFile.AssetFileName, index));
@@ -696,7 +696,7 @@ public sealed partial class ExternalAssetManagerForm
 		assetListView.FilterItems();
 		UpdateCheckBoxes(filter: false);
 		assetListView.FitColumns();
-		Logging.Instance.Info("Asset Manager. Total items: " + assetListView.GetAllItems(fromItemDataMap: false).Count().ToString() + " Relation items: " + assetItemsRelation.Count.ToString());
+		Logging.Instance.Info("Asset Manager. Total items: " + assetListView.GetAllItems(onlyVisible: false).Count().ToString() + " Relation items: " + assetItemsRelation.Count.ToString());
 	}
 
 	private void AssetListView_OnFilterItems(object sender, FilterItemsEventArgs e)
@@ -882,7 +882,7 @@ public sealed partial class ExternalAssetManagerForm
 	private void StartSeacrhRelinkClick(object sender, EventArgs e)
 	{
 		StartSearchAndCollect();
-		foreach (AssetListItem item in assetListView.GetAllItems(fromItemDataMap: false).ToArray())
+		foreach (AssetListItem item in assetListView.GetAllItems(onlyVisible: false).ToArray())
 		{
 			if (item.AssetFile.FileStatus != Status.Missing)
 			{

@@ -26,7 +26,7 @@ public sealed partial class ExternalAssetManagerForm
 		{
 			if (!targetExists)
 			{
-				return Utility.ShellFileProcessEnd(item, FileOperationType.Move, ref target, applyFileChanges: false);
+				return Utility.ShellFileProcessEnd(item, FileOperationType.Move, ref target, renameOnCollision: false);
 			}
 			ActionDefault fileAction = ActionDefault.DoNotChange;
 			return Utility.ShellFileProcessStart(item, FileOperationType.Move, ref target, ref cancelled, ref _form.duplicateOption, ref fileAction);
@@ -38,7 +38,7 @@ public sealed partial class ExternalAssetManagerForm
 		public bool MoveBack(AssetListItem item, string currentPath, string restoreTo)
 		{
 			string path = restoreTo;
-			return Utility.ShellFileProcessEnd(item, FileOperationType.Move, ref path, applyFileChanges: false);
+			return Utility.ShellFileProcessEnd(item, FileOperationType.Move, ref path, renameOnCollision: false);
 		}
 
 		public void Moved(AssetListItem item, string finalPath)

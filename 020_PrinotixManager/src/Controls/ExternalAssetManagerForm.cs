@@ -412,7 +412,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 					return;
 				}
 			}
-			else if (!Utility.ShellFileProcessEnd(e.ListItem, FileOperationType.Copy, ref text2, applyFileChanges: false))
+			else if (!Utility.ShellFileProcessEnd(e.ListItem, FileOperationType.Copy, ref text2, renameOnCollision: false))
 			{
 				e.Cancel = true;
 				return;
@@ -574,7 +574,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 				// moved.
 				bool setQuietMode = revealFoundAssets.Count > 1;
 				// The previous quiet mode state is kept so the finally block can put it back.
-				bool quietModeState = MaxScript.SetQuietMode(flag: true);
+				bool quietModeState = MaxScript.SetQuietMode(onOff: true);
 				try
 				{
 					foreach (KeyValuePair<AssetListItem, string> found in revealFoundAssets)
@@ -591,7 +591,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 							{
 								key.AssetFile.Update(key.AssetFile.AssetFileName, value, Status.Missing);
 							}
-							key.AssetFile.SetAssetFileName(text, ref cancel, setQuietMode, refreshView: true, setPath);
+							key.AssetFile.SetAssetFileName(text, ref cancel, setQuietMode, retargetAssets: true, setPath);
 							collectedCount++;
 							if (cancel)
 							{
@@ -674,7 +674,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			}
 		}
 		List<string> fileNames = new List<string>();
-		ListItemBase[] array = assetListView.GetAllItems(fromItemDataMap: false).ToArray();
+		ListItemBase[] array = assetListView.GetAllItems(onlyVisible: false).ToArray();
 		foreach (ListItemBase listItem in array)
 		{
 			if (!(listItem is AssetListItem { AssetFile: { } assetFile }))
@@ -821,7 +821,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 	/// </summary>
 	private Dictionary<AssetListItem, string> GetRevealFoundAssets(List<string> filesForCollect)
 	{
-		List<AssetListItem> list = assetListView.GetAllItems(fromItemDataMap: false).Cast<AssetListItem>().ToList();
+		List<AssetListItem> list = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
 		Dictionary<AssetListItem, string> dictionary = new Dictionary<AssetListItem, string>();
 		foreach (AssetListItem assetItem in list)
 		{
@@ -871,7 +871,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			{
 				return;
 			}
-			List<AssetListItem> list = assetListView.GetAllItems(fromItemDataMap: false).Cast<AssetListItem>().ToList();
+			List<AssetListItem> list = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
 			NameMapping[] operationResult = fileOperation.OperationResult;
 			foreach (NameMapping copied in operationResult)
 			{

@@ -184,7 +184,7 @@ namespace Prinotix.Manager.Commands
                 Changed(this, EventArgs.Empty);
         }
 
-        protected void OnRunCommand(object data)
+        protected void OnRunCommand(object data = null)
         {
             if (RunCommand != null) {
                 var args = new CommandEventArgs(data);
@@ -192,7 +192,7 @@ namespace Prinotix.Manager.Commands
             }
         }
 
-        protected void OnCompleteCommand(object data)
+        protected void OnCompleteCommand(object data = null)
         {
             if (CompleteCommand != null) {
                 var args = new CommandEventArgs(data);

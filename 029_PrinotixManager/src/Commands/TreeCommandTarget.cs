@@ -56,7 +56,7 @@ namespace Prinotix.Manager.Commands
 			get { return this.Nodes.Count > 1; }
 		}
 
-		public static TreeCommandTarget Resolve(TreeViewBase tree, ShellTreeNode hitNode, CommandInvocation source)
+		public static TreeCommandTarget Resolve(TreeViewBase tree, ShellTreeNode hitNode = null, CommandInvocation source = CommandInvocation.Keyboard)
 		{
 			// The source control is taken before the hit node can swap the tree, so it stays the
 			// tree the command was raised on, or null once disposed.
@@ -119,7 +119,7 @@ namespace Prinotix.Manager.Commands
 		/// Captures the genuine tree background: no node and no selection,
 		/// regardless of what the tree currently has selected.
 		/// </summary>
-		public static TreeCommandTarget ForTreeRoot(TreeViewBase tree, CommandInvocation source)
+		public static TreeCommandTarget ForTreeRoot(TreeViewBase tree, CommandInvocation source = CommandInvocation.Keyboard)
 		{
 			TreeViewBase sourceControl = tree != null && tree.IsDisposed ? null : tree;
 
@@ -129,7 +129,7 @@ namespace Prinotix.Manager.Commands
 			return new TreeCommandTarget(sourceControl, tree, null, EmptyNodes, source);
 		}
 
-		public static TreeCommandTarget ForControl(Control sourceControl, CommandInvocation source)
+		public static TreeCommandTarget ForControl(Control sourceControl, CommandInvocation source = CommandInvocation.Keyboard)
 		{
 			// A tree control goes through Resolve so its current selection is captured; any other
 			// control gets an empty target.

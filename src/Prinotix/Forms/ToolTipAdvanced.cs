@@ -90,6 +90,12 @@ namespace Prinotix.Forms
                 item.ToolTipText = caption;
         }
 
+        /// <summary>The item keeps the tooltip text it has.</summary>
+        public void SetToolTip(ToolStripItem item)
+        {
+            SetToolTip(item, item?.ToolTipText);
+        }
+
         public new void Show(string text, IWin32Window window, Point point, int duration)
         {
             _shownOn = window;

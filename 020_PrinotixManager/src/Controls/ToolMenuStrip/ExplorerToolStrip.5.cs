@@ -17,11 +17,11 @@ using MaxExplorerBindings;
 using ExplorerUtilities = MaxExplorerBindings.ExplorerUtilities;
 using FilterSettings = Prinotix.Configuration.FilterSettings;
 using ListView = System.Windows.Forms.ListView;
-using Localization = Prinotix.Manager.Localization.Properties.Resources;
 using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Localization = Prinotix.Manager.Localization.Properties.Resources;
     public partial class ExplorerToolStrip : System.Windows.Forms.UserControl
     {
         private void Command_Changed(object sender, EventArgs e)
