@@ -47,7 +47,10 @@ namespace Prinotix.Shared
             Verify = 1 << 2,
             AnalyzeOnlyTagless = 1 << 3,
             Auto = 1 << 4,
-            Default = 1 << 5
+            Default = 1 << 5,
+            // The main window's reclassify command: the table the files come from.
+            ScenesTable = 1 << 6,
+            MaterialTable = 1 << 7
         }
 
         public enum Arguments
@@ -61,6 +64,8 @@ namespace Prinotix.Shared
             cleanupDirs,
             initdb,
             Settings,
+            // The main window's request to show the tray's window (no receiver reads it).
+            ForceOpen,
         }
 
         public enum Actions
@@ -75,6 +80,7 @@ namespace Prinotix.Shared
             Export,
             Excluded,
             Close,
+            OpenWindow,
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Prinotix.Manager.Commands
             var items = this.GetAllowedItems();
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
 
 
             // Show the wait/spin curser.
@@ -56,14 +56,14 @@ namespace Prinotix.Manager.Commands
                     // Drawing is resumed here before the refresh so it sees the new links; the
                     // same calls run again after the if block.
                     assetList.ResumeDrawing();
-                    ((ShellListView)this.assetList).EndUpdateRefresh(true);
+                    this.assetList.EndUpdateRefresh(true);
                     mainForm.AssetUtility?.Refresh(true, Prinotix.MaxBindings.NotificationCode.ContainerFileNameChanged);
                 }
 
             }
 
             assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
 
             // Show back the normal curser.
             Cursor.Current = Cursors.Default;

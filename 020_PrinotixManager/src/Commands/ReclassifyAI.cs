@@ -24,6 +24,7 @@ using Control = System.Windows.Forms.Control;
 
 namespace Prinotix.Manager.Commands
 {
+    using AssetAI = Prinotix.Shared.AssetAI;
     using Prinotix.Manager.Localization.Properties;
 
     internal class ReclassifyAI : EditCommand
@@ -70,7 +71,7 @@ namespace Prinotix.Manager.Commands
             form.Show(MainForm, Resources.EditCommand_SkipManuallyModifiedFilesLabel, skipExcludedFiles);
 
             // Only the Reclassify button continues; closing the dialog counts as cancel.
-            if (form.DialogResult != DialogResult.Yes)
+            if (!Equals(form.DialogResult, DialogResult.Yes))
                 return;
 
             skipExcludedFiles = form.Checked;
@@ -282,7 +283,7 @@ namespace Prinotix.Manager.Commands
                 // command-line limits.
                 string tempCleanup = Path.GetTempFileName();
                 File.WriteAllLines(tempCleanup, cleanDirs, Encoding.UTF8);
-                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.Directories, tempCleanup));
+                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.cleanupDirs, tempCleanup));
             }
 
             if (allFiles != null && allFiles.Any())
@@ -290,17 +291,17 @@ namespace Prinotix.Manager.Commands
                 string temp = Path.GetTempFileName();
                 File.WriteAllLines(temp, allFiles, Encoding.UTF8);
 
-                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.Files, temp));
+                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.filelist, temp));
                 // Category, version and table mode are sent only when there are files;
                 // cleanup-only requests omit them.
-                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.Category, currentCategory));
-                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.Version, MaxScript.MaxVersion));
+                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.assetType, currentCategory));
+                commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.maxVersion, MaxScript.MaxVersion));
 
                 // Select the database table for the current category.
                 if (currentCategory == AssetCategory.Scene)
-                    commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.DbMode, AssetAI.AnalyzeMode.ScenesTable));
+                    commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.sqltype, AssetAI.AnalyzeMode.ScenesTable));
                 else if (currentCategory == AssetCategory.Textures)
-                    commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.DbMode, AssetAI.AnalyzeMode.MaterialTable));
+                    commands.Add(string.Format("--{0}\n{1}", AssetAI.Arguments.sqltype, AssetAI.AnalyzeMode.MaterialTable));
             }
 
             // With no directories and no files nothing is sent, and the tray window is not opened.

@@ -41,12 +41,12 @@ namespace Prinotix.Manager.Commands
             var items = this.GetAllowedItems();
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
             // Drawing and refresh are suspended around the whole batch so the list repaints once
             // rather than per item.
             var hasChanges = this.Setpath(items);
             this.assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
             this.assetList.FilterItems();
 
             if (hasChanges)

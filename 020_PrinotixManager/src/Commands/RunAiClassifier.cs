@@ -9,6 +9,7 @@ using Prinotix.Shared;
 
 namespace Prinotix.Manager.Commands
 {
+    using AssetAI = Prinotix.Shared.AssetAI;
     using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Launches the AssetAI tray application and asks it to open its window.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
+using Prinotix.Forms.Extensions;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
@@ -50,7 +51,7 @@ namespace Prinotix.Manager.Commands
 
             // The list is read once here so the confirmation and the strip work on the same set of
             // items.
-            ShellListView sh = this.assetList;
+            var sh = this.assetList;
             var items = this.GetAllowedItems();
 
             // Show the wait/spin curser.
@@ -90,7 +91,7 @@ namespace Prinotix.Manager.Commands
             bool updateUtility = false;
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
 
             // Store Asset Paths
             if (this.MainForm is MainFormBase mainForm)
@@ -118,7 +119,7 @@ namespace Prinotix.Manager.Commands
 
             // Drawing resumes before the map reload so the list shows the stripped names.
             assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
 
             MaxScript.OnMaxScriptCommand(this.ListView, MaxScriptCommands.UpdateMaps);
             MaxScript.SetQuietMode(quite);
