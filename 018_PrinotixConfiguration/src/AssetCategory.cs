@@ -37,10 +37,29 @@ namespace Prinotix.Configuration
 		MaxFiles = 1 << 24,
 		MaxFilesRecursively = 1 << 25,
 		AllTypes = 1 << 26,
-		// The singular names that most of the code uses.
+		// The singular name that most of the code uses.
 		Model = Models,
-		Material = Materials,
 		// The renamer's (030), the AI folder namer's (020) and the collector's (017) catch-all.
-		Other = 1 << 27
+		Other = 1 << 27,
+		// The main window's (020) tree and tab kinds: 3ds Max's plug-in classes, the project, the
+		// material editor's library.
+		Plugin = 1 << 28,
+		Project = 1 << 29,
+		MaterialEditorLibrary = 1 << 30,
+		LIGHT = Plugin | BitmapLights,
+		POST_PROCESS = Plugin | Video,
+		CONVERTER = Plugin | File,
+		OSD = Plugin | Systems,
+		Atmospherics = Plugin | Property,
+		Presets = Plugin | Catalog,
+		Scripts = Plugin | WebFile,
+		SceneMaterials = Scene | Materials,
+		MaterialMap = Materials | Map,
+		MaterialAsset = Materials | Asset,
+		MaterialSettings = Materials | Property,
+		MatLibFile = Materials | File,
+		Font = Other | Bitmap,
+		AI = Other | Catalog,
+		ScanTrash = Catalog | Unknown
 	}
 }

@@ -231,8 +231,8 @@ namespace Prinotix.Manager.Commands
             else if (MainForm.CurrentList is ShellListView shList)
             {
                 // Material and AI trees, or lists with no tree, hide the command.
-                if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Material ||
-                    shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown)
+                if (shList.TreeView is null || shList.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials ||
+                    shList.TreeView.Type == Prinotix.Configuration.AssetCategory.AI)
                 {
                     Enabled = false;
                     Visible = false;

@@ -109,7 +109,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // The command is shown only for the Documents and Black asset categories.
-            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Unknown);
+            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.File || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.ColorLabels);
 
             if (!Visible || ListView.SelectedIndices.Count == 0)
             {

@@ -26,6 +26,7 @@ namespace Prinotix.Manager.Commands
 {
     using AssetAI = Prinotix.Shared.AssetAI;
     using Prinotix.Manager.Localization.Properties;
+    using AssetAI = Prinotix.Shared.AssetAI;
 
     internal class ReclassifyAI : EditCommand
     {

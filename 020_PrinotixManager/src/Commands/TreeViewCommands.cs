@@ -18,6 +18,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using static Prinotix.Manager.Commands.TreeViewCommand;
+using static Prinotix.Manager.Commands.VersionDiferenceCommand;
+using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {
@@ -47,7 +49,7 @@ namespace Prinotix.Manager.Commands
             set => base.Subject = _defaultTree = (TreeviewAsset)value;
         }
 
-        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name = default) : base(plugin, treeView, name)
+        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name) : base(plugin, treeView, name)
         {
             _defaultTree = treeView;
         }
@@ -391,7 +393,7 @@ namespace Prinotix.Manager.Commands
 
             FolderBase node = GetFocusedNode();
 
-            if (TreeView.Type == AssetCategory.Unknown || node == null || node is DemoCatalog)
+            if (TreeView.Type == AssetCategory.Catalog || node == null || node is DemoCatalog)
                 return false;
 
             if (node is Favorites)

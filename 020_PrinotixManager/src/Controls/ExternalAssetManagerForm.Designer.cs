@@ -612,7 +612,7 @@ public sealed partial class ExternalAssetManagerForm
 			menu.Menu.BackColor = BackColor;
 			menu.Menu.ForeColor = ForeColor;
 		}
-		menu.excludeToolStripMenuItem.Visible = _assetType == AssetCategory.Max;
+		menu.excludeToolStripMenuItem.Visible = _assetType == AssetCategory.Project;
 		menu.ExcludeItemClicked += Menu_ExcludeItemClicked;
 	}
 

@@ -906,7 +906,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		// a Maps folder for any category but Project; e.g. scene "Room.max" gives "Room\Maps".
 		if (text2.Contains("<FileName>", ignoreCase: true))
 		{
-			if (_assetType == AssetCategory.Max)
+			if (_assetType == AssetCategory.Project)
 			{
 				text2 = Path.GetFileNameWithoutExtension(ParentFile);
 			}

@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace Prinotix.Forms
 {
     /// <summary>
-    /// The spinner of the merge panels' texture sizes: an up-down box whose value may be shown in the
-    /// host's world units (the derived spinner formats and decodes its text box through MAXScript then).
+    /// A number box with up and down arrows in the look of 3ds Max's spinners; its value can stand for
+    /// a length in the scene's units (<see cref="UseWorldUnits"/>), which a derived spinner formats.
     /// </summary>
     public class DotnetMaxSpinner : NumericUpDown
     {
@@ -14,25 +14,29 @@ namespace Prinotix.Forms
 
         public DotnetMaxSpinner()
         {
-            Maximum = decimal.MaxValue;
+            Minimum = -1000000;
+            Maximum = 1000000;
         }
 
+        /// <summary>Raised when <see cref="UseWorldUnits"/> changes.</summary>
         public event EventHandler UseWorldUnitsValueChanged;
 
+        /// <summary>Whether the value is a length in the scene's units.</summary>
         public bool UseWorldUnits
         {
             get => _useWorldUnits;
             set
             {
-                if (_useWorldUnits == value) { return; }
+                if (_useWorldUnits == value) return;
                 _useWorldUnits = value;
                 UseWorldUnitsValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public float FloatValue => Convert.ToSingle(Value);
+        /// <summary>The value as a float.</summary>
+        public float FloatValue => (float)Value;
 
-        /// <summary>The box's own text box.</summary>
+        /// <summary>The box the value is typed in.</summary>
         public TextBox TextBoxEdit => Controls.OfType<TextBox>().First();
     }
 }

@@ -1,56 +1,42 @@
-using System;
 using System.Drawing;
-using System.Windows.Forms;
 using Prinotix.Configuration;
-using Prinotix.Generic;
+using Prinotix.Forms;
 using Prinotix.Manager.Assets;
+using Prinotix.Generic;
 
-namespace Prinotix.Manager.ExternalAsset.Configuration
+namespace Prinotix.Manager.ExternalAsset.Configuration;
+
+/// <summary>
+/// The asset tracking window's own settings file (ExplorerRelink.config in the settings folder): the
+/// search, relink and collect settings and the window's layout, one of each per asset category.
+/// </summary>
+public class Settings : SettingsBase
 {
-    /// <summary>
-    /// The external asset manager's settings file (ExplorerRelink.config): the relink settings and the
-    /// window's look for each kind of asset it is opened on.
-    /// </summary>
-    [Serializable]
-    public class Settings : SettingsBase
+    private const int CONFIG_VERSION = 1;
+
+    public static Settings Load(string file) => Load<Settings>(file, CONFIG_VERSION);
+
+    protected override void InitializeIfNull(string configFile) { }
+
+    protected override void UpdateSettings(int configVersion) { }
+
+    public SerializableDictionary<AssetCategory, SearchSettingsClass> Relink { get; set; } = new();
+
+    public SerializableDictionary<AssetCategory, InterfaceClass> Interface { get; set; } = new();
+
+    /// <summary>The relink settings of one category.</summary>
+    public class SearchSettingsClass : RelinkSettings { }
+
+    /// <summary>The window's layout for one category.</summary>
+    public class InterfaceClass
     {
-        private const int CONFIG_VERSION = 1;
+        public Size FormSize { get; set; } = new Size(1200, 800);
 
-        public static Settings Load(string file)
+        public ListViewType ViewType { get; set; } = ListViewType.Details;
+
+        public SerializableDictionary<Status, bool> StatusFilter { get; set; } = new()
         {
-            return Load<Settings>(file, CONFIG_VERSION);
-        }
-
-        public SerializableDictionary<AssetCategory, SearchSettingsClass> Relink { get; set; } = new SerializableDictionary<AssetCategory, SearchSettingsClass>();
-
-        public SerializableDictionary<AssetCategory, InterfaceClass> Interface { get; set; } = new SerializableDictionary<AssetCategory, InterfaceClass>();
-
-        [Serializable]
-        public class SearchSettingsClass : RelinkSettings
-        {
-        }
-
-        [Serializable]
-        public class InterfaceClass
-        {
-            public View ViewType { get; set; } = View.Details;
-
-            public Size FormSize { get; set; }
-
-            public SerializableDictionary<Status, bool> StatusFilter { get; set; } = new SerializableDictionary<Status, bool>
-            {
-                { Status.Ok, true }, { Status.Found, true }, { Status.Missing, true }
-            };
-        }
-
-        protected override void InitializeIfNull(string configFile)
-        {
-            Relink ??= new SerializableDictionary<AssetCategory, SearchSettingsClass>();
-            Interface ??= new SerializableDictionary<AssetCategory, InterfaceClass>();
-        }
-
-        protected override void UpdateSettings(int conFigVersion)
-        {
-        }
+            [Status.Ok] = true, [Status.Found] = true, [Status.Missing] = true
+        };
     }
 }
