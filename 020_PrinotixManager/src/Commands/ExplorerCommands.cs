@@ -431,7 +431,7 @@ namespace Prinotix.Manager.Commands
 			var asset = _treeList.SelectedNode?.File;
 			Enabled = asset != null
 					  && !string.IsNullOrWhiteSpace(asset.ResolvedFile)
-					  && asset.FileStatus != Status.File_does_not_exist;
+					  && asset.FileStatus != Status.Missing;
 		}
 
 		/// <summary>
@@ -510,7 +510,7 @@ namespace Prinotix.Manager.Commands
 			if (ListView.SelectedIndices.Count == 1)
 			{
 				if (ListView.GetSelectedItem() is AssetListItem mitem &&
-					mitem.AssetFile.FileStatus != Status.File_does_not_exist &&
+					mitem.AssetFile.FileStatus != Status.Missing &&
 					FileEx.Exists(mitem.AssetFile.ResolvedFile))
 				{
 					Enabled = true;

@@ -26,7 +26,6 @@ namespace Prinotix.Manager.Commands
 {
     using AssetAI = Prinotix.Shared.AssetAI;
     using Prinotix.Manager.Localization.Properties;
-    using AssetAI = Prinotix.Shared.AssetAI;
 
     internal class ReclassifyAI : EditCommand
     {

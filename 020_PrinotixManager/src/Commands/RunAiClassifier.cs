@@ -11,7 +11,6 @@ namespace Prinotix.Manager.Commands
 {
     using AssetAI = Prinotix.Shared.AssetAI;
     using Prinotix.Manager.Localization.Properties;
-    using AssetAI = Prinotix.Shared.AssetAI;
     /// <summary>
     /// Launches the AssetAI tray application and asks it to open its window.
     /// </summary>

@@ -49,7 +49,7 @@ namespace Prinotix.Manager.Commands
             set => base.Subject = _defaultTree = (TreeviewAsset)value;
         }
 
-        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name) : base(plugin, treeView, name)
+        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name = default) : base(plugin, treeView, name)
         {
             _defaultTree = treeView;
         }

@@ -349,7 +349,7 @@ namespace Prinotix.Manager.Commands
                     {
                         // Only local material libraries can be opened; other library types stay
                         // disabled even though they are material libraries.
-                        Enabled = matLib.Type == Extensions.MatLIbType.Local;
+                        Enabled = matLib.Type == Extensions.MatLIbType.Mat;
                     }
                 }
 

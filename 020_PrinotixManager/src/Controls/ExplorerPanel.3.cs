@@ -417,7 +417,7 @@ public sealed partial class ExplorerPanel : UserControl
 		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
 		((ScrollListView)explorerListView).ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
 		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
-		MaterialViewType materialViewType = MaterialViewType.Name;
+		MaterialViewType materialViewType = MaterialViewType.Details;
 		// Before 3ds Max 2013 the view-type menu is hidden and the tree always uses Name view,
 		// whatever the saved setting.
 		if (Prinotix.MaxOps.MaxScript.MaxVersion >= 2013)

@@ -119,9 +119,9 @@ namespace Prinotix.Manager.Controls
         {
             get
             {
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseExisting, chkUseExistingMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ReplaceExisting, chkReplaceExistingMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.RenameNew, chkRenameNewMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseSceneMaterial, chkUseExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseMergedMaterial, chkReplaceExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AutoRename, chkRenameNewMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AskUser, chkShowDialog);
             }
         }
@@ -320,11 +320,11 @@ namespace Prinotix.Manager.Controls
             if (!Setting.Properties.MergeOptions.IsSiniProxSiAvailable)
             {
                 mergeXrefOrProxyComboBox.DisableItem(item);
-                if (mergeOption == ModelMerge.SiniProxSi)
+                if (mergeOption == ModelMerge.AsSiniProxSi)
                 {
                     // An unavailable saved choice is only remapped here for display; the stored
                     // setting keeps its old value until the user changes the selection.
-                    mergeOption = ModelMerge.Proxy;
+                    mergeOption = ModelMerge.AsProxy;
                 }
             }
 
@@ -334,11 +334,11 @@ namespace Prinotix.Manager.Controls
             if (!smartRefs)
             {
                 mergeXrefOrProxyComboBox.DisableItem(item);
-                if (mergeOption == ModelMerge.SmartRefs)
+                if (mergeOption == ModelMerge.AsSmartRefs)
                 {
                     // Falls back to Xref (index 1) when SmartRefs is unavailable, in the same way
                     // that SiniProxSi falls back to Proxy above.
-                    mergeOption = ModelMerge.Xref;
+                    mergeOption = ModelMerge.AsXref;
                 }
             }
 
@@ -440,11 +440,11 @@ namespace Prinotix.Manager.Controls
 
             // Proxy-file reuse only applies to Proxy merging, and the xref options only to Xref
             // merging; both need placement turned on.
-            chkProxyFileReUse.Enabled = chkProxyPlace.Checked && mergeOption == ModelMerge.Proxy;
+            chkProxyFileReUse.Enabled = chkProxyPlace.Checked && mergeOption == ModelMerge.AsProxy;
             // Runs after the Enabled update above, because UpdateMergeProxyOption reads
             // chkProxyFileReUse.Enabled.
             UpdateMergeProxyOption(null, EventArgs.Empty);
-            XrefMergeOptions.Enabled = chkProxyPlace.Checked && mergeOption == ModelMerge.Xref;
+            XrefMergeOptions.Enabled = chkProxyPlace.Checked && mergeOption == ModelMerge.AsXref;
         }
 
         private void MergeXrefOrProxy_IndexChanged(object sender, EventArgs e)
@@ -460,7 +460,7 @@ namespace Prinotix.Manager.Controls
             var renderer = PluginManager.Renderer.CurrentRenderer;
             // The Proxy choice is saved before this check; the reset to index 1 re-enters this
             // handler and overwrites it with Xref.
-            if (mergeOption == ModelMerge.Proxy && (renderer.Proxy == null || !renderer.Proxy.CanGenerate))
+            if (mergeOption == ModelMerge.AsProxy && (renderer.Proxy == null || !renderer.Proxy.CanGenerate))
             {
                 String message = "The current renderer not supported for Proxy\n";
                 message += "Please use one from the next renderers:\n";
@@ -523,7 +523,7 @@ namespace Prinotix.Manager.Controls
                 mergeXrefOrProxyComboBox.Enabled = box.Checked;
 
                 var mergeOption = (ModelMerge)mergeXrefOrProxyComboBox.SelectedIndex;
-                if (box.Checked && mergeOption == ModelMerge.Proxy)
+                if (box.Checked && mergeOption == ModelMerge.AsProxy)
                 {
                     var renderer = PluginManager.Renderer.CurrentRenderer;
                     if (renderer.Proxy == null || !renderer.Proxy.CanGenerate)
@@ -531,7 +531,7 @@ namespace Prinotix.Manager.Controls
                         // Unlike the index handler, this path shows no message; it switches to
                         // xref and saves that directly.
                         mergeXrefOrProxyComboBox.SelectedIndex = 1;
-                        Setting.Properties.MergeOptions.ModelMerge = ModelMerge.Xref;
+                        Setting.Properties.MergeOptions.ModelMerge = ModelMerge.AsXref;
                     }
                     else
                     {
