@@ -8,6 +8,7 @@ using System.Windows.Forms;
 namespace Prinotix.Manager.Controls.ToolMenuStrip;
 
 using System.ComponentModel;
+using TextBoxFilter = Prinotix.Forms.TextBoxFilter;
 
 partial class ExplorerToolStrip
 {

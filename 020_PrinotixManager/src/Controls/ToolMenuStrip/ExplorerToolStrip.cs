@@ -49,6 +49,7 @@ using Prinotix.Manager.Assets;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using TextBoxFilter = Prinotix.Forms.TextBoxFilter;
     using Prinotix.Manager.Localization.Properties;
 	public partial class ExplorerToolStrip : UserControl
 	{

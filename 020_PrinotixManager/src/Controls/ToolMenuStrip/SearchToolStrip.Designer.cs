@@ -9,6 +9,7 @@ using Prinotix.Manager.Localization.Properties;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using TextBoxFilter = Prinotix.Forms.TextBoxFilter;
     partial class SearchToolStrip
     {
         /// <summary> 
