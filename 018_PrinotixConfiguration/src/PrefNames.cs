@@ -54,6 +54,9 @@ namespace Prinotix.Configuration
 		RefreshTreeOnStart = RefreshStart,
 		MAX_ICON = MaterialPreviewSize,
 		MaterialPreviewWindowSize = MaterialPreviewSize,
-		LBL_USE_MAPS = BitmapProxyDisable
+		LBL_USE_MAPS = BitmapProxyDisable,
+		// The main window's (020) names for the AI search's language and its text filter's threshold.
+		Prinotix_Explorer_AiSearch_TranslateLanguage = AiSearchLanguage,
+		TextFilterMinSimilarity = AiSearchSimilarityPercent
 	}
 }

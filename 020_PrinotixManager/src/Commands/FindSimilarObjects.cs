@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
+using static Prinotix.Configuration.FilterSettings;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.DataBase;
 using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Finder;
