@@ -78,7 +78,7 @@ namespace Prinotix.Manager.Commands
                 {
                     foreach (ListItemBase item in selectedRemoveItems)
                     {
-                        item.ItemData.UpdateFlag(Forms.ItemControlType.InFavorities, ItemFlag.No);
+                        item.ItemData.UpdateFlag(Prinotix.Forms.ItemControlType.InFavorities, ItemFlag.No);
                     }
                 }
             }
@@ -91,7 +91,7 @@ namespace Prinotix.Manager.Commands
                 {
                     foreach (ListItemBase item in selectedAddedItems)
                     {
-                        item.ItemData.UpdateFlag(Forms.ItemControlType.InFavorities, ItemFlag.True);
+                        item.ItemData.UpdateFlag(Prinotix.Forms.ItemControlType.InFavorities, ItemFlag.True);
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace Prinotix.Manager.Commands
             // Hidden in material libraries and inside Favorites itself; the selection count is
             // checked only when visible.
             Visible = this.ListView.TreeView != null &&
-                this.ListView.TreeView.Type != Forms.ShellControls.TreeViewType.MaterialLibrary && !(this.ListView.CurrentNode is Favorites);
+                this.ListView.TreeView.Type != Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary && !(this.ListView.CurrentNode is Favorites);
 
             if (!Visible) { return; }
 

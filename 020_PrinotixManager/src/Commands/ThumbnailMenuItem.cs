@@ -25,11 +25,11 @@ namespace Prinotix.Manager.Commands
             // Material libraries need any selection outside the scene material folder; other trees
             // need at least one image or six-cube-map item.
             bool enableMaterials = ListView.TreeView != null &&
-                ListView.TreeView.Type == Forms.ShellControls.TreeViewType.MaterialLibrary &&
+                ListView.TreeView.Type == Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary &&
                 ListView.SelectedIndices.Count > 0 && !(GetFocusedNode() is SceneMaterialFolder);
 
             bool enableOthers = ListView.TreeView != null &&
-                ListView.TreeView.Type != Forms.ShellControls.TreeViewType.MaterialLibrary &&
+                ListView.TreeView.Type != Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary &&
                 ListView.SelectedShellItems.Count(itm => (ItemsFilter.FilterItem(FilterType.Image, itm) || ItemsFilter.FilterItem(FilterType.SixCubeMap, itm))) > 0;
 
             Enabled = enableMaterials || enableOthers;

@@ -395,29 +395,29 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
         #endregion
 
-        private Forms.ListViewExtended hideDirectoriesListView;
+        private Prinotix.Forms.ListViewExtended hideDirectoriesListView;
         private System.Windows.Forms.ColumnHeader hiddenFolders;
         private System.Windows.Forms.Panel panel1;
         private CheckBox checkBoxShowHiddenDirectories;
         private Button buttonRemove;
         private GroupBox groupBoxHiddenDirectories;
         private GroupBox groupBoxTreeView;
-        private Forms.CheckBox checkBoxTreeViewSingleClickOpen;
+        private Prinotix.Forms.CheckBox checkBoxTreeViewSingleClickOpen;
         private Label labelShowFiles;
-        private Forms.ComboBoxEx comboBoxSubDirectoriesLevel;
-        private Forms.CheckBox checkBoxUseSystemIcons;
-        private Forms.CheckBox checkBoxUseSharedColorsIcons;
-        private Forms.CheckBox checkBoxAutoCollapseFolders;
+        private Prinotix.Forms.ComboBoxEx comboBoxSubDirectoriesLevel;
+        private Prinotix.Forms.CheckBox checkBoxUseSystemIcons;
+        private Prinotix.Forms.CheckBox checkBoxUseSharedColorsIcons;
+        private Prinotix.Forms.CheckBox checkBoxAutoCollapseFolders;
         private Button buttonAddHiddentToList;
         private GroupBox groupBoxCategories;
         private Label label1;
-        private Forms.ComboBoxEx comboBoxCategoriesSubDirectoriesLevel;
+        private Prinotix.Forms.ComboBoxEx comboBoxCategoriesSubDirectoriesLevel;
         private Label label2;
         private ToolTipAdvanced toolTipAdvanced1;
         private System.Windows.Forms.Panel panel2;
         private System.Windows.Forms.Panel panel3;
         private Button buttonClose;
-        private Forms.CheckBox checkBoxExcludeSearch;
+        private Prinotix.Forms.CheckBox checkBoxExcludeSearch;
         private System.Windows.Forms.Panel panelSharedColors;
         private Button buttonImportFromLocalColors;
     }
