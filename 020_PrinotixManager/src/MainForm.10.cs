@@ -245,7 +245,7 @@ namespace Prinotix.Manager
                 foreach (var materialListItem in selItems.OfType<MaterialListItem>().ToArray())
                 {
                     var dataItemId = PluginContext.DataBase.GetMaterialDataItemID(materialListItem);
-                    var query = $"DELETE FROM {Tables.Materials} WHERE {Column.TableID} IN({categoriesStr}) " +
+                    var query = $"DELETE FROM {Tables.material} WHERE {Column.ParentId} IN({categoriesStr}) " +
                                 $" AND {Column.MaterialDataID}={dataItemId}";
                     PluginContext.DataBase.UpdateTable(query);
                 }
@@ -259,7 +259,7 @@ namespace Prinotix.Manager
                 foreach (long categoryId in categories)
                 {
                     var dirType = PluginContext.DataBase.GetDbService().GetValue<long>(
-                        string.Format("SELECT {0} FROM {1} WHERE {2}={3}", Column.DirectoryType, Tables.Directory, Column.ID, categoryId), Column.DirectoryType);
+                        string.Format("SELECT {0} FROM {1} WHERE {2}={3}", Column.DirectoryType, Tables.directory, Column.ID, categoryId), Column.DirectoryType);
                     var isCollection = dirType == (int)DirectoryType.Collections;
 
                     PluginContext.DataBase.GetDbService().RemoveShortCuts(names, categoryId, isCollection);
@@ -382,7 +382,7 @@ namespace Prinotix.Manager
                     {
                         // For example, with 10 selected assets and a count of 7, the category is
                         // partial, so Indeterminate.
-                        var groupCount = dataTableRow.Field<long>($"{Tables.DirectoryShortcut}Count");
+                        var groupCount = dataTableRow.Field<long>($"{Tables.filedata}Count");
                         if (!itemFavorsDictionary.ContainsKey(categoryId.Value))
                             itemFavorsDictionary[categoryId.Value] = CheckState.Checked;
 

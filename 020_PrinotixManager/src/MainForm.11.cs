@@ -30,6 +30,7 @@ using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
 using AssetAI = Prinotix.Shared.AssetAI;
+using Prinotix.Manager.Shell;
 
 namespace Prinotix.Manager
 {

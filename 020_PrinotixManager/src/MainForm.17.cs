@@ -27,7 +27,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
-using Tables = Prinotix.DataBase.Tables;
+using Tables = VelroRen.Core.Types.Tables;
 namespace Prinotix.Manager;
 
 public sealed partial class MainForm : MainFormBase
@@ -197,7 +197,7 @@ public sealed partial class MainForm : MainFormBase
 				if (!list.Any((MatItemData itm) => itm.MatDbIndex == item4.MatDbIndex))
 				{
 					num--;
-					stringBuilder.AppendLine($"UPDATE {Tables.Material} SET {Column.ListIndex} = {num} WHERE ({Column.Index}={item4.MatID} );");
+					stringBuilder.AppendLine($"UPDATE {Tables.material} SET {Column.ListIndex} = {num} WHERE ({Column.ID}={item4.MatID} );");
 				}
 			}
 			// All the updates go to the database as one batch. An empty builder sends an empty
@@ -243,7 +243,7 @@ public sealed partial class MainForm : MainFormBase
 			string text = string.Join(",", list2);
 			if (list2.Count > 0)
 			{
-				string newVal = $"DELETE FROM {Tables.Material} WHERE {Column.ListParentIndex}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({text})";
+				string newVal = $"DELETE FROM {Tables.material} WHERE {Column.ParentId}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({text})";
 				base.PluginContext.DataBase.UpdateTable(newVal);
 			}
 		}

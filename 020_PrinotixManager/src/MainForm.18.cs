@@ -308,7 +308,7 @@ namespace Prinotix.Manager
 							// makes both be recomputed for the refreshed data rather than shown
 							// stale.
 							listItemBase.ItemData.GalleryCount = default(int?);
-							listItemBase.ItemData.UpdateFlag(ItemControlType.Files, ItemFlag.Undefined, true);
+							listItemBase.ItemData.UpdateFlag(ItemControlType.Files, ItemFlag.Unknown, true);
 						}
 						this.shellListF.EndUpdateRefresh(true);
 						this.shellListF.InvalidateDelay(true, MainForm.ADD_FILES_PORTION);

@@ -37,7 +37,7 @@ using SearchOption = System.IO.SearchOption;
 using Button = System.Windows.Forms.Button;
 using AssetFile = Prinotix.IO.AssetFile;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
-using Tables = Prinotix.DataBase.Tables;
+using Tables = VelroRen.Core.Types.Tables;
 
 
 namespace Prinotix.Manager
@@ -359,10 +359,10 @@ namespace Prinotix.Manager
                         // Directories falls through into Categories: a deleted directory is only
                         // recorded for unstaging, any other added or modified directory or
                         // category row is treated as a category change.
-                        case Tables.Directories:
+                        case Tables.directory:
                             
-                        case Tables.Categories:
-                            if (state == EntityState.Deleted && tableEnum == Tables.Directories)
+                        case Tables.directorydata:
+                            if (state == EntityState.Deleted && tableEnum == Tables.directory)
                             {
                                 deletedDirectories.Add(id);
                                 break;
@@ -382,7 +382,7 @@ namespace Prinotix.Manager
                             }
                             break;
 
-                        case Tables.Indexes:
+                        case Tables.file:
                             switch (state)
                             {
                                 case EntityState.Deleted:
@@ -404,7 +404,7 @@ namespace Prinotix.Manager
                             }
                             break;
 
-                        case Tables.Materials:
+                        case Tables.material:
                             // Every material row is recorded as changed whatever its state; only
                             // deletions and modifications have further effects.
                             changedMaterials.Add(id);
@@ -423,7 +423,7 @@ namespace Prinotix.Manager
                             break;
                         // Custom category rows are deliberately ignored, while any other unlisted
                         // table sets the browser reload flag.
-                        case Tables.Custom_Categories:
+                        case Tables.smartcategory:
                             break;
                         default:
                             reloadBrowser = true;

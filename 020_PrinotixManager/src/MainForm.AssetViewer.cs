@@ -465,16 +465,16 @@ namespace Prinotix.Manager
                 // The comment is read only while the flag is neither True nor False. Once
                 // resolved, it is not read again.
                 if (itemData != null &&
-                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.True &&
-                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.False)
+                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.Yes &&
+                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.No)
                 {
                     var comment = ItemMeta.UserComment.GetItemMeta(itm);
                     if (IsClosing) return;
                     // A comment counts only if it has non-whitespace text. Otherwise the flag
                     // becomes False, so the item is not queried again.
                     var flag = comment != null && !string.IsNullOrWhiteSpace(comment.Description)
-                        ? Prinotix.Manager.ShellControls.ItemFlag.True
-                        : Prinotix.Manager.ShellControls.ItemFlag.False;
+                        ? Prinotix.Manager.ShellControls.ItemFlag.Yes
+                        : Prinotix.Manager.ShellControls.ItemFlag.No;
                     itemData.UpdateFlag(Prinotix.Forms.ItemControlType.Coment, flag, false);
                 }
             }

@@ -16,6 +16,7 @@ using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Plugin = Prinotix.Product.Plugin;
+using Prinotix.Manager.Shell;
 
 namespace Prinotix.Manager;
 
@@ -262,5 +263,17 @@ public sealed partial class MainForm
         Add(Prinotix.Resources.ImageResources.gallery, null, ItemControlType.HasThumbnail, AnchorStyles.Top | AnchorStyles.Right);
         Add(Prinotix.Resources.ImageResources.category, null, ItemControlType.HasCategory, AnchorStyles.Bottom | AnchorStyles.Left);
         Add(Prinotix.Resources.ImageResources.description, null, ItemControlType.HasComment, AnchorStyles.Bottom | AnchorStyles.Right);
+    }
+
+    /// <summary>
+    /// The lists of one row of SetGalleryNewSorting's query: the previews' file data ids (returned)
+    /// and their gallery rows' ids (<paramref name="previewIds"/>), in the same order.
+    /// </summary>
+    private static List<long> SplitIntList(System.Data.DataRow row, out List<long> previewIds)
+    {
+        static List<long> Split(object value) => Convert.ToString(value ?? string.Empty)
+            .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
+        previewIds = Split(row[VelroRen.Core.Types.Column.ID.ToString()]);
+        return Split(row[VelroRen.Core.Types.Column.FileDataId.ToString()]);
     }
 }

@@ -48,8 +48,8 @@ namespace Prinotix.Manager
             {
                 // Relation rows are deleted before the catalog rows they reference, in the same
                 // batch.
-                var sqlitStr = string.Format("DELETE FROM {0} WHERE {1} IN (SELECT {2} FROM {3}  WHERE {4} = {5});", Tables.CatalogNodesRel, Column.CatalogId, Column.NodeId, Tables.CatalogNodes, Column.CatalogTypeId, 6);
-                sqlitStr += string.Format("DELETE FROM {0}  WHERE {1} = {2};", Tables.CatalogNodes, Column.CatalogTypeId, 6);
+                var sqlitStr = string.Format("DELETE FROM {0} WHERE {1} IN (SELECT {2} FROM {3}  WHERE {4} = {5});", Tables.file, Column.ParentId, Column.ID, Tables.directory, Column.DirectoryType, 6);
+                sqlitStr += string.Format("DELETE FROM {0}  WHERE {1} = {2};", Tables.directory, Column.DirectoryType, 6);
                 tdb.UpdateTable(sqlitStr);
                 // Demo-Catalogs aus dem Tree entfernen, damit die
                 // Demo-Migration beim naechsten Installieren neu laufen kann.
@@ -443,8 +443,8 @@ namespace Prinotix.Manager
             DbService dbService = PluginContext.DataBase?.GetDbService();
             if (dbService?.DbConnector == null || brandId < 1 || parentId < 1)
                 return false;
-            string select = $"SELECT {Column.ParentId} FROM {Tables.CatalogNodes} " +
-                $"WHERE {Column.CatalogId} = {brandId};";
+            string select = $"SELECT {Column.ParentId} FROM {Tables.directory} " +
+                $"WHERE {Column.ID} = {brandId};";
             object actual = dbService.DbConnector.GetVar(select);
             return actual != null && Convert.ToInt64(actual) == parentId;
         }
@@ -469,9 +469,9 @@ namespace Prinotix.Manager
                 return result;
 
             string select =
-                $"SELECT {Column.CatalogId}, {Column.ParentId} FROM {Tables.CatalogNodes}" +
-                $" WHERE {Column.CatalogCategoryId} = {(byte)dbCategory}" +
-                $" AND {Column.CatalogTypeId} = {6};";
+                $"SELECT {Column.ID}, {Column.ParentId} FROM {Tables.directory}" +
+                $" WHERE {Column.Category} = {(byte)dbCategory}" +
+                $" AND {Column.DirectoryType} = {6};";
             // Detect true level-1 roots dynamically: a catalog whose parent is NOT itself
             // a brand-root catalog of this category.
             List<long?> rootParents = new List<long?>();
@@ -484,7 +484,7 @@ namespace Prinotix.Manager
                 // can be checked no matter where that parent sits in the table.
                 HashSet<long> candidateIds = new HashSet<long>();
                 foreach (DataRow row in dt.Rows)
-                    candidateIds.Add(row.Field<long>(Column.CatalogId));
+                    candidateIds.Add(row.Field<long>(Column.ID));
 
                 foreach (DataRow row in dt.Rows)
                 {
@@ -493,7 +493,7 @@ namespace Prinotix.Manager
                     long? rowParentId = row.Field<long?>(Column.ParentId);
                     if (!rowParentId.HasValue || !candidateIds.Contains(rowParentId.Value))
                     {
-                        result.Add(row.Field<long>(Column.CatalogId));
+                        result.Add(row.Field<long>(Column.ID));
                         rootParents.Add(rowParentId);
                     }
                 }
@@ -535,19 +535,19 @@ namespace Prinotix.Manager
             if (dbService?.DbConnector == null)
                 return false;
 
-            string filesCheck = $"SELECT {Column.CatalogTypeId} FROM {Tables.CatalogNodes} " +
-                $"WHERE {Column.CatalogId} = {parentId};";
+            string filesCheck = $"SELECT {Column.DirectoryType} FROM {Tables.directory} " +
+                $"WHERE {Column.ID} = {parentId};";
             using (DataTable dt = dbService.DbConnector.GetTable(filesCheck))
             {
                 if (dt == null || dt.Rows.Count == 0)
                     return false;
                 // The parent must have catalog type 2, or it is not treated as a brand container.
-                if ((int)dt.Rows[0].Field<long>(Column.CatalogTypeId) != 2)
+                if ((int)dt.Rows[0].Field<long>(Column.DirectoryType) != 2)
                     return false;
             }
 
             // Must contain exactly the brand roots and nothing else.
-            string childCount = $"SELECT COUNT(*) FROM {Tables.CatalogNodes} " +
+            string childCount = $"SELECT COUNT(*) FROM {Tables.directory} " +
                 $"WHERE {Column.ParentId} = {parentId};";
             using (DataTable dt = dbService.DbConnector.GetTable(childCount))
             {

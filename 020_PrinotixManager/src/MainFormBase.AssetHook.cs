@@ -32,7 +32,7 @@ namespace Prinotix.Manager;
 using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Localization.Properties;
 using ProgressBar = System.Windows.Forms.ProgressBar;
-using Tables = Prinotix.DataBase.Tables;
+using Tables = VelroRen.Core.Types.Tables;
 
 /// <summary>
 /// Gallery sorting, preview attachment and material preview upscaling for the 3ds Max Explorer main form.
@@ -64,7 +64,7 @@ public sealed partial class MainForm : MainFormBase
         var category = this.CurrentCategoryInfo.TreeView.Type;
         var dbService = this.PluginContext.DataBase.GetDbService();
         // Material galleries link through a different parent column than other categories.
-        var parentColumn = category == AssetCategory.Materials ? Column.MasteredDataBaseID : Column.MasterDataBaseID;
+        var parentColumn = category == AssetCategory.Materials ? Column.ParentMaterialId : Column.ParentFileId;
         if (e.Exclusions.Any())
         {
             var exclusions = e.Exclusions.ToList();
@@ -201,10 +201,10 @@ public sealed partial class MainForm : MainFormBase
     {
         // Groups gallery rows per parent so that each result row holds one parent's sort values,
         // ids and filenames as comma-joined lists.
-        var query = $"SELECT {parentColumn}, GROUP_CONCAT({Column.GallerySort}) as {Column.GallerySort}, " +
+        var query = $"SELECT {parentColumn}, GROUP_CONCAT({Column.ListIndex}) as {Column.ListIndex}, " +
                     $"GROUP_CONCAT({Column.ID}) as {Column.ID} , " +
-                    $"GROUP_CONCAT({Column.FilenameOnly}) as {Column.FilenameOnly} ";
-        query += $" FROM {Tables.Gallery}";
+                    $"GROUP_CONCAT({Column.FileDataId}) as {Column.FileDataId} ";
+        query += $" FROM {Tables.file}";
 
         if (parentIds != null && parentIds.Any())
         {
@@ -236,7 +236,7 @@ public sealed partial class MainForm : MainFormBase
                 var galleryIds = SplitIntList(dbRow, out var previewIds);
 
                 var findQuery =
-                    $"SELECT {Column.Filename} FROM {Tables.PreviewFiles} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
+                    $"SELECT {Column.Filename} FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
                 // The CASE expression returns the preview rows in the order of galleryIds. Without
                 // it, the database could return them in any order and the position mapping below
                 // would pair the wrong rows.
@@ -290,7 +290,7 @@ public sealed partial class MainForm : MainFormBase
                             foreach (var gallery in previewIds)
                             {
                                 sb.AppendLine(
-                                    $"UPDATE {Tables.Gallery} SET {Column.GallerySort}={arrangeMentMap[currentValue]} WHERE {Column.ID}={gallery};");
+                                    $"UPDATE {Tables.file} SET {Column.ListIndex}={arrangeMentMap[currentValue]} WHERE {Column.ID}={gallery};");
                                 currentValue++;
                                 i += 1;
                             }

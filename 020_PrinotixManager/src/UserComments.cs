@@ -368,7 +368,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.MATERIAL_DATA;
+                    table = Tables.materialdata;
                     meta = material;
                     metaId = _properties.DataBase.GetDbService().GetMaterialDataItemID(long.Parse(meta.ItemID));
                     break;
@@ -385,7 +385,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.LIB_DATA;
+                    table = Tables.filedata;
                     meta = file;
                     metaId = _properties.DataBase.AddFile(meta.ItemID, null);
 
@@ -422,7 +422,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.MATERIAL_DATA;
+                    table = Tables.materialdata;
                     meta = material;
                     metaId = _properties.DataBase.GetDbService().GetMaterialDataItemID(long.Parse(meta.ItemID));
                     break;
@@ -438,9 +438,9 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.LIB_DATA;
+                    table = Tables.filedata;
                     meta = file;
-                    metaId = _properties.DataBase.GetDbService().GetDataItemID(meta.ItemID, Tables.LIB_DATA);
+                    metaId = _properties.DataBase.GetDbService().GetDataItemID(meta.ItemID, Tables.filedata);
                     break;
 
                 default:

@@ -435,7 +435,7 @@ namespace Prinotix.Manager.Commands
                 if (matLibNodes.Count > 0 || favorites.Count > 0)
                 {
                     var sql = $"SELECT {Column.Id} ";
-                    sql += $" FROM {Tables.MaterialLibrary} ";
+                    sql += $" FROM {Tables.material} ";
 
                     var touchedParents = favorites.Select(node => node.DbIndex).Where(index => index > 0).ToList();
 
@@ -493,7 +493,7 @@ namespace Prinotix.Manager.Commands
                 if (folders.Count > 0)
                 {
                     var sql = $"SELECT {Column.Id} ";
-                    sql += $" FROM {Tables.AssetMetaData} ";
+                    sql += $" FROM {Tables.filedata} ";
                     sql += " WHERE ";
 
                     var pathParam = new List<string>();
@@ -542,8 +542,8 @@ namespace Prinotix.Manager.Commands
 
                 if (favorites.Count > 0)
                 {
-                    var sql = $"SELECT {Column.AssetId} ";
-                    sql += $" FROM {Tables.Items} ";
+                    var sql = $"SELECT {Column.FileDataId} ";
+                    sql += $" FROM {Tables.file} ";
 
                     // The indices are joined straight into the SQL text. Only positive indices are
                     // used.
@@ -551,12 +551,12 @@ namespace Prinotix.Manager.Commands
                         .Where(index => index > 0);
 
                     sql +=
-                        $" WHERE {Column.ItemType} = {(int)EnumItemType.FavoritesCategory} AND {Column.ParentId} IN ({string.Join(",", pIndices)})";
+                        $" WHERE {Column.ParentId} IN ({string.Join(",", pIndices)})";
 
                     using (var dt = database.GetTable(sql))
                     {
                         foreach (DataRow row in dt.Rows)
-                            indexArray.Add(row.Field<long>(Column.AssetId));
+                            indexArray.Add(row.Field<long>(Column.FileDataId));
                     }
                 }
             }

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using JetBrains.Annotations;
 
 using Prinotix.Classes.Extensions;
 using Prinotix.Manager.AssetData;
 using Prinotix.Manager.ShellControls;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {

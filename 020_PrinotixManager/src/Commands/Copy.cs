@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using JetBrains.Annotations;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
@@ -12,6 +11,7 @@ using Prinotix.Manager.Assets;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {

@@ -95,7 +95,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         /// <param name="items">Selected asset items</param>
         /// <param name="flag">Flag for move or copy use 1 for copy and 2 for move</param>
-        protected bool ProcessItems(List<AssetListItem> items, SetPath flag = SetPath.CopyPath)
+        protected bool ProcessItems(List<AssetListItem> items, SetPath flag = SetPath.Copy)
         {
             // See if any changes were made.
             bool hasChanges = false;
@@ -105,10 +105,10 @@ namespace Prinotix.Manager.Commands
             FolderBrowser folder = new FolderBrowser(maxExpression as string, false);
             switch (flag)
             {
-                case SetPath.CopyPath:
+                case SetPath.Copy:
                     folder.Title = "Select path to Copy Asset files";
                     break;
-                case SetPath.MovePath:
+                case SetPath.Move:
                     folder.Title = "Select path to Move Asset files";
                     break;
             }

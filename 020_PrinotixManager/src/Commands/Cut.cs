@@ -1,9 +1,9 @@
 using System.Windows.Forms;
-using JetBrains.Annotations;
 
 using Prinotix.Forms.ShellControls;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {

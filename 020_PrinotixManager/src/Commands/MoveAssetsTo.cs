@@ -46,7 +46,7 @@ namespace Prinotix.Manager.Commands
 
             // The MovePath flag changes the picker title and is handed on to SetAssetFileName for
             // each item.
-            if (this.ProcessItems(items, SetPath.MovePath))
+            if (this.ProcessItems(items, SetPath.Move))
             {
                 if (this.MainForm is MainFormBase mainForm)
                 {

@@ -1,8 +1,8 @@
 using System.Windows.Forms;
-using JetBrains.Annotations;
 
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using JetBrains.Annotations;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
 using Prinotix.IO;
@@ -10,6 +9,7 @@ using Prinotix.Manager.Assets.AssignPreviews;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Thumbnail;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {

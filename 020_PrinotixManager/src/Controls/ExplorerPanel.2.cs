@@ -183,9 +183,9 @@ namespace Prinotix.Manager.Controls
         private void FillLargeImageList(MaterialListItem item)
         {
             // In large image mode only the image list is rebuilt and no fill worker is started.
-            if (this.MaterialTree.View == MaterialViewType.LargeImages)
+            if (this.MaterialTree.View == MaterialViewType.Large)
             {
-                this.MaterialTree.SetupImageList(MaterialViewType.LargeImages, false);
+                this.MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 return;
             }  
             
@@ -495,7 +495,7 @@ namespace Prinotix.Manager.Controls
                 {
                     this._properties.Config.Explorer.MaterialTreeViewType = type;
                     this.MaterialTree.View = type;
-                    if (previousView == MaterialViewType.LargeImages)
+                    if (previousView == MaterialViewType.Large)
                     {
                         this.MaterialTree.ImageList.Images.Clear();
                     }

@@ -34,7 +34,7 @@ public sealed partial class ExplorerPanel : UserControl
     private ToolTipAdvanced toolTip1;
     internal Panel BottomPanel;
     private ToolStripButtonEx button_3d_view;
-    private SplitContainerAdvanced GalleryPanelSplit;
+    internal SplitContainerAdvanced GalleryPanelSplit;
     private SplitContainerAdvanced GalleryParent;
     internal ToolStripDropDownButton materialViewType;
     private ToolStripSplitButtonEx GalleryViewType;
@@ -135,7 +135,7 @@ public sealed partial class ExplorerPanel : UserControl
         this.matViewBig.ImageScaling = ToolStripItemImageScaling.None;
         this.matViewBig.Name = "matViewBig";
         this.matViewBig.Size = new System.Drawing.Size(91, 24);
-        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Big;
+        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Large;
         //
         // PanelPlaceParent
         //

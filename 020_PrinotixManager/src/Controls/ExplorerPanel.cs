@@ -663,9 +663,9 @@ namespace Prinotix.Manager.Controls
                     SelectFirstMaterialNode();
                 }
 
-                if (MaterialTree.View == MaterialViewType.big)
+                if (MaterialTree.View == MaterialViewType.Large)
                 {
-                    MaterialTree.SetupImageList(MaterialViewType.big, true);
+                    MaterialTree.SetupImageList(MaterialViewType.Large, true);
                     return;
                 }
 
@@ -760,9 +760,9 @@ namespace Prinotix.Manager.Controls
         /// </summary>
         private void FillLargeImageListForMaxFile()
         {
-            if (MaterialTree.View == MaterialViewType.big)
+            if (MaterialTree.View == MaterialViewType.Large)
             {
-                MaterialTree.SetupImageList(MaterialViewType.big, false);
+                MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 MaterialTree.ResumeDrawing(true);
                 return;
             }

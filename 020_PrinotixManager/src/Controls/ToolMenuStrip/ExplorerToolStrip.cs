@@ -320,15 +320,15 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			// smallest primary key. Duplicate colours therefore collapse to their oldest row.
 			string commandText = string.Format("SELECT * FROM {0} WHERE {1}={2} AND {3} IN (SELECT MIN({4}) FROM {5} WHERE {6}={7} GROUP BY {8})", new object[]
 			{
-				Tables.ManagementColor,
-				Column.ColorIsStandard,
+				Tables.customColors,
+				Column.Type,
 				1,
-				Column.PrimaryKey,
-				Column.PrimaryKey,
-				Tables.ManagementColor,
-				Column.ColorIsStandard,
+				Column.ID,
+				Column.ID,
+				Tables.customColors,
+				Column.Type,
 				1,
-				Column.ColorLabel
+				Column.Color
 			});
 			DataTable colors = this._properties.DataBase.GetDbService().DbConnector.GetTable(commandText);
 			List<ColorGridControl.ColorData> colorsDatas = null;
@@ -344,7 +344,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						string name = row.Field<string>(Column.Name);
 						// Value throws if the ColorLabel column is null. The stored long is cut to
 						// int, the ARGB form written by UpdateColors.
-						long? num = row.FieldConvert<long>(Column.ColorLabel);
+						long? num = row.FieldConvert<long>(Column.Color);
 						Color color = Color.FromArgb((int)num.Value);
 						// Blank names and the reserved "Default" name are dropped, and so are
 						// names already taken, compared without case. The first row with a given
@@ -383,17 +383,17 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 		/// </summary>
 		internal void UpdateColors(List<ColorGridControl.ColorData> colors)
 		{
-			StringBuilder cmd = new StringBuilder(string.Format("DELETE FROM {0} WHERE {1}={2};", Tables.ManagementColor, Column.ColorIsStandard, 1));
+			StringBuilder cmd = new StringBuilder(string.Format("DELETE FROM {0} WHERE {1}={2};", Tables.customColors, Column.Type, 1));
 			List<DbParameter> parameters = new List<DbParameter>();
 			bool flag = colors != null && colors.Count > 0;
 			if (flag)
 			{
 				cmd.Append(string.Format("INSERT INTO {0} ({1}, {2}, {3}) VALUES ", new object[]
 				{
-					Tables.ManagementColor,
-					Column.ColorLabel,
+					Tables.customColors,
+					Column.Color,
 					Column.Name,
-					Column.ColorIsStandard
+					Column.Type
 				}));
 				bool firstTime = true;
 				int i = 0;
@@ -461,7 +461,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						MaterialListItem materialItem;
 						if ((materialItem = (item as MaterialListItem)) != null)
 						{
-							table = Tables.Material;
+							table = Tables.materialdata;
 							// Materials are found through their CustAttrib id, not DbIndex. A
 							// material with no row is first added under the current folder and
 							// then looked up again. If the second lookup also gives null, nothing
@@ -480,7 +480,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						}
 						else
 						{
-							table = Tables.File;
+							table = Tables.filedata;
 							// A file not yet in the database (index zero or below) is added first.
 							// With a null DbIndex the comparison is false, so no row is added,
 							// dataIndex stays null and the store below is skipped.

@@ -144,12 +144,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 // The palette is replaced wholesale: every NodeColor row is deleted and the
                 // dialog's list reinserted in one batch, so an empty or null list leaves no stored
                 // colours and GetColors then falls back to the built-in palette.
-                StringBuilder updateColors = new StringBuilder($"DELETE FROM {Tables.ColorBookmarks} WHERE {Column.Type}={(int) BookmarkType.NodeColor};");
+                StringBuilder updateColors = new StringBuilder($"DELETE FROM {Tables.customColors} WHERE {Column.Type}={(int) BookmarkType.NodeColor};");
 
                 var parameters = new List<DbParameter>();
                 if (colors != null && colors.Count > 0)
                 {
-                    updateColors.Append($"INSERT INTO {Tables.ColorBookmarks} ({Column.Color}, {Column.Name}, {Column.Type}) VALUES ");
+                    updateColors.Append($"INSERT INTO {Tables.customColors} ({Column.Color}, {Column.Name}, {Column.Type}) VALUES ");
 
                     var first = true;
                     var ind = 0;
@@ -224,7 +224,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         /// </summary>
         private List<ColorGridControl.ColorData> GetColors(bool defaultColors = false)
         {
-            var query = $"SELECT * FROM {Tables.ColorBookmarks} WHERE {Column.Type}={(int) BookmarkType.NodeColor}";
+            var query = $"SELECT * FROM {Tables.customColors} WHERE {Column.Type}={(int) BookmarkType.NodeColor}";
             var table = _properties.DataBase.GetDbService().DbConnector.GetTable(query);
 
             List<ColorGridControl.ColorData> colors = null;

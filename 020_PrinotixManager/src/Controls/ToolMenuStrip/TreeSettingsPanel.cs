@@ -20,7 +20,7 @@ using ListView = System.Windows.Forms.ListView;
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
     using Prinotix.Manager.Localization.Properties;
-    using Tables = Prinotix.DataBase.Tables;
+    using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
 	public partial class TreeSettingsPanel : UserControl
 	{
 		private PluginContext _properties;
@@ -276,7 +276,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			// node colour cache is cleared and rebuilt, so both trees show the imported colours.
 			_properties.Config.Explorer.UseSharedColorsIcons = false;
 			_properties.Config.Properties.Explorer.SetUseSharedColorsIcons(true);
-			ColorProvider.ColorProvider.CopyFromLocalDatabase(localConnector, connector, Tables.Colors, true);
+			ColorProvider.ColorProvider.CopyFromLocalDatabase(localConnector, connector, Tables.NodeColorData, true);
 			FormParent.TreeNodesData.Clear();
 			FormParent.TreeNodesData.UpdateColorProvider(FormParent.PluginContext);
 
