@@ -29,8 +29,8 @@ using Prinotix.ImageStorage;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
-using AssetAI = Prinotix.Shared.AssetAI;
 using Prinotix.Manager.Shell;
+using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager
 {
