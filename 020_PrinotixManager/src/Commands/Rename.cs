@@ -13,7 +13,6 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
-using static Prinotix.Logging.Logger;
 using Prinotix.Manager.ColorProvider;
 
 namespace Prinotix.Manager.Commands;
@@ -162,7 +161,7 @@ public class Rename : EditCommand
         {
             var library = node as MaterialLibrary;
             // Items inside typed material libraries are not renameable from the list.
-            if (library != null && library.Type != Extensions.MatLIbType.NotSpecified)
+            if (library != null && library.Type != Extensions.MatLIbType.Mat)
                 Enabled = false;
         }
     }

@@ -9,8 +9,8 @@ using Prinotix.Shared;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Localization.Properties;
     using AssetAI = Prinotix.Shared.AssetAI;
+    using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Launches the AssetAI tray application and asks it to open its window.
     /// </summary>

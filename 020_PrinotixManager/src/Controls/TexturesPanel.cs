@@ -343,11 +343,11 @@ namespace Prinotix.Manager.Controls
             get
             {
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.RemapNewMat, chkUseExistingMat);
+                    MaterialMerge.UseSceneMaterial, chkUseExistingMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.InstanceSceneMat, chkReplaceExistingMat);
+                    MaterialMerge.UseMergedMaterial, chkReplaceExistingMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
-                    MaterialMerge.DuplicateMat, chkKeepNameNewMat);
+                    MaterialMerge.KeepName, chkKeepNameNewMat);
                 yield return new KeyValuePair<MaterialMerge, Prinotix.Forms.RadioButton>(
                     MaterialMerge.AskUser, chkShowDialog);
             }

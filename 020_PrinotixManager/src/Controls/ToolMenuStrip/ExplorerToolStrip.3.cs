@@ -407,7 +407,7 @@ public partial class ExplorerToolStrip : UserControl
         // inserted text has the same shape on every machine.
         var sampleDate = DateTime.Today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
-        BuildConditionMenu(_dateModifiedMenuItem, FilterQuery.ConditionKind.Date,
+        BuildConditionMenu(_dateModifiedMenuItem, FilterQuery.ConditionKind.Modified,
             [
                 new("today", Manager.Localization.Properties.Resources.FilterMenu_Today),
                 new("yesterday", Manager.Localization.Properties.Resources.FilterMenu_Yesterday),
@@ -502,7 +502,7 @@ public partial class ExplorerToolStrip : UserControl
         if (!visible) return;
 
         var query = TextBoxFilter.Text;
-        UpdateConditionChecks(_dateModifiedMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Date));
+        UpdateConditionChecks(_dateModifiedMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Modified));
         UpdateConditionChecks(_sizeMenuItem!, FilterQuery.GetConditionValue(query, FilterQuery.ConditionKind.Size));
     }
 
