@@ -29,6 +29,7 @@ using Prinotix.ImageStorage;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
+using Prinotix.Manager.Shell;
 using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager

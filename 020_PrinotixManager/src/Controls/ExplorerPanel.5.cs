@@ -31,7 +31,7 @@ public sealed partial class ExplorerPanel : UserControl
     private ToolTipAdvanced toolTip1;
     internal Panel BottomPanel;
     private ToolStripButtonEx button_3d_view;
-    private SplitContainerAdvanced GalleryPanelSplit;
+    internal SplitContainerAdvanced GalleryPanelSplit;
     private SplitContainerAdvanced GalleryParent;
     internal ToolStripDropDownButton materialViewType;
     private ToolStripSplitButtonEx GalleryViewType;
