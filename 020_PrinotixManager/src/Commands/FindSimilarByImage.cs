@@ -20,6 +20,7 @@ using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Commands;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Localization.Properties;
 
 /// <summary>

@@ -36,7 +36,7 @@ namespace Prinotix.Manager.Commands
             var items = this.GetAllowedItems();
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
 
 
             // Show the wait/spin curser.
@@ -50,7 +50,7 @@ namespace Prinotix.Manager.Commands
                 if (this.MainForm is MainFormBase mainForm)
                 {
                     assetList.ResumeDrawing();
-                    ((ShellListView)this.assetList).EndUpdateRefresh(true);
+                    this.assetList.EndUpdateRefresh(true);
                     mainForm.AssetUtility?.Refresh(true, Prinotix.MaxBindings.NotificationCode.ContainerFileNameChanged);
                 }
 
@@ -58,7 +58,7 @@ namespace Prinotix.Manager.Commands
 
             // Drawing is resumed whether or not anything moved, which mirrors the copy command.
             assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
 
             // Show back the normal curser.
             Cursor.Current = Cursors.Default;

@@ -18,8 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using static Prinotix.Manager.Commands.TreeViewCommand;
-using static Prinotix.Manager.Commands.VersionDiferenceCommand;
-using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
+    using Settings = Prinotix.Configuration.Settings;
     public sealed partial class IesPanel : UserControl, ICategoryType
     {
         private const double DEFAULT_MULTIPLY = 100.0;

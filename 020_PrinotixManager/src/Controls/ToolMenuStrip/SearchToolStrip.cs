@@ -156,7 +156,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
                     // draw border
                     e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    using (Pen pen = new Pen(VisualStyles.ColorTheme.GetBorderColor(BackColor)))
+                    using (Pen pen = new Pen(Prinotix.Forms.VisualStyles.ColorTheme.GetBorderColor(BackColor)))
                     {
                         e.Graphics.DrawPath(pen, path);
                     }
@@ -166,7 +166,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             else
             {
                 // draw border
-                using (Pen pen = new Pen(VisualStyles.ColorTheme.GetBorderColor(BackColor)))
+                using (Pen pen = new Pen(Prinotix.Forms.VisualStyles.ColorTheme.GetBorderColor(BackColor)))
                 {
                     // Width and height less one keep the right and bottom lines inside rect,
                     // because DrawRectangle covers one pixel beyond its size.

@@ -27,6 +27,7 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Settings = Prinotix.Configuration.Settings;
     using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Logging = Prinotix.Proxy.Logging;
@@ -620,10 +621,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             switch (e.PropertyName)
             {
-                case nameof(Settings.UseSystemIcons):
+                case nameof(Settings.Explorer3dClass.UseSystemIcons):
                     this.UpdateButtons(this.MainForm?.ActiveTreeView?.SelectedNode);
                     break;
-                case nameof(Settings.UseSharedColorsIcons):
+                case nameof(Settings.Explorer3dClass.UseSharedColorsIcons):
                     break;
             }
         }

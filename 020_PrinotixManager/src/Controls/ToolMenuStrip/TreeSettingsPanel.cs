@@ -19,6 +19,8 @@ using ListView = System.Windows.Forms.ListView;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Settings = Prinotix.Configuration.Settings;
+    using MySqlConnector = Prinotix.Manager.ColorProvider.Connectors.MySqlConnector;
     using Prinotix.Manager.Localization.Properties;
     using Tables = Prinotix.Manager.ColorProvider.Models.Enums.Tables;
 	public partial class TreeSettingsPanel : UserControl
