@@ -159,9 +159,9 @@ public sealed partial class ExplorerPanel : UserControl
 		((SplitContainer)GalleryPanelSplit).SplitterMoved += GalleryPanelSplit_SplitterMoved;
 		((ToolStripDropDownItem)GalleryViewType).DropDownItemClicked += GalleryViewType_DropDownItemClicked;
 		((ToolStripButton)button_3d_view).CheckedChanged += Button_3d_view_CheckedChanged;
-		// Combine appends to the existing screenshot-save delegate rather than replacing it, so
+		// Adds to the screenshot-save handlers rather than replacing them, so
 		// handlers already attached stay in place.
-		assetViewer.OnScreenshotSave = (Action<string, string>)Delegate.Combine(assetViewer.OnScreenshotSave, new Action<string, string>(AssetViewer_OnScreenshotSave));
+		assetViewer.OnScreenshotSave += AssetViewer_OnScreenshotSave;
 		assetViewer.ShowOpenViewerIcon = true;
 		assetViewer.OnOpenViewerWindow += AssetViewer_OnOpenViewerWindow;
 	}
@@ -385,12 +385,12 @@ public sealed partial class ExplorerPanel : UserControl
 		((Control)explorerListView).AllowDrop = true;
 		((Control)explorerListView).ForeColor = Color.Black;
 		((Control)explorerListView).Dock = DockStyle.Fill;
-		((ScrollListView)explorerListView).BorderStyle = BorderStyle.None;
+		explorerListView.BorderStyle = BorderStyle.None;
 		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Models;
 		((ListView)explorerListView).FullRowSelect = true;
-		((ScrollListView)explorerListView).GridLines = true;
+		explorerListView.GridLines = true;
 		((ListView)explorerListView).HideSelection = false;
-		((ScrollListView)explorerListView).ImageSize = 246;
+		explorerListView.ImageSize = 246;
 		((Control)explorerListView).Location = new Point(0, 0);
 		((Control)explorerListView).Name = "explorerListView";
 		((Control)explorerListView).Text = "Prinotix";
@@ -415,7 +415,7 @@ public sealed partial class ExplorerPanel : UserControl
 		((ListViewBase)explorerListView).SortByColumn(listViewColumn, SortOrder.Ascending);
 		explorerListView.BeforeNavigate += explorerListView_BeforeNavigate;
 		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
-		((ScrollListView)explorerListView).ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
+		explorerListView.ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
 		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
 		MaterialViewType materialViewType = MaterialViewType.Details;
 		// Before 3ds Max 2013 the view-type menu is hidden and the tree always uses Name view,

@@ -175,7 +175,7 @@ namespace Prinotix.Manager.Controls
 
                 if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.AssetTracking)
                 {
-                    UpdateAssetsGallery(true, null);
+                    UpdateAssetsGallery(null, true);
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>Takes the node out of its tree.</summary>
-        public static void RemoveNode(TreeNode node)
+        public static void RemoveNode(this TreeNode node)
         {
             node?.Remove();
         }
