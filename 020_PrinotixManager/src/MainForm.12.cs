@@ -620,7 +620,7 @@ namespace Prinotix.Manager
 				// Embedding groups are used only for an AI text search with more than one
 				// query embedding; otherwise groups of a previous search are removed.
 				IList<float[]> searchEmbeddings = searchClass.QueryEmbeddings;
-				bool wantEmbeddingGroups = searchClass.SearchFlag.HasFlag(SearchFlags.AiTextSearch) &&
+				bool wantEmbeddingGroups = searchClass.SearchFlag.HasFlag(SearchFlags.AiSearch) &&
 				                           searchEmbeddings != null && searchEmbeddings.Count > 1;
 				if (wantEmbeddingGroups)
 				{

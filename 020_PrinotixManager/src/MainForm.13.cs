@@ -124,7 +124,7 @@ namespace Prinotix.Manager
 
             itemsPortion.Clear();
 
-            var flags = SearchFlags.ColorSearch;
+            var flags = SearchFlags.ByColor;
 
             // The colour search filters by the database form of the list's current asset category,
             // so this must be set before the parameters are handed to the search.
@@ -308,7 +308,7 @@ namespace Prinotix.Manager
                     ExplorerFilesList.CurrentNode.Flags |= NodeFlags.ShowLoadingInfo;
                 }
 
-                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.EmbeddingSearch, -1, false, true);
+                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ByEmbedding, -1, false, true);
             }
         }
 
@@ -407,7 +407,7 @@ namespace Prinotix.Manager
                     ExplorerFilesList.CurrentNode.Flags |= NodeFlags.ShowLoadingInfo;
                 }
 
-                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ColorLabelSearch, -1, false, true);
+                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ByColorLabel, -1, false, true);
             }
         }
 

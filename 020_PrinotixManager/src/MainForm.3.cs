@@ -596,7 +596,7 @@ namespace Prinotix.Manager
                 return;
             if (animator == null)
             {
-                animator = new Forms.ImageAnimator();
+                animator = new Prinotix.Forms.ImageAnimator();
                 animator.UpdateFrame += Animator_UpdateFrame;
                 animator.FramesPerSecond = 3.0;
             }
@@ -624,7 +624,7 @@ namespace Prinotix.Manager
                 renderItem.Checked = false;
                 animator.Stop();
             }
-            animator.Type = Forms.ImageAnimator.AnimationType.Forward;
+            animator.Type = Prinotix.Forms.ImageAnimator.AnimationType.Forward;
             // Resume happens only for the item that was paused and is still the animator's target.
             if (pause && renderItem != null && !renderItem.Checked && animator.Target == renderItem.Parent && renderItem == e.ListItemControl && e.Item.ListView != null)
             {

@@ -590,14 +590,14 @@ public sealed partial class MainForm : MainFormBase
             // saved preference is never changed.
             PluginContext.Config.Preferences.FilterFlagCurrent = PluginContext.Config.Preferences.FilterFlag;
 
-            if (PluginContext.Config.Preferences.FilterFlagCurrent.HasFlag(SearchFlags.AITextSearch) &&
+            if (PluginContext.Config.Preferences.FilterFlagCurrent.HasFlag(SearchFlags.AiSearch) &&
                 CanUseAiTextSearch())
             {
                 ScheduleAiTextFilter(PluginContext.Config.AssetFilters.FilterQuery.Text);
             }
             else
             {
-                PluginContext.Config.Preferences.FilterFlagCurrent &= ~SearchFlags.AITextSearch;
+                PluginContext.Config.Preferences.FilterFlagCurrent &= ~SearchFlags.AiSearch;
                 ClearAiTextFilter(clearTextBox: false);
             }
 

@@ -17,6 +17,8 @@ using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Shell;
+using Prinotix.Forms.ShellControls;
+using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager;
 
@@ -43,6 +45,9 @@ public sealed partial class MainForm
             return;
         }
 
+        // The plug-in's MAXScript goes to 3ds Max through its MAXScript interface.
+        MaxScript.ExecuteMaxScript -= MaxScript_ExecuteMaxScript;
+        MaxScript.ExecuteMaxScript += MaxScript_ExecuteMaxScript;
         AssetUtility = new Assets.Tracking.Utility(AssetFilesList);
         _shelltMenu = new Shell.ShellContextMenu { AllowRename = true };
         Load += MainForm_Load;
@@ -148,41 +153,28 @@ public sealed partial class MainForm
 
         // Frames are drawn only in non-Details views for an item still in the explorer list, and
         // only while it is on screen.
-        if (e.Target is ListItemBase item && item.ListView != null && ExplorerFilesList != null &&
+        if ((sender as Prinotix.Forms.ImageAnimator)?.Target is ListItemBase item && item.ListView != null && ExplorerFilesList != null &&
             ExplorerFilesList.View != ListViewType.Details && ExplorerFilesList.Items.Contains(item) &&
             ExplorerFilesList.ClientRectangle.IntersectsWith(item.Bounds))
         {
             item.Thumbnail = new Bitmap(e.Image);
-            item.Invalidate();
+            item.Invalidate(true);
         }
     }
 
     /// <summary>
-    /// Renders a material's preview for the list when the material tree is shown and the item
-    /// has none yet; the preview is also kept in the item's cache file.
+    /// Renders a material's preview in 3ds Max (after 3ds Max 2012) for the list that asks for it.
     /// </summary>
-    private void MaxScript_RenderMaterialPreview(object sender, RenderEventArgs e)
+    private void MaxScript_RenderMaterialPreview(object sender, Prinotix.Thumbnail.Render.RenderEventArgs<object> e)
     {
-        if (MaxScript.MaxVersion <= 2012 || ExplorerFilesList == null || ExplorerFilesList.IsDisposed)
+        if (MaxScript.MaxVersion <= 2012 || !(e.Item?.Item is MaterialListItem item) || item.MaterialInfo == null)
             return;
-        if (!(e.Item is MaterialListItem materialListItem) || materialListItem.Thumbnail != null || materialListItem.MaterialInfo == null)
-            return;
-        if (!ExplorerPanel.IsMaterialTreeSupport(ExplorerFilesList.TreeView))
-            return;
-
-        var bitmap = RenderMaterial.Instance.Render(materialListItem, e.OutputSize.Width);
-        if (bitmap == null)
-            return;
-        if (!string.IsNullOrEmpty(materialListItem.DependentFiles.CacheFile))
-        {
-            using var small = new Bitmap(bitmap, new Size(160, 160));
-            small.SaveThumbnail(materialListItem.DependentFiles.CacheFile);
-        }
-
-        materialListItem.Thumbnail = bitmap;
-        materialListItem.ShowIcon = false;
-        materialListItem.Invalidate();
+        _renderMaterial ??= new RenderMaterial();
+        e.Image = _renderMaterial.Render(item, e.Item.RenderSize);
+        e.ThumbFlag = e.Image == null ? ThumbFlag.Error : ThumbFlag.Rendered;
     }
+
+    private RenderMaterial _renderMaterial;
 
     /// <summary>
     /// Carries out what was chosen in the shell's menu on a tree node (e.Parent is the current
@@ -275,5 +267,55 @@ public sealed partial class MainForm
             .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
         previewIds = Split(row[VelroRen.Core.Types.Column.ID.ToString()]);
         return Split(row[VelroRen.Core.Types.Column.FileDataId.ToString()]);
+    }
+
+    /// <summary>
+    /// Runs a MAXScript statement in 3ds Max; a query's answer is read as the type the caller asked for.
+    /// </summary>
+    private static void MaxScript_ExecuteMaxScript(object sender, EventArgs e)
+    {
+        switch (e)
+        {
+            case ExecuteMaxScriptEventArgs<bool> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteBooleanMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<int> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteIntMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<float> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteFloatMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<string> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteStringMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<object> command:
+                ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(command.Script);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Merges the files into the scene: a scene file with its objects selected and its materials that
+    /// clash with the scene's handled as the merge options say (or with 3ds Max's merge dialog when asked),
+    /// any other model through its importer.
+    /// </summary>
+    private void MaxScript_MergeModels(object sender, ListPathEventArgs e)
+    {
+        string materials = PluginContext.Config.MergeOptions.MaterialMerge switch
+        {
+            MaterialMerge.UseSceneMaterial => "#useSceneMtlDups",
+            MaterialMerge.UseMergedMaterial or MaterialMerge.KeepName => "#useMergedMtlDups",
+            MaterialMerge.AutoRename => "#renameMtlDups",
+            _ => "#promptMtlDups"
+        };
+        foreach (string file in e.Files ?? new[] { e.File })
+        {
+            if (string.IsNullOrWhiteSpace(file)) continue;
+            string path = file.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            string script = Path.GetExtension(file).Equals(".max", StringComparison.OrdinalIgnoreCase)
+                ? e.Value ? $"mergeMAXFile \"{path}\" #prompt" : $"mergeMAXFile \"{path}\" #select #mergeDups {materials}"
+                : $"importFile \"{path}\" #noPrompt";
+            MaxScript.OnExecuteMaxScript(script, Plugin);
+        }
     }
 }

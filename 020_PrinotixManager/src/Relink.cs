@@ -967,10 +967,10 @@ namespace Prinotix.Manager
 
             switch (Settings.FilterDirectories.FilterType)
             {
-                case RelinkSettings.FilterType.Includes:
+                case RelinkSettings.FilterType.Include:
                     e.IsFilter = !isMatch;
                     return;
-                case RelinkSettings.FilterType.Excludes:
+                case RelinkSettings.FilterType.Exclude:
                     e.IsFilter = isMatch;
                     return;
             }
@@ -1255,7 +1255,7 @@ namespace Prinotix.Manager
                 string.IsNullOrWhiteSpace(file)) return false;
 
             var ext = AssetPath.GetExtension(file);
-            if (Settings.ExcludeReplaceType == RelinkSettings.FilterType.Includes)
+            if (Settings.ExcludeReplaceType == RelinkSettings.FilterType.Include)
             {
                 return Settings.ExcludeReplaceExtensions.Contains(ext, true);
             }

@@ -89,9 +89,9 @@ namespace Prinotix.Forms
         public string File { get; set; }
 
         /// <summary>
-        /// The control the frames are shown on; set by the caller to know where it plays.
+        /// What the frames are shown on (a control, or a list item); set by the caller to know where it plays.
         /// </summary>
-        public Control Target { get; set; }
+        public object Target { get; set; }
 
         public bool IsRunning => _timer.Enabled;
 
