@@ -28,8 +28,6 @@ namespace Prinotix.Manager {
     using Prinotix.Manager.SettingsUpdate;
     using Prinotix.Manager.Localization.Properties;
 
-    using static Prinotix.Configuration.KeyNames;
-    using static Prinotix.MaxLayers.Relink;
     using System.IO.Compression;
     using VelroRen.Core.Services;
 

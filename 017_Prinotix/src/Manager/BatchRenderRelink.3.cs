@@ -339,7 +339,7 @@ namespace Prinotix.Manager
                 }
                 else
                 {
-                    SystemSearch.GetFiles(item.Text, ref fileNames, searchLevel, fileMask, true);
+                    SystemSearch.GetFiles(item.Text, fileNames, searchLevel, fileMask, true);
                 }
             }
 
@@ -576,7 +576,7 @@ namespace Prinotix.Manager
                 foreach (ListViewItem item in sourceList.List.SelectedItems)
                 {
                     var count = fullList.Count;
-                    SystemSearch.GetDirectories(item.Text, ref fullList, expandDepth, includeInitial: true);
+                    SystemSearch.GetDirectories(item.Text, ref fullList, expandDepth);
                     // A folder is replaced only if the search added entries for it. It is also
                     // removed from the saved batch list so it won't be reloaded.
                     if (count != fullList.Count)
@@ -591,7 +591,7 @@ namespace Prinotix.Manager
                 var filter = sourceList.GetFileMask(GetModelsExtension(false));
                 foreach (ListViewItem item in sourceList.List.SelectedItems)
                 {
-                    SystemSearch.GetFiles(item.Text, ref fullList, expandDepth, filter, includeInitial: true);
+                    SystemSearch.GetFiles(item.Text, fullList, expandDepth, filter, includeInitial: true);
                     // Only full-depth expansion (-1) removes the source folder, and only when some
                     // files have been gathered so far.
                     if (expandDepth != -1 || fullList.Count <= 0) continue;

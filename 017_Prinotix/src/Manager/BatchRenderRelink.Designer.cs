@@ -102,9 +102,9 @@ namespace Prinotix.Manager
             this.panel2 = new System.Windows.Forms.Panel();
             this.panelRelink = new System.Windows.Forms.Panel();
             this.panelProgress = new Panel();
-            this.progressBarSubProcess = new Forms.ProgressBar();
+            this.progressBarSubProcess = new Prinotix.Forms.ProgressBar();
             this.buttonCancel = new Button();
-            this.progressBarProcess = new Forms.ProgressBar();
+            this.progressBarProcess = new Prinotix.Forms.ProgressBar();
             this.progressLabel = new Prinotix.Forms.Label();
             this.flatTabControl1 = new FlatTabControl();
             this.tabPage3DModels = new System.Windows.Forms.TabPage();

@@ -20,7 +20,7 @@ using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ButtonStartEx = Prinotix.Forms.Button;
-using File = Prinotix.IO.File;
+using File = System.IO.File;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Product = Prinotix.Product;
 
@@ -68,11 +68,11 @@ namespace Prinotix.Manager
             _commonProperties = PluginContext.Get(Plugin);
             // The handler is removed before it is added, so creating the form more than once does
             // not subscribe it twice to the static event.
-            Configuration.SettingsBase.AfterLoadSettings -= SettingsBase_AfterLoadSettings;
-            Configuration.SettingsBase.AfterLoadSettings += SettingsBase_AfterLoadSettings;
+            Prinotix.Configuration.SettingsBase.AfterLoadSettings -= SettingsBase_AfterLoadSettings;
+            Prinotix.Configuration.SettingsBase.AfterLoadSettings += SettingsBase_AfterLoadSettings;
             // Settings that were already loaded do not raise AfterLoadSettings again, so the
             // handler is called by hand to apply them now.
-            Configuration.Settings settings = _commonProperties.Config?.GetSettings() as Configuration.Settings;
+            Prinotix.Configuration.Settings settings = _commonProperties.Config?.GetSettings() as Prinotix.Configuration.Settings;
             if (settings != null)
             {
                 SettingsBase_AfterLoadSettings(settings, new DataEventArgs<string>(settings.ConfigurationFile));
@@ -219,7 +219,7 @@ namespace Prinotix.Manager
             // the pairs are passed on through MaxScript.OnRelinkAssetItems.
             if (dataStructure.useMeta == 1)
             {
-                List<Prinotix.AssetData.AssetMetaData> maps = new List<AssetData.AssetMetaData>();
+                List<Prinotix.AssetData.AssetMetaData> maps = new List<Prinotix.AssetData.AssetMetaData>();
                 for (int i = 0; i < dataStructure.arraySize; i++)
                 {
                     // The type field is checked on every pass but does not change between items.
@@ -227,14 +227,14 @@ namespace Prinotix.Manager
                     // written to the file.
                     if (dataStructure.type == 0)
                     {
-                        Prinotix.AssetData.AssetMetaData map = new AssetData.AssetMetaData(guids[i], objectTypes[i], oldPathsArray[i], newPathsArray[i]);
+                        Prinotix.AssetData.AssetMetaData map = new Prinotix.AssetData.AssetMetaData(guids[i], objectTypes[i], oldPathsArray[i], newPathsArray[i]);
                         maps.Add(map);
                     }
                     else if (dataStructure.type == 1)
                     {
                         // AssetMetaData3 is added to the same list as AssetMetaData, so it must
                         // derive from it.
-                        Prinotix.AssetData.AssetMetaData3 map = new AssetData.AssetMetaData3(guids[i], objectTypes[i], oldPathsArray[i], newPathsArray[i]);
+                        Prinotix.AssetData.AssetMetaData3 map = new Prinotix.AssetData.AssetMetaData3(guids[i], objectTypes[i], oldPathsArray[i], newPathsArray[i]);
                         maps.Add(map);
                     }
                     else
@@ -244,10 +244,10 @@ namespace Prinotix.Manager
             }
             else
             {
-                List<Prinotix.AssetData.AssetData> maps = new List<AssetData.AssetData>();
+                List<Prinotix.AssetData.AssetData> maps = new List<Prinotix.AssetData.AssetData>();
                 for (int i = 0; i < dataStructure.arraySize; i++)
                 {
-                    Prinotix.AssetData.AssetData map = new AssetData.AssetData(new AssetData.AssetMetaData(guids[i], objectTypes[i], oldPathsArray[i],
+                    Prinotix.AssetData.AssetData map = new Prinotix.AssetData.AssetData(new Prinotix.AssetData.AssetMetaData(guids[i], objectTypes[i], oldPathsArray[i],
                         newPathsArray[i]));
                     maps.Add(map);
                 }

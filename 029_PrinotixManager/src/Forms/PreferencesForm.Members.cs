@@ -12,6 +12,9 @@ namespace Prinotix.Manager.Forms
         /// <summary>Raised when any preferences window has closed.</summary>
         public static event EventHandler AfterPreferencesClose;
 
+        /// <summary>Raised when a preferences window opens, before it reads the settings (windows that hold settings save them).</summary>
+        public static event EventHandler BeforePreferencesOpen;
+
         public event EventHandler DatabaseRestored;
 
         public event EventHandler<NodeColorsSyncEventArgs> NodeColorsSyncRequested;
@@ -57,6 +60,7 @@ namespace Prinotix.Manager.Forms
         public PreferencesForm(Product.Plugin plugin, string settingsPath, PluginContext properties)
         {
             ParentPlugin = plugin;
+            BeforePreferencesOpen?.Invoke(this, EventArgs.Empty);
             _settingsPath = settingsPath;
             _properties = properties;
             _settings = properties.Config.GetSettings();

@@ -34,6 +34,9 @@ namespace Prinotix.Forms
         [DefaultValue(false)]
         public bool UseRemoveButton { get; set; }
 
+        /// <summary>The tooltip over the remove button.</summary>
+        public string RemoveToolTipText { get; set; }
+
         private Rectangle RemoveBounds => UseRemoveButton ? new Rectangle(Width - ButtonWidth - 4, 0, ButtonWidth, Height) : Rectangle.Empty;
 
         private Rectangle EditBounds => UseEditButton
@@ -50,6 +53,7 @@ namespace Prinotix.Forms
         protected override void OnMouseMove(MouseEventArgs e)
         {
             _mouse = e.Location;
+            if (RemoveToolTipText != null) ToolTipText = RemoveBounds.Contains(_mouse) ? RemoveToolTipText : null;
             base.OnMouseMove(e);
             Invalidate();
         }
