@@ -61,6 +61,8 @@ namespace Autodesk.Max
         bool IsMtlDlgShowing { get; }
         int MtlDlgMode { get; }
         IAnimatable CreateInstance(SClass_ID superClassId, IClass_ID classId);
+        bool CloseMtlDlg(int mode);
+        void OpenMtlDlg(int mode);
     }
 
     public interface IInterface14 : IInterface13
@@ -162,8 +164,20 @@ namespace Autodesk.Max
 
         public bool MEditRendererLocked => false;
         public IMtlBaseLib MaterialLibrary => Scene.MaterialLibrary;
-        public bool IsMtlDlgShowing => false;
+        private bool _mtlDlgShowing;
+
+        public bool IsMtlDlgShowing => _mtlDlgShowing;
         public int MtlDlgMode => 0;
+
+        /// <summary>The material editor's window: no window is drawn, only whether it is open is kept.</summary>
+        public bool CloseMtlDlg(int mode)
+        {
+            bool wasShowing = _mtlDlgShowing;
+            _mtlDlgShowing = false;
+            return wasShowing;
+        }
+
+        public void OpenMtlDlg(int mode) => _mtlDlgShowing = true;
 
         public bool SetQuietMode(bool onOff)
         {

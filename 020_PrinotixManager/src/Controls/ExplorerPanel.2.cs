@@ -1,3 +1,5 @@
+using Autodesk.Max;
+using Prinotix.Thumbnail.InteractiveRender;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
@@ -320,7 +322,7 @@ namespace Prinotix.Manager.Controls
                 return;
             }
 
-            DependentFilesCollection dependentFiles = cacheMatItem.DependentFiles; 
+            var dependentFiles = cacheMatItem.DependentFiles; 
             string matLibFile          = dependentFiles.MatLibFile;
             bool isMaterialMaxFile = true;
             string md5File = string.Empty;

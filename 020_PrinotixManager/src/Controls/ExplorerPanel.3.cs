@@ -310,7 +310,7 @@ public sealed partial class ExplorerPanel : UserControl
 			}
 		}
 		// If the INI file has no tooltip value, "Bottom-Center" is used.
-		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.PivotAlignTooltip, "Bottom-Center");
+		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.ActivePivotTitle, "Bottom-Center");
 		((ToolTip)toolTip1).SetToolTip((Control)(object)PanelPlaceObjects.OverwritePivot, iniSetting);
 		int height = PanelPlaceObjects.ButtonPivotAlign.Height;
 		// Capping the size to the current height keeps the pivot button square, for example 24 by

@@ -19,6 +19,7 @@ using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager.Controls
 {
+    using InteractiveRender = Prinotix.Thumbnail.InteractiveRender;
     public sealed partial class ExplorerPanel : UserControl
     {
         /// <summary>

@@ -202,7 +202,7 @@ namespace Prinotix.Manager.Controls
                     // control.
                     assetListView.InvokeIfNeeded(() =>
                     {
-                        Prinotix.Manager.ShellControls.ListViewBase.ShellListItemCollection items = assetListView.Items;
+                        var items = assetListView.Items;
                         System.Windows.Forms.ListViewItem[] newItems = allItems.ToArray();
                         items.AddRange(newItems);
                         assetListView.StartCacheItems(allItems);

@@ -1,3 +1,4 @@
+using Prinotix.Manager.Assets;
 using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Forms;

@@ -21,7 +21,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 using static Prinotix.MaxOps.MaxScript;
-using static Prinotix.Manager.Configuration.ConfigClass;
 using MaterialLibrary = Prinotix.Manager.ShellControls.MaterialLibrary;
 using MaterialViewType = Prinotix.Configuration.MaterialViewType;
 using PreferencesClass = Prinotix.Manager.Configuration.PropertiesClass.PreferencesClass;

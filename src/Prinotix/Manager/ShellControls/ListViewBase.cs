@@ -344,6 +344,7 @@ namespace Prinotix.Manager.ShellControls
             CacheThread.Stop();
             currentItems = new List<ListItemBase>();
             Items.Clear();
+            ItemsGeneration++;
             OnClearItems?.Invoke(this, EventArgs.Empty);
         }
 
