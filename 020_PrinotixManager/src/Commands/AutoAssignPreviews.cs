@@ -520,13 +520,13 @@ namespace Prinotix.Manager.Commands
                     switch (tree.Type)
                     {
                         case AssetCategory.Models:
-                            // Scene geometry covers both object and file asset types. Other tree
-                            // types add no category filter.
-                            catParam = $"{(int)EnumAssetType.Object},{(int)EnumAssetType.File}";
+                            // Scene geometry is the catalogue's model files. Other tree types add
+                            // no category filter.
+                            catParam = $"{(int)VelroRen.Core.Types.DbCategory.Models}";
                             break;
                         case AssetCategory.IES:
                         case AssetCategory.Textures:
-                            catParam = $"{(int)tree.Type.ConvertToDbCategory()}";
+                            catParam = $"{(int)Prinotix.Manager.Settings.TreeDataBase.ConvertToDbCategory(tree.Type)}";
                             break;
                     }
 

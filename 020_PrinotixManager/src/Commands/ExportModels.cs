@@ -143,7 +143,7 @@ namespace Prinotix.Manager.Commands
         protected static bool Filter(ListItemBase item)
         {
             return item != null
-                && (item.ItemStatus == Os.AssetStatus.Normal)
+                && (item.ItemStatus == Prinotix.Manager.Assets.Status.Ok)
                 && (ItemsFilter.FilterItem(AssetCategory.Model, item))
                 && (!PluginManager.Proxy.IsProxyExtension(item.Name) || item.Name.EndsIgnoreCase(".vrmesh") || item.Name.EndsIgnoreCase(".fpx") || item.Name.EndsIgnoreCase(".fstormmesh") || item.Name.EndsIgnoreCase(".octprx") || item.Name.EndsIgnoreCase(".cgeo"));
         }

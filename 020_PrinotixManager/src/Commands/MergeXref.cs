@@ -1,3 +1,4 @@
+using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;

@@ -142,7 +142,7 @@ namespace Prinotix.Manager.Commands
             // completeness check.
             TryDeleteDirectory(directory);
             Directory.CreateDirectory(directory);
-            using (ZipArchive archive = ZipFile.OpenRead(archivePath))
+            using (System.IO.Compression.ZipArchive archive = ZipFile.OpenRead(archivePath))
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {

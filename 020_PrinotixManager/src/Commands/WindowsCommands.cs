@@ -50,11 +50,11 @@ namespace Prinotix.Manager.Commands
                 }
                 else if (string.IsNullOrWhiteSpace(args.ParentDirectory) == false)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
                 }
                 else if (args.FileNames?.Length > 0)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
                 }
 
             }

@@ -66,7 +66,7 @@ namespace Prinotix.Manager.Commands
             if (!this.Enabled) return;
 
 
-            MessageBox.Show(this.MainForm, Prinotix.Manager.Localization.Properties.Resources.ToolsMenu_NotAvailableInDemo, Prinotix.Manager.Localization.Properties.Resources.BatchRelink_DemoVersionCaption);
+            MessageBox.Show((IWin32Window)this.MainForm, Prinotix.Manager.Localization.Properties.Resources.ToolsMenu_NotAvailableInDemo, Prinotix.Manager.Localization.Properties.Resources.BatchRelink_DemoVersionCaption);
             return;
         }
 

@@ -1,3 +1,4 @@
+using Prinotix.Classes.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -31,10 +31,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
     {
         #region filter menu
 
-        private void InsertCustomFileCondition(Configuration.FilterQuery.ConditionKind kind, string op, string sample)
+        private void InsertCustomFileCondition(Prinotix.Configuration.FilterQuery.ConditionKind kind, string op, string sample)
         {
             TextBoxFilter.Text =
-                Configuration.FilterQuery.SetCondition(TextBoxFilter.Text, kind, op + sample);
+                Prinotix.Configuration.FilterQuery.SetCondition(TextBoxFilter.Text, kind, op + sample);
             // Focus and selection are deferred until the current event finishes, so the text
             // update is applied before the new value gets selected.
             BeginInvoke(new Action(() =>

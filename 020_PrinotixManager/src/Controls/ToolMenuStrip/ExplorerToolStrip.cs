@@ -37,7 +37,6 @@ using VelroRen.Core.Helpers;
 using System.IO;
 using System.Runtime.Versioning;
 using static Prinotix.MaxOps.Scene;
-using static Prinotix.StringFunctions.NumberAggregation;
 using Prinotix.ImageStorage;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix;
