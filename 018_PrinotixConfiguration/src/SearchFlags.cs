@@ -46,6 +46,9 @@ namespace Prinotix.Configuration
 		SmartCategory = 1 << 26,
 		Advanced = 1 << 27,
 		String = 1 << 28,
+		// The relink's and the asset tracking window's file searches (020).
+		DontPromptForCaching = 1 << 29,
+		FileAttributes = 1 << 30,
 		And = AND,
 		Or = OR,
 		Name = FileName,

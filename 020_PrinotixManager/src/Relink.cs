@@ -30,6 +30,8 @@ namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
     using SearchFlags = Prinotix.Configuration.SearchFlags;
+    using FilterItemsEventArgs = Prinotix.Manager.ShellControls.FilterItemsEventArgs;
+    using WindowWrapper = Prinotix.Manager.Install.WindowWrapper;
     public class Relink
     {
         private FileCollector fileCollector;
@@ -193,7 +195,7 @@ namespace Prinotix.Manager
                 }
                 else if (maxFile.AssetFiles.Count == 0)
                 {
-                    var assetItems = MaxScript.OnGetAssetItems<AssetData.AssetData>(Plugin, maxFile.ResolvedFileName);
+                    var assetItems = MaxScript.OnGetAssetItems<Prinotix.AssetData.AssetData>(Plugin, maxFile.ResolvedFileName);
                     SetAssetFiles(maxFile, assetItems);
                 }
 
@@ -770,7 +772,7 @@ namespace Prinotix.Manager
             Progress3DsMax.UpdateProgress(updatePercent, maxFile.ResolvedFileName, Progress3DsMax.Process.Collect, true, ref isCancel);
             if (isCancel) Cancel();
         }
-        private void CollectFiles(IReadOnlyList<AssetData.AssetData> assetFiles, string targetDir, ref bool isUpdated, ref int copyFiles)
+        private void CollectFiles(IReadOnlyList<Prinotix.AssetData.AssetData> assetFiles, string targetDir, ref bool isUpdated, ref int copyFiles)
         {
             if (IsCancel || assetFiles.Count == 0) return;
 
@@ -1090,7 +1092,7 @@ namespace Prinotix.Manager
                 case AssetCategory.Materials:
                     // The material mask is lower-cased, so the caller needs to match without
                     // regard to case.
-                    fileMask = @"\.mat$|\." + Extensions.MatLIbType.materiallibrary + @"$";
+                    fileMask = @"\.mat$|\." + Extensions.MatLIbType.VrMat + @"$";
                     fileMask = fileMask.ToLowerInvariant();
                     break;
             }
@@ -1132,7 +1134,7 @@ namespace Prinotix.Manager
             });
 
             static bool _allowMessage = true;
-            public static string GetDirectoryNameByAsset(AssetData.AssetData asset, AssetCategory assetType, RelinkSettings settings)
+            public static string GetDirectoryNameByAsset(Prinotix.AssetData.AssetData asset, AssetCategory assetType, RelinkSettings settings)
             {
                 if (settings == null || assetType == AssetCategory.AssetTracking) return string.Empty;
                 if (settings.EnableSortModels == false && assetType == AssetCategory.Model ||
@@ -1483,19 +1485,19 @@ namespace Prinotix.Manager
 
         }
 
-        private static void SetAssetFiles(MaxAssetData maxFile, List<AssetData.AssetData> assetItems)
+        private static void SetAssetFiles(MaxAssetData maxFile, List<Prinotix.AssetData.AssetData> assetItems)
         {
-            var assets = new List<AssetData.AssetData>();
+            var assets = new List<Prinotix.AssetData.AssetData>();
             foreach (var asset in assetItems)
             {
-                AssetData.AssetData newAsset;
+                Prinotix.AssetData.AssetData newAsset;
                 if (MaxAssetData.IsXrefExtension(asset.FileName))
                 {
                     newAsset = new MaxAssetData(asset.FileName, asset.ResolvedFileName, maxFile);
                 }
                 else
                 {
-                    newAsset = new AssetData.AssetData(asset.FileName, asset.ResolvedFileName, asset.MetaData.Type);
+                    newAsset = new Prinotix.AssetData.AssetData(asset.FileName, asset.ResolvedFileName, asset.MetaData.Type);
                 }
                 newAsset.SetStatus(asset.MetaData.FileStatus);
                 assets.Add(newAsset);
@@ -1631,7 +1633,7 @@ namespace Prinotix.Manager
                 OkList = GetAssetMetaDatByStatus(MaxFile?.AssetFiles, Status.Ok, false);
             }
 
-            public void UpdateAssets(IEnumerable<AssetData.AssetData> assets)
+            public void UpdateAssets(IEnumerable<Prinotix.AssetData.AssetData> assets)
             {
                 UpdatedAssets.Clear();
                 foreach (var asset in assets)
@@ -1651,7 +1653,7 @@ namespace Prinotix.Manager
                 public string ResolvedFileName;
                 public Status Status;
 
-                public Data(AssetData.AssetData asset, Status status)
+                public Data(Prinotix.AssetData.AssetData asset, Status status)
                 {
                     FileName = asset.FileName;
                     ResolvedFileName = asset.ResolvedFileName;
@@ -1924,15 +1926,15 @@ namespace Prinotix.Manager
                 }
             }
 
-            private static List<Data> GetAssetMetaDatByStatus(IEnumerable<AssetData.AssetData> assets, Status status, bool resolved)
+            private static List<Data> GetAssetMetaDatByStatus(IEnumerable<Prinotix.AssetData.AssetData> assets, Status status, bool resolved)
             {
                 var assetItems = new List<Data>();
-                bool IsValidAsset(AssetData.AssetData asset)
+                bool IsValidAsset(Prinotix.AssetData.AssetData asset)
                 {
                     return GetStatus(asset) == status;
                 }
 
-                Status GetStatus(AssetData.AssetData asset)
+                Status GetStatus(Prinotix.AssetData.AssetData asset)
                 {
                     if (resolved)
                     {
