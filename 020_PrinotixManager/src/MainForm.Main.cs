@@ -120,6 +120,13 @@ public sealed partial class MainForm
         ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
         ExplorerFilesList.DragLeave += ExplorerFilesList_DragLeave;
         MaxScript.RenderMaterialPreview += MaxScript_RenderMaterialPreview;
+        // The scene commands and the gallery's database hooks (OnHandleDestroyed removes them).
+        MaxScript.MergeModels += MaxScript_MergeModels;
+        MaxScript.DragDropItems += MaxScript_DragDropItems;
+        MaxScript.ReplaceSelection += MaxScript_ReplaceSelection;
+        MaxScript.AddToGalleryDatabase += MaxScript_AddToDatabase;
+        MaxScript.AddItemsToGalleryDatabase += MaxScript_AddMaterialsToDatabase;
+        MaxScript.SortGalleryDatabase += MaxScript_SortGalleryDatabase;
         ExplorerFilesList.DisplayDescription = true;
     }
 
@@ -299,7 +306,39 @@ public sealed partial class MainForm
     /// clash with the scene's handled as the merge options say (or with 3ds Max's merge dialog when asked),
     /// any other model through its importer.
     /// </summary>
-    private void MaxScript_MergeModels(object sender, ListPathEventArgs e)
+    private void MaxScript_MergeModels(object sender, ListPathEventArgs e) => MergeFiles(e.Files ?? new[] { e.File }, e.Value);
+
+    /// <summary>Files dropped on the scene are merged into it.</summary>
+    private void MaxScript_DragDropItems(object sender, DragDropItemsEventArgs e)
+    {
+        if (!e.MergeIntoScene && !e.PlaceInViewport) return;
+        var files = e.Files is { Length: > 0 } ? e.Files : e.DragData?.ListItems?.Select(item => item.Name).ToArray();
+        MergeFiles(files ?? Array.Empty<string>(), false);
+    }
+
+    /// <summary>
+    /// Each selected object of the scene is replaced by an instance of the model, placed where the
+    /// object was; the objects and the merged model are deleted afterwards.
+    /// </summary>
+    private void MaxScript_ReplaceSelection(object sender, ListPathEventArgs e)
+    {
+        string file = e.File;
+        if (string.IsNullOrWhiteSpace(file)) return;
+        MaxScript.OnExecuteMaxScript("(local old = selection as array; if old.count > 0 do (" +
+                                     $"{MergeStatement(file, false)}; local merged = selection as array; " +
+                                     "for o in old do (local copies; maxOps.cloneNodes merged cloneType:#instance newNodes:&copies; " +
+                                     "for c in copies where c.parent == undefined do c.pos = o.pos); delete merged; delete old))", Plugin);
+    }
+
+    private void MergeFiles(IEnumerable<string> files, bool prompt)
+    {
+        foreach (string file in files)
+        {
+            if (!string.IsNullOrWhiteSpace(file)) MaxScript.OnExecuteMaxScript(MergeStatement(file, prompt), Plugin);
+        }
+    }
+
+    private string MergeStatement(string file, bool prompt)
     {
         string materials = PluginContext.Config.MergeOptions.MaterialMerge switch
         {
@@ -308,14 +347,9 @@ public sealed partial class MainForm
             MaterialMerge.AutoRename => "#renameMtlDups",
             _ => "#promptMtlDups"
         };
-        foreach (string file in e.Files ?? new[] { e.File })
-        {
-            if (string.IsNullOrWhiteSpace(file)) continue;
-            string path = file.Replace("\\", "\\\\").Replace("\"", "\\\"");
-            string script = Path.GetExtension(file).Equals(".max", StringComparison.OrdinalIgnoreCase)
-                ? e.Value ? $"mergeMAXFile \"{path}\" #prompt" : $"mergeMAXFile \"{path}\" #select #mergeDups {materials}"
-                : $"importFile \"{path}\" #noPrompt";
-            MaxScript.OnExecuteMaxScript(script, Plugin);
-        }
+        string path = file.Replace("\\", "\\\\").Replace("\"", "\\\"");
+        return Path.GetExtension(file).Equals(".max", StringComparison.OrdinalIgnoreCase)
+            ? prompt ? $"mergeMAXFile \"{path}\" #prompt" : $"mergeMAXFile \"{path}\" #select #mergeDups {materials}"
+            : $"importFile \"{path}\" #noPrompt";
     }
 }
