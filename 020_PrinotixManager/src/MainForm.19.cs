@@ -20,6 +20,7 @@ using Prinotix.Manager.Finder;
 using static Prinotix.Manager.Forms.PivotPointPanel;
 using Prinotix.Manager.ShellControls;
 using static Prinotix.Proxy.Logging;
+using Prinotix.Proxy;
 
 namespace Prinotix.Manager
 {

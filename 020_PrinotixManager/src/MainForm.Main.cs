@@ -127,6 +127,8 @@ public sealed partial class MainForm
         MaxScript.AddToGalleryDatabase += MaxScript_AddToDatabase;
         MaxScript.AddItemsToGalleryDatabase += MaxScript_AddMaterialsToDatabase;
         MaxScript.SortGalleryDatabase += MaxScript_SortGalleryDatabase;
+        Forms.PreferencesForm.BeforePreferencesOpen += PreferencesForm_BeforePreferencesOpen;
+        Forms.PreferencesForm.AfterPreferencesClose += PreferencesForm_AfterPreferencesClose;
         ExplorerFilesList.DisplayDescription = true;
     }
 
@@ -351,5 +353,26 @@ public sealed partial class MainForm
         return Path.GetExtension(file).Equals(".max", StringComparison.OrdinalIgnoreCase)
             ? prompt ? $"mergeMAXFile \"{path}\" #prompt" : $"mergeMAXFile \"{path}\" #select #mergeDups {materials}"
             : $"importFile \"{path}\" #noPrompt";
+    }
+
+    /// <summary>This plug-in's settings are saved before its preferences window reads them.</summary>
+    private void PreferencesForm_BeforePreferencesOpen(object sender, EventArgs e)
+    {
+        if ((sender as Forms.PreferencesForm)?.ParentPlugin == Plugin)
+            PluginContext.Config.Save();
+    }
+
+    /// <summary>
+    /// After this plug-in's preferences window: a reset closes the window (the settings start anew
+    /// with it), another catalogue is opened.
+    /// </summary>
+    private void PreferencesForm_AfterPreferencesClose(object sender, EventArgs e)
+    {
+        if (!(sender is Forms.PreferencesForm form) || form.ParentPlugin != Plugin)
+            return;
+        if (form.ResetSettings)
+            Close();
+        else if (form.DatabaseChanged)
+            CreateDataBase();
     }
 }

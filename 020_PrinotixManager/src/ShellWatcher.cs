@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Timers;
 using System.Windows.Forms;
 using DataBaseItemData = Prinotix.DataBase.ItemData;
+using ItemControlType = Prinotix.Forms.ItemControlType;
 
 namespace Prinotix.Manager
 {
@@ -226,7 +227,7 @@ namespace Prinotix.Manager
                                         dictDataBase.TryGetValue(li.Name, out DataBaseItemData itemDataPrev);
                                         li.SetItemData(itemDataPrev, false);
                                         li.ItemData.GalleryCount = null;
-                                        li.ItemData.UpdateFlag(ItemControlType.Filter, ItemFlag.Invalidate, true);
+                                        li.ItemData.UpdateFlag(ItemControlType.Filter, ItemFlag.ReAssign, true);
                                     }
                                     _listView.EndUpdateRefresh(true);
                                     _listView.InvalidateDelay(true, 500);
