@@ -41,7 +41,7 @@ namespace Prinotix.Manager.Commands
 
             // Only the first selected item decides the path; UpdateState enables the command only
             // for exactly one selection.
-            var selectedItem = ((ListView)this.ListView).GetSelectedItem(0);
+            var selectedItem = this.ListView.GetSelectedItem(0);
             // IES web files are assigned directly to lights and skip the material drag-and-drop
             // path.
             if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem as ListItemBase))
@@ -76,7 +76,7 @@ namespace Prinotix.Manager.Commands
             var selectionHandles = MaxScript.OnExecuteMaxScript<ulong[]>("try(for obj in selection collect (getHandleByAnim obj))catch(#(0))");
             // Reuses the drag-and-drop route with the scene selection as target and an empty
             // point, since no drop position exists.
-            MaxScript.OnDragDropMaterialsItems(this.ListView, data.DragData, data.Type, Target.Selection, selectionHandles, Keys.None, new Point());
+            MaxScript.OnDragDropMaterialsItems(this.ListView, data.DragData, data.Type, Prinotix.Manager.Target.Node, selectionHandles, Keys.None, new Point());
         }
 
         /// <summary>

@@ -238,7 +238,7 @@ namespace Prinotix.Manager.Commands
 
                 node = GetFocusedNode();
             }
-            else if ( Subject is ListView listView && listView.SelectedIndices.Count > 0 )
+            else if ( Subject is ShellControls.ListViewBase listView && listView.SelectedIndices.Count > 0 )
             {
                 item = listView.GetSelectedItem();
                 if ( Subject is ShellControls.ShellListView shellListView )

@@ -91,7 +91,7 @@ namespace Prinotix.Manager.Commands
                             // opens in the current scene, Indeterminate opens in a new instance.
                             switch (openFileInCurrent)
                             {
-                                case (int)TriState.Unchecked:
+                                case (int)CheckState.Unchecked:
                                     var msgBox = new MessageBoxEx(MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question)
                                     {
                                         Caption = Resources.Commands_OpenThe3DsMaxSceneCaption,
@@ -106,15 +106,15 @@ namespace Prinotix.Manager.Commands
                                     // Recover the default value
                                     if (confirm != DialogResult.Cancel && msgBox.Checked)
                                     {
-                                        var openFileInCurrentNew = confirm == DialogResult.Yes ? (int)TriState.Checked : (int)TriState.Indeterminate;
+                                        var openFileInCurrentNew = confirm == DialogResult.Yes ? (int)CheckState.Checked : (int)CheckState.Indeterminate;
                                         this.MainForm.PluginContext.Config.MergeOptions.OpenFileInCurrent = openFileInCurrentNew;
                                     }
                                     break;
-                                case (int)TriState.Checked:
+                                case (int)CheckState.Checked:
                                     confirm = DialogResult.Yes;
                                     break;
 
-                                case (int)TriState.Indeterminate:
+                                case (int)CheckState.Indeterminate:
                                     confirm = DialogResult.No;
                                     break;
                             }

@@ -9,7 +9,7 @@ namespace Prinotix.Forms.VisualStyles
     /// </summary>
     public static class BlurHelper
     {
-        public static DialogResult ShowDialogWithBlur(Form owner, Form dialog)
+        public static DialogResult ShowDialogWithBlur(this Form owner, Form dialog)
         {
             if (owner == null || !owner.Visible || owner.WindowState == FormWindowState.Minimized)
                 return dialog.ShowDialog(owner);
