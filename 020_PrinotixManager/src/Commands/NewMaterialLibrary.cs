@@ -40,7 +40,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            var parentNode = GetFocusedNode();
+            ShellTreeNode parentNode = GetFocusedNode();
 
             if (parentNode is null || parentNode.NodeShell is null)
             {

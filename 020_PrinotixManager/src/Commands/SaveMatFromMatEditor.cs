@@ -37,7 +37,7 @@ namespace Prinotix.Manager.Commands
             // With no current node there is no drop target and nothing is saved.
             if (ListView.CurrentNode != null)
             {
-                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode);
+                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode as FolderBase);
                 if (ff == null || !ff.IsValidDropTarget(dataObject))
                 {
                     return;

@@ -51,7 +51,7 @@ namespace Prinotix.Manager.Commands
             {
                 // The drop goes through the normal drag-drop handler, so its validation and
                 // behaviour apply unchanged.
-                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode);
+                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode as FolderBase);
                 if (ff == null || !ff.IsValidDropTarget(dataObject))
                 {
                     return;

@@ -95,6 +95,8 @@ namespace Prinotix.MaxOps
         public List<string> AssetDirectories { get; }
         public int OverwriteFiles { get; set; }
         public bool DialogResult { get; set; }
+        /// <summary>The files the handler saved.</summary>
+        public string[] OutFileNames { get; set; }
     }
 
     public class ListItemEventArgs : EventArgs
