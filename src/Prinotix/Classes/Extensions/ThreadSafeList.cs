@@ -7,7 +7,7 @@ namespace Prinotix.Classes.Extensions
     /// A list whose every call takes one lock; enumeration runs over a snapshot, so other threads
     /// may add and remove while a caller walks it.
     /// </summary>
-    public class ThreadSafeList<T> : ICollection<T>
+    public partial class ThreadSafeList<T> : ICollection<T>
     {
         private readonly List<T> _items = new List<T>();
         private readonly object _lock = new object();
