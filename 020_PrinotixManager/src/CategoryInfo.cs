@@ -37,7 +37,7 @@ namespace Prinotix.Manager
         public readonly TreeviewAsset TreeView;
         public readonly TreeviewAsset CatTreeView;
 
-        public CategoryInfo(TreeviewAsset treeView, FolderFilterPanel filterPanel, TreeviewAsset catTreeView, CategoryPanel filterPanelCategory, Forms.SplitContainerAdvanced splitter)
+        public CategoryInfo(TreeviewAsset treeView, FolderFilterPanel filterPanel, TreeviewAsset catTreeView, CategoryPanel filterPanelCategory, Prinotix.Forms.SplitContainerAdvanced splitter)
         {
             TreeView = treeView;
             CatTreeView = catTreeView;
@@ -115,7 +115,7 @@ namespace Prinotix.Manager
 
         public FolderFilterPanel FilterPanel { get; }
         public CategoryPanel FilterPanelCategory { get; }
-        public Forms.SplitContainerAdvanced Splitter { get; private set; }
+        public Prinotix.Forms.SplitContainerAdvanced Splitter { get; private set; }
 
         public AssetCategory AssetFilter = AssetCategory.Materials | AssetCategory.MaterialEditorLibrary | AssetCategory.Plugin | AssetCategory.Scene;
         public bool GalleryOpen { get; private set; }

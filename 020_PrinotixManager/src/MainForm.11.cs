@@ -30,10 +30,10 @@ using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
 using Prinotix.Manager.Shell;
-using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager
 {
+    using AssetAI = Prinotix.Shared.AssetAI;
 	public sealed partial class MainForm : MainFormBase
 	{
 		internal override UserCustomizeInterface UserCustomizeInterface

@@ -27,9 +27,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using AssetAI = Prinotix.Shared.AssetAI;
 
 namespace Prinotix.Manager;
+using AssetAI = Prinotix.Shared.AssetAI;
 
 public sealed partial class MainForm : MainFormBase
 {
@@ -101,7 +101,7 @@ public sealed partial class MainForm : MainFormBase
             {
                 // Loads the child nodes on demand when none are present yet, so the count check
                 // below sees them.
-                e.CurrentNode.UpdateNodes(resume: true, refreshList: true);
+                e.CurrentNode.UpdateNodes(true, true);
             }
             if (((TreeNode)e.CurrentNode).Nodes.Count > 0)
             {
@@ -150,7 +150,7 @@ public sealed partial class MainForm : MainFormBase
             }
             if (unassignedItems.Length != 0)
             {
-                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, reloadDestination: true);
+                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, true);
             }
         }
         UpdateFormTitle();
@@ -321,18 +321,18 @@ public sealed partial class MainForm : MainFormBase
         string tempFileName = Path.GetTempFileName();
         File.WriteAllLines(tempFileName, source, System.Text.Encoding.UTF8);
         List<string> list2 = new List<string>();
-        list2.Add($"--{AssetAI.Arguments.Files}\n{tempFileName}");
-        list2.Add($"--{AssetAI.Arguments.Type}\n{ActiveTreeView.Type}");
-        list2.Add($"--{AssetAI.Arguments.MaxVersion}\n{MaxScript.MaxVersion}");
+        list2.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
+        list2.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
+        list2.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
         if (ActiveTreeView.Type == AssetCategory.Models)
         {
-            list2.Add($"--{AssetAI.Arguments.Mode}\n{AssetAI.AnalyzeMode.Categories}");
+            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
             return;
         }
         if (ActiveTreeView.Type == AssetCategory.Textures)
         {
-            list2.Add($"--{AssetAI.Arguments.Mode}\n{AssetAI.AnalyzeMode.ModelColors}");
+            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
         }
     }
@@ -521,7 +521,7 @@ public sealed partial class MainForm : MainFormBase
                 // The old cache library is deleted before saving. The path is computed again
                 // afterwards because the attribute just assigned can change it.
                 FileEx.Delete(MaterialDependents.GetCacheMatLibFile(matItem, parentDbIndex));
-                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, reloadDestination: false))
+                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, false))
                 {
                     base.PluginContext.DataBase?.UpdateMatLibHash(materialLibrary);
                 }
