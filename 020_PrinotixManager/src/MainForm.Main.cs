@@ -375,4 +375,23 @@ public sealed partial class MainForm
         else if (form.DatabaseChanged)
             CreateDataBase();
     }
+
+    /// <summary>The item's badges, built now (filters that read them need them before the list draws the item).</summary>
+    private void InitItemControls(ListItemBase item, ItemControlType? itemType = null) =>
+        ListView_InitItemControls(item.ListView, new ItemControlEventArgs(item, null));
+
+    /// <summary>A rendered frame of the model being played is shown as its item's picture.</summary>
+    private void Render3D_RenderFrame(object sender, Prinotix.Drawing.RenderFrameEventArgs e)
+    {
+        if (e.Image == null) return;
+        var frame = new Bitmap(e.Image);
+        this.InvokeIfNeeded(() =>
+        {
+            if (renderItem?.Parent is ListItemBase item && item.ListView != null)
+            {
+                item.Thumbnail = frame;
+                item.Invalidate(true);
+            }
+        });
+    }
 }

@@ -1,5 +1,6 @@
 namespace Prinotix.Manager
 {
+    using Directory = System.IO.Directory;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
