@@ -129,6 +129,12 @@ namespace Prinotix.Manager.Forms {
             _interfaceElements.AddRange(scripts);
         }
 
+        /// <summary>Replaces the entry at the index (the main window's toolbar edits one entry).</summary>
+        public void Update(int index, InterfaceElement element) {
+            if (index >= 0 && index < _interfaceElements.Count)
+                _interfaceElements[index] = element;
+        }
+
         /// <summary>
         /// Returns -1 when no entry matches. When several share a path, this is the index of the
         /// first.

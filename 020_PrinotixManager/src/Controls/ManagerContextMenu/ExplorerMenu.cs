@@ -603,7 +603,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				categories.Remove(_currentList.TreeView.Type);
 
 				interfaceElement.Category = categories.ToArray();
-				_customizeInterface.SaveInterface();
+				_customizeInterface.SaveUserScripts();
 			}
 		}
 

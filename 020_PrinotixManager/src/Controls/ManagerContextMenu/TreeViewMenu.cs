@@ -227,8 +227,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             ToolStripItem toolStripItem = sender as ToolStripButtonsMenuItem;
             // The context menu is closed before the editor is opened.
             contextMenu.Close();
-            var selection = toolStripItem?.Tag as InterfaceElement;
-            if (selection != null)
+            if (toolStripItem?.Tag is InterfaceElement selection)
             {
                 // The path goes through GetSafePath before it is embedded in the quoted MaxScript
                 // string. The try/catch wrapper keeps an edit failure inside MaxScript.

@@ -453,7 +453,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                     var index = _customizeInterface.InterfaceElements.IndexOf(element);
                     element.DisplayOnToolbar = false;
                     _customizeInterface.Update(index, element);
-                    _customizeInterface.SaveInterface();
+                    _customizeInterface.SaveUserScripts();
                     ExplorerMenuStrip.Items.Remove(itemParent);
                 }
             };
