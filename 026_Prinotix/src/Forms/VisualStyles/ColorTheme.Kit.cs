@@ -117,7 +117,7 @@ namespace Prinotix.Forms.VisualStyles
         /// <summary>
         /// Themes a menu or tool strip and the drop-downs of all its items.
         /// </summary>
-        public static void UpdateContextMenuColor(ToolStrip menu)
+        public static void UpdateContextMenuColor(this ToolStrip menu)
         {
             UpdateToolStripColor(menu, false);
         }
