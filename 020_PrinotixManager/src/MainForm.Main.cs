@@ -394,4 +394,15 @@ public sealed partial class MainForm
             }
         });
     }
+
+    /// <summary>The catalogue's data of the selected items is read again (after their categories, tags or label changed).</summary>
+    private void RefreshSelectedItemsData()
+    {
+        var items = CurrentList?.SelectedShellItems;
+        if (items == null || items.Count == 0) return;
+        foreach (var item in items) item.ResetItemData();
+        var fetched = ItemDataLoader.FetchItemDataParallel(items, PluginContext.DataBase, () => IsClosing);
+        ItemDataLoader.ApplyItemData(items, fetched, () => IsClosing);
+        CurrentList.Invalidate();
+    }
 }
