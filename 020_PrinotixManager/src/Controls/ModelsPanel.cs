@@ -1,5 +1,6 @@
 namespace Prinotix.Manager.Controls
 {
+    using NameForm = Prinotix.Manager.Forms.NameForm;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

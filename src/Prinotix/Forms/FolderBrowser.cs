@@ -30,6 +30,15 @@ namespace Prinotix.Forms
         [Browsable(false)]
         public string[] FileNames { get; private set; } = Array.Empty<string>();
 
+        /// <summary>Whether the dialog was disposed (the collect panel makes a new one then).</summary>
+        public bool IsDisposed { get; private set; }
+
+        protected override void Dispose(bool disposing)
+        {
+            IsDisposed = true;
+            base.Dispose(disposing);
+        }
+
         public override void Reset()
         {
             SelectedPath = string.Empty;
