@@ -85,6 +85,15 @@ namespace Prinotix.Forms
 
         public bool IsItemEnabled(int index) => !_disabled.Contains(index);
 
+        private readonly System.Collections.Generic.Dictionary<int, Color> _itemColors = new System.Collections.Generic.Dictionary<int, Color>();
+
+        /// <summary>Draws the item at index on its own back colour (an item that stands apart, like "Edit…").</summary>
+        public void SetItemColor(int index, Color color)
+        {
+            _itemColors[index] = color;
+            Invalidate();
+        }
+
         private static object GetData(object item) => item is DataItem dataItem ? dataItem.Data : item;
 
         protected override void OnSelectedIndexChanged(EventArgs e)
@@ -109,6 +118,8 @@ namespace Prinotix.Forms
             bool enabled = Enabled && (e.Index < 0 || !_disabled.Contains(e.Index));
             if (selected && enabled)
                 back = ColorTheme.HighlightBack;
+            else if (_itemColors.TryGetValue(e.Index, out Color itemColor))
+                back = itemColor;
 
             using (var brush = new SolidBrush(back))
                 e.Graphics.FillRectangle(brush, e.Bounds);

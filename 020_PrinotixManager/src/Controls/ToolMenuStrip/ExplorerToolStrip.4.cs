@@ -614,7 +614,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             var materialEditorLibrary = MainForm.ExplorerFilesList.TreeView.GetSceneMaterialNode<MaterialEditorLibrary>();
 
             var matList = (from item in MaxScript.OnNavigateToMaterial(MainForm.ExplorerFilesList, materialEditorLibrary)
-                           select item);
+                           select item).OfType<MaterialListItem>();
 
             foreach (var mat in matList)
             {
