@@ -15,6 +15,7 @@ using Prinotix.Proxy;
 using Prinotix.Resources;
 
 namespace Prinotix.Manager.Controls;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
 using Prinotix.Manager.Localization.Properties;
 
 using Resources = Prinotix.Manager.Localization.Properties.Resources;

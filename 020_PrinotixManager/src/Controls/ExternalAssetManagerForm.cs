@@ -32,7 +32,7 @@ using Prinotix.Settings;
 namespace Prinotix.Manager.Controls;
 using Prinotix.Manager.Localization.Properties;
 
-using FilterItemsEventArgs = Prinotix.Manager.Finder.FilterItemsEventArgs;
+using FilterItemsEventArgs = Prinotix.Manager.ShellControls.FilterItemsEventArgs;
 using Resources = Prinotix.Manager.Localization.Properties.Resources;
 using Settings = Prinotix.Manager.ExternalAsset.Configuration.Settings;
 using SearchFlags = Prinotix.Configuration.SearchFlags;
@@ -703,7 +703,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		{
 			return;
 		}
-		List<string> dbFiles = (CommonProperties.Config.GetSettings().DataBase.AllowAssetCacheUseForRelink ? MaxScript.OnSearchDataBaseAssets(fileNames.ToArray(), searchDirs.ToArray(), true).ToList() : new List<string>());
+		List<string> dbFiles = (CommonProperties.Config.DataBase.AllowAssetCacheUseForRelink ? MaxScript.OnSearchDataBaseAssets(fileNames.ToArray(), searchDirs.ToArray(), true).ToList() : new List<string>());
 		if (dbFiles.Count > 0)
 		{
 			// The loop walks a copy because matches are removed from dbFiles inside it.
@@ -737,7 +737,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		searchClass.SetParentFile(ParentFile);
 		// -1 searches all subfolder levels, 1 only the top folder.
 		int searchSubDir = (Settings.Relink[_assetType].SearchInSubDirs ? (-1) : 1);
-		searchClass.StartSearch(Plugin, searchDirs.ToArray(), fileNames.ToArray(), SearchFlags.FileAttributes, searchSubDir, cacheSearch: true, !Settings.Relink[_assetType].AllowRelocateLinks());
+		searchClass.StartSearch(Plugin, searchDirs.ToArray(), fileNames.ToArray(), SearchFlags.FileAttributes, searchSubDir, firstFileOnly: true, !Settings.Relink[_assetType].AllowRelocateLinks());
 		// The search runs in the background; pumping messages here keeps the form and its Cancel
 		// label responsive.
 		while (searchClass.IsBusy)
