@@ -238,7 +238,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             }
             else if (e.ClickedItem == exportToPdfMenuItem)
             {
-                new FormPdfExport(Form.CurrentList as ShellListView).ShowModal(Form);
+                new FormPdfExport(Form.CurrentList as ShellListView).ShowDialog(Form);
             }
         }
 

@@ -41,6 +41,9 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
         /// <summary>Sets the items' texts in the current language.</summary>
         protected virtual void                   ApplyLocalization() { }
 
+        /// <summary>The control the menu's commands act on: the control the menu was opened on.</summary>
+        protected virtual Control                GetCommandSourceControl() => Menu?.SourceControl;
+
         #region Event Handler
         protected virtual void ContextMenuOpening(System.Object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -69,7 +72,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                 {
                     // Edit commands share one focused node through a static setter, so it must be
                     // set before their state is updated below.
-                    if (Menu.SourceControl is System.Windows.Forms.TreeView)
+                    if (GetCommandSourceControl() is System.Windows.Forms.TreeView)
                     {
                         if (menuItem.Command is EditCommand)
                         {
@@ -86,7 +89,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 
                             // The menu's target: the node under the mouse, or the tree's root for
                             // empty space.
-                            TreeCommandTargetState.Set(Menu.SourceControl as Prinotix.Forms.ShellControls.TreeViewBase,
+                            TreeCommandTargetState.Set(GetCommandSourceControl() as Prinotix.Forms.ShellControls.TreeViewBase,
                                 treeNode as Prinotix.Forms.ShellControls.ShellTreeNode, CommandInvocation.MenuMouse);
                         }
                         else
