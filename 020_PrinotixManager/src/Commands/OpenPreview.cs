@@ -55,7 +55,7 @@ namespace Prinotix.Manager.Commands
 
             // Direct cast throws when the selected item is not a ListItemBase.
             ListItemBase item = (ListItemBase)this.ListView.GetSelectedItem(0);
-            if (item == null || item.ItemStatus != Assets.Properties.AssetItemStatus.Exist)
+            if (item == null || item.ItemStatus != Prinotix.Manager.Assets.Status.Ok)
             {
                 this.Enabled = false;
                 return;

@@ -13,6 +13,21 @@ namespace Prinotix.Manager.Commands
         protected readonly MaterialTreeView TreeView;
         protected const string VRAY_VRMAT_MTL = "VRayVRmatMtl";
 
+        /// <summary>The data format under which a copied material carries its library attribute (its preview's key).</summary>
+        protected const string SourceMaterialDataFormat = "Prinotix.SourceMaterialCustAttrib";
+
+        /// <summary>The item's material changed: its preview is dropped, so that it is rendered again; false without an item.</summary>
+        protected static bool InvalidateChangedMaterialPreview(MaterialListItem item)
+        {
+            if (item == null)
+                return false;
+            item.Thumbnail?.Dispose();
+            item.Thumbnail = null;
+            item.MaterialNode = null;
+            item.Invalidate(false);
+            return true;
+        }
+
         #region constructor
 
         protected MaterialTreeViewCommand(Plugin plugin, MaterialTreeView treeView) : base(plugin)
