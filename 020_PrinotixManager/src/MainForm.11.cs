@@ -29,10 +29,11 @@ using Prinotix.ImageStorage;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
-using AssetAI = Prinotix.Shared.AssetAI;
+using Prinotix.Manager.Shell;
 
 namespace Prinotix.Manager
 {
+    using AssetAI = Prinotix.Shared.AssetAI;
 	public sealed partial class MainForm : MainFormBase
 	{
 		internal override UserCustomizeInterface UserCustomizeInterface

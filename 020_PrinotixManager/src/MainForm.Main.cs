@@ -16,6 +16,9 @@ using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Plugin = Prinotix.Product.Plugin;
+using Prinotix.Manager.Shell;
+using Prinotix.Forms.ShellControls;
+using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager;
 
@@ -42,6 +45,9 @@ public sealed partial class MainForm
             return;
         }
 
+        // The plug-in's MAXScript goes to 3ds Max through its MAXScript interface.
+        MaxScript.ExecuteMaxScript -= MaxScript_ExecuteMaxScript;
+        MaxScript.ExecuteMaxScript += MaxScript_ExecuteMaxScript;
         AssetUtility = new Assets.Tracking.Utility(AssetFilesList);
         _shelltMenu = new Shell.ShellContextMenu { AllowRename = true };
         Load += MainForm_Load;
@@ -114,6 +120,15 @@ public sealed partial class MainForm
         ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
         ExplorerFilesList.DragLeave += ExplorerFilesList_DragLeave;
         MaxScript.RenderMaterialPreview += MaxScript_RenderMaterialPreview;
+        // The scene commands and the gallery's database hooks (OnHandleDestroyed removes them).
+        MaxScript.MergeModels += MaxScript_MergeModels;
+        MaxScript.DragDropItems += MaxScript_DragDropItems;
+        MaxScript.ReplaceSelection += MaxScript_ReplaceSelection;
+        MaxScript.AddToGalleryDatabase += MaxScript_AddToDatabase;
+        MaxScript.AddItemsToGalleryDatabase += MaxScript_AddMaterialsToDatabase;
+        MaxScript.SortGalleryDatabase += MaxScript_SortGalleryDatabase;
+        Forms.PreferencesForm.BeforePreferencesOpen += PreferencesForm_BeforePreferencesOpen;
+        Forms.PreferencesForm.AfterPreferencesClose += PreferencesForm_AfterPreferencesClose;
         ExplorerFilesList.DisplayDescription = true;
     }
 
@@ -147,41 +162,28 @@ public sealed partial class MainForm
 
         // Frames are drawn only in non-Details views for an item still in the explorer list, and
         // only while it is on screen.
-        if (e.Target is ListItemBase item && item.ListView != null && ExplorerFilesList != null &&
+        if ((sender as Prinotix.Forms.ImageAnimator)?.Target is ListItemBase item && item.ListView != null && ExplorerFilesList != null &&
             ExplorerFilesList.View != ListViewType.Details && ExplorerFilesList.Items.Contains(item) &&
             ExplorerFilesList.ClientRectangle.IntersectsWith(item.Bounds))
         {
             item.Thumbnail = new Bitmap(e.Image);
-            item.Invalidate();
+            item.Invalidate(true);
         }
     }
 
     /// <summary>
-    /// Renders a material's preview for the list when the material tree is shown and the item
-    /// has none yet; the preview is also kept in the item's cache file.
+    /// Renders a material's preview in 3ds Max (after 3ds Max 2012) for the list that asks for it.
     /// </summary>
-    private void MaxScript_RenderMaterialPreview(object sender, RenderEventArgs e)
+    private void MaxScript_RenderMaterialPreview(object sender, Prinotix.Thumbnail.Render.RenderEventArgs<object> e)
     {
-        if (MaxScript.MaxVersion <= 2012 || ExplorerFilesList == null || ExplorerFilesList.IsDisposed)
+        if (MaxScript.MaxVersion <= 2012 || !(e.Item?.Item is MaterialListItem item) || item.MaterialInfo == null)
             return;
-        if (!(e.Item is MaterialListItem materialListItem) || materialListItem.Thumbnail != null || materialListItem.MaterialInfo == null)
-            return;
-        if (!ExplorerPanel.IsMaterialTreeSupport(ExplorerFilesList.TreeView))
-            return;
-
-        var bitmap = RenderMaterial.Instance.Render(materialListItem, e.OutputSize.Width);
-        if (bitmap == null)
-            return;
-        if (!string.IsNullOrEmpty(materialListItem.DependentFiles.CacheFile))
-        {
-            using var small = new Bitmap(bitmap, new Size(160, 160));
-            small.SaveThumbnail(materialListItem.DependentFiles.CacheFile);
-        }
-
-        materialListItem.Thumbnail = bitmap;
-        materialListItem.ShowIcon = false;
-        materialListItem.Invalidate();
+        _renderMaterial ??= new RenderMaterial();
+        e.Image = _renderMaterial.Render(item, e.Item.RenderSize);
+        e.ThumbFlag = e.Image == null ? ThumbFlag.Error : ThumbFlag.Rendered;
     }
+
+    private RenderMaterial _renderMaterial;
 
     /// <summary>
     /// Carries out what was chosen in the shell's menu on a tree node (e.Parent is the current
@@ -262,5 +264,145 @@ public sealed partial class MainForm
         Add(Prinotix.Resources.ImageResources.gallery, null, ItemControlType.HasThumbnail, AnchorStyles.Top | AnchorStyles.Right);
         Add(Prinotix.Resources.ImageResources.category, null, ItemControlType.HasCategory, AnchorStyles.Bottom | AnchorStyles.Left);
         Add(Prinotix.Resources.ImageResources.description, null, ItemControlType.HasComment, AnchorStyles.Bottom | AnchorStyles.Right);
+    }
+
+    /// <summary>
+    /// The lists of one row of SetGalleryNewSorting's query: the previews' file data ids (returned)
+    /// and their gallery rows' ids (<paramref name="previewIds"/>), in the same order.
+    /// </summary>
+    private static List<long> SplitIntList(System.Data.DataRow row, out List<long> previewIds)
+    {
+        static List<long> Split(object value) => Convert.ToString(value ?? string.Empty)
+            .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
+        previewIds = Split(row[VelroRen.Core.Types.Column.ID.ToString()]);
+        return Split(row[VelroRen.Core.Types.Column.FileDataId.ToString()]);
+    }
+
+    /// <summary>
+    /// Runs a MAXScript statement in 3ds Max; a query's answer is read as the type the caller asked for.
+    /// </summary>
+    private static void MaxScript_ExecuteMaxScript(object sender, EventArgs e)
+    {
+        switch (e)
+        {
+            case ExecuteMaxScriptEventArgs<bool> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteBooleanMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<int> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteIntMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<float> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteFloatMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<string> query:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteStringMaxscriptQuery(query.Script);
+                break;
+            case ExecuteMaxScriptEventArgs<object> command:
+                ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(command.Script);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Merges the files into the scene: a scene file with its objects selected and its materials that
+    /// clash with the scene's handled as the merge options say (or with 3ds Max's merge dialog when asked),
+    /// any other model through its importer.
+    /// </summary>
+    private void MaxScript_MergeModels(object sender, ListPathEventArgs e) => MergeFiles(e.Files ?? new[] { e.File }, e.Value);
+
+    /// <summary>Files dropped on the scene are merged into it.</summary>
+    private void MaxScript_DragDropItems(object sender, DragDropItemsEventArgs e)
+    {
+        if (!e.MergeIntoScene && !e.PlaceInViewport) return;
+        var files = e.Files is { Length: > 0 } ? e.Files : e.DragData?.ListItems?.Select(item => item.Name).ToArray();
+        MergeFiles(files ?? Array.Empty<string>(), false);
+    }
+
+    /// <summary>
+    /// Each selected object of the scene is replaced by an instance of the model, placed where the
+    /// object was; the objects and the merged model are deleted afterwards.
+    /// </summary>
+    private void MaxScript_ReplaceSelection(object sender, ListPathEventArgs e)
+    {
+        string file = e.File;
+        if (string.IsNullOrWhiteSpace(file)) return;
+        MaxScript.OnExecuteMaxScript("(local old = selection as array; if old.count > 0 do (" +
+                                     $"{MergeStatement(file, false)}; local merged = selection as array; " +
+                                     "for o in old do (local copies; maxOps.cloneNodes merged cloneType:#instance newNodes:&copies; " +
+                                     "for c in copies where c.parent == undefined do c.pos = o.pos); delete merged; delete old))", Plugin);
+    }
+
+    private void MergeFiles(IEnumerable<string> files, bool prompt)
+    {
+        foreach (string file in files)
+        {
+            if (!string.IsNullOrWhiteSpace(file)) MaxScript.OnExecuteMaxScript(MergeStatement(file, prompt), Plugin);
+        }
+    }
+
+    private string MergeStatement(string file, bool prompt)
+    {
+        string materials = PluginContext.Config.MergeOptions.MaterialMerge switch
+        {
+            MaterialMerge.UseSceneMaterial => "#useSceneMtlDups",
+            MaterialMerge.UseMergedMaterial or MaterialMerge.KeepName => "#useMergedMtlDups",
+            MaterialMerge.AutoRename => "#renameMtlDups",
+            _ => "#promptMtlDups"
+        };
+        string path = file.Replace("\\", "\\\\").Replace("\"", "\\\"");
+        return Path.GetExtension(file).Equals(".max", StringComparison.OrdinalIgnoreCase)
+            ? prompt ? $"mergeMAXFile \"{path}\" #prompt" : $"mergeMAXFile \"{path}\" #select #mergeDups {materials}"
+            : $"importFile \"{path}\" #noPrompt";
+    }
+
+    /// <summary>This plug-in's settings are saved before its preferences window reads them.</summary>
+    private void PreferencesForm_BeforePreferencesOpen(object sender, EventArgs e)
+    {
+        if ((sender as Forms.PreferencesForm)?.ParentPlugin == Plugin)
+            PluginContext.Config.Save();
+    }
+
+    /// <summary>
+    /// After this plug-in's preferences window: a reset closes the window (the settings start anew
+    /// with it), another catalogue is opened.
+    /// </summary>
+    private void PreferencesForm_AfterPreferencesClose(object sender, EventArgs e)
+    {
+        if (!(sender is Forms.PreferencesForm form) || form.ParentPlugin != Plugin)
+            return;
+        if (form.ResetSettings)
+            Close();
+        else if (form.DatabaseChanged)
+            CreateDataBase();
+    }
+
+    /// <summary>The item's badges, built now (filters that read them need them before the list draws the item).</summary>
+    private void InitItemControls(ListItemBase item, ItemControlType? itemType = null) =>
+        ListView_InitItemControls(item.ListView, new ItemControlEventArgs(item, null));
+
+    /// <summary>A rendered frame of the model being played is shown as its item's picture.</summary>
+    private void Render3D_RenderFrame(object sender, Prinotix.Drawing.RenderFrameEventArgs e)
+    {
+        if (e.Image == null) return;
+        var frame = new Bitmap(e.Image);
+        this.InvokeIfNeeded(() =>
+        {
+            if (renderItem?.Parent is ListItemBase item && item.ListView != null)
+            {
+                item.Thumbnail = frame;
+                item.Invalidate(true);
+            }
+        });
+    }
+
+    /// <summary>The catalogue's data of the selected items is read again (after their categories, tags or label changed).</summary>
+    private void RefreshSelectedItemsData()
+    {
+        var items = CurrentList?.SelectedShellItems;
+        if (items == null || items.Count == 0) return;
+        foreach (var item in items) item.ResetItemData();
+        var fetched = ItemDataLoader.FetchItemDataParallel(items, PluginContext.DataBase, () => IsClosing);
+        ItemDataLoader.ApplyItemData(items, fetched, () => IsClosing);
+        CurrentList.Invalidate();
     }
 }

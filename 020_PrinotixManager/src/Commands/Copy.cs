@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using JetBrains.Annotations;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
@@ -12,6 +11,7 @@ using Prinotix.Manager.Assets;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
 using Microsoft.WindowsAPICodePacks.Shell;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {
@@ -67,7 +67,7 @@ namespace Prinotix.Manager.Commands
           Subject is ShellListView && selectedListItem != null;
 
         // List items inside a Slate editor library cannot be copied.
-        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.SlateEditor)
+        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.VrMat)
           Enabled = false;
       }
     }

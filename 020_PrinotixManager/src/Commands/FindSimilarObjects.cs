@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
+using static Prinotix.Configuration.FilterSettings;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.DataBase;
 using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Finder;
@@ -53,7 +55,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
 
         // Null-safe: with no filters object the static state is still cleared, but nothing is
         // re-sorted.
-        filters?.ClearFilters(AssetFilter.FindSimilarByImage);
+        filters?.ClearFilters(AssetFilter.Embedding);
     }
 
     /// <summary>
@@ -120,7 +122,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
             // autoSortOrder restores the user's column order; skipped when there is no list view
             // or no sort column.
             if (listView != null && !listView.IsDisposed && listView.SortColumn != null)
-                listView.SetSortColumn(listView.SortColumn, autoSortOrder: true);
+                listView.SetSortColumn(listView.SortColumn, ascending: false);
         }
     }
 
@@ -144,10 +146,10 @@ internal class FindSimilarObjects : FilterSimilarObjects
         // Only re-sort when a search filter was actually active.
         bool wasFiltering = filters?.FilterSimilarObjects == true || filters?.FilterByTextVector == true;
 
-        filters?.ClearFilters(AssetFilter.FindSimilarByImage);
+        filters?.ClearFilters(AssetFilter.Embedding);
 
         if (wasFiltering && listView?.SortColumn != null)
-            listView.SetSortColumn(listView.SortColumn, autoSortOrder: true);
+            listView.SetSortColumn(listView.SortColumn, ascending: false);
     }
 
     public FindSimilarObjects(Plugin plugin, ShellListView listView) : base(plugin, listView)

@@ -51,7 +51,7 @@ namespace Prinotix.Manager.Commands
             {
                 // The drop goes through the normal drag-drop handler, so its validation and
                 // behaviour apply unchanged.
-                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode);
+                var ff = DragDropHandler.GetDragDropHandler(ListView.TreeView, ListView.CurrentNode as FolderBase);
                 if (ff == null || !ff.IsValidDropTarget(dataObject))
                 {
                     return;
@@ -77,7 +77,7 @@ namespace Prinotix.Manager.Commands
 
             // Requires an active material library, a nonempty scene selection, and at least one
             // selected object whose Mat property is a Material.
-            bool flag = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Active && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
+            bool flag = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Mat && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
             if (!flag)
             {
                 // The message names the first failing condition in order: empty selection, wrong

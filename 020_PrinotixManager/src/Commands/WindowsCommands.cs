@@ -50,11 +50,11 @@ namespace Prinotix.Manager.Commands
                 }
                 else if (string.IsNullOrWhiteSpace(args.ParentDirectory) == false)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
                 }
                 else if (args.FileNames?.Length > 0)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
                 }
 
             }
@@ -349,7 +349,7 @@ namespace Prinotix.Manager.Commands
                     {
                         // Only local material libraries can be opened; other library types stay
                         // disabled even though they are material libraries.
-                        Enabled = matLib.Type == Extensions.MatLIbType.Local;
+                        Enabled = matLib.Type == Extensions.MatLIbType.Mat;
                     }
                 }
 

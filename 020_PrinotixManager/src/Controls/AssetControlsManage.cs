@@ -90,7 +90,7 @@ namespace Prinotix.Manager.Controls
         {
             RequireUpdateSettings?.Invoke(this, EventArgs.Empty);
 
-            var form = new ExcludeCollectReplaceForm(Settings, ExcludeCollectReplaceForm.ExcludeType.Replace);
+            var form = new ExcludeCollectReplaceForm(Settings, ExcludeCollectReplaceForm.ExcludeType.Rename);
             form.ShowDialog(_parentWindow);
 
             UpdateExcludeTooltips(linkLabelExcludeReplace, Settings.ExcludeReplaceExtensions, Settings.DisableExcludeReplacextensions, Settings.ExcludeReplaceType);

@@ -1,3 +1,6 @@
+using Autodesk.Max;
+using Prinotix.Thumbnail.InteractiveRender;
+using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
@@ -183,9 +186,9 @@ namespace Prinotix.Manager.Controls
         private void FillLargeImageList(MaterialListItem item)
         {
             // In large image mode only the image list is rebuilt and no fill worker is started.
-            if (this.MaterialTree.View == MaterialViewType.LargeImages)
+            if (this.MaterialTree.View == MaterialViewType.Large)
             {
-                this.MaterialTree.SetupImageList(MaterialViewType.LargeImages, false);
+                this.MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 return;
             }  
             
@@ -319,7 +322,7 @@ namespace Prinotix.Manager.Controls
                 return;
             }
 
-            DependentFilesCollection dependentFiles = cacheMatItem.DependentFiles; 
+            var dependentFiles = cacheMatItem.DependentFiles; 
             string matLibFile          = dependentFiles.MatLibFile;
             bool isMaterialMaxFile = true;
             string md5File = string.Empty;
@@ -495,7 +498,7 @@ namespace Prinotix.Manager.Controls
                 {
                     this._properties.Config.Explorer.MaterialTreeViewType = type;
                     this.MaterialTree.View = type;
-                    if (previousView == MaterialViewType.LargeImages)
+                    if (previousView == MaterialViewType.Large)
                     {
                         this.MaterialTree.ImageList.Images.Clear();
                     }

@@ -19,6 +19,7 @@ using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager.Controls
 {
+    using InteractiveRender = Prinotix.Thumbnail.InteractiveRender;
     public sealed partial class ExplorerPanel : UserControl
     {
         /// <summary>
@@ -175,7 +176,7 @@ namespace Prinotix.Manager.Controls
 
                 if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.AssetTracking)
                 {
-                    UpdateAssetsGallery(true, null);
+                    UpdateAssetsGallery(null, true);
                 }
             }
         }

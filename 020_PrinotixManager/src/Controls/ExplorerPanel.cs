@@ -1,3 +1,4 @@
+using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
@@ -20,7 +21,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 using static Prinotix.MaxOps.MaxScript;
-using static Prinotix.Manager.Configuration.ConfigClass;
 using MaterialLibrary = Prinotix.Manager.ShellControls.MaterialLibrary;
 using MaterialViewType = Prinotix.Configuration.MaterialViewType;
 using PreferencesClass = Prinotix.Manager.Configuration.PropertiesClass.PreferencesClass;
@@ -663,9 +663,9 @@ namespace Prinotix.Manager.Controls
                     SelectFirstMaterialNode();
                 }
 
-                if (MaterialTree.View == MaterialViewType.big)
+                if (MaterialTree.View == MaterialViewType.Large)
                 {
-                    MaterialTree.SetupImageList(MaterialViewType.big, true);
+                    MaterialTree.SetupImageList(MaterialViewType.Large, true);
                     return;
                 }
 
@@ -760,9 +760,9 @@ namespace Prinotix.Manager.Controls
         /// </summary>
         private void FillLargeImageListForMaxFile()
         {
-            if (MaterialTree.View == MaterialViewType.big)
+            if (MaterialTree.View == MaterialViewType.Large)
             {
-                MaterialTree.SetupImageList(MaterialViewType.big, false);
+                MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 MaterialTree.ResumeDrawing(true);
                 return;
             }

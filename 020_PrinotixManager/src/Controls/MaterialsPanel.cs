@@ -117,8 +117,8 @@ namespace Prinotix.Manager.Controls
         {
             get
             {
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseExisting, this.chkUseExistingMat);
-                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.ReplaceExisting, this.chkReplaceExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseSceneMaterial, this.chkUseExistingMat);
+                yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.UseMergedMaterial, this.chkReplaceExistingMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.KeepName, this.chkKeepNameNewMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AutoRename, this.chkRenameNewMat);
                 yield return new KeyValuePair<MaterialMerge, RadioButton>(MaterialMerge.AskUser, this.chkShowDialog);

@@ -1,3 +1,4 @@
+using Prinotix.Classes.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -304,7 +305,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				_exportToLdtMenuItem.Enabled = photometry.Any(file => file.EndsWith(".ies", StringComparison.OrdinalIgnoreCase));
 
 				var isMaterialList = _currentList?.TreeView != null
-				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Models);
+				                     && (_currentList.TreeView.Type == AssetCategory.Materials || _currentList.TreeView.Type == AssetCategory.Models);
 				filterSimilarMenuItem.Visible = toolStripSeparatorFindSimilar.Visible = findSimilarMenuItem.Visible = isMaterialList;
 
 				var assetFilters = PluginContext?.Config?.AssetFilters;
@@ -461,7 +462,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				exporterMenu.Items.Add(new ToolStripSeparator());
 
 			// Insert Material Library Tool
-			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.MatLibFile };
+			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.Materials };
 			// Fixed entries are inserted at indices 0 to 3 ahead of the renderer entries: material
 			// library, separator, older version, separator.
 			exporterMenu.Items.Insert(0, miToolsMatLib);
@@ -602,7 +603,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				categories.Remove(_currentList.TreeView.Type);
 
 				interfaceElement.Category = categories.ToArray();
-				_customizeInterface.SaveInterface();
+				_customizeInterface.SaveUserScripts();
 			}
 		}
 

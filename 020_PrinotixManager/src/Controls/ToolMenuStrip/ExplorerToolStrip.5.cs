@@ -17,11 +17,11 @@ using MaxExplorerBindings;
 using ExplorerUtilities = MaxExplorerBindings.ExplorerUtilities;
 using FilterSettings = Prinotix.Configuration.FilterSettings;
 using ListView = System.Windows.Forms.ListView;
-using Localization = Prinotix.Manager.Localization.Properties.Resources;
 using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Localization = Prinotix.Manager.Localization.Properties.Resources;
     public partial class ExplorerToolStrip : System.Windows.Forms.UserControl
     {
         private void Command_Changed(object sender, EventArgs e)
@@ -221,7 +221,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         {
             // The two library items are enabled only when the new node is a material library of
             // type Sbsmtl.
-            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Sbsmtl;
+            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Mat;
             var treeView = e.CurrentNode?.TreeView;
             // When navigation lands in another tree, the current tree's selection is cleared so
             // two trees never show a selected node at once.
@@ -453,7 +453,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                     var index = _customizeInterface.InterfaceElements.IndexOf(element);
                     element.DisplayOnToolbar = false;
                     _customizeInterface.Update(index, element);
-                    _customizeInterface.SaveInterface();
+                    _customizeInterface.SaveUserScripts();
                     ExplorerMenuStrip.Items.Remove(itemParent);
                 }
             };
