@@ -546,7 +546,9 @@ namespace Prinotix.Manager.Forms
 			// between openings.
 			if (contextMenuCopyDbTable.Items.Count == 0)
 			{
-				Array array = Enum.GetValues(typeof(SQLType));
+				// The kinds of database the menu copies between (SQLType also holds Unknown and other
+				// names of these, which the pairing below would count as more kinds).
+				Array array = new[] { SQLType.SQLite, SQLType.MySQL, SQLType.Advanced };
 				List<Dictionary<SQLType, SQLType>> copyList = new List<Dictionary<SQLType, SQLType>>();
 				for (int i = 0; i < array.Length; i++)
 				{
