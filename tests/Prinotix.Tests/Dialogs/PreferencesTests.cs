@@ -17,8 +17,8 @@ namespace Prinotix.Tests.Dialogs
         [Fact]
         public void ChangedSettingIsSavedAndReadBack()
         {
-            var xdgDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", TestFiles.NewFolder("preferences"));
+            // The plug-in's own folders (PluginPaths keeps its root for the process, so it is not
+            // pointed elsewhere for one test).
             ExceptionDispatchInfo failure = null;
             // The plug-in's context and the window live on a thread of their own, as in the host.
             var thread = new Thread(() =>
@@ -51,7 +51,6 @@ namespace Prinotix.Tests.Dialogs
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             var ended = thread.Join(TimeSpan.FromSeconds(60));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgDataHome);
             // The window loads the host's renderers, which the plug-in keeps for the process: they
             // are dropped again, so that the other tests find the plug-in as it starts.
             foreach (var field in typeof(PluginManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))

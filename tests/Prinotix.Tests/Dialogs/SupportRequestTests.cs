@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -13,6 +14,24 @@ namespace Prinotix.Tests.Dialogs
 {
     public class SupportRequestTests
     {
+        /// <summary>
+        /// The window's thread, as the host's message loop: what the upload hands back to it runs
+        /// here when pumped (Mono's own context would post to the process's first window thread).
+        /// </summary>
+        private sealed class WindowThread : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> _posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state) => _posted.Enqueue(Tuple.Create(d, state));
+
+            public void Pump()
+            {
+                Application.DoEvents();
+                while (_posted.TryDequeue(out var posted))
+                    posted.Item1(posted.Item2);
+            }
+        }
+
         [Fact]
         public void ReportIsWrittenAndUploadedToTheSite()
         {
@@ -39,10 +58,20 @@ namespace Prinotix.Tests.Dialogs
                                 box.Close();
                         };
                         reader.Start();
-                        ConvertImagesTests.Find<Button>(form, b => b.Name == "buttonSend").PerformClick();
-                        // The upload ends on the window's thread; the window closes once it is through.
-                        for (var waited = Stopwatch.StartNew(); !closed && waited.Elapsed < TimeSpan.FromSeconds(60); Thread.Sleep(20))
-                            Application.DoEvents();
+                        var previous = SynchronizationContext.Current;
+                        var windowThread = new WindowThread();
+                        SynchronizationContext.SetSynchronizationContext(windowThread);
+                        try
+                        {
+                            ConvertImagesTests.Find<Button>(form, b => b.Name == "buttonSend").PerformClick();
+                            // The upload ends on the window's thread; the window closes once it is through.
+                            for (var waited = Stopwatch.StartNew(); !closed && waited.Elapsed < TimeSpan.FromSeconds(60); Thread.Sleep(20))
+                                windowThread.Pump();
+                        }
+                        finally
+                        {
+                            SynchronizationContext.SetSynchronizationContext(previous);
+                        }
                     }
                 }
                 finally
