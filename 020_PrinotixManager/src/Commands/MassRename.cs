@@ -236,7 +236,7 @@ namespace Prinotix.Manager.Commands
                     return null;
                 }
 
-                return new RenameContext(new AdvancedMaterialsRenamerForm(fileNames, ListView.Plugin), new MaterialsRenameExecutor(), allowedItems);
+                return new RenameContext(new AdvancedFileRenamerForm(fileNames, ListView.Plugin), new MaterialsRenameExecutor(), allowedItems);
             }
 
             {

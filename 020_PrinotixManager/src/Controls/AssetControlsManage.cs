@@ -9,6 +9,8 @@ using Label = Prinotix.Forms.Label;
 
 namespace Prinotix.Manager.Controls
 {
+    using SortAssetsForm = Prinotix.Manager.Forms.SortAssetsForm;
+    using SortAssetsFormSimple = Prinotix.Manager.Forms.SortAssetsFormSimple;
     using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Common controls for assets panels
