@@ -64,19 +64,19 @@ namespace Prinotix.Manager.Commands
         }
 
         /// <summary>A file of the archive is there already: Yes overwrites it and the next ones, No keeps them, Cancel stops.</summary>
-        private bool AskOverwrite(string targetFile, ref ExtractPolicy policy)
+        private void AskOverwrite(ArchiveHelper.ExtractionDecision decision)
         {
-            switch (MessageBox.Show(TargetControl?.FindForm(), targetFile, Resources.EditCommand_ExtractCaption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
+            switch (MessageBox.Show(TargetControl?.FindForm(), decision.Path, Resources.EditCommand_ExtractCaption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
             {
                 case DialogResult.Yes:
-                    policy = ExtractPolicy.AlwaysOverwrite;
-                    return true;
+                    decision.Overwrite(true);
+                    break;
                 case DialogResult.No:
-                    policy = ExtractPolicy.SkipIfExists;
-                    return true;
+                    decision.Skip(true);
+                    break;
                 default:
-                    policy = ExtractPolicy.CancelOperation;
-                    return false;
+                    decision.Cancel();
+                    break;
             }
         }
     }

@@ -8,11 +8,44 @@ using SharpCompress.Common;
 
 namespace Prinotix.IO.Shell
 {
-    /// <summary>Asked for a file of the archive that already stands in the target folder while the policy is AskUser: it may set the policy for this and the next files; false cancels.</summary>
-    public delegate bool ExistingFileHandler(string targetFile, ref ExtractPolicy policy);
-
     public static partial class ArchiveHelper
     {
+        /// <summary>
+        /// The question about a file of the archive that stands in the target folder already (asked
+        /// while the policy is AskUser): overwrite it, overwrite it if the archive's is newer, skip it
+        /// (each for this file, or for all the next ones too) or cancel the extraction.
+        /// </summary>
+        public sealed class ExtractionDecision
+        {
+            internal ExtractionDecision(string path, string details)
+            {
+                Path = path;
+                Details = details;
+            }
+
+            public string Path { get; }
+
+            public string Details { get; }
+
+            internal ExtractPolicy Choice { get; private set; } = ExtractPolicy.CancelOperation;
+
+            internal bool ApplyToAll { get; private set; }
+
+            public void Overwrite(bool applyToAll) => Decide(ExtractPolicy.AlwaysOverwrite, applyToAll);
+
+            public void OverwriteIfNewer(bool applyToAll) => Decide(ExtractPolicy.OverwriteIfNewer, applyToAll);
+
+            public void Skip(bool applyToAll) => Decide(ExtractPolicy.SkipIfExists, applyToAll);
+
+            public void Cancel() => Decide(ExtractPolicy.CancelOperation, true);
+
+            private void Decide(ExtractPolicy choice, bool applyToAll)
+            {
+                Choice = choice;
+                ApplyToAll = applyToAll;
+            }
+        }
+
         /// <summary>
         /// Extracts the archive (or, with <paramref name="innerPath"/>, the entries under that folder of
         /// it) into <paramref name="extractPath"/>, keeping its folders. A file that is there already is
@@ -21,7 +54,7 @@ namespace Prinotix.IO.Shell
         /// archive could not be read.
         /// </summary>
         public static bool ExtractArchive(string archivePath, string innerPath, string extractPath, ref int extractedCount,
-            ref List<string> extractedFiles, ref ExtractPolicy policy, ExistingFileHandler onExisting,
+            ref List<string> extractedFiles, ref ExtractPolicy policy, Action<ExtractionDecision> onExisting,
             Action<string, Exception> onDamagedEntry = null, Action progress = null)
         {
             extractedFiles ??= new List<string>();
@@ -42,12 +75,19 @@ namespace Prinotix.IO.Shell
 
                 if (File.Exists(target))
                 {
-                    if (policy == ExtractPolicy.AskUser && onExisting != null && !onExisting(target, ref policy))
+                    ExtractPolicy choice = policy;
+                    if (policy == ExtractPolicy.AskUser)
+                    {
+                        var decision = new ExtractionDecision(target, $"{entry.Size} bytes, {entry.LastModifiedTime}");
+                        onExisting?.Invoke(decision);
+                        choice = onExisting == null ? ExtractPolicy.SkipIfExists : decision.Choice;
+                        if (decision.ApplyToAll)
+                            policy = choice;
+                    }
+                    if (choice == ExtractPolicy.CancelOperation)
                         return false;
-                    if (policy == ExtractPolicy.CancelOperation)
-                        return false;
-                    bool overwrite = policy == ExtractPolicy.AlwaysOverwrite
-                                     || policy == ExtractPolicy.OverwriteIfNewer && entry.LastModifiedTime > File.GetLastWriteTime(target);
+                    bool overwrite = choice == ExtractPolicy.AlwaysOverwrite
+                                     || choice == ExtractPolicy.OverwriteIfNewer && entry.LastModifiedTime > File.GetLastWriteTime(target);
                     if (!overwrite)
                     {
                         extractedFiles.Add(target);
