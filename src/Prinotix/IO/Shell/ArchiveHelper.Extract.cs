@@ -110,5 +110,74 @@ namespace Prinotix.IO.Shell
             }
             return true;
         }
+
+        /// <summary>
+        /// Extracts what the shell item stands for: a whole archive, or a folder inside one (then only
+        /// that folder's entries, relative to it).
+        /// </summary>
+        public static bool ExtractFilesFromShell(Microsoft.WindowsAPICodePacks.Shell.ShellObject shell, string extractPath, ref int extractedCount,
+            ref List<string> extractedFiles, ref ExtractPolicy policy, Action<ExtractionDecision> onExisting)
+        {
+            string path = NormalizePath(shell?.ParsingName);
+            string archive = GetArchiveFilePath(path);
+            if (archive == null)
+                return false;
+
+            string inner = path.Length > archive.Length ? path.Substring(archive.Length + 1) : null;
+            return ExtractArchive(archive, inner, extractPath, ref extractedCount, ref extractedFiles, ref policy, onExisting);
+        }
+
+        /// <summary>The extracted file that stands for a path inside the archive, or null.</summary>
+        public static string FindExtractedFile(string pathInArchive, string extractPath, List<string> extractedFiles)
+        {
+            string path = NormalizePath(pathInArchive);
+            string archive = GetArchiveFilePath(path);
+            string relative = archive != null && path.Length > archive.Length ? path.Substring(archive.Length + 1) : Path.GetFileName(path);
+            string expected = Path.GetFullPath(Path.Combine(extractPath, relative));
+            return extractedFiles?.FirstOrDefault(file => string.Equals(Path.GetFullPath(file), expected, StringComparison.OrdinalIgnoreCase))
+                   ?? extractedFiles?.FirstOrDefault(file => string.Equals(Path.GetFileName(file), Path.GetFileName(relative), StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The extracted files, those nearest the archive's top first, then by name.</summary>
+        public static List<string> OrderByArchiveLevel(IEnumerable<string> files, string extractPath)
+        {
+            int rootDepth = Depth(Path.GetFullPath(extractPath));
+            return (files ?? Enumerable.Empty<string>())
+                .OrderBy(file => Depth(Path.GetFullPath(file)) - rootDepth)
+                .ThenBy(file => file, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The model to take from an archive: the one named as the archive if there is one, else the
+        /// first (the files are ordered by level).
+        /// </summary>
+        public static string SelectModel(IEnumerable<string> orderedFiles, string archivePath, string extractPath, Func<string, bool> isModel)
+        {
+            List<string> models = (orderedFiles ?? Enumerable.Empty<string>()).Where(file => isModel == null || isModel(file)).ToList();
+            string archiveName = Path.GetFileNameWithoutExtension(archivePath);
+            return models.FirstOrDefault(file => string.Equals(Path.GetFileNameWithoutExtension(file), archiveName, StringComparison.OrdinalIgnoreCase))
+                   ?? models.FirstOrDefault();
+        }
+
+        /// <summary>Counts the archive's files; a damaged or unreadable archive gives the exception.</summary>
+        public static bool TryReadEntries(string archivePath, out int entries, out Exception exception)
+        {
+            entries = 0;
+            exception = null;
+            try
+            {
+                using IArchive archive = ArchiveFactory.Open(archivePath);
+                entries = archive.Entries.Count(entry => !entry.IsDirectory);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                exception = ex;
+                return false;
+            }
+        }
+
+        private static int Depth(string path) => path.Count(character => character == Path.DirectorySeparatorChar);
     }
 }
