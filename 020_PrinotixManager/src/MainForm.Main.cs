@@ -405,4 +405,47 @@ public sealed partial class MainForm
         ItemDataLoader.ApplyItemData(items, fetched, () => IsClosing);
         CurrentList.Invalidate();
     }
+
+    /// <summary>The category tree's list of recently used assets is read again, and the list too when it shows it.</summary>
+    internal override void RefreshRecentNode(TreeviewAsset catTreeView)
+    {
+        var recent = catTreeView?.Nodes.OfType<RecentAssets>().FirstOrDefault();
+        if (recent == null) return;
+        recent.UpdateNodes(true);
+        if (ExplorerFilesList?.CurrentNode == recent) RefreshFolder(false, false);
+    }
+
+    /// <summary>The search in the box, with its flags, becomes a smart category of the category tree under that name.</summary>
+    internal override void SaveSearchAsSmartCategory(string text)
+    {
+        var tree = CurrentCategoryInfo?.CatTreeView;
+        if (tree == null || string.IsNullOrWhiteSpace(text)) return;
+        var request = SearchRequest.Create(text, PluginContext.Config.Preferences.FilterFlagCurrent, null, null);
+        request.IsSmartCategory = true;
+        long? id = PluginContext.DataBase.GetDbService().AddSmartCategory(text, null, tree.Nodes.Count,
+            Prinotix.Manager.Settings.TreeDataBase.ConvertToDbCategory(tree.Type), request.ToJson());
+        if (id == null) return;
+        var node = new SmartCategory(text) { DbIndex = id.Value, Query = request };
+        tree.Nodes.Add(node);
+        tree.SelectedNode = node;
+    }
+
+    /// <summary>The smart category's search text is edited in a small dialog and stored with it.</summary>
+    internal override void EditSmartCategory(SmartCategory node)
+    {
+        if (node?.Query == null) return;
+        using var dialog = new Form { Text = node.Text, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
+            ClientSize = new Size(360, 64), MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false };
+        var box = new TextBox { Text = node.Query.Text, Location = new Point(8, 8), Width = 344 };
+        var ok = new Prinotix.Forms.Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(196, 34) };
+        var cancel = new Prinotix.Forms.Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(277, 34) };
+        dialog.Controls.AddRange(new Control[] { box, ok, cancel });
+        dialog.AcceptButton = ok;
+        dialog.CancelButton = cancel;
+        if (dialog.ShowDialog(this) != DialogResult.OK || string.IsNullOrWhiteSpace(box.Text)) return;
+        var query = node.Query.Clone();
+        query.Text = box.Text;
+        if (PluginContext.DataBase.GetDbService().SetSmartCategoryQuery(node.DbIndex, query.ToJson()))
+            node.Query = query;
+    }
 }
