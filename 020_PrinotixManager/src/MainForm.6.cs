@@ -384,7 +384,7 @@ public sealed partial class MainForm : MainFormBase
             return;
         }
         
-        if (TreeNodesData.IsNodeHidden(tv.Type, e.Node, e.FullPath))
+        if (TreeNodesData.IsNodeHidden(tv.Type, e.Node as ShellTreeNode, e.FullPath))
             e.Filter = false;
     }
 
@@ -425,7 +425,7 @@ public sealed partial class MainForm : MainFormBase
                 // The stored data, history and texture-exclude settings for a deleted node are all
                 // removed together.
                 TreeNodesData.Delete(e.OldNode as FolderBase);
-                CurrentCategoryInfo?.History?.RemoveTreeNode(e.OldNode);
+                CurrentCategoryInfo?.History?.RemoveTreeNode(e.OldNode as ShellTreeNode);
                 // Catalog texture excludes are keyed by DbIndex as a string. Other folders are
                 // keyed by path.
                 if (e.OldNode is Catalog catalog)
@@ -483,8 +483,8 @@ public sealed partial class MainForm : MainFormBase
                     if (ExplorerFilesList?.CurrentNode is SystemFolder)
                     {
                         ShellTreeNode nodeDisplayed = ExplorerFilesList.CurrentNode;
-                        ShellTreeNode nodeMoved = e.NewNode;
-                        ShellTreeNode nodeRemoved = e.OldNode;
+                        ShellTreeNode nodeMoved = e.NewNode as ShellTreeNode;
+                        ShellTreeNode nodeRemoved = e.OldNode as ShellTreeNode;
 
                         // The list is reloaded only when the shown folder overlaps the moved
                         // folder's new or old location.

@@ -448,4 +448,14 @@ public sealed partial class MainForm
         if (PluginContext.DataBase.GetDbService().SetSmartCategoryQuery(node.DbIndex, query.ToJson()))
             node.Query = query;
     }
+
+    /// <summary>Whether one of the two folders holds the other, or they are the same folder.</summary>
+    private static bool OverlapsPath(ShellTreeNode first, ShellTreeNode second)
+    {
+        string a = first?.NodeShell?.ParsingName, b = second?.NodeShell?.ParsingName;
+        if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b)) return false;
+        a = a.TrimEnd('\\', '/') + "\\";
+        b = b.TrimEnd('\\', '/') + "\\";
+        return a.StartsWith(b, StringComparison.OrdinalIgnoreCase) || b.StartsWith(a, StringComparison.OrdinalIgnoreCase);
+    }
 }
