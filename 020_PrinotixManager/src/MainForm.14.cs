@@ -154,10 +154,10 @@ namespace Prinotix.Manager
                 StartThumbnailsForListItems();
                 if (ensureVisible)
                 {
-                    if (ExplorerFilesList.Columns.Count > ColumnType.Size)
-                        ExplorerFilesList.View = View.Details;
+                    if (ExplorerFilesList.Columns.Count > (int)Prinotix.Forms.ListColumnType.Size)
+                        ExplorerFilesList.View = Prinotix.Forms.ListViewType.Details;
                     else
-                        ExplorerFilesList.View = View.List;
+                        ExplorerFilesList.View = Prinotix.Forms.ListViewType.List;
                     // DoEvents lets the view switch lay out before EnsureVisible and TopItem run.
                     // Both index item 0, so this branch expects at least one item.
                     Application.DoEvents();

@@ -367,7 +367,7 @@ namespace Prinotix.Manager
                                 deletedDirectories.Add(id);
                                 break;
                             }
-                            if (state == EntityState.Added || state == EntityState.Modified)
+                            if (state == EntityState.Added || state == EntityState.Updated)
                             {
                                 // A row with a category type refreshes just that category; a row
                                 // without one refreshes every category.
@@ -396,7 +396,7 @@ namespace Prinotix.Manager
                                     if (path != null) updatedFiles.Add(path);
                                     favoriteUpdate = true;
                                     break;
-                                case EntityState.Modified:
+                                case EntityState.Updated:
                                     updatedIndexes.Add(id);
                                     if (path != null) updatedFiles.Add(path);
                                     favoriteDeletedUpdate = true;
@@ -415,7 +415,7 @@ namespace Prinotix.Manager
                                 case EntityState.Deleted:
                                     deletedMaterials.Add(id);
                                     break;
-                                case EntityState.Modified:
+                                case EntityState.Updated:
                                     materialUpdate = true;
                                     break;
                             }
