@@ -72,6 +72,9 @@ public sealed partial class MainForm
 
         Logging.Instance.Info($"OS: {Environment.OSVersion}");
         CreateDataBase();
+        // Changes other clients make to a shared (MySQL) catalogue reach the window through its listener.
+        if (PluginContext.DataBase?.DbListener != null)
+            PluginContext.DataBase.DbListener.DataBaseChanged += DbListener_DataBaseChanged;
         Initialize();
     }
 
@@ -115,6 +118,8 @@ public sealed partial class MainForm
         ExplorerFilesList.CacheStart += ListView_CacheStart;
         ExplorerFilesList.CacheComplete += ListView_CacheComplete;
         ExplorerFilesList.InitItemControls += ListView_InitItemControls;
+        ExplorerFilesList.StatusMessageChanged += ExplorerFilesList_StatusMessageChanged;
+        Prinotix.Shared.AssetAI.SendArgumentsFailed += AssetAI_SendArgumentsFailed;
         ExplorerFilesList.AllowDrop = true;
         ExplorerFilesList.DragOver += ExplorerFilesList_DragOver;
         ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
@@ -457,5 +462,16 @@ public sealed partial class MainForm
         a = a.TrimEnd('\\', '/') + "\\";
         b = b.TrimEnd('\\', '/') + "\\";
         return a.StartsWith(b, StringComparison.OrdinalIgnoreCase) || b.StartsWith(a, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>The list's messages go to the status bar.</summary>
+    private void ExplorerFilesList_StatusMessageChanged(object sender, string message) =>
+        this.InvokeIfNeeded(() => StatusDataPanel?.SetStatusText(message));
+
+    /// <summary>A request the AI indexer could not be sent shows in the status bar.</summary>
+    private void AssetAI_SendArgumentsFailed(string message)
+    {
+        Logging.Instance.Warn(message);
+        this.InvokeIfNeeded(() => StatusDataPanel?.SetStatusText(message));
     }
 }
