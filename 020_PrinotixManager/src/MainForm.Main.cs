@@ -474,4 +474,27 @@ public sealed partial class MainForm
         Logging.Instance.Warn(message);
         this.InvokeIfNeeded(() => StatusDataPanel?.SetStatusText(message));
     }
+
+    /// <summary>
+    /// The assets 3ds Max misses are looked up by file name in the catalogue; the paths found there are
+    /// handed back (MaxScript keeps the ones that exist).
+    /// </summary>
+    private void MaxScript_SearchDataBaseAssets(object sender, SearchDataBaseAssetsEventArgs e)
+    {
+        var connector = PluginContext.DataBase?.GetDbService()?.DbConnector;
+        if (connector == null) return;
+        var found = new List<string>();
+        foreach (string asset in e.SearchAssets)
+        {
+            string name = AssetPath.GetFileName(asset);
+            if (string.IsNullOrEmpty(name)) continue;
+            var parameters = new List<System.Data.Common.DbParameter> { connector.GetDbParameter("@name", "%" + name) };
+            using var table = connector.GetTable(
+                $"SELECT {VelroRen.Core.Types.Column.Path} FROM {VelroRen.Core.Types.Tables.filedata} WHERE {VelroRen.Core.Types.Column.Path} LIKE @name", parameters);
+            string path = table?.Rows.Cast<System.Data.DataRow>().Select(row => row[0] as string)
+                .FirstOrDefault(candidate => string.Equals(AssetPath.GetFileName(candidate), name, StringComparison.OrdinalIgnoreCase));
+            if (path != null) found.Add(path);
+        }
+        e.ResolvedAssets = found.ToArray();
+    }
 }
