@@ -206,7 +206,7 @@ namespace Prinotix.Manager
 		{
 			try
 			{
-				PropertiesClass.PreferencesClass pref = PluginContext.Config?.Properties?.Preferences;
+				Configuration.PropertiesClass.PreferencesClass pref = PluginContext.Config?.Properties?.Preferences;
 				if (pref == null)
 					return false;
 
@@ -404,7 +404,7 @@ namespace Prinotix.Manager
 
 			// Clearing the text of a running search reloads the folder contents.
 			if (string.IsNullOrWhiteSpace(text) && !string.IsNullOrWhiteSpace(_searchText))
-				RefreshFolder(forceReload: true);
+				RefreshFolder(true);
 
 			_searchText = text;
 			_totalSearchResult = 0;

@@ -497,4 +497,14 @@ public sealed partial class MainForm
         }
         e.ResolvedAssets = found.ToArray();
     }
+
+    /// <summary>The text of the running search (the field the search box sets).</summary>
+    private string SearchText => _searchText;
+
+    /// <summary>Whether a search is running (the flag the search sets when it starts).</summary>
+    private bool IsSearching
+    {
+        get => _isSearchProcessing;
+        set => _isSearchProcessing = value;
+    }
 }
