@@ -36,6 +36,20 @@ namespace Prinotix.Manager.ToolStripStatus
 			Navigate,
 			Search,
 			FindSimilarByColor,
+			// The main window's (020) names for what the panel sends: for categories the
+			// manage dialog, adding to and removing from the selected assets, the category
+			// shown in the tree and the category filters; for colour labels assigning, clearing
+			// and the label set's editor.
+			Manage = Dialog,
+			AddToSelected = Assign,
+			RemoveFromSelected = Remove,
+			HighlightCategory = Navigate,
+			SetImplicitFilters = Filter,
+			Assigned = Assign,
+			Clear = Remove,
+			Setup = Dialog,
+			// The duplicate check of the colours panel.
+			Include,
 		}
 
 		public enum PathType
