@@ -880,7 +880,7 @@ namespace Prinotix.Manager
 						ExplorerFilesList.AssetCategory = AssetCategory.Scene;
 
 					if (searchClass.Cancelled || string.IsNullOrWhiteSpace(SearchText))
-						FilesList.ShowBrowseMode();
+						ExplorerFilesList.ShowBrowseMode();
 
 					// NOTE: a cancelled search that still holds buffered hits must flush them.
 					if (IsSearching || (searchClass.Cancelled && itemsPortion.Count == 0))

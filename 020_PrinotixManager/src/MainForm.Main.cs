@@ -507,4 +507,7 @@ public sealed partial class MainForm
         get => _isSearchProcessing;
         set => _isSearchProcessing = value;
     }
+
+    /// <summary>Set while the search's results are being filtered.</summary>
+    private bool IsApplyingFilters;
 }
