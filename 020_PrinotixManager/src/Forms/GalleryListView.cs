@@ -418,7 +418,7 @@ public sealed class GalleryListView : ShellListView
 		case 513:
 		{
 			Point point = PointToClient(Control.MousePosition);
-			ListItemBase listItemBase = GetHitTest(point).Item as ListItemBase;
+			ListItemBase listItemBase = HitTest(point).Item as ListItemBase;
 			// When the selected item under the cursor has an active embedded control, the default
 			// click handling is skipped and a click is raised directly instead.
 			if (listItemBase is ListItemWithControls listItemWithControls && listItemWithControls.ItemControls.GetActiveControl(true) != null && listItemBase.Selected)
