@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Manager.Commands;
+using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Localization;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
@@ -22,6 +23,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         private readonly PluginContext _properties;
         private readonly SearchToolStrip _searchStrip;
         private readonly ToolStripEx _openStrip;
+        private readonly ToolStripButton _back = new ToolStripButton(Resources.ExplorerNavigation_Back) { Enabled = false };
+        private readonly ToolStripButton _forward = new ToolStripButton(Resources.ExplorerNavigation_Forward) { Enabled = false };
         private MainFormBase _mainForm;
 
         public ExplorerNavigation(PluginContext properties)
@@ -31,7 +34,9 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             _searchStrip = new SearchToolStrip { Dock = DockStyle.Right, GripStyle = ToolStripGripStyle.Hidden, Name = "SearchToolStrip" };
             OpenFileDropDown = new ToolStripDropDownButton(Resources.ExplorerNavigation_OpenFileCaption) { Name = "OpenFileDropDown" };
             _openStrip = new ToolStripEx { Dock = DockStyle.Left, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true };
-            _openStrip.Items.Add(OpenFileDropDown);
+            _openStrip.Items.AddRange(new ToolStripItem[] { _back, _forward, OpenFileDropDown });
+            _back.Click += (sender, e) => _mainForm?.ExplorerFilesList?.NavigateHistory(-1);
+            _forward.Click += (sender, e) => _mainForm?.ExplorerFilesList?.NavigateHistory(1);
 
             var openItem = new ToolStripMenuItem(Resources.ExplorerNavigation_OpenFileCaption) { ShortcutKeys = Keys.Control | Keys.O };
             openItem.Click += OpenItem_Click;
@@ -94,10 +99,23 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 };
             }
 
+            if (mainForm.ExplorerFilesList != null)
+                mainForm.ExplorerFilesList.NavigationComplete += (sender, e) => UpdateHistoryButtons();
+
             _searchStrip.InteractiveSearch.Checked = _properties.Config.Preferences.InteractiveSearch;
             _searchStrip.InteractiveSearch.CheckedChanged += (sender, e) =>
                 _properties.Config.Preferences.InteractiveSearch = _searchStrip.InteractiveSearch.Checked;
             UpdateSearchPlaceholder();
+        }
+
+        /// <summary>Back and Forward are offered while the list's history has a folder that way.</summary>
+        private void UpdateHistoryButtons()
+        {
+            NavigationHistory history = NavigationHistory.Of(_mainForm.ExplorerFilesList);
+            _back.Enabled = history.CanGoBack;
+            _back.ToolTipText = history.Back == null ? null : string.Format(Resources.ExplorerNavigation_BackToFormat, history.Back.Text);
+            _forward.Enabled = history.CanGoForward;
+            _forward.ToolTipText = history.Forward == null ? null : string.Format(Resources.ExplorerNavigation_ForwardToFormat, history.Forward.Text);
         }
 
         /// <summary>The box names what it searches: the shown category.</summary>
