@@ -61,7 +61,7 @@ public sealed class FilterMetaCacheCollector : IDisposable
     /// Takes a snapshot of version, renderer and modified time before the filter runs, so that
     /// details loaded as a side effect of filtering are queued as well.
     /// </summary>
-    public (bool Visible, AssetFilter MatchedFilter) IsVisible(ListViewItem item)
+    public (bool visible, AssetFilter MatchedFilter) IsVisible(ListViewItem item)
     {
         var li = item as ListItemBase;
 
