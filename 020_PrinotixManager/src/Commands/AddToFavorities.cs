@@ -61,7 +61,7 @@ namespace Prinotix.Manager.Commands
             {
                 var itemNames = selectedRemoveItems.Select(item => item.Name).ToList();
                 // Removal always uses the current node, even when it is not a Favorites folder.
-                CommonProperties.DataBase.RemoveShortCuts((FolderBase)this.ListView.CurrentNode, itemNames);
+                PluginContext.DataBase.RemoveShortCuts((FolderBase)this.ListView.CurrentNode, itemNames);
 
                 // Inside Favorites the rows are the shortcuts, so they are removed from the list;
                 // elsewhere only the flag is reset.
@@ -87,7 +87,7 @@ namespace Prinotix.Manager.Commands
             {
                 // Flags are set only when the database reports success, so a failed add leaves the
                 // items unmarked.
-                if (CommonProperties.DataBase.AddShortCuts(selectedFolder, selectedAddedItems.Select(item => item.Name).ToList()))
+                if (PluginContext.DataBase.AddShortCuts(selectedFolder, selectedAddedItems.Select(item => item.Name).ToList()))
                 {
                     foreach (ListItemBase item in selectedAddedItems)
                     {
@@ -100,12 +100,12 @@ namespace Prinotix.Manager.Commands
             ListView.InvokeIfNeeded(() => ListView.Invalidate(ListView.ClientRectangle));
         }
 
-        public override void UpdateState()
+        public override void UpdateState(bool fastLook = false)
         {
             // Hidden in material libraries and inside Favorites itself; the selection count is
             // checked only when visible.
             Visible = this.ListView.TreeView != null &&
-                this.ListView.TreeView.Type != Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary && !(this.ListView.CurrentNode is Favorites);
+                this.ListView.TreeView.Type != Prinotix.Configuration.AssetCategory.Materials && !(this.ListView.CurrentNode is Favorites);
 
             if (!Visible) { return; }
 

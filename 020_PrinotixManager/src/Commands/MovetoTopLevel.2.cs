@@ -53,11 +53,11 @@ namespace Prinotix.Manager.Commands
             // added; otherwise the record is moved to a null parent.
             if (focusedNode.DbIndex == 0)
             {
-                CommonProperties.DataBase.AddNode(focusedNode, true);
+                PluginContext.DataBase.AddNode(focusedNode, true);
             }
             else
             {
-                CommonProperties.DataBase.MoveNode(focusedNode, null);
+                PluginContext.DataBase.MoveNode(focusedNode, null);
             }
 
             TreeView.EndUpdate();

@@ -35,7 +35,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            CommonProperties.DataBase.RemoveNode(focusedNode);
+            PluginContext.DataBase.RemoveNode(focusedNode);
 
             // The selection is captured before removal so a vanished selection can be detected
             // afterwards.

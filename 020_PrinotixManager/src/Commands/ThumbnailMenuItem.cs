@@ -20,17 +20,17 @@ namespace Prinotix.Manager.Commands
         {
         }
 
-        public override void UpdateState()
+        public override void UpdateState(bool fastLook = false)
         {
             // Material libraries need any selection outside the scene material folder; other trees
             // need at least one image or six-cube-map item.
             bool enableMaterials = ListView.TreeView != null &&
-                ListView.TreeView.Type == Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary &&
+                ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials &&
                 ListView.SelectedIndices.Count > 0 && !(GetFocusedNode() is SceneMaterialFolder);
 
             bool enableOthers = ListView.TreeView != null &&
-                ListView.TreeView.Type != Prinotix.Forms.ShellControls.TreeViewType.MaterialLibrary &&
-                ListView.SelectedShellItems.Count(itm => (ItemsFilter.FilterItem(FilterType.Image, itm) || ItemsFilter.FilterItem(FilterType.SixCubeMap, itm))) > 0;
+                ListView.TreeView.Type != Prinotix.Configuration.AssetCategory.Materials &&
+                ListView.SelectedShellItems.Count(itm => (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Bitmap, itm) || ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Map, itm))) > 0;
 
             Enabled = enableMaterials || enableOthers;
         }

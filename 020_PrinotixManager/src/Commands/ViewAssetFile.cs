@@ -8,7 +8,7 @@ namespace Prinotix.Manager.Commands
 {
     internal class ViewAssetFile : ListItemCommand
     {
-        public ViewAssetFile(Plugin plugin, ListView listView) : base(plugin, listView)
+        public ViewAssetFile(Plugin plugin, ListViewBase listView) : base(plugin, listView)
         {
             Caption = "View Image";
         }
@@ -23,10 +23,10 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            MainForm.OpenViewport3DWindow(ListView.GetSelectedItem(0) as ListItemBase, false);
+            (MainForm as Prinotix.Manager.MainForm)?.OpenViewport3DWindow(ListView.GetSelectedItem(0) as ListItemBase, false);
         }
 
-        public override void UpdateState()
+        public override void UpdateState(bool fastLook = false)
         {
             Enabled = ListView.SelectedIndices.Count == 1;
 
@@ -38,7 +38,7 @@ namespace Prinotix.Manager.Commands
 
             // Count is exactly one here, so index 0 is the only selected item.
             ListItemBase item = (ListItemBase)ListView.GetSelectedItem(0);
-            if (item == null || item.ItemStatus != ItemStatusType.Valid)
+            if (item == null || item.ItemStatus != Prinotix.Manager.Assets.Status.Ok)
             {
                 // Invalid items stay disabled but keep the caption from the previous update.
                 Enabled = false;

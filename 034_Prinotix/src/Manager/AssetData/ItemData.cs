@@ -155,6 +155,10 @@ namespace Prinotix.Manager.AssetData
                         HasUserComment = flag;
 
                         break;
+
+                    case ItemControlType.InFavorities:
+                        InFavorities = flag;
+                        break;
                 }
 
                 UpdateItemControls(itemType, flag, type);
@@ -774,6 +778,9 @@ namespace Prinotix.Manager.AssetData
         }
 
         public ItemFlag HasUserComment { get; private set; }
+
+        /// <summary>Whether the item is in the favourites (the favourites command's flag).</summary>
+        public ItemFlag InFavorities { get; private set; }
 
         [Browsable(false)]
         public ItemFlag HasCategories
