@@ -144,6 +144,9 @@ namespace Prinotix.Forms
             // "C:\Video\" gives ["C:", "Video"], and a path starting with two separators gives the
             // server name as the first entry.
             _directoriesList = path.Split(new[] { System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            // A Unix path's root "/" is no segment of the split: it stands first, where a drive would.
+            if (System.IO.Path.DirectorySeparatorChar == '/' && path.StartsWith("/") && !path.StartsWith("//"))
+                _directoriesList.Insert(0, "/");
 
             // For a path that starts with a double separator, the first segment (the server name)
             // is dropped, so the list starts at the share. The Count check keeps RemoveAt from

@@ -560,7 +560,9 @@ namespace Prinotix.Manager
             // https://learn.microsoft.com/en-us/windows/win32/api/winbase/nf-winbase-setdlldirectorya
             // 이 함수는 프로세스의 기본 DLL 검색 경로에 대한 현재 세트에 디렉터리를 추가합니다. 
             // 이 함수는 DLL 로드 순서를 변경하려고 하기 때문에 중요합니다.
-            SetDllDirectory(newPath);
+            // kernel32 is there on Windows only; elsewhere the PATH below is the search path.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SetDllDirectory(newPath);
             // https://learn.microsoft.com/en-us/windows/win32/dlls/dynamic-link-library-search-order#search-order-for-desktop-applications
             // 1. 현재 디렉터리에서 DLL을 명시적으로 로드하는 애플리케이션의 디렉터리.
             // 2. SetDllDirectory 함수를 호출하여 설정한 디렉터리.

@@ -1096,7 +1096,7 @@ namespace Prinotix.Manager.Finder
                 if (dir.NodeShell != null)
                     stringDirs.Add(dir.NodeShell.ParsingName);
             }
-            stringDirs = AssetDirectory.GetOptimizedDirs(stringDirs).ToList();
+            stringDirs = AssetDirectory.GetOptimizedDirs(stringDirs).Select(AssetPath.NormalizeDir).ToList();
 
             // Shell nodes are kept only when their normalized path survived optimization.
             directories.RemoveAll(dir => dir.NodeShell != null && !stringDirs.Contains(AssetPath.NormalizeDir(dir.NodeShell.ParsingName)));

@@ -1155,7 +1155,7 @@ namespace Prinotix.Manager.ShellControls {
                     }
 
                     // add Folder column
-                    var col = new ListViewColumn(this, ListColumnType.Category);
+                    var col = new ListViewColumn(this, ListColumnType.Folder);
                     col.Width = this.ClientSize.Width / this.Columns.Count;
                     this.Columns.Insert(1, col);
                     

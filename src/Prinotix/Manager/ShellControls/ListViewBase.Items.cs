@@ -9,12 +9,16 @@ namespace Prinotix.Manager.ShellControls
 {
     public partial class ListViewBase
     {
+        /// <summary>The control's own item collection, where the items that are not virtual stand.</summary>
+        internal ListViewItemCollection BaseItems => base.Items;
+
         /// <summary>
         /// The shown items. In virtual mode the list keeps them itself and hands them to the control by index;
-        /// otherwise they are the control's own. Adding and removing is reported through
-        /// <see cref="ItemsChanged"/>.
+        /// otherwise they are the control's own (<see cref="BaseItems"/>: on Mono a second collection of the same
+        /// control holds items of its own, so every member here goes to the control's). Adding and removing is
+        /// reported through <see cref="ItemsChanged"/>.
         /// </summary>
-        public class ListItemCollection : ListViewItemCollection
+        public class ListItemCollection : ListViewItemCollection, IEnumerable, ICollection
         {
             private readonly ListViewBase _owner;
             private readonly List<ListViewItem> _virtual = new List<ListViewItem>();
@@ -26,9 +30,57 @@ namespace Prinotix.Manager.ShellControls
 
             private bool IsVirtual => _owner.VirtualMode;
 
+            private ListViewItemCollection Real => _owner.BaseItems;
+
+            public new int Count => IsVirtual ? _virtual.Count : Real.Count;
+
+            public new bool Contains(ListViewItem item) => IsVirtual ? _virtual.Contains(item) : Real.Contains(item);
+
+            public new int IndexOf(ListViewItem item) => IsVirtual ? _virtual.IndexOf(item) : Real.IndexOf(item);
+
+            public new bool ContainsKey(string key) => IsVirtual ? _virtual.Any(item => item.Name == key) : Real.ContainsKey(key);
+
+            public new ListViewItem[] Find(string key, bool searchAllSubItems) =>
+                IsVirtual ? _virtual.Where(item => string.Equals(item.Name, key, StringComparison.OrdinalIgnoreCase)).ToArray() : Real.Find(key, searchAllSubItems);
+
+            public new IEnumerator GetEnumerator() => IsVirtual ? _virtual.GetEnumerator() : Real.GetEnumerator();
+
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+            int ICollection.Count => Count;
+
+            bool ICollection.IsSynchronized => false;
+
+            object ICollection.SyncRoot => this;
+
+            void ICollection.CopyTo(Array destination, int index) => CopyTo(destination, index);
+
+            public new void CopyTo(Array destination, int index)
+            {
+                if (IsVirtual)
+                    ((ICollection)_virtual).CopyTo(destination, index);
+                else
+                    Real.CopyTo(destination, index);
+            }
+
+            public new ListViewItem Insert(int index, ListViewItem item)
+            {
+                if (IsVirtual)
+                {
+                    _virtual.Insert(index, item);
+                    _owner.VirtualListSize = _virtual.Count;
+                }
+                else
+                {
+                    Real.Insert(index, item);
+                }
+                _owner.OnItemsUpdate(NotifyCollectionChangedAction.Add, new[] { item });
+                return item;
+            }
+
             public override ListViewItem this[int index]
             {
-                get => IsVirtual ? _virtual[index] : base[index];
+                get => IsVirtual ? _virtual[index] : Real[index];
                 set
                 {
                     if (IsVirtual)
@@ -38,7 +90,7 @@ namespace Prinotix.Manager.ShellControls
                     }
                     else
                     {
-                        base[index] = value;
+                        Real[index] = value;
                     }
                 }
             }
@@ -52,8 +104,8 @@ namespace Prinotix.Manager.ShellControls
                 {
                     return _virtual.ToList();
                 }
-                var items = new ListViewItem[base.Count];
-                CopyTo(items, 0);
+                var items = new ListViewItem[Real.Count];
+                Real.CopyTo(items, 0);
                 return items;
             }
 
@@ -82,7 +134,7 @@ namespace Prinotix.Manager.ShellControls
                 }
                 else
                 {
-                    base.AddRange(items);
+                    Real.AddRange(items);
                 }
                 _owner.OnItemsUpdate(NotifyCollectionChangedAction.Add, items);
                 if (sort)
@@ -116,7 +168,7 @@ namespace Prinotix.Manager.ShellControls
                     {
                         if (!IsVirtual)
                         {
-                            base.Remove(item);
+                            Real.Remove(item);
                         }
                         removed.Add(item);
                     }
@@ -152,7 +204,7 @@ namespace Prinotix.Manager.ShellControls
                 }
                 else
                 {
-                    base.Clear();
+                    Real.Clear();
                 }
             }
 
@@ -199,8 +251,8 @@ namespace Prinotix.Manager.ShellControls
                 _owner.BeginUpdate();
                 try
                 {
-                    base.Clear();
-                    base.AddRange(ordered.ToArray());
+                    Real.Clear();
+                    Real.AddRange(ordered.ToArray());
                 }
                 finally
                 {

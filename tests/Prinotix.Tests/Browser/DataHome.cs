@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace Prinotix.Tests
+{
+    /// <summary>
+    /// The user's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, set before
+    /// any test runs, since the plug-in fixes its settings root the first time it is asked for. Test runs of other
+    /// checkouts on the same machine then keep to their own settings and catalogues.
+    /// </summary>
+    internal static class DataHome
+    {
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            var dataHome = Path.Combine(Path.GetTempPath(), "prinotix-tests", "data-home-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dataHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        }
+    }
+}
