@@ -244,43 +244,31 @@ namespace Prinotix.Tests.Browser
     }
 
     /// <summary>
-    /// Runs the tests' windows on one thread of their own, as the host runs the plug-in's windows on its one window
-    /// thread, and pumps its messages.
+    /// Runs a test's windows as the host runs the plug-in's: work posted to the window thread (a background worker's
+    /// report, an awaited continuation) comes back through its message loop. Mono would hand it to the first window
+    /// thread of the process, which may be another test's, and xunit's own context would wait for the catalogue's
+    /// never-ending listener.
     /// </summary>
     internal static class Ui
     {
-        private static readonly System.Collections.Concurrent.BlockingCollection<Action> Work = new System.Collections.Concurrent.BlockingCollection<Action>();
-
-        static Ui()
-        {
-            var thread = new Thread(() =>
-            {
-                while (true)
-                {
-                    if (Work.TryTake(out var action, 20))
-                        action();
-                    Application.DoEvents();
-                }
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-        }
-
         public static void Run(Action body)
         {
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var previous = SynchronizationContext.Current;
+            var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            var marshal = new Control();
+            marshal.CreateControl();
+            SynchronizationContext.SetSynchronizationContext(new Context(marshal));
+            try
             {
-                Work.Add(() =>
-                {
-                    try { body(); }
-                    catch (Exception ex) { error = ex; }
-                    finally { done.Set(); }
-                });
-                Assert.True(done.Wait(TimeSpan.FromMinutes(2)), "the window thread did not finish the test");
+                body();
             }
-            if (error != null)
-                throw new TargetInvocationException(error);
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+                WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
+                marshal.Dispose();
+            }
         }
 
         public static void Pump(int milliseconds, Func<bool> until = null)
@@ -291,6 +279,27 @@ namespace Prinotix.Tests.Browser
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        private sealed class Context : SynchronizationContext
+        {
+            private readonly Control _marshal;
+
+            public Context(Control marshal) => _marshal = marshal;
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                try
+                {
+                    _marshal.BeginInvoke(callback, state);
+                }
+                catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // The test is over: what it left running reports to no one.
+                }
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>Raises a control's input event as the user's action would (for what the window system sends).</summary>
