@@ -6,13 +6,13 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.Drawing;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Forms.WinApi;
-using Prinotix.Manager.Assets.Tracking.Utility;
+using static Prinotix.Manager.Assets.Tracking.Utility;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
@@ -240,12 +240,12 @@ namespace Prinotix.Manager
             // would produce "IN()".
             var categoriesStr = string.Join(",", categories);
             
-            if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+            if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
             {
                 foreach (var materialListItem in selItems.OfType<MaterialListItem>().ToArray())
                 {
                     var dataItemId = PluginContext.DataBase.GetMaterialDataItemID(materialListItem);
-                    var query = $"DELETE FROM {Tables.Materials} WHERE {Column.TableID} IN({categoriesStr}) " +
+                    var query = $"DELETE FROM {Tables.material} WHERE {Column.ParentId} IN({categoriesStr}) " +
                                 $" AND {Column.MaterialDataID}={dataItemId}";
                     PluginContext.DataBase.UpdateTable(query);
                 }
@@ -259,7 +259,7 @@ namespace Prinotix.Manager
                 foreach (long categoryId in categories)
                 {
                     var dirType = PluginContext.DataBase.GetDbService().GetValue<long>(
-                        string.Format("SELECT {0} FROM {1} WHERE {2}={3}", Column.DirectoryType, Tables.Directory, Column.ID, categoryId), Column.DirectoryType);
+                        string.Format("SELECT {0} FROM {1} WHERE {2}={3}", Column.DirectoryType, Tables.directory, Column.ID, categoryId), Column.DirectoryType);
                     var isCollection = dirType == (int)DirectoryType.Collections;
 
                     PluginContext.DataBase.GetDbService().RemoveShortCuts(names, categoryId, isCollection);
@@ -324,7 +324,7 @@ namespace Prinotix.Manager
             foreach (var categoryId in categories)
             {
                 FolderBase folderNode = CurrentCategoryInfo.CatTreeView.FindNode(categoryId);
-                if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+                if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
                 {
                     var dragDropHandler = DragDropHandler.GetDragDropHandler(CurrentCategoryInfo.CatTreeView, folderNode);
                     // Items are grouped by their parent library, because each DragData carries a
@@ -382,7 +382,7 @@ namespace Prinotix.Manager
                     {
                         // For example, with 10 selected assets and a count of 7, the category is
                         // partial, so Indeterminate.
-                        var groupCount = dataTableRow.Field<long>($"{Tables.DirectoryShortcut}Count");
+                        var groupCount = dataTableRow.Field<long>($"{Tables.filedata}Count");
                         if (!itemFavorsDictionary.ContainsKey(categoryId.Value))
                             itemFavorsDictionary[categoryId.Value] = CheckState.Checked;
 

@@ -6,20 +6,16 @@ using System.Linq;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
 using Prinotix.Forms;
-using Prinotix.Localization;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
-using Prinotix.Forms.Menus;
 using Prinotix.Drawing;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.ColorProviders;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls.ManagerContextMenu;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Proxy;
 using Prinotix.Shared;
@@ -28,21 +24,16 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Shared.Extensions;
 using Prinotix.Forms.Extensions;
-using Prinotix.DataBase.Service;
-using Prinotix.Forms.Renamer;
 using Prinotix.ImageStorage;
 using Prinotix.Extensions;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Manager.Forms.Metadatas;
-using Shell;
 using AssetCategory = Prinotix.Configuration.AssetCategory;
-using Prinotix.Manager.PreviewTypes;
-using Prinotix.Manager.Utils;
+using Prinotix.Manager.Shell;
 
 namespace Prinotix.Manager
 {
+    using AssetAI = Prinotix.Shared.AssetAI;
 	public sealed partial class MainForm : MainFormBase
 	{
 		internal override UserCustomizeInterface UserCustomizeInterface
@@ -118,7 +109,7 @@ namespace Prinotix.Manager
 		{
 			// The wait message appears only for drops from a DragDropHandler onto a
 			// material-libraries tree, and never for the Favorites node.
-			if (CurrentTreeView != null && CurrentTreeView.Type == AssetCategory.MaterialsLibraries
+			if (CurrentTreeView != null && CurrentTreeView.Type == AssetCategory.Materials
 			                            && sender is DragDropHandler && e.Node is not Favorites) {
 				string message = string.Concat("Search for material libraries", Environment.NewLine, "Please Wait...");
 				PushStatusMessage("Please Wait...", ADD_FILES_PORTION, message);

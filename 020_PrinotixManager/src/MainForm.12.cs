@@ -18,52 +18,28 @@ using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Forms.Win32;
 using Prinotix.IO;
-using Prinotix.Manager.Controls.Dock;
-using Prinotix.Manager.CustomizeInterface;
-using Prinotix.Manager.ExplorerControls;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Prinotix.ManagerRoot.Settings;
-using Prinotix.Max.Utils.Scripting;
-using Prinotix.Max.Utils.Scripting.MaxObjects;
-using Prinotix.Max.Utils.Scripting.MaxObjects.Bitmaps;
-using Prinotix.Max.Utils.Scripting.Viewports;
-using Prinotix.Models;
-using Prinotix.Product.Plugin;
+using static Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using Prinotix.Proxy.License;
-using Prinotix.Proxy.Localization;
-using Prinotix.Proxy.Logging;
-using Prinotix.Proxy.Max;
-using Prinotix.Proxy.Max.Enums;
-using Prinotix.Resources.Images;
+using static Prinotix.Proxy.Logging;
+using static Prinotix.Resources.Images;
 using Prinotix.Shared;
-using Prinotix.SQL;
-using Prinotix.SQL.Services;
 using ManagedServices;
 using MaxCustomControls;
 using Prinotix.Classes.Extensions;
-using Prinotix.Forms.Interface;
-using Prinotix.Manager.CustomAttribs;
-using Prinotix.Manager.Dialogs;
-using Prinotix.Manager.Finder.EventArg;
-using Prinotix.Min.Max.Utils.Scripting.Interfaces;
-using Prinotix.Models.Paths;
-using Prinotix.Product.Plugin.Events.Interfaces;
-using Prinotix.Proxy.Localization.Enums;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
-using Prinotix.Thumbnail.Thumbnails.RenderJobs;
 using Microsoft.WindowsAPICodePacks.Shell;
 
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using SearchFlags = Prinotix.Configuration.SearchFlags;
 	public sealed partial class MainForm : MainFormBase
 	{
 		/// <summary>
@@ -600,7 +576,7 @@ namespace Prinotix.Manager
 			}
 
 			// Materials bypass the buffer and the debounce and are added as each batch arrives.
-			if (e.Filter == AssetCategory.Material)
+			if (e.Filter == AssetCategory.Materials)
 			{
 				List<ListItemBase> items =
 					e.FoundItems.Cast<ListItemBase>().ToList();
@@ -644,7 +620,7 @@ namespace Prinotix.Manager
 				// Embedding groups are used only for an AI text search with more than one
 				// query embedding; otherwise groups of a previous search are removed.
 				IList<float[]> searchEmbeddings = searchClass.QueryEmbeddings;
-				bool wantEmbeddingGroups = searchClass.SearchFlag.HasFlag(SearchFlags.AiTextSearch) &&
+				bool wantEmbeddingGroups = searchClass.SearchFlag.HasFlag(SearchFlags.AiSearch) &&
 				                           searchEmbeddings != null && searchEmbeddings.Count > 1;
 				if (wantEmbeddingGroups)
 				{
@@ -957,7 +933,7 @@ namespace Prinotix.Manager
 						searchClass.ItemsAccuracyCounter,
 						searchClass.Cancelled);
 
-					if (searchAssetTypeFilter != AssetCategory.Material)
+					if (searchAssetTypeFilter != AssetCategory.Materials)
 						StatusDataPanel.InfoPanelLabelText = string.Format(Resources.MainForm_ObjectsCount, ExplorerFilesList.Items.Count);
 
 					if (finishedEventArgs.FoundItems.Length == 0)
@@ -990,7 +966,7 @@ namespace Prinotix.Manager
 
 					UpdateControlsAppearance();
 
-					if (searchAssetTypeFilter == AssetCategory.Material)
+					if (searchAssetTypeFilter == AssetCategory.Materials)
 						FindEmbeddedMatOnDisk(searchClass);
 
 			}

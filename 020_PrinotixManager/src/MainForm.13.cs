@@ -13,29 +13,19 @@ using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Resources;
-using Prinotix.Manager.SearchEngine.Extensions;
 using Prinotix.Manager.Settings;
 using Prinotix.MaxBindings;
-using Prinotix.MaxBindings.UserProps;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Receiver;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Configuration;
 using Prinotix.Forms.Extensions;
-using Prinotix.Forms.Native.Mschn;
-using Prinotix.Forms.Shortcuts;
-using Prinotix.Forms.Splitter;
-using Prinotix.Manager.Classes.Math;
 using Prinotix.Manager.Localization;
-using Prinotix.MaxBindings.Win32;
 using Prinotix.Classes;
-using Prinotix.Manager.MaxBindings;
 using Prinotix.Proxy;
 using Microsoft.WindowsAPICodePacks.Shell;
-using Prinotix.Manager.Classes.Renamer;
 using static Prinotix.Manager.Extensions;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager
 {
@@ -134,7 +124,7 @@ namespace Prinotix.Manager
 
             itemsPortion.Clear();
 
-            var flags = SearchFlags.ColorSearch;
+            var flags = SearchFlags.ByColor;
 
             // The colour search filters by the database form of the list's current asset category,
             // so this must be set before the parameters are handed to the search.
@@ -318,7 +308,7 @@ namespace Prinotix.Manager
                     ExplorerFilesList.CurrentNode.Flags |= NodeFlags.ShowLoadingInfo;
                 }
 
-                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.EmbeddingSearch, -1, false, true);
+                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ByEmbedding, -1, false, true);
             }
         }
 
@@ -417,7 +407,7 @@ namespace Prinotix.Manager
                     ExplorerFilesList.CurrentNode.Flags |= NodeFlags.ShowLoadingInfo;
                 }
 
-                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ColorLabelSearch, -1, false, true);
+                _explorerSearchClass.StartSearch(Plugin, Array.Empty<ShellTreeNode>(), Array.Empty<string>(), SearchFlags.ByColorLabel, -1, false, true);
             }
         }
 

@@ -1,48 +1,24 @@
 using Autodesk.Max;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Controls;
 using Prinotix.DataBase;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
-using Prinotix.Forms.BaseForms;
 using Prinotix.IO;
 using Prinotix.IO.WinApi;
-using Prinotix.Manager.Annotations;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.BatchRelink;
+using static Prinotix.Manager.BatchRelink;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Components;
-using Prinotix.Manager.CustomizeInterface;
-using Prinotix.Manager.Export;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.FogBand;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.LibraryInfo;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Localization.Resources;
-using Prinotix.Manager.Models;
-using Prinotix.Manager.MSPlugs.ME;
-using Prinotix.Manager.Panels.PanelTags;
-using Prinotix.Manager.ParseTree;
-using Prinotix.Manager.RelinkComponents;
-using Prinotix.Manager.Renamer;
-using Prinotix.Manager.RenderFarm;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.Snapshot;
 using Prinotix.Manager.Thumbnail;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.Manager.TreeViewData.NodeSettings;
-using Prinotix.Manager.UpdateInfo;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Product.Plugin;
-using Prinotix.Product.PlugView;
+using static Prinotix.Product.Plugin;
 using Prinotix.Thumbnail;
-using Prinotix.Writing;
-using VelroRen.Core.Synchronization.Initializers.Utilities;
-using Max;
-using Shell;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -55,8 +31,6 @@ using ListViewItem = System.Windows.Forms.ListViewItem;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
-    using ColorProvider.Core;
-    using Thumbnail.TrainX;
 
     public sealed partial class MainForm : MainFormBase
     {
@@ -116,7 +90,7 @@ namespace Prinotix.Manager
             if (!_embeddingGroupsActive || searchClass == null) return;
             // Grouping applies only to combined embedding searches with at least two queries. With
             // a single query every item would fall into one group.
-            if (!searchClass.SearchFlag.HasFlag(Configuration.SearchFlags.EmbeddingCombined) ||
+            if (!searchClass.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.EmbeddingCombined) ||
                 (searchClass.QueryEmbeddings?.Count ?? 0) <= 1) return;
 
             var sc = searchClass;
@@ -196,7 +170,7 @@ namespace Prinotix.Manager
                 // keeps this check cheap on large result sets.
                 var requiredInit = items.Count > 100 ? items.Take(100) : items;
                 if (requiredInit.Any(x => !x.ItemData.IsInit || x.Size == 0))
-                    InitFilesList((Configuration.AssetCategory)CurrentCategoryInfo.TreeView.Tag, CurrentCategoryInfo.TreeView.Type, false, filter);
+                    InitFilesList((Prinotix.Configuration.AssetCategory)CurrentCategoryInfo.TreeView.Tag, CurrentCategoryInfo.TreeView.Type, false, filter);
 
                 if (_isFilterItems)
                 {
@@ -214,7 +188,7 @@ namespace Prinotix.Manager
 
         private async Task<List<ListItemBase>> AddSearchItemsOffUiAsync(
             object[] foundItems,
-            Configuration.AssetCategory activeAssetType,
+            Prinotix.Configuration.AssetCategory activeAssetType,
             SearchTree searchClass)
         {
             var hiddenPathPredicate = GetHiddenPathPredicate(activeAssetType);
@@ -255,7 +229,7 @@ namespace Prinotix.Manager
 
         private List<ListItemBase> AddSearchItems(
             object[] foundItems,
-            Configuration.AssetCategory activeAssetType,
+            Prinotix.Configuration.AssetCategory activeAssetType,
             SearchTree searchClass,
             ref bool cancel)
         {
@@ -268,7 +242,7 @@ namespace Prinotix.Manager
         /// The hidden path predicate is built on the UI thread even when the caller is a worker,
         /// because it reads TreeNodesData; the returned delegate is then used off the UI thread.
         /// </summary>
-        private Func<string, bool> GetHiddenPathPredicate(Configuration.AssetCategory activeAssetType)
+        private Func<string, bool> GetHiddenPathPredicate(Prinotix.Configuration.AssetCategory activeAssetType)
         {
             return this.InvokeIfNeeded(() => TreeNodesData.CreateHiddenPathPredicate(activeAssetType));
         }
@@ -518,7 +492,7 @@ namespace Prinotix.Manager
             return result;
         }
 
-        internal override Dictionary<Configuration.AssetCategory, CategoryInfo> CategoryInfoDictionary
+        internal override Dictionary<Prinotix.Configuration.AssetCategory, CategoryInfo> CategoryInfoDictionary
         {
             get
             {
@@ -534,22 +508,22 @@ namespace Prinotix.Manager
         /// This throws if the selected tab's Tag is not a key in the dictionary.
         /// TryGetCurrentCategoryInfo returns null in that case instead.
         /// </summary>
-        internal override CategoryInfo CurrentCategoryInfo => CategoryInfoDictionary[(Configuration.AssetCategory)_CategoryTabs.SelectedTab.Tag];
+        internal override CategoryInfo CurrentCategoryInfo => CategoryInfoDictionary[(Prinotix.Configuration.AssetCategory)_CategoryTabs.SelectedTab.Tag];
 
         private CategoryInfo TryGetCurrentCategoryInfo()
         {
-            if (_CategoryTabs?.SelectedTab?.Tag is not Configuration.AssetCategory category)
+            if (_CategoryTabs?.SelectedTab?.Tag is not Prinotix.Configuration.AssetCategory category)
                 return null;
             CategoryInfo info = null;
             CategoryInfoDictionary?.TryGetValue(category, out info);
             return info;
         }
 
-        public override Configuration.AssetCategory CurrentCategory
+        public override Prinotix.Configuration.AssetCategory CurrentCategory
         {
             get
             {
-                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Configuration.AssetCategory.Assets;
+                if (_PanelSwichTab.SelectedTab == _TabAssetFiles) return Prinotix.Configuration.AssetCategory.AssetTracking;
                 return CurrentCategoryInfo.TreeView.Type;
             }
         }

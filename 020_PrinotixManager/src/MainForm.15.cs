@@ -1,35 +1,27 @@
 using Prinotix.Configuration;
-using Prinotix.Drawing.Converters;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Helpers;
+using static Prinotix.Helpers;
 using Prinotix.IO;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.Reflection;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.ContextMenus;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Controls.ToolMenuStrip;
 using static Prinotix.Manager.Extensions;
-using Prinotix.Manager.FilePanel;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.Renamer.Conflicts;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.SceneMaterialGallery;
-using Prinotix.TexmapImageBrowser;
 using Prinotix.Thumbnail;
 using Prinotix.Forms;
-using Prinotix.Manager.UI;
 using Prinotix;
 using Prinotix.Resources;
 using System;
@@ -38,7 +30,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Prinotix.Manager.Interfaces;
 
 
 namespace Prinotix.Manager
@@ -386,7 +377,7 @@ namespace Prinotix.Manager
                 menuStrip = this.ExplorerUtilityToolStrip.ExplorerMenuStrip;
                 // The open-file drop-down is disabled only for the SME category in the explorer.
                 // On the asset tab it is always enabled.
-                ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.SME;
+                ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.MaterialEditorLibrary;
                 ExplorerUtilityToolStrip.AddFileDropDown(ExplorerNavigationPanel.OpenFileDropDown);
             }
             else
@@ -575,7 +566,7 @@ namespace Prinotix.Manager
 
             ImageSizeSlider.Value = CurrentCategoryInfo.ImageSize;
 
-            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.SME;
+            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.MaterialEditorLibrary;
             ExplorerNavigationPanel.AddressComboBox.UpdateNode(null, false);
 
             CurrentCategoryInfo.RestoreSettings(ExplorerFilesList);
@@ -598,7 +589,7 @@ namespace Prinotix.Manager
             UpdateViewStyleButton();
 
             ExplorerNavigationPanel.OpenFileDropDown.Enabled = CurrentTreeView == null 
-                || CurrentTreeView.Type != AssetCategory.SME
+                || CurrentTreeView.Type != AssetCategory.MaterialEditorLibrary
                 || CurrentList == AssetFilesList && AssetFilesList != null;
 
             ExplorerFilesList.EndUpdateRefresh(true);
@@ -627,7 +618,7 @@ namespace Prinotix.Manager
             }
             // Set again after RestoreSettings and the layout pass, so the address box ends up
             // enabled only outside SME.
-            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.SME;
+            ExplorerNavigationPanel.AddressComboBox.Enabled = currTreeView.Type != AssetCategory.MaterialEditorLibrary;
             StatusDataPanel.UpdateCurrentList(ExplorerFilesList, currTreeView.Type, -1, !this.BeforeLoad);
             ExplorerNavigationPanel.UpdateSearchPlaceholder();
             ExplorerUtilityToolStrip.UpdateFilterPlaceholder();
@@ -647,7 +638,7 @@ namespace Prinotix.Manager
                     return true;
                 }
 
-                return treeview.Type == AssetCategory.SME && treeview.Nodes.Count <= 1;
+                return treeview.Type == AssetCategory.MaterialEditorLibrary && treeview.Nodes.Count <= 1;
             }
         }
 

@@ -27,6 +27,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
+using Tables = VelroRen.Core.Types.Tables;
 namespace Prinotix.Manager;
 
 public sealed partial class MainForm : MainFormBase
@@ -125,7 +126,7 @@ public sealed partial class MainForm : MainFormBase
 
 	private void AddRecentItems(ref RecentItemsContext context)
 	{
-		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
 			List<MatItemData> list = GetMaterialItems(context.recentNode);
 			MaterialCategoriesDragDropHandler materialCategoriesDragDropHandler = new MaterialCategoriesDragDropHandler(CurrentCategoryInfo.CatTreeView, (FolderBase)context.recentNode);
@@ -196,7 +197,7 @@ public sealed partial class MainForm : MainFormBase
 				if (!list.Any((MatItemData itm) => itm.MatDbIndex == item4.MatDbIndex))
 				{
 					num--;
-					stringBuilder.AppendLine($"UPDATE {Tables.Material} SET {Column.ListIndex} = {num} WHERE ({Column.Index}={item4.MatID} );");
+					stringBuilder.AppendLine($"UPDATE {Tables.material} SET {Column.ListIndex} = {num} WHERE ({Column.ID}={item4.MatID} );");
 				}
 			}
 			// All the updates go to the database as one batch. An empty builder sends an empty
@@ -217,7 +218,7 @@ public sealed partial class MainForm : MainFormBase
 	/// </summary>
 	private bool TrimRecentItems(ref RecentItemsContext context)
 	{
-		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Material)
+		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
 			List<MatItemData> list = GetMaterialItems(context.recentNode);
 			if (list.Count <= 25)
@@ -242,7 +243,7 @@ public sealed partial class MainForm : MainFormBase
 			string text = string.Join(",", list2);
 			if (list2.Count > 0)
 			{
-				string newVal = $"DELETE FROM {Tables.Material} WHERE {Column.ListParentIndex}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({text})";
+				string newVal = $"DELETE FROM {Tables.material} WHERE {Column.ParentId}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({text})";
 				base.PluginContext.DataBase.UpdateTable(newVal);
 			}
 		}
@@ -356,20 +357,6 @@ public sealed partial class MainForm : MainFormBase
 			defaultView.Dispose();
 		}
 		return list;
-	}
-
-	private sealed class ReadyAiFilterState
-	{
-		public ReadyAiFilterState(float[] vector, float[] gate, int generation)
-		{
-			Vector = vector;
-			Gate = gate;
-			Generation = generation;
-		}
-
-		public float[] Vector { get; }
-		public float[] Gate { get; }
-		public int Generation { get; }
 	}
 
 	private struct MatItemData : IEquatable<MatItemData>
@@ -552,7 +539,7 @@ public sealed partial class MainForm : MainFormBase
 
 		public void AddAdvancedMtlLibs()
 		{
-			if (_treeview.Type != AssetCategory.Material || !System.IO.File.Exists(_iniFile))
+			if (_treeview.Type != AssetCategory.Materials || !System.IO.File.Exists(_iniFile))
 			{
 				return;
 			}

@@ -9,36 +9,18 @@ using System.Runtime.Caching;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DarkUI.Docking;
 using Prinotix.Configuration;
-using Prinotix.Database;
-using Prinotix.Database.SharedUsage;
-using Prinotix.DAL;
 using Prinotix.Drawing;
 using Prinotix.Extensions;
-using Prinotix.Forms.Controls.EventsArguments;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.IO.Assets;
-using Prinotix.IO.ShellContextMenu;
 using Prinotix.IO.WinApi;
-using Prinotix.Localization;
-using Prinotix.Localization.Data;
-using Prinotix.Manager.AssignPreviews;
-using Prinotix.Manager.Common;
-using Prinotix.Manager.Configuration;
-using Prinotix.Manager.CustomizeInterface;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.Forms.PivotPointPanel;
-using Prinotix.Manager.MatXmlViewPanel;
+using static Prinotix.Manager.Forms.PivotPointPanel;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.SplashForm;
-using Prinotix.Manager.StatusBar;
-using Prinotix.Manager.Utils;
-using Prinotix.Proxy.Api;
-using Prinotix.Proxy.Logging;
-using VelroRen.Core.Model.SharedUsage;
-using VelroRen.Core.Services.MergeResults;
+using static Prinotix.Proxy.Logging;
+using Prinotix.Proxy;
 
 namespace Prinotix.Manager
 {
@@ -238,7 +220,7 @@ namespace Prinotix.Manager
 
                 // Materials bypass the timed chunking: the whole buffer is flushed, expanded into
                 // sub-items and inserted at once.
-                if (e.Filter == AssetCategory.Material)
+                if (e.Filter == AssetCategory.Materials)
                 {
                     var flattenedMats = itemsPortion.Flush()
                         .Cast<ListItemBase>()

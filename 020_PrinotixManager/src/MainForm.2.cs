@@ -33,6 +33,7 @@ using Prinotix.Thumbnail;
 
 namespace Prinotix.Manager;
 using Prinotix.Manager.Localization.Properties;
+using NativeMethods = Prinotix.Forms.NativeMethods;
 
 public sealed partial class MainForm : MainFormBase
 {
@@ -452,7 +453,7 @@ public sealed partial class MainForm : MainFormBase
 
     private void ExplorerFilesList_DragLeave(object sender, EventArgs e)
     {
-        if (CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.ImageStorage)
+        if (CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Textures)
         {
             PushStatusMessage("Hold Shift-key for use standard method of drag&drop", 2000);
         }

@@ -12,7 +12,6 @@ using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Config;
 using Prinotix.Shared;
 using Prinotix.DataBase;
 using Prinotix.Drawing;
@@ -21,22 +20,24 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
-using Prinotix.IO.Shares;
+using static Prinotix.IO.Shares;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
-using Prinotix.Tools.Extensions;
 using VelroRen.Core;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Types;
 using Microsoft.VisualBasic.FileIO;
 using SearchOption = System.IO.SearchOption;
+using Button = System.Windows.Forms.Button;
+using AssetFile = Prinotix.IO.AssetFile;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
+using Tables = VelroRen.Core.Types.Tables;
 
 
 namespace Prinotix.Manager
@@ -358,10 +359,10 @@ namespace Prinotix.Manager
                         // Directories falls through into Categories: a deleted directory is only
                         // recorded for unstaging, any other added or modified directory or
                         // category row is treated as a category change.
-                        case Tables.Directories:
+                        case Tables.directory:
                             
-                        case Tables.Categories:
-                            if (state == EntityState.Deleted && tableEnum == Tables.Directories)
+                        case Tables.directorydata:
+                            if (state == EntityState.Deleted && tableEnum == Tables.directory)
                             {
                                 deletedDirectories.Add(id);
                                 break;
@@ -381,7 +382,7 @@ namespace Prinotix.Manager
                             }
                             break;
 
-                        case Tables.Indexes:
+                        case Tables.file:
                             switch (state)
                             {
                                 case EntityState.Deleted:
@@ -403,7 +404,7 @@ namespace Prinotix.Manager
                             }
                             break;
 
-                        case Tables.Materials:
+                        case Tables.material:
                             // Every material row is recorded as changed whatever its state; only
                             // deletions and modifications have further effects.
                             changedMaterials.Add(id);
@@ -422,7 +423,7 @@ namespace Prinotix.Manager
                             break;
                         // Custom category rows are deliberately ignored, while any other unlisted
                         // table sets the browser reload flag.
-                        case Tables.Custom_Categories:
+                        case Tables.smartcategory:
                             break;
                         default:
                             reloadBrowser = true;
@@ -595,7 +596,7 @@ namespace Prinotix.Manager
                 return;
             if (animator == null)
             {
-                animator = new Forms.ImageAnimator();
+                animator = new Prinotix.Forms.ImageAnimator();
                 animator.UpdateFrame += Animator_UpdateFrame;
                 animator.FramesPerSecond = 3.0;
             }
@@ -623,7 +624,7 @@ namespace Prinotix.Manager
                 renderItem.Checked = false;
                 animator.Stop();
             }
-            animator.Type = Forms.ImageAnimator.AnimationType.Forward;
+            animator.Type = Prinotix.Forms.ImageAnimator.AnimationType.Forward;
             // Resume happens only for the item that was paused and is still the animator's target.
             if (pause && renderItem != null && !renderItem.Checked && animator.Target == renderItem.Parent && renderItem == e.ListItemControl && e.Item.ListView != null)
             {

@@ -4,51 +4,22 @@ using Prinotix.Configuration;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.WinApi;
-using Prinotix.Interface;
 using Prinotix.IO.Shell;
-using Prinotix.Logging.Proxy;
-using Prinotix.MaxBindings.WPF;
 using Prinotix.MaxOps;
-using Prinotix.Plugs;
-using Prinotix.Plugs.Interfaces;
-using Prinotix.Plugs.Models.Events;
-using Prinotix.Product.Manager;
-using Prinotix.Product.Settings;
-using Prinotix.Product.Plugin;
-using Prinotix.Product.Updater;
+using static Prinotix.Product.Plugin;
 using Prinotix.Resources;
 using Prinotix.Thumbnail;
-using Prinotix.Thumbnail.Shapefile.SHP.Entities;
-using Prinotix.Tools;
-using Prinotix.Tools.iHub;
 using Prinotix.Manager.Controls.ToolMenuStrip;
-using Prinotix.Manager.CustomizeInterface;
 using Prinotix.Manager.Database;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.ImageStorage;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.MaxLayers;
-using Prinotix.Manager.MaxLayers.FileLink;
-using Prinotix.Manager.MaxLayers.LinkedXref;
-using Prinotix.Manager.MaxLayers.NodeAligner;
-using Prinotix.Manager.MaxLayers.Proxy;
-using Prinotix.Manager.MaxLayers.RenderElements;
-using Prinotix.Manager.MaxLayers.Xref;
-using Prinotix.Manager.PivotPointPanel.Forms;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.Manager.TreeviewStyle;
-using Prinotix.Manager.WindowProviders;
 using static Prinotix.Manager.Win32;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Microsoft.WindowsAPICodePacks.Shell.PropertySystem;
-using SharpCompress.Archives;
-using SharpCompress.Archives.Zip;
-using SharpCompress.Readers;
-using SharpCompress.Writers;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -302,12 +273,12 @@ namespace Prinotix.Manager {
                                     }
                                     break;
                                 }
-                            case AssetCategory.Files: {
-                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Files, path)));
+                            case AssetCategory.Explorer: {
+                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Explorer, path)));
                                     break;
                                 }
-                            case AssetCategory.Audios: {
-                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Audios, path)));
+                            case AssetCategory.Audio: {
+                                    filesInFolders.AddRange(orderedArchiveFiles.Where((path) => ItemsFilter.FilterItem(AssetCategory.Audio, path)));
                                     break;
                                 }
                         }

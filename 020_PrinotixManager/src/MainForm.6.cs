@@ -1,40 +1,18 @@
 using Prinotix;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
-using Prinotix.Configuration.UserDatabase;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.Forms;
-using Prinotix.Forms.Dimensions;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
-using Prinotix.Json;
-using Prinotix.Logging.Proxy;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Commands.Win32;
-using Prinotix.Manager.Controls.Configuration;
-using Prinotix.Manager.ControlUtil.Configuration;
-using Prinotix.Manager.CreateCatalog;
-using Prinotix.Manager.DataBaseUtil;
-using Prinotix.Manager.EasyStart;
-using Prinotix.Manager.EasyStart.Config;
-using Prinotix.Manager.Export;
-using Prinotix.Manager.Filters;
-using Prinotix.Manager.Filters.Operations;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.Configuration;
-using Prinotix.Manager.History;
 using Prinotix.Manager.Localization;
-using Prinotix.Manager.MessageBus;
-using Prinotix.Manager.MissingTextures;
-using Prinotix.Manager.MultipleClients;
-using Prinotix.Manager.PlaceDialog.Dialog;
-using Prinotix.Manager.RunOnce;
 using Prinotix.Manager.ShellControls;
 using VelroRen.Core.Services;
 using Microsoft.WindowsAPICodePacks.Shell;
-using Microsoft.WindowsAPICodePacks.Taskbar;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -50,26 +28,10 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using AssetTree.TreeGrid;
-using GroupBoxForms;
-using Prinotix.Configuration.FilterSettings.ColorPicker;
-using Prinotix.Manager.Commands.Menus;
-using Prinotix.Manager.ControlUtil.Async;
-using Prinotix.Manager.Forms.Dialogs;
-using Prinotix.Manager.Localization.Menu;
-using Prinotix.Manager.Localization.Menu.Commands;
-using Prinotix.Manager.Localization.Tooltips;
-using Prinotix.Manager.MadMaxInterop;
-using Prinotix.Manager.ShellControls.SortColumns;
-using Prinotix.Manager.ShellControls.TagRelationships;
 using Prinotix.Manager.TreeViewData;
 using Prinotix.MaxBindings;
-using Prinotix.MaxBindings.MaxScript;
 using VelroRen.Core;
-using VelroRen.Core.Context;
-using VelroRen.Core.Interfaces;
-using VelroRen.Core.Misc;
-using VelroRen.Core.Models;
+using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager;
 
@@ -590,22 +552,22 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void TurnOffComplexFilters(AssetFilter[] filters = null)
     {
-        if (filters == null || filters.Contains(AssetFilter.ColorsByImage))
+        if (filters == null || filters.Contains(AssetFilter.Color))
         {
             if (PluginContext.Config.AssetFilters.EnableFilterColorsByImage)
             {
                 PluginContext.Config.AssetFilters.EnableFilterColors = false;
-                PluginContext.Config.AssetFilters.ClearFilters(AssetFilter.ColorsByImage);
-                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.ColorsByImage));
+                PluginContext.Config.AssetFilters.ClearFilters(AssetFilter.Color);
+                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.Color));
             }
         }
 
-        if (filters == null || filters.Contains(AssetFilter.SimilarObject))
+        if (filters == null || filters.Contains(AssetFilter.Embedding))
         {
             if (PluginContext.Config.AssetFilters.FilterSimilarObjects)
             {
                 FindSimilarObjects.ClearImageEmbeddingFilter(PluginContext.Config.AssetFilters);
-                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.SimilarObject));
+                this.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, AssetFilter.Embedding));
             }
         }
     }
@@ -628,14 +590,14 @@ public sealed partial class MainForm : MainFormBase
             // saved preference is never changed.
             PluginContext.Config.Preferences.FilterFlagCurrent = PluginContext.Config.Preferences.FilterFlag;
 
-            if (PluginContext.Config.Preferences.FilterFlagCurrent.HasFlag(SearchFlags.AITextSearch) &&
+            if (PluginContext.Config.Preferences.FilterFlagCurrent.HasFlag(SearchFlags.AiSearch) &&
                 CanUseAiTextSearch())
             {
                 ScheduleAiTextFilter(PluginContext.Config.AssetFilters.FilterQuery.Text);
             }
             else
             {
-                PluginContext.Config.Preferences.FilterFlagCurrent &= ~SearchFlags.AITextSearch;
+                PluginContext.Config.Preferences.FilterFlagCurrent &= ~SearchFlags.AiSearch;
                 ClearAiTextFilter(clearTextBox: false);
             }
 

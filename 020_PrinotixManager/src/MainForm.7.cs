@@ -3,66 +3,26 @@ using ExplorerFramework.Nodes;
 using Prinotix.Classes;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
-using Prinotix.Configuration.KeyboardShortcutsSettings;
-using Prinotix.Configuration.PathConfigurations;
-using Prinotix.Configuration.PathConfigurations.ProjectFolders;
-using Prinotix.Controls;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.DataBase;
-using Prinotix.DataBase.Services;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Kernel;
-using Prinotix.Kernel.Plugins;
-using Prinotix.Kernel.Plugins.PluginsCommandsFactory;
-using Prinotix.Manager.AssignPreviews;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.CustomizeInterface;
 using Prinotix.Manager.Database;
 using Prinotix.Manager.Finder;
-using Prinotix.Manager.Finder.SearchSettings;
-using Prinotix.Manager.Finder.StateSaveLoad;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Handlers;
-using Prinotix.Manager.Helpers;
-using Prinotix.Manager.Helpers.Thumbnails;
-using Prinotix.Manager.KSWCF.Services;
-using Prinotix.Manager.ModelExporter;
-using Prinotix.Manager.OpenDialog;
 using Prinotix.Manager.Properties;
-using Prinotix.Manager.QuickSearch;
-using Prinotix.Manager.Renamer;
-using Prinotix.Manager.Renamer.Controls;
-using Prinotix.Manager.Resources;
-using Prinotix.Manager.SceneConverter;
-using Prinotix.Manager.Scheduler;
-using Prinotix.Manager.Services;
 using Prinotix.Manager.Settings;
-using Prinotix.Manager.Settings.ColorProvider;
-using Prinotix.Manager.Settings.History;
+using static Prinotix.Manager.Settings.History;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Thumbnail;
-using Prinotix.Manager.ThumbnailsCapture;
-using Prinotix.Manager.ThumbnailsCapture.Commands;
-using Prinotix.Manager.ThumbnailsCapture.Dialogs.ColorSelector;
-using Prinotix.Manager.ThumbnailsCapture.Dialogs.PreviewSettings;
-using Prinotix.Manager.ThumbnailsCapture.Dialogs.PreviewSettingsOptions;
-using Prinotix.Manager.ThumbnailsCapture.Dialogs.ThumbnailSettings;
-using Prinotix.Manager.Toasters;
-using Prinotix.Manager.TreeviewScan;
-using Prinotix.Manager.Updater;
-using Prinotix.Manager.Updates;
 using VelroRen.Core.Services;
-using VelroRen.Core.Tag.Model;
 using MaxCustomControls;
 using Microsoft.VisualBasic;
 using Microsoft.WindowsAPICodePacks.Shell;
-using ShellContextMenu;
-using ShellContextMenu.Classes;
-using ShellContextMenu.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -109,7 +69,7 @@ public sealed partial class MainForm : MainFormBase
         this.PluginContext.Config.AssetFilters.EnableFilterColors = false;
         this.PluginContext.Config.AssetFilters.EnableFilterColorLabels = false;
         FindSimilarObjects.ClearEmbeddingFilter(this.PluginContext.Config.AssetFilters, ExplorerFilesList);
-        this.PluginContext.Config.AssetFilters.Update(AssetFilter.Additional, FilterHas.Query, false);
+        this.PluginContext.Config.AssetFilters.Update(AssetFilter.Additional, FilterHas.Advanced, false);
         ExplorerUtilityToolStrip.TextBoxFilter.Text = string.Empty;
         ExplorerUtilityToolStrip.ApplyFilters();
         ExplorerFilesList.ResumeDrawing(true);
@@ -139,7 +99,7 @@ public sealed partial class MainForm : MainFormBase
 
         // Inventory items may not have their controls yet. The filter checks need them, so they
         // are created first.
-        if (CurrentTreeView.Type == AssetCategory.Inventory)
+        if (CurrentTreeView.Type == AssetCategory.Catalog)
         {
             foreach (ListItemBase listItem in e.Items)
             {
@@ -462,7 +422,7 @@ public sealed partial class MainForm : MainFormBase
 
             switch (CurrentCategoryInfo.TreeView.Type)
             {
-                case AssetCategory.Maxscripts:
+                case AssetCategory.Scripts:
                     if (e.NextNode is null)
                     {
                         break;

@@ -9,7 +9,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.Assets.Dependents;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.MaxCommands;
@@ -29,6 +29,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager;
+using AssetAI = Prinotix.Shared.AssetAI;
 
 public sealed partial class MainForm : MainFormBase
 {
@@ -94,13 +95,13 @@ public sealed partial class MainForm : MainFormBase
         bool flag = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
-        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Material && !e.FilterMode)
+        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
         {
             if (((TreeNode)e.CurrentNode).Nodes.Count == 0)
             {
                 // Loads the child nodes on demand when none are present yet, so the count check
                 // below sees them.
-                e.CurrentNode.UpdateNodes(resume: true, refreshList: true);
+                e.CurrentNode.UpdateNodes(true, true);
             }
             if (((TreeNode)e.CurrentNode).Nodes.Count > 0)
             {
@@ -149,7 +150,7 @@ public sealed partial class MainForm : MainFormBase
             }
             if (unassignedItems.Length != 0)
             {
-                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, reloadDestination: true);
+                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, true);
             }
         }
         UpdateFormTitle();
@@ -273,7 +274,7 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void StartClassification()
     {
-        if (ActiveTreeView == null || !ActiveTreeView.Type.HasAnyEnum(AssetCategory.Models, AssetCategory.Images))
+        if (ActiveTreeView == null || !ActiveTreeView.Type.HasAnyEnum(AssetCategory.Models, AssetCategory.Textures))
         {
             return;
         }
@@ -293,7 +294,7 @@ public sealed partial class MainForm : MainFormBase
             }
             // An initialised item needs work if it is an image without colour data, or a model
             // with no category of a known AI type scored above zero.
-            return ActiveTreeView.Type == AssetCategory.Images ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
+            return ActiveTreeView.Type == AssetCategory.Textures ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
         }).ToList();
         if (!list.Any())
         {
@@ -320,18 +321,18 @@ public sealed partial class MainForm : MainFormBase
         string tempFileName = Path.GetTempFileName();
         File.WriteAllLines(tempFileName, source, System.Text.Encoding.UTF8);
         List<string> list2 = new List<string>();
-        list2.Add($"--{AssetAI.Arguments.Files}\n{tempFileName}");
-        list2.Add($"--{AssetAI.Arguments.Type}\n{ActiveTreeView.Type}");
-        list2.Add($"--{AssetAI.Arguments.MaxVersion}\n{MaxScript.MaxVersion}");
+        list2.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
+        list2.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
+        list2.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
         if (ActiveTreeView.Type == AssetCategory.Models)
         {
-            list2.Add($"--{AssetAI.Arguments.Mode}\n{AssetAI.AnalyzeMode.Categories}");
+            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
             return;
         }
-        if (ActiveTreeView.Type == AssetCategory.Images)
+        if (ActiveTreeView.Type == AssetCategory.Textures)
         {
-            list2.Add($"--{AssetAI.Arguments.Mode}\n{AssetAI.AnalyzeMode.ModelColors}");
+            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
             AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
         }
     }
@@ -367,7 +368,7 @@ public sealed partial class MainForm : MainFormBase
                 MaxScript.OnInsertModel(shellListView, dd);
             }
         }
-        else if (ItemsFilter.FilterItem(AssetCategory.Material, listItemBase) || ItemsFilter.FilterItem(AssetCategory.Textures, listItemBase))
+        else if (ItemsFilter.FilterItem(AssetCategory.Materials, listItemBase) || ItemsFilter.FilterItem(AssetCategory.Textures, listItemBase))
         {
             CommandManager.GetCommand(base.Plugin, CommandNames.OpenInExternalApplication)?.Execute();
         }
@@ -520,7 +521,7 @@ public sealed partial class MainForm : MainFormBase
                 // The old cache library is deleted before saving. The path is computed again
                 // afterwards because the attribute just assigned can change it.
                 FileEx.Delete(MaterialDependents.GetCacheMatLibFile(matItem, parentDbIndex));
-                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, reloadDestination: false))
+                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, false))
                 {
                     base.PluginContext.DataBase?.UpdateMatLibHash(materialLibrary);
                 }
@@ -564,7 +565,7 @@ public sealed partial class MainForm : MainFormBase
     {
         // Dropping files is allowed only onto a material library, in the material tree, when
         // scanned materials are supported. DragOver and DragDrop use the same checks.
-        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Material || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
+        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Materials || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
         {
             return;
         }
@@ -582,7 +583,7 @@ public sealed partial class MainForm : MainFormBase
 
     private void ExplorerFilesList_DragDrop(object sender, DragEventArgs e)
     {
-        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Material || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
+        if (CurrentTreeView == null || CurrentTreeView.Type != AssetCategory.Materials || !(ExplorerFilesList.CurrentNode is MaterialLibrary) || !PluginManager.Material.IsVRayScannedMtlSupport())
         {
             return;
         }

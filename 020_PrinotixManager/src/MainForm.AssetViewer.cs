@@ -4,15 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Services;
 using System.Drawing;
-using Prinotix.Manager.Enums;
 using Prinotix.Proxy;
 using static Prinotix.Forms.WinApi.User32;
 using Prinotix.Forms.WinApi;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Classes.Extensions;
+using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
 
 namespace Prinotix.Manager
 {
@@ -162,7 +161,7 @@ namespace Prinotix.Manager
                     {
                         // Material selections are not opened in Windows Explorer. They fall
                         // through to the current folder when the list is a shell list.
-                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Configuration.AssetCategory.Material)
+                        if (CurrentList.SelectedIndices.Count > 0 && CurrentCategory != Prinotix.Configuration.AssetCategory.Materials)
                         {
                             new Commands.BrowseInWindowsExplorer(Plugin, CurrentList)?.Execute();
                         }
@@ -466,16 +465,16 @@ namespace Prinotix.Manager
                 // The comment is read only while the flag is neither True nor False. Once
                 // resolved, it is not read again.
                 if (itemData != null &&
-                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.True &&
-                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.False)
+                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.Yes &&
+                    itemData.HasUserComment != Prinotix.Manager.ShellControls.ItemFlag.No)
                 {
                     var comment = ItemMeta.UserComment.GetItemMeta(itm);
                     if (IsClosing) return;
                     // A comment counts only if it has non-whitespace text. Otherwise the flag
                     // becomes False, so the item is not queried again.
                     var flag = comment != null && !string.IsNullOrWhiteSpace(comment.Description)
-                        ? Prinotix.Manager.ShellControls.ItemFlag.True
-                        : Prinotix.Manager.ShellControls.ItemFlag.False;
+                        ? Prinotix.Manager.ShellControls.ItemFlag.Yes
+                        : Prinotix.Manager.ShellControls.ItemFlag.No;
                     itemData.UpdateFlag(Prinotix.Forms.ItemControlType.Coment, flag, false);
                 }
             }

@@ -9,14 +9,14 @@ using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.Drawing;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Tracking;
-using Prinotix.Manager.Assets.Tracking.Utility;
+using static Prinotix.Manager.Assets.Tracking.Utility;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls;
 using Prinotix.Manager.Controls.ManagerContextMenu;
@@ -24,7 +24,7 @@ using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.ToolStripStatus.StatusData;
+using static Prinotix.Manager.ToolStripStatus.StatusData;
 using Prinotix.Manager.TreeViewData;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
@@ -44,7 +44,7 @@ namespace Prinotix.Manager
             Prinotix.Manager.ShellControls.TreeviewAsset tree = this.CurrentTreeView;
             if (tree == null)
                 return false;
-            return tree.Type == AssetCategory.Scenes;
+            return tree.Type == AssetCategory.Models;
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace Prinotix.Manager
                 this.InvokeIfNeeded(() =>
                 {
                     FindSimilarObjects.ClearTextVectorFilter(filters, this.ExplorerFilesList);
-                    AssetFilters.RaiseFiltersChanged(this, AssetFilter.Similarity);
+                    AssetFilters.RaiseFiltersChanged(this, AssetFilter.Embedding);
                 });
                 // Filters are re-applied only when a text-vector filter was actually active. A
                 // clear that only cancels a pending query does not re-run filtering.
@@ -571,7 +571,7 @@ namespace Prinotix.Manager
 
         public void SetupDemoCatalogs(TreeviewAsset treeView)
         {
-            if (treeView.Type != AssetCategory.Scenes)
+            if (treeView.Type != AssetCategory.Models)
                 return;
             //Force TreeView Node Filter to change Demo NODE text and Icon
             MaxScript.BeforeMergeItems -= MaxScript_BeforeMergeItems;

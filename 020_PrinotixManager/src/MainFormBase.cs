@@ -10,54 +10,27 @@ using Autodesk.Max;
 using Prinotix.Configuration;
 using Prinotix.MaxBindings;
 using Prinotix.Proxy;
-using Prinotix.Win32.WinUser;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Assets.Tracking;
-using Prinotix.Manager.Assets.Tracking.Events;
 using Prinotix.Manager.Commands;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.SettingsUpdate;
-using SettingsControls;
 using Prinotix.Manager.ToolStripStatus;
 using Prinotix.Manager.TreeViewData;
-using Prinotix.Win32;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.ColorProvider.DataHandler;
-using AssetFilters;
-using Prinotix.Forms.Filters;
 using VelroRen.Core.Contracts;
 using System.Text;
 using Prinotix.Forms;
-using Prinotix.AiServices;
 using Prinotix.Forms.Extensions;
-using Prinotix.Localization;
-using Prinotix.Manager.Resources.Colors;
-using Prinotix.MaxLayer;
-using Prinotix.Win32.Commands;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.Forms.DetailsPanel;
-using Prinotix.Win32.WinShell;
-using Prinotix.Todo;
-using Prinotix.NightLogger;
-using Prinotix.Manager.CustomizeInterface;
-using Prinotix.Manager.Controls.ListBoxes;
-using Prinotix.Manager.Controls.GenericControl;
-using Prinotix.Utility;
-using Prinotix.Manager.Controls.TooltipControls;
 using Prinotix.ImageStorage;
-using Prinotix.Manager.Controls.Models;
-using Prinotix.ObjectMatching;
-using Prinotix.Manager.ColorProvider.Helper;
 using Prinotix.Manager.ColorProvider;
-using Prinotix.Manager.ObjectMatching;
-using Prinotix.Manager.PlaceDialog;
-using Prinotix.Configuration.ConfigurationData.UserDefinedCategories;
-using Prinotix.Configuration.ConfigurationData.UserDefinedCategories.SplitUserCategories;
 using Prinotix.Shared;
 using VelroRen.Core.Services;
+using SettingsBase = Prinotix.Configuration.SettingsBase;
 
 namespace Prinotix.Manager
 {
@@ -89,7 +62,7 @@ namespace Prinotix.Manager
 		/// Raises AssetTabPageChanged only when there are subscribers; prevCategory defaults to
 		/// Undefined when the caller has no previous tab.
 		/// </summary>
-		internal void OnAssetTabPageChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.Undefined)
+		internal void OnAssetTabPageChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.None)
 		{
 			if (AssetTabPageChanged != null)
 			{
@@ -98,7 +71,7 @@ namespace Prinotix.Manager
 			}
 		}
 
-		internal void OnCategoryChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.Undefined)
+		internal void OnCategoryChanged(object sender, AssetCategory newCategory, AssetCategory prevCategory = AssetCategory.None)
 		{
 			if (CategoryChanged != null)
 			{

@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Timers;
 using System.Windows.Forms;
 using DataBaseItemData = Prinotix.DataBase.ItemData;
+using ItemControlType = Prinotix.Forms.ItemControlType;
 
 namespace Prinotix.Manager
 {
@@ -226,7 +227,7 @@ namespace Prinotix.Manager
                                         dictDataBase.TryGetValue(li.Name, out DataBaseItemData itemDataPrev);
                                         li.SetItemData(itemDataPrev, false);
                                         li.ItemData.GalleryCount = null;
-                                        li.ItemData.UpdateFlag(ItemControlType.Filter, ItemFlag.Invalidate, true);
+                                        li.ItemData.UpdateFlag(ItemControlType.Filter, ItemFlag.ReAssign, true);
                                     }
                                     _listView.EndUpdateRefresh(true);
                                     _listView.InvalidateDelay(true, 500);
@@ -979,7 +980,7 @@ namespace Prinotix.Manager
         {
             // The settings page stops watching. Any other page restarts it and moves the label
             // edit hook to the new tree.
-            if (e.NewCategory == AssetCategory.Settings)
+            if (e.NewCategory == AssetCategory.Systems)
             {
                 Stop();
                 return;

@@ -13,7 +13,6 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Forms;
-using Prinotix.Forms.Controls.Metadata;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.VisualStyles;
@@ -21,7 +20,7 @@ using Prinotix.IO;
 using Prinotix.Manager.ItemMeta;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Scene;
+using static Prinotix.MaxOps.Scene;
 using Prinotix.Proxy;
 using static Prinotix.IO.ItemMeta;
 using static Prinotix.Manager.Assets.ItemDescription;
@@ -30,6 +29,7 @@ using Prinotix.Manager.Localization.Properties;
 namespace Prinotix.Manager
 {
     using Prinotix.Manager.Localization.Properties;
+    using ItemChangedEventArgs = Prinotix.Manager.ShellControls.ItemChangedEventArgs;
     public sealed class UserComments
     {
         #region Fields
@@ -196,10 +196,10 @@ namespace Prinotix.Manager
         private static bool IsUserDescriptionSupport(AssetCategory type)
         {
             return type.HasAnyEnum(
-                AssetCategory.Projects,
-                AssetCategory.MaterialLibrary,
-                AssetCategory.Categories,
-                AssetCategory.Preview);
+                AssetCategory.Project,
+                AssetCategory.Materials,
+                AssetCategory.Catalog,
+                AssetCategory.Bitmap);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.MATERIAL_DATA;
+                    table = Tables.materialdata;
                     meta = material;
                     metaId = _properties.DataBase.GetDbService().GetMaterialDataItemID(long.Parse(meta.ItemID));
                     break;
@@ -385,7 +385,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.LIB_DATA;
+                    table = Tables.filedata;
                     meta = file;
                     metaId = _properties.DataBase.AddFile(meta.ItemID, null);
 
@@ -422,7 +422,7 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.MATERIAL_DATA;
+                    table = Tables.materialdata;
                     meta = material;
                     metaId = _properties.DataBase.GetDbService().GetMaterialDataItemID(long.Parse(meta.ItemID));
                     break;
@@ -438,9 +438,9 @@ namespace Prinotix.Manager
                         return;
                     }
 
-                    table = Tables.LIB_DATA;
+                    table = Tables.filedata;
                     meta = file;
-                    metaId = _properties.DataBase.GetDbService().GetDataItemID(meta.ItemID, Tables.LIB_DATA);
+                    metaId = _properties.DataBase.GetDbService().GetDataItemID(meta.ItemID, Tables.filedata);
                     break;
 
                 default:

@@ -5,15 +5,15 @@ using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
+    using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define replace selection with object command.
     /// </summary>
@@ -41,10 +41,10 @@ namespace Prinotix.Manager.Commands
 
             // Only the first selected item decides the path; UpdateState enables the command only
             // for exactly one selection.
-            var selectedItem = ((ListView)this.ListView).GetSelectedItem(0);
+            var selectedItem = this.ListView.GetSelectedItem(0);
             // IES web files are assigned directly to lights and skip the material drag-and-drop
             // path.
-            if (ItemsFilter.FilterItem(AssetCategory.Ies, selectedItem as ListItemBase))
+            if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem as ListItemBase))
             {
                 //  Web files
                 MaxScript.OnAssignWebFile(this.ListView, selectedItem.Name);
@@ -76,7 +76,7 @@ namespace Prinotix.Manager.Commands
             var selectionHandles = MaxScript.OnExecuteMaxScript<ulong[]>("try(for obj in selection collect (getHandleByAnim obj))catch(#(0))");
             // Reuses the drag-and-drop route with the scene selection as target and an empty
             // point, since no drop position exists.
-            MaxScript.OnDragDropMaterialsItems(this.ListView, data.DragData, data.Type, Target.Selection, selectionHandles, Keys.None, new Point());
+            MaxScript.OnDragDropMaterialsItems(this.ListView, data.DragData, data.Type, Prinotix.Manager.Target.Node, selectionHandles, Keys.None, new Point());
         }
 
         /// <summary>
@@ -98,13 +98,13 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            if (this.ListView.TreeView.Type == AssetCategory.Material)
+            if (this.ListView.TreeView.Type == AssetCategory.Materials)
             {
                 this.Visible = true;
             }
             else   // IES menu
             {
-                if (this.ListView.SelectedShellItems.Any(item => ItemsFilter.FilterItem(AssetCategory.Ies, item)))
+                if (this.ListView.SelectedShellItems.Any(item => ItemsFilter.FilterItem(AssetCategory.IES, item)))
                 {
                     this.Visible = true;
                 }
@@ -129,7 +129,7 @@ namespace Prinotix.Manager.Commands
             else
             {
                 var selectedItem = this.ListView.GetSelectedItem(0)  as ListItemBase;
-                if (ItemsFilter.FilterItem(AssetCategory.Ies, selectedItem))
+                if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem))
                 {
                     //  Check whether there is any light selected in 3DSMax environment
                     selected = MaxScript.OnExecuteMaxScript<bool>("(local iesObjects = for obj in selection where superClassOf obj == light collect obj;iesObjects.Count > 0)");
@@ -149,7 +149,7 @@ namespace Prinotix.Manager.Commands
                 var message = string.Empty;
                 if (this.ListView.SelectedIndices.Count != 1 && this.ListView.TreeView != null)
                 {
-                    message = this.ListView.TreeView.Type == AssetCategory.Material
+                    message = this.ListView.TreeView.Type == AssetCategory.Materials
                         ? Resources.Commands_PleaseSelectOneMaterialMessage
                         : Resources.Commands_PleaseSelectOneIesFileMessage;
                 }

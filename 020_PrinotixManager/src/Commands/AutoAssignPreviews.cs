@@ -83,8 +83,8 @@ namespace Prinotix.Manager.Commands
                     // processExtensions stays empty. The default extensions are filled in later.
                     switch (treeType)
                     {
-                        case AssetCategory.SceneGeometry:
-                            var extGeom = PluginContext.Config.Extensions.GetExtensions(AssetCategory.SceneGeometry)
+                        case AssetCategory.Models:
+                            var extGeom = PluginContext.Config.Extensions.GetExtensions(AssetCategory.Models)
                                 .Keys;
                             using (var processOptsForm = new AssignPreviewOptionsForm(treeType, extGeom.ToArray()))
                             {
@@ -100,7 +100,7 @@ namespace Prinotix.Manager.Commands
                             }
 
                             break;
-                        case AssetCategory.Lights:
+                        case AssetCategory.IES:
                             using (var processOptsForm =
                                    new AssignPreviewOptionsForm(treeType, new[] { ".ies", ".ldt" }))
                             {
@@ -114,7 +114,7 @@ namespace Prinotix.Manager.Commands
                             }
 
                             break;
-                        case AssetCategory.Maps:
+                        case AssetCategory.Textures:
                             var exts = ExtensionsManager.GetAdditionalTextureExtensions().ToList();
                             exts.AddUnique(".hdr");
                             exts.AddUnique(".exr");
@@ -435,7 +435,7 @@ namespace Prinotix.Manager.Commands
                 if (matLibNodes.Count > 0 || favorites.Count > 0)
                 {
                     var sql = $"SELECT {Column.Id} ";
-                    sql += $" FROM {Tables.MaterialLibrary} ";
+                    sql += $" FROM {Tables.material} ";
 
                     var touchedParents = favorites.Select(node => node.DbIndex).Where(index => index > 0).ToList();
 
@@ -493,7 +493,7 @@ namespace Prinotix.Manager.Commands
                 if (folders.Count > 0)
                 {
                     var sql = $"SELECT {Column.Id} ";
-                    sql += $" FROM {Tables.AssetMetaData} ";
+                    sql += $" FROM {Tables.filedata} ";
                     sql += " WHERE ";
 
                     var pathParam = new List<string>();
@@ -519,14 +519,14 @@ namespace Prinotix.Manager.Commands
                     string catParam = null;
                     switch (tree.Type)
                     {
-                        case AssetCategory.SceneGeometry:
-                            // Scene geometry covers both object and file asset types. Other tree
-                            // types add no category filter.
-                            catParam = $"{(int)EnumAssetType.Object},{(int)EnumAssetType.File}";
+                        case AssetCategory.Models:
+                            // Scene geometry is the catalogue's model files. Other tree types add
+                            // no category filter.
+                            catParam = $"{(int)VelroRen.Core.Types.DbCategory.Models}";
                             break;
-                        case AssetCategory.Lights:
-                        case AssetCategory.Maps:
-                            catParam = $"{(int)tree.Type.ConvertToDbCategory()}";
+                        case AssetCategory.IES:
+                        case AssetCategory.Textures:
+                            catParam = $"{(int)Prinotix.Manager.Settings.TreeDataBase.ConvertToDbCategory(tree.Type)}";
                             break;
                     }
 
@@ -542,8 +542,8 @@ namespace Prinotix.Manager.Commands
 
                 if (favorites.Count > 0)
                 {
-                    var sql = $"SELECT {Column.AssetId} ";
-                    sql += $" FROM {Tables.Items} ";
+                    var sql = $"SELECT {Column.FileDataId} ";
+                    sql += $" FROM {Tables.file} ";
 
                     // The indices are joined straight into the SQL text. Only positive indices are
                     // used.
@@ -551,12 +551,12 @@ namespace Prinotix.Manager.Commands
                         .Where(index => index > 0);
 
                     sql +=
-                        $" WHERE {Column.ItemType} = {(int)EnumItemType.FavoritesCategory} AND {Column.ParentId} IN ({string.Join(",", pIndices)})";
+                        $" WHERE {Column.ParentId} IN ({string.Join(",", pIndices)})";
 
                     using (var dt = database.GetTable(sql))
                     {
                         foreach (DataRow row in dt.Rows)
-                            indexArray.Add(row.Field<long>(Column.AssetId));
+                            indexArray.Add(row.Field<long>(Column.FileDataId));
                     }
                 }
             }
@@ -607,10 +607,10 @@ namespace Prinotix.Manager.Commands
 
                 switch (tree.Type)
                 {
-                    case AssetCategory.SceneGeometry:
+                    case AssetCategory.Models:
                     case AssetCategory.Materials:
-                    case AssetCategory.Lights:
-                    case AssetCategory.Maps:
+                    case AssetCategory.IES:
+                    case AssetCategory.Textures:
                         break;
                     default:
                         // For other tree types the command is hidden, which also makes this method
@@ -641,11 +641,11 @@ namespace Prinotix.Manager.Commands
         {
             switch (treeType)
             {
-                case AssetCategory.SceneGeometry:
-                    return PluginContext.Config.Extensions.GetExtensions(AssetCategory.SceneGeometry).Keys.ToArray();
-                case AssetCategory.Lights:
+                case AssetCategory.Models:
+                    return PluginContext.Config.Extensions.GetExtensions(AssetCategory.Models).Keys.ToArray();
+                case AssetCategory.IES:
                     return [".ies", ".ldt"];
-                case AssetCategory.Maps:
+                case AssetCategory.Textures:
                     var exts = ExtensionsManager.GetAdditionalTextureExtensions().ToList();
                     exts.AddUnique(".hdr");
                     exts.AddUnique(".exr");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using JetBrains.Annotations;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
@@ -11,8 +10,8 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.WorkSpaces;
 using Microsoft.WindowsAPICodePacks.Shell;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {
@@ -68,7 +67,7 @@ namespace Prinotix.Manager.Commands
           Subject is ShellListView && selectedListItem != null;
 
         // List items inside a Slate editor library cannot be copied.
-        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.SlateEditor)
+        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type == MatLIbType.VrMat)
           Enabled = false;
       }
     }

@@ -6,12 +6,8 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using Prinotix.IO;
-using Prinotix.MaxOps.Indirect;
-using Prinotix.Logging;
 using Prinotix.MaxOps;
-using Prinotix.Dll;
 using System.Windows.Forms;
 
 namespace Prinotix.Manager.Commands
@@ -44,7 +40,7 @@ namespace Prinotix.Manager.Commands
             var items = this.GetAllowedItems();
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
 
 
             // Show the wait/spin curser.
@@ -60,14 +56,14 @@ namespace Prinotix.Manager.Commands
                     // Drawing is resumed here before the refresh so it sees the new links; the
                     // same calls run again after the if block.
                     assetList.ResumeDrawing();
-                    ((ShellListView)this.assetList).EndUpdateRefresh(true);
+                    this.assetList.EndUpdateRefresh(true);
                     mainForm.AssetUtility?.Refresh(true, Prinotix.MaxBindings.NotificationCode.ContainerFileNameChanged);
                 }
 
             }
 
             assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
 
             // Show back the normal curser.
             Cursor.Current = Cursors.Default;
@@ -98,7 +94,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         /// <param name="items">Selected asset items</param>
         /// <param name="flag">Flag for move or copy use 1 for copy and 2 for move</param>
-        protected bool ProcessItems(List<AssetListItem> items, SetPath flag = SetPath.CopyPath)
+        protected bool ProcessItems(List<AssetListItem> items, SetPath flag = SetPath.Copy)
         {
             // See if any changes were made.
             bool hasChanges = false;
@@ -108,10 +104,10 @@ namespace Prinotix.Manager.Commands
             FolderBrowser folder = new FolderBrowser(maxExpression as string, false);
             switch (flag)
             {
-                case SetPath.CopyPath:
+                case SetPath.Copy:
                     folder.Title = "Select path to Copy Asset files";
                     break;
-                case SetPath.MovePath:
+                case SetPath.Move:
                     folder.Title = "Select path to Move Asset files";
                     break;
             }

@@ -1,10 +1,9 @@
 using System.Windows.Forms;
-using JetBrains.Annotations;
 
 using Prinotix.Forms.ShellControls;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Manager.WorkSpaces;
+using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands
 {
@@ -45,7 +44,7 @@ namespace Prinotix.Manager.Commands
         Enabled = selectedItem != null && selectedItem is not SceneMaterialFolder;
 
         // List items inside a library can be cut only from a Material Editor library.
-        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type != MatLIbType.MaterialEditor)
+        if (Enabled && selectedListItem != null && Subject is ShellListView && selectedItem is MaterialLibrary matLib && matLib.Type != MatLIbType.Mat)
           Enabled = false;
       }
     }

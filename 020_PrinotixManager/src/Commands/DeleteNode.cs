@@ -9,19 +9,13 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.WinApi;
 using Prinotix.IO.Shell;
-using Prinotix.Manager.Assets.Dependents;
-using Prinotix.Manager.AssetViewer;
-using Prinotix.Manager.AssetViewer.PreviewLoaders;
-using Prinotix.Manager.Classes;
-using Prinotix.Manager.Classes.Extensions;
+using static Prinotix.Manager.Assets.Dependents;
+using static Prinotix.Manager.AssetViewer;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Shared.Internals.Extensions;
-using Prinotix.Thumbnail.ModelLoaders;
 using Control = System.Windows.Forms.Control;
 
 namespace Prinotix.Manager.Commands
@@ -190,18 +184,18 @@ namespace Prinotix.Manager.Commands
                                     matLibDir
                                 };
 
-                                if (dictionaryFiles.ContainsKey(DependentsType.Directory))
+                                if (dictionaryFiles.ContainsKey(DependentsType.MapsFolder))
                                 {
-                                    dictionaryFiles[DependentsType.Directory].AddRange(dependents);
+                                    dictionaryFiles[DependentsType.MapsFolder].AddRange(dependents);
                                 }
                                 else
                                 {
-                                    dictionaryFiles.Add(DependentsType.Directory, dependents);
+                                    dictionaryFiles.Add(DependentsType.MapsFolder, dependents);
                                 }
 
                                 // Each found folder gets a checkbox in the delete dialog, so the
                                 // user can keep it.
-                                ShellSystemDialogManager.AddControls(new[] { matLibDir }, chkOpts, DependentsType.Directory);
+                                ShellSystemDialogManager.AddControls(new[] { matLibDir }, chkOpts, DependentsType.MapsFolder);
                             }
                         }
                         else

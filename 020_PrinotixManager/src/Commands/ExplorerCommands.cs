@@ -9,20 +9,12 @@ using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Forms.Shortcuts;
 using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ColorProvider;
-using Prinotix.Manager.Core.Bindings;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.Attributes;
-using Prinotix.Manager.Forms.Favorites;
-using Prinotix.Manager.Forms.MainMenu;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Shortcuts.Services;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Max.Bindings;
-using Prinotix.Utils;
 using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands
@@ -102,7 +94,7 @@ namespace Prinotix.Manager.Commands
 
 			var selectedItem = ListView.GetSelectedItem();
 			var shellItem = selectedItem as ShellListItem;
-			if (explorerList.TreeView?.Type == AssetCategory.Material)
+			if (explorerList.TreeView?.Type == AssetCategory.Materials)
 			{
 				Enabled = ListView.SelectedIndices.Count == 1;
 				if (Enabled)
@@ -349,7 +341,7 @@ namespace Prinotix.Manager.Commands
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
-					enums = new List<AssetCategory> { AssetCategory.Material, AssetCategory.Texture };
+					enums = new List<AssetCategory> { AssetCategory.Materials, AssetCategory.Textures };
 					break;
 				case Plugin.ProjectAttach:
 				case Plugin.ProjectPlacementSubMenu:
@@ -358,13 +350,13 @@ namespace Prinotix.Manager.Commands
 
 			if (item is MaterialListItem)
 			{
-				return enums.IndexOf(AssetCategory.Material);
+				return enums.IndexOf(AssetCategory.Materials);
 			}
 
 			result = -1;
 			// Scans backwards from FileType, so the highest matching category wins; items matching
 			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.FileType); i >= 0; i--)
+			for (int i = enums.IndexOf(AssetCategory.File); i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{
@@ -439,7 +431,7 @@ namespace Prinotix.Manager.Commands
 			var asset = _treeList.SelectedNode?.File;
 			Enabled = asset != null
 					  && !string.IsNullOrWhiteSpace(asset.ResolvedFile)
-					  && asset.FileStatus != Status.File_does_not_exist;
+					  && asset.FileStatus != Status.Missing;
 		}
 
 		/// <summary>
@@ -453,7 +445,7 @@ namespace Prinotix.Manager.Commands
 		   .Cast<AssetCategory>()
 		   .ToList();
 
-			return enums.IndexOf(AssetCategory.Texture);
+			return enums.IndexOf(AssetCategory.Textures);
 		}
 
 		protected override ListViewBase ListView => _treeList?.ListView;
@@ -518,7 +510,7 @@ namespace Prinotix.Manager.Commands
 			if (ListView.SelectedIndices.Count == 1)
 			{
 				if (ListView.GetSelectedItem() is AssetListItem mitem &&
-					mitem.AssetFile.FileStatus != Status.File_does_not_exist &&
+					mitem.AssetFile.FileStatus != Status.Missing &&
 					FileEx.Exists(mitem.AssetFile.ResolvedFile))
 				{
 					Enabled = true;

@@ -7,21 +7,20 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.DataBase;
-using Prinotix.Manager.Configuration;
+using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using Prinotix.Shared;
-using Prinotix.Shared.Types;
 using Prinotix.Thumbnail;
 using VelroRen.Core;
-using VelroRen.Core.Extensions;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Commands;
+using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Localization.Properties;
 
 /// <summary>
@@ -125,7 +124,7 @@ internal class FindSimilarByImage : ShellListItemCommand
         if (form == null)
             return;
 
-        bool fontsMode = ListView.TreeView.Type == AssetCategory.Font;
+        bool fontsMode = ListView.TreeView.Type == AssetCategory.Unknown;
 
         string tempCaptureDir = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "SearchByImage");
 
@@ -274,7 +273,7 @@ internal class FindSimilarByImage : ShellListItemCommand
 
                 ColorSearcher.Parameters searchParam = new ColorSearcher.Parameters
                 {
-                    Search     = ColorSearcher.SearchType.First,
+                    Search     = ColorSearcher.SearchType.OR,
                     Lightness  = PluginContext.Config.AssetFilters.ColorFilterParameters.Lightness,
                     Similarity = Math.Min(500, PluginContext.Config.AssetFilters.ColorFilterParameters.Similarity),
                     Percentage = Math.Min(minPercent, PluginContext.Config.AssetFilters.ColorFilterParameters.Percentage)
@@ -358,7 +357,7 @@ internal class FindSimilarByImage : ShellListItemCommand
         }
 
         // Visible and enabled only in font or map browsers; fastLook is ignored.
-        bool isAiBrowser = ListView.TreeView != null && (ListView.TreeView.Type == AssetCategory.Font || ListView.TreeView.Type == AssetCategory.Map);
+        bool isAiBrowser = ListView.TreeView != null && (ListView.TreeView.Type == AssetCategory.Unknown || ListView.TreeView.Type == AssetCategory.Map);
 
         Visible = isAiBrowser;
         Enabled = isAiBrowser;

@@ -11,9 +11,8 @@ using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ColorProvider;
-using Prinotix.Manager.Controls.Commands;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
@@ -24,7 +23,7 @@ using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     /// <summary>
     /// Context-menu command that places the selected material on the plugin's internal clipboard,
@@ -139,7 +138,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -277,7 +276,7 @@ namespace Prinotix.Manager.Commands
 
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -440,7 +439,7 @@ namespace Prinotix.Manager.Commands
         /// </summary>
         public override void UpdateState(bool fastLook = false)
         {
-            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Material)
+            if (TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 Enabled = false;
                 Visible = false;
@@ -503,7 +502,7 @@ namespace Prinotix.Manager.Commands
         protected virtual Operation GetDragOperation(IDataObject dragData)
         {
             DragData data = (DragData)dragData.GetData(typeof(DragData));
-            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.Color)
+            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.VrMat)
             {
                 return Operation.LibraryCopy;
             }
@@ -578,7 +577,7 @@ namespace Prinotix.Manager.Commands
         protected override Operation GetDragOperation(IDataObject dragData)
         {
             DragData data = (DragData)dragData.GetData(typeof(DragData));
-            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.Color)
+            if (data.Node is MaterialLibrary lib && lib.Type == MatLIbType.VrMat)
             {
                 return Operation.LibraryCopy;
             }
@@ -668,7 +667,7 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState(bool fastLook = false)
         {
             Visible = TreeView.ListView.TreeView is not null &&
-                TreeView.ListView.TreeView.Type == AssetCategory.Material &&
+                TreeView.ListView.TreeView.Type == AssetCategory.Materials &&
                 TreeView.ListView.CurrentNode?.Parent is SceneMaterialFolder;
 
             if (!Visible)

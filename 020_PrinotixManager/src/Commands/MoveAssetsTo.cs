@@ -1,6 +1,5 @@
 using Prinotix.Forms.Extensions;
 
-using Hotkeys = Prinotix.MaxBindings.MaximixWindow;
 using System.Windows.Forms;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
@@ -37,7 +36,7 @@ namespace Prinotix.Manager.Commands
             var items = this.GetAllowedItems();
 
             this.assetList.SuspendDrawing();
-            ((ShellListView)this.assetList).BeginUpdateRefresh();
+            this.assetList.BeginUpdateRefresh();
 
 
             // Show the wait/spin curser.
@@ -46,12 +45,12 @@ namespace Prinotix.Manager.Commands
 
             // The MovePath flag changes the picker title and is handed on to SetAssetFileName for
             // each item.
-            if (this.ProcessItems(items, SetPath.MovePath))
+            if (this.ProcessItems(items, SetPath.Move))
             {
                 if (this.MainForm is MainFormBase mainForm)
                 {
                     assetList.ResumeDrawing();
-                    ((ShellListView)this.assetList).EndUpdateRefresh(true);
+                    this.assetList.EndUpdateRefresh(true);
                     mainForm.AssetUtility?.Refresh(true, Prinotix.MaxBindings.NotificationCode.ContainerFileNameChanged);
                 }
 
@@ -59,7 +58,7 @@ namespace Prinotix.Manager.Commands
 
             // Drawing is resumed whether or not anything moved, which mirrors the copy command.
             assetList.ResumeDrawing();
-            ((ShellListView)this.assetList).EndUpdateRefresh(true);
+            this.assetList.EndUpdateRefresh(true);
 
             // Show back the normal curser.
             Cursor.Current = Cursors.Default;

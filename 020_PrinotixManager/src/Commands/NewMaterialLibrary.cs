@@ -7,7 +7,6 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Properties;
 using Microsoft.WindowsAPICodePacks.Shell;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 
@@ -41,7 +40,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            var parentNode = GetFocusedNode();
+            ShellTreeNode parentNode = GetFocusedNode();
 
             if (parentNode is null || parentNode.NodeShell is null)
             {
@@ -223,8 +222,8 @@ namespace Prinotix.Manager.Commands
                 return false;
             }
 
-            Visible = TreeView.Type == AssetCategory.Material;
-            if (TreeView.Type != AssetCategory.Material)
+            Visible = TreeView.Type == AssetCategory.Materials;
+            if (TreeView.Type != AssetCategory.Materials)
             {
                 return false;
             }

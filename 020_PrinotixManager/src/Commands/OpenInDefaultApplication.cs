@@ -6,7 +6,6 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Prinotix.Windows.Forms;
 using Microsoft.WindowsAPICodePacks.Shell;
 using System;
 using System.Collections.Generic;
@@ -92,7 +91,7 @@ namespace Prinotix.Manager.Commands
                             // opens in the current scene, Indeterminate opens in a new instance.
                             switch (openFileInCurrent)
                             {
-                                case (int)TriState.Unchecked:
+                                case (int)CheckState.Unchecked:
                                     var msgBox = new MessageBoxEx(MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question)
                                     {
                                         Caption = Resources.Commands_OpenThe3DsMaxSceneCaption,
@@ -107,15 +106,15 @@ namespace Prinotix.Manager.Commands
                                     // Recover the default value
                                     if (confirm != DialogResult.Cancel && msgBox.Checked)
                                     {
-                                        var openFileInCurrentNew = confirm == DialogResult.Yes ? (int)TriState.Checked : (int)TriState.Indeterminate;
+                                        var openFileInCurrentNew = confirm == DialogResult.Yes ? (int)CheckState.Checked : (int)CheckState.Indeterminate;
                                         this.MainForm.PluginContext.Config.MergeOptions.OpenFileInCurrent = openFileInCurrentNew;
                                     }
                                     break;
-                                case (int)TriState.Checked:
+                                case (int)CheckState.Checked:
                                     confirm = DialogResult.Yes;
                                     break;
 
-                                case (int)TriState.Indeterminate:
+                                case (int)CheckState.Indeterminate:
                                     confirm = DialogResult.No;
                                     break;
                             }
@@ -199,7 +198,7 @@ namespace Prinotix.Manager.Commands
             }
 
             this.Visible = ListView.TreeView != null &&
-                ListView.TreeView.Type != AssetCategory.Material &&
+                ListView.TreeView.Type != AssetCategory.Materials &&
                 ListView.SelectedIndices.Count > 0;
 
             if (!this.Visible)

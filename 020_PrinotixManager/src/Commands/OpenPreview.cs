@@ -6,10 +6,10 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxLayers;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager.Commands
 {
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
     /// <summary>
     /// Define open preview command.
     /// </summary>
@@ -55,7 +55,7 @@ namespace Prinotix.Manager.Commands
 
             // Direct cast throws when the selected item is not a ListItemBase.
             ListItemBase item = (ListItemBase)this.ListView.GetSelectedItem(0);
-            if (item == null || item.ItemStatus != Assets.Properties.AssetItemStatus.Exist)
+            if (item == null || item.ItemStatus != Prinotix.Manager.Assets.Status.Ok)
             {
                 this.Enabled = false;
                 return;

@@ -8,15 +8,11 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
-using Prinotix.Manager.ComparableLists;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using VelroRen.Core.Services.Api;
-using VelroRen.Core.Services.Domain;
 using Microsoft.WindowsAPICodePacks.Shell;
-using static Prinotix.Logging.Logger;
 using Prinotix.Manager.ColorProvider;
 
 namespace Prinotix.Manager.Commands;
@@ -165,7 +161,7 @@ public class Rename : EditCommand
         {
             var library = node as MaterialLibrary;
             // Items inside typed material libraries are not renameable from the list.
-            if (library != null && library.Type != Extensions.MatLIbType.NotSpecified)
+            if (library != null && library.Type != Extensions.MatLIbType.Mat)
                 Enabled = false;
         }
     }

@@ -10,18 +10,17 @@ using Prinotix.MaxBindings;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxLayers;
 using Prinotix.Manager.Assets;
-using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.IO;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using ManagedServices;
-using Resources = Prinotix.Manager.Localization.Properties.Resources;
 #pragma warning disable 618
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Manager.Assets.Properties;
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
+    using static Prinotix.Manager.Assets.Properties;
     /// <summary>
     /// Define render thumbnail command.
     /// </summary>
@@ -85,7 +84,7 @@ namespace Prinotix.Manager.Commands
                         continue;
                     }
 
-                    if (ItemsFilter.FilterItem(AssetCategory.Ies, item))
+                    if (ItemsFilter.FilterItem(AssetCategory.IES, item))
                     {
                         images.Add(item.Name);
                     }
@@ -95,7 +94,7 @@ namespace Prinotix.Manager.Commands
                     }
                 }
 
-                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Ies, images, ref stringBuilder1,
+                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.IES, images, ref stringBuilder1,
                     true);
                 // Lists are cleared after each pass since the render call receives them by
                 // reference.
@@ -109,7 +108,7 @@ namespace Prinotix.Manager.Commands
 
                 // Materials render only in material trees and only for items flagged Template or
                 // Gallery.
-                if (canceled == false && this.ListView.TreeView.Type == AssetCategory.Material)
+                if (canceled == false && this.ListView.TreeView.Type == AssetCategory.Materials)
                 {
                     foreach (var selectedItem in this.ListView.SelectedIndices)
                     {
@@ -121,7 +120,7 @@ namespace Prinotix.Manager.Commands
                         }
                     }
 
-                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Material, materials, ref stringBuilder3, true);
+                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Materials, materials, ref stringBuilder3, true);
                 }
 
                 // Each non-empty render log is printed to the script listener as its own block

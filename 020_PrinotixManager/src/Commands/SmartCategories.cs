@@ -6,8 +6,7 @@ using Autodesk.Max;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Manager.AssetViewer;
-using Prinotix.Manager.Classes;
+using static Prinotix.Manager.AssetViewer;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
@@ -16,6 +15,7 @@ using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using static Prinotix.Configuration.FilterSettings;
 using static Prinotix.Manager.AssetFilters;
+using Category = Prinotix.Manager.AssetFilters.Category;
 
 namespace Prinotix.Manager.Commands
 {
@@ -109,7 +109,7 @@ namespace Prinotix.Manager.Commands
 
             MainForm.InvokeIfNeeded(() =>
             {
-                MainForm.ManageCategories(categories, StatusData.ManageType.Assigning);
+                MainForm.ManageCategories(categories, StatusData.ManageType.Assign);
             });
         }
 
@@ -183,7 +183,7 @@ namespace Prinotix.Manager.Commands
         protected override bool IsEnable()
         {
             // Hidden unless a smart category has focus, and never shown in the scan-trash tree.
-            Visible = GetFocusedNode() is SmartCategory && TreeView.Type != AssetCategory.ScanTrash;
+            Visible = GetFocusedNode() is SmartCategory && TreeView.Type != AssetCategory.Unknown;
 
             if (!Visible) return false;
             if (!base.IsEnable() || PluginContext.DataBase.ReadOnly) return false;

@@ -1,29 +1,16 @@
 using Autodesk.Max;
 using Prinotix.Configuration;
-using Prinotix.Configuration.Controls;
-using Prinotix.Configuration.Properties;
 using Prinotix.Extensions;
-using Prinotix.Extensions.Windows;
 using Prinotix.Forms;
-using Prinotix.Forms.Controls;
 using Prinotix.Forms.Extensions;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Controls;
-using Prinotix.Manager.Controls.Extensions;
-using Prinotix.Manager.Emailing;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.PlaceDialog;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Properties;
 using Prinotix.Proxy;
-using Prinotix.Storage;
 using Prinotix.Thumbnail;
-using Prinotix.Thumbnail.Metadata;
-using Prinotix.Windows.Forms;
-using VelroRen.Core.Context;
-using VelroRen.Core.DataModels;
 using Microsoft.WindowsAPICodePacks.Shell;
 using System;
 using System.Collections.Generic;
@@ -31,14 +18,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using static Prinotix.Manager.Commands.TreeViewCommand;
-using static Prinotix.Manager.Commands.VersionDiferenceCommand;
-using FileSystem = Prinotix.IO.FileSystem;
 
 namespace Prinotix.Manager.Commands
 {
-    using Prinotix.Configuration.Properties;
     using Prinotix.Manager.Localization.Properties;
-    using Prinotix.Properties;
     public abstract class TreeViewCommand : EditCommand
     {
         TreeviewAsset _defaultTree;
@@ -64,7 +47,7 @@ namespace Prinotix.Manager.Commands
             set => base.Subject = _defaultTree = (TreeviewAsset)value;
         }
 
-        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name) : base(plugin, treeView, name)
+        protected TreeViewCommand(Product.Plugin plugin, TreeviewAsset treeView, CommandNames name = default) : base(plugin, treeView, name)
         {
             _defaultTree = treeView;
         }
@@ -408,7 +391,7 @@ namespace Prinotix.Manager.Commands
 
             FolderBase node = GetFocusedNode();
 
-            if (TreeView.Type == AssetCategory.Personal || node == null || node is DemoCatalog)
+            if (TreeView.Type == AssetCategory.Catalog || node == null || node is DemoCatalog)
                 return false;
 
             if (node is Favorites)

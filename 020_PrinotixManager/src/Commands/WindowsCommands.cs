@@ -11,7 +11,6 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Settings;
 using Prinotix.Thumbnail;
-using Prinotix.WindowsControls.Items.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -51,11 +50,11 @@ namespace Prinotix.Manager.Commands
                 }
                 else if (string.IsNullOrWhiteSpace(args.ParentDirectory) == false)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.ParentDirectory, args.FileNames);
                 }
                 else if (args.FileNames?.Length > 0)
                 {
-                    Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
+                    Prinotix.IO.Shell.ShowSelectedInExplorer.FilesOrFolders(args.FileNames);
                 }
 
             }
@@ -187,7 +186,7 @@ namespace Prinotix.Manager.Commands
                 TreeviewAsset view = shellList.TreeView;
                 // Hidden entirely in material views; the returned empty Arguments leaves Enabled
                 // unchanged from its previous value.
-                Visible = view != null && view.Type != Configuration.AssetCategory.Material;
+                Visible = view != null && view.Type != Prinotix.Configuration.AssetCategory.Materials;
                 if (!Visible)
                 {
                     return new Arguments();
@@ -334,7 +333,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeview = TargetTree;
-                Visible = treeview != null && treeview.Type == Configuration.AssetCategory.Material;
+                Visible = treeview != null && treeview.Type == Prinotix.Configuration.AssetCategory.Materials;
                 if (!Visible || IsSeveralTreeNodesProcessed())
                 {
                     Enabled = false;
@@ -350,7 +349,7 @@ namespace Prinotix.Manager.Commands
                     {
                         // Only local material libraries can be opened; other library types stay
                         // disabled even though they are material libraries.
-                        Enabled = matLib.Type == Extensions.MatLIbType.Local;
+                        Enabled = matLib.Type == Extensions.MatLIbType.Mat;
                     }
                 }
 
@@ -371,7 +370,7 @@ namespace Prinotix.Manager.Commands
                 }
 
                 ShellListView shellList = (ShellListView)Subject;
-                Visible = shellList.TreeView != null && shellList.TreeView.Type != Configuration.AssetCategory.Material;
+                Visible = shellList.TreeView != null && shellList.TreeView.Type != Prinotix.Configuration.AssetCategory.Materials;
                 ShellListItem item2 = null;
                 if (shellList.SelectedIndices.Count == 1)
                 {
@@ -407,7 +406,7 @@ namespace Prinotix.Manager.Commands
 
             // The value -1 marks "no category"; it is only replaced on the tree path, where the
             // tree type supplies the real category.
-            Configuration.AssetCategory category = (Configuration.AssetCategory)(-1);
+            Prinotix.Configuration.AssetCategory category = (Prinotix.Configuration.AssetCategory)(-1);
             List<string> filesToSend = new List<string>();
 
             if (Subject is TreeviewAsset)
@@ -470,9 +469,9 @@ namespace Prinotix.Manager.Commands
                 // command and GetTreeNodes returns false.
                 switch (targetTree.Type)
                 {
-                    case Configuration.AssetCategory.Material:
-                    case Configuration.AssetCategory.Map:
-                    case Configuration.AssetCategory.VideoPost:
+                    case Prinotix.Configuration.AssetCategory.Materials:
+                    case Prinotix.Configuration.AssetCategory.Map:
+                    case Prinotix.Configuration.AssetCategory.POST_PROCESS:
                         break;
 
                     default:
@@ -499,7 +498,7 @@ namespace Prinotix.Manager.Commands
             ShellListView shellList = Subject as ShellListView;
             if (shellList != null)
             {
-                Visible = shellList.TreeView != null && shellList.TreeView.Type == Configuration.AssetCategory.Map;
+                Visible = shellList.TreeView != null && shellList.TreeView.Type == Prinotix.Configuration.AssetCategory.Map;
                 if (!Visible)
                 {
                     Enabled = false;
@@ -509,7 +508,7 @@ namespace Prinotix.Manager.Commands
                 // the others are skipped later in Execute.
                 bool validSelectedItemsCount =
                     shellList.SelectedShellItems.Count(itm =>
-                    ItemsFilter.FilterItem(Configuration.AssetCategory.Map, itm)
+                    ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Map, itm)
                     && RenderThumbnail.IsRenderableItem(itm)
                     ) > 0;
                 Enabled = validSelectedItemsCount;
@@ -519,7 +518,7 @@ namespace Prinotix.Manager.Commands
             if (Subject is TreeviewAsset)
             {
                 TreeviewAsset treeView = TargetTree;
-                if (treeView == null || !treeView.Type.HasAnyEnum(Configuration.AssetCategory.Material, Configuration.AssetCategory.Map))
+                if (treeView == null || !treeView.Type.HasAnyEnum(Prinotix.Configuration.AssetCategory.Materials, Prinotix.Configuration.AssetCategory.Map))
                 {
                     Enabled = false;
                     Visible = false;
@@ -534,7 +533,7 @@ namespace Prinotix.Manager.Commands
 
 
 
-        private void AddFilestoBatch(Control sender, IEnumerable<string> files, Configuration.AssetCategory type)
+        private void AddFilestoBatch(Control sender, IEnumerable<string> files, Prinotix.Configuration.AssetCategory type)
         {
             // The batch file list sits next to the batch config file, under the name taken from
             // the resources.
@@ -556,20 +555,20 @@ namespace Prinotix.Manager.Commands
             {
                 foreach (string file in files)
                 {
-                    Configuration.AssetCategory fileType = (Configuration.AssetCategory)(-1);
+                    Prinotix.Configuration.AssetCategory fileType = (Prinotix.Configuration.AssetCategory)(-1);
 
                     // List files are classified by name, with Map checked before VideoPost; files
                     // that match neither are skipped.
-                    if (ItemsFilter.FilterItem(Configuration.AssetCategory.Map, file))
+                    if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.Map, file))
                     {
-                        fileType = Configuration.AssetCategory.Map;
+                        fileType = Prinotix.Configuration.AssetCategory.Map;
                     }
-                    else if (ItemsFilter.FilterItem(Configuration.AssetCategory.VideoPost, file))
+                    else if (ItemsFilter.FilterItem(Prinotix.Configuration.AssetCategory.POST_PROCESS, file))
                     {
-                        fileType = Configuration.AssetCategory.VideoPost;
+                        fileType = Prinotix.Configuration.AssetCategory.POST_PROCESS;
                     }
 
-                    if (fileType == (Configuration.AssetCategory)(-1)) continue;
+                    if (fileType == (Prinotix.Configuration.AssetCategory)(-1)) continue;
                     IniSettings.SetIniSetting(batchFileListPath, fileType.ToString() + "Folders", file, true, false);
                 }
             }

@@ -22,13 +22,9 @@ namespace Prinotix.Manager.Commands
     using Prinotix.MaxOps;
 
     using Prinotix.Manager.Assets;
-    using Prinotix.Manager.Forms.Authorization;
-    using Prinotix.Manager.Resources;
     using Prinotix.Manager.ShellControls;
-    using Prinotix.Manager.ShellControls.FormTools;
 
-    using Prinotix.Manager.Relink;
-    using Prinotix.Manager.Forms.Resizer;
+    using static Prinotix.Manager.Relink;
     using Prinotix.Resources;
     using Prinotix.Proxy;
 
@@ -70,7 +66,7 @@ namespace Prinotix.Manager.Commands
             if (!this.Enabled) return;
 
 
-            MessageBox.Show(this.MainForm, Prinotix.Manager.Localization.Properties.Resources.ToolsMenu_NotAvailableInDemo, Prinotix.Manager.Localization.Properties.Resources.BatchRelink_DemoVersionCaption);
+            MessageBox.Show((IWin32Window)this.MainForm, Prinotix.Manager.Localization.Properties.Resources.ToolsMenu_NotAvailableInDemo, Prinotix.Manager.Localization.Properties.Resources.BatchRelink_DemoVersionCaption);
             return;
         }
 

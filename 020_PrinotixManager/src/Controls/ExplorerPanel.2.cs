@@ -1,3 +1,6 @@
+using Autodesk.Max;
+using Prinotix.Thumbnail.InteractiveRender;
+using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
@@ -5,21 +8,16 @@ using Prinotix.Forms;
 using Prinotix.Forms.AssetViewer;
 using Prinotix.Forms.Extensions;
 using Prinotix.IO;
-using Prinotix.Localization;
-using Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Assets.Properties;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Prinotix.MAX;
-using Prinotix.MatLibScan;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.Render;
-using Prinotix.Threads;
-using Prinotix.UtilsLibrary;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -29,7 +27,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
-    using Prinotix.Manager.Assets.Properties;
+    using static Prinotix.Manager.Assets.Properties;
     using Prinotix.Manager.Localization.Properties;
     public sealed partial class ExplorerPanel : UserControl
     { 
@@ -188,9 +186,9 @@ namespace Prinotix.Manager.Controls
         private void FillLargeImageList(MaterialListItem item)
         {
             // In large image mode only the image list is rebuilt and no fill worker is started.
-            if (this.MaterialTree.View == MaterialViewType.LargeImages)
+            if (this.MaterialTree.View == MaterialViewType.Large)
             {
-                this.MaterialTree.SetupImageList(MaterialViewType.LargeImages, false);
+                this.MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 return;
             }  
             
@@ -324,7 +322,7 @@ namespace Prinotix.Manager.Controls
                 return;
             }
 
-            DependentFilesCollection dependentFiles = cacheMatItem.DependentFiles; 
+            var dependentFiles = cacheMatItem.DependentFiles; 
             string matLibFile          = dependentFiles.MatLibFile;
             bool isMaterialMaxFile = true;
             string md5File = string.Empty;
@@ -500,7 +498,7 @@ namespace Prinotix.Manager.Controls
                 {
                     this._properties.Config.Explorer.MaterialTreeViewType = type;
                     this.MaterialTree.View = type;
-                    if (previousView == MaterialViewType.LargeImages)
+                    if (previousView == MaterialViewType.Large)
                     {
                         this.MaterialTree.ImageList.Images.Clear();
                     }

@@ -17,7 +17,6 @@ using Prinotix.Manager.Controls.ManagerContextMenu;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.Placeholders;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Threads;
 using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager.Controls;
@@ -160,9 +159,9 @@ public sealed partial class ExplorerPanel : UserControl
 		((SplitContainer)GalleryPanelSplit).SplitterMoved += GalleryPanelSplit_SplitterMoved;
 		((ToolStripDropDownItem)GalleryViewType).DropDownItemClicked += GalleryViewType_DropDownItemClicked;
 		((ToolStripButton)button_3d_view).CheckedChanged += Button_3d_view_CheckedChanged;
-		// Combine appends to the existing screenshot-save delegate rather than replacing it, so
+		// Adds to the screenshot-save handlers rather than replacing them, so
 		// handlers already attached stay in place.
-		assetViewer.OnScreenshotSave = (Action<string, string>)Delegate.Combine(assetViewer.OnScreenshotSave, new Action<string, string>(AssetViewer_OnScreenshotSave));
+		assetViewer.OnScreenshotSave += AssetViewer_OnScreenshotSave;
 		assetViewer.ShowOpenViewerIcon = true;
 		assetViewer.OnOpenViewerWindow += AssetViewer_OnOpenViewerWindow;
 	}
@@ -171,7 +170,7 @@ public sealed partial class ExplorerPanel : UserControl
 	{
 		// Node labels may be edited only in the material library category; everywhere else the
 		// edit is cancelled before it begins.
-		if (this._parentForm.CurrentCategory != AssetCategory.MaterialLibrary)
+		if (this._parentForm.CurrentCategory != AssetCategory.Materials)
 		{
 			e.CancelEdit = true;
 		}
@@ -293,7 +292,7 @@ public sealed partial class ExplorerPanel : UserControl
 		_parentForm.Shown += MainForm_Shown;
 		// Runs the category handler once straight away, so the layout and panel visibility match
 		// the current tree before any real category change happens.
-		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.MplScripts);
+		TabChangeEventArgs e = new TabChangeEventArgs(AssetCategory.None, AssetCategory.Scripts);
 		MainForm_CategoryChanged(explorerListView.TreeView, e);
 		// The object placement settings file lives beside the configuration file.
 		string path = AssetPath.Combine(AssetPath.GetDirectoryName(_properties.Paths.ConfigFile), "ObjectsPlace.ini");
@@ -311,7 +310,7 @@ public sealed partial class ExplorerPanel : UserControl
 			}
 		}
 		// If the INI file has no tooltip value, "Bottom-Center" is used.
-		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.PivotAlignTooltip, "Bottom-Center");
+		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.ActivePivotTitle, "Bottom-Center");
 		((ToolTip)toolTip1).SetToolTip((Control)(object)PanelPlaceObjects.OverwritePivot, iniSetting);
 		int height = PanelPlaceObjects.ButtonPivotAlign.Height;
 		// Capping the size to the current height keeps the pivot button square, for example 24 by
@@ -341,13 +340,13 @@ public sealed partial class ExplorerPanel : UserControl
 			return;
 		}
 		UpdateGalleryPanel(ignoreIfSameType: true, GalleryPanelType.List);
-		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.MaterialLibrary;
+		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.Materials;
 		bool panelVisible = _properties.Config.Properties.Interface.GetPanelVisible(explorerListView.TreeView.Type);
 		OptionSplitterButton.Checked = panelVisible;
 		SetOptionPanelVisibility(panelVisible);
 		// The object placement panel is offered only for the Objects category; other categories
 		// always hide it.
-		ObjectPlaceSplitterButton.Visible = explorerListView.TreeView.Type == AssetCategory.Objects;
+		ObjectPlaceSplitterButton.Visible = explorerListView.TreeView.Type == AssetCategory.Models;
 		if (ObjectPlaceSplitterButton.Visible)
 		{
 			// The placement panel has a single global visibility setting, while the option panel's
@@ -386,12 +385,12 @@ public sealed partial class ExplorerPanel : UserControl
 		((Control)explorerListView).AllowDrop = true;
 		((Control)explorerListView).ForeColor = Color.Black;
 		((Control)explorerListView).Dock = DockStyle.Fill;
-		((ScrollListView)explorerListView).BorderStyle = BorderStyle.None;
-		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Objects;
+		explorerListView.BorderStyle = BorderStyle.None;
+		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Models;
 		((ListView)explorerListView).FullRowSelect = true;
-		((ScrollListView)explorerListView).GridLines = true;
+		explorerListView.GridLines = true;
 		((ListView)explorerListView).HideSelection = false;
-		((ScrollListView)explorerListView).ImageSize = 246;
+		explorerListView.ImageSize = 246;
 		((Control)explorerListView).Location = new Point(0, 0);
 		((Control)explorerListView).Name = "explorerListView";
 		((Control)explorerListView).Text = "Prinotix";
@@ -416,9 +415,9 @@ public sealed partial class ExplorerPanel : UserControl
 		((ListViewBase)explorerListView).SortByColumn(listViewColumn, SortOrder.Ascending);
 		explorerListView.BeforeNavigate += explorerListView_BeforeNavigate;
 		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
-		((ScrollListView)explorerListView).ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
+		explorerListView.ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
 		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
-		MaterialViewType materialViewType = MaterialViewType.Name;
+		MaterialViewType materialViewType = MaterialViewType.Details;
 		// Before 3ds Max 2013 the view-type menu is hidden and the tree always uses Name view,
 		// whatever the saved setting.
 		if (Prinotix.MaxOps.MaxScript.MaxVersion >= 2013)

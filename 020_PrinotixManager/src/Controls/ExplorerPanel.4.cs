@@ -15,9 +15,11 @@ using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Microsoft.WindowsAPICodePacks.Shell;
+using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager.Controls
 {
+    using InteractiveRender = Prinotix.Thumbnail.InteractiveRender;
     public sealed partial class ExplorerPanel : UserControl
     {
         /// <summary>
@@ -97,7 +99,7 @@ namespace Prinotix.Manager.Controls
 
             if (explorerListView.TreeView == null) { return; }
 
-            if (_parentForm.CurrentCategory != AssetCategory.Assets)
+            if (_parentForm.CurrentCategory != AssetCategory.AssetTracking)
             {
                 var visible = explorerListView.GetAllItems(true);
 
@@ -172,9 +174,9 @@ namespace Prinotix.Manager.Controls
 
                 UpdateGalleryPanel(false);
 
-                if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.Assets)
+                if (buttonAssetsTab.Checked && explorerListView.TreeView.Type == AssetCategory.AssetTracking)
                 {
-                    UpdateAssetsGallery(true, null);
+                    UpdateAssetsGallery(null, true);
                 }
             }
         }

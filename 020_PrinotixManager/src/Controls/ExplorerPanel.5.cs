@@ -1,22 +1,14 @@
 #nullable enable
 
-using Prinotix.Configuration.Utility;
 using Prinotix.Forms.ScrollControls;
 using Prinotix.Forms.VisualStyles;
-using Prinotix.Manager.TreeViewControl;
 using Prinotix.MaxBindings;
-using Prinotix.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Try = Prinotix.Logging.Utility;
-using static Prinotix.Manager.Framework.Native.Interop;
-using static Prinotix.Manager.StringConstants;
-using Prinotix.Forms.ScrollControls.Animation;
 using Prinotix.Resources;
-using Prinotix.Manager.TreeViewControl.Types;
 using Prinotix.Forms;
 
 namespace Prinotix.Manager.Controls;
@@ -39,7 +31,7 @@ public sealed partial class ExplorerPanel : UserControl
     private ToolTipAdvanced toolTip1;
     internal Panel BottomPanel;
     private ToolStripButtonEx button_3d_view;
-    private SplitContainerAdvanced GalleryPanelSplit;
+    internal SplitContainerAdvanced GalleryPanelSplit;
     private SplitContainerAdvanced GalleryParent;
     internal ToolStripDropDownButton materialViewType;
     private ToolStripSplitButtonEx GalleryViewType;
@@ -140,7 +132,7 @@ public sealed partial class ExplorerPanel : UserControl
         this.matViewBig.ImageScaling = ToolStripItemImageScaling.None;
         this.matViewBig.Name = "matViewBig";
         this.matViewBig.Size = new System.Drawing.Size(91, 24);
-        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Big;
+        this.matViewBig.Tag = Prinotix.Configuration.MaterialViewType.Large;
         //
         // PanelPlaceParent
         //

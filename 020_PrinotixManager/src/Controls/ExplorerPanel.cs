@@ -1,12 +1,12 @@
+using Prinotix.Forms.ShellControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
 using Prinotix.Drawing;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;
-using Prinotix.Manager.Assets.Properties;
-using Prinotix.Manager.Configuration.PropertiesClass;
+using static Prinotix.Manager.Assets.Properties;
+using static Prinotix.Manager.Configuration.PropertiesClass;
 using Prinotix.Manager.ShellControls;
-using Prinotix.Properties;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
@@ -21,9 +21,9 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 using static Prinotix.MaxOps.MaxScript;
-using static Prinotix.Manager.Configuration.ConfigClass;
 using MaterialLibrary = Prinotix.Manager.ShellControls.MaterialLibrary;
 using MaterialViewType = Prinotix.Configuration.MaterialViewType;
+using PreferencesClass = Prinotix.Manager.Configuration.PropertiesClass.PreferencesClass;
 
 namespace Prinotix.Manager.Controls
 {
@@ -663,9 +663,9 @@ namespace Prinotix.Manager.Controls
                     SelectFirstMaterialNode();
                 }
 
-                if (MaterialTree.View == MaterialViewType.big)
+                if (MaterialTree.View == MaterialViewType.Large)
                 {
-                    MaterialTree.SetupImageList(MaterialViewType.big, true);
+                    MaterialTree.SetupImageList(MaterialViewType.Large, true);
                     return;
                 }
 
@@ -760,9 +760,9 @@ namespace Prinotix.Manager.Controls
         /// </summary>
         private void FillLargeImageListForMaxFile()
         {
-            if (MaterialTree.View == MaterialViewType.big)
+            if (MaterialTree.View == MaterialViewType.Large)
             {
-                MaterialTree.SetupImageList(MaterialViewType.big, false);
+                MaterialTree.SetupImageList(MaterialViewType.Large, false);
                 MaterialTree.ResumeDrawing(true);
                 return;
             }

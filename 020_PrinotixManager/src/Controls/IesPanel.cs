@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Controls
 {
+    using Settings = Prinotix.Configuration.Settings;
     public sealed partial class IesPanel : UserControl, ICategoryType
     {
         private const double DEFAULT_MULTIPLY = 100.0;
@@ -180,7 +181,7 @@ namespace Prinotix.Manager.Controls
 
         public AssetCategory Type
         {
-            get { return AssetCategory.Ies; }
+            get { return AssetCategory.IES; }
         }
 
         bool ICategoryType.Visible

@@ -9,12 +9,10 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Data;
 using Prinotix.DataBase;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
-using Prinotix.Logging;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.ColorProvider.Connectors;
 using Prinotix.Manager.ColorProvider.Models.Dto;
@@ -23,7 +21,6 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Resources;
 using Prinotix.Settings;
-using VelroRen.Core.Extensions;
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
@@ -42,7 +39,7 @@ public class TreeNodesData
     private readonly ImageList _nodesCustomImageList = new ImageList();
     private string _rootPath;
     private Prinotix.Manager.ColorProvider.ColorProvider _colorProvider;
-    private AssetCategory _categoryFilter = AssetCategory.ALL;
+    private AssetCategory _categoryFilter = AssetCategory.AllTypes;
 
     internal const long ColorProviderDbVersion = 2;
     
@@ -102,7 +99,7 @@ public class TreeNodesData
             {
                 string sharedDbName = Product.GetDatabaseName(properties.Plugin);
                 var db = properties.Config.DataBase;
-                return new MySqlConnector(db.Host, db.Port, db.User, db.Password, sharedDbName);
+                return new Prinotix.Manager.ColorProvider.Connectors.MySqlConnector(db.Host, db.Port, db.User, db.Password, sharedDbName);
             }
             return new SQLiteConnector(dbPath);
         }
@@ -826,7 +823,7 @@ public class TreeNodesData
 
     private static AssetCategory GetTreeType(TreeNode node)
     {
-        if (!(node.TreeView is TreeviewAsset treeView)) return AssetCategory.ALL;
+        if (!(node.TreeView is TreeviewAsset treeView)) return AssetCategory.AllTypes;
         return treeView.Type;
     }
 
@@ -1196,7 +1193,7 @@ public class TreeNodesData
             // category being left. This has to run before _categoryFilter changes, because
             // ExcludeDirsFile is built from _categoryFilter. The ALL category and an empty list
             // are never written back.
-            if (_categoryFilter != AssetCategory.ALL && _hiddenNodes != null && _hiddenNodes.Count > 0)
+            if (_categoryFilter != AssetCategory.AllTypes && _hiddenNodes != null && _hiddenNodes.Count > 0)
             {
                 // The whole section is deleted and rewritten, so entries removed in memory also
                 // disappear from the file.

@@ -12,6 +12,8 @@ using VelroRen.Core.Services;
 
 namespace Prinotix.AssetAI
 {
+    using MySqlConnector = VelroRen.Core.Connectors.MySqlConnector;
+
     /// <summary>
     /// Finds the catalogue databases of the installed plug-ins: every plug-in that keeps a database
     /// has a settings file per 3ds Max version under the app data folder
@@ -92,10 +94,10 @@ namespace Prinotix.AssetAI
         /// The SQLite mirrors of a MySQL database's embeddings: one per installation, in its settings
         /// folder. A SQLite catalogue has none.
         /// </summary>
-        public static IEnumerable<string> ResolveEmbeddingMirrorPaths(DiscoveredDatabase database)
+        public static IReadOnlyList<string> ResolveEmbeddingMirrorPaths(DiscoveredDatabase database)
         {
             if (database == null || database.SqlType != SQLType.MySql)
-                return Enumerable.Empty<string>();
+                return new List<string>();
             return database.Installations
                            .Select(i => Path.Combine(i.SettingsPath, "embedding_mirror.db"))
                            .Distinct(StringComparer.OrdinalIgnoreCase)

@@ -23,6 +23,7 @@ using System.Windows.Forms;
 namespace Prinotix.Manager.Forms
 {
     using Prinotix.Manager.Localization.Properties;
+    using FileProcess = Prinotix.IO.Shell.FileProcess;
 	public sealed partial class PreferencesForm : MetroForm
 	{
 		/// <summary>
@@ -85,10 +86,7 @@ namespace Prinotix.Manager.Forms
 
 			{
 				dbTarget = DataBaseSettings.GetDataBase(_properties, dbType, false);
-				tbs = VelroRen.Core.Types.Tables.ALLDATA;
-				// PROJECTS_SADDLE tables are left out of the count, so the number shown in the
-				// question covers only the remaining data tables.
-				tbs &= ~VelroRen.Core.Types.Tables.PROJECTS_SADDLE;
+				tbs = VelroRen.Core.Types.Tables.All;
 				resCnt = dbTarget.GetNumNodes(tbs);
 			}
 
@@ -151,8 +149,8 @@ namespace Prinotix.Manager.Forms
 						if (!appendMode)
 						{
 							// replace mode: recreate all tables before the import
-							dbTarget.DropTables(VelroRen.Core.Types.Tables.ALLDATA);
-							dbTarget.CreateTables(VelroRen.Core.Types.Tables.ALLDATA);
+							dbTarget.DropTables(VelroRen.Core.Types.Tables.All);
+							dbTarget.CreateTables(VelroRen.Core.Types.Tables.All);
 						}
 
 						// perform import via Database Service

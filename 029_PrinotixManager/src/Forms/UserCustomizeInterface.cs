@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Plugin = Prinotix.Product.Plugin;
@@ -18,7 +19,7 @@ namespace Prinotix.Manager.Forms {
     /// equal when their paths match; the other fields are ignored.
     /// </summary>
     [Serializable]
-    public struct InterfaceElement {
+    public partial struct InterfaceElement {
 
         [XmlElement]
 		public string Path;
@@ -57,7 +58,7 @@ namespace Prinotix.Manager.Forms {
         }
 
         [XmlElement]
-		public TreeViewType[] Category;
+		public AssetCategory[] Category;
 
         /// <summary>
         /// Returns a new bitmap scaled for the current DPI (20, 24 or 30 pixels square), or null
@@ -126,6 +127,12 @@ namespace Prinotix.Manager.Forms {
             if (clear)
                 _interfaceElements.Clear();
             _interfaceElements.AddRange(scripts);
+        }
+
+        /// <summary>Replaces the entry at the index (the main window's toolbar edits one entry).</summary>
+        public void Update(int index, InterfaceElement element) {
+            if (index >= 0 && index < _interfaceElements.Count)
+                _interfaceElements[index] = element;
         }
 
         /// <summary>

@@ -11,6 +11,8 @@ public enum SQLType
     Unknown,
     SQLite,
     MySQL,
+    // The preferences' import of a Connecter database file, beside the two kinds it can copy between.
+    Advanced,
 
     // Other names the code gives these types: the server database is MySQL/MariaDB.
     None = Unknown,
@@ -48,5 +50,17 @@ public enum DbItemType
     CameraRaw = 14,
     Item360 = 15,
     Video = 16,
-    Zip = 17
+    Zip = 17,
+    // The preferences' (029) names: textures and assets are file data, categories the catalogue.
+    Texture = File,
+    Asset = File,
+    Category = Catalog,
+
+    // The AI indexer's names for its category trees: objects, materials and styles.
+    Models = AiFavorites,
+    Materials = AiMaterialFavorites,
+    Styles = AiStyles,
+    AiCategory = AiFavorites,
+    AiStyle = AiStyles,
+    RootClassifier = AiFavorites
 }

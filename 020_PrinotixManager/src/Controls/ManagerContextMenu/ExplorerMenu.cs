@@ -1,3 +1,4 @@
+using Prinotix.Classes.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +12,6 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.Commands;
-using Prinotix.Manager.Commands.Archiving;
 using Prinotix.Manager.Forms;
 using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
@@ -305,7 +305,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				_exportToLdtMenuItem.Enabled = photometry.Any(file => file.EndsWith(".ies", StringComparison.OrdinalIgnoreCase));
 
 				var isMaterialList = _currentList?.TreeView != null
-				                     && (_currentList.TreeView.Type == AssetCategory.MaterialAsset || _currentList.TreeView.Type == AssetCategory.Objects);
+				                     && (_currentList.TreeView.Type == AssetCategory.Materials || _currentList.TreeView.Type == AssetCategory.Models);
 				filterSimilarMenuItem.Visible = toolStripSeparatorFindSimilar.Visible = findSimilarMenuItem.Visible = isMaterialList;
 
 				var assetFilters = PluginContext?.Config?.AssetFilters;
@@ -380,10 +380,10 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 			clearFilterByColorMenuItem.Click += (s, e) =>
 			{
 				PluginContext.Config.AssetFilters.EnableFilterColors = false;
-				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.ImageColors);
+				PluginContext.Config.AssetFilters.ClearFilters(FilterSettings.AssetFilter.Color);
 				// Filter listeners are notified on the UI thread before the list re-applies its
 				// filters.
-				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.ImageColors));
+				Form.InvokeIfNeeded(() => AssetFilters.RaiseFiltersChanged(this, FilterSettings.AssetFilter.Color));
 				Form?.ApplyFilters();
 			};
 
@@ -462,7 +462,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				exporterMenu.Items.Add(new ToolStripSeparator());
 
 			// Insert Material Library Tool
-			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.MatLibFile };
+			var miToolsMatLib = new ToolStripMenuItemWithCommand { Text = Resources.Enum_DependentsType_MatLibFile, Tag = AssetCategory.Materials };
 			// Fixed entries are inserted at indices 0 to 3 ahead of the renderer entries: material
 			// library, separator, older version, separator.
 			exporterMenu.Items.Insert(0, miToolsMatLib);
@@ -603,7 +603,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 				categories.Remove(_currentList.TreeView.Type);
 
 				interfaceElement.Category = categories.ToArray();
-				_customizeInterface.SaveInterface();
+				_customizeInterface.SaveUserScripts();
 			}
 		}
 

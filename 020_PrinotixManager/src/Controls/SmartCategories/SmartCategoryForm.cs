@@ -17,7 +17,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using Prinotix.Resources;
-using Prinotix.Shared.AssetAIQuery;
+using static Prinotix.Shared.AssetAIQuery;
 
 namespace Prinotix.Manager.Controls.SmartCategories
 {
@@ -174,7 +174,7 @@ namespace Prinotix.Manager.Controls.SmartCategories
             get
             {
                 return _request.IsAiSearch
-                    && (_translation.State == AiQueryTranslation.TranslationState.NotStarted || _translation.IsPending);
+                    && (_translation.State == AiQueryTranslation.TranslationState.None || _translation.IsPending);
             }
         }
 

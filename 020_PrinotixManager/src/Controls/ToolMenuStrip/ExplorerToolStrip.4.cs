@@ -31,10 +31,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
     {
         #region filter menu
 
-        private void InsertCustomFileCondition(Configuration.FilterQuery.ConditionKind kind, string op, string sample)
+        private void InsertCustomFileCondition(Prinotix.Configuration.FilterQuery.ConditionKind kind, string op, string sample)
         {
             TextBoxFilter.Text =
-                Configuration.FilterQuery.SetCondition(TextBoxFilter.Text, kind, op + sample);
+                Prinotix.Configuration.FilterQuery.SetCondition(TextBoxFilter.Text, kind, op + sample);
             // Focus and selection are deferred until the current event finishes, so the text
             // update is applied before the new value gets selected.
             BeginInvoke(new Action(() =>
@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             // Unlike the line above, this reads CurrentCategoryInfo and TreeView without null
             // checks.
-            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Material;
+            MenuItemFilter_Directory.Visible = MainForm.CurrentCategoryInfo.TreeView.Type != AssetCategory.Materials;
 
             // New recent items are built fresh on each opening and appended at the end, after the
             // marker items the removal loop stops at.
@@ -312,7 +312,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Configuration.FilterSettings.AssetFilter.SimilarObjects);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Embedding);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -320,10 +320,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             if (e.ClickedItem == clearFilterByColor)
             {
                 _properties.Config.AssetFilters.EnableFilterColors = false;
-                _properties.Config.AssetFilters.ClearFilters(Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                _properties.Config.AssetFilters.ClearFilters(Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 MainForm.InvokeIfNeeded(() =>
                 {
-                    AssetFilters.RaiseFiltersChanged(this, Configuration.FilterSettings.AssetFilter.SurfaceColors);
+                    AssetFilters.RaiseFiltersChanged(this, Prinotix.Configuration.FilterSettings.AssetFilter.Color);
                 });
                 MainForm.ApplyFilters();
                 return;
@@ -423,17 +423,17 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterModels));
                     break;
-                case AssetCategory.Material:
+                case AssetCategory.Materials:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterMaterials));
                     break;
-                case AssetCategory.Texture:
+                case AssetCategory.Textures:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterTextures));
                     break;
-                case AssetCategory.IesProfiles:
+                case AssetCategory.IES:
                     if (Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES == null)
                         Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES = new StringCollection();
                     list.AddRange(GetStringCollection(Prinotix.Manager.Forms.Properties.Settings.Default.RecentFilterIES));
@@ -614,12 +614,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             var materialEditorLibrary = MainForm.ExplorerFilesList.TreeView.GetSceneMaterialNode<MaterialEditorLibrary>();
 
             var matList = (from item in MaxScript.OnNavigateToMaterial(MainForm.ExplorerFilesList, materialEditorLibrary)
-                           select item);
+                           select item).OfType<MaterialListItem>();
 
             foreach (var mat in matList)
             {
                 var button = new ToolStripMenuItemWithCommand() { Text = mat.DisplayText };
-                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Material)
+                if (MainForm.ExplorerFilesList.TreeView != null && MainForm.ExplorerFilesList.TreeView.Type == AssetCategory.Materials)
                 {
                     Image thumbnail = null;
                     // Materials and nodes get the material placeholder image; any other super

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Classes.Extensions;
-using Prinotix.Classes.IO;
 using Prinotix.Configuration;
 using Prinotix.Forms;
-using Prinotix.Forms.ListView;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Forms.Shortcuts;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.ImageStorage;
 using Prinotix.Manager.Commands;
@@ -20,11 +17,11 @@ using MaxExplorerBindings;
 using ExplorerUtilities = MaxExplorerBindings.ExplorerUtilities;
 using FilterSettings = Prinotix.Configuration.FilterSettings;
 using ListView = System.Windows.Forms.ListView;
-using Localization = Prinotix.Manager.Localization.Properties.Resources;
 using Shortcut = Prinotix.Configuration.Shortcut;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Localization = Prinotix.Manager.Localization.Properties.Resources;
     public partial class ExplorerToolStrip : System.Windows.Forms.UserControl
     {
         private void Command_Changed(object sender, EventArgs e)
@@ -224,7 +221,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         {
             // The two library items are enabled only when the new node is a material library of
             // type Sbsmtl.
-            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Sbsmtl;
+            fromStandartMatEditorToolStripMenuItem.Enabled = save_obj_mat_to_library.Enabled = e.CurrentNode is MaterialLibrary library && library.Type == MatLIbType.Mat;
             var treeView = e.CurrentNode?.TreeView;
             // When navigation lands in another tree, the current tree's selection is cleared so
             // two trees never show a selected node at once.
@@ -248,7 +245,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             ResetIsolation();
 
             // Menu item for materials
-            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Material;
+            explorer_material_button.Visible = explorer_place_mat_to_medit.Visible = toolStripSeparator8.Visible = save_obj_mat_to_library.Visible = fromStandartMatEditorToolStripMenuItem.Visible = e.NewCategory == AssetCategory.Materials;
             SaveExportSelectedItem.Visible = MergeObjectsToScene.Visible = replace_object_button.Visible = e.NewCategory == AssetCategory.Models;
 
             //==================================
@@ -256,17 +253,17 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             //==================================
             // new filter button
             modelsByExtensionsFilter.Visible = e.NewCategory == AssetCategory.Models;
-            explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Texmaps;
+            explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Textures;
             // With the filter strip shown, the texture filter's checked state follows the
             // category's asset filter flags; with it hidden, every filter except Extension is set
             // to ignored.
             if (FilterModelsMenuStrip.Visible)
             {
                 modelsByExtensionsFilter.Visible = e.NewCategory == AssetCategory.Models;
-                explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Texmaps;
+                explorerTexturesFilter.Visible = e.NewCategory == AssetCategory.Textures;
                 var info = MainForm.CurrentCategoryInfo;
                 if (info != null && explorerTexturesFilter.Visible)
-                    explorerTexturesFilter.Checked = info.AssetFilter.HasFlag(AssetCategory.Texmaps);
+                    explorerTexturesFilter.Checked = info.AssetFilter.HasFlag(AssetCategory.Textures);
                 UpdateButtonsState(MainForm.ExplorerFilesList.CurrentNode, e.NewCategory);
             }
             // disable filter
@@ -281,12 +278,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             }
             //==================================
 
-            textures_settings.Visible = e.NewCategory == AssetCategory.Texmaps;
-            MassConvertImagesItem.Visible = e.NewCategory == AssetCategory.Texmaps;
+            textures_settings.Visible = e.NewCategory == AssetCategory.Textures;
+            MassConvertImagesItem.Visible = e.NewCategory == AssetCategory.Textures;
 
-            textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Texmaps;
+            textures_to_selection.Visible = textures_as_material_to_medit.Visible = textures_as_textures_to_medit.Visible = e.NewCategory == AssetCategory.Textures;
 
-            explorer_IES_button.Visible = e.NewCategory == AssetCategory.PhotometricLights;
+            explorer_IES_button.Visible = e.NewCategory == AssetCategory.IES;
 
             // load filter history
             TextBoxFilter.AutoCompleteCustomSource.Clear();
@@ -456,7 +453,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                     var index = _customizeInterface.InterfaceElements.IndexOf(element);
                     element.DisplayOnToolbar = false;
                     _customizeInterface.Update(index, element);
-                    _customizeInterface.SaveInterface();
+                    _customizeInterface.SaveUserScripts();
                     ExplorerMenuStrip.Items.Remove(itemParent);
                 }
             };

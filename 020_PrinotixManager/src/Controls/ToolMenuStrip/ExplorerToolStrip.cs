@@ -3,26 +3,19 @@ using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 using Prinotix.Classes.Extensions;
 using Prinotix.Configuration;
-using Prinotix.Configuration.FilterSettings;
+using static Prinotix.Configuration.FilterSettings;
 using Prinotix.Forms;
 using Prinotix.Forms.VisualStyles;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Forms.Controls;
-using Prinotix.Manager.Gallery;
 using Prinotix.Manager.Localization.Properties;
-using Prinotix.Manager.Renamer;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxBindings;
 using Prinotix.MaxOps;
-using Prinotix.MaxOps.Helpers;
-using Prinotix.MaxOps.Helpers.Material;
-using Prinotix.Product.Plugin;
+using static Prinotix.Product.Plugin;
 using Prinotix.Resources;
-using Systems.Gdi.Extentions;
-using Prinotix.Windows;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -37,49 +30,25 @@ using System.Linq.Expressions;
 using static VelroRen.Core.Helpers.DataRowExtensions;
 using static Autodesk.Max.MaxsdkMaterialExtension;
 using Autodesk.Max.Wrappers;
-using Prinotix.Resources.SharedViewModels;
-using Prinotix.Manager.PlaceDialog;
-using Prinotix.Manager.PlaceDialog.ViewModels;
-using Prinotix.Manager.Gallery.ViewModels;
-using Prinotix.Manager.Forms.ColorGridControl;
+using static Prinotix.Manager.Forms.ColorGridControl;
 using Prinotix.Drawing;
-using Systems.Gdi.Gdi32;
-using Prinotix.Extensions.Enums;
-using Prinotix.Classes.Attributes;
-using Prinotix.Product.Forms;
 using ManagedServices;
-using Prinotix.Manager.AssetsCustomizations;
-using Prinotix.Manager.PlaceDialog.MaxFileHelpers;
-using Prinotix.Thumbnails;
-using Prinotix.Manager.Controls.View;
-using Prinotix.Logging;
-using Prinotix.Drawing.Reorder;
-using VelroRen.Core.Extensions;
 using VelroRen.Core.Helpers;
-using VelroRen.Core.Constraints;
 using System.IO;
 using System.Runtime.Versioning;
-using Prinotix.MaxOps.Scene;
-using Prinotix.Product.Plugin.Helpers;
-using Prinotix.Product.Plugin.WindowHooks;
-using static Prinotix.StringFunctions.NumberAggregation;
+using static Prinotix.MaxOps.Scene;
 using Prinotix.ImageStorage;
-using Prinotix.Manager.Controls.Assets;
 using Prinotix.MaxBindings.Plugin;
-using Prinotix.Manager.Rechoose;
-using Prinotix.Interop.Max;
-using Prinotix.Manager.UndoRedo;
 using Prinotix;
 using System.Drawing.Drawing2D;
-using Prinotix.Helpers;
+using static Prinotix.Helpers;
 using Microsoft.Win32.SafeHandles;
 using Prinotix.Thumbnail.Assimp;
 using Prinotix.Manager.Assets;
-using SharpCompress.Readers;
-using Prinotix.Manager.Context;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using TextBoxFilter = Prinotix.Forms.TextBoxFilter;
     using Prinotix.Manager.Localization.Properties;
 	public partial class ExplorerToolStrip : UserControl
 	{
@@ -242,27 +211,27 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			textureDimsFilter.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(textureDimsFilter.Image, accentColor, true);
 			ToolStripSplitButtonEx textureMapTypeFilter = this.CreateFilterMenuItem(AssetFilter.Description, ImageResources.filter_description, 6);
 			textureMapTypeFilter.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(textureMapTypeFilter.Image, accentColor, true);
-			ToolStripButtonEx filterMenuItemIsolate = this.CreateFilterMenuItemEx(AssetFilter.Isolate, ImageResources.filter_isolate, 6);
+			ToolStripButtonEx filterMenuItemIsolate = this.CreateFilterMenuItemEx(AssetFilter.IsolateSelection, ImageResources.filter_isolate, 6);
 			filterMenuItemIsolate.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(filterMenuItemIsolate.Image, accentColor, true);
 			filterMenuItemIsolate.CheckedChanged += this.ButtonIsolate_CheckedChanged;
 			this.FilterModelsMenuStrip.Items.Add(new ToolStripSeparator());
 
-			this.categoryMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Category, ImageResources.filter_category, 6);
+			this.categoryMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Categories, ImageResources.filter_category, 6);
 			this.categoryMenuItem.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(this.categoryMenuItem.Image, accentColor, true);
 			this.categoryMenuItem.CheckOnClick = false;
-			this.categoryMenuItem.ToolTipText = "Filter By " + AssetFilter.Category.GetDescription();
+			this.categoryMenuItem.ToolTipText = "Filter By " + AssetFilter.Categories.GetDescription();
 
 			this.colorLabelMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Color, ImageResources.filter_color_label_gray, 6);
 			this.colorLabelMenuItem.HoverImage = (this.colorLabelMenuItem.CheckedImage = ImageResources.filter_color_label);
 			this.colorLabelMenuItem.CheckOnClick = false;
 			this.colorLabelMenuItem.ToolTipText = "Filter By " + AssetFilter.Color.GetDescription();
 
-			this.colorsMenuItem = this.CreateFilterMenuItemEx(AssetFilter.AssetColors, Prinotix.Resources.ImageResources.gallery_view2, 6);
+			this.colorsMenuItem = this.CreateFilterMenuItemEx(AssetFilter.Color, Prinotix.Resources.ImageResources.gallery_view2, 6);
 			this.colorsMenuItem.HoverImage = (this.colorsMenuItem.CheckedImage = Prinotix.Resources.ImageResources.filter_colors);
 			this.colorsMenuItem.CheckOnClick = false;
-			this.colorsMenuItem.ToolTipText = "Filter By " + AssetFilter.AssetColors.GetDescription();
+			this.colorsMenuItem.ToolTipText = "Filter By " + AssetFilter.Color.GetDescription();
 
-			this.similarObjectsMenuItem = this.CreateFilterMenuItem(AssetFilter.SimilarObjects, ImageResources.similar_objects, 6);
+			this.similarObjectsMenuItem = this.CreateFilterMenuItem(AssetFilter.Embedding, ImageResources.similar_objects, 6);
 			// Removing a handler that is not attached does nothing. This leaves the button driven
 			// only by the handlers attached further down.
 			this.similarObjectsMenuItem.DropDownItemClicked -= this.FilterAdditional_DropDownItemClicked;
@@ -286,12 +255,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			this.similarObjectsMenuItem.CheckedImage = Prinotix.Drawing.ImageUtils.ChangeColor(this.similarObjectsMenuItem.Image, accentColor, true);
 			this.similarObjectsMenuItem.CheckOnClick = false;
 			this.similarObjectsMenuItem.AdditionalArrowMode = false;
-			this.toolTip1.SetToolTip(this.similarObjectsMenuItem, "Filter " + AssetFilter.SimilarObjects.GetDescription());
+			this.toolTip1.SetToolTip(this.similarObjectsMenuItem, "Filter " + AssetFilter.Embedding.GetDescription());
 			this.toolTip1.SetToolTip(simThreshold, Prinotix.Manager.Localization.Properties.Resources.ExplorerToolStrip_SimilarityThresholdTooltip);
 			this.colorLabelMenuItem.Click += this.filterColorLabelButton_Click;
 			this.colorLabelMenuItem.Checked = this._properties.Config.AssetFilters.EnableFilterColorLabels;
 			this.categoryMenuItem.Click += this.filterCategoryButton_Click;
-			this.categoryMenuItem.Checked = this._properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Category);
+			this.categoryMenuItem.Checked = this._properties.Config.AssetFilters.IsFilterEnabled(AssetFilter.Categories);
 
 			this.colorsMenuItem.Click += this.colorButton_Click;
 			this.colorsMenuItem.Checked = this._properties.Config.AssetFilters.EnableFilterColors;
@@ -301,7 +270,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			this.similarObjectsMenuItem.Checked = this._properties.Config.AssetFilters.FilterSimilarObjects;
 			this.UpdateDimensionsFilterButton();
 			this.UpdateSizeFilterTooltip();
-			FilterHas filterHas = FilterHas.None;
+			FilterHas filterHas = FilterHas.Ignore;
 			// All FilterHas values in reverse declaration order, without Any. These become the
 			// radio options of the Preview and Description buttons.
 			List<FilterHas> sizes = Enum.GetValues(typeof(FilterHas)).Cast<FilterHas>().Reverse<FilterHas>().ToList<FilterHas>();
@@ -351,15 +320,15 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			// smallest primary key. Duplicate colours therefore collapse to their oldest row.
 			string commandText = string.Format("SELECT * FROM {0} WHERE {1}={2} AND {3} IN (SELECT MIN({4}) FROM {5} WHERE {6}={7} GROUP BY {8})", new object[]
 			{
-				Tables.ManagementColor,
-				Column.ColorIsStandard,
+				Tables.customColors,
+				Column.Type,
 				1,
-				Column.PrimaryKey,
-				Column.PrimaryKey,
-				Tables.ManagementColor,
-				Column.ColorIsStandard,
+				Column.ID,
+				Column.ID,
+				Tables.customColors,
+				Column.Type,
 				1,
-				Column.ColorLabel
+				Column.Color
 			});
 			DataTable colors = this._properties.DataBase.GetDbService().DbConnector.GetTable(commandText);
 			List<ColorGridControl.ColorData> colorsDatas = null;
@@ -375,7 +344,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						string name = row.Field<string>(Column.Name);
 						// Value throws if the ColorLabel column is null. The stored long is cut to
 						// int, the ARGB form written by UpdateColors.
-						long? num = row.FieldConvert<long>(Column.ColorLabel);
+						long? num = row.FieldConvert<long>(Column.Color);
 						Color color = Color.FromArgb((int)num.Value);
 						// Blank names and the reserved "Default" name are dropped, and so are
 						// names already taken, compared without case. The first row with a given
@@ -414,17 +383,17 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 		/// </summary>
 		internal void UpdateColors(List<ColorGridControl.ColorData> colors)
 		{
-			StringBuilder cmd = new StringBuilder(string.Format("DELETE FROM {0} WHERE {1}={2};", Tables.ManagementColor, Column.ColorIsStandard, 1));
+			StringBuilder cmd = new StringBuilder(string.Format("DELETE FROM {0} WHERE {1}={2};", Tables.customColors, Column.Type, 1));
 			List<DbParameter> parameters = new List<DbParameter>();
 			bool flag = colors != null && colors.Count > 0;
 			if (flag)
 			{
 				cmd.Append(string.Format("INSERT INTO {0} ({1}, {2}, {3}) VALUES ", new object[]
 				{
-					Tables.ManagementColor,
-					Column.ColorLabel,
+					Tables.customColors,
+					Column.Color,
 					Column.Name,
-					Column.ColorIsStandard
+					Column.Type
 				}));
 				bool firstTime = true;
 				int i = 0;
@@ -492,7 +461,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						MaterialListItem materialItem;
 						if ((materialItem = (item as MaterialListItem)) != null)
 						{
-							table = Tables.Material;
+							table = Tables.materialdata;
 							// Materials are found through their CustAttrib id, not DbIndex. A
 							// material with no row is first added under the current folder and
 							// then looked up again. If the second lookup also gives null, nothing
@@ -511,7 +480,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						}
 						else
 						{
-							table = Tables.File;
+							table = Tables.filedata;
 							// A file not yet in the database (index zero or below) is added first.
 							// With a null DbIndex the comparison is false, so no row is added,
 							// dataIndex stays null and the store below is skipped.

@@ -27,9 +27,11 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Controls.ToolMenuStrip
 {
+    using Settings = Prinotix.Configuration.Settings;
     using Prinotix.Manager.Localization.Properties;
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Logging = Prinotix.Proxy.Logging;
+    using CheckBox = System.Windows.Forms.CheckBox;
 
     public class TreeSettings : UserControl
     {
@@ -143,12 +145,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 // The palette is replaced wholesale: every NodeColor row is deleted and the
                 // dialog's list reinserted in one batch, so an empty or null list leaves no stored
                 // colours and GetColors then falls back to the built-in palette.
-                StringBuilder updateColors = new StringBuilder($"DELETE FROM {Tables.ColorBookmarks} WHERE {Column.Type}={(int) BookmarkType.NodeColor};");
+                StringBuilder updateColors = new StringBuilder($"DELETE FROM {Tables.customColors} WHERE {Column.Type}={(int) BookmarkType.NodeColor};");
 
                 var parameters = new List<DbParameter>();
                 if (colors != null && colors.Count > 0)
                 {
-                    updateColors.Append($"INSERT INTO {Tables.ColorBookmarks} ({Column.Color}, {Column.Name}, {Column.Type}) VALUES ");
+                    updateColors.Append($"INSERT INTO {Tables.customColors} ({Column.Color}, {Column.Name}, {Column.Type}) VALUES ");
 
                     var first = true;
                     var ind = 0;
@@ -223,7 +225,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         /// </summary>
         private List<ColorGridControl.ColorData> GetColors(bool defaultColors = false)
         {
-            var query = $"SELECT * FROM {Tables.ColorBookmarks} WHERE {Column.Type}={(int) BookmarkType.NodeColor}";
+            var query = $"SELECT * FROM {Tables.customColors} WHERE {Column.Type}={(int) BookmarkType.NodeColor}";
             var table = _properties.DataBase.GetDbService().DbConnector.GetTable(query);
 
             List<ColorGridControl.ColorData> colors = null;
@@ -619,10 +621,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
             switch (e.PropertyName)
             {
-                case nameof(Settings.UseSystemIcons):
+                case nameof(Settings.Explorer3dClass.UseSystemIcons):
                     this.UpdateButtons(this.MainForm?.ActiveTreeView?.SelectedNode);
                     break;
-                case nameof(Settings.UseSharedColorsIcons):
+                case nameof(Settings.Explorer3dClass.UseSharedColorsIcons):
                     break;
             }
         }
@@ -750,7 +752,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             this.stripButtonTreenodesColorPalette.Enabled = enabled && !this.MainForm.PluginContext.Config.Explorer.UseSystemIcons;
             // Showing subfolder files does not apply to the Obj category.
             this.buttonSubdirectories.Enabled = enabled && (this.MainForm.CurrentTreeView != null) &&
-                                                !(this.MainForm.CurrentTreeView.Type == AssetCategory.Obj);
+                                                !(this.MainForm.CurrentTreeView.Type == AssetCategory.Models);
 
             this.buttonSettings.Enabled = this.MainForm.CurrentTreeView != null;
 

@@ -11,9 +11,12 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager;
 using Prinotix.Manager.Forms;
-using Prinotix.Manager.Relink;
+using static Prinotix.Manager.Relink;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Settings;
+using VelroRen.Core.Helpers;
+using Crypto = VelroRen.Core.Helpers.Crypto;
+using NameMapping = Prinotix.IO.Shell.NameMapping;
 
 namespace Prinotix.Asset
 {

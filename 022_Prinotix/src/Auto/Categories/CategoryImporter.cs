@@ -93,7 +93,7 @@ namespace Auto.Categories
                         null,       // topParentId = null for top-level
                         level,
                         assetType,
-                        DbItemType.Category
+                        DbItemType.AiFavorites
                     );
 
                     long[] topCategoryIds = result.Item1;
@@ -152,7 +152,7 @@ namespace Auto.Categories
             }
 
             string json = RemoveJsonComments(File.ReadAllText(jsonFilePath));
-            var existingCategoryIds = connection.GetCategoryIdsByKey(DbItemType.Category);
+            var existingCategoryIds = connection.GetCategoryIdsByKey(DbItemType.AiFavorites);
             // With no existing categories there is nothing to update, so the JSON is never parsed.
             if (existingCategoryIds.Count == 0)
             {
@@ -428,7 +428,7 @@ namespace Auto.Categories
                     topParentId,
                     categoryLevel,
                     assetType,
-                    DbItemType.Category
+                    DbItemType.AiFavorites
                 );
 
                 long[] categoryIds = result.Item1;
