@@ -193,13 +193,13 @@ namespace Prinotix.MaxBindings.Plugin
 				if (_allProxyExtensions != null)
 					return _allProxyExtensions;
 
-				_allProxyExtensions = new List<string>();
+				var extensions = new List<string>();
 				foreach (var proxy in Proxies)
 				{
-					_allProxyExtensions.AddUnique(proxy.Extensions);
+					extensions.AddUnique(proxy.Extensions);
 				}
 
-				return _allProxyExtensions;
+				return _allProxyExtensions = extensions;
 			}
 		}
 
