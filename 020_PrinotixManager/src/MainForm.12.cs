@@ -206,7 +206,7 @@ namespace Prinotix.Manager
 		{
 			try
 			{
-				PropertiesClass.PreferencesClass pref = PluginContext.Config?.Properties?.Preferences;
+				Configuration.PropertiesClass.PreferencesClass pref = PluginContext.Config?.Properties?.Preferences;
 				if (pref == null)
 					return false;
 
@@ -404,7 +404,7 @@ namespace Prinotix.Manager
 
 			// Clearing the text of a running search reloads the folder contents.
 			if (string.IsNullOrWhiteSpace(text) && !string.IsNullOrWhiteSpace(_searchText))
-				RefreshFolder(forceReload: true);
+				RefreshFolder(true);
 
 			_searchText = text;
 			_totalSearchResult = 0;
@@ -880,7 +880,7 @@ namespace Prinotix.Manager
 						ExplorerFilesList.AssetCategory = AssetCategory.Scene;
 
 					if (searchClass.Cancelled || string.IsNullOrWhiteSpace(SearchText))
-						FilesList.ShowBrowseMode();
+						ExplorerFilesList.ShowBrowseMode();
 
 					// NOTE: a cancelled search that still holds buffered hits must flush them.
 					if (IsSearching || (searchClass.Cancelled && itemsPortion.Count == 0))

@@ -72,6 +72,9 @@ public sealed partial class MainForm
 
         Logging.Instance.Info($"OS: {Environment.OSVersion}");
         CreateDataBase();
+        // Changes other clients make to a shared (MySQL) catalogue reach the window through its listener.
+        if (PluginContext.DataBase?.DbListener != null)
+            PluginContext.DataBase.DbListener.DataBaseChanged += DbListener_DataBaseChanged;
         Initialize();
     }
 
@@ -115,6 +118,8 @@ public sealed partial class MainForm
         ExplorerFilesList.CacheStart += ListView_CacheStart;
         ExplorerFilesList.CacheComplete += ListView_CacheComplete;
         ExplorerFilesList.InitItemControls += ListView_InitItemControls;
+        ExplorerFilesList.StatusMessageChanged += ExplorerFilesList_StatusMessageChanged;
+        Prinotix.Shared.AssetAI.SendArgumentsFailed += AssetAI_SendArgumentsFailed;
         ExplorerFilesList.AllowDrop = true;
         ExplorerFilesList.DragOver += ExplorerFilesList_DragOver;
         ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
@@ -405,4 +410,104 @@ public sealed partial class MainForm
         ItemDataLoader.ApplyItemData(items, fetched, () => IsClosing);
         CurrentList.Invalidate();
     }
+
+    /// <summary>The category tree's list of recently used assets is read again, and the list too when it shows it.</summary>
+    internal override void RefreshRecentNode(TreeviewAsset catTreeView)
+    {
+        var recent = catTreeView?.Nodes.OfType<RecentAssets>().FirstOrDefault();
+        if (recent == null) return;
+        recent.UpdateNodes(true);
+        if (ExplorerFilesList?.CurrentNode == recent) RefreshFolder(false, false);
+    }
+
+    /// <summary>The search in the box, with its flags, becomes a smart category of the category tree under that name.</summary>
+    internal override void SaveSearchAsSmartCategory(string text)
+    {
+        var tree = CurrentCategoryInfo?.CatTreeView;
+        if (tree == null || string.IsNullOrWhiteSpace(text)) return;
+        var request = SearchRequest.Create(text, PluginContext.Config.Preferences.FilterFlagCurrent, null, null);
+        request.IsSmartCategory = true;
+        long? id = PluginContext.DataBase.GetDbService().AddSmartCategory(text, null, tree.Nodes.Count,
+            Prinotix.Manager.Settings.TreeDataBase.ConvertToDbCategory(tree.Type), request.ToJson());
+        if (id == null) return;
+        var node = new SmartCategory(text) { DbIndex = id.Value, Query = request };
+        tree.Nodes.Add(node);
+        tree.SelectedNode = node;
+    }
+
+    /// <summary>The smart category's search text is edited in a small dialog and stored with it.</summary>
+    internal override void EditSmartCategory(SmartCategory node)
+    {
+        if (node?.Query == null) return;
+        using var dialog = new Form { Text = node.Text, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
+            ClientSize = new Size(360, 64), MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false };
+        var box = new TextBox { Text = node.Query.Text, Location = new Point(8, 8), Width = 344 };
+        var ok = new Prinotix.Forms.Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(196, 34) };
+        var cancel = new Prinotix.Forms.Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(277, 34) };
+        dialog.Controls.AddRange(new Control[] { box, ok, cancel });
+        dialog.AcceptButton = ok;
+        dialog.CancelButton = cancel;
+        if (dialog.ShowDialog(this) != DialogResult.OK || string.IsNullOrWhiteSpace(box.Text)) return;
+        var query = node.Query.Clone();
+        query.Text = box.Text;
+        if (PluginContext.DataBase.GetDbService().SetSmartCategoryQuery(node.DbIndex, query.ToJson()))
+            node.Query = query;
+    }
+
+    /// <summary>Whether one of the two folders holds the other, or they are the same folder.</summary>
+    private static bool OverlapsPath(ShellTreeNode first, ShellTreeNode second)
+    {
+        string a = first?.NodeShell?.ParsingName, b = second?.NodeShell?.ParsingName;
+        if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b)) return false;
+        a = a.TrimEnd('\\', '/') + "\\";
+        b = b.TrimEnd('\\', '/') + "\\";
+        return a.StartsWith(b, StringComparison.OrdinalIgnoreCase) || b.StartsWith(a, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>The list's messages go to the status bar.</summary>
+    private void ExplorerFilesList_StatusMessageChanged(object sender, string message) =>
+        this.InvokeIfNeeded(() => StatusDataPanel?.SetStatusText(message));
+
+    /// <summary>A request the AI indexer could not be sent shows in the status bar.</summary>
+    private void AssetAI_SendArgumentsFailed(string message)
+    {
+        Logging.Instance.Warn(message);
+        this.InvokeIfNeeded(() => StatusDataPanel?.SetStatusText(message));
+    }
+
+    /// <summary>
+    /// The assets 3ds Max misses are looked up by file name in the catalogue; the paths found there are
+    /// handed back (MaxScript keeps the ones that exist).
+    /// </summary>
+    private void MaxScript_SearchDataBaseAssets(object sender, SearchDataBaseAssetsEventArgs e)
+    {
+        var connector = PluginContext.DataBase?.GetDbService()?.DbConnector;
+        if (connector == null) return;
+        var found = new List<string>();
+        foreach (string asset in e.SearchAssets)
+        {
+            string name = AssetPath.GetFileName(asset);
+            if (string.IsNullOrEmpty(name)) continue;
+            var parameters = new List<System.Data.Common.DbParameter> { connector.GetDbParameter("@name", "%" + name) };
+            using var table = connector.GetTable(
+                $"SELECT {VelroRen.Core.Types.Column.Path} FROM {VelroRen.Core.Types.Tables.filedata} WHERE {VelroRen.Core.Types.Column.Path} LIKE @name", parameters);
+            string path = table?.Rows.Cast<System.Data.DataRow>().Select(row => row[0] as string)
+                .FirstOrDefault(candidate => string.Equals(AssetPath.GetFileName(candidate), name, StringComparison.OrdinalIgnoreCase));
+            if (path != null) found.Add(path);
+        }
+        e.ResolvedAssets = found.ToArray();
+    }
+
+    /// <summary>The text of the running search (the field the search box sets).</summary>
+    private string SearchText => _searchText;
+
+    /// <summary>Whether a search is running (the flag the search sets when it starts).</summary>
+    private bool IsSearching
+    {
+        get => _isSearchProcessing;
+        set => _isSearchProcessing = value;
+    }
+
+    /// <summary>Set while the search's results are being filtered.</summary>
+    private bool IsApplyingFilters;
 }
