@@ -29,7 +29,9 @@ namespace Prinotix.Tests.AssetAI
         private static void WithTray(Indexer indexer, Action<TrayApplicationContext, ContextMenu> use)
         {
             string home = Environment.GetEnvironmentVariable("HOME");
+            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("HOME", indexer.Home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             TrayApplicationContext tray = null;
             try
             {
@@ -48,6 +50,7 @@ namespace Prinotix.Tests.AssetAI
             finally
             {
                 Environment.SetEnvironmentVariable("HOME", home);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
                 try { Field<Process>(tray, "mainProcess")?.Kill(); } catch (Exception) { }
             }
         }

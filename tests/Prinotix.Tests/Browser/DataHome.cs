@@ -13,7 +13,7 @@ namespace System.Runtime.CompilerServices
 namespace Prinotix.Tests
 {
     /// <summary>
-    /// The plug-in's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, fixed before
+    /// The user's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, set before
     /// any test runs, since the plug-in fixes its settings root the first time it is asked for. Test runs of other
     /// checkouts on the same machine then keep to their own settings and catalogues.
     /// </summary>
@@ -24,11 +24,7 @@ namespace Prinotix.Tests
         {
             var dataHome = Path.Combine(Path.GetTempPath(), "prinotix-tests", "data-home-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dataHome);
-            var xdgDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-            // Fixed now; programs the tests start keep the user's data folder.
-            RuntimeHelpers.RunClassConstructor(typeof(Shared.PluginPaths).TypeHandle);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgDataHome);
         }
     }
 }
