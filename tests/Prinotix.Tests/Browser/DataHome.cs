@@ -13,8 +13,8 @@ namespace System.Runtime.CompilerServices
 namespace Prinotix.Tests
 {
     /// <summary>
-    /// The user's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, set before
-    /// any test runs, since the plug-in fixes its settings root the first time it is asked for. Test runs of other
+    /// The user's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, set and fixed
+    /// before any test runs, since the plug-in fixes its settings root the first time it is asked for. Test runs of other
     /// checkouts on the same machine then keep to their own settings and catalogues.
     /// </summary>
     internal static class DataHome
@@ -25,6 +25,7 @@ namespace Prinotix.Tests
             var dataHome = Path.Combine(Path.GetTempPath(), "prinotix-tests", "data-home-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            RuntimeHelpers.RunClassConstructor(typeof(Shared.PluginPaths).TypeHandle);
         }
     }
 }
