@@ -29,7 +29,7 @@ namespace Prinotix.Manager.Forms
             var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(12) };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            AddRow(table, Resources.About_VersionLabel, new Label { Text = Product.GetFullName(product, version ?? string.Empty, true), AutoSize = true });
+            AddRow(table, Resources.About_VersionLabel, new Label { Text = Product.GetFullName(product, version ?? string.Empty, License.IsFullVersion(product, false, 0)), AutoSize = true });
             AddRow(table, Resources.About_LocationLabel, new Label { Text = assembliesRoot, AutoSize = true });
             AddRow(table, Resources.About_ModifiedColon, new Label { Text = lastModified.ToString("d"), AutoSize = true });
             AddRow(table, Resources.About_WebsiteLabel, Link(WebInfo.GetProductPage(plugin)));
