@@ -64,10 +64,19 @@ namespace Prinotix.IO
             if (!directory.Exists)
                 return InvalidHandle;
 
-            var entries = directory.EnumerateFileSystemInfos(Path.GetFileName(path)).GetEnumerator();
-            if (!entries.MoveNext())
+            IEnumerator<FileSystemInfo> entries;
+            try
             {
-                entries.Dispose();
+                entries = directory.EnumerateFileSystemInfos(Path.GetFileName(path)).GetEnumerator();
+                if (!entries.MoveNext())
+                {
+                    entries.Dispose();
+                    return InvalidHandle;
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+            {
+                // As kernel32 does, a folder that cannot be listed gives no handle.
                 return InvalidHandle;
             }
 
