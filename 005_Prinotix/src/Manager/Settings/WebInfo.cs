@@ -40,8 +40,8 @@ namespace Prinotix.Manager.Settings
         public static string LoginPage { get { return LOGIN_PAGE; } }
         public static string Registration { get { return REGISTRATION.Replace(SITE, Site); } }
         /// <summary>
-        /// Built from Site, so it follows any change to the site root, unlike the other fixed
-        /// links.
+        /// Built from Site, so it follows any change to the site root, as the promotion and
+        /// registration addresses do; the product page, forum and login links stay fixed.
         /// </summary>
         public static string CheckUpdateUrl { get { return Site + "prinotix-content/plugins/download/check-updates-2021.php"; } }
     }
