@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Text;
 using Plugin = Prinotix.Product.Plugin;
+using POINT = Prinotix.WinApi.Drawing.POINT;
 
 namespace Prinotix.WinApi.Window
 {
@@ -71,13 +72,6 @@ namespace Prinotix.WinApi.Window
             }
             var root = GetAncestor(window.HWnd, GA_ROOT);
             return root == IntPtr.Zero ? window : new SystemWindow(root);
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct POINT
-        {
-            public int X;
-            public int Y;
         }
 
         [DllImport("user32.dll")]
