@@ -7,6 +7,10 @@ namespace Prinotix.Configuration
 	{
 		Enable,
 		AskUser,
-		Disable
+		Disable,
+		// The main window's names for the same modes.
+		Allow = Enable,
+		ConfirmDrop = AskUser,
+		DropOnlyThis = Disable
 	}
 }

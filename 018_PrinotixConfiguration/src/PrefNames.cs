@@ -57,6 +57,8 @@ namespace Prinotix.Configuration
 		LBL_USE_MAPS = BitmapProxyDisable,
 		// The main window's (020) names for the AI search's language and its text filter's threshold.
 		Prinotix_Explorer_AiSearch_TranslateLanguage = AiSearchLanguage,
-		TextFilterMinSimilarity = AiSearchSimilarityPercent
+		TextFilterMinSimilarity = AiSearchSimilarityPercent,
+		SearchLanguage = AiSearchLanguage,
+		SearchUseFolders = AiSearchLanguage
 	}
 }

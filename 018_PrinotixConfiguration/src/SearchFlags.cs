@@ -7,7 +7,7 @@ namespace Prinotix.Configuration
 	/// 33026.
 	/// </summary>
 	[Flags]
-	public enum SearchFlags
+	public enum SearchFlags : long
 	{
 		None = 1 << 0,
 		AND = 1 << 1,
@@ -49,6 +49,13 @@ namespace Prinotix.Configuration
 		// The relink's and the asset tracking window's file searches (020).
 		DontPromptForCaching = 1 << 29,
 		FileAttributes = 1 << 30,
+		// The main window's search scopes: the shown folder, the selected catalogue, the subfolders of
+		// the selected folder; and its searches started from outside (the host, the posterized colour search).
+		CurrentFolder = 1L << 31,
+		SelectedDb = 1L << 32,
+		IsSubdirsSearch = 1L << 33,
+		ExternalSearch = 1L << 34,
+		SearchPosterized = 1L << 35,
 		And = AND,
 		Or = OR,
 		Name = FileName,
@@ -76,5 +83,8 @@ namespace Prinotix.Configuration
 		Continuous,
 		FinalOnly,
 		Disabled,
+		// The main window's names.
+		SearchContinuous = Continuous,
+		Result = FinalOnly,
 	}
 }

@@ -42,7 +42,7 @@ namespace Prinotix.Manager
             TreeView = treeView;
             CatTreeView = catTreeView;
             NodeCurrent = null;
-            ListViewType = Forms.ListViewType.Details;
+            ListViewType = Prinotix.Forms.ListViewType.Details;
             selectedIndexes = Array.Empty<int>();
             FilterPanel = filterPanel;
             FilterPanelCategory = filterPanelCategory;
@@ -80,7 +80,7 @@ namespace Prinotix.Manager
                             int index = historyList.IndexOf(pathInfo);
                             node.Text = e.Label;
 
-                            PathInfo info = new PathInfo(node, e.Node.TreeView);
+                            PathInfo info = new PathInfo(node, (TreeViewBase)e.Node.TreeView);
 
                             string path = string.Empty;
                             if (e.Node.Level == 0)
@@ -284,7 +284,7 @@ namespace Prinotix.Manager
 
             if (NodeCurrent != null)
             {
-                listView.Navigate(NodeCurrent, true, true);
+                listView.Navigate((FolderBase)NodeCurrent, true, true);
             }
             else if (!IsInitialized && _property.Config.Explorer.RestoreLastFolder && !SessionState.PreviousSessionCrashed && !string.IsNullOrWhiteSpace(History.LastPath.FullPath))
             {
@@ -353,7 +353,7 @@ namespace Prinotix.Manager
                         selectedItems = GetSelectedItems(TreeView.ListView);
                     }
 
-                    lastNodes = new PathInfo[] { new PathInfo(lastNode, lastNode.TreeView, selectedItems) };
+                    lastNodes = new PathInfo[] { new PathInfo(lastNode, (TreeViewBase)lastNode.TreeView, selectedItems) };
                 }
                 else
                 {

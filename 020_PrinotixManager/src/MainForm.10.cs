@@ -20,7 +20,7 @@ using Prinotix.Manager.ToolStripStatus;
 using Prinotix.MaxBindings;
 using Prinotix.Thumbnail.InteractiveRender;
 using VelroRen.Core.Types;
-using AssetFilters = Prinotix.Manager.Assets.Tracking.AssetFilters;
+using AssetFilters = Prinotix.Manager.AssetFilters;
 
 namespace Prinotix.Manager
 {

@@ -589,7 +589,7 @@ namespace Prinotix.Manager
         /// </summary>
         private IEnumerable<long> CollectMatchingVisibleItemIds(
             IEnumerable<IEnumerable<FileColorInfo>> colorGroups,
-            Prinotix.Manager.SearchEngine.Extensions.ColorSearcher.Parameters colorParameters)
+            ColorSearcher.Parameters colorParameters)
         {
             var ids = new List<long>();
             var allItems = ExplorerFilesList?.GetAllItems(false);

@@ -146,7 +146,7 @@ namespace Prinotix.Manager
                         SetLabelWithWarning(lblIndexing, Resources.MainForm_Items);
                     if (itemsPortion != null)
                     {
-                        foreach (var item in itemsPortion.TakeToFlush())
+                        foreach (var item in itemsPortion.Flush())
                             ProcessItem(item);
                     }
                 }
@@ -533,7 +533,7 @@ namespace Prinotix.Manager
             get
             {
                 if (Disposing || IsDisposed) return null;
-                return this.InvokeIfNeeded(() =>
+                return this.InvokeIfNeeded<ListViewBase>(() =>
                 {
                     if (Disposing || IsDisposed) return null;
                     if (AssetFilesList == null || _PanelSwichTab.SelectedTab == _Tab3DExplorer)

@@ -532,7 +532,7 @@ public sealed partial class MainForm : MainFormBase
 			if (IsAllowAddLibrary(section, out string _))
 			{
 				string text = "Chaos Cosmos";
-				FolderBase parentNode = ((NewCatalog)CommandManager.GetCommand(_treeview.Plugin, CommandNames.NewCatalog)).AddNode(_treeview, null, text);
+				FolderBase parentNode = ((NewCatalog)CommandManager.GetCommand(_treeview.Plugin, CommandNames.NewCatalog)).AddNode(_treeview, null, text, false);
 				ProcessAssetLibrary(section, parentNode);
 			}
 		}

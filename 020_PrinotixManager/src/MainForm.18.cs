@@ -17,6 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using StatusDataPanel = Prinotix.Manager.ToolStripStatus.StatusData;
 
 namespace Prinotix.Manager
 {
@@ -450,7 +451,7 @@ namespace Prinotix.Manager
 							}
 							else
 							{
-								applied &= this.owner.PluginContext.DataBase.RefreshAiCategories(treeviewAsset, categoryTable, this.e.CategoriesWithFiles, ref nodesAddedRemoved);
+								applied &= this.owner.PluginContext.DataBase.RefreshAiCategories(treeviewAsset, categoryTable, this.e.CategoriesWithFiles, out nodesAddedRemoved);
 								// After nodes are added or removed, cached child-node data is
 								// rebuilt from the full node list.
 								if (nodesAddedRemoved)

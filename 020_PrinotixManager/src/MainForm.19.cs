@@ -101,7 +101,7 @@ namespace Prinotix.Manager
                         {
                             // isListView is true only for the chunk that empties the buffer, so
                             // only the last insert of the drain is flagged that way.
-                            AddItemsToListView(items, searchClass, isListView: itemsPortion.Count == 0, disableAutoPreview: true);
+                            AddItemsToListView(items, searchClass, itemsPortion.Count == 0, true);
                         }
 
                         if (itemsPortion.Count > 0)
@@ -125,7 +125,7 @@ namespace Prinotix.Manager
                 }
                 else if (!isFinished) 
                 {
-                    var items = await AddSearchItemsOffUiAsync(Array.Empty<object>(), assetCategory: CurrentTreeView.Type, searchClass);
+                    var items = await AddSearchItemsOffUiAsync(Array.Empty<object>(), CurrentTreeView.Type, searchClass);
 
                     if (IsClosing || _searchId != searchClass.SearchId)
                     {
@@ -135,7 +135,7 @@ namespace Prinotix.Manager
                     isFinished = items == null;
                     if (!isFinished && items.Count > 0 && _searchId == searchClass.SearchId)
                     {
-                        AddItemsToListView(items, searchClass, isListView: true, disableAutoPreview: true);
+                        AddItemsToListView(items, searchClass, true, true);
                     }
                 }
 
@@ -488,7 +488,7 @@ namespace Prinotix.Manager
                         isFinished = items == null;
                         if (!isFinished && items.Count > 0 && !searchClass.Cancelled)
                         {
-                            AddItemsToListView(items, searchClass, isListView: false, disableAutoPreview: true);
+                            AddItemsToListView(items, searchClass, false, true);
                         }
 
                         if (itemsPortion.Count > 0)
@@ -509,7 +509,7 @@ namespace Prinotix.Manager
                 }
                 else if (!isFinished) // add empty item for search finished
                 {
-                    var items = await AddSearchItemsOffUiAsync(Array.Empty<object>(), assetCategory: CurrentTreeView.Type, searchClass);
+                    var items = await AddSearchItemsOffUiAsync(Array.Empty<object>(), CurrentTreeView.Type, searchClass);
 
                     if (IsClosing || _searchId != searchClass.SearchId)
                     {
@@ -519,7 +519,7 @@ namespace Prinotix.Manager
                     isFinished = items == null;
                     if (!isFinished && items.Count > 0 && !searchClass.Cancelled)
                     {
-                        AddItemsToListView(items, searchClass, isListView: false, disableAutoPreview: true);
+                        AddItemsToListView(items, searchClass, false, true);
                     }
                 }
 

@@ -515,7 +515,7 @@ public sealed partial class MainForm : MainFormBase
 
 
         // stop possibly started animation
-        if (animator != null && animator.IsActive)
+        if (animator != null && animator.IsRunning)
         {
             if (animator.Target is ListItemBase imgItem)
             {
@@ -591,7 +591,7 @@ public sealed partial class MainForm : MainFormBase
             {
                 if (senderList.SelectedIndices.Count == 1)
                 {
-                    OpenViewport3DWindow(senderList.GetSelectedItem(0) as ListItemBase);
+                    OpenViewport3DWindow(senderList.GetSelectedItem(0) as ListItemBase, false);
                 }
 
                 return;
@@ -684,7 +684,7 @@ public sealed partial class MainForm : MainFormBase
             if (!internalCheck && UserCustomizeInterface != null)
             {
                 InterfaceElement element = UserCustomizeInterface.GetInterfaceElement(e.KeyData);
-                if (element?.CommandName is MaxScriptCommands commandName)
+                if (element.CommandName is MaxScriptCommands commandName)
                 {
                     if (element.Shortcut.Key == e.KeyData)
                     {
@@ -705,13 +705,13 @@ public sealed partial class MainForm : MainFormBase
                 }
 
                 // execute programms by shortcut
-                if (!internalCheck && element != null && element.IsProgramm)
+                if (!internalCheck && element.IsProgramm)
                 {
                     // External programs are launched with the focused item's path as a quoted
                     // argument; nothing is launched without a focused file, but the key is still
                     // consumed.
                     ShellData selectedFile = ((ListItemBase)CurrentList.FocusedItem)?.Shell;
-                    Programm programm = UserCustomizeInterface.AllProgramms.FirstOrDefault(p => AssetPath.IsPathEquals(element?.Path, p?.Path));
+                    Programm programm = UserCustomizeInterface.AllProgramms.FirstOrDefault(p => AssetPath.IsPathEquals(element.Path, p?.Path));
                     if (programm != null && File.Exists(programm.Path))
                     {
                         if (selectedFile != null)

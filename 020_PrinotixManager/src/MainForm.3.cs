@@ -38,6 +38,8 @@ using Button = System.Windows.Forms.Button;
 using AssetFile = Prinotix.IO.AssetFile;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
 using Tables = VelroRen.Core.Types.Tables;
+using ApplicationOptions = VelroRen.Core.OptionId;
+using ListItemWithControls = Prinotix.Manager.ShellControls.ListItemBase;
 
 
 namespace Prinotix.Manager

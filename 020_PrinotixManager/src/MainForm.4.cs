@@ -384,7 +384,7 @@ namespace Prinotix.Manager
                     // The dialog result is read right after Show, which relies on the form showing
                     // modally.
                     dropConfirm.Show(this);
-                    return dropConfirm.DialogResult == DialogResult.Yes;
+                    return dropConfirm.DialogResult is DialogResult.Yes;
                 }
                 finally
                 {

@@ -16,7 +16,6 @@ using Prinotix.Manager.Localization;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.TreeViewData;
-using static Prinotix.Manager.Win32;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePacks.Shell;
 using Microsoft.WindowsAPICodePacks.Shell.PropertySystem;
@@ -77,7 +76,7 @@ namespace Prinotix.Manager {
 
             int num = default;
             List<string> files = default;
-            Prinotix.IO.Shell.ArchiveHelper.ExtractPolicy tempArchiveExtractPolicy = default;
+            Prinotix.Configuration.ExtractPolicy tempArchiveExtractPolicy = default;
             bool userCancelled = false;
             string[] output = default;
 

@@ -598,7 +598,7 @@ public sealed partial class MainForm : MainFormBase
             else
             {
                 PluginContext.Config.Preferences.FilterFlagCurrent &= ~SearchFlags.AiSearch;
-                ClearAiTextFilter(clearTextBox: false);
+                ClearAiTextFilter(false);
             }
 
             if (PluginContext.Config.Preferences.FilterFlag.HasFlag(SearchFlags.CurrentFolder))
@@ -636,7 +636,7 @@ public sealed partial class MainForm : MainFormBase
                 return;
 
             HashSet<ListViewItem> activeSet = new HashSet<ListViewItem>(data.Rest.Item1);
-            FilterMetaCacheCollector metaCache = new FilterMetaCacheCollector(PluginContext, buildHnswIndex: false);
+            FilterMetaCacheCollector metaCache = new FilterMetaCacheCollector(PluginContext, false);
 
             List<ListViewItem> showBatch = new List<ListViewItem>();
             Stopwatch swRedraw = Stopwatch.StartNew();
@@ -772,7 +772,7 @@ public sealed partial class MainForm : MainFormBase
                 // active or the list is empty.
                 if (PluginContext.Config.UISettings.AutoShowCategoryFrame && categoryInfo.FilterPanelCategory != null)
                 {
-                    categoryInfo.FilterPanelCategory.CategoryVisible = PluginContext.Config.AssetFilters.IsCategoryFilterEnabled() || ExplorerFilesList.ItemCount == 0;
+                    categoryInfo.FilterPanelCategory.Visible = PluginContext.Config.AssetFilters.IsFilterCategories() || ExplorerFilesList.ItemCount == 0;
                 }
             });
         }

@@ -37,9 +37,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Schema;
 using MouseButtons = System.Windows.Forms.MouseButtons;
-using Screen = Prinotix.Manager.Helpers.Screen;
-using SearchFlags = SharpFont.SearchFlags;
-using StringExtension = Prinotix.Extensions.StringExtension;
 
 namespace Prinotix.Manager;
 
@@ -110,7 +107,7 @@ public sealed partial class MainForm : MainFormBase
             }
         }
 
-        FilterMetaCacheCollector metaCache = new(this.PluginContext, isAdd: false);
+        FilterMetaCacheCollector metaCache = new(this.PluginContext, false);
         List<ListItemBase> values = new(e.Items);
         // Above TIME_SORT items only the first TIME_SORT are filtered now. The queued ApplyFilters
         // pass then handles the full set once the UI thread is free, so a large folder does not
@@ -404,7 +401,7 @@ public sealed partial class MainForm : MainFormBase
                                     (e.NextNode is not null &&
                                      e.NextNode is not Favorites &&
                                      !e.NextNode.Flags.HasAnyEnum(NodeFlags.Searching));
-            UpdateSearch(forceUpdateMaterialLibs: false, updateSourceList: updateSourceList, navigate: true);
+            UpdateSearch(false, updateSourceList, true);
             if (!e.Cancel && CurrentTreeView is not null && CurrentCategoryInfo.History is not null)
             {
                 if (e.NextNode is not null)
@@ -438,7 +435,7 @@ public sealed partial class MainForm : MainFormBase
                         }
                         else
                         {
-                            this.PluginContext.Config.Extensions.TextureExcludes.UpdateExtensions();
+                            this.PluginContext.Config.Extensions.TextureExcludes.UpdateExtensions(string.Empty);
                         }
                     }
                     else

@@ -51,6 +51,7 @@ using System.Runtime.Versioning;
 using System.Security.Policy;
 using System.Threading;
 using System.Windows.Forms;
+using Category = Prinotix.Manager.AssetFilters.Category;
 
 
 #endregion

@@ -34,6 +34,22 @@ public sealed partial class MainForm
     /// </summary>
     public MainForm(int plugin) : base((Plugin)plugin)
     {
+        _loadedScripts = new List<string>();
+        processedlistItems = new List<ListViewItem>();
+        _pendingDataRows = new List<System.Data.DataRow>();
+        _debounceLock = new object();
+        _searchBatchLock = new object();
+        aitypes = new[] { VelroRen.Core.Types.DirectoryType.AiFavorites, VelroRen.Core.Types.DirectoryType.AiMaterialFavorites,
+            VelroRen.Core.Types.DirectoryType.AiKeyWord, VelroRen.Core.Types.DirectoryType.AiStyles };
+        _lastClassifyFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        _demoOffer = new Forms.DemoOffer();
+        unverifiedFiles = new Prinotix.Classes.Extensions.ThreadSafeList<string>();
+        itemsPortion = new Prinotix.Classes.Extensions.ThreadSafeList<object>();
+        _waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+        _waitHandleImage = new EventWaitHandle(false, EventResetMode.ManualReset);
+        resetFiltersLabel = ListMessageLabel(Localization.Properties.Resources.InitControls_ResetFilters, true);
+        nothingFoundLabel = ListMessageLabel(Localization.Properties.Resources.InitControls_NothingFound, false);
+        archiveProblemLabel = ListMessageLabel(string.Empty, false);
         FormHide = true;
         CheckSettings();
         InitializeComponent();
@@ -72,11 +88,32 @@ public sealed partial class MainForm
 
         Logging.Instance.Info($"OS: {Environment.OSVersion}");
         CreateDataBase();
-        // Changes other clients make to a shared (MySQL) catalogue reach the window through its listener.
+        // Changes other clients make to a shared (MySQL) catalogue, and the AI indexer's new categories,
+        // reach the window through the catalogue's listener.
+        if (PluginContext.DataBase != null)
+            PluginContext.DataBase.DataBaseChanged += DataBase_DataBaseChanged;
         if (PluginContext.DataBase?.DbListener != null)
-            PluginContext.DataBase.DbListener.DataBaseChanged += DbListener_DataBaseChanged;
+            PluginContext.DataBase.DbListener.AiCategoriesChanged += DbListener_AiCategoriesChanged;
         Initialize();
+        foreach (var label in new[] { resetFiltersLabel, nothingFoundLabel, archiveProblemLabel })
+            ExplorerFilesList?.Controls.Add(label);
+        resetFiltersLabel.Click += (sender, e) => ClearFilters();
     }
+
+    /// <summary>
+    /// A message the list shows over its empty area (nothing found, reset the filters, an archive that cannot be
+    /// read); a link when it can be clicked. Hidden until the list needs it.
+    /// </summary>
+    private static Prinotix.Forms.Label ListMessageLabel(string text, bool link) => new Prinotix.Forms.Label
+    {
+        Text = text,
+        AutoSize = true,
+        Visible = false,
+        Location = new Point(24, 48),
+        Underline = link,
+        Cursor = link ? Cursors.Hand : Cursors.Default,
+        ForeColor = link ? Prinotix.Forms.VisualStyles.ColorTheme.GetLinkColor() : Prinotix.Forms.VisualStyles.ColorTheme.ForeColor,
+    };
 
     /// <summary>
     /// Builds each category tab's tree (tab i holds the AssetCategory in its Tag) with the shared
@@ -124,6 +161,15 @@ public sealed partial class MainForm
         ExplorerFilesList.DragOver += ExplorerFilesList_DragOver;
         ExplorerFilesList.DragDrop += ExplorerFilesList_DragDrop;
         ExplorerFilesList.DragLeave += ExplorerFilesList_DragLeave;
+        ExplorerFilesList.DragToTargetItem += ExplorerFilesList_DragToTargetItem;
+        ExplorerFilesList.ItemControlDraw += ExplorerFilesList_ItemControlDraw;
+        ExplorerFilesList.LockedItemAccessed += ExplorerFilesList_LockedItemAccessed;
+        DragDropHandler.HandleDropEvent += DragDropHandler_HandleDropEvent;
+        MaterialPreviewUpscaleHook.PreviewNeedsUpscale += MaterialPreviewUpscaleHook_PreviewNeedsUpscale;
+        MaxScript.RenderPreview += MaxScript_RenderPreview;
+        MaxScript.DragDropMaterialsItems += MaxScript_DragDropMaterialsItems;
+        MaxScript.CreateTexture += MaxScript_CreateTexture;
+        MaxScript.ReclassifyFiles += MaxScript_ReclassifyFiles;
         MaxScript.RenderMaterialPreview += MaxScript_RenderMaterialPreview;
         // The scene commands and the gallery's database hooks (OnHandleDestroyed removes them).
         MaxScript.MergeModels += MaxScript_MergeModels;
@@ -382,7 +428,7 @@ public sealed partial class MainForm
     }
 
     /// <summary>The item's badges, built now (filters that read them need them before the list draws the item).</summary>
-    private void InitItemControls(ListItemBase item, ItemControlType? itemType = null) =>
+    private void InitItemControls(ListItemBase item, Prinotix.Manager.AssetData.ItemData data = null) =>
         ListView_InitItemControls(item.ListView, new ItemControlEventArgs(item, null));
 
     /// <summary>A rendered frame of the model being played is shown as its item's picture.</summary>

@@ -365,7 +365,7 @@ namespace Prinotix.Manager
                         // runs after that, so the database write sees the new parent.
                         node.Remove();
                         demoCatalog.Nodes.Add(node);
-                        PluginContext.DataBase.MoveNode(node);
+                        PluginContext.DataBase.MoveNode(node, oldPath);
                         // Owner-scoped subtree re-key (owner == moved root); the
                         // old root is passed explicitly.
                         TreeNodesData.Rename(node, node.DbIndex, oldRootId, node.FullPath, oldPath);

@@ -34,7 +34,7 @@ using SettingsBase = Prinotix.Configuration.SettingsBase;
 
 namespace Prinotix.Manager
 {
-	public abstract class MainFormBase : Prinotix.Forms.MetroForm, IMainForm
+	public abstract partial class MainFormBase : Prinotix.Forms.MetroForm, IMainForm
 	{
 		public Prinotix.Product.Plugin Plugin { get; private set; }
 

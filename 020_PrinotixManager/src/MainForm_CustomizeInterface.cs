@@ -29,6 +29,7 @@ namespace Prinotix.Manager
     using static Prinotix.Product;
     using Prinotix.Settings;
     using Microsoft.WindowsAPICodePacks.Shell;
+    using DownloadDemo = Prinotix.Manager.Install.DownloadDemo;
 
     public sealed partial class MainForm : MainFormBase
     {
@@ -362,8 +363,8 @@ namespace Prinotix.Manager
                 return;
             }
 
-            ItemMeta.GetMeta -= ItemMeta_GetMeta;
-            ItemMeta.GetMeta += ItemMeta_GetMeta;
+            Prinotix.IO.ItemMeta.GetMeta -= ItemMeta_GetMeta;
+            Prinotix.IO.ItemMeta.GetMeta += ItemMeta_GetMeta;
 
             var listView = (ShellListView)sender;
             listView.ClearItems();
@@ -481,9 +482,9 @@ namespace Prinotix.Manager
                         item.ItemData.ThumbFile = asset.Thumbnail;
                         item.ItemData.UpdateDescription(asset.Description, false);
 
-                        var itemMeta = new ItemMeta(asset.Path)
+                        var itemMeta = new Prinotix.IO.ItemMeta(asset.Path)
                         {
-                            Source = ItemMeta.MetaSource.Data
+                            Source = Prinotix.IO.ItemMeta.MetaSource.Data
                         };
 
                         itemMeta.Update(asset.Description);
@@ -619,7 +620,7 @@ namespace Prinotix.Manager
 
         private void ItemMeta_GetMeta(object sender, EventArgs e)
         {
-            var itemMeta = (ItemMeta)sender;
+            var itemMeta = (Prinotix.IO.ItemMeta)sender;
 
             if (itemMeta == null)
             {

@@ -6,6 +6,8 @@ using System.IO;
 
 namespace Prinotix.Manager
 {
+    using Asset = Prinotix.Manager.Assets.DemoAssets.Asset;
+
     public class MaxFileDemoInfo : MaxFileInfo
     {
         public MaxFileDemoInfo(string filePath)

@@ -523,7 +523,7 @@ namespace Prinotix.Manager
                             throw new InvalidDataException($"{Logging.GetCurrentMethod()} can't add material node {currentFolder} to database");
                         }
 
-                        _properties.DataBase.AddMaterials(new[] { materialItem }, currentFolder, rendererClass: Renderers.MeditRend);
+                        _properties.DataBase.AddMaterials(new[] { materialItem }, currentFolder, Renderers.MeditRend);
                     }
                 }
 

@@ -274,7 +274,7 @@ namespace Prinotix.Manager
         /// image can be taken over by the view or disposed here. In the AnimatedPicture and Media
         /// cases it is kept and shown, so callers must not dispose it after the call.
         /// </summary>
-        public void Update(string file, Image image)
+        public void Update(string file, Image image = null)
         {
             var previousMedia = CurrentMedia;
 

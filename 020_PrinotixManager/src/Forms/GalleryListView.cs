@@ -11,6 +11,7 @@ using Prinotix.Forms;
 using static Prinotix.Manager.PluginContext;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Thumbnail;
+using ListItemWithControls = Prinotix.Manager.ShellControls.ListItemBase;
 
 namespace Prinotix.Manager.Forms;
 
@@ -302,7 +303,7 @@ public sealed class GalleryListView : ShellListView
 				}
 				if (this.FindForm() is MainFormBase mainFormBase)
 				{
-					Prinotix.Forms.ShellControls.DragData dragData = new Prinotix.Forms.ShellControls.DragData(null, list2, true);
+					Prinotix.Forms.ShellControls.DragData dragData = new Prinotix.Forms.ShellControls.DragData((Prinotix.Forms.ShellControls.ShellTreeNode)null, list2, true);
 					// The DragData is stored in the drag data so that later drag stages can read
 					// the wrapped items.
 					e.Data.SetData(dragData);

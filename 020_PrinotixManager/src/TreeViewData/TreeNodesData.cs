@@ -34,7 +34,7 @@ using Prinotix.Manager.Localization.Properties;
 /// the per-category hidden-folder list and the wildcard regexes built from that list. The cache is
 /// keyed by path (case-insensitive), root db index and tree type.
 /// </summary>
-public class TreeNodesData
+public partial class TreeNodesData
 {
     private readonly ImageList _nodesCustomImageList = new ImageList();
     private string _rootPath;

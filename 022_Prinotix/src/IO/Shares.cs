@@ -40,7 +40,9 @@ namespace Prinotix.IO
                 Unknown = 1 << 0,
                 Local = 1 << 1,
                 Network = 1 << 2,
-                Mapped = 1 << 3
+                Mapped = 1 << 3,
+                // The main window's name for a drive of this machine.
+                Fixed = Local
             }
 
             public static Type GetDriveType(string path)

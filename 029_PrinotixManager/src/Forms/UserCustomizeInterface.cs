@@ -95,7 +95,7 @@ namespace Prinotix.Manager.Forms {
 
     }
 
-    public class UserCustomizeInterface {
+    public partial class UserCustomizeInterface {
         private readonly string _settingsPath;
         private readonly List<InterfaceElement> _interfaceElements;
 

@@ -26,7 +26,7 @@ using MaterialMerge = Prinotix.Configuration.MaterialMerge;
 
 namespace Prinotix.Manager
 {
-    public sealed class Configuration
+    public sealed partial class Configuration
     {
         public static event PropertyChangedEventHandler PropertyChanged;
 

@@ -30,7 +30,12 @@ namespace Prinotix.Manager
             MergeOptions,
             PlaceOption,
             CustomExcludeExpression,
-            SetupPivotPoint
+            SetupPivotPoint,
+            // The main window's names.
+            PanelOptionsChanged = MergeOptions,
+            PlaceOptionChanged = PlaceOption,
+            RequestEditCustomExclude = CustomExcludeExpression,
+            RequestSetupPivot = SetupPivotPoint
         }
 
         public sealed class NotificationEventArgs : EventArgs

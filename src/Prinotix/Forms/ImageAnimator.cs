@@ -123,14 +123,14 @@ namespace Prinotix.Forms
                 image.Dispose();
         }
 
-        public void AddImages(IEnumerable<Image> images, bool clear)
+        public void AddImages(IEnumerable<Image> images, bool clear, bool copy = false)
         {
             if (clear)
                 Clear();
             foreach (var image in images)
             {
                 if (image != null)
-                    _images.Add(image);
+                    _images.Add(copy ? new Bitmap(image) : image);
             }
         }
 

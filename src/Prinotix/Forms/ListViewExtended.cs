@@ -22,6 +22,8 @@ namespace Prinotix.Forms
         [DefaultValue(false)]
         public bool SelectByKeyBoard { get; set; }
 
+        public ListViewItem GetFocusedItem() => FocusedItem;
+
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             base.OnKeyPress(e);

@@ -109,6 +109,13 @@ namespace Prinotix.Forms
             base.Show(text, window, x, y);
         }
 
+        /// <summary>Shows the tool strip item's tooltip text below it.</summary>
+        public void Show(ToolStripItem item)
+        {
+            if (item?.Owner != null && !string.IsNullOrEmpty(item.ToolTipText))
+                Show(item.ToolTipText, item.Owner, item.Bounds.Left, item.Bounds.Bottom);
+        }
+
         public new void Hide(IWin32Window window)
         {
             Visible = false;

@@ -19,6 +19,7 @@ public enum SQLType
     UNK = Unknown,
     Undefined = Unknown,
     Sqlite = SQLite,
+    SQLite3 = SQLite,
     MySql = MySQL,
     Server = MySQL,
     SQLServer = MySQL,

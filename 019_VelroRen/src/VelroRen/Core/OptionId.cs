@@ -21,4 +21,5 @@ public enum OptionId
     DbVersion = version,
     ConnectOptions = LastAttach,
     AssetAI = Classifier,
+    CachePath = cache,
 }

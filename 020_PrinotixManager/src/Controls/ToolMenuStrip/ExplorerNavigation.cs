@@ -32,7 +32,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             _properties = properties;
             AddressComboBox = new AddressComboBox { Dock = DockStyle.Fill, Name = "AddressComboBox" };
             _searchStrip = new SearchToolStrip { Dock = DockStyle.Right, GripStyle = ToolStripGripStyle.Hidden, Name = "SearchToolStrip" };
-            OpenFileDropDown = new ToolStripDropDownButton(Resources.ExplorerNavigation_OpenFileCaption) { Name = "OpenFileDropDown" };
+            OpenFileDropDown = new ToolStripSplitButton(Resources.ExplorerNavigation_OpenFileCaption) { Name = "OpenFileDropDown" };
             _openStrip = new ToolStripEx { Dock = DockStyle.Left, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true };
             _openStrip.Items.AddRange(new ToolStripItem[] { _back, _forward, OpenFileDropDown });
             _back.Click += (sender, e) => _mainForm?.ExplorerFilesList?.NavigateHistory(-1);
@@ -53,7 +53,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
         public AddressComboBox AddressComboBox { get; }
 
-        public ToolStripDropDownButton OpenFileDropDown { get; }
+        public ToolStripSplitButton OpenFileDropDown { get; }
 
         /// <summary>Checked while a search started from the box shows its results.</summary>
         public ToolStripSplitButtonEx SearchButton => _searchStrip.SearchButton;

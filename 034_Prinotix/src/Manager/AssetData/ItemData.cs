@@ -32,7 +32,7 @@ namespace Prinotix.Manager.AssetData
     /// thumbnail source are filled lazily from the plugin database and cached here until a flag
     /// update or UpdateData clears them.
     /// </summary>
-    public class ItemData
+    public partial class ItemData
     {
         private readonly ListItemBase _item;
         /// <summary>

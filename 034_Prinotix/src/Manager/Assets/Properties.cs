@@ -521,7 +521,14 @@ namespace Prinotix.Manager.Assets
             Color = 1 << 9,
             OutputMap = 1 << 10,
             Node = 1 << 11,
-            Sceneutilitypreset = 1 << 12
+            Sceneutilitypreset = 1 << 12,
+            // Material classes the main window treats apart (not rendered, not upscaled, maps skipped).
+            Manager = 1 << 13,
+            Scene = 1 << 14,
+            Composite = 1 << 15,
+            Corona = 1 << 16,
+            VR_Displacement = 1 << 17,
+            VR_Normal = 1 << 18
         }
 
         public class Material

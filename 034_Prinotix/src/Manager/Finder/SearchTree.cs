@@ -24,7 +24,7 @@ using SearchFlags = Prinotix.Configuration.SearchFlags;
 
 namespace Prinotix.Manager.Finder
 {
-    public sealed class SearchTree : SearchBase<ShellTreeNode>
+    public sealed partial class SearchTree : SearchBase<ShellTreeNode>
     {
         public static float EmbeddingMinSimilarity { get; set; } = 0.70f;
         public static long EmbeddingScoreMargin = 1000;

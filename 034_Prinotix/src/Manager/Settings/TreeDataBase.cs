@@ -40,7 +40,7 @@ using Tables = VelroRen.Core.Types.Tables;
 
 namespace Prinotix.Manager.Settings
 {
-    public sealed class TreeDataBase
+    public sealed partial class TreeDataBase
     {
         /// <summary>
         /// Serializes every preview write with every preview deletion. A delete bumps the epochs

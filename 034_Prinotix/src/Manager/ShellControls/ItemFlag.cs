@@ -8,5 +8,6 @@ public enum ItemFlag
     No,
     // The favourites command's names.
     True = Yes,
-    False = No
+    False = No,
+    Enabled = Yes
 }

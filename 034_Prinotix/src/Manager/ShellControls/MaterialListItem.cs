@@ -16,7 +16,7 @@ namespace Prinotix.Manager.ShellControls
 	/// <summary>
 	/// List item representing a material.
 	/// </summary>
-	public sealed class MaterialListItem : ListItemBase, IDataBaseItem
+	public sealed partial class MaterialListItem : ListItemBase, IDataBaseItem
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="MaterialListItem"/> class.

@@ -32,7 +32,7 @@ namespace Prinotix.Manager.ShellControls {
     /// favourites, filters them, and drives drag and drop with an animated hint drawn over the
     /// hovered item.
     /// </summary>
-    public class ShellListView : ListViewBase
+    public partial class ShellListView : ListViewBase
     {
         private ListItemBase _hoveredItem;
 

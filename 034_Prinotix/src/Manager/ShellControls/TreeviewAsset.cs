@@ -27,7 +27,7 @@ using Prinotix.Forms.WinApi;
 namespace Prinotix.Manager.ShellControls
 {
     using Prinotix.Resources.Properties;
-    public class TreeviewAsset : TreeViewBase
+    public partial class TreeviewAsset : TreeViewBase
     {
         [DllImport("user32.dll", EntryPoint = "SendMessage")]
         private static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);

@@ -49,7 +49,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			Clear = Remove,
 			Setup = Dialog,
 			// The duplicate check of the colours panel.
-			Include,
+			Include = FindSimilarByColor + 1,
 		}
 
 		public enum PathType
@@ -58,6 +58,9 @@ namespace Prinotix.Manager.ToolStripStatus
 			CopyClipBoard,
 			ShowInExplorer,
 			ShowInManager,
+			// The main window's names.
+			Name = CopyClipBoard,
+			Path = ShowInExplorer,
 		}
 
 
@@ -82,6 +85,8 @@ namespace Prinotix.Manager.ToolStripStatus
 			ColorLabels = 1 << 2,
 			Colors = 1 << 3,
 			All = Categories | Materials | ColorLabels | Colors,
+			// The main window's name for the panels of one shell item.
+			ShellObject = All,
 		}
 
 

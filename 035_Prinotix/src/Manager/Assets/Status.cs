@@ -14,5 +14,9 @@ namespace Prinotix.Manager.Assets
         Restricted,
         // An asset in the temporary folder (the path resolver keeps only these).
         TemporaryFile,
+        // The main window's states of a list item: still loading, not yet checked, a demo asset.
+        Load,
+        Unchecked,
+        Released,
     }
 }

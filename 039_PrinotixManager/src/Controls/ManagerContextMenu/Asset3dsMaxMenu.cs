@@ -59,14 +59,12 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             XRefScenesDialogMenuItem.AddCommand(new XRefScenesDialog(plugin, treeView));
             ShowMapsMenuItem.AddCommand(new XRefSetCurrent(plugin, treeView));
 
-            // The null check comes only here because treeView.ListView is read on the next line. A
-            // parent of the wrong type therefore fails after the menu and the earlier commands are
-            // already set up.
+            // The null check comes only here, so a parent of the wrong type fails after the menu and
+            // the earlier commands are already set up.
             if (treeView == null)
                 throw new NullReferenceException("parent");
 
-            // This command gets the tree's inner list view, not the tree itself like the others.
-            browseInPMExplorerToolStripMenuItem.AddCommand(new XRefBrowseInPmExplorer(plugin, treeView.ListView));
+            browseInPMExplorerToolStripMenuItem.AddCommand(new XRefBrowseInPmExplorer(plugin, treeView));
 
             RevealinWindowsExplorerMenuItem.AddCommand(new BrowseInWindowsExplorer(plugin, treeView));
         }

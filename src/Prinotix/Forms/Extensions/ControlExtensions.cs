@@ -68,12 +68,15 @@ namespace Prinotix.Forms.Extensions
         }
 
         /// <summary>
-        /// Resumes every control still suspended, for example after an error left one paused.
+        /// Resumes every control still suspended, for example after an error left one paused, and
+        /// gives how many there were.
         /// </summary>
-        public static void ResumePendingDrawing()
+        public static int ResumePendingDrawing()
         {
-            foreach (var control in _suspended.ToList())
+            var pending = _suspended.ToList();
+            foreach (var control in pending)
                 control.ResumeDrawing();
+            return pending.Count;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Prinotix.Forms.ShellControls
     /// stands in until then).
     /// </summary>
     [Serializable]
-    public class ShellTreeNode : TreeNode
+    public partial class ShellTreeNode : TreeNode
     {
         /// <summary>The path the node stands for; set before <see cref="SetupNode"/> runs.</summary>
         protected string systemPath;

@@ -171,8 +171,12 @@ namespace Prinotix.Forms.ShellControls
             Invalidate();
         }
 
+        private ShellTreeNode[] _reportedNodes = Array.Empty<ShellTreeNode>();
+
         protected virtual void OnSelectedNodesChanged(TreeViewNodesEventArgs e)
         {
+            e.RemovedNodes = _reportedNodes.Except(e.NewNodes).ToArray();
+            _reportedNodes = e.NewNodes;
             SelectedNodesChanged?.Invoke(this, e);
         }
 

@@ -16,6 +16,9 @@ namespace Prinotix.Forms.ShellControls
 
         public ShellTreeNode[] NewNodes { get; }
 
+        /// <summary>The nodes that were selected before and are not any more.</summary>
+        public ShellTreeNode[] RemovedNodes { get; internal set; } = Array.Empty<ShellTreeNode>();
+
         public TreeViewAction Action { get; }
     }
 

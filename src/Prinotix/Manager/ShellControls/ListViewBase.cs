@@ -22,7 +22,7 @@ namespace Prinotix.Manager.ShellControls
     /// each item from its shell data, sorts by a column, loads thumbnails in the background
     /// (<see cref="CacheThread"/>) and reports changes of its items and its selection.
     /// </summary>
-    public partial class ListViewBase : ListView
+    public partial class ListViewBase : Prinotix.Forms.ListViewExtended
     {
         /// <summary>Every item of the shown folder, those the filter hides included.</summary>
         protected internal List<ListItemBase> currentItems = new List<ListItemBase>();
@@ -281,11 +281,6 @@ namespace Prinotix.Manager.ShellControls
             return Items[SelectedIndices[index]] as ListItemBase;
         }
 
-        public ListViewItem GetFocusedItem()
-        {
-            return FocusedItem;
-        }
-
         public void SelectItems(IEnumerable<ListViewItem> items, bool ensureVisible = false)
         {
             ListViewItem last = null;
@@ -338,7 +333,7 @@ namespace Prinotix.Manager.ShellControls
         }
 
         /// <summary>Removes every item, shown or hidden.</summary>
-        public void ClearItems()
+        public virtual void ClearItems()
         {
             ItemUpdater.Clear();
             CacheThread.Stop();

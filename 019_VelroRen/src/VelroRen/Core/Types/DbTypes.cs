@@ -80,6 +80,8 @@ public enum DirectoryType
     RootMax = Directory,
     RootClassifier = AiFavorites,
     Font = RemoveFonts,
+    Materials = MaterialLibrary,
+    Collections = AiFavorites,
 }
 
 public enum Classification

@@ -28,7 +28,7 @@ internal static class MaterialSampleRender
     /// Renders the material's sample with the renderer and scales it to the size; without a renderer
     /// or an image from the host the status says that sample rendering is not to be had here.
     /// </summary>
-    public static Image Render(IMtlBase mtl, IRenderer renderer, int size, out SampleRenderStatus status, out string detail)
+    public static Bitmap Render(IMtlBase mtl, IRenderer renderer, int size, out SampleRenderStatus status, out string detail)
     {
         if (mtl == null || renderer == null)
         {
