@@ -14,8 +14,9 @@ namespace Prinotix.Tests
 {
     /// <summary>
     /// The user's data folder (LOCALAPPDATA, under Mono XDG_DATA_HOME) of the test run: a new folder, set and fixed
-    /// before any test runs, since the plug-in fixes its settings root the first time it is asked for. Test runs of other
-    /// checkouts on the same machine then keep to their own settings and catalogues.
+    /// before any test runs, since the plug-in fixes its settings root the first time it is asked for and the log its
+    /// folder with its first line. Test runs of other checkouts on the same machine then keep to their own settings,
+    /// catalogues and logs; tests that change the data folder for a while don't take them along.
     /// </summary>
     internal static class DataHome
     {
@@ -26,6 +27,7 @@ namespace Prinotix.Tests
             Directory.CreateDirectory(dataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             RuntimeHelpers.RunClassConstructor(typeof(Shared.PluginPaths).TypeHandle);
+            Proxy.Logging.Instance.Info("Test run");
         }
     }
 }
