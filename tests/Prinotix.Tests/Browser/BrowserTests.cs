@@ -169,6 +169,8 @@ namespace Prinotix.Tests.Browser
                 var fileInfo = label.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 Assert.Equal(new[] { "wood.png", "PNG File" }, fileInfo.Take(2));
                 Assert.Equal(new FileInfo(picture).Length + " bytes", fileInfo.Last());
+                var assetInfo = status.Controls.Find("labelAssetInfo", true).Single().Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                Assert.Equal(new[] { "64 px", "48 px" }, assetInfo.Take(2));
                 var strip = status.Controls.Find("StatusStripExplorer", true).OfType<StatusStrip>().Single().Items;
                 Assert.Equal("wood.png", strip["StatusName"].Text);
                 Assert.Equal(picture, strip["StatusLocation"].Text);

@@ -37,9 +37,8 @@ namespace Prinotix.Manager.Assets
         {
             get
             {
-                // Caches the computed type; because Default doubles as "not computed yet", an item
-                // that resolves to Default is evaluated again on every read.
-                if (assetType != AssetType.Default)
+                // Caches the computed type; Unknown is "not computed yet".
+                if (assetType != AssetType.Unknown)
                     return assetType;
                 string extension = Prinotix.IO.AssetPath.GetExtension(Item.Name);
                 if (extension == null)
