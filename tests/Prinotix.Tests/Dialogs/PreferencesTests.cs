@@ -52,10 +52,13 @@ namespace Prinotix.Tests.Dialogs
             thread.Start();
             var ended = thread.Join(TimeSpan.FromSeconds(60));
             // The window loads the host's renderers, which the plug-in keeps for the process: they
-            // are dropped again, so that the other tests find the plug-in as it starts.
+            // are dropped again, with the files they came from, so that the other tests find the
+            // plug-in as it starts.
             foreach (var field in typeof(PluginManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!field.IsLiteral && !field.IsInitOnly)
                     field.SetValue(null, null);
+            foreach (var file in new[] { "Renderer.xml", "Material.xml" })
+                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets", file));
 
             Assert.True(ended, "the preferences did not close");
             failure?.Throw();
