@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms;
 using Prinotix.Manager.Commands;
+using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Localization;
 
@@ -35,8 +36,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             OpenFileDropDown = new ToolStripDropDownButton(Resources.ExplorerNavigation_OpenFileCaption) { Name = "OpenFileDropDown" };
             _openStrip = new ToolStripEx { Dock = DockStyle.Left, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true };
             _openStrip.Items.AddRange(new ToolStripItem[] { _back, _forward, OpenFileDropDown });
-            _back.Click += (sender, e) => _mainForm?.ExplorerFilesList?.NavigateHistory(-1);
-            _forward.Click += (sender, e) => _mainForm?.ExplorerFilesList?.NavigateHistory(1);
+            _back.Click += (sender, e) => NavigateHistory(back: true);
+            _forward.Click += (sender, e) => NavigateHistory(back: false);
 
             var openItem = new ToolStripMenuItem(Resources.ExplorerNavigation_OpenFileCaption) { ShortcutKeys = Keys.Control | Keys.O };
             openItem.Click += OpenItem_Click;
@@ -108,14 +109,28 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             UpdateSearchPlaceholder();
         }
 
-        /// <summary>Back and Forward are offered while the list's history has a folder that way.</summary>
+        /// <summary>Back and Forward are offered while the tab's history has a folder that way.</summary>
         private void UpdateHistoryButtons()
         {
-            NavigationHistory history = NavigationHistory.Of(_mainForm.ExplorerFilesList);
-            _back.Enabled = history.CanGoBack;
-            _back.ToolTipText = history.Back == null ? null : string.Format(Resources.ExplorerNavigation_BackToFormat, history.Back.Text);
-            _forward.Enabled = history.CanGoForward;
-            _forward.ToolTipText = history.Forward == null ? null : string.Format(Resources.ExplorerNavigation_ForwardToFormat, history.Forward.Text);
+            History history = _mainForm?.CurrentCategoryInfo?.History;
+            History.PathInfo? back = history?.Back.Count > 0 ? history.Back[0] : null;
+            History.PathInfo? forward = history?.Forward.Count > 0 ? history.Forward[0] : null;
+            _back.Enabled = back.HasValue;
+            _back.ToolTipText = back.HasValue ? string.Format(Resources.ExplorerNavigation_BackToFormat, back.Value.ShellPath) : null;
+            _forward.Enabled = forward.HasValue;
+            _forward.ToolTipText = forward.HasValue ? string.Format(Resources.ExplorerNavigation_ForwardToFormat, forward.Value.ShellPath) : null;
+        }
+
+        /// <summary>Shows the folder before (or after) the current one in the tab's history.</summary>
+        private void NavigateHistory(bool back)
+        {
+            History history = _mainForm?.CurrentCategoryInfo?.History;
+            var steps = back ? history?.Back : history?.Forward;
+            if (steps == null || steps.Count == 0 || _mainForm.ExplorerFilesList == null)
+                return;
+
+            history.HistoryNavigate(_mainForm.ExplorerFilesList, steps[0], back);
+            UpdateHistoryButtons();
         }
 
         /// <summary>The box names what it searches: the shown category.</summary>
