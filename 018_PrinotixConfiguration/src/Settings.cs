@@ -72,6 +72,7 @@ namespace Prinotix.Configuration
       {
         Explorer.MaterialTreeViewType = MaterialViewType.Details;
       }
+      Explorer.InitializeIfNull();
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;
@@ -220,6 +221,36 @@ namespace Prinotix.Configuration
       public SortCategoriesType SortMaterials { get; set; }
       public SortCategoriesType SortColorLabels { get; set; }
       public bool FilterCategoriesByFullPath { get; set; }
+
+      /// <summary>
+      /// Every kind of asset gets the explorer's defaults where the file holds nothing for it: large previews
+      /// (96 pixels) in the thumbnail view, sorted by name, the gallery closed (250 pixels wide when opened), the
+      /// category panel open (150 pixels high).
+      /// </summary>
+      internal void InitializeIfNull()
+      {
+        foreach (AssetCategory category in Enum.GetValues(typeof(AssetCategory)))
+        {
+          Add(ImageSize ??= new SerializableDictionary<AssetCategory, int>(), category, 96);
+          Add(SortColumn ??= new SerializableDictionary<AssetCategory, int>(), category, (int)Prinotix.Forms.ListColumnType.Name);
+          Add(Sorting ??= new SerializableDictionary<AssetCategory, SortOrder>(), category, SortOrder.Ascending);
+          Add(ViewType ??= new SerializableDictionary<AssetCategory, int>(), category, (int)Prinotix.Forms.ListViewType.Thumbnails);
+          Add(OpenGallery ??= new SerializableDictionary<AssetCategory, bool>(), category, false);
+          Add(GalleryWidth ??= new SerializableDictionary<AssetCategory, int>(), category, 250);
+          Add(CategorySplitterDistance ??= new SerializableDictionary<AssetCategory, int>(), category, 150);
+          Add(OpenCategoryPanel ??= new SerializableDictionary<AssetCategory, bool>(), category, true);
+        }
+        ExplorerSplitterDistances ??= new SerializableDictionary<AssetCategory, int>();
+        OpenExplorerPanels ??= new SerializableDictionary<AssetCategory, bool>();
+        GalleryPanel ??= new SerializableDictionary<AssetCategory, GalleryPanelType>();
+        GalleryColumns ??= new SerializableDictionary<AssetCategory, int>();
+
+        static void Add<T>(SerializableDictionary<AssetCategory, T> dictionary, AssetCategory key, T value)
+        {
+          if (!dictionary.ContainsKey(key))
+            dictionary[key] = value;
+        }
+      }
     }
 
     [Serializable]

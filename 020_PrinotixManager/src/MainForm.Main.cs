@@ -61,6 +61,8 @@ public sealed partial class MainForm
             return;
         }
 
+        InitHeaderMenu();
+
         // The plug-in's MAXScript goes to 3ds Max through its MAXScript interface.
         MaxScript.ExecuteMaxScript -= MaxScript_ExecuteMaxScript;
         MaxScript.ExecuteMaxScript += MaxScript_ExecuteMaxScript;
@@ -116,13 +118,26 @@ public sealed partial class MainForm
     };
 
     /// <summary>
+    /// The window's header menu: File (the shown list's menu, set when the list changes), Tools, Customize and Help.
+    /// </summary>
+    private void InitHeaderMenu()
+    {
+        fileHeaderItem = new HeaderMenuItem(Localization.Properties.Resources.MainForm_File, null);
+        toolsHeaderItem = new HeaderMenuItem(Localization.Properties.Resources.Common_Tools, toolsContextMenu.Menu);
+        customizeHeaderItem = new HeaderMenuItem(Localization.Properties.Resources.BatchRelink_Customize, customizeContextMenu.Menu);
+        helpHeaderItem = new HeaderMenuItem(Localization.Properties.Resources.Common_Help, Menu_Item_Help);
+        HeaderMenu.AddItems(new[] { fileHeaderItem, toolsHeaderItem, customizeHeaderItem, helpHeaderItem });
+    }
+
+    /// <summary>
     /// Builds each category tab's tree (tab i holds the AssetCategory in its Tag) with the shared
     /// tree menus, and the material tree's menu. Runs once.
     /// </summary>
     private void InitCategoryInfo()
     {
-        if (CategoryInfoDictionary.Count > 0)
+        if (_categoryInfo != null)
             return;
+        _categoryInfo = new Dictionary<AssetCategory, CategoryInfo>();
 
         var treeMenu = new TreeViewMenu();
         var catTreeMenu = new CategoryTreeViewMenu();

@@ -1,12 +1,19 @@
 // The host example: it plays 3ds Max's part for the plug-in and no more. 3ds Max creates the main
 // window with the plug-in's number and runs it; it also runs the MAXScript the plug-in sends, and
 // the plug-in's macros create its other windows. Here every script sent is printed, and the macro
-// that opens the batch render and relink window creates that window.
+// that opens the batch render and relink window creates that window. Like the installer, it first puts
+// the plug-in's data files (Renderer.xml, Material.xml) where the plug-in reads them.
 using System;
+using System.IO;
 using System.Windows.Forms;
 using ManagedServices;
 using Prinotix;
 using Prinotix.Manager;
+using Prinotix.MaxOps;
+using Prinotix.Shared;
+
+// The version 3ds Max 2024 reports (Application.ProductVersion), which the plug-in reads as the host's.
+[assembly: System.Reflection.AssemblyInformationalVersion("26.0.0.0")]
 
 namespace Host
 {
@@ -17,6 +24,7 @@ namespace Host
         private static int Main(string[] args)
         {
             var plugin = args.Length > 0 ? int.Parse(args[0]) : (int)Product.Plugin.ProjectManager_3;
+            Install((Product.Plugin)plugin);
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
@@ -36,6 +44,27 @@ namespace Host
             scripts.Start();
             Application.Run(form);
             return 0;
+        }
+
+        /// <summary>
+        /// What the installer does before the first start: the plug-in's settings folder is made, and the data files
+        /// beside the program (data/assets) go to the local application data's Prinotix\data\assets; files already
+        /// there stay.
+        /// </summary>
+        internal static void Install(Product.Plugin plugin)
+        {
+            Directory.CreateDirectory(Path.Combine(PluginPaths.GetSettingsRoot(plugin, MaxScript.MaxVersion), "Settings"));
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets");
+            string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets");
+            if (!Directory.Exists(source))
+                return;
+            Directory.CreateDirectory(target);
+            foreach (string file in Directory.GetFiles(source, "*.xml"))
+            {
+                string copy = Path.Combine(target, Path.GetFileName(file));
+                if (!File.Exists(copy))
+                    File.Copy(file, copy);
+            }
         }
     }
 }

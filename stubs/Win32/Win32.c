@@ -24,6 +24,8 @@ int SetForegroundWindow(void *hwnd) { return 0; }
 int PostMessage(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
 int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
 int GetSystemMetrics(int index) { return 0; }
+/* No other window watches the clipboard, so the new viewer has no next one in the chain. */
+int SetClipboardViewer(int hwnd) { return 0; }
 
 /* kernel32 */
 int IsProcessorFeaturePresent(unsigned feature)

@@ -13,7 +13,8 @@ namespace Prinotix.Manager.Commands
     /// </summary>
     internal static class ModelArchiveDownloader
     {
-        private const string DownloadUrlBase = "https://models.example/content/product-info.php?onnx-language=";
+        // The model server; the program's config file can point it at another site (WebInfo.Address).
+        private static readonly string DownloadUrlBase = Prinotix.Manager.Settings.WebInfo.Address("https://models.example/content/product-info.php?onnx-language=");
 
         /// <param name="name">Label used in log messages.</param>
         /// <param name="downloadCode">Model code appended to the download address.</param>

@@ -2,7 +2,7 @@ using System.Configuration;
 
 namespace Prinotix.Manager.Settings
 {
-    public static class WebInfo
+    public static partial class WebInfo
     {
         /// <summary>
         /// Bare host name without scheme or trailing slash, unlike SITE, which ends in a slash that

@@ -136,7 +136,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         /// <summary>The box names what it searches: the shown category.</summary>
         public void UpdateSearchPlaceholder()
         {
-            AssetCategory? category = _mainForm?.CurrentTreeView?.Type;
+            // Before the window has its category trees (its handle), the box names no category.
+            AssetCategory? category = _mainForm?.CategoryInfoDictionary == null ? null : _mainForm.CurrentTreeView?.Type;
             TextBoxSearch.Placeholder = category == null
                 ? Resources.Common_Search
                 : $"{Resources.Common_Search} {category.Value.GetLocalizedDescription()}";

@@ -15,7 +15,7 @@ namespace Prinotix.Manager.ShellControls
 	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("46D8DD31-3972-4370-97DB-80C4D262CE66")]
 	[DefaultEvent("ColumnAdded")]
-	public sealed class ListViewColumn : ColumnHeader
+	public sealed partial class ListViewColumn : ColumnHeader
 	{
 		public event EventHandler ColumnAdded;
 		public event EventHandler ColumnRemoved;
@@ -121,7 +121,7 @@ namespace Prinotix.Manager.ShellControls
 
 		internal void SetText()
 		{
-			switch (_columnType)
+			switch (Known(_columnType))
 			{
 				case ListColumnType.Shell:
 					Text = Name = "Name";
@@ -158,7 +158,7 @@ namespace Prinotix.Manager.ShellControls
 		/// </summary>
 		private void Initialize()
 		{
-			switch (_columnType)
+			switch (Known(_columnType))
 			{
 				case ListColumnType.Database:
 				case ListColumnType.Shell:
@@ -443,7 +443,7 @@ namespace Prinotix.Manager.ShellControls
 
 		internal static bool IsDataColumn(ListColumnType type)
 		{
-			switch (type)
+			switch (ListViewColumn.Known(type))
 			{
 				case ListColumnType.Shell:
 				case ListColumnType.Database:
@@ -461,7 +461,7 @@ namespace Prinotix.Manager.ShellControls
 
 		internal static bool IsShellColumn(ListColumnType type)
 		{
-			switch (type)
+			switch (ListViewColumn.Known(type))
 			{
 				case ListColumnType.FileSize:
 				case ListColumnType.ModifiedDate:
@@ -509,7 +509,7 @@ namespace Prinotix.Manager.ShellControls
 
 		private int Compare(ListColumnType columnType, ListItemBase listItemX, ListItemBase listItemY)
 		{
-			switch (columnType)
+			switch (ListViewColumn.Known(columnType))
 			{
 				case ListColumnType.UnDefined:
 					return 0;
