@@ -15,5 +15,15 @@ namespace Prinotix.Forms
         {
             DropDown = dropDown;
         }
+
+        /// <summary>
+        /// The menu the entry opens. Null gives the entry an empty menu of its own: .NET's setter takes null so,
+        /// Mono's throws.
+        /// </summary>
+        public new ToolStripDropDown DropDown
+        {
+            get => base.DropDown;
+            set => base.DropDown = value ?? CreateDefaultDropDown();
+        }
     }
 }
