@@ -73,6 +73,8 @@ namespace Prinotix.Configuration
         Explorer.MaterialTreeViewType = MaterialViewType.Details;
       }
       Explorer.InitializeIfNull();
+      // The option panels start closed where the file holds nothing (the main window reads them on load).
+      Interface.OpenOptionByCategory ??= new SerializableDictionary<AssetCategory, bool>();
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;

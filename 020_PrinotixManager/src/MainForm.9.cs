@@ -493,6 +493,7 @@ namespace Prinotix.Manager
 
             AssetTabPage.SetMainForm(this);
 
+            ExplorerPanel.SetParentForm(this);
             this.ExplorerUtilityToolStrip.SetMainForm(this);
             this.ExplorerNavigationPanel.SetMainForm(this);
 

@@ -144,20 +144,17 @@ namespace Prinotix.Shared
         }
         /// <summary>
         /// Relink plugins share the BatchRender config, while BatchRender itself gets an empty
-        /// string.
+        /// string. The other plug-ins (the main window's menus ask for theirs) keep it in their
+        /// own settings folder too.
         /// </summary>
         public string GetBatchConfigFile(Product.Plugin plugin)
         {
             switch (plugin)
             {
-                case Product.Plugin.AnyRenderRelink:
-                case Product.Plugin.ArnoldRenderRelink:
-                case Product.Plugin.VRayRenderRelink:
-                    return Combine(Settings, ("BatchRenderRelink" + ".config"));
                 case Product.Plugin.BatchRender:
                     return string.Empty;
                 default:
-                    throw new ArgumentOutOfRangeException("GetBatchConfigFile");
+                    return Combine(Settings, ("BatchRenderRelink" + ".config"));
             }
         }        
         /// <summary>

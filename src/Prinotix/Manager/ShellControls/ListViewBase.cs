@@ -254,7 +254,8 @@ namespace Prinotix.Manager.ShellControls
                 return visible;
             }
             var client = ClientRectangle;
-            var top = TopItem?.Index ?? 0;
+            // TopItem throws in the icon and tile views (on .NET as on Mono): those start at the first item.
+            var top = base.View is System.Windows.Forms.View.Details or System.Windows.Forms.View.List ? TopItem?.Index ?? 0 : 0;
             for (var i = Math.Max(0, top); i < Items.Count; i++)
             {
                 var item = Items[i];
