@@ -106,7 +106,8 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                 false);
             includeOutput.AddCommand(new IncludeOutput(plugin, listView), false);
             refreshListView.AddCommand(new RefreshList(Form));
-            massRenameToolMenuItem.AddCommand(new MassRename(plugin, listView));
+            // Registered: the explorer menu's Rename and the toolbar hand several items to it by name.
+            massRenameToolMenuItem.AddCommand(new MassRename(plugin, listView), true);
             runAiClassifierMenuItem.AddCommand(new RunAiClassifier(Form), false);
             convertImageToolStripMenuItem.AddCommand(new ConvertImages(listView), false);
         }
