@@ -51,12 +51,16 @@ namespace Prinotix.Configuration
         public bool OverwriteExistingImages { get; set; }
 
         /// <summary>
-        /// Left empty, so properties missing from a loaded file keep whatever the deserializer or
-        /// the constructors set, which may be null for Relink, Preferences and the dictionaries.
+        /// A new file, or one that lacks a section, gets that section empty (with its defaults),
+        /// as the batch window reads every one of them.
         /// </summary>
         protected override void InitializeIfNull(string configFile)
         {
-
+            Relink ??= new RelinkSettings();
+            FormSettings ??= new Settings.FormSettingsClass();
+            Preferences ??= new PreferencesClass();
+            ModelsExtensions ??= new SerializableDictionary<string, bool>();
+            ProcessCategory ??= new SerializableDictionary<AssetCategory, bool>();
         }
         protected override void UpdateSettings(int conFigVersion)
         {

@@ -143,8 +143,9 @@ namespace Prinotix.Shared
             _dataBasePath = path;
         }
         /// <summary>
-        /// Relink plugins share the BatchRender config, while BatchRender itself gets an empty
-        /// string.
+        /// Relink plugins share the BatchRender config, and so does every plug-in whose main window
+        /// opens the batch window (its config in the plug-in's settings folder); BatchRender itself
+        /// gets an empty string.
         /// </summary>
         public string GetBatchConfigFile(Product.Plugin plugin)
         {
@@ -153,10 +154,11 @@ namespace Prinotix.Shared
                 case Product.Plugin.AnyRenderRelink:
                 case Product.Plugin.ArnoldRenderRelink:
                 case Product.Plugin.VRayRenderRelink:
+                default:
                     return Combine(Settings, ("BatchRenderRelink" + ".config"));
                 case Product.Plugin.BatchRender:
                     return string.Empty;
-                default:
+                case Product.Plugin.None:
                     throw new ArgumentOutOfRangeException("GetBatchConfigFile");
             }
         }        

@@ -37,7 +37,7 @@ namespace Prinotix.Forms.ScrollControls
         public bool ShortcutsEnable { get; set; }
 
         /// <summary>
-        /// The grid keeps at least this many rows (empty ones where there is no data).
+        /// The grid keeps at least this many rows (empty ones where there is no data) once it has columns.
         /// </summary>
         [DefaultValue(0)]
         public int RowsMinimum
@@ -46,7 +46,7 @@ namespace Prinotix.Forms.ScrollControls
             set
             {
                 _rowsMinimum = value;
-                if (value > 0 && DataSource == null && !VirtualMode && RowCount < value)
+                if (value > 0 && ColumnCount > 0 && DataSource == null && !VirtualMode && RowCount < value)
                     RowCount = value;
             }
         }
@@ -108,6 +108,13 @@ namespace Prinotix.Forms.ScrollControls
             base.OnColumnAdded(e);
             if (!AllowSort)
                 e.Column.SortMode = DataGridViewColumnSortMode.NotSortable;
+        }
+
+        /// <summary>A grid going away keeps no minimum: Mono's grid removes its rows while it is disposed.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            _rowsMinimum = 0;
+            base.Dispose(disposing);
         }
 
         protected override void OnRowsRemoved(DataGridViewRowsRemovedEventArgs e)
