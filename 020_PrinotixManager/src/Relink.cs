@@ -1257,7 +1257,8 @@ namespace Prinotix.Manager
                 string.IsNullOrWhiteSpace(file)) return false;
 
             var ext = AssetPath.GetExtension(file);
-            if (Settings.ExcludeReplaceType == RelinkSettings.FilterType.Include)
+            // As in FileCollector.IsCollectExcludeAsset: in Exclude mode the listed extensions are skipped.
+            if (Settings.ExcludeReplaceType == RelinkSettings.FilterType.Exclude)
             {
                 return Settings.ExcludeReplaceExtensions.Contains(ext, true);
             }

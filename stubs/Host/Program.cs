@@ -1,7 +1,8 @@
 // The host example: it plays 3ds Max's part for the plug-in and no more. 3ds Max creates the main
 // window with the plug-in's number and runs it; it also runs the MAXScript the plug-in sends, and
 // the plug-in's macros create its other windows. Here every script sent is printed, and the macro
-// that opens the batch render and relink window creates that window. Like the installer, it first puts
+// that opens the batch render and relink window creates that window as the plug-in's tool (its batch lists
+// beside the plug-in's settings, where the main window adds to them). Like the installer, it first puts
 // the plug-in's data files (Renderer.xml, Material.xml) where the plug-in reads them.
 using System;
 using System.IO;
@@ -38,7 +39,7 @@ namespace Host
                     var script = MaxscriptSDK.Executed[seen++];
                     Console.WriteLine("MAXScript: " + script);
                     if (script.Contains($"macros.run \"Prinotix\" \"{Product.Plugin.BatchRenderRelink}\""))
-                        new BatchRenderRelink((int)Product.Plugin.BatchRenderRelink).Show();
+                        new BatchRenderRelink(plugin).Show();
                 }
             };
             scripts.Start();

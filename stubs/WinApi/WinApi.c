@@ -36,7 +36,7 @@ void *AllChildWindows(void *parent) { return NULL; }
 int GetWindowInfoEx_1(int x, int y, int toplevel) { return 1; }
 int GetLicenseInfo(void) { return 0; }
 
-/* The metadata writer of the real libraries is not rebuilt: data handed in is left as it is. */
+/* A scene's relinked paths go straight back to the callback the plug-in registered, which writes them. */
 void BeginData(UpdateData data) { callback = data; }
 void RemoveData(void) { callback = NULL; }
-void DataProcess(ArraysData data) { }
+void DataProcess(ArraysData data) { if (callback) callback(&data); }

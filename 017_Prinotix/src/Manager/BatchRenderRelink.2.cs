@@ -204,6 +204,7 @@ namespace Prinotix.Manager {
 
             Settings.Relink.EnableSearchRelink = this.collectPanel.CheckBoxSearchRelink.Checked;
             Settings.Relink.EnableFindReplace = this.collectPanel.CheckBoxFindReplace.Checked;
+            Settings.Relink.EnableCollect = this.collectPanel.CheckBoxCollectFiles.Checked;
             Settings.Relink.CollectPath = this.collectPanel.TextBoxCollectPath.Text;
             Settings.Relink.CollectSubFolder = this.collectPanel.CollectSubFolder.Text;
             // The search folders are written into the existing SearchDirs collection.

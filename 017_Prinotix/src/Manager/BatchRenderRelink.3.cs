@@ -116,6 +116,7 @@ namespace Prinotix.Manager
             // Search-relink takes priority when both are stored as on, because the form lets only
             // one of the two be checked at a time.
             collectPanel.CheckBoxFindReplace.Checked = !collectPanel.CheckBoxSearchRelink.Checked && Settings.Relink.EnableFindReplace;
+            collectPanel.CheckBoxCollectFiles.Checked = Settings.Relink.EnableCollect;
             edtFindText.Text = Settings.Relink.FindText;
             edtReplace.Text = Settings.Relink.ReplaceText;
             chkIgnoreCase.Checked = Settings.Relink.FindReplaceIgnoreCase;
@@ -642,6 +643,8 @@ namespace Prinotix.Manager
 
                 parentForm.Settings.ProcessCategory.TryGetValue(Type, out var isChecked);
                 DisplayListCheckBox.Checked = isChecked;
+                // The list's group box is usable only while its type is included in the batch.
+                ParentGroupBox.Enabled = isChecked;
                 DisplayListCheckBox.CheckedChanged += DisplayListCheckBox_CheckedChanged;
 
                 List.Tag = type;
@@ -783,6 +786,7 @@ namespace Prinotix.Manager
             private void DisplayListCheckBox_CheckedChanged(object sender, EventArgs e)
             {
                 _parentForm.Settings.ProcessCategory.AddUnique(Type, DisplayListCheckBox.Checked);
+                ParentGroupBox.Enabled = DisplayListCheckBox.Checked;
             }
 
             private void List_KeyUp(object sender, KeyEventArgs e)

@@ -77,6 +77,8 @@ namespace Prinotix.Manager
             {
                 SettingsBase_AfterLoadSettings(settings, new DataEventArgs<string>(settings.ConfigurationFile));
             }
+            // The plug-in's native library hands the relinked paths of a scene back through Update.
+            Prinotix.WinApi.Window.DragDropTarget.BeginData(Plugin, UpdateCallback);
             Icon = ResourceImages.batch_icon;
             DirectoryEx.CreateDirectory(pluginPaths.Settings);
             _batchConfigFile = pluginPaths.GetBatchConfigFile(Plugin);
@@ -189,6 +191,9 @@ namespace Prinotix.Manager
 
         }
         #region MaxAsset
+
+        /// <summary>Update as the native library calls it; kept here so the delegate lives as long as the library holds it.</summary>
+        private static readonly Prinotix.WinApi.Window.DragDropTarget.UpdateData UpdateCallback = Update;
 
         private static void Update(IntPtr data)
         {
