@@ -15,18 +15,23 @@ namespace Prinotix.Tests.AssetAI
         private static long Classification(Indexer indexer, string file) =>
             indexer.Query($"SELECT HasClassification FROM filedata WHERE Path LIKE '%/{file}'").Select(r => Convert.ToInt64(r[0])).FirstOrDefault();
 
+        private const string Colours = "SELECT L, A, B, Percent FROM imageColors JOIN filedata ON filedata.ID = imageColors.FileDataId WHERE Path LIKE ";
+
         [Fact]
         public void ScanWritesClassificationColoursAndCategoriesIntoTheCatalogueAndExitEndsIt()
         {
             using (var indexer = new Indexer("ai-scan"))
             {
                 indexer.Start();
-                Indexer.Until(() => new[] { "red_chair.png", "lamp.obj", "table.obj" }.All(f => Classification(indexer, f) != 0), "the scan wrote nothing");
+                // The catalogue gets a file's row with its classification before its colours: the
+                // scan is through once the colours are there too.
+                Indexer.Until(() => new[] { "red_chair.png", "lamp.obj", "table.obj" }.All(f => Classification(indexer, f) != 0)
+                    && new[] { "red_chair.png", "lamp.obj" }.All(f => indexer.Query(Colours + $"'%/{f}'").Count > 0), "the scan wrote nothing");
 
                 // The classifier stand-in finds no classes, so a picture keeps its colours and is
                 // linked to the categories whose keywords its name holds; a model without preview is marked.
                 Assert.Equal((long)VelroRen.Core.Types.Classification.ModelWithoutPreview, Classification(indexer, "table.obj"));
-                var red = indexer.Query("SELECT L, A, B, Percent FROM imageColors JOIN filedata ON filedata.ID = imageColors.FileDataId WHERE Path LIKE '%/red_chair.png'").Single();
+                var red = indexer.Query(Colours + "'%/red_chair.png'").Single();
                 Assert.InRange(Convert.ToInt64(red[0]), 50, 56);
                 Assert.InRange(Convert.ToInt64(red[1]), 75, 85);
                 Assert.Equal(100L, Convert.ToInt64(red[3]));
@@ -34,7 +39,7 @@ namespace Prinotix.Tests.AssetAI
                     "SELECT directorydata.HashData FROM file JOIN filedata ON filedata.ID = file.FileDataId JOIN directory ON directory.ID = file.ParentId " +
                     "JOIN directorydata ON directorydata.ID = directory.DirectoryDataId WHERE filedata.Path LIKE '%/red_chair.png'").Select(r => (string)r[0]));
                 // The model's preview picture beside it was analysed for it.
-                Assert.Single(indexer.Query("SELECT 1 FROM imageColors JOIN filedata ON filedata.ID = imageColors.FileDataId WHERE Path LIKE '%/lamp.obj'"));
+                Assert.Single(indexer.Query(Colours + "'%/lamp.obj'"));
 
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
                 Assert.True(indexer.Process.WaitForExit(30000), "Exit did not end the indexer");

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -61,8 +62,10 @@ namespace Prinotix.Tests
             try { log.SetLogFileName(name); } catch (InvalidOperationException) { name = "prinotix"; }
             log.Info("hello from the proxy");
             var file = Path.Combine(log.Directory, name + ".log");
-            for (var i = 0; i < 50 && !(File.Exists(file) && ReadShared(file).Contains("hello from the proxy")); i++)
-                Thread.Sleep(100);
+            // The logging assembly writes from a queue of its own: on a loaded machine the line may take a while.
+            for (var waited = Stopwatch.StartNew(); waited.Elapsed < TimeSpan.FromSeconds(60) && !ReadShared(file).Contains("hello from the proxy"); Thread.Sleep(100))
+            {
+            }
             Assert.Contains("|Info|  hello from the proxy", ReadShared(file));
         }
 

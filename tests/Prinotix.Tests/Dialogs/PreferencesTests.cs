@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Prinotix.Manager;
 using Prinotix.Manager.Forms;
-using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.Shared;
 using Xunit;
@@ -54,9 +52,7 @@ namespace Prinotix.Tests.Dialogs
             // The window loads the host's renderers, which the plug-in keeps for the process: they
             // are dropped again, with the files they came from, so that the other tests find the
             // plug-in as it starts.
-            foreach (var field in typeof(PluginManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-                if (!field.IsLiteral && !field.IsInitOnly)
-                    field.SetValue(null, null);
+            Host.HostTests.ForgetLoadedRenderers();
             foreach (var file in new[] { "Renderer.xml", "Material.xml" })
                 File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets", file));
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using OpenMcdf;
 using Prinotix.AssetData;
@@ -140,10 +141,22 @@ namespace Prinotix.Tests.Host
             Assert.Equal(default(BitmapInfo), BitmapInfo.GetBitmapInfo(Path.Combine(dir, "missing.png")));
         }
 
+        /// <summary>
+        /// The plug-in loads the host's renderers once for the process: a test that needs them loaded from its own
+        /// files, or not loaded at all, drops what an earlier test (a window, the preferences) left.
+        /// </summary>
+        internal static void ForgetLoadedRenderers()
+        {
+            foreach (var field in typeof(PluginManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, null);
+        }
+
         [Fact]
         public void PluginManager_ReadsTheShippedRendererAndMaterialFiles()
         {
             // LOCALAPPDATA is XDG_DATA_HOME here; without the two files the plug-in asks for a reinstall.
+            ForgetLoadedRenderers();
             var localAppData = TestFiles.NewFolder("localappdata");
             var xdgDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             const string materialQuery = "classOf Standardmaterial != UndefinedClass and Standardmaterial.creatable";
@@ -188,6 +201,7 @@ namespace Prinotix.Tests.Host
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgDataHome);
                 MaxScript.ExecuteMaxScript -= host;
                 ManagedServices.MaxscriptSDK.Answers.Remove(materialQuery);
+                ForgetLoadedRenderers();
             }
         }
     }
