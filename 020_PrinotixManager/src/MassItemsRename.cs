@@ -28,13 +28,15 @@ namespace Prinotix.Manager
             var maps = new ArrayList();
             item.DependentFiles.GetAllDependents(ref dependents, ref maps, newPath, listView?.CurrentNode as FolderBase);
             var mappings = dependents.Values.SelectMany(list => list).ToArray();
+            // The item is the list's key of the new path (its Name), as the callers' lookups expect.
+            item.SetName(newPath);
             if (mappings.Length == 0 || !new FileOperation(mappings).DoOperation(FileOperationType.Rename, silent)) return;
             renamed.AddRange(mappings);
             foreach (var mapping in mappings)
             {
                 if (listView?.Items.Find(mapping.OldPath, false).FirstOrDefault() is ListItemBase dependent)
                 {
-                    dependent.Text = AssetPath.GetFileName(mapping.NewPath);
+                    dependent.SetName(mapping.NewPath);
                     dependent.SetShell(mapping.NewPath);
                     dependent.Invalidate(false);
                 }
@@ -64,7 +66,6 @@ namespace Prinotix.Manager
                 if (listView?.Items.Find(mapping.OldPath, false).FirstOrDefault() is ListItemBase item)
                 {
                     RenameShellItem(listView, item, done[0].NewPath, done, true);
-                    item.Text = AssetPath.GetFileName(done[0].NewPath);
                     item.SetShell(done[0].NewPath);
                     item.Invalidate(false);
                 }
