@@ -143,18 +143,23 @@ namespace Prinotix.Shared
             _dataBasePath = path;
         }
         /// <summary>
-        /// Relink plugins share the BatchRender config, while BatchRender itself gets an empty
-        /// string. The other plug-ins (the main window's menus ask for theirs) keep it in their
-        /// own settings folder too.
+        /// Relink plugins share the BatchRender config, and so does every plug-in whose main window
+        /// opens the batch window (its config in the plug-in's settings folder); BatchRender itself
+        /// gets an empty string.
         /// </summary>
         public string GetBatchConfigFile(Product.Plugin plugin)
         {
             switch (plugin)
             {
-                case Product.Plugin.BatchRender:
-                    return string.Empty;
+                case Product.Plugin.AnyRenderRelink:
+                case Product.Plugin.ArnoldRenderRelink:
+                case Product.Plugin.VRayRenderRelink:
                 default:
                     return Combine(Settings, ("BatchRenderRelink" + ".config"));
+                case Product.Plugin.BatchRender:
+                    return string.Empty;
+                case Product.Plugin.None:
+                    throw new ArgumentOutOfRangeException("GetBatchConfigFile");
             }
         }        
         /// <summary>
