@@ -225,7 +225,8 @@ namespace Prinotix.Configuration
       /// <summary>
       /// Every kind of asset gets the explorer's defaults where the file holds nothing for it: large previews
       /// (96 pixels) in the thumbnail view, sorted by name, the gallery closed (250 pixels wide when opened), the
-      /// category panel open (150 pixels high).
+      /// category panel open (150 pixels high), the folder and category trees open (200 pixels wide, as in the
+      /// older settings files).
       /// </summary>
       internal void InitializeIfNull()
       {
@@ -239,9 +240,9 @@ namespace Prinotix.Configuration
           Add(GalleryWidth ??= new SerializableDictionary<AssetCategory, int>(), category, 250);
           Add(CategorySplitterDistance ??= new SerializableDictionary<AssetCategory, int>(), category, 150);
           Add(OpenCategoryPanel ??= new SerializableDictionary<AssetCategory, bool>(), category, true);
+          Add(ExplorerSplitterDistances ??= new SerializableDictionary<AssetCategory, int>(), category, 200);
+          Add(OpenExplorerPanels ??= new SerializableDictionary<AssetCategory, bool>(), category, true);
         }
-        ExplorerSplitterDistances ??= new SerializableDictionary<AssetCategory, int>();
-        OpenExplorerPanels ??= new SerializableDictionary<AssetCategory, bool>();
         GalleryPanel ??= new SerializableDictionary<AssetCategory, GalleryPanelType>();
         GalleryColumns ??= new SerializableDictionary<AssetCategory, int>();
 

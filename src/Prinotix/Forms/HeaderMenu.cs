@@ -15,6 +15,8 @@ namespace Prinotix.Forms
             MenuStrip = new MenuStrip
             {
                 Dock = DockStyle.Left,
+                // A strip docked at a side lays its items out top to bottom unless told otherwise.
+                LayoutStyle = ToolStripLayoutStyle.HorizontalStackWithOverflow,
                 AutoSize = true,
                 GripStyle = ToolStripGripStyle.Hidden,
                 Renderer = ColorTheme.GetToolStripRenderer(),

@@ -39,7 +39,24 @@ namespace Prinotix.Forms
         {
             _titleLabel.Text = form.Text;
             _titleLabel.Font = form.TitleFont ?? form.Font;
-            _titleLabel.Visible = form.DisplayTitle && form.FormBorderStyle == FormBorderStyle.None;
+            _titleLabel.Visible = _titleShown = form.DisplayTitle && form.FormBorderStyle == FormBorderStyle.None;
+        }
+
+        private bool _titleShown;
+
+        /// <summary>
+        /// As high as the tallest thing it shows. .NET counts docked controls in a panel's preferred size,
+        /// Mono does not (the strip stayed 0 high there).
+        /// </summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            var size = base.GetPreferredSize(proposedSize);
+            foreach (Control control in Controls)
+            {
+                if (control != _titleLabel || _titleShown)
+                    size.Height = Math.Max(size.Height, control.GetPreferredSize(Size.Empty).Height + Padding.Vertical);
+            }
+            return size;
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
