@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.WindowsAPICodePacks.Shell;
+using Prinotix.Forms.ShellControls;
+using Prinotix.Manager;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>
+    /// The main window as the host example creates it, on two folders of its tree that the test makes: the file
+    /// jobs through the list's menu, as the user picks them.
+    /// </summary>
+    public class MainWindowFileTests
+    {
+        private const int Plugin = (int)Product.Plugin.ProjectManager_3;
+
+        [Fact]
+        public void Merge_SendsTheSceneFileToTheHost()
+        {
+            Window((form, a, b) =>
+            {
+                var chair = Path.Combine(a, "chair.max");
+                Select(form, "chair.max");
+                ManagedServices.MaxscriptSDK.Executed.Clear();
+
+                Click(form, "mergeWithDefault3dsMaxDialogToolStripMenuItem");
+
+                Assert.Contains($"mergeMAXFile \"{chair}\" #prompt", ManagedServices.MaxscriptSDK.Executed);
+            });
+        }
+
+        [Fact]
+        public void CopyAndPaste_PutTheFileInTheOtherFolder()
+        {
+            Window((form, a, b) =>
+            {
+                Select(form, "chair.max");
+                Click(form, "copyToolStripMenuItem");
+                Go(form, b);
+                Click(form, "pasteToolStripMenuItem");
+
+                Assert.True(File.Exists(Path.Combine(b, "chair.max")));
+                Assert.True(File.Exists(Path.Combine(a, "chair.max")));
+                Assert.Contains("chair.max", Names(form));
+            });
+        }
+
+        [Fact]
+        public void Rename_RenamesSeveralFilesThroughTheRenamerAndOneInPlace()
+        {
+            Window((form, a, b) =>
+            {
+                // Two items: Rename hands them to the mass renamer, whose mask names them.
+                var list = form.ExplorerFilesList;
+                foreach (ListViewItem each in list.Items) each.Selected = true;
+                // The user types the mask and applies it (again while the preview still held the old names), then closes
+                // the dialog when the files have their new names (or after a minute).
+                var renamer = new Timer { Interval = 300 };
+                var opened = DateTime.Now;
+                renamer.Tick += (sender, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<Manager.Forms.FormAdvancedFileRenamerBase>().FirstOrDefault();
+                    if (dialog == null) return;
+                    var mask = Find(dialog, "textBoxFileMask");
+                    var apply = (Button)Find(dialog, "buttonApply");
+                    if (mask.Text != "seat_[C][E]")
+                        mask.Text = "seat_[C][E]";
+                    else if (File.Exists(Path.Combine(a, "seat_02.max")) || DateTime.Now - opened > TimeSpan.FromMinutes(1))
+                    {
+                        renamer.Stop();
+                        ((Button)Find(dialog, "buttonCancel")).PerformClick();
+                    }
+                    else if (apply.Enabled)
+                        apply.PerformClick();
+                };
+                renamer.Start();
+                Click(form, "renameToolStripMenuItem");
+                renamer.Dispose();
+                Assert.Equal(new[] { "seat_01.max", "seat_02.max" }, Directory.GetFiles(a).Select(Path.GetFileName).OrderBy(n => n));
+
+                // One item: its name is edited in the list.
+                Select(form, "seat_01.max");
+                Click(form, "renameToolStripMenuItem");
+                Assert.True(list.LabelEdit);
+                var item = list.Items.Cast<ListViewItem>().Single(i => i.Text == "seat_01.max");
+                typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(list, new object[] { new LabelEditEventArgs(item.Index, "armchair.max") });
+                Assert.Equal(new[] { "armchair.max", "seat_02.max" }, Directory.GetFiles(a).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Contains("armchair.max", Names(form));
+            });
+        }
+
+        [Fact]
+        public void Delete_RemovesTheFileFromTheDriveAndTheList()
+        {
+            Window((form, a, b) =>
+            {
+                Select(form, "table.max");
+                Click(form, "deleteFromHardDriveToolStripMenuItem");
+
+                Assert.False(File.Exists(Path.Combine(a, "table.max")));
+                Assert.DoesNotContain("table.max", Names(form));
+                Assert.True(File.Exists(Path.Combine(a, "chair.max")));
+            });
+        }
+
+        /// <summary>
+        /// What the host and the installer do (the host example's Install, Program's Main): the window is made with the
+        /// plug-in's number and shown; the user adds folder a (chair.max, table.max) and folder b (empty) to the tree and
+        /// opens a.
+        /// </summary>
+        private static void Window(Action<MainForm, string, string> body)
+        {
+            Ui.Run(() =>
+            {
+                var assets = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets")).FullName;
+                foreach (var file in new[] { "Renderer.xml", "Material.xml" })
+                    if (!File.Exists(Path.Combine(assets, file)))
+                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", file), Path.Combine(assets, file));
+                Directory.CreateDirectory(new Shared.PluginPaths((Product.Plugin)Plugin, MaxOps.MaxScript.MaxVersion).Settings);
+
+                var root = TestFiles.NewFolder("main-window");
+                var a = Directory.CreateDirectory(Path.Combine(root, "a")).FullName;
+                var b = Directory.CreateDirectory(Path.Combine(root, "b")).FullName;
+                File.WriteAllText(Path.Combine(a, "chair.max"), "chair");
+                File.WriteAllText(Path.Combine(a, "table.max"), "table");
+
+                var form = new MainForm(Plugin);
+                try
+                {
+                    form.Show();
+                    Ui.Pump(30000, () => !form.BeforeLoad && form.ExplorerFilesList.ContextMenuStrip != null);
+                    // The tree's Add Folder: the chosen folders are dropped on the tree.
+                    var folders = new DataObject();
+                    folders.SetData(DataFormats.FileDrop, new[] { a, b });
+                    DragDropHandler.GetDragDropHandler(form.ExplorerFilesList.TreeView, null).HandleDrop(folders);
+                    Go(form, a);
+                    Assert.Equal(new[] { "chair.max", "table.max" }, Names(form).OrderBy(n => n));
+                    body(form, a, b);
+                }
+                finally
+                {
+                    form.Dispose();
+                }
+            });
+        }
+
+        private static void Go(MainForm form, string folder)
+        {
+            var tree = form.ExplorerFilesList.TreeView;
+            tree.SelectedNode = tree.Nodes.Find(folder, true).Single();
+            Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == folder);
+        }
+
+        private static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+
+        private static void Select(MainForm form, string name)
+        {
+            var list = form.ExplorerFilesList;
+            list.SelectedIndices.Clear();
+            list.Items.Cast<ListViewItem>().Single(item => item.Text == name).Selected = true;
+        }
+
+        /// <summary>The list's menu is opened (its items take the selection's state) and the item is clicked.</summary>
+        private static void Click(MainForm form, string item)
+        {
+            var menu = form.ExplorerFilesList.ContextMenuStrip;
+            menu.Show(form.ExplorerFilesList, 10, 10);
+            var menuItem = Find(menu.Items, item);
+            Assert.True(menuItem.Enabled, item + " is disabled");
+            menuItem.PerformClick();
+            menu.Close();
+            Ui.Pump(200);
+        }
+
+        private static ToolStripItem Find(ToolStripItemCollection items, string name) =>
+            items.Cast<ToolStripItem>().Select(item => item.Name == name ? item : item is ToolStripDropDownItem dropDown ? Find(dropDown.DropDownItems, name) : null)
+                .FirstOrDefault(item => item != null);
+
+        private static Control Find(Control parent, string name) =>
+            parent.Name == name ? parent : parent.Controls.Cast<Control>().Select(child => Find(child, name)).FirstOrDefault(found => found != null);
+    }
+}
