@@ -53,7 +53,8 @@ namespace Prinotix.Tests.AssetAI
             {
                 indexer.Start();
 
-                Assert.True(AssetAIQuery.IsServiceRunning());
+                // The indexer opens its query pipe beside the command pipe, on a thread of its own.
+                Indexer.Until(AssetAIQuery.IsServiceRunning, "the indexer does not answer queries");
                 var text = AssetAIQuery.QueryTextSearch("red chair", "en", "en");
                 Assert.True(text.Success, text.Error);
                 Assert.Equal(8, text.Embedding.Length);
@@ -63,7 +64,9 @@ namespace Prinotix.Tests.AssetAI
                 Assert.Equal("NO_MODEL", AssetAIQuery.QueryTranslateNames(new[] { "Stuhl" }, "deu_Latn", "eng_Latn").Error);
 
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Pause" });
-                Indexer.Until(() => indexer.ReadLog().Contains("Action: Pause"), "Pause did not reach the indexer", 15);
+                Indexer.Until(() => indexer.ReadLog().Contains("Action: Pause"), "Pause did not reach the indexer");
+                // Under Mono a command sent before the command pipe listens again is lost (README).
+                Indexer.Until(() => indexer.ReadLog().Split('\n').Count(line => line.Contains("Waiting for client connection")) == 2, "the indexer did not listen again");
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
                 Assert.True(indexer.Process.WaitForExit(30000));
             }
