@@ -73,6 +73,7 @@ namespace Prinotix.Configuration
         Explorer.MaterialTreeViewType = MaterialViewType.Details;
       }
       Explorer.InitializeIfNull();
+      Interface.OpenOptionByCategory ??= new SerializableDictionary<AssetCategory, bool>();
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;
@@ -153,9 +154,8 @@ namespace Prinotix.Configuration
     {
       public bool ObjectPlacePanelVisible { get; set; }
       /// <summary>
-      /// Has no initializer, so it stays null unless the file contains it and callers must allow
-      /// for null. The same holds for the other dictionaries in these sections that have no
-      /// initializer.
+      /// Made empty when the settings load if the file holds none (InitializeIfNull): a category
+      /// without an entry has its option panel closed.
       /// </summary>
       public SerializableDictionary<AssetCategory, bool> OpenOptionByCategory { get; set; }
       public bool SetFileTypeFilter { get; set; }

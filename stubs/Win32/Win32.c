@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows API functions (user32.dll, kernel32.dll) that the AI indexer, its tray
+ * Stand-in for the Windows API functions (user32.dll, kernel32.dll, uxtheme.dll) that the AI indexer, its tray
  * and Prinotix.dll call. Windows is not rebuilt: Mono maps those DLL names to this library (the
  * dllmap entries in Prinotix.dll.config and the programs' .exe.config files).
  *
@@ -26,6 +26,9 @@ int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 
 int GetSystemMetrics(int index) { return 0; }
 /* No other window watches the clipboard, so the new viewer has no next one in the chain. */
 int SetClipboardViewer(int hwnd) { return 0; }
+
+/* uxtheme: no visual styles here, so a window keeps the look it has. */
+int SetWindowTheme(void *hwnd, const uint16_t *app, const uint16_t *ids) { return 0; }
 
 /* kernel32 */
 int IsProcessorFeaturePresent(unsigned feature)

@@ -71,6 +71,8 @@ namespace Prinotix.Forms.ShellControls
 
         protected void Initialize()
         {
+            // The tree fills the panel it is put in (the main window's category tabs add it without a dock).
+            Dock = DockStyle.Fill;
             HideSelection = false;
             DrawMode = TreeViewDrawMode.OwnerDrawText;
             if (ImageList == null)

@@ -254,7 +254,9 @@ namespace Prinotix.Manager.ShellControls
                 return visible;
             }
             var client = ClientRectangle;
-            var top = TopItem?.Index ?? 0;
+            // A list view has a top item only in the Details and List views (reading it in the others throws).
+            var view = ((ListView)this).View;
+            var top = view == System.Windows.Forms.View.Details || view == System.Windows.Forms.View.List ? TopItem?.Index ?? 0 : 0;
             for (var i = Math.Max(0, top); i < Items.Count; i++)
             {
                 var item = Items[i];
