@@ -206,9 +206,29 @@ public sealed partial class MainForm
 
     private void MainForm_Shown(object sender, EventArgs e)
     {
+        InitEvents();
         InitContextMenus();
         CurrentList?.FitColumns(false);
         Activate();
+    }
+
+    /// <summary>
+    /// The window's own events, wired once it is shown (Load runs the page handler itself): the switches of
+    /// its tabs, showing and hiding, the sort menu, the help menu, the explorer's splitter.
+    /// </summary>
+    private void InitEvents()
+    {
+        foreach (var tabs in new TabControl[] { _PanelSwichTab, _CategoryTabs })
+            tabs.Selecting += TabControl_Selecting;
+        _PanelSwichTab.Selected += PanelSwichTab_SelectedPageChanged;
+        _PanelSwichTab.Deselecting += PanelSwichTab_SelectedPageChanging;
+        _CategoryTabs.Selected += CategoryTabs_SelectedPageChanged;
+        _CategoryTabs.Deselecting += CategoryTabs_SelectedPageChanging;
+        VisibleChanged += MainForm_VisibleChanged;
+        SortItemsButton.DropDownOpening += SortItemsButton_DropDownOpening;
+        SortItemsButton.DropDownItemClicked += SortItemsButton_DropDownItemClicked;
+        Menu_Item_Help.ItemClicked += Menu_Item_Help_DropDownItemClicked;
+        Explorer3dSplit.SplitterMoved += splitContainer_SplitterMoved;
     }
 
     /// <summary>
