@@ -493,9 +493,9 @@ namespace Prinotix.Manager
 
             AssetTabPage.SetMainForm(this);
 
-            ExplorerPanel.SetParentForm(this);
             this.ExplorerUtilityToolStrip.SetMainForm(this);
             this.ExplorerNavigationPanel.SetMainForm(this);
+            this.ExplorerPanel.SetParentForm(this);
 
             InitCategoryInfo();
             InitializeExplorerFilesList();

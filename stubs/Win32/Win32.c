@@ -26,8 +26,9 @@ int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 
 int GetSystemMetrics(int index) { return 0; }
 /* No other window watches the clipboard, so the new viewer has no next one in the chain. */
 int SetClipboardViewer(int hwnd) { return 0; }
-/* uxtheme: Linux windows have no visual-style theme to set (S_OK). */
-int SetWindowTheme(void *hwnd, const uint16_t *app, const uint16_t *idList) { return 0; }
+
+/* uxtheme: no visual styles here, so a window keeps the look it has. */
+int SetWindowTheme(void *hwnd, const uint16_t *app, const uint16_t *ids) { return 0; }
 
 /* kernel32 */
 int IsProcessorFeaturePresent(unsigned feature)
