@@ -254,14 +254,9 @@ namespace Prinotix.Manager.ShellControls
                 return visible;
             }
             var client = ClientRectangle;
-<<<<<<< HEAD
-            // TopItem throws in the icon and tile views (on .NET as on Mono): those start at the first item.
-            var top = base.View is System.Windows.Forms.View.Details or System.Windows.Forms.View.List ? TopItem?.Index ?? 0 : 0;
-=======
             // A list view has a top item only in the Details and List views (reading it in the others throws).
             var view = ((ListView)this).View;
             var top = view == System.Windows.Forms.View.Details || view == System.Windows.Forms.View.List ? TopItem?.Index ?? 0 : 0;
->>>>>>> mainform
             for (var i = Math.Max(0, top); i < Items.Count; i++)
             {
                 var item = Items[i];
