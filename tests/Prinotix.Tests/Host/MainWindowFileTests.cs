@@ -110,6 +110,54 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void ColorLabel_IsWrittenToTheFilesCatalogueRow()
+        {
+            Window((form, a, b) =>
+            {
+                Select(form, "chair.max");
+                // The status panel's label section follows the selection; the user checks a label and picks Assign.
+                var status = Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
+                var labels = Field<object>(status, typeof(Manager.ToolStripStatus.StatusData), "colorLabelsSectionPanel");
+                Ui.Pump(10000, () => Checkboxes(labels).Any(label => label.CheckboxColor.A != 0));
+                var urgent = Checkboxes(labels).First(label => label.CheckboxColor.A != 0);
+                urgent.Checked = true;
+                var assign = Field<ToolStripItem>(status, typeof(Manager.ToolStripStatus.StatusData), "itemColorLabelsAssign");
+                ItemClicked(assign);
+
+                var catalogue = PluginContext.Get((Product.Plugin)Plugin).DataBase;
+                var row = catalogue.GetDbService().GetDataItemID(Path.Combine(a, "chair.max"), VelroRen.Core.Types.Tables.filedata);
+                Assert.NotNull(row);
+                Assert.Equal(urgent.CheckboxColor.ToArgb(), catalogue.GetItemData<long>(row, VelroRen.Core.Types.Tables.filedata, VelroRen.Core.Types.Column.ColorLabel));
+                Assert.Null(catalogue.GetDbService().GetDataItemID(Path.Combine(a, "table.max"), VelroRen.Core.Types.Tables.filedata));
+            });
+        }
+
+        [Fact]
+        public void Preferences_OpenFromTheCustomizeMenuAndSaveTheChangedSetting()
+        {
+            Window((form, a, b) =>
+            {
+                var context = PluginContext.Get((Product.Plugin)Plugin);
+                var restoreLastFolder = !context.Config.Explorer.RestoreLastFolder;
+                var closer = new Timer { Interval = 200 };
+                closer.Tick += (sender, e) =>
+                {
+                    var preferences = Application.OpenForms.OfType<Manager.Forms.PreferencesForm>().FirstOrDefault();
+                    if (preferences == null) return;
+                    closer.Stop();
+                    Dialogs.ConvertImagesTests.Find<CheckBox>(preferences, c => c.Name == "checkBoxRestoreLastFolder").Checked = restoreLastFolder;
+                    preferences.Close();
+                };
+                closer.Start();
+                var menu = Field<Manager.Controls.ManagerContextMenu.CustomizeContextMenu>(form, typeof(MainForm), "customizeContextMenu").Menu;
+                ItemClicked(Find(menu.Items, "preferencesToolStripMenuItem"));
+                closer.Dispose();
+
+                Assert.Equal(restoreLastFolder, Prinotix.Configuration.Settings.Load(context.Paths.ConfigFile).Explorer.RestoreLastFolder);
+            });
+        }
+
         /// <summary>
         /// What the host and the installer do (the host example's Install, Program's Main): the window is made with the
         /// plug-in's number and shown; the user adds folder a (chair.max, table.max) and folder b (empty) to the tree and
@@ -160,11 +208,18 @@ namespace Prinotix.Tests.Host
 
         private static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
 
+        /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
         private static void Select(MainForm form, string name)
         {
             var list = form.ExplorerFilesList;
+            var completed = false;
+            EventHandler handler = (sender, e) => completed = true;
+            list.ItemsSelectionCompleted += handler;
             list.SelectedIndices.Clear();
             list.Items.Cast<ListViewItem>().Single(item => item.Text == name).Selected = true;
+            Ui.Pump(10000, () => completed);
+            list.ItemsSelectionCompleted -= handler;
+            Ui.Pump(100);
         }
 
         /// <summary>The list's menu is opened (its items take the selection's state) and the item is clicked.</summary>
@@ -182,6 +237,17 @@ namespace Prinotix.Tests.Host
         private static ToolStripItem Find(ToolStripItemCollection items, string name) =>
             items.Cast<ToolStripItem>().Select(item => item.Name == name ? item : item is ToolStripDropDownItem dropDown ? Find(dropDown.DropDownItems, name) : null)
                 .FirstOrDefault(item => item != null);
+
+        /// <summary>A click on a menu's item as the menu reports it to its ItemClicked handlers (Mono's PerformClick does not).</summary>
+        private static void ItemClicked(ToolStripItem item) =>
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+
+        private static T Field<T>(object owner, Type type, string name) =>
+            (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+
+        private static Prinotix.Forms.VirtualCheckItem[] Checkboxes(object section) =>
+            ((System.Collections.IEnumerable)section.GetType().GetMethod("GetCheckboxes").Invoke(section, new object[] { CheckState.Indeterminate }))
+                .Cast<Prinotix.Forms.VirtualCheckItem>().ToArray();
 
         private static Control Find(Control parent, string name) =>
             parent.Name == name ? parent : parent.Controls.Cast<Control>().Select(child => Find(child, name)).FirstOrDefault(found => found != null);
