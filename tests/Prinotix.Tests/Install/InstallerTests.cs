@@ -149,7 +149,8 @@ namespace Prinotix.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(NewProfile("wizard-home"), ".local", "share"));
             var thread = new Thread(() =>
             {
-                Application.Idle += (sender, e) =>
+                // Mono raises Idle on every thread's message loop for the whole process: the handler goes with the wizard.
+                EventHandler idle = (sender, e) =>
                 {
                     var forms = Application.OpenForms.Cast<Form>().ToList();
                     var box = forms.FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
@@ -178,7 +179,15 @@ namespace Prinotix.Tests
                     }
                     page.DefaultButton.PerformClick();
                 };
-                RunMain();
+                Application.Idle += idle;
+                try
+                {
+                    RunMain();
+                }
+                finally
+                {
+                    Application.Idle -= idle;
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
