@@ -70,58 +70,25 @@ public sealed partial class MainForm
         state.ApplyAiCategories();
     }
 
-    /// <summary>Folders and favourites another client deleted leave the trees and the list.</summary>
+    /// <summary>Folders and favourites another client deleted leave the trees and the list (DbChangesState's removals).</summary>
     private void UnStageDeleted(HashSet<long> deletedDirectories, HashSet<long> deletedIndexes)
     {
+        var changes = new DbChangesState { owner = this, deletedDirectories = deletedDirectories, deletedIndexes = deletedIndexes };
         if (deletedDirectories != null)
-        {
-            foreach (var info in CategoryInfoDictionary.Values.Where(info => info != null))
-            {
-                foreach (var tree in new[] { info.TreeView, info.CatTreeView }.Where(tree => tree != null && !tree.IsDisposed))
-                {
-                    foreach (long id in deletedDirectories)
-                    {
-                        var node = tree.FindNode(id);
-                        if (node == null)
-                            continue;
-                        if (ExplorerFilesList?.CurrentNode == node)
-                            ExplorerFilesList.ClearItems();
-                        node.Remove();
-                    }
-                }
-            }
-        }
-
-        if (deletedIndexes != null && ExplorerFilesList != null)
-        {
-            foreach (var item in ExplorerFilesList.GetAllItems(false).Where(item => item is IDataBaseItem data && deletedIndexes.Contains(data.DbIndex)).ToList())
-                ExplorerFilesList.Remove(item);
-        }
+            changes.RemoveDeletedDirectories();
+        if (deletedIndexes != null)
+            changes.RemoveDeletedFiles();
     }
 
-    /// <summary>Materials another client deleted leave the shown favourites.</summary>
-    private void DeleteFavoriteMaterialItems(HashSet<long> deletedMaterials)
-    {
-        if (ExplorerFilesList == null)
-            return;
-        foreach (var item in ExplorerFilesList.GetAllItems(false).OfType<MaterialListItem>().Where(item => deletedMaterials.Contains(item.DbIndex)).ToList())
-            ExplorerFilesList.Remove(item);
-    }
+    /// <summary>Materials another client deleted leave the shown favourites (DbChangesState's removal).</summary>
+    private void DeleteFavoriteMaterialItems(HashSet<long> deletedMaterials) =>
+        new DbChangesState { owner = this, deletedMaterials = deletedMaterials }.RemoveDeletedMaterials();
 
-    /// <summary>The category tree of the kind of asset is read again from the catalogue.</summary>
+    /// <summary>The category tree of the kind of asset is read again (DbChangesState's reset of the tree).</summary>
     private void UpdateCategory(AssetCategory category)
     {
-        if (!CategoryInfoDictionary.TryGetValue(category, out var info) || info?.CatTreeView == null || !info.IsInitialized)
-            return;
-        var tree = info.CatTreeView;
-        this.InvokeIfNeeded(() =>
-        {
-            var selectedId = (tree.SelectedNode as FolderBase)?.DbIndex;
-            tree.Nodes.Clear();
-            PluginContext.DataBase.FillCategories(tree);
-            if (selectedId != null && tree.FindNode(selectedId.Value) is { } selected)
-                tree.SelectedNode = selected;
-        });
+        if (CategoryInfoDictionary.ContainsKey(category))
+            new DbChangesState { owner = this }.ResetCategoryTree(category);
     }
 
     /// <summary>The category tree's recent assets node shows what was used last.</summary>

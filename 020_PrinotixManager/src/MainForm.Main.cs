@@ -196,6 +196,8 @@ public sealed partial class MainForm
         Forms.PreferencesForm.BeforePreferencesOpen += PreferencesForm_BeforePreferencesOpen;
         Forms.PreferencesForm.AfterPreferencesClose += PreferencesForm_AfterPreferencesClose;
         ExplorerFilesList.DisplayDescription = true;
+        // The list follows what other programs change in the shown folder (Command_RunCommand stops it meanwhile).
+        shellWather ??= new ShellWatcher(ExplorerFilesList, this);
     }
 
     private void MainForm_Load(object sender, EventArgs e)
