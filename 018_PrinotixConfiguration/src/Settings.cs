@@ -73,6 +73,7 @@ namespace Prinotix.Configuration
         Explorer.MaterialTreeViewType = MaterialViewType.Details;
       }
       Explorer.InitializeIfNull();
+      Interface.OpenOptionByCategory ??= new SerializableDictionary<AssetCategory, bool>();
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;
@@ -153,9 +154,8 @@ namespace Prinotix.Configuration
     {
       public bool ObjectPlacePanelVisible { get; set; }
       /// <summary>
-      /// Has no initializer, so it stays null unless the file contains it and callers must allow
-      /// for null. The same holds for the other dictionaries in these sections that have no
-      /// initializer.
+      /// Made empty when the settings load if the file holds none (InitializeIfNull): a category
+      /// without an entry has its option panel closed.
       /// </summary>
       public SerializableDictionary<AssetCategory, bool> OpenOptionByCategory { get; set; }
       public bool SetFileTypeFilter { get; set; }
@@ -225,7 +225,8 @@ namespace Prinotix.Configuration
       /// <summary>
       /// Every kind of asset gets the explorer's defaults where the file holds nothing for it: large previews
       /// (96 pixels) in the thumbnail view, sorted by name, the gallery closed (250 pixels wide when opened), the
-      /// category panel open (150 pixels high).
+      /// category panel open (150 pixels high), the folder and category trees open (200 pixels wide, as in the
+      /// older settings files).
       /// </summary>
       internal void InitializeIfNull()
       {
@@ -239,9 +240,9 @@ namespace Prinotix.Configuration
           Add(GalleryWidth ??= new SerializableDictionary<AssetCategory, int>(), category, 250);
           Add(CategorySplitterDistance ??= new SerializableDictionary<AssetCategory, int>(), category, 150);
           Add(OpenCategoryPanel ??= new SerializableDictionary<AssetCategory, bool>(), category, true);
+          Add(ExplorerSplitterDistances ??= new SerializableDictionary<AssetCategory, int>(), category, 200);
+          Add(OpenExplorerPanels ??= new SerializableDictionary<AssetCategory, bool>(), category, true);
         }
-        ExplorerSplitterDistances ??= new SerializableDictionary<AssetCategory, int>();
-        OpenExplorerPanels ??= new SerializableDictionary<AssetCategory, bool>();
         GalleryPanel ??= new SerializableDictionary<AssetCategory, GalleryPanelType>();
         GalleryColumns ??= new SerializableDictionary<AssetCategory, int>();
 
