@@ -44,7 +44,8 @@ internal static class Program
         form.Controls.Add(panel);
         if (args.Length > 1 && long.TryParse(args[1], out var listHandle))
             panel.SetListView(new IntPtr(listHandle));
-        if (args.Length > 4 && TryParsePair(args[3], out var width, out var height) && TryParsePair(args[4], out var x, out var y))
+        // No viewport to match (an empty size) leaves the window's own size.
+        if (args.Length > 4 && TryParsePair(args[3], out var width, out var height) && TryParsePair(args[4], out var x, out var y) && width > 0 && height > 0)
             form.Bounds = new Rectangle(x, y, width, height);
 
         // The main window reads "parent file:::saved file" lines from the viewer's output.

@@ -47,14 +47,25 @@ namespace Host
             return 0;
         }
 
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int symlink(string target, string linkPath);
+
         /// <summary>
-        /// What the installer does before the first start: the plug-in's settings folder is made, and the data files
+        /// What the installer does before the first start: the plug-in's settings folder and folder are made, and the data files
         /// beside the program (data/assets) go to the local application data's Prinotix\data\assets; files already
         /// there stay.
         /// </summary>
         internal static void Install(Product.Plugin plugin)
         {
             Directory.CreateDirectory(Path.Combine(PluginPaths.GetSettingsRoot(plugin, MaxScript.MaxVersion), "Settings"));
+            // The plug-in's folder, where the main window starts its programs (bin/AssetViewer.exe), is this
+            // program's folder: a link to it where the installer would put the plug-in.
+            string root = PluginPaths.GetAssembliesRoot(plugin, MaxScript.MaxVersion).TrimEnd(Path.DirectorySeparatorChar);
+            if (!Directory.Exists(root) && Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(root));
+                symlink(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), root);
+            }
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets");
             string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets");
             if (!Directory.Exists(source))

@@ -43,7 +43,9 @@ namespace Prinotix.Shared
         #region Methods static
         public static string GetAssembliesRoot(Product.Plugin plugin, int maxVersion)
         {
-            return Combine(GetFolderPath(SpecialFolder.CommonApplicationData), string.Format("Autodesk\\ApplicationPlugins\\Prinotix {0} 3ds Max {1}\\", Product.GetName(plugin), maxVersion));
+            // Built with the platform's separator: programs of the plug-in's folder are started from it
+            // (bin/AssetViewer.exe), and starting a program does not map backslashes as MONO_IOMAP does.
+            return Combine(GetFolderPath(SpecialFolder.CommonApplicationData), "Autodesk", "ApplicationPlugins", string.Format("Prinotix {0} 3ds Max {1}", Product.GetName(plugin), maxVersion)) + DirectorySeparatorChar;
         }
 
         public static string GetSettingsRoot(Product.Plugin plugin, int maxVersion)

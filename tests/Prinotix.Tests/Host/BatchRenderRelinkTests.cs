@@ -125,8 +125,8 @@ namespace Prinotix.Tests.Host
             });
         }
 
-        /// <summary>The window as the host's macro opens it, shown and loaded, after what the installer does (the host example's Install).</summary>
-        private static BatchRenderRelink Open()
+        /// <summary>What the installer does before the plug-in's first start (the host example's Install).</summary>
+        internal static void Install()
         {
             if (PluginContext.GetExisting(Plugin) == null)
                 Directory.CreateDirectory(new Shared.PluginPaths(Plugin, MaxOps.MaxScript.MaxVersion).Settings);
@@ -134,6 +134,12 @@ namespace Prinotix.Tests.Host
             foreach (var file in new[] { "Renderer.xml", "Material.xml" })
                 if (!File.Exists(Path.Combine(assets, file)))
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", file), Path.Combine(assets, file));
+        }
+
+        /// <summary>The window as the host's macro opens it, shown and loaded.</summary>
+        private static BatchRenderRelink Open()
+        {
+            Install();
             var window = new BatchRenderRelink((int)Plugin);
             window.Show();
             Ui.Pump(5000, () => Lists(window) != null);

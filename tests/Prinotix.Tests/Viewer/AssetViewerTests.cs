@@ -2,7 +2,13 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Prinotix.Manager;
+using Prinotix.Tests.Browser;
 using Xunit;
 
 namespace Prinotix.Tests.Viewer
@@ -30,6 +36,41 @@ namespace Prinotix.Tests.Viewer
             {
                 File.Delete(file);
             }
+        }
+
+        /// <summary>
+        /// The main window hands the chosen file to the viewer program on the port both derive from its handle, and
+        /// the viewer shows it (the viewer's listener runs here, in a window of its own).
+        /// </summary>
+        [Fact]
+        public void MainWindowSendsTheChosenFileToTheViewer()
+        {
+            Ui.Run(() =>
+            {
+                var file = TestFiles.Png(TestFiles.NewFolder("viewer"), "chosen.png", Color.Green, 64, 48);
+                Host.BatchRenderRelinkTests.Install();
+                using var main = new MainForm((int)Product.Plugin.ProjectManager_3);
+                using var viewer = new Form();
+                var panel = new AssetViewPanel { Dock = DockStyle.Fill };
+                viewer.Controls.Add(panel);
+                viewer.Show();
+                var listener = new TcpListener(IPAddress.Loopback, new Random((int)main.Handle).Next(4000, 65535));
+                listener.Start();
+                var listen = typeof(AssetViewPanel).Assembly.GetType("Prinotix.Manager.Program").GetMethod("Listen", BindingFlags.NonPublic | BindingFlags.Static);
+                new Thread(() => listen.Invoke(null, new object[] { listener, viewer, panel })) { IsBackground = true }.Start();
+                try
+                {
+                    using (var picture = new Bitmap(file))
+                        typeof(MainForm).GetMethod("SendImage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { picture, file, AssetViewerShow.Activate });
+                    Ui.Pump(20000, () => panel.FileName == file);
+                    Assert.Equal(file, panel.FileName);
+                    Assert.Equal(AssetViewer.MediaType.Static, panel.CurrentMediaType);
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+            });
         }
     }
 }
