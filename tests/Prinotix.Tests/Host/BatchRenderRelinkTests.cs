@@ -25,6 +25,25 @@ namespace Prinotix.Tests.Host
         private const Product.Plugin Plugin = Product.Plugin.ProjectManager_3;
 
         [Fact]
+        public void ToolsMenu_SendsTheMacroThatOpensTheBatchWindow()
+        {
+            Ui.Run(() =>
+            {
+                Install();
+                using var main = new MainForm((int)Plugin);
+                var tools = Field<Prinotix.Manager.Controls.ManagerContextMenu.ToolsContextMenu>(main, "toolsContextMenu");
+                var item = Field<ToolStripMenuItem>(tools, "batchRenderRelink");
+                tools.Menu.Show(main, 0, 0);
+                Assert.True(item.Available);
+                // What a click on the item raises (Mono's PerformClick raises the item's Click only).
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tools.Menu, new object[] { new ToolStripItemClickedEventArgs(item) });
+                tools.Menu.Close();
+
+                Assert.Contains($"macros.run \"Prinotix\" \"{Product.Plugin.BatchRenderRelink}\"", ManagedServices.MaxscriptSDK.Executed);
+            });
+        }
+
+        [Fact]
         public void AddToBatchRenderRelink_ListsTheChosenFolderInTheOpenWindow()
         {
             Ui.Run(() =>

@@ -82,8 +82,21 @@ namespace Prinotix.Forms.WinApi
         [DllImport(DLL)]
         public static extern IntPtr GetForegroundWindow();
 
-        [DllImport(DLL)]
-        public static extern IntPtr SetActiveWindow(IntPtr hWnd);
+        [DllImport(DLL, EntryPoint = "SetActiveWindow")]
+        private static extern IntPtr SetActiveWindowNative(IntPtr hWnd);
+
+        /// <summary>Activates the window; where user32 is missing there is no other window to activate.</summary>
+        public static IntPtr SetActiveWindow(IntPtr hWnd)
+        {
+            try
+            {
+                return SetActiveWindowNative(hWnd);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                return IntPtr.Zero;
+            }
+        }
 
         [DllImport(DLL)]
         public static extern IntPtr GetParent(IntPtr hWnd);
