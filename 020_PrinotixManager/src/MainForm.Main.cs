@@ -365,6 +365,11 @@ public sealed partial class MainForm
             case ExecuteMaxScriptEventArgs<string> query:
                 query.Result = ManagedServices.MaxscriptSDK.ExecuteStringMaxscriptQuery(query.Script);
                 break;
+            case ExecuteMaxScriptEventArgs<string[]> query:
+                // An array the host gives (such as its map folders) comes from its answers; else an empty one.
+                ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(query.Script);
+                query.Result = ManagedServices.MaxscriptSDK.Answers.TryGetValue(query.Script, out var answer) && answer is string[] values ? values : new string[0];
+                break;
             case ExecuteMaxScriptEventArgs<object> command:
                 ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(command.Script);
                 break;

@@ -205,6 +205,10 @@ namespace Prinotix.Manager {
             Settings.Relink.EnableSearchRelink = this.collectPanel.CheckBoxSearchRelink.Checked;
             Settings.Relink.EnableFindReplace = this.collectPanel.CheckBoxFindReplace.Checked;
             Settings.Relink.EnableCollect = this.collectPanel.CheckBoxCollectFiles.Checked;
+            Settings.Relink.EnableArchive = this.collectPanel.CheckBoxArchiveFiles.Checked;
+            Settings.Relink.ProcessXref = this.collectPanel.CheckboxProcessxRefs.Checked;
+            Settings.Relink.EnableRelocateLinks = this.collectPanel.checkBoxRelocateLinks.Checked;
+            Settings.Relink.SearchInSubDirs = this.collectPanel.CheckBoxSearchInSubDirs.Checked;
             Settings.Relink.CollectPath = this.collectPanel.TextBoxCollectPath.Text;
             Settings.Relink.CollectSubFolder = this.collectPanel.CollectSubFolder.Text;
             // The search folders are written into the existing SearchDirs collection.

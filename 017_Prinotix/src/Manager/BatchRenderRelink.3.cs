@@ -117,6 +117,10 @@ namespace Prinotix.Manager
             // one of the two be checked at a time.
             collectPanel.CheckBoxFindReplace.Checked = !collectPanel.CheckBoxSearchRelink.Checked && Settings.Relink.EnableFindReplace;
             collectPanel.CheckBoxCollectFiles.Checked = Settings.Relink.EnableCollect;
+            collectPanel.CheckBoxArchiveFiles.Checked = Settings.Relink.EnableArchive;
+            collectPanel.CheckboxProcessxRefs.Checked = Settings.Relink.ProcessXref;
+            collectPanel.checkBoxRelocateLinks.Checked = Settings.Relink.EnableRelocateLinks;
+            collectPanel.CheckBoxSearchInSubDirs.Checked = Settings.Relink.SearchInSubDirs;
             edtFindText.Text = Settings.Relink.FindText;
             edtReplace.Text = Settings.Relink.ReplaceText;
             chkIgnoreCase.Checked = Settings.Relink.FindReplaceIgnoreCase;

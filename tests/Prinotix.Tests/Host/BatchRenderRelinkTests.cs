@@ -144,6 +144,43 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void Start_ArchivesTheSceneWithItsAssets()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("batch-archive");
+                var map = TestFiles.Png(dir, "brick.png", System.Drawing.Color.Red);
+                var scene = Scene(dir, "hall.max", map);
+                // The host's map folders: none.
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<string[]> folders)
+                        folders.Result = new string[0];
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Prepare(window, scene);
+                    Field<CheckBox>(window, "checkBoxFastMode").Checked = true;
+                    var collect = Field<UserControl>(window, "collectPanel");
+                    Field<CheckBox>(collect, "CheckBoxArchiveFiles").Checked = true;
+                    Field<Button>(window, "ButtonStart").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                // The archive folder is the scene's own ("<FilePath>").
+                using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "hall.max.zip"));
+                var names = zip.Entries.Select(entry => Path.GetFileName(entry.FullName)).ToList();
+                Assert.Contains("hall.max", names);
+                Assert.Contains("brick.png", names);
+            });
+        }
+
         /// <summary>What the installer does before the plug-in's first start (the host example's Install).</summary>
         internal static void Install()
         {
@@ -175,7 +212,7 @@ namespace Prinotix.Tests.Host
             Field<CheckBox>(window, "chkIncludeMaterials").Checked = false;
             Field<CheckBox>(window, "checkBoxEnableBatchRender").Checked = false;
             Field<CheckBox>(window, "CheckBoxEnableBatchAssetTracking").Checked = true;
-            foreach (var step in new[] { "CheckBoxSearchRelink", "CheckBoxFindReplace", "CheckBoxCollectFiles" })
+            foreach (var step in new[] { "CheckBoxSearchRelink", "CheckBoxFindReplace", "CheckBoxCollectFiles", "CheckBoxArchiveFiles" })
                 Field<CheckBox>(Field<UserControl>(window, "collectPanel"), step).Checked = false;
         }
 
