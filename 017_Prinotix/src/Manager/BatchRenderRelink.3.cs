@@ -136,6 +136,9 @@ namespace Prinotix.Manager
             checkBoxRenderOverwrite.CheckedChanged += (_, _) => Settings.OverwriteExistingImages = checkBoxRenderOverwrite.Checked;
             UseScriptCheckBox.CheckedChanged += (_, _) => Settings.PostOpenScriptEnable = UseScriptCheckBox.Checked;
             ScriptTextBox.TextChanged += (_, _) => Settings.PostOpenScript = ScriptTextBox.Text;
+            ExecuteScriptButton.Click += ScriptButton_Click;
+            EditScriptButton.Click += ScriptButton_Click;
+            SetScriptFileButton.Click += ScriptButton_Click;
 
             foreach (var batchType in _batchListTypes.Values)
             {
@@ -205,6 +208,32 @@ namespace Prinotix.Manager
             {
                 User32.SendMessage(Handle, (int)Wm.WmNclbuttondown, (int)Wm.HtCaption, 0);
             }
+        }
+
+        /// <summary>
+        /// The post-open script's buttons: Execute runs it in the host (PostScriptTest), Edit opens it in the host's
+        /// editor, File picks it. Execute and Edit need the file to exist.
+        /// </summary>
+        private void ScriptButton_Click(object sender, EventArgs e)
+        {
+            if (sender == SetScriptFileButton)
+            {
+                using var fd = new OpenFileDialog { Filter = @"Maxscript file (*.ms)|*.ms|Encrypted maxscript file (*.mse)|*.mse", RestoreDirectory = true };
+                if (FileEx.Exists(ScriptTextBox.Text))
+                    fd.InitialDirectory = AssetPath.GetDirectoryName(ScriptTextBox.Text);
+                if (fd.ShowDialog(this) == DialogResult.OK && File.Exists(fd.FileName))
+                    ScriptTextBox.Text = fd.FileName;
+                return;
+            }
+
+            if (!FileEx.Exists(ScriptTextBox.Text))
+            {
+                MessageBox.Show(this, "File doesn't exist", @"Maxscript", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
+
+            var script = MaxScript.GetSafePath(ScriptTextBox.Text);
+            MaxScript.OnExecuteMaxScript(sender == ExecuteScriptButton ? $"PostScriptTest \"{script}\";" : $"try (edit (\"{script}\"))catch()", Plugin);
         }
 
         private void BtnCopyText_Click(object sender, EventArgs e)

@@ -181,6 +181,36 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void ExecuteScript_RunsThePostOpenScriptInTheHost()
+        {
+            Ui.Run(() =>
+            {
+                var script = Path.Combine(TestFiles.NewFolder("batch-script"), "post.ms");
+                File.WriteAllText(script, "print \"opened\"");
+                var sent = new System.Collections.Generic.List<string>();
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<object> command)
+                        sent.Add(command.Script);
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Field<CheckBox>(window, "UseScriptCheckBox").Checked = true;
+                    Field<TextBox>(window, "ScriptTextBox").Text = script;
+                    Field<Button>(window, "ExecuteScriptButton").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                Assert.Contains($"PostScriptTest \"{MaxOps.MaxScript.GetSafePath(script)}\";", sent);
+            });
+        }
+
         /// <summary>What the installer does before the plug-in's first start (the host example's Install).</summary>
         internal static void Install()
         {
