@@ -119,6 +119,40 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void Start_RelinksAMissingAssetToTheFileFoundInTheSearchFolders()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("batch-search");
+                var found = TestFiles.Png(Directory.CreateDirectory(Path.Combine(dir, "textures")).FullName, "stone.png", System.Drawing.Color.Gray);
+                var scene = Scene(TestFiles.NewFolder("batch-search-scene"), "yard.max", Path.Combine(dir, "lost", "stone.png"));
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<string[]> folders)
+                        folders.Result = new string[0];
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Prepare(window, scene);
+                    Field<CheckBox>(window, "checkBoxFastMode").Checked = true;
+                    var collect = Field<UserControl>(window, "collectPanel");
+                    Field<CheckBox>(collect, "CheckBoxSearchRelink").Checked = true;
+                    collect.GetType().GetMethod("FillSearchGrid", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(collect, new object[] { new System.Collections.Generic.Dictionary<string, bool> { [Path.Combine(dir, "textures")] = true } });
+                    Field<Button>(window, "ButtonStart").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                Assert.Equal(found, MaxStreamData.GetAssetMetadata(scene).Single().FileName);
+            });
+        }
+
+        [Fact]
         public void Start_CollectsTheScenesAssetsIntoTheCollectFolder()
         {
             Ui.Run(() =>
