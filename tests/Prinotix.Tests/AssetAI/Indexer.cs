@@ -107,6 +107,14 @@ namespace Prinotix.Tests.AssetAI
                 return reader.ReadToEnd();
         }
 
+        /// <summary>The command pipe listens again after the last line of the log that holds the text.</summary>
+        public bool Listens(string after)
+        {
+            string log = ReadLog();
+            int last = log.LastIndexOf(after, StringComparison.Ordinal);
+            return last >= 0 && log.IndexOf("Waiting for client connection", last, StringComparison.Ordinal) >= 0;
+        }
+
         /// <summary>Rows of a query on the catalogue, each as its columns' values.</summary>
         public List<object[]> Query(string sql)
         {

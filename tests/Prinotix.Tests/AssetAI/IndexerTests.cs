@@ -65,8 +65,9 @@ namespace Prinotix.Tests.AssetAI
 
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Pause" });
                 Indexer.Until(() => indexer.ReadLog().Contains("Action: Pause"), "Pause did not reach the indexer");
-                // Under Mono a command sent before the command pipe listens again is lost (README).
-                Indexer.Until(() => indexer.ReadLog().Split('\n').Count(line => line.Contains("Waiting for client connection")) == 2, "the indexer did not listen again");
+                // Under Mono a command sent before the command pipe listens again is lost (README): Exit waits until it
+                // listens after the last command it read (an earlier test's window may have sent it files too).
+                Indexer.Until(() => indexer.Listens("Received arguments"), "the indexer did not listen again");
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
                 Assert.True(indexer.Process.WaitForExit(30000));
             }

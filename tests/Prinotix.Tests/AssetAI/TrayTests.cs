@@ -64,7 +64,7 @@ namespace Prinotix.Tests.AssetAI
                 {
                     Field<Process>(tray, "mainProcess").Kill();
                     Pump(() => Starts(indexer) == 2, "the tray did not start the indexer again");
-                    Pump(() => indexer.ReadLog().Split('\n').Count(l => l.Contains("Waiting for client connection")) == 2, "the new indexer did not listen");
+                    Pump(() => indexer.Listens("=== Application starting ==="), "the new indexer did not listen");
                 });
             }
         }
