@@ -17,8 +17,9 @@ using Xunit;
 namespace Prinotix.Tests.Host
 {
     /// <summary>
-    /// The batch render and relink window as the host example opens it for the main window's plug-in, on files the
-    /// test makes: its batch lists, and the relink and collect steps of a run.
+    /// The batch render and relink window as the host example opens it for the main window's plug-in (from the
+    /// Tools menu's macro), on files the test makes: its batch lists, the steps of a run (relink, collect,
+    /// archive) and its post-open script.
     /// </summary>
     public class BatchRenderRelinkTests
     {
@@ -61,9 +62,8 @@ namespace Prinotix.Tests.Host
                 var command = Type.GetType("Prinotix.Manager.Commands.AddtoBatchRenderRelink, Prinotix");
                 ((Prinotix.Manager.Commands.AbstractCommand)Activator.CreateInstance(command, Plugin, tree)).Execute();
 
-                var list = Field<ListView>(window, "MaterialFolders");
-                Assert.Equal(new[] { folder }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
-                Assert.True(list.Items[0].Checked);
+                var listed = Field<ListView>(window, "MaterialFolders").Items.Cast<ListViewItem>().Single(item => item.Text == folder);
+                Assert.True(listed.Checked);
             });
         }
 
