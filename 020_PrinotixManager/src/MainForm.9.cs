@@ -499,6 +499,8 @@ namespace Prinotix.Manager
 
             InitCategoryInfo();
             InitializeExplorerFilesList();
+            // The status panel's comment box edits the descriptions of the list's selected files.
+            _userComments = new UserComments(StatusDataPanel, ExplorerFilesList);
 
             SearchUiContext.UiControl = this;
 
@@ -856,6 +858,8 @@ namespace Prinotix.Manager
         /// Routes category management to the explorer list through the same handler the status
         /// panel uses.
         /// </summary>
+        private UserComments _userComments;
+
         internal override void ManageCategories(System.Collections.Generic.IEnumerable<Category> categories, Prinotix.Manager.ToolStripStatus.StatusData.ManageType type)
         {
             this.StatusDataPanel_ManageCategories(this.ExplorerFilesList, categories, type);

@@ -146,6 +146,11 @@ public sealed partial class MainForm
             InitTreeView(i, (AssetCategory)_CategoryTabs.TabPages[i].Tag, treeMenu, catTreeMenu);
         }
 
+        // The shared menus' commands, bound to the first tab's trees (they act on the tree the menu opens on).
+        var first = _categoryInfo[(AssetCategory)_CategoryTabs.TabPages[0].Tag];
+        InitMenu(treeMenu, first.TreeView);
+        InitMenu(catTreeMenu, first.CatTreeView);
+
         new MaterialTreeViewMenu().AddMenuCommands(Plugin, ExplorerPanel.MaterialTree);
     }
 

@@ -167,6 +167,8 @@ namespace Prinotix.Manager.Commands
          ViewImage3dMax,
          View_Image,
          View_Image_3ds_Max,
+         // The extract command (its menus require every command to be named).
+         ExtractArchive,
          /// <summary>
          /// Other spellings that callers use for the values above.
          /// </summary>

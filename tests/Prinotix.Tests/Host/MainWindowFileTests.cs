@@ -111,6 +111,35 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ManageCategories_TagsTheFileWithTheCheckedCategory()
+        {
+            Window((form, a, b) =>
+            {
+                var category = (TreeNode)API.AddCategory(form, "Chairs", 0, "Models");
+                Select(form, "chair.max");
+                var tagger = new Timer { Interval = 200 };
+                tagger.Tick += (sender, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<Manager.Forms.CategoriesForm>().FirstOrDefault();
+                    if (dialog == null) return;
+                    tagger.Stop();
+                    var categories = Dialogs.ConvertImagesTests.Find<CheckedListBox>(dialog, box => true);
+                    Assert.Equal(new[] { "Chairs" }, categories.Items.Cast<object>().Select(item => item.ToString()));
+                    categories.SetItemChecked(0, true);
+                    Dialogs.ConvertImagesTests.Find<Button>(dialog, button => button.DialogResult == DialogResult.OK).PerformClick();
+                };
+                tagger.Start();
+                Click(form, "manageCategoriesMenuItem");
+                tagger.Dispose();
+
+                // The category lists the file.
+                category.TreeView.SelectedNode = category;
+                Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == category);
+                Assert.Equal(new[] { "chair.max" }, Names(form));
+            });
+        }
+
+        [Fact]
         public void ColorLabel_IsWrittenToTheFilesCatalogueRow()
         {
             Window((form, a, b) =>
@@ -191,7 +220,7 @@ namespace Prinotix.Tests.Host
                     // The tree's Add Folder: the chosen folders are dropped on the tree.
                     var folders = new DataObject();
                     folders.SetData(DataFormats.FileDrop, new[] { a, b });
-                    DragDropHandler.GetDragDropHandler(form.ExplorerFilesList.TreeView, null).HandleDrop(folders);
+                    DragDropHandler.GetDragDropHandler(form.CurrentTreeView, null).HandleDrop(folders);
                     Go(form, a);
                     Assert.Equal(new[] { "chair.max", "table.max" }, Names(form).OrderBy(n => n));
                     body(form, a, b);
@@ -205,7 +234,7 @@ namespace Prinotix.Tests.Host
 
         private static void Go(MainForm form, string folder)
         {
-            var tree = form.ExplorerFilesList.TreeView;
+            var tree = form.CurrentTreeView;
             tree.SelectedNode = tree.Nodes.Find(folder, true).Single();
             Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == folder);
         }

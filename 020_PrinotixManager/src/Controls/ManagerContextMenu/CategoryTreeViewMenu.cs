@@ -53,7 +53,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
       parent.ContextMenuStrip = Menu;
       // Most commands take parent as TreeviewAsset, which is null for any other control. Rename
       // takes the plain Control.
-      NewCategory.AddCommand(new NewCatalog(plugin, parent as TreeviewAsset, CommandNames.NewCatalog));
+      NewCategory.AddCommand(new NewCatalog(plugin, parent as TreeviewAsset, CommandNames.NewCategory), true);
       Rename.AddCommand(new Rename(plugin, parent, CommandNames.RenameAtTree));
       EditSmartCategory.AddCommand(new EditSmartCategory(plugin, parent as TreeviewAsset, CommandNames.EditSmartCategory));
       FilterByCategory.AddCommand(new FilterByCategory(plugin, parent as TreeviewAsset, CommandNames.FilterByCategory), false);
