@@ -146,6 +146,11 @@ public sealed partial class MainForm
             InitTreeView(i, (AssetCategory)_CategoryTabs.TabPages[i].Tag, treeMenu, catTreeMenu);
         }
 
+        // The shared tree menus get their commands once, on the first tab's trees.
+        var first = _categoryInfo[(AssetCategory)_CategoryTabs.TabPages[0].Tag];
+        InitMenu(treeMenu, first.TreeView);
+        InitMenu(catTreeMenu, first.CatTreeView);
+
         new MaterialTreeViewMenu().AddMenuCommands(Plugin, ExplorerPanel.MaterialTree);
     }
 

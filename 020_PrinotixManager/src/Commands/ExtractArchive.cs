@@ -17,12 +17,12 @@ namespace Prinotix.Manager.Commands
     /// </summary>
     internal sealed class ExtractArchive : EditCommand
     {
-        public ExtractArchive(Plugin plugin, TreeviewAsset treeView) : base(plugin, treeView)
+        public ExtractArchive(Plugin plugin, TreeviewAsset treeView) : base(plugin, treeView, CommandNames.ExplorerGroupUnZip)
         {
             Caption = Resources.EditCommand_ExtractCaption;
         }
 
-        public ExtractArchive(Plugin plugin, ShellListView listView) : base(plugin, listView)
+        public ExtractArchive(Plugin plugin, ShellListView listView) : base(plugin, listView, CommandNames.ExplorerGroupUnZip)
         {
             Caption = Resources.EditCommand_ExtractCaption;
         }

@@ -11,7 +11,7 @@ namespace Prinotix.Manager.ShellControls
     /// categories derive from it.
     /// </summary>
     [Serializable]
-    public class Favorites : FolderBase
+    public class Favorites : Catalog
     {
         [NonSerialized]
         private CheckState _checkState;
