@@ -495,6 +495,7 @@ namespace Prinotix.Manager
 
             this.ExplorerUtilityToolStrip.SetMainForm(this);
             this.ExplorerNavigationPanel.SetMainForm(this);
+            ExplorerPanel.SetParentForm(this);
 
             InitCategoryInfo();
             InitializeExplorerFilesList();

@@ -137,8 +137,21 @@ namespace Prinotix.Forms.WinApi
         [DllImport(DLL)]
         public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
-        [DllImport("uxtheme.dll", CharSet = CharSet.Unicode)]
-        public static extern int SetWindowTheme(IntPtr hWnd, string pszSubAppName, string pszSubIdList);
+        [DllImport("uxtheme.dll", CharSet = CharSet.Unicode, EntryPoint = "SetWindowTheme")]
+        private static extern int SetWindowThemeNative(IntPtr hWnd, string pszSubAppName, string pszSubIdList);
+
+        /// <summary>Sets a window's visual style; where uxtheme is missing (Mono) the window keeps its look.</summary>
+        public static int SetWindowTheme(IntPtr hWnd, string pszSubAppName, string pszSubIdList)
+        {
+            try
+            {
+                return SetWindowThemeNative(hWnd, pszSubAppName, pszSubIdList);
+            }
+            catch (DllNotFoundException)
+            {
+                return 0;
+            }
+        }
 
         [DllImport(DLL)]
         private static extern bool EnumWindows(EnumWindowsProc lpEnumFunc, IntPtr lParam);
