@@ -73,6 +73,7 @@ namespace Prinotix.Configuration
         Explorer.MaterialTreeViewType = MaterialViewType.Details;
       }
       Explorer.InitializeIfNull();
+      Interface.OpenOptionByCategory ??= new SerializableDictionary<AssetCategory, bool>();
       // Stamps the current version on every save, so a file written once no longer reports its old
       // version.
       Version = CONFIG_VERSION;
@@ -153,9 +154,9 @@ namespace Prinotix.Configuration
     {
       public bool ObjectPlacePanelVisible { get; set; }
       /// <summary>
-      /// Has no initializer, so it stays null unless the file contains it and callers must allow
-      /// for null. The same holds for the other dictionaries in these sections that have no
-      /// initializer.
+      /// Has no initializer: InitializeIfNull gives a file that lacks it an empty one. The other
+      /// dictionaries in these sections that have no initializer stay null unless the file holds
+      /// them, and their callers must allow for null.
       /// </summary>
       public SerializableDictionary<AssetCategory, bool> OpenOptionByCategory { get; set; }
       public bool SetFileTypeFilter { get; set; }
