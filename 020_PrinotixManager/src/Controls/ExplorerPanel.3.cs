@@ -224,6 +224,7 @@ public sealed partial class ExplorerPanel : UserControl
 	/// </summary>
 	private void ExplorerPanel_HandleDestroyed(object sender, EventArgs e)
 	{
+		ColorTheme.ColorChanged -= ColorThemeChanged;
 		if (explorerListView != null && !((Control)explorerListView).IsDisposed)
 		{
 			explorerListView.BeforeNavigate -= explorerListView_BeforeNavigate;
