@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using Prinotix.Configuration;
+using Prinotix.Manager;
+using Prinotix.Manager.ShellControls;
+using VelroRen.Core.Types;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>
+    /// The public API on the main window as the host runs it (plug-in 51, its own catalogue): each call, and the
+    /// requests its comments say it refuses.
+    /// </summary>
+    public sealed class ApiTests : IClassFixture<ApiTests.Window>
+    {
+        /// <summary>One window for these tests; its catalogue holds a category that the AI indexer made.</summary>
+        public sealed class Window : IDisposable
+        {
+            internal string AiCategory { get; } = Unique("Chairs");
+
+            internal MainWindow Main { get; }
+
+            public Window()
+            {
+                Main = new MainWindow(Product.Plugin.ProjectManager_3, paths => PluginContext.Get(Product.Plugin.ProjectManager_3)
+                    .DataBase.GetDbService().AddDirectory(DirectoryType.AiFavorites, AiCategory, null, 0, DbCategory.Models));
+            }
+
+            public void Dispose() => Main.Dispose();
+        }
+
+        private readonly Window _window;
+
+        public ApiTests(Window window) => _window = window;
+
+        private static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        private T Run<T>(Func<MainForm, T> call) => _window.Main.Run(call);
+
+        [Fact]
+        public void AddCategory_StoresACategoryOnce_AndRefusesAParentThatCannotHoldIt()
+        {
+            var wood = Unique("Wood");
+            Run(form =>
+            {
+                var root = Assert.IsType<Favorites>(API.AddCategory(form, wood, 0, "Models"));
+                Assert.Same(root, API.AddCategory(form, wood, 0, "models"));
+                var oak = Assert.IsType<Favorites>(API.AddCategory(form, "Oak", root.DbIndex, "Models"));
+                Assert.Same(root, oak.Parent);
+
+                // Both are in the catalogue: a tree filled from it anew holds them.
+                var fresh = new TreeviewCategory(form.Plugin, AssetCategory.Models);
+                form.PluginContext.DataBase.FillCategories(fresh);
+                Assert.Equal(root.DbIndex, fresh.FindNode(oak.DbIndex).Parent.DbIndex);
+
+                Assert.Null(API.AddCategory(form, "Pine", 0, "NoSuchCategory"));
+                Assert.Null(API.AddCategory(form, "Pine", -1, "Models"));
+                var ai = Assert.IsType<AiFavorites>(API.GetTreeNodes(form, _window.AiCategory, "Models").Single());
+                Assert.Null(API.AddCategory(form, "Pine", ai.DbIndex, "Models"));
+                Assert.Empty(ai.Nodes);
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void GetTreeNodes_FindsCategoriesByName_ByPath_AndTheRoots()
+        {
+            var wood = Unique("Wood");
+            Run(form =>
+            {
+                var root = API.AddCategory(form, wood, 0, "Models");
+                var oak = API.AddCategory(form, "Oak", ((FolderBase)root).DbIndex, "Models");
+
+                Assert.Contains(oak, API.GetTreeNodes(form, "Oak", "Models"));
+                Assert.Equal(new[] { oak }, API.GetTreeNodes(form, wood + "\\oak", "Models"));
+                Assert.Empty(API.GetTreeNodes(form, "Pine\\Oak", "Models"));
+                Assert.Contains(root, API.GetTreeNodes(form, null, "Models"));
+                Assert.DoesNotContain(oak, API.GetTreeNodes(form, null, "Models"));
+                Assert.Empty(API.GetTreeNodes(form, wood, "NoSuchCategory"));
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void AssignCategory_PutsFilesInACategory_ButNotAtTheRootOrAnUnknownOne()
+        {
+            var chair = Path.Combine(TestFiles.NewFolder("assign"), "chair.max");
+            Run(form =>
+            {
+                var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
+
+                Assert.True(API.AssignCategory(form, wood.DbIndex, new[] { chair }, "Models"));
+                Assert.Equal(new[] { chair }, form.PluginContext.DataBase.GetItemsByCategory(wood));
+
+                Assert.False(API.AssignCategory(form, 0, new[] { chair }, "Models"));
+                Assert.False(API.AssignCategory(form, -1, new[] { chair }, "Models"));
+                Assert.False(API.AssignCategory(form, wood.DbIndex, new[] { chair }, "NoSuchCategory"));
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void MergeSelectedFiles_SendsTheHostAMergeOfEachSelectedModel()
+        {
+            var folder = TestFiles.NewFolder("merge");
+            var chair = Path.Combine(folder, "chair.max");
+            var lamp = Path.Combine(folder, "lamp.max");
+            File.WriteAllText(chair, "scene");
+            File.WriteAllText(lamp, "scene");
+            // The category with both models is opened in its tree, and the chair is selected in the list.
+            Run(form =>
+            {
+                var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
+                API.AssignCategory(form, wood.DbIndex, new[] { chair, lamp }, "Models");
+                wood.TreeView.SelectedNode = wood;
+                return 0;
+            });
+            Assert.True(_window.Main.WaitFor(form => form.ExplorerFilesList.Items.Count == 2), "the category's models were not listed");
+
+            var scripts = Run(form =>
+            {
+                var list = form.ExplorerFilesList;
+                list.SelectedIndices.Add(list.Items.Cast<ListItemBase>().ToList().FindIndex(item => item.Name == chair));
+                var sent = ManagedServices.MaxscriptSDK.Executed.Count;
+                API.MergeSelectedFiles(form);
+                return ManagedServices.MaxscriptSDK.Executed.Skip(sent).ToArray();
+            });
+
+            Assert.Equal(new[] { $"mergeMAXFile \"{chair}\" #select #mergeDups #promptMtlDups" }, scripts);
+        }
+    }
+}
