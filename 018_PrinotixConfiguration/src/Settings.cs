@@ -154,9 +154,8 @@ namespace Prinotix.Configuration
     {
       public bool ObjectPlacePanelVisible { get; set; }
       /// <summary>
-      /// Has no initializer: InitializeIfNull gives a file that lacks it an empty one. The other
-      /// dictionaries in these sections that have no initializer stay null unless the file holds
-      /// them, and their callers must allow for null.
+      /// Made empty when the settings load if the file holds none (InitializeIfNull): a category
+      /// without an entry has its option panel closed.
       /// </summary>
       public SerializableDictionary<AssetCategory, bool> OpenOptionByCategory { get; set; }
       public bool SetFileTypeFilter { get; set; }
