@@ -962,7 +962,12 @@ namespace Prinotix.Manager
 
 					RemoveFileByWinSearchFilter(ref finalResults, searchAssetTypeFilter, searchClass.Flags);
 
-					AddItemsToListView(finalResults.Cast<ListItemBase>().ToList(), searchClass, false);
+					// Hits still buffered are paths, which become list items as in the found-items handler;
+					// material hits arrive as list items.
+					bool cancelItems = false;
+					var listItems = finalResults.OfType<ListItemBase>().ToList();
+					listItems.AddRange(AddSearchItems(finalResults.Where(item => item is not ListItemBase).ToArray(), CurrentTreeView.Type, searchClass, ref cancelItems));
+					AddItemsToListView(listItems, searchClass, false);
 
 					UpdateControlsAppearance();
 

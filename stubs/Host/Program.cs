@@ -15,6 +15,8 @@ using Prinotix.Shared;
 
 // The version 3ds Max 2024 reports (Application.ProductVersion), which the plug-in reads as the host's.
 [assembly: System.Reflection.AssemblyInformationalVersion("26.0.0.0")]
+// The tests start the main window as this example does.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Prinotix.Tests")]
 
 namespace Host
 {

@@ -1,0 +1,134 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Configuration;
+using Prinotix.Forms;
+using Prinotix.Manager;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>
+    /// The plug-in's main window as the host example starts it (the installer's data files, then
+    /// <c>new MainForm(51)</c>, shown), and the browse jobs through its own tree, list and boxes.
+    /// </summary>
+    public class MainWindowTests
+    {
+        [Fact]
+        public void HostStart_OpensTheMainWindowWithItsExplorerTreesAndMenus()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+
+                var header = form.HeaderMenu.MenuStrip;
+                Assert.True(header.Height > 0 && header.Width > header.Height);
+                Assert.Equal(new[] { "File", "Tools", "Customize", "Help" }, header.Items.Cast<ToolStripItem>().Select(item => item.Text));
+                // File opens the shown list's menu, once the window is shown.
+                Assert.Same(form.ExplorerFilesList.ContextMenuStrip, ((HeaderMenuItem)header.Items[0]).DropDown);
+                Assert.NotEmpty(form.ExplorerFilesList.ContextMenuStrip.Items);
+
+                Assert.Same(form.ExplorerFilesList, form.CurrentList);
+                Assert.Equal(new[] { AssetCategory.Models, AssetCategory.Materials, AssetCategory.Textures, AssetCategory.IES },
+                    form.CategoryInfoDictionary.Keys.OrderBy(category => category).ToArray());
+                // A new settings folder opens the folder tree beside the list.
+                Assert.True(form.CurrentTreeView.Visible && form.CurrentTreeView.Height > 100);
+                Assert.True(File.Exists(form.PluginContext.Paths.DataBasePath));
+            });
+        }
+
+        [Fact]
+        public void DroppedFolder_IsBrowsedWithThumbnailsAndKeptInTheCatalogue()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Assets("browse");
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+
+                var node = MainWindow.Drop(tree, dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2 && list.Items.Cast<ListItemBase>().All(item => item.HasRealThumbnail));
+
+                Assert.Same(node, tree.SelectedNode);
+                Assert.Equal(dir, list.CurrentNode.NodeShell.ParsingName);
+                Assert.Equal(new[] { "grass.png", "wood.png" }, list.Items.Cast<ListViewItem>().Select(item => item.Text).OrderBy(name => name));
+                Assert.All(list.Items.Cast<ListItemBase>(), item => Assert.True(item.HasRealThumbnail));
+
+                // The catalogue gives the folder back to a tree it fills.
+                var stored = new TreeviewAsset(form.Plugin, AssetCategory.Textures);
+                form.PluginContext.DataBase.FillTreeView(stored);
+                Assert.Contains(stored.Nodes.Cast<TreeNode>(), stored => stored.Name == dir);
+            });
+        }
+
+        [Fact]
+        public void FilterBox_ShowsOnlyTheItemsWhoseNamesHoldItsText()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Assets("filter");
+                using var form = MainWindow.Open();
+                MainWindow.Drop(MainWindow.Textures(form), dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2);
+
+                form.ExplorerUtilityToolStrip.TextBoxFilter.Text = "wood";
+                Ui.Pump(20000, () => list.Items.Count == 1);
+                Assert.Equal(new[] { "wood.png" }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
+
+                form.ExplorerUtilityToolStrip.TextBoxFilter.Text = string.Empty;
+                Ui.Pump(20000, () => list.Items.Count == 2);
+                Assert.Equal(2, list.Items.Count);
+            });
+        }
+
+        private static string Assets(string name)
+        {
+            var dir = TestFiles.NewFolder(name);
+            TestFiles.Png(dir, "wood.png", Color.SaddleBrown);
+            TestFiles.Png(dir, "grass.png", Color.Green);
+            File.WriteAllText(Path.Combine(dir, "chair.max"), string.Empty);
+            return dir;
+        }
+    }
+
+    /// <summary>The main window as the host example opens it, and what a user does on it.</summary>
+    internal static class MainWindow
+    {
+        public static MainForm Open()
+        {
+            global::Host.Program.Install(Product.Plugin.ProjectManager_3);
+            var form = new MainForm((int)Product.Plugin.ProjectManager_3);
+            form.Show();
+            // Shown gives the lists their menus.
+            Ui.Pump(30000, () => form.ExplorerFilesList.ContextMenuStrip != null);
+            return form;
+        }
+
+        /// <summary>Selects the Textures tab as a click on it does.</summary>
+        public static TreeviewAsset Textures(MainForm form)
+        {
+            var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, AssetCategory.Textures));
+            Ui.Pump(10000, () => form.CurrentTreeView?.Type == AssetCategory.Textures);
+            return form.CurrentTreeView;
+        }
+
+        /// <summary>Drops a folder from the file manager below the tree's nodes, and selects its new node.</summary>
+        public static TreeNode Drop(TreeviewAsset tree, string folder)
+        {
+            var point = tree.PointToScreen(new Point(10, tree.Height - 10));
+            var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { folder }), 0, point.X, point.Y,
+                DragDropEffects.Copy | DragDropEffects.Link, DragDropEffects.Copy);
+            Ui.Raise(tree, "OnDragDrop", drop);
+            var node = tree.Nodes.Cast<TreeNode>().Single(added => added.Name == folder);
+            tree.SelectedNode = node;
+            return node;
+        }
+    }
+}
