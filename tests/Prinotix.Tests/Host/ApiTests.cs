@@ -4,6 +4,7 @@ using System.Linq;
 using Prinotix.Configuration;
 using Prinotix.Manager;
 using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
 using VelroRen.Core.Types;
 using Xunit;
 
@@ -13,37 +14,27 @@ namespace Prinotix.Tests.Host
     /// The public API on the main window as the host runs it (plug-in 51, its own catalogue): each call, and the
     /// requests its comments say it refuses.
     /// </summary>
-    public sealed class ApiTests : IClassFixture<ApiTests.Window>
+    public sealed class ApiTests
     {
-        /// <summary>One window for these tests; its catalogue holds a category that the AI indexer made.</summary>
-        public sealed class Window : IDisposable
-        {
-            internal string AiCategory { get; } = Unique("Chairs");
-
-            internal MainWindow Main { get; }
-
-            public Window()
-            {
-                Main = new MainWindow(Product.Plugin.ProjectManager_3, paths => PluginContext.Get(Product.Plugin.ProjectManager_3)
-                    .DataBase.GetDbService().AddDirectory(DirectoryType.AiFavorites, AiCategory, null, 0, DbCategory.Models));
-            }
-
-            public void Dispose() => Main.Dispose();
-        }
-
-        private readonly Window _window;
-
-        public ApiTests(Window window) => _window = window;
-
         private static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-        private T Run<T>(Func<MainForm, T> call) => _window.Main.Run(call);
+        /// <summary>Runs <paramref name="test"/> on the main window as the host example opens it.</summary>
+        private static void OnMainWindow(Action<MainForm> test) => Ui.Run(() =>
+        {
+            using var form = MainWindow.Open();
+            test(form);
+        });
 
         [Fact]
         public void AddCategory_StoresACategoryOnce_AndRefusesAParentThatCannotHoldIt()
         {
+            // A category that the AI indexer made, in the catalogue when the window starts.
+            var aiCategory = Unique("Chairs");
+            global::Host.Program.Install(Product.Plugin.ProjectManager_3);
+            PluginContext.Get(Product.Plugin.ProjectManager_3).DataBase.GetDbService()
+                .AddDirectory(DirectoryType.AiFavorites, aiCategory, null, 0, DbCategory.Models);
             var wood = Unique("Wood");
-            Run(form =>
+            OnMainWindow(form =>
             {
                 var root = Assert.IsType<Favorites>(API.AddCategory(form, wood, 0, "Models"));
                 Assert.Same(root, API.AddCategory(form, wood, 0, "models"));
@@ -57,10 +48,9 @@ namespace Prinotix.Tests.Host
 
                 Assert.Null(API.AddCategory(form, "Pine", 0, "NoSuchCategory"));
                 Assert.Null(API.AddCategory(form, "Pine", -1, "Models"));
-                var ai = Assert.IsType<AiFavorites>(API.GetTreeNodes(form, _window.AiCategory, "Models").Single());
+                var ai = Assert.IsType<AiFavorites>(API.GetTreeNodes(form, aiCategory, "Models").Single());
                 Assert.Null(API.AddCategory(form, "Pine", ai.DbIndex, "Models"));
                 Assert.Empty(ai.Nodes);
-                return 0;
             });
         }
 
@@ -68,7 +58,7 @@ namespace Prinotix.Tests.Host
         public void GetTreeNodes_FindsCategoriesByName_ByPath_AndTheRoots()
         {
             var wood = Unique("Wood");
-            Run(form =>
+            OnMainWindow(form =>
             {
                 var root = API.AddCategory(form, wood, 0, "Models");
                 var oak = API.AddCategory(form, "Oak", ((FolderBase)root).DbIndex, "Models");
@@ -79,7 +69,6 @@ namespace Prinotix.Tests.Host
                 Assert.Contains(root, API.GetTreeNodes(form, null, "Models"));
                 Assert.DoesNotContain(oak, API.GetTreeNodes(form, null, "Models"));
                 Assert.Empty(API.GetTreeNodes(form, wood, "NoSuchCategory"));
-                return 0;
             });
         }
 
@@ -87,7 +76,7 @@ namespace Prinotix.Tests.Host
         public void AssignCategory_PutsFilesInACategory_ButNotAtTheRootOrAnUnknownOne()
         {
             var chair = Path.Combine(TestFiles.NewFolder("assign"), "chair.max");
-            Run(form =>
+            OnMainWindow(form =>
             {
                 var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
 
@@ -97,7 +86,6 @@ namespace Prinotix.Tests.Host
                 Assert.False(API.AssignCategory(form, 0, new[] { chair }, "Models"));
                 Assert.False(API.AssignCategory(form, -1, new[] { chair }, "Models"));
                 Assert.False(API.AssignCategory(form, wood.DbIndex, new[] { chair }, "NoSuchCategory"));
-                return 0;
             });
         }
 
@@ -109,23 +97,20 @@ namespace Prinotix.Tests.Host
             var lamp = Path.Combine(folder, "lamp.max");
             File.WriteAllText(chair, "scene");
             File.WriteAllText(lamp, "scene");
-            // The category with both models is opened in its tree, and the chair is selected in the list.
-            Run(form =>
+            string[] scripts = null;
+            OnMainWindow(form =>
             {
+                // The category with both models is opened in its tree, and the chair is selected in the list.
                 var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
                 API.AssignCategory(form, wood.DbIndex, new[] { chair, lamp }, "Models");
                 wood.TreeView.SelectedNode = wood;
-                return 0;
-            });
-            Assert.True(_window.Main.WaitFor(form => form.ExplorerFilesList.Items.Count == 2), "the category's models were not listed");
-
-            var scripts = Run(form =>
-            {
                 var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2);
                 list.SelectedIndices.Add(list.Items.Cast<ListItemBase>().ToList().FindIndex(item => item.Name == chair));
+
                 var sent = ManagedServices.MaxscriptSDK.Executed.Count;
                 API.MergeSelectedFiles(form);
-                return ManagedServices.MaxscriptSDK.Executed.Skip(sent).ToArray();
+                scripts = ManagedServices.MaxscriptSDK.Executed.Skip(sent).ToArray();
             });
 
             Assert.Equal(new[] { $"mergeMAXFile \"{chair}\" #select #mergeDups #promptMtlDups" }, scripts);

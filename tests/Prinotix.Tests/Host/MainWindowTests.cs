@@ -100,10 +100,10 @@ namespace Prinotix.Tests.Host
     /// <summary>The main window as the host example opens it, and what a user does on it.</summary>
     internal static class MainWindow
     {
-        public static MainForm Open()
+        public static MainForm Open(Product.Plugin plugin = Product.Plugin.ProjectManager_3)
         {
-            global::Host.Program.Install(Product.Plugin.ProjectManager_3);
-            var form = new MainForm((int)Product.Plugin.ProjectManager_3);
+            global::Host.Program.Install(plugin);
+            var form = new MainForm((int)plugin);
             form.Show();
             // Shown gives the lists their menus.
             Ui.Pump(30000, () => form.ExplorerFilesList.ContextMenuStrip != null);

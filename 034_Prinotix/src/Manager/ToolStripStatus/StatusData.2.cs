@@ -475,7 +475,7 @@ namespace Prinotix.Manager.ToolStripStatus
                         // Brand rows are skipped, so a category whose only children are brands
                         // still counts as a leaf.
                         var childIds = dbTable.AsEnumerable()
-                            .Where(r => (int)r.Field<long>(DbColumn.Type) != (int)DbDirectoryType.DemoCatalog)
+                            .Where(r => (int)r.Field<long>(DbColumn.DirectoryType) != (int)DbDirectoryType.DemoCatalog)
                             .Select(r => r.Field<long?>(DbColumn.ParentID))
                             .Where(id => id.HasValue)
                             .Select(id => id.Value)
