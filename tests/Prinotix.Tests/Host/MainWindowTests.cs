@@ -87,9 +87,13 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        /// <summary>
+        /// A folder of two pictures and a scene, inside a new folder: the list watches the shown folder's parent
+        /// with its subfolders, and Mono's watcher overflows its stack on a large tree such as the shared temp folder.
+        /// </summary>
         private static string Assets(string name)
         {
-            var dir = TestFiles.NewFolder(name);
+            var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder(name), "assets")).FullName;
             TestFiles.Png(dir, "wood.png", Color.SaddleBrown);
             TestFiles.Png(dir, "grass.png", Color.Green);
             File.WriteAllText(Path.Combine(dir, "chair.max"), string.Empty);
