@@ -25,6 +25,25 @@ namespace Prinotix.Tests.Host
         private const Product.Plugin Plugin = Product.Plugin.ProjectManager_3;
 
         [Fact]
+        public void ToolsMenu_SendsTheMacroThatOpensTheBatchWindow()
+        {
+            Ui.Run(() =>
+            {
+                Install();
+                using var main = new MainForm((int)Plugin);
+                var tools = Field<Prinotix.Manager.Controls.ManagerContextMenu.ToolsContextMenu>(main, "toolsContextMenu");
+                var item = Field<ToolStripMenuItem>(tools, "batchRenderRelink");
+                tools.Menu.Show(main, 0, 0);
+                Assert.True(item.Available);
+                // What a click on the item raises (Mono's PerformClick raises the item's Click only).
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tools.Menu, new object[] { new ToolStripItemClickedEventArgs(item) });
+                tools.Menu.Close();
+
+                Assert.Contains($"macros.run \"Prinotix\" \"{Product.Plugin.BatchRenderRelink}\"", ManagedServices.MaxscriptSDK.Executed);
+            });
+        }
+
+        [Fact]
         public void AddToBatchRenderRelink_ListsTheChosenFolderInTheOpenWindow()
         {
             Ui.Run(() =>
@@ -125,8 +144,8 @@ namespace Prinotix.Tests.Host
             });
         }
 
-        /// <summary>The window as the host's macro opens it, shown and loaded, after what the installer does (the host example's Install).</summary>
-        private static BatchRenderRelink Open()
+        /// <summary>What the installer does before the plug-in's first start (the host example's Install).</summary>
+        internal static void Install()
         {
             if (PluginContext.GetExisting(Plugin) == null)
                 Directory.CreateDirectory(new Shared.PluginPaths(Plugin, MaxOps.MaxScript.MaxVersion).Settings);
@@ -134,6 +153,12 @@ namespace Prinotix.Tests.Host
             foreach (var file in new[] { "Renderer.xml", "Material.xml" })
                 if (!File.Exists(Path.Combine(assets, file)))
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", file), Path.Combine(assets, file));
+        }
+
+        /// <summary>The window as the host's macro opens it, shown and loaded.</summary>
+        private static BatchRenderRelink Open()
+        {
+            Install();
             var window = new BatchRenderRelink((int)Plugin);
             window.Show();
             Ui.Pump(5000, () => Lists(window) != null);
