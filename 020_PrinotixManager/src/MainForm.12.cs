@@ -857,6 +857,14 @@ namespace Prinotix.Manager
 				// Completion can arrive while batch workers still run, so it waits for them before
 				// the final merge.
 				await WaitForSearchBatchesAsync(searchClass);
+				// Hits that the debounce timer has not shown yet go through the found-items handler now, while
+				// this search's id, which showing them needs, still holds.
+				if (itemsPortion.Count > 0 && _searchId == searchClass.SearchId && !searchClass.Cancelled)
+				{
+					_allowAddItems = true;
+					explorerSearchClass_FoundItemsHandler(searchClass, new AddItemsEventArgs(string.Empty, Array.Empty<object>(), 0L, TimeSpan.Zero, AssetCategory.Scene, 0, false));
+					await WaitForSearchBatchesAsync(searchClass);
+				}
 
 				if (IsClosing ||
 				    IsDisposed ||
@@ -962,12 +970,8 @@ namespace Prinotix.Manager
 
 					RemoveFileByWinSearchFilter(ref finalResults, searchAssetTypeFilter, searchClass.Flags);
 
-					// Hits still buffered are paths, which become list items as in the found-items handler;
-					// material hits arrive as list items.
-					bool cancelItems = false;
-					var listItems = finalResults.OfType<ListItemBase>().ToList();
-					listItems.AddRange(AddSearchItems(finalResults.Where(item => item is not ListItemBase).ToArray(), CurrentTreeView.Type, searchClass, ref cancelItems));
-					AddItemsToListView(listItems, searchClass, false);
+					// Paths among the hits were shown by the found-items handler; material hits arrive as list items.
+					AddItemsToListView(finalResults.OfType<ListItemBase>().ToList(), searchClass, false);
 
 					UpdateControlsAppearance();
 

@@ -73,6 +73,8 @@ namespace Prinotix.Manager
 
             var treeViewMain = new TreeviewAsset(Plugin, treeViewType)
             {
+                // The search reads a tab's kind of asset from its tree's Tag.
+                Tag = treeViewType,
                 UseSystemIcons = PluginContext.Config.Explorer.UseSystemIcons,
                 AutoCollapse = PluginContext.Config.Explorer.AutoCollapse,
                 ExpandSingleClick = PluginContext.Config.Explorer.FolderSingleClickOpen,

@@ -87,6 +87,24 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void SearchBox_FindsTheFilesOfTheCatalogueFolderByName()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Assets("search");
+                using var form = MainWindow.Open();
+                MainWindow.Drop(MainWindow.Textures(form), dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2);
+
+                // Typing searches at once (the default): the search looks in the selected folder.
+                form.ExplorerNavigationPanel.TextBoxSearch.Text = "grass";
+                Ui.Pump(20000, () => list.Items.Count == 1);
+                Assert.Equal(new[] { Path.Combine(dir, "grass.png") }, list.Items.Cast<ListViewItem>().Select(item => item.Name));
+            });
+        }
+
         /// <summary>
         /// A folder of two pictures and a scene, inside a new folder: the list watches the shown folder's parent
         /// with its subfolders, and Mono's watcher overflows its stack on a large tree such as the shared temp folder.
