@@ -152,6 +152,17 @@ namespace Prinotix.Forms
             RedrawHeader();
         }
 
+        /// <summary>
+        /// The header stays docked before the window's own controls (docking goes from the last control to the
+        /// first), so a control that fills the window starts below it instead of under it.
+        /// </summary>
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (HeaderPanel != null && e.Control != HeaderPanel && Controls.Contains(HeaderPanel))
+                Controls.SetChildIndex(HeaderPanel, Controls.Count - 1);
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
