@@ -77,7 +77,7 @@ namespace Prinotix.Manager {
             int num = default;
             List<string> files = default;
             Prinotix.Configuration.ExtractPolicy tempArchiveExtractPolicy = default;
-            bool userCancelled = false;
+            _archiveExtractState = new ArchiveExtractState { owner = this };
             string[] output = default;
 
             if (sender == this.ExplorerFilesList && e.Items.Count > 0 && shellListView.CurrentNode != null) {
@@ -137,7 +137,7 @@ namespace Prinotix.Manager {
                         string tempFolder = Paths.GetArchiveExtractPath(this.PluginContext.Config.MergeOptions.ExtractArchivePath, shellListView.CurrentNode.NodeShell?.ParsingName);
 
                         tempArchiveExtractPolicy = this.PluginContext.Config.MergeOptions.ExtractArchivePolicy;
-                        if (!Prinotix.IO.Shell.ArchiveHelper.ExtractFilesFromShell(shellListView.CurrentNode?.NodeShell, tempFolder, ref num, ref files, ref tempArchiveExtractPolicy, this.ProcessNextTempExtractFile) || userCancelled) {
+                        if (!Prinotix.IO.Shell.ArchiveHelper.ExtractFilesFromShell(shellListView.CurrentNode?.NodeShell, tempFolder, ref num, ref files, ref tempArchiveExtractPolicy, this.ProcessNextTempExtractFile) || _archiveExtractState.userCancelled) {
                             e.Cancel = true;
                             return;
                         }
@@ -242,7 +242,7 @@ namespace Prinotix.Manager {
                         }
                         num += archiveExtractedFileCount;
 
-                        if (userCancelled) {
+                        if (_archiveExtractState.userCancelled) {
                             e.Cancel = true;
                             return;
                         }

@@ -13,7 +13,6 @@ using Prinotix.Manager.Localization;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.ToolStripStatus;
-using LanguageResources = Prinotix.Manager.Localization.Properties.Resources;
 
 namespace Prinotix.Manager;
 
@@ -169,38 +168,12 @@ public sealed partial class MainForm
     private ThumbnailExecutor _thumbnailExecutor;
 
     /// <summary>
-    /// A file of the archive stands in the target folder already: the user chooses to overwrite it (or only
-    /// when the archive's is newer), to skip it, or to cancel, for this file or all the next ones.
+    /// A file of the archive stands in the target folder already: ArchiveExtractState asks whether to overwrite it
+    /// (or only when the archive's is newer), to skip it, or to cancel, for this file or all the next ones.
     /// </summary>
-    private void ProcessNextTempExtractFile(ArchiveHelper.ExtractionDecision decision)
-    {
-        this.InvokeIfNeeded(() =>
-        {
-            using var form = new CustomMessageForm
-            {
-                Caption = LanguageResources.EditCommand_FileAlreadyExistsCaption,
-                Message = string.Format(LanguageResources.EditCommand_FileAlreadyExistsMessageFormat, decision.Path) + Environment.NewLine + decision.Details,
-            };
-            form.Show(this, LanguageResources.Forms_ApplyToAll, false,
-                new CustomMessageForm.Buttons(LanguageResources.Enum_NameCollision_Overwrite, ExtractPolicy.AlwaysOverwrite),
-                new CustomMessageForm.Buttons(ExtractPolicy.OverwriteIfNewer.GetLocalizedDescription(), ExtractPolicy.OverwriteIfNewer),
-                new CustomMessageForm.Buttons(LanguageResources.Enum_NameCollision_Skip, ExtractPolicy.SkipIfExists),
-                new CustomMessageForm.Buttons(LanguageResources.Common_Cancel, ExtractPolicy.CancelOperation));
-            switch (form.DialogResult)
-            {
-                case ExtractPolicy.AlwaysOverwrite:
-                    decision.Overwrite(form.Checked);
-                    break;
-                case ExtractPolicy.OverwriteIfNewer:
-                    decision.OverwriteIfNewer(form.Checked);
-                    break;
-                case ExtractPolicy.SkipIfExists:
-                    decision.Skip(form.Checked);
-                    break;
-                default:
-                    decision.Cancel();
-                    break;
-            }
-        });
-    }
+    private void ProcessNextTempExtractFile(ArchiveHelper.ExtractionDecision decision) =>
+        this.InvokeIfNeeded(() => (_archiveExtractState ??= new ArchiveExtractState { owner = this }).AskOverwrite(decision));
+
+    /// <summary>The overwrite questions of the drop being extracted (it records whether the user cancelled).</summary>
+    private ArchiveExtractState _archiveExtractState;
 }
