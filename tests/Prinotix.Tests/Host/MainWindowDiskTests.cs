@@ -1,0 +1,42 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>The main window's list follows what other programs do in the folder it shows.</summary>
+    public class MainWindowDiskTests
+    {
+        [Fact]
+        public void BrowsedFolder_TakesFilesOtherProgramsAddAndRename()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("watched");
+                var wood = TestFiles.Png(dir, "wood.png", Color.SaddleBrown);
+                using var form = MainWindow.Open();
+                MainWindow.Drop(MainWindow.Textures(form), dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 1);
+
+                TestFiles.Png(dir, "grass.png", Color.Green);
+                Ui.Pump(30000, () => list.Items.Count == 2);
+                Assert.Equal(new[] { "grass.png", "wood.png" }, Names(list));
+
+                // A renamed file's item takes the new path as its key.
+                var oak = Path.Combine(dir, "oak.png");
+                File.Move(wood, oak);
+                Ui.Pump(30000, () => list.Items.Cast<ListItemBase>().Any(item => item.Name == oak));
+                Assert.Equal(new[] { "grass.png", "oak.png" }, Names(list));
+                Assert.Equal(oak, list.Items.Cast<ListItemBase>().Single(item => item.Text == "oak.png").Shell.ParsingName);
+            });
+        }
+
+        private static string[] Names(ListView list) =>
+            list.Items.Cast<ListViewItem>().Select(item => item.Text).OrderBy(name => name).ToArray();
+    }
+}
