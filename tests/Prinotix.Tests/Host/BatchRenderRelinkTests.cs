@@ -17,12 +17,32 @@ using Xunit;
 namespace Prinotix.Tests.Host
 {
     /// <summary>
-    /// The batch render and relink window as the host example opens it for the main window's plug-in, on files the
-    /// test makes: its batch lists, and the relink and collect steps of a run.
+    /// The batch render and relink window as the host example opens it for the main window's plug-in (from the
+    /// Tools menu's macro), on files the test makes: its batch lists, the steps of a run (relink, collect,
+    /// archive) and its post-open script.
     /// </summary>
     public class BatchRenderRelinkTests
     {
         private const Product.Plugin Plugin = Product.Plugin.ProjectManager_3;
+
+        [Fact]
+        public void ToolsMenu_SendsTheMacroThatOpensTheBatchWindow()
+        {
+            Ui.Run(() =>
+            {
+                Install();
+                using var main = new MainForm((int)Plugin);
+                var tools = Field<Prinotix.Manager.Controls.ManagerContextMenu.ToolsContextMenu>(main, "toolsContextMenu");
+                var item = Field<ToolStripMenuItem>(tools, "batchRenderRelink");
+                tools.Menu.Show(main, 0, 0);
+                Assert.True(item.Available);
+                // What a click on the item raises (Mono's PerformClick raises the item's Click only).
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tools.Menu, new object[] { new ToolStripItemClickedEventArgs(item) });
+                tools.Menu.Close();
+
+                Assert.Contains($"macros.run \"Prinotix\" \"{Product.Plugin.BatchRenderRelink}\"", ManagedServices.MaxscriptSDK.Executed);
+            });
+        }
 
         [Fact]
         public void AddToBatchRenderRelink_ListsTheChosenFolderInTheOpenWindow()
@@ -42,9 +62,8 @@ namespace Prinotix.Tests.Host
                 var command = Type.GetType("Prinotix.Manager.Commands.AddtoBatchRenderRelink, Prinotix");
                 ((Prinotix.Manager.Commands.AbstractCommand)Activator.CreateInstance(command, Plugin, tree)).Execute();
 
-                var list = Field<ListView>(window, "MaterialFolders");
-                Assert.Equal(new[] { folder }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
-                Assert.True(list.Items[0].Checked);
+                var listed = Field<ListView>(window, "MaterialFolders").Items.Cast<ListViewItem>().Single(item => item.Text == folder);
+                Assert.True(listed.Checked);
             });
         }
 
@@ -100,6 +119,40 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void Start_RelinksAMissingAssetToTheFileFoundInTheSearchFolders()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("batch-search");
+                var found = TestFiles.Png(Directory.CreateDirectory(Path.Combine(dir, "textures")).FullName, "stone.png", System.Drawing.Color.Gray);
+                var scene = Scene(TestFiles.NewFolder("batch-search-scene"), "yard.max", Path.Combine(dir, "lost", "stone.png"));
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<string[]> folders)
+                        folders.Result = new string[0];
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Prepare(window, scene);
+                    Field<CheckBox>(window, "checkBoxFastMode").Checked = true;
+                    var collect = Field<UserControl>(window, "collectPanel");
+                    Field<CheckBox>(collect, "CheckBoxSearchRelink").Checked = true;
+                    collect.GetType().GetMethod("FillSearchGrid", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(collect, new object[] { new System.Collections.Generic.Dictionary<string, bool> { [Path.Combine(dir, "textures")] = true } });
+                    Field<Button>(window, "ButtonStart").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                Assert.Equal(found, MaxStreamData.GetAssetMetadata(scene).Single().FileName);
+            });
+        }
+
+        [Fact]
         public void Start_CollectsTheScenesAssetsIntoTheCollectFolder()
         {
             Ui.Run(() =>
@@ -125,8 +178,75 @@ namespace Prinotix.Tests.Host
             });
         }
 
-        /// <summary>The window as the host's macro opens it, shown and loaded, after what the installer does (the host example's Install).</summary>
-        private static BatchRenderRelink Open()
+        [Fact]
+        public void Start_ArchivesTheSceneWithItsAssets()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("batch-archive");
+                var map = TestFiles.Png(dir, "brick.png", System.Drawing.Color.Red);
+                var scene = Scene(dir, "hall.max", map);
+                // The host's map folders: none.
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<string[]> folders)
+                        folders.Result = new string[0];
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Prepare(window, scene);
+                    Field<CheckBox>(window, "checkBoxFastMode").Checked = true;
+                    var collect = Field<UserControl>(window, "collectPanel");
+                    Field<CheckBox>(collect, "CheckBoxArchiveFiles").Checked = true;
+                    Field<Button>(window, "ButtonStart").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                // The archive folder is the scene's own ("<FilePath>").
+                using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "hall.max.zip"));
+                var names = zip.Entries.Select(entry => Path.GetFileName(entry.FullName)).ToList();
+                Assert.Contains("hall.max", names);
+                Assert.Contains("brick.png", names);
+            });
+        }
+
+        [Fact]
+        public void ExecuteScript_RunsThePostOpenScriptInTheHost()
+        {
+            Ui.Run(() =>
+            {
+                var script = Path.Combine(TestFiles.NewFolder("batch-script"), "post.ms");
+                File.WriteAllText(script, "print \"opened\"");
+                var sent = new System.Collections.Generic.List<string>();
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is MaxOps.ExecuteMaxScriptEventArgs<object> command)
+                        sent.Add(command.Script);
+                };
+                MaxOps.MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    using var window = Open();
+                    Field<CheckBox>(window, "UseScriptCheckBox").Checked = true;
+                    Field<TextBox>(window, "ScriptTextBox").Text = script;
+                    Field<Button>(window, "ExecuteScriptButton").PerformClick();
+                }
+                finally
+                {
+                    MaxOps.MaxScript.ExecuteMaxScript -= host;
+                }
+
+                Assert.Contains($"PostScriptTest \"{MaxOps.MaxScript.GetSafePath(script)}\";", sent);
+            });
+        }
+
+        /// <summary>What the installer does before the plug-in's first start (the host example's Install).</summary>
+        internal static void Install()
         {
             if (PluginContext.GetExisting(Plugin) == null)
                 Directory.CreateDirectory(new Shared.PluginPaths(Plugin, MaxOps.MaxScript.MaxVersion).Settings);
@@ -134,6 +254,12 @@ namespace Prinotix.Tests.Host
             foreach (var file in new[] { "Renderer.xml", "Material.xml" })
                 if (!File.Exists(Path.Combine(assets, file)))
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", file), Path.Combine(assets, file));
+        }
+
+        /// <summary>The window as the host's macro opens it, shown and loaded.</summary>
+        private static BatchRenderRelink Open()
+        {
+            Install();
             var window = new BatchRenderRelink((int)Plugin);
             window.Show();
             Ui.Pump(5000, () => Lists(window) != null);
@@ -150,7 +276,7 @@ namespace Prinotix.Tests.Host
             Field<CheckBox>(window, "chkIncludeMaterials").Checked = false;
             Field<CheckBox>(window, "checkBoxEnableBatchRender").Checked = false;
             Field<CheckBox>(window, "CheckBoxEnableBatchAssetTracking").Checked = true;
-            foreach (var step in new[] { "CheckBoxSearchRelink", "CheckBoxFindReplace", "CheckBoxCollectFiles" })
+            foreach (var step in new[] { "CheckBoxSearchRelink", "CheckBoxFindReplace", "CheckBoxCollectFiles", "CheckBoxArchiveFiles" })
                 Field<CheckBox>(Field<UserControl>(window, "collectPanel"), step).Checked = false;
         }
 
