@@ -146,7 +146,7 @@ public sealed partial class MainForm
             InitTreeView(i, (AssetCategory)_CategoryTabs.TabPages[i].Tag, treeMenu, catTreeMenu);
         }
 
-        // The shared menus' commands, bound to the first tab's trees (they act on the tree the menu opens on).
+        // The shared tree menus get their commands once, on the first tab's trees.
         var first = _categoryInfo[(AssetCategory)_CategoryTabs.TabPages[0].Tag];
         InitMenu(treeMenu, first.TreeView);
         InitMenu(catTreeMenu, first.CatTreeView);
