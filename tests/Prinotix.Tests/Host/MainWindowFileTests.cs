@@ -32,6 +32,11 @@ namespace Prinotix.Tests.Host
                 Click(form, "mergeWithDefault3dsMaxDialogToolStripMenuItem");
 
                 Assert.Contains($"mergeMAXFile \"{chair}\" #prompt", ManagedServices.MaxscriptSDK.Executed);
+
+                // The toolbar's Merge: no dialog, the objects selected, duplicates handled as the merge options say.
+                ManagedServices.MaxscriptSDK.Executed.Clear();
+                Field<ToolStripSplitButton>(form.ExplorerUtilityToolStrip, typeof(Manager.Controls.ToolMenuStrip.ExplorerToolStrip), "MergeObjectsToScene").PerformButtonClick();
+                Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.StartsWith($"mergeMAXFile \"{chair}\" #select #mergeDups #"));
             });
         }
 
