@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Manager;
 using Prinotix.Manager.ShellControls;
@@ -90,7 +92,7 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void MergeSelectedFiles_SendsTheHostAMergeOfEachSelectedModel()
+        public void MergeSelectedFiles_SendsTheHostAMergeOfEachSelectedModel_OrAsksForOne()
         {
             var folder = TestFiles.NewFolder("merge");
             var chair = Path.Combine(folder, "chair.max");
@@ -98,6 +100,7 @@ namespace Prinotix.Tests.Host
             File.WriteAllText(chair, "scene");
             File.WriteAllText(lamp, "scene");
             string[] scripts = null;
+            var prompts = new List<string>();
             OnMainWindow(form =>
             {
                 // The category with both models is opened in its tree, and the chair is selected in the list.
@@ -111,9 +114,36 @@ namespace Prinotix.Tests.Host
                 var sent = ManagedServices.MaxscriptSDK.Executed.Count;
                 API.MergeSelectedFiles(form);
                 scripts = ManagedServices.MaxscriptSDK.Executed.Skip(sent).ToArray();
+
+                // With nothing selected the merge asks for a model and sends nothing.
+                list.SelectedIndices.Clear();
+                sent = ManagedServices.MaxscriptSDK.Executed.Count;
+                using (AnswerMessageBoxes(prompts))
+                    API.MergeSelectedFiles(form);
+                Assert.Equal(sent, ManagedServices.MaxscriptSDK.Executed.Count);
             });
 
             Assert.Equal(new[] { $"mergeMAXFile \"{chair}\" #select #mergeDups #promptMtlDups" }, scripts);
+            Assert.Single(prompts);
+        }
+
+        /// <summary>
+        /// Answers each message box the window shows (its first button, as a user would), keeping its text in
+        /// <paramref name="texts"/>, until disposed.
+        /// </summary>
+        internal static Timer AnswerMessageBoxes(List<string> texts)
+        {
+            var answer = new Timer { Interval = 100 };
+            answer.Tick += (sender, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(open => open.GetType().Name == "MessageBoxForm").ToArray())
+                {
+                    texts.Add(string.Join(" ", box.Controls.Cast<Control>().Select(control => control.Text).Prepend(box.Text)));
+                    box.Close();
+                }
+            };
+            answer.Start();
+            return answer;
         }
     }
 }

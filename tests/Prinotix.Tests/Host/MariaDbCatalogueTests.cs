@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using Prinotix.Configuration;
 using Prinotix.DataBase;
 using Prinotix.Manager;
 using Prinotix.Manager.ShellControls;
@@ -29,13 +27,7 @@ namespace Prinotix.Tests.Host
             Ui.Run(() =>
             {
                 // A warning at the start (an older MariaDB than the plug-in asks for) is answered as a user would.
-                using var answer = new Timer { Interval = 100 };
-                answer.Tick += (sender, e) =>
-                {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(open => open.GetType().Name == "MessageBoxForm").ToArray())
-                        box.Close();
-                };
-                answer.Start();
+                using var answer = ApiTests.AnswerMessageBoxes(new List<string>());
 
                 using (var form = MainWindow.Open(plugin))
                 {
