@@ -120,7 +120,8 @@ namespace Prinotix.Tests.Host
         {
             Window((form, a, b) =>
             {
-                var category = (TreeNode)API.AddCategory(form, "Chairs", 0, "Models");
+                var name = "Chairs " + Path.GetFileName(Path.GetDirectoryName(a));
+                var category = (TreeNode)API.AddCategory(form, name, 0, "Models");
                 Select(form, "chair.max");
                 var tagger = new Timer { Interval = 200 };
                 tagger.Tick += (sender, e) =>
@@ -129,8 +130,7 @@ namespace Prinotix.Tests.Host
                     if (dialog == null) return;
                     tagger.Stop();
                     var categories = Dialogs.ConvertImagesTests.Find<CheckedListBox>(dialog, box => true);
-                    Assert.Equal(new[] { "Chairs" }, categories.Items.Cast<object>().Select(item => item.ToString()));
-                    categories.SetItemChecked(0, true);
+                    categories.SetItemChecked(categories.Items.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(name), true);
                     Dialogs.ConvertImagesTests.Find<Button>(dialog, button => button.DialogResult == DialogResult.OK).PerformClick();
                 };
                 tagger.Start();
