@@ -96,8 +96,13 @@ namespace Prinotix.Forms
         protected override void OnControlAdded(ControlEventArgs e)
         {
             base.OnControlAdded(e);
+            // Designers name a page after adding it.
+            e.Control.TextChanged -= Page_TextChanged;
+            e.Control.TextChanged += Page_TextChanged;
             UpdateHeaders();
         }
+
+        private void Page_TextChanged(object sender, System.EventArgs e) => UpdateHeaders();
 
         protected override void OnFontChanged(System.EventArgs e)
         {
