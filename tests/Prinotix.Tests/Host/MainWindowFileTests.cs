@@ -53,6 +53,11 @@ namespace Prinotix.Tests.Host
                 Assert.True(File.Exists(Path.Combine(b, "chair.max")));
                 Assert.True(File.Exists(Path.Combine(a, "chair.max")));
                 Assert.Contains("chair.max", Names(form));
+
+                // Pasted again: the copy takes a free name beside the first.
+                Click(form, "pasteToolStripMenuItem");
+                Assert.Equal(2, Directory.GetFiles(b).Length);
+                Assert.All(Directory.GetFiles(b), file => Assert.Equal("chair", File.ReadAllText(file)));
             });
         }
 
