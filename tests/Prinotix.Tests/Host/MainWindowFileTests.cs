@@ -117,6 +117,12 @@ namespace Prinotix.Tests.Host
                 Assert.False(File.Exists(Path.Combine(a, "table.max")));
                 Assert.DoesNotContain("table.max", Names(form));
                 Assert.True(File.Exists(Path.Combine(a, "chair.max")));
+
+                // A file already gone from the drive leaves the list.
+                File.Delete(Path.Combine(a, "chair.max"));
+                Select(form, "chair.max");
+                Click(form, "deleteFromHardDriveToolStripMenuItem");
+                Assert.Empty(Names(form));
             });
         }
 
