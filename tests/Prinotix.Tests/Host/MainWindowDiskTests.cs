@@ -1,7 +1,13 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Prinotix.Forms.ShellControls;
+using Prinotix.IO;
+using Prinotix.IO.Shell;
+using Prinotix.Manager.Commands;
+using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Tests.Browser;
 using Xunit;
@@ -33,6 +39,27 @@ namespace Prinotix.Tests.Host
                 Ui.Pump(30000, () => list.Items.Cast<ListItemBase>().Any(item => item.Name == oak));
                 Assert.Equal(new[] { "grass.png", "oak.png" }, Names(list));
                 Assert.Equal(oak, list.Items.Cast<ListItemBase>().Single(item => item.Text == "oak.png").Shell.ParsingName);
+            });
+        }
+
+        [Fact]
+        public void TreeFolders_AreRenamedOnDiskAndInTheTree()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("folder");
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var node = (ShellTreeNode)MainWindow.Drop(tree, dir);
+
+                // The folders' mass rename, as the Rename command runs it after its dialog.
+                var renamed = dir + "-renamed";
+                var request = new RenameRequest(new List<ListItemRename>(), true, new List<NameMapping> { new NameMapping(dir, renamed) });
+                var result = new FoldersRenameExecutor(tree, new[] { node }).Execute(request);
+
+                Assert.Equal(renamed, result.Mappings.Single().NewPath);
+                Assert.True(Directory.Exists(renamed) && !Directory.Exists(dir));
+                Assert.Equal(renamed, AssetPath.RemoveLastSeparator(node.Name));
             });
         }
 

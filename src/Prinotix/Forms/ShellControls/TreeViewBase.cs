@@ -370,14 +370,8 @@ namespace Prinotix.Forms.ShellControls
             {
                 return false;
             }
-            var prevParent = node.Parent;
-            var oldPath = node.FullPath;
-            if (!node.Rename(name))
-            {
-                return false;
-            }
-            OnNodesChanged(new NodeCollectionChangedEventArgs(Operation.Rename, prevParent, node, null));
-            return true;
+            // The node's folder records the rename itself; NodesChanged carries no rename (its handlers take none).
+            return node.Rename(name);
         }
 
         /// <summary>The node whose tree path (<see cref="TreeNode.FullPath"/>) is <paramref name="fullPath"/>, among the loaded nodes.</summary>
