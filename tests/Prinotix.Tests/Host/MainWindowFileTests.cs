@@ -185,12 +185,17 @@ namespace Prinotix.Tests.Host
             {
                 var context = PluginContext.Get((Product.Plugin)Plugin);
                 var restoreLastFolder = !context.Config.Explorer.RestoreLastFolder;
+                // A change the window holds and has not saved yet (its comment box's template switch): the window saves
+                // it before the preferences read the file.
+                var useTemplate = context.Config.Explorer.UseDescriptionTemplate = !context.Config.Explorer.UseDescriptionTemplate;
+                bool? savedBeforeOpen = null;
                 var closer = new Timer { Interval = 200 };
                 closer.Tick += (sender, e) =>
                 {
                     var preferences = Application.OpenForms.OfType<Manager.Forms.PreferencesForm>().FirstOrDefault();
                     if (preferences == null) return;
                     closer.Stop();
+                    savedBeforeOpen = Prinotix.Configuration.Settings.Load(context.Paths.ConfigFile).Explorer.UseDescriptionTemplate == useTemplate;
                     Dialogs.ConvertImagesTests.Find<CheckBox>(preferences, c => c.Name == "checkBoxRestoreLastFolder").Checked = restoreLastFolder;
                     preferences.Close();
                 };
@@ -199,6 +204,7 @@ namespace Prinotix.Tests.Host
                 ItemClicked(Find(menu.Items, "preferencesToolStripMenuItem"));
                 closer.Dispose();
 
+                Assert.True(savedBeforeOpen);
                 Assert.Equal(restoreLastFolder, Prinotix.Configuration.Settings.Load(context.Paths.ConfigFile).Explorer.RestoreLastFolder);
             });
         }
