@@ -52,6 +52,10 @@ public sealed partial class MainForm
         archiveProblemLabel = ListMessageLabel(string.Empty, false);
         FormHide = true;
         CheckSettings();
+        // The plug-in's MAXScript goes to 3ds Max through its MAXScript interface; the panels built
+        // below already ask the host (its renderers).
+        MaxScript.ExecuteMaxScript -= MaxScript_ExecuteMaxScript;
+        MaxScript.ExecuteMaxScript += MaxScript_ExecuteMaxScript;
         InitializeComponent();
         // In the designer the form stops after building its controls, so no database, logging
         // or tracking is set up.
@@ -63,9 +67,6 @@ public sealed partial class MainForm
 
         InitHeaderMenu();
 
-        // The plug-in's MAXScript goes to 3ds Max through its MAXScript interface.
-        MaxScript.ExecuteMaxScript -= MaxScript_ExecuteMaxScript;
-        MaxScript.ExecuteMaxScript += MaxScript_ExecuteMaxScript;
         AssetUtility = new Assets.Tracking.Utility(AssetFilesList);
         _shelltMenu = new Shell.ShellContextMenu { AllowRename = true };
         Load += MainForm_Load;
@@ -394,6 +395,9 @@ public sealed partial class MainForm
                 // An array the host gives (such as its map folders) comes from its answers; else an empty one.
                 ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(query.Script);
                 query.Result = ManagedServices.MaxscriptSDK.Answers.TryGetValue(query.Script, out var answer) && answer is string[] values ? values : new string[0];
+                break;
+            case ExecuteMaxScriptEventArgs<object> query when query.HasResult:
+                query.Result = ManagedServices.MaxscriptSDK.ExecuteMaxscriptQuery(query.Script);
                 break;
             case ExecuteMaxScriptEventArgs<object> command:
                 ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(command.Script);

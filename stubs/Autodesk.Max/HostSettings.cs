@@ -2,9 +2,9 @@
 // (stubs/Autodesk.Max, stubs/ManagedServices) about the host they play, so that a query answers
 // from them instead of from a running 3ds Max. They come from a small "key=value" file, named by
 // the environment variable PRINOTIX_3DSMAX_SETTINGS or found as 3dsmax.standin.ini beside this
-// assembly. Keys: Version (maxVersion()[1], e.g. 26000), ProjectFolder, FileInGamma, and one
-// key per host folder (MaxUserScripts=..., ...). A folder without a key lies under
-// %LOCALAPPDATA%/3dsMax StandIn/.
+// assembly. Keys: Version (maxVersion()[1], e.g. 26000), Renderers (its renderer classes, name=id0,id1;...),
+// ProjectFolder, FileInGamma, and one key per host folder (MaxUserScripts=..., ...). A folder without
+// a key lies under %LOCALAPPDATA%/3dsMax StandIn/.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,11 +1,14 @@
 // Stand-in for 3ds Max's ManagedServices assembly: MaxscriptSDK. No MAXScript runs here: every
 // command and query is recorded in Executed, so a run or a test can read what was sent. A query
 // answers from Answers (the exact script text; "(maxVersion())[1]" comes from the Version
-// setting), and units.formatValue / units.decodeValue format and read a plain number. Any other
+// setting), and units.formatValue / units.decodeValue format and read a plain number. A query over
+// RendererClass.Classes lists the host's renderer classes as #(name, #(classId0, classId1)) from the
+// Renderers setting ("name=id0,id1;..."; the default is the scanline renderer, class 1,0). Any other
 // query gives the type's empty value.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Autodesk.Max;
 
@@ -53,6 +56,12 @@ namespace ManagedServices
             return Convert.ToString(Query(query) ?? string.Empty, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A query whose answer is an array or any other value; null when the host has none.</summary>
+        public static object ExecuteMaxscriptQuery(string query, ScriptSource source = ScriptSource.NonEmbedded)
+        {
+            return Query(query);
+        }
+
         private static object Query(string query)
         {
             Record(query);
@@ -61,6 +70,13 @@ namespace ManagedServices
                 if (Answers.TryGetValue(query ?? string.Empty, out var answer))
                     return answer;
             }
+
+            if ((query ?? string.Empty).Contains("RendererClass.Classes"))
+                return HostSettings.Get("Renderers", "Default_Scanline_Renderer=1,0")
+                    .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(renderer => renderer.Split('='))
+                    .Select(pair => (object)new object[] { pair[0].Trim(), pair[1].Split(',').Select(id => (object)long.Parse(id.Trim(), CultureInfo.InvariantCulture)).ToArray() })
+                    .ToArray();
 
             // The scene's units are plain numbers here: a value keeps its number, a unit suffix goes.
             var units = Regex.Match(query ?? string.Empty, "^units\\.(formatValue|decodeValue)\\s+\"?\\s*([-+]?[0-9]*[.,]?[0-9]+(?:[eE][-+]?[0-9]+)?)");

@@ -7,6 +7,7 @@
  * answers that have a Linux meaning are real: CPU features from the CPU, a process's image from
  * /proc (for a program run by Mono, the .exe it runs), and the sleep-prevention state is kept.
  */
+#define _GNU_SOURCE
 #include <stdio.h>
 #include <stdint.h>
 #include <string.h>
@@ -120,3 +121,33 @@ void *LoadLibraryExW(const uint16_t *name, void *file, unsigned flags)
 }
 void *LoadLibraryEx(const uint16_t *name, void *file, unsigned flags) { return LoadLibraryExW(name, file, flags); }
 int FreeLibrary(void *module) { return module && dlclose(module) == 0; }
+
+/* No Windows messages exist here, so MsgWaitForMultipleObjectsEx waits for the handles or the timeout
+ * alone. The handles are the running Mono's own wait handles; its WaitHandle.Wait_internal waits on them
+ * and answers as Windows does (index of the signalled handle, 0x102 on timeout, 0xFFFFFFFF on failure). */
+#define WAIT_FAILED 0xFFFFFFFFu
+typedef void *(*MonoFunction)();
+
+static void *mono(const char *name) { return dlsym(RTLD_DEFAULT, name); }
+
+unsigned MsgWaitForMultipleObjectsEx(unsigned count, void **handles, unsigned milliseconds, unsigned wake_mask, unsigned flags)
+{
+    static void *wait_method;
+    if (!wait_method) {
+        MonoFunction get_corlib = (MonoFunction)mono("mono_get_corlib"),
+            class_from_name = (MonoFunction)mono("mono_class_from_name"),
+            get_method = (MonoFunction)mono("mono_class_get_method_from_name");
+        if (!get_corlib || !class_from_name || !get_method)
+            return WAIT_FAILED;
+        void *wait_handle = class_from_name(get_corlib(), "System.Threading", "WaitHandle");
+        wait_method = wait_handle ? get_method(wait_handle, "Wait_internal", 4) : NULL;
+        if (!wait_method)
+            return WAIT_FAILED;
+    }
+    MonoFunction invoke = (MonoFunction)mono("mono_runtime_invoke"), unbox = (MonoFunction)mono("mono_object_unbox");
+    int number = (int)count, timeout = (int)milliseconds;   /* INFINITE becomes -1, Mono's infinite */
+    uint8_t wait_all = 0;
+    void *exception = NULL, *args[] = { handles, &number, &wait_all, &timeout };
+    void *result = invoke(wait_method, NULL, args, &exception);
+    return exception || !result ? WAIT_FAILED : *(unsigned *)unbox(result);
+}
