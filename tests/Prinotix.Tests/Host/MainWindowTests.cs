@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms;
+using Prinotix.MaxBindings.Plugin;
 using Prinotix.Manager;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Tests.Browser;
@@ -23,8 +24,11 @@ namespace Prinotix.Tests.Host
         {
             Ui.Run(() =>
             {
+                HostTests.ForgetLoadedRenderers();
                 using var form = MainWindow.Open();
 
+                // The panels ask the host for its renderer classes: its scanline renderer takes the host's class name.
+                Assert.Equal("Default_Scanline_Renderer", PluginManager.Instance.Renderers.Single(renderer => renderer.RenderFlags == RenderFlags.Scanline).ClassName);
                 var header = form.HeaderMenu.MenuStrip;
                 Assert.True(header.Height > 0 && header.Width > header.Height);
                 Assert.Equal(new[] { "File", "Tools", "Customize", "Help" }, header.Items.Cast<ToolStripItem>().Select(item => item.Text));
