@@ -32,6 +32,11 @@ namespace Prinotix.Tests.Host
                 Click(form, "mergeWithDefault3dsMaxDialogToolStripMenuItem");
 
                 Assert.Contains($"mergeMAXFile \"{chair}\" #prompt", ManagedServices.MaxscriptSDK.Executed);
+
+                // The toolbar's Merge: no dialog, the objects selected, duplicates handled as the merge options say.
+                ManagedServices.MaxscriptSDK.Executed.Clear();
+                Field<ToolStripSplitButton>(form.ExplorerUtilityToolStrip, typeof(Manager.Controls.ToolMenuStrip.ExplorerToolStrip), "MergeObjectsToScene").PerformButtonClick();
+                Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.StartsWith($"mergeMAXFile \"{chair}\" #select #mergeDups #"));
             });
         }
 
@@ -48,6 +53,11 @@ namespace Prinotix.Tests.Host
                 Assert.True(File.Exists(Path.Combine(b, "chair.max")));
                 Assert.True(File.Exists(Path.Combine(a, "chair.max")));
                 Assert.Contains("chair.max", Names(form));
+
+                // Pasted again: the copy takes a free name beside the first.
+                Click(form, "pasteToolStripMenuItem");
+                Assert.Equal(2, Directory.GetFiles(b).Length);
+                Assert.All(Directory.GetFiles(b), file => Assert.Equal("chair", File.ReadAllText(file)));
             });
         }
 
@@ -107,6 +117,41 @@ namespace Prinotix.Tests.Host
                 Assert.False(File.Exists(Path.Combine(a, "table.max")));
                 Assert.DoesNotContain("table.max", Names(form));
                 Assert.True(File.Exists(Path.Combine(a, "chair.max")));
+
+                // A file already gone from the drive leaves the list.
+                File.Delete(Path.Combine(a, "chair.max"));
+                Select(form, "chair.max");
+                Click(form, "deleteFromHardDriveToolStripMenuItem");
+                Assert.Empty(Names(form));
+            });
+        }
+
+        [Fact]
+        public void ManageCategories_TagsTheFileWithTheCheckedCategory()
+        {
+            Window((form, a, b) =>
+            {
+                var name = "Chairs " + Path.GetFileName(Path.GetDirectoryName(a));
+                var category = (TreeNode)API.AddCategory(form, name, 0, "Models");
+                Select(form, "chair.max");
+                var tagger = new Timer { Interval = 200 };
+                tagger.Tick += (sender, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<Manager.Forms.CategoriesForm>().FirstOrDefault();
+                    if (dialog == null) return;
+                    tagger.Stop();
+                    var categories = Dialogs.ConvertImagesTests.Find<CheckedListBox>(dialog, box => true);
+                    categories.SetItemChecked(categories.Items.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(name), true);
+                    Dialogs.ConvertImagesTests.Find<Button>(dialog, button => button.DialogResult == DialogResult.OK).PerformClick();
+                };
+                tagger.Start();
+                Click(form, "manageCategoriesMenuItem");
+                tagger.Dispose();
+
+                // The category lists the file.
+                category.TreeView.SelectedNode = category;
+                Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == category);
+                Assert.Equal(new[] { "chair.max" }, Names(form));
             });
         }
 
@@ -191,7 +236,7 @@ namespace Prinotix.Tests.Host
                     // The tree's Add Folder: the chosen folders are dropped on the tree.
                     var folders = new DataObject();
                     folders.SetData(DataFormats.FileDrop, new[] { a, b });
-                    DragDropHandler.GetDragDropHandler(form.ExplorerFilesList.TreeView, null).HandleDrop(folders);
+                    DragDropHandler.GetDragDropHandler(form.CurrentTreeView, null).HandleDrop(folders);
                     Go(form, a);
                     Assert.Equal(new[] { "chair.max", "table.max" }, Names(form).OrderBy(n => n));
                     body(form, a, b);
@@ -205,7 +250,7 @@ namespace Prinotix.Tests.Host
 
         private static void Go(MainForm form, string folder)
         {
-            var tree = form.ExplorerFilesList.TreeView;
+            var tree = form.CurrentTreeView;
             tree.SelectedNode = tree.Nodes.Find(folder, true).Single();
             Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == folder);
         }
