@@ -196,7 +196,7 @@ namespace Prinotix.Manager
         private static bool IsUserDescriptionSupport(AssetCategory type)
         {
             return type.HasAnyEnum(
-                AssetCategory.Project,
+                AssetCategory.Models,
                 AssetCategory.Materials,
                 AssetCategory.Catalog,
                 AssetCategory.Bitmap);
@@ -395,7 +395,7 @@ namespace Prinotix.Manager
                     return;
             }
 
-            e.Cancel = _properties.DataBase.AddItemData(metaId, table, Column.Description, meta.Description) == false;
+            e.Cancel = _properties.DataBase.AddItemData(metaId, table, Column.UserComment, meta.Description) == false;
         }
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace Prinotix.Manager
                 return;
             }
 
-            var description = _properties.DataBase.GetItemData<string>(metaId, table, Column.Description);
+            var description = _properties.DataBase.GetItemData<string>(metaId, table, Column.UserComment);
 
             meta.Source = MetaSource.MaterialDatabase;
             meta.Update(description);

@@ -57,7 +57,7 @@ namespace Prinotix.Tests.Host
                 // Pasted again: the copy takes a free name beside the first.
                 Click(form, "pasteToolStripMenuItem");
                 Assert.Equal(2, Directory.GetFiles(b).Length);
-                Assert.All(Directory.GetFiles(b), file => Assert.Equal("chair", File.ReadAllText(file)));
+                Assert.All(Directory.GetFiles(b), file => Assert.Equal(Chair, File.ReadAllText(file)));
             });
         }
 
@@ -179,6 +179,29 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void Comment_IsWrittenToTheFilesCatalogueRow()
+        {
+            Window((form, a, b) =>
+            {
+                Select(form, "chair.max");
+                // The user clicks into the status panel's description box (the Models tab's files take comments), types,
+                // and picks Save.
+                var status = Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
+                var box = status.DescriptionTextBox;
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+                Assert.False(box.ReadOnly);
+                box.Text = "Worn leather";
+                status.SaveDescriptionButton.Select();
+                typeof(ToolStripSplitButton).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(status.SaveDescriptionButton, new object[] { EventArgs.Empty });
+
+                var catalogue = PluginContext.Get((Product.Plugin)Plugin).DataBase;
+                var row = catalogue.GetDbService().GetDataItemID(Path.Combine(a, "chair.max"), VelroRen.Core.Types.Tables.filedata);
+                Assert.NotNull(row);
+                Assert.Equal("Worn leather", catalogue.GetItemData<string>(row, VelroRen.Core.Types.Tables.filedata, VelroRen.Core.Types.Column.UserComment));
+            });
+        }
+
+        [Fact]
         public void Preferences_OpenFromTheCustomizeMenuAndSaveTheChangedSetting()
         {
             Window((form, a, b) =>
@@ -227,7 +250,7 @@ namespace Prinotix.Tests.Host
                 var root = TestFiles.NewFolder("main-window");
                 var a = Directory.CreateDirectory(Path.Combine(root, "a")).FullName;
                 var b = Directory.CreateDirectory(Path.Combine(root, "b")).FullName;
-                File.WriteAllText(Path.Combine(a, "chair.max"), "chair");
+                File.WriteAllText(Path.Combine(a, "chair.max"), Chair);
                 File.WriteAllText(Path.Combine(a, "table.max"), "table");
 
                 var form = new MainForm(Plugin);
@@ -253,6 +276,9 @@ namespace Prinotix.Tests.Host
                 }
             });
         }
+
+        /// <summary>A scene file's content; files under 32 bytes get no comment.</summary>
+        private const string Chair = "chair, leather, four legs, one back, two arms";
 
         private static void Go(MainForm form, string folder)
         {
