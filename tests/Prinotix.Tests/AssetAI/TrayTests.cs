@@ -46,6 +46,15 @@ namespace Prinotix.Tests.AssetAI
                 Process last = Field<Process>(tray, "mainProcess");
                 menu.MenuItems.Cast<MenuItem>().Last().PerformClick();
                 Assert.True(last.WaitForExit(5000), "Exit did not end the indexer");
+                // Exit ends the tray program's message loop (Application.Exit); the test runs none, so the quit it posts
+                // is taken here by a loop of the test's own, and does not end the next dialog that another test shows.
+                using (var loop = new Form { ShowInTaskbar = false })
+                using (var end = new Timer { Interval = 200 })
+                {
+                    end.Tick += (s, e) => loop.Close();
+                    end.Start();
+                    loop.ShowDialog();
+                }
             }
             finally
             {
