@@ -183,22 +183,29 @@ namespace Prinotix.Tests.Host
         {
             Window((form, a, b) =>
             {
-                Select(form, "chair.max");
-                // The user clicks into the status panel's description box (the Models tab's files take comments), types,
-                // and picks Save.
-                var status = Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
-                var box = status.DescriptionTextBox;
-                typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
-                Assert.False(box.ReadOnly);
-                box.Text = "Worn leather";
-                status.SaveDescriptionButton.Select();
-                typeof(ToolStripSplitButton).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(status.SaveDescriptionButton, new object[] { EventArgs.Empty });
+                Comment(form, "chair.max", "Worn leather");
 
                 var catalogue = PluginContext.Get((Product.Plugin)Plugin).DataBase;
                 var row = catalogue.GetDbService().GetDataItemID(Path.Combine(a, "chair.max"), VelroRen.Core.Types.Tables.filedata);
                 Assert.NotNull(row);
                 Assert.Equal("Worn leather", catalogue.GetItemData<string>(row, VelroRen.Core.Types.Tables.filedata, VelroRen.Core.Types.Column.UserComment));
             });
+        }
+
+        /// <summary>
+        /// The user selects the file, clicks into the status panel's description box (the Models tab's files take comments),
+        /// types, and picks Save.
+        /// </summary>
+        internal static void Comment(MainForm form, string name, string text)
+        {
+            Select(form, name);
+            var status = Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
+            var box = status.DescriptionTextBox;
+            typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+            Assert.False(box.ReadOnly);
+            box.Text = text;
+            status.SaveDescriptionButton.Select();
+            typeof(ToolStripSplitButton).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(status.SaveDescriptionButton, new object[] { EventArgs.Empty });
         }
 
         [Fact]
@@ -278,7 +285,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>A scene file's content; files under 32 bytes get no comment.</summary>
-        private const string Chair = "chair, leather, four legs, one back, two arms";
+        internal const string Chair = "chair, leather, four legs, one back, two arms";
 
         private static void Go(MainForm form, string folder)
         {
