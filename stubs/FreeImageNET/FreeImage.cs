@@ -119,11 +119,13 @@ namespace FreeImageAPI
         public static Dib FromBitmap(Bitmap source)
         {
             var alpha = Image.IsAlphaPixelFormat(source.PixelFormat);
-            var dib = new Dib(FREE_IMAGE_TYPE.FIT_BITMAP, alpha ? 32 : 24, source.Width, source.Height)
+            var dib = new Dib(FREE_IMAGE_TYPE.FIT_BITMAP, alpha ? 32 : 24, source.Width, source.Height);
+            // A picture without a resolution (System.Drawing reads 0) keeps the 72 dpi of a new bitmap.
+            if (Math.Round(source.HorizontalResolution) > 0 && Math.Round(source.VerticalResolution) > 0)
             {
-                DpiX = (uint)Math.Round(source.HorizontalResolution),
-                DpiY = (uint)Math.Round(source.VerticalResolution),
-            };
+                dib.DpiX = (uint)Math.Round(source.HorizontalResolution);
+                dib.DpiY = (uint)Math.Round(source.VerticalResolution);
+            }
             var data = source.LockBits(new Rectangle(0, 0, source.Width, source.Height), ImageLockMode.ReadOnly,
                 alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb);
             var row = new byte[dib.Width * dib.Bpp / 8];

@@ -62,5 +62,30 @@ namespace Prinotix.Tests.Dialogs
                 Assert.Equal("taken", File.ReadAllText(Path.Combine(dir, "blue.bmp")));
             }
         }
+
+        [Fact]
+        public void PictureWithoutResolutionIsConverted()
+        {
+            // System.Drawing writes a JPEG without density, as many cameras and scanners do.
+            var jpeg = Path.Combine(TestFiles.NewFolder("convert"), "scan.jpg");
+            using (var bitmap = new Bitmap(24, 16))
+                bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var settings = Settings.Default;
+            settings.AllowConvert = true;
+            settings.OutFormat = "PNG";
+            settings.AllowResize = settings.AllowPrefix = settings.AllowSuffix = settings.DeleteOriginal = false;
+            settings.OutputPathSelected = string.Empty;
+
+            using (var form = new ConvertImagesForm(new[] { jpeg }, false))
+            {
+                form.Show();
+                Click(form, Prinotix.Manager.Localization.Properties.Resources.ConvertImages_Start);
+                var watch = Stopwatch.StartNew();
+                while (!(form.Run?.IsCompleted ?? false) && watch.Elapsed < TimeSpan.FromSeconds(30)) Application.DoEvents();
+
+                using (var png = new Bitmap(Path.ChangeExtension(jpeg, ".png")))
+                    Assert.Equal(new Size(24, 16), png.Size);
+            }
+        }
     }
 }
