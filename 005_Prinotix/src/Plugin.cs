@@ -44,7 +44,8 @@ namespace Prinotix
 
             // Members the code names that no copy of the enum held.
             None = -1,
-            NONE = None,
+            // RegistrationForm.Plugin after its window closed: the main window's Activation opens one only while it is 0.
+            NONE = Unknown,
             [Description("Batch Render")]
             BatchRender = 100,
             [Description("Any Render Relink")]

@@ -40,8 +40,7 @@ namespace Host
                 {
                     var script = MaxscriptSDK.Executed[seen++];
                     Console.WriteLine("MAXScript: " + script);
-                    if (script.Contains($"macros.run \"Prinotix\" \"{Product.Plugin.BatchRenderRelink}\""))
-                        new BatchRenderRelink(plugin).Show();
+                    Macros.Open(plugin, script)?.Show();
                 }
             };
             scripts.Start();
