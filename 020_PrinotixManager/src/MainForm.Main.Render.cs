@@ -66,10 +66,30 @@ public sealed partial class MainForm
 
     private Render3D _previewRender3D;
 
-    /// <summary>A 3D file without a preview gets one rendered from its model (formats the 3D renderer reads).</summary>
+    /// <summary>
+    /// A 3D file without a preview gets one rendered from its model (formats the 3D renderer reads); a picture
+    /// that the host reads and .NET does not is read through the host's bitmaps (the explorer's RenderMaxBitmap).
+    /// </summary>
     private void MaxScript_RenderPreview(object sender, Prinotix.Thumbnail.Render.RenderEventArgs<ListViewItem> e)
     {
-        if (!(e.Item?.Item is ListItemBase item) || Render3D.Disable3dInteractiveRendering || !Render3D.IsExtensionSupported(Path.GetExtension(item.Name)))
+        if (!(e.Item?.Item is ListItemBase item))
+            return;
+        if (!Render3D.IsExtensionSupported(Path.GetExtension(item.Name)))
+        {
+            string file = e.Item is Prinotix.Thumbnail.InteractiveRender.RenderData data ? data.PreviewFile : item.Name;
+            if (!MaxScript.OnCanImportBitmap(file, false) || ExplorerPanel?.RenderMaxBitmap == null)
+                return;
+            // A caller that waits gets the picture; other requests are queued, and the picture goes to their output file.
+            if (!e.SingleThread)
+            {
+                ExplorerPanel.RenderMaxBitmap.Render(e.Item);
+                return;
+            }
+            e.Image = ExplorerPanel.RenderMaxBitmap.Render(item, file, e.Item.RenderSize, e.Item.StartFrame, 1)?.FirstOrDefault();
+            e.ThumbFlag = e.Image == null ? ThumbFlag.Error : ThumbFlag.Rendered;
+            return;
+        }
+        if (Render3D.Disable3dInteractiveRendering)
             return;
         try
         {

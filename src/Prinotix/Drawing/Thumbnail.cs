@@ -30,9 +30,14 @@ namespace Prinotix.Drawing
             public static bool IsMediaFormat(string file) => Prinotix.Formats.IsMediaFormat(file);
         }
 
-        /// <summary>Reads an image without keeping the file open.</summary>
+        /// <summary>Reads an image without keeping the file open; the formats only FreeImage reads through FreeImage.</summary>
         public static Image FromFile(string file)
         {
+            if (Formats.IsFreeImageFormat(file))
+            {
+                using (var picture = new FreeImageAPI.FreeImageBitmap(file, true))
+                    return picture.ToBitmap();
+            }
             using (var stream = new MemoryStream(File.ReadAllBytes(file)))
             using (var image = Image.FromStream(stream))
             {

@@ -109,6 +109,30 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void TargaPicture_ShowsItsThumbnailInTheList()
+        {
+            Ui.Run(() =>
+            {
+                // An 8 x 8 red Targa (24 bits, uncompressed), which System.Drawing does not read and the host does.
+                var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder("targa"), "assets")).FullName;
+                var targa = new byte[18 + 8 * 8 * 3];
+                targa[2] = 2;
+                targa[12] = targa[14] = 8;
+                targa[16] = 24;
+                for (var at = 18 + 2; at < targa.Length; at += 3)
+                    targa[at] = 255;
+                File.WriteAllBytes(Path.Combine(dir, "red.tga"), targa);
+                using var form = MainWindow.Open();
+                MainWindow.Drop(MainWindow.Textures(form), dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 1 && ((ListItemBase)list.Items[0]).Thumbnail != null);
+
+                var thumbnail = (Bitmap)((ListItemBase)list.Items[0]).Thumbnail;
+                Assert.Equal(Color.Red.ToArgb(), thumbnail.GetPixel(thumbnail.Width / 2, thumbnail.Height / 2).ToArgb());
+            });
+        }
+
         /// <summary>
         /// A folder of two pictures and a scene, inside a new folder: the list watches the shown folder's parent
         /// with its subfolders, and Mono's watcher overflows its stack on a large tree such as the shared temp folder.

@@ -84,7 +84,12 @@ namespace Prinotix.Manager.ShellControls
                 }
                 try
                 {
-                    image = shell.GetImage(new System.Windows.Size(size, size), ShellThumbnailFormatOption.Default);
+                    // A file the shell has no picture of gets the plug-in's own preview (a scene's embedded one, a
+                    // picture the host reads, a render), else its icon.
+                    var bounds = new System.Windows.Size(size, size);
+                    image = shell.GetImage(bounds, ShellThumbnailFormatOption.ThumbnailOnly)
+                            ?? ThumbnailsRender.GetThumbnail(new Size(size, size), item, _listView)
+                            ?? shell.GetImage(bounds, ShellThumbnailFormatOption.IconOnly);
                 }
                 catch (Exception)
                 {
