@@ -200,11 +200,13 @@ namespace Prinotix.Manager
 
             // For Plugin.Unknown no database is selected, so SQLType and DataBase keep their
             // defaults.
+            bool installed = false;
             if (this.Plugin != Plugin.Unknown)
             {
                 // Installer options are applied before the SQL type is read, so a DataBase section
                 // in the common ini can change Config.DataBase.SQLType in time for the parse
                 // below.
+                installed = IniSettings.GetIniSettingType<bool>(Paths.CommonSettingsIniFile, "install", "update", false);
                 UpdateAutoInstallSettings();
                 SQLType sqlType;
                 // The parse ignores case. An empty, missing or unknown SQLType falls back to
@@ -224,6 +226,28 @@ namespace Prinotix.Manager
             // model extension lists.
             ExtensionsManager.RebuildThumbExtensions();
             Prinotix.Manager.Thumbnail.IesRender.UpdatePaths();
+            if (installed)
+            {
+                UpdateModelsMeta();
+            }
+        }
+
+        /// <summary>
+        /// After an install, the comments and tags that the models of the catalogue's folders keep in .dsk sidecars
+        /// (the previous versions' store) go into the models and the catalogue, the tags below the tag "Tags".
+        /// </summary>
+        private void UpdateModelsMeta()
+        {
+            DbService db = DataBase?.GetDbService();
+            if (db == null)
+            {
+                return;
+            }
+            using (System.Data.DataTable folders = db.GetAllCategories(VelroRen.Core.Types.DbCategory.Models, new[] { VelroRen.Core.Types.DirectoryType.Directory }))
+            {
+                var directories = folders.Rows.Cast<System.Data.DataRow>().Select(row => row[VelroRen.Core.Types.Column.Path.ToString()] as string).ToArray();
+                Prinotix.Configuration.Update.UpdateModelsMeta.CommentsAndTags.Run(directories, db, Prinotix.Update.IO.MetaData.Meta.Tags.ToString());
+            }
         }
 
         private void InitModelsExtensions()

@@ -56,12 +56,44 @@ namespace Prinotix.Tests.Configuration
             Assert.Equal("Chair" + Environment.NewLine + "Oak", MaxComment(model));
             var comment = db.DbConnector.GetTable($"SELECT {Column.UserComment} FROM {Tables.filedata}");
             Assert.Equal("Oak", comment.Rows.Cast<DataRow>().Single()[0]);
-            var tags = db.DbConnector.GetTable(
+            Assert.Equal(new[] { "Furniture", "Wood" }, Tags(db, "Imported"));
+        }
+
+        /// <summary>The tags below <paramref name="parent"/> that hold a file.</summary>
+        private static string[] Tags(VelroRen.Core.Services.DbService db, string parent) => db.DbConnector.GetTable(
                 $"SELECT d.{Column.Path} FROM {Tables.directory} t JOIN {Tables.directorydata} d ON d.{Column.ID}=t.{Column.DirectoryDataId}" +
                 $" JOIN {Tables.file} f ON f.{Column.ParentId}=t.{Column.ID}" +
                 $" JOIN {Tables.directory} p ON p.{Column.ID}=t.{Column.ParentId} JOIN {Tables.directorydata} pd ON pd.{Column.ID}=p.{Column.DirectoryDataId}" +
-                $" WHERE pd.{Column.Path}='Imported' ORDER BY d.{Column.Path}");
-            Assert.Equal(new[] { "Furniture", "Wood" }, tags.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+                $" WHERE pd.{Column.Path}='{parent}' ORDER BY d.{Column.Path}").Rows.Cast<DataRow>().Select(r => (string)r[0]).ToArray();
+
+        [Fact]
+        public void PluginStartAfterAnInstall_MovesTheSidecarsOfTheCatalogueModelFoldersIn()
+        {
+            const Product.Plugin plugin = Product.Plugin.ProjectManager_4;
+            global::Host.Program.Install(plugin);
+            var paths = new Shared.PluginPaths(plugin, MaxOps.MaxScript.MaxVersion);
+            var dir = TestFiles.NewFolder("dsk-start");
+            var model = MaxFile(dir, "lamp.max", "Lamp");
+            File.WriteAllText(model + ".dsk", "<root><Tags><![CDATA[Lights]]></Tags><Comment><![CDATA[Brass]]></Comment></root>");
+            // A models folder of the catalogue, and the installer's options for the next start.
+            using (var catalogue = new VelroRen.Core.Services.SQLiteService(new VelroRen.Core.Connectors.SQLiteConnector(paths.DataBasePath)))
+                catalogue.AddDirectory(DirectoryType.Directory, dir, null, 0, DbCategory.Models);
+            File.WriteAllText(paths.CommonSettingsIniFile, "[install]\nupdate=true\n[DataBase]\nSQLType=Sqlite\n");
+
+            Browser.Ui.Run(() =>
+            {
+                // The run ends with a "Complete!" box, answered as a user would.
+                using var answer = Host.ApiTests.AnswerMessageBoxes(new System.Collections.Generic.List<string>());
+                // The plug-in's start (PluginContext.Get makes one context a process: this one is made anew).
+                var context = (Manager.PluginContext)Activator.CreateInstance(typeof(Manager.PluginContext),
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new object[] { plugin }, null);
+
+                Assert.Equal("Lamp" + Environment.NewLine + "Brass", MaxComment(model));
+                Assert.Equal(new[] { "Lights" }, Tags(context.DataBase.GetDbService(), "Tags"));
+                // The catalogue keeps the comment for the model's path, as the list names it.
+                var row = context.DataBase.GetDbService().GetDataItemID(model, Tables.filedata);
+                Assert.Equal("Brass", context.DataBase.GetItemData<string>(row, Tables.filedata, Column.UserComment));
+            });
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace Prinotix.Manager.Update.Finder
                         continue;
                     }
 
-                    var path = directory.TrimEnd('\\') + "\\" + findData.cFileName;
+                    var path = directory.TrimEnd('\\') + Path.DirectorySeparatorChar + findData.cFileName;
 
                     if (isFile || searchDirs)
                     {
