@@ -108,7 +108,7 @@ namespace Prinotix.Forms
             if (image == null)
                 return;
 
-            int frames = image.FrameDimensionsList.Length > 0 ? image.GetFrameCount(FrameDimension.Time) : 1;
+            int frames = Array.IndexOf(image.FrameDimensionsList, FrameDimension.Time.Guid) >= 0 ? image.GetFrameCount(FrameDimension.Time) : 1;
             if (frames <= 1)
             {
                 _images.Add(copy ? new Bitmap(image) : image);
@@ -139,6 +139,13 @@ namespace Prinotix.Forms
         /// </summary>
         public void Start(int frame)
         {
+            // Frames loaded on another thread (the viewer's IFL frames) play on the thread of the control they
+            // are shown on, whose message loop runs the timer.
+            if (Target is Control control && control.IsHandleCreated && control.InvokeRequired)
+            {
+                control.BeginInvoke(new MethodInvoker(() => Start(frame)));
+                return;
+            }
             if (_images.Count == 0)
                 return;
             _loops = 0;

@@ -38,6 +38,42 @@ namespace Prinotix.Tests.Viewer
             }
         }
 
+        /// <summary>The viewer program's folder holds the logger that the library's proxy loads from its own folder, and NLog.</summary>
+        [Fact]
+        public void ViewerProgramHasItsLogger()
+        {
+            var folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../build/bin/Debug/bin"));
+            Assert.True(File.Exists(Path.Combine(folder, "AssetViewer.exe")));
+            Assert.True(File.Exists(Path.Combine(folder, "Prinotix.Logging.dll")));
+            Assert.True(File.Exists(Path.Combine(folder, "NLog.dll")));
+        }
+
+        /// <summary>An IFL of PNG pictures plays: its frames load on the viewer's thread and step on the window's.</summary>
+        [Fact]
+        public void PlaysAnIflOfPictures()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("ifl");
+                TestFiles.Png(dir, "a.png", Color.Red, 64, 48);
+                TestFiles.Png(dir, "b.png", Color.Blue, 64, 48);
+                var ifl = Path.Combine(dir, "frames.ifl");
+                File.WriteAllLines(ifl, new[] { "a.png", "b.png" });
+                using var viewer = new Form();
+                var panel = new AssetViewPanel { Dock = DockStyle.Fill };
+                viewer.Controls.Add(panel);
+                viewer.Show();
+
+                panel.Update(ifl, null);
+                var field = typeof(AssetViewer).GetField("animator", BindingFlags.NonPublic | BindingFlags.Instance);
+                Prinotix.Forms.ImageAnimator Animator() => (Prinotix.Forms.ImageAnimator)field.GetValue(panel);
+                Ui.Pump(20000, () => Animator()?.NumImages() == 2 && Animator().CurrentFrame == 1);
+
+                Assert.Equal(2, Animator().NumImages());
+                Assert.Equal(1, Animator().CurrentFrame);
+            });
+        }
+
         /// <summary>
         /// The main window hands the chosen file to the viewer program on the port both derive from its handle, and
         /// the viewer shows it (the viewer's listener runs here, in a window of its own).
