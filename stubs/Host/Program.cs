@@ -52,6 +52,10 @@ namespace Host
         [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
         private static extern int symlink(string target, string linkPath);
 
+        /// <summary>Removes a link; a folder stays (unlink refuses it).</summary>
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int unlink(string path);
+
         /// <summary>
         /// What the installer does before the first start: the plug-in's settings folder and folder are made, and the data files
         /// beside the program (data/assets) go to the local application data's Prinotix\data\assets; files already
@@ -61,12 +65,17 @@ namespace Host
         {
             Directory.CreateDirectory(Path.Combine(PluginPaths.GetSettingsRoot(plugin, MaxScript.MaxVersion), "Settings"));
             // The plug-in's folder, where the main window starts its programs (bin/AssetViewer.exe), is this
-            // program's folder: a link to it where the installer would put the plug-in.
+            // program's folder: a link to it where the installer would put the plug-in, in place of a link to
+            // another folder (an installed plug-in's folder stays). A folder without the viewer is not linked.
             string root = PluginPaths.GetAssembliesRoot(plugin, MaxScript.MaxVersion).TrimEnd(Path.DirectorySeparatorChar);
-            if (!Directory.Exists(root) && Environment.OSVersion.Platform == PlatformID.Unix)
+            if (Environment.OSVersion.Platform == PlatformID.Unix && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "AssetViewer.exe")))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(root));
-                symlink(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), root);
+                unlink(root);
+                if (!Directory.Exists(root))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(root));
+                    symlink(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), root);
+                }
             }
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets");
             string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets");
