@@ -115,6 +115,10 @@ namespace Prinotix.Tests
 
                 Assert.Equal(0, code);
                 Assert.True(File.Exists(Path.Combine(PluginRoot, "bin", "Prinotix.dll")));
+                // The package's folders: its bin (the asset viewer) joins the assemblies, the upscaler is in AI beside them.
+                Assert.True(File.Exists(Path.Combine(PluginRoot, "bin", "AssetViewer.exe")));
+                Assert.True(File.Exists(Path.Combine(PluginRoot, "bin", "AI", "Prinotix.Upscale.Native.dll")));
+                Assert.True(Directory.Exists(Path.Combine(PluginRoot, "bin", "runtimes")));
                 Assert.False(File.Exists(Path.Combine(PluginRoot, "bin", "Project_Manager_Setup.exe")));
                 Assert.Equal("4.0.0", IniSettings.GetIniSetting(Path.Combine(PluginRoot, "version.ini"), "Main", "Version"));
                 var settings = Path.Combine(home, ".local", "share", "Prinotix", "ProjectManager_4", "3ds Max " + Year, "Settings", "Settings.ini");

@@ -36,9 +36,14 @@ namespace Prinotix.Manager.Install
         {
             var settings = FormWizard.Settings;
             var installer = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly()?.Location ?? string.Empty);
-            var files = Directory.GetFiles(Settings.PackagePath)
-                .Where(file => !Path.GetFileName(file).StartsWith(installer + ".", StringComparison.OrdinalIgnoreCase)
-                               && !string.Equals(Path.GetFileName(file), "version.ini", StringComparison.OrdinalIgnoreCase))
+            // The package's files with its folders (AI, runtimes, data), by their paths in it; the AI engine goes
+            // to the AI folder, and the package's bin folder (the asset viewer) joins the assemblies in bin.
+            var package = Settings.PackagePath.TrimEnd(Path.DirectorySeparatorChar);
+            var files = Directory.GetFiles(package, "*", SearchOption.AllDirectories)
+                .Select(file => file.Substring(package.Length + 1))
+                .Where(file => !file.StartsWith(installer + ".", StringComparison.OrdinalIgnoreCase)
+                               && !string.Equals(file, "version.ini", StringComparison.OrdinalIgnoreCase)
+                               && !file.StartsWith(Constants.AIEnginesName + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 .ToList();
 
             foreach (var year in settings.MaxVersions)
@@ -48,7 +53,9 @@ namespace Prinotix.Manager.Install
                 Directory.CreateDirectory(bin);
                 foreach (var file in files)
                 {
-                    File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
+                    var target = Path.Combine(bin, file.StartsWith("bin" + Path.DirectorySeparatorChar) ? file.Substring(4) : file);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(Path.Combine(package, file), target, true);
                 }
 
                 var versionIni = Path.Combine(root, "version.ini");
