@@ -52,6 +52,12 @@ namespace Prinotix
                 WindowStyle = ProcessWindowStyle.Hidden,
             };
 
+            // Elsewhere than Windows there is no cmd: the desktop's opener takes the address.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                psi = new ProcessStartInfo("xdg-open", "\"" + arg + "\"") { UseShellExecute = false };
+            }
+
             using (Process proc = new Process { StartInfo = psi })
             {
                 return proc.Start();
