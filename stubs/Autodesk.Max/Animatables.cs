@@ -1,6 +1,7 @@
 // Stand-in for 3ds Max's Autodesk.Max assembly: the scene objects the plug-in reaches by handle
 // (materials, maps, material libraries, parameter blocks). The stand-in's scene is only what the
-// plug-in puts in it or loads from a library file; nothing is rendered.
+// plug-in puts in it or loads from a library file (its materials: the SceneMaterials setting's file);
+// nothing is rendered.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -24,6 +25,10 @@ namespace Autodesk.Max
         string GetFullName(bool localized);
         IPStamp CreatePStamp(PostageStampSize size, bool render);
         void Update(int t, IInterval valid);
+        int NumSubTexmaps { get; }
+        ITexmap GetSubTexmap(int i);
+        void SetSubTexmap(int i, ITexmap m);
+        string GetSubTexmapSlotName(int i, bool localized);
     }
 
     public interface IMtl : IMtlBase
@@ -69,6 +74,16 @@ namespace Autodesk.Max
 
         public static readonly MtlBaseLib MaterialLibrary = new MtlBaseLib();
 
+        /// <summary>The scene's materials: those of the library file that the SceneMaterials setting names.</summary>
+        public static readonly MtlBaseLib SceneMaterials = LoadSceneMaterials();
+
+        private static MtlBaseLib LoadSceneMaterials()
+        {
+            var library = new MtlBaseLib();
+            library.Load(HostSettings.Get("SceneMaterials"));
+            return library;
+        }
+
         public static ulong Register(Animatable animatable)
         {
             lock (Objects)
@@ -111,19 +126,78 @@ namespace Autodesk.Max
 
     internal class MtlBase : Animatable, IMtl
     {
+        private readonly ITexmap[] _maps;
+
         public MtlBase(ClassDesc classDesc, string name = "") : base(classDesc)
         {
             Name = name;
+            _maps = new ITexmap[classDesc.SlotNames.Length];
         }
 
         public string Name { get; set; }
 
         public string GetFullName(bool localized) => Name + "  ( " + ClassName + " )";
 
-        /// <summary>Nothing is rendered here, so there is no stamp.</summary>
-        public IPStamp CreatePStamp(PostageStampSize size, bool render) => null;
+        /// <summary>
+        /// Nothing is rendered here: the stamp shows the picture of the first bitmap among the
+        /// material's maps (its own for a bitmap), scaled; without one it is mid grey.
+        /// </summary>
+        public IPStamp CreatePStamp(PostageStampSize size, bool render)
+        {
+            var width = size == PostageStampSize.matThumb ? 24 : size == PostageStampSize.matCatalog ? 32 : 88;
+            using (var stamp = new Bitmap(width, width))
+            using (var graphics = Graphics.FromImage(stamp))
+            using (var picture = FirstBitmap(this)?.GetBitmap(0) as MaxBitmap)
+            {
+                graphics.Clear(Color.Gray);
+                if (picture != null)
+                    graphics.DrawImage(picture.Pixels, 0, 0, width, width);
+                var bytes = new byte[width * width * 3];
+                for (var i = 0; i < bytes.Length; i += 3)
+                {
+                    var pixel = stamp.GetPixel(i / 3 % width, width - 1 - i / 3 / width);
+                    bytes[i] = pixel.B;
+                    bytes[i + 1] = pixel.G;
+                    bytes[i + 2] = pixel.R;
+                }
+
+                return new PStamp(width, bytes);
+            }
+        }
+
+        private static IBitmapTex FirstBitmap(IMtlBase mtl) => mtl as IBitmapTex ??
+            Enumerable.Range(0, mtl.NumSubTexmaps).Select(mtl.GetSubTexmap).Where(map => map != null).Select(FirstBitmap).FirstOrDefault(map => map != null);
 
         public void Update(int t, IInterval valid)
+        {
+        }
+
+        /// <summary>The map slots of the class (ClassDesc.SlotNames).</summary>
+        public int NumSubTexmaps => _maps.Length;
+
+        public ITexmap GetSubTexmap(int i) => i >= 0 && i < _maps.Length ? _maps[i] : null;
+
+        public void SetSubTexmap(int i, ITexmap m)
+        {
+            if (i >= 0 && i < _maps.Length)
+                _maps[i] = m;
+        }
+
+        public string GetSubTexmapSlotName(int i, bool localized) => Class.SlotNames[i];
+    }
+
+    internal sealed class PStamp : IPStamp
+    {
+        public PStamp(int width, byte[] image)
+        {
+            Width = width;
+            Image = image;
+        }
+
+        public int Width { get; }
+        public byte[] Image { get; }
+
+        public void Dispose()
         {
         }
     }
@@ -187,13 +261,28 @@ namespace Autodesk.Max
         public int Remove(IMtlBase mtl) => _items.Remove(mtl) ? 1 : 0;
 
         /// <summary>
-        /// The stand-in's own library file (a real .mat file cannot be read here): one line a
-        /// material, "superclass	classA	classB	name	map file".
+        /// The stand-in's own library file (a real .mat file cannot be read here): one line an
+        /// object, "superclass	classA	classB	name	map file"; a map in a slot of the object
+        /// above it adds "	depth	slot" (depth 1 for a material's map).
         /// </summary>
         public int Save(string file)
         {
-            File.WriteAllLines(file, _items.Select(m => string.Join("\t", (uint)m.SuperClassID, m.ClassID.PartA, m.ClassID.PartB, m.Name, (m as IBitmapTex)?.MapName ?? string.Empty)));
-            return Count;
+            var lines = new List<string>();
+            foreach (var mtl in _items)
+                Write(lines, mtl, 0, 0);
+            File.WriteAllLines(file, lines);
+            return 1;
+        }
+
+        private static void Write(List<string> lines, IMtlBase mtl, int depth, int slot)
+        {
+            var line = string.Join("\t", (uint)mtl.SuperClassID, mtl.ClassID.PartA, mtl.ClassID.PartB, mtl.Name, (mtl as IBitmapTex)?.MapName ?? string.Empty);
+            lines.Add(depth == 0 ? line : string.Join("\t", line, depth, slot));
+            for (var i = 0; i < mtl.NumSubTexmaps; i++)
+            {
+                if (mtl.GetSubTexmap(i) != null)
+                    Write(lines, mtl.GetSubTexmap(i), depth + 1, i);
+            }
         }
 
         public int Load(string file)
@@ -202,14 +291,24 @@ namespace Autodesk.Max
                 return 0;
 
             _items.Clear();
-            foreach (var fields in File.ReadAllLines(file).Select(line => line.Split('\t')).Where(f => f.Length == 5))
+            // The objects above the line being read, by depth; a map of an unknown class keeps its own maps out.
+            var parents = new List<MtlBase>();
+            foreach (var fields in File.ReadAllLines(file).Select(line => line.Split('\t')).Where(f => f.Length == 5 || f.Length == 7))
             {
+                var depth = fields.Length == 7 ? int.Parse(fields[5]) : 0;
+                if (depth > parents.Count)
+                    continue;
+                parents.RemoveRange(depth, parents.Count - depth);
                 var created = ClassDesc.Create((SClass_ID)uint.Parse(fields[0]), new ClassId(uint.Parse(fields[1]), uint.Parse(fields[2]))) as MtlBase;
                 if (created == null)
                     continue;
                 created.Name = fields[3];
                 (created as IBitmapTex)?.SetMapName(fields[4], false);
-                _items.Add(created);
+                if (depth == 0)
+                    _items.Add(created);
+                else
+                    parents[depth - 1].SetSubTexmap(int.Parse(fields[6]), created as ITexmap);
+                parents.Add(created);
             }
 
             return 1;
@@ -261,17 +360,21 @@ namespace Autodesk.Max
     internal sealed class ClassDesc : IClassDesc
     {
         public static readonly ClassDesc Scanline = new ClassDesc(SClass_ID.Renderer, 1, 0, "Default Scanline Renderer");
-        public static readonly ClassDesc Standard = new ClassDesc(SClass_ID.Material, 2, 0, "Standard");
+        public static readonly ClassDesc Standard = new ClassDesc(SClass_ID.Material, 2, 0, "Standard", "Diffuse Color", "Bump");
         public static readonly ClassDesc BitmapTex = new ClassDesc(SClass_ID.Texmap, 0x240, 0, "Bitmap");
         public static readonly ClassDesc MaterialLibrary = new ClassDesc(0, 0x1000, 0, "MtlBaseLib");
         private static readonly ClassDesc[] All = { Scanline, Standard, BitmapTex };
 
-        private ClassDesc(SClass_ID superClassId, uint a, uint b, string name)
+        private ClassDesc(SClass_ID superClassId, uint a, uint b, string name, params string[] slotNames)
         {
             SuperClassID = superClassId;
             ClassID = new ClassId(a, b);
             ClassName = name;
+            SlotNames = slotNames;
         }
+
+        /// <summary>The names of the class's map slots.</summary>
+        public string[] SlotNames { get; }
 
         public SClass_ID SuperClassID { get; }
         public IClass_ID ClassID { get; }

@@ -116,6 +116,7 @@ namespace Autodesk.Max
         public int Width => _pixels.Width;
         public int Height => _pixels.Height;
         public IBitmapStorage Storage => this;
+        internal Bitmap Pixels => _pixels;
         public IBitmapInfo Bi => Info;
 
         public static MaxBitmap Create(IBitmapInfo bi)

@@ -27,6 +27,7 @@ namespace Autodesk.Max
         IntervalFactory Interval { get; }
         ClassIdFactory Class_ID { get; }
         ClassDirectoryStatics ClassDirectory { get; }
+        MtlBaseLibFactory MtlBaseLib { get; }
         IBitmapTex NewDefaultBitmapTex { get; }
         PathConfigStatics IPathConfigMgr { get; }
         bool IsTex(IAnimatable animatable);
@@ -39,6 +40,7 @@ namespace Autodesk.Max
     {
         bool MEditRendererLocked { get; }
         IMtlBaseLib MaterialLibrary { get; }
+        IMtlBaseLib SceneMtls { get; }
         /// <summary>Sets quiet mode and gives the mode it had before.</summary>
         bool SetQuietMode(bool onOff);
         IRenderer GetProductionRenderer(bool createIfMissing);
@@ -111,6 +113,11 @@ namespace Autodesk.Max
         public IClass_ID Create(uint a, uint b) => new ClassId(a, b);
     }
 
+    public sealed class MtlBaseLibFactory
+    {
+        public IMtlBaseLib Create() => new MtlBaseLib();
+    }
+
     public sealed class ClassDirectoryStatics
     {
         public IClassDirectory Instance { get; } = new ClassDirectoryImpl();
@@ -144,6 +151,7 @@ namespace Autodesk.Max
         public IntervalFactory Interval { get; } = new IntervalFactory();
         public ClassIdFactory Class_ID { get; } = new ClassIdFactory();
         public ClassDirectoryStatics ClassDirectory { get; } = new ClassDirectoryStatics();
+        public MtlBaseLibFactory MtlBaseLib { get; } = new MtlBaseLibFactory();
         public IBitmapTex NewDefaultBitmapTex => new BitmapTex();
         public PathConfigStatics IPathConfigMgr { get; } = new PathConfigStatics();
 
@@ -164,6 +172,7 @@ namespace Autodesk.Max
 
         public bool MEditRendererLocked => false;
         public IMtlBaseLib MaterialLibrary => Scene.MaterialLibrary;
+        public IMtlBaseLib SceneMtls => Scene.SceneMaterials;
         private bool _mtlDlgShowing;
 
         public bool IsMtlDlgShowing => _mtlDlgShowing;

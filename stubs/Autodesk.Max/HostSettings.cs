@@ -3,8 +3,9 @@
 // from them instead of from a running 3ds Max. They come from a small "key=value" file, named by
 // the environment variable PRINOTIX_3DSMAX_SETTINGS or found as 3dsmax.standin.ini beside this
 // assembly. Keys: Version (maxVersion()[1], e.g. 26000), Renderers (its renderer classes, name=id0,id1;...),
-// ProjectFolder, FileInGamma, and one key per host folder (MaxUserScripts=..., ...). A folder without
-// a key lies under %LOCALAPPDATA%/3dsMax StandIn/.
+// ProjectFolder, FileInGamma, SceneMaterials (a library file holding the scene's materials), and one
+// key per host folder (MaxUserScripts=..., ...). A folder without a key lies under
+// %LOCALAPPDATA%/3dsMax StandIn/.
 using System;
 using System.Collections.Generic;
 using System.IO;
