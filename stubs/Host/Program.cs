@@ -3,7 +3,7 @@
 // the plug-in's macros create its other windows. Here every script sent is printed, and the macro
 // that opens the batch render and relink window creates that window as the plug-in's tool (its batch lists
 // beside the plug-in's settings, where the main window adds to them). Like the installer, it first puts
-// the plug-in's data files (Renderer.xml, Material.xml) where the plug-in reads them.
+// the plug-in's data files (Renderer.xml, Material.xml, the library template matIcon.mat) where the plug-in reads them.
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -73,7 +73,7 @@ namespace Host
             if (!Directory.Exists(source))
                 return;
             Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source, "*.xml"))
+            foreach (string file in Directory.GetFiles(source))
             {
                 string copy = Path.Combine(target, Path.GetFileName(file));
                 if (!File.Exists(copy))
