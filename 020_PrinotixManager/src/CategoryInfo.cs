@@ -205,7 +205,8 @@ namespace Prinotix.Manager
 
             RestoreGallerySplitter();
 
-            if (TreeView.Type == AssetCategory.MaterialEditorLibrary)
+            // The material lists keep each item's position in the hidden numeric column.
+            if (TreeView.Type is AssetCategory.Materials or AssetCategory.MaterialEditorLibrary)
             {
                 if (!listView.Columns.ContainsKey(nameof(ListColumnType.CustomNumeric)))
                 {

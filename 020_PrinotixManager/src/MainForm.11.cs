@@ -77,6 +77,14 @@ namespace Prinotix.Manager
 			MaxScript.AddToGalleryDatabase -= MaxScript_AddToDatabase;
 			MaxScript.AddItemsToGalleryDatabase -= MaxScript_AddMaterialsToDatabase;
 			MaxScript.SortGalleryDatabase -= MaxScript_SortGalleryDatabase;
+			MaxScript.FillMaterialTree -= MaxScript_FillMaterialTree;
+			MaxScript.GetMaterialsUsedMaps -= MaxScript_GetMaterialsUsedMaps;
+			MaxScript.SetTexturePath -= MaxScript_SetTexturePath;
+			MaxScript.MaterialAttribute -= MaxScript_MaterialAttribute;
+			MaxScript.OpeninMaterialMapBrowser -= MaxScript_OpeninMaterialMapBrowser;
+			MaxScript.PasteMaterials -= MaxScript_PasteMaterials;
+			MaxScript.MaterialsOperation -= MaxScript_MaterialsOperation;
+			MaxScript.MaxScriptCommand -= MaxScript_MaterialCommand;
 			MaxScript.ReclassifyFiles -= MaxScript_ReclassifyFiles;
 			PreferencesForm.BeforePreferencesOpen -= PreferencesForm_BeforePreferencesOpen;
 			PreferencesForm.AfterPreferencesClose -= PreferencesForm_AfterPreferencesClose;

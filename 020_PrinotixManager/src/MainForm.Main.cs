@@ -199,6 +199,16 @@ public sealed partial class MainForm
         MaxScript.AddToGalleryDatabase += MaxScript_AddToDatabase;
         MaxScript.AddItemsToGalleryDatabase += MaxScript_AddMaterialsToDatabase;
         MaxScript.SortGalleryDatabase += MaxScript_SortGalleryDatabase;
+        // The material requests (MainForm.Main.Materials.cs); the materials cache answers for the libraries' items.
+        _materialsCache ??= new MaterialsCache(ExplorerFilesList, PluginContext);
+        MaxScript.FillMaterialTree += MaxScript_FillMaterialTree;
+        MaxScript.GetMaterialsUsedMaps += MaxScript_GetMaterialsUsedMaps;
+        MaxScript.SetTexturePath += MaxScript_SetTexturePath;
+        MaxScript.MaterialAttribute += MaxScript_MaterialAttribute;
+        MaxScript.OpeninMaterialMapBrowser += MaxScript_OpeninMaterialMapBrowser;
+        MaxScript.PasteMaterials += MaxScript_PasteMaterials;
+        MaxScript.MaterialsOperation += MaxScript_MaterialsOperation;
+        MaxScript.MaxScriptCommand += MaxScript_MaterialCommand;
         Forms.PreferencesForm.BeforePreferencesOpen += PreferencesForm_BeforePreferencesOpen;
         Forms.PreferencesForm.AfterPreferencesClose += PreferencesForm_AfterPreferencesClose;
         ExplorerFilesList.DisplayDescription = true;
@@ -273,7 +283,7 @@ public sealed partial class MainForm
         if (MaxScript.MaxVersion <= 2012 || !(e.Item?.Item is MaterialListItem item) || item.MaterialInfo == null)
             return;
         _renderMaterial ??= new RenderMaterial();
-        e.Image = _renderMaterial.Render(item, e.Item.RenderSize);
+        e.Image = _renderMaterial.Render(item.MaterialInfo, e.Item.RenderSize);
         e.ThumbFlag = e.Image == null ? ThumbFlag.Error : ThumbFlag.Rendered;
     }
 

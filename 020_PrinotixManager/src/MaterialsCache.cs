@@ -1,3 +1,4 @@
+using Autodesk.Max;
 using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Assets;
@@ -36,6 +37,8 @@ namespace Prinotix.Manager
         private readonly PluginContext _properties;
         private readonly ConcurrentDictionary<long, string> _processedMaterials;
         private static readonly Dictionary<string, MaterialCache> _materialCache = new Dictionary<string, MaterialCache>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>A library file's date before the plug-in last saved it (what a save that keeps the date sets back).</summary>
+        private static readonly Dictionary<string, DateTime> _savedBefore = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
 
         #endregion
 
@@ -49,6 +52,11 @@ namespace Prinotix.Manager
             _listView.BeforeNavigate += ListView_PersistRenderedPreviews;
             _listView.GetItems += ListView_GetItems;
             _processedMaterials = new ConcurrentDictionary<long, string>();
+            MaxScript.NavigateToMaterial += MaxScript_NavigateToMaterial;
+            _listView.Disposed += (sender, e) => {
+                isDisposed = true;
+                MaxScript.NavigateToMaterial -= MaxScript_NavigateToMaterial;
+            };
         }
 
         #endregion
@@ -126,12 +134,110 @@ namespace Prinotix.Manager
             }
         }
 
+        /// <summary>
+        /// The materials of a library as list items: a library file's from the host's library it is
+        /// loaded into, the scene's from the host's scene, the material editor's and the selected
+        /// objects' from the handles that MAXScript gives.
+        /// </summary>
         private void MaxScript_NavigateToMaterial(object sender, NavigateToMaterialEventArgs e) {
+            if (isDisposed || e.MatItems.Length > 0 || e.MatLibrary is not IMaterialLibrary node) return;
+            IMtlBaseLib library = e.MatLibrary switch {
+                MaterialLibrary file => GetLibrary(file),
+                SceneMaterialLibrary => GlobalInterface.Instance.COREInterface.SceneMtls,
+                _ => null
+            };
+            IEnumerable<IMtlBase> materials;
+            if (library != null) {
+                node.AnimHandle = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(library);
+                materials = Enumerable.Range(0, library.Count).Select(index => library[index]);
+            } else if (e.MatLibrary is MaterialEditorLibrary or SelectedMaterialsLibrary) {
+                string script = e.MatLibrary is MaterialEditorLibrary
+                    ? "for m in meditMaterials collect (getHandleByAnim m) as string"
+                    : "for o in selection where isProperty o #material and o.material != undefined collect (getHandleByAnim o.material) as string";
+                materials = (MaxScript.OnExecuteMaxScript<string[]>(script) ?? Array.Empty<string>())
+                    .Select(handle => ulong.TryParse(handle, out ulong value) ? GlobalInterface.Instance.Animatable.GetAnimByHandle((UIntPtr)value) as IMtlBase : null);
+            } else {
+                return;
+            }
+            e.MatItems = materials.Where(mtl => mtl != null).Select((mtl, index) => {
+                var item = CreateItem(mtl, index + 1, library == null ? 0 : node.AnimHandle, node);
+                item.MaterialInfo.CustAttrib = MaxScript.OnMaterialAttribute(sender, item.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Read, e.MatLibrary.Name);
+                return item;
+            }).ToArray();
         }
 
         #endregion
 
         #region Materials Methods
+
+        /// <summary>
+        /// The host's library that holds a library file's materials: loaded once, and again after the
+        /// file changed on disk; the node takes its handle. Null when the file is missing.
+        /// </summary>
+        internal static IMtlBaseLib GetLibrary(MaterialLibrary node) {
+            string path = ((TreeNode)node).Name;
+            lock (_materialCache) {
+                if (_materialCache.TryGetValue(path, out MaterialCache cached) && IsCurrent(cached) &&
+                    GlobalInterface.Instance.Animatable.GetAnimByHandle((UIntPtr)(ulong)cached.AnimHandle) is IMtlBaseLib loaded) {
+                    node.AnimHandle = cached.AnimHandle;
+                    return loaded;
+                }
+                if (!File.Exists(path)) return null;
+                _savedBefore.Remove(path);
+                IMtlBaseLib library = GlobalInterface.Instance.MtlBaseLib.Create();
+                using (IInterface9 core = GlobalInterface.Instance.UtilGetCOREInterface9()) {
+                    core.LoadMaterialLib(path, library);
+                }
+                node.AnimHandle = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(library);
+                _materialCache[path] = new MaterialCache(path, node);
+                return library;
+            }
+        }
+
+        /// <summary>
+        /// The library of that handle was saved to the file, whose date was <paramref name="before"/>: the
+        /// loaded library stays the file's if it was so before, whether the save keeps the file's date or not;
+        /// any other is loaded again from the file.
+        /// </summary>
+        internal static void Saved(long animHandle, string path, DateTime before) {
+            lock (_materialCache) {
+                if (!_materialCache.TryGetValue(path, out MaterialCache cached)) return;
+                bool wasCurrent = cached.ModifiedTime == before || _savedBefore.TryGetValue(path, out DateTime kept) && kept == before;
+                if (cached.AnimHandle == animHandle && wasCurrent) {
+                    _materialCache[path] = new MaterialCache(path, cached.MatLib);
+                    _savedBefore[path] = before;
+                } else {
+                    _materialCache.Remove(path);
+                    _savedBefore.Remove(path);
+                }
+            }
+        }
+
+        /// <summary>Whether the file is as the library was loaded or saved (a save may set the file's date back).</summary>
+        private static bool IsCurrent(MaterialCache cached) =>
+            !cached.IsChanged() || _savedBefore.TryGetValue(cached.Path, out DateTime before) && File.GetLastWriteTime(cached.Path) == before;
+
+        /// <summary>The library file is loaded again from disk the next time it is asked for.</summary>
+        internal static void Forget(string path) {
+            lock (_materialCache) {
+                _materialCache.Remove(path);
+                _savedBefore.Remove(path);
+            }
+        }
+
+        /// <summary>The list item of a material or map in a library (its slot counted from 1, as MAXScript does).</summary>
+        internal static MaterialListItem CreateItem(IMtlBase mtl, int slot, long parentAnimHandle, IMaterialLibrary library) =>
+            new(MaxLayers.Utilities.GetMaterialFullName(mtl), mtl.Name, library, MaterialInfo(mtl, slot, parentAnimHandle));
+
+        /// <summary>What the lists and the material tree keep of a material or map: its kind, class, handle and slot, its bitmap's file.</summary>
+        internal static Assets.Properties.Material MaterialInfo(IMtlBase mtl, int slot, long parentAnimHandle) {
+            var superClass = mtl.SuperClassID == SClass_ID.Material ? Assets.Properties.MaterialSuperClass.Material : Assets.Properties.MaterialSuperClass.TextureMap;
+            long animHandle = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(mtl);
+            return new Assets.Properties.Material(superClass, mtl.ClassName, animHandle, slot, parentAnimHandle) {
+                HasSubs = Enumerable.Range(0, mtl.NumSubTexmaps).Any(index => mtl.GetSubTexmap(index) != null),
+                BitmapPath = (mtl as IBitmapTex)?.MapName ?? string.Empty
+            };
+        }
 
         private IEnumerable<MaterialListItem> GetMaterialItems(FolderBase matNode) {
             List<MaterialListItem> result = new();

@@ -62,14 +62,14 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            // Every later return must pair this with EndUpdateRefresh; the illegal-path return
-            // below does not.
+            // Every later return pairs this with EndUpdateRefresh.
             TreeView.BeginUpdateRefresh();
 
             var parentDirectory = parentNode.NodeShell.ParsingName;
             var newLibPath = MakeNewMaterialLibrary(parentDirectory);
             if (!AssetPath.IsLegalPath(newLibPath) || !AssetFile.Exists(newLibPath))
             {
+                TreeView.EndUpdateRefresh();
                 return;
             }
 

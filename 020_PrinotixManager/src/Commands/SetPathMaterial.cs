@@ -107,8 +107,8 @@ namespace Prinotix.Manager.Commands
 
         public override void UpdateState(bool fastLook = false)
         {
-            // The command is hidden everywhere except the material-map tree.
-            if (this.TreeView?.ListView?.TreeView?.Type != AssetCategory.Textures)
+            // The command is hidden everywhere except the material tree.
+            if (this.TreeView?.ListView?.TreeView?.Type != AssetCategory.Materials)
             {
                 this.Enabled = false;
                 this.Visible = false;

@@ -71,7 +71,8 @@ namespace Prinotix.Forms.ShellControls
 
         public virtual bool CanDelete => IsFolder;
 
-        public virtual bool CanRename => IsFolder;
+        /// <summary>A folder or a file on the file system (such as a material library) takes a new name.</summary>
+        public virtual bool CanRename => NodeShell != null && NodeShell.IsFileSystemObject && !IsDisk;
 
         public virtual bool CanMove => CanDelete;
 

@@ -74,7 +74,18 @@ namespace Prinotix.Manager.ShellControls
 
         private void LoadThumbnail(ListItemBase item, int size)
         {
-            if (!ImageCache.GetFromCache(item.Name, false, out var image))
+            Image image;
+            if (item is MaterialListItem)
+            {
+                // A material's preview is its cached or rendered picture, not the shell's icon of a library.
+                image = ThumbnailsRender.GetThumbnail(new Size(size, size), item, _listView, true);
+                if (image == null)
+                {
+                    item.HasThumbnail = ThumbFlag.No;
+                    return;
+                }
+            }
+            else if (!ImageCache.GetFromCache(item.Name, false, out image))
             {
                 var shell = item.Shell;
                 if (shell == null || shell.IsMissing)
