@@ -1,0 +1,280 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autodesk.Max;
+using Prinotix.Configuration;
+using Prinotix.Manager;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>
+    /// The material libraries of the main window's Materials tab, as the host example opens it: a folder of two
+    /// library files (a: Brick and Wood, each with a bitmap map; b: empty), the jobs through the list's and the
+    /// trees' menus, the files read back through the host's API.
+    /// </summary>
+    public class MaterialLibraryTests
+    {
+        [Fact]
+        public void NewLibrary_KeepsTheSceneMaterialPastedIntoItWithItsPreview()
+        {
+            var scene = GlobalInterface.Instance.COREInterface.SceneMtls;
+            var mine = Material("Mine " + Guid.NewGuid().ToString("N").Substring(0, 6), TestFiles.Png(TestFiles.NewFolder("scene"), "mine.png", Color.Blue));
+            scene.Add(mine);
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    var tree = form.CurrentTreeView;
+                    Click(tree, "NewMaterialLibrary", tree.Nodes.Find(dir, true).Single());
+                    var created = Directory.GetFiles(dir, "*.mat").Except(new[] { a, b }).Single();
+                    Assert.Empty(Names(created));
+
+                    Go(form, SceneMaterialFolder.GetSceneMaterialNode<SceneMaterialLibrary>(tree));
+                    Select(form, mine.Name);
+                    Click(form.ExplorerFilesList, "copyToolStripMenuItem");
+                    Go(form, tree.Nodes.Find(created, true).Single());
+                    Click(form.ExplorerFilesList, "pasteToolStripMenuItem");
+
+                    Assert.Equal(new[] { mine.Name }, Names(created));
+                    var item = form.ExplorerFilesList.Items.Cast<MaterialListItem>().Single();
+                    Ui.Pump(20000, () => item.Thumbnail != null);
+                    // The stand-in's stamp shows the material's map: blue.
+                    Assert.Equal(Color.Blue.ToArgb(), new Bitmap(item.Thumbnail).GetPixel(item.Thumbnail.Width / 2, item.Thumbnail.Height / 2).ToArgb());
+                });
+            }
+            finally
+            {
+                scene.Remove(mine);
+            }
+        }
+
+        [Fact]
+        public void CopyAndCut_PasteMaterialsIntoAnotherLibrary()
+        {
+            Window((form, dir, a, b) =>
+            {
+                var tree = form.CurrentTreeView;
+                foreach (var (name, command) in new[] { ("Brick", "copyToolStripMenuItem"), ("Wood", "cutToolStripMenuItem") })
+                {
+                    Go(form, tree.Nodes.Find(a, true).Single());
+                    Select(form, name);
+                    Click(form.ExplorerFilesList, command);
+                    Go(form, tree.Nodes.Find(b, true).Single());
+                    Click(form.ExplorerFilesList, "pasteToolStripMenuItem");
+                }
+
+                Assert.Equal(new[] { "Brick" }, Names(a));
+                Assert.Equal(new[] { "Brick", "Wood" }, Names(b));
+                Assert.Equal(new[] { "Brick", "Wood" }, form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).OrderBy(n => n));
+            });
+        }
+
+        [Fact]
+        public void Rename_RenamesTheMaterialInTheLibraryFile()
+        {
+            Window((form, dir, a, b) =>
+            {
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                Select(form, "Brick");
+                Click(form.ExplorerFilesList, "renameToolStripMenuItem");
+                var list = form.ExplorerFilesList;
+                typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(list, new object[] { new LabelEditEventArgs(list.SelectedIndices[0], "Red brick") });
+                Assert.Equal(new[] { "Red brick", "Wood" }, Names(a));
+            });
+        }
+
+        [Fact]
+        public void Delete_TakesTheMaterialOutOfTheLibraryFileAndTheList()
+        {
+            Window((form, dir, a, b) =>
+            {
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                Select(form, "Wood");
+                Answer<Form>(box => box.GetType().Name == "MessageBoxForm", box => box.DialogResult = DialogResult.Yes,
+                    () => Click(form.ExplorerFilesList, "deleteFromHardDriveToolStripMenuItem"));
+                Assert.Equal(new[] { "Brick" }, Names(a));
+                Assert.Equal(new[] { "Brick" }, form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text));
+            });
+        }
+
+        [Fact]
+        public void SetPath_PointsTheMaterialsMapAtTheGivenFile()
+        {
+            Window((form, dir, a, b) =>
+            {
+                var blue = TestFiles.Png(dir, "blue.png", Color.Blue);
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                Select(form, "Brick");
+                var materials = ((Manager.Controls.ExplorerPanel)typeof(MainForm).GetField("ExplorerPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).MaterialTree;
+                Ui.Pump(10000, () => materials.Nodes.Count == 1 && materials.Nodes[0].Nodes.Count == 1);
+                materials.SelectedNode = materials.Nodes[0].Nodes[0];
+                Answer<Manager.Forms.RenameAssetFileForm>(_ => true, path =>
+                {
+                    path.Controls.OfType<TextBox>().Single().Text = blue;
+                    path.DialogResult = DialogResult.OK;
+                }, () => Click(materials, "SetPath"));
+
+                Assert.Equal(blue, Map(a, "Brick"));
+            });
+        }
+
+        [Fact]
+        public void Replace_SendsTheLibraryMaterialForTheSceneMaterialToTheHost()
+        {
+            var scene = GlobalInterface.Instance.COREInterface.SceneMtls;
+            var old = Material("Old " + Guid.NewGuid().ToString("N").Substring(0, 6), string.Empty);
+            scene.Add(old);
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    var tree = form.CurrentTreeView;
+                    Go(form, tree.Nodes.Find(a, true).Single());
+                    Select(form, "Wood");
+                    Click(form.ExplorerFilesList, "copyToolStripMenuItem");
+                    Go(form, SceneMaterialFolder.GetSceneMaterialNode<SceneMaterialLibrary>(tree));
+                    Select(form, old.Name);
+                    ManagedServices.MaxscriptSDK.Executed.Clear();
+                    Click(form.ExplorerFilesList, "replaceMaterialToolStripMenuItem");
+
+                    var handle = (ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(old);
+                    Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.Contains("m.name == \"Wood\"")
+                        && script.Contains($"old = getAnimByHandle {handle};") && script.Contains("replaceInstances old m"));
+                });
+            }
+            finally
+            {
+                scene.Remove(old);
+            }
+        }
+
+        [Fact]
+        public void PutToMaterialEditor_SendsTheLibraryMaterialToTheHost()
+        {
+            Window((form, dir, a, b) =>
+            {
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                Select(form, "Wood");
+                ManagedServices.MaxscriptSDK.Executed.Clear();
+                form.ExplorerUtilityToolStrip.ExplorerMenuStrip.Items.Find("explorer_place_mat_to_medit", true).Single().PerformClick();
+
+                var wood = form.ExplorerFilesList.Items.Cast<MaterialListItem>().Single(item => item.Text == "Wood").MaterialInfo.AnimHandle;
+                Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.StartsWith($"(local m = getAnimByHandle {wood};")
+                    && script.Contains("m.name == \"Wood\"") && script.Contains("meditMaterials["));
+            });
+        }
+
+        /// <summary>A Standard material with a bitmap map of the file in its first slot, made in the host's scene.</summary>
+        private static IMtlBase Material(string name, string map)
+        {
+            var core = GlobalInterface.Instance.UtilGetCOREInterface13();
+            var material = (IMtlBase)core.CreateInstance(SClass_ID.Material, GlobalInterface.Instance.Class_ID.Create(2, 0));
+            var bitmap = (IBitmapTex)core.CreateInstance(SClass_ID.Texmap, GlobalInterface.Instance.Class_ID.Create(0x240, 0));
+            material.Name = name;
+            bitmap.Name = name + " map";
+            bitmap.SetMapName(map, false);
+            material.SetSubTexmap(0, bitmap);
+            return material;
+        }
+
+        private static IMtlBaseLib Load(string file)
+        {
+            var library = GlobalInterface.Instance.MtlBaseLib.Create();
+            GlobalInterface.Instance.UtilGetCOREInterface9().LoadMaterialLib(file, library);
+            return library;
+        }
+
+        private static string[] Names(string file)
+        {
+            var library = Load(file);
+            return Enumerable.Range(0, library.Count).Select(i => library[i].Name).ToArray();
+        }
+
+        private static string Map(string file, string material)
+        {
+            var library = Load(file);
+            var found = Enumerable.Range(0, library.Count).Select(i => library[i]).Single(m => m.Name == material);
+            return ((IBitmapTex)found.GetSubTexmap(0)).MapName;
+        }
+
+        /// <summary>The window on the Materials tab, with the folder of libraries a and b dropped on its tree.</summary>
+        private static void Window(Action<MainForm, string, string, string> body)
+        {
+            Ui.Run(() =>
+            {
+                var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder("materials"), "libraries")).FullName;
+                var a = Path.Combine(dir, "a.mat");
+                var b = Path.Combine(dir, "b.mat");
+                var library = GlobalInterface.Instance.MtlBaseLib.Create();
+                library.Add(Material("Brick", TestFiles.Png(dir, "brick.png", Color.Firebrick)));
+                library.Add(Material("Wood", TestFiles.Png(dir, "wood.png", Color.SaddleBrown)));
+                GlobalInterface.Instance.UtilGetCOREInterface9().SaveMaterialLib(a, library);
+                File.WriteAllText(b, string.Empty);
+
+                using var form = MainWindow.Open();
+                var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
+                tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, AssetCategory.Materials));
+                Ui.Pump(10000, () => form.CurrentTreeView?.Type == AssetCategory.Materials);
+                MainWindow.Drop(form.CurrentTreeView, dir).Expand();
+                body(form, dir, a, b);
+            });
+        }
+
+        private static void Go(MainForm form, TreeNode node)
+        {
+            node.TreeView.SelectedNode = node;
+            Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == node);
+        }
+
+        /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
+        private static void Select(MainForm form, string name)
+        {
+            var list = form.ExplorerFilesList;
+            var completed = false;
+            EventHandler handler = (sender, e) => completed = true;
+            list.ItemsSelectionCompleted += handler;
+            list.SelectedIndices.Clear();
+            list.Items.Cast<ListViewItem>().Single(item => item.Text == name).Selected = true;
+            Ui.Pump(10000, () => completed);
+            list.ItemsSelectionCompleted -= handler;
+            Ui.Pump(100);
+        }
+
+        /// <summary>The control's menu is opened with the mouse on the node (for a tree) and its item is clicked.</summary>
+        private static void Click(Control control, string item, TreeNode node = null)
+        {
+            var at = node == null ? new Point(10, 10) : new Point(node.Bounds.X + node.Bounds.Width / 2, node.Bounds.Y + node.Bounds.Height / 2);
+            Cursor.Position = control.PointToScreen(at);
+            Ui.Pump(200, () => Control.MousePosition == control.PointToScreen(at));
+            var menu = control.ContextMenuStrip;
+            menu.Show(control, at);
+            var menuItem = menu.Items.Find(item, true).Single();
+            Assert.True(menuItem.Enabled, item + " is disabled");
+            menuItem.PerformClick();
+            menu.Close();
+            Ui.Pump(500);
+        }
+
+        /// <summary>While <paramref name="action"/> runs, the first open form that matches is answered.</summary>
+        private static void Answer<T>(Func<T, bool> match, Action<T> answer, Action action) where T : Form
+        {
+            using var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                var open = Application.OpenForms.OfType<T>().FirstOrDefault(match);
+                if (open == null) return;
+                timer.Stop();
+                answer(open);
+            };
+            timer.Start();
+            action();
+        }
+    }
+}
