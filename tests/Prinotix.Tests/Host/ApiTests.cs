@@ -80,6 +80,7 @@ namespace Prinotix.Tests.Host
             var chair = Path.Combine(TestFiles.NewFolder("assign"), "chair.max");
             OnMainWindow(form =>
             {
+                MainWindow.Tab(form, AssetCategory.Models);
                 var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
 
                 Assert.True(API.AssignCategory(form, wood.DbIndex, new[] { chair }, "Models"));
@@ -104,6 +105,7 @@ namespace Prinotix.Tests.Host
             OnMainWindow(form =>
             {
                 // The category with both models is opened in its tree, and the chair is selected in the list.
+                MainWindow.Tab(form, AssetCategory.Models);
                 var wood = (FolderBase)API.AddCategory(form, Unique("Wood"), 0, "Models");
                 API.AssignCategory(form, wood.DbIndex, new[] { chair, lamp }, "Models");
                 wood.TreeView.SelectedNode = wood;

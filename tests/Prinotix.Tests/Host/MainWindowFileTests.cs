@@ -266,9 +266,7 @@ namespace Prinotix.Tests.Host
                     form.Show();
                     Ui.Pump(30000, () => !form.BeforeLoad && form.ExplorerFilesList.ContextMenuStrip != null);
                     // The Models tab (the window opens on the tab it was closed on).
-                    var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
-                    tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, Prinotix.Configuration.AssetCategory.Models));
-                    Ui.Pump(10000, () => form.CurrentTreeView?.Type == Prinotix.Configuration.AssetCategory.Models);
+                    MainWindow.Tab(form, Prinotix.Configuration.AssetCategory.Models);
                     // The tree's Add Folder: the chosen folders are dropped on the tree.
                     var folders = new DataObject();
                     folders.SetData(DataFormats.FileDrop, new[] { a, b });

@@ -137,11 +137,14 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>Selects the Textures tab as a click on it does.</summary>
-        public static TreeviewAsset Textures(MainForm form)
+        public static TreeviewAsset Textures(MainForm form) => Tab(form, AssetCategory.Textures);
+
+        /// <summary>Selects a category's tab as a click on it does (the window opens on the tab it closed on).</summary>
+        public static TreeviewAsset Tab(MainForm form, AssetCategory category)
         {
             var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
-            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, AssetCategory.Textures));
-            Ui.Pump(10000, () => form.CurrentTreeView?.Type == AssetCategory.Textures);
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, category));
+            Ui.Pump(10000, () => form.CurrentTreeView?.Type == category);
             return form.CurrentTreeView;
         }
 

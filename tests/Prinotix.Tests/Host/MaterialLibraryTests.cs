@@ -219,10 +219,7 @@ namespace Prinotix.Tests.Host
                 File.WriteAllText(b, string.Empty);
 
                 using var form = MainWindow.Open();
-                var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
-                tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, AssetCategory.Materials));
-                Ui.Pump(10000, () => form.CurrentTreeView?.Type == AssetCategory.Materials);
-                MainWindow.Drop(form.CurrentTreeView, dir).Expand();
+                MainWindow.Drop(MainWindow.Tab(form, AssetCategory.Materials), dir).Expand();
                 body(form, dir, a, b);
             });
         }
