@@ -199,6 +199,24 @@ public sealed partial class MainForm
         MaxScript.AddToGalleryDatabase += MaxScript_AddToDatabase;
         MaxScript.AddItemsToGalleryDatabase += MaxScript_AddMaterialsToDatabase;
         MaxScript.SortGalleryDatabase += MaxScript_SortGalleryDatabase;
+        // The scene's requests: export, xref, asset tracking, render and the other scene commands (MainForm.Main.Scene.cs).
+        MaxScript.MaxScriptCommand += MaxScript_MaxScriptCommand;
+        MaxScript.AtsOpsCommand += MaxScript_AtsOpsCommand;
+        MaxScript.UtilityCommand += MaxScript_UtilityCommand;
+        MaxScript.ExportModels += MaxScript_ExportModels;
+        MaxScript.GetAssetItems += MaxScript_GetAssetItems;
+        MaxScript.RelinkAssetItems += MaxScript_RelinkAssetItems;
+        MaxScript.SelectDependencyObjects += MaxScript_SelectDependencyObjects;
+        MaxScript.AssignWebFile += MaxScript_AssignWebFile;
+        MaxScript.BeforeRender += MaxScript_BeforeRender;
+        MaxScript.StartRender += MaxScript_StartRender;
+        MaxScript.AfterRender += MaxScript_AfterRender;
+        MaxScript.BeforeRenderRelink += MaxScript_BeforeRender;
+        MaxScript.StartBatchRender += MaxScript_StartRender;
+        MaxScript.AfterRenderRelink += MaxScript_AfterRender;
+        AssetUtility.SceneRefresh += AssetUtility_SceneRefresh;
+        AssetTabPageChanged += MainForm_AssetTabPageChanged;
+        AssetFilesList.OnFilterItems += AssetFilesList_OnFilterItems;
         Forms.PreferencesForm.BeforePreferencesOpen += PreferencesForm_BeforePreferencesOpen;
         Forms.PreferencesForm.AfterPreferencesClose += PreferencesForm_AfterPreferencesClose;
         ExplorerFilesList.DisplayDescription = true;
@@ -415,8 +433,9 @@ public sealed partial class MainForm
     /// <summary>Files dropped on the scene are merged into it.</summary>
     private void MaxScript_DragDropItems(object sender, DragDropItemsEventArgs e)
     {
-        if (!e.MergeIntoScene && !e.PlaceInViewport) return;
         var files = e.Files is { Length: > 0 } ? e.Files : e.DragData?.ListItems?.Select(item => item.Name).ToArray();
+        if (e.DropAction == ModelDropAction.MergeXRefScene) MergeXrefScenes(files ?? Array.Empty<string>());
+        if (!e.MergeIntoScene && !e.PlaceInViewport) return;
         MergeFiles(files ?? Array.Empty<string>(), false);
     }
 

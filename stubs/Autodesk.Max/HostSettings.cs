@@ -3,7 +3,7 @@
 // from them instead of from a running 3ds Max. They come from a small "key=value" file, named by
 // the environment variable PRINOTIX_3DSMAX_SETTINGS or found as 3dsmax.standin.ini beside this
 // assembly. Keys: Version (maxVersion()[1], e.g. 26000), Renderers (its renderer classes, name=id0,id1;...),
-// ProjectFolder, FileInGamma, and one key per host folder (MaxUserScripts=..., ...). A folder without
+// ProjectFolder, FileInGamma, Scene and SceneAssets (the open scene and its assets), and one key per host folder (MaxUserScripts=..., ...). A folder without
 // a key lies under %LOCALAPPDATA%/3dsMax StandIn/.
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,8 @@
 // setting), and units.formatValue / units.decodeValue format and read a plain number. A query over
 // RendererClass.Classes lists the host's renderer classes as #(name, #(classId0, classId1)) from the
 // Renderers setting ("name=id0,id1;..."; the default is the scanline renderer, class 1,0). Any other
-// query gives the type's empty value.
+// query gives the type's empty value. The open scene is the Scene setting (a file path), and its asset tracking lists
+// the files of the SceneAssets setting ("file;file;...").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -70,6 +71,12 @@ namespace ManagedServices
                 if (Answers.TryGetValue(query ?? string.Empty, out var answer))
                     return answer;
             }
+
+            // The open scene (the Scene setting) and the files its asset tracking lists (SceneAssets, "file;file;...").
+            if (query == "maxFilePath + maxFileName")
+                return HostSettings.Get("Scene");
+            if ((query ?? string.Empty).Contains("ATSOps.GetFiles"))
+                return (HostSettings.Get("SceneAssets") ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             if ((query ?? string.Empty).Contains("RendererClass.Classes"))
                 return HostSettings.Get("Renderers", "Default_Scanline_Renderer=1,0")

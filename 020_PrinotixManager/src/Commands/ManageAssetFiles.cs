@@ -88,7 +88,8 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Textures || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials);
+            Visible = ListView.TreeView != null && (ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Textures || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Materials
+                || ListView.TreeView.Type == Prinotix.Configuration.AssetCategory.Models);
 
             if (!Visible)
             {

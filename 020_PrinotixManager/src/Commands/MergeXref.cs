@@ -29,17 +29,19 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            var items = new List<string>();
+            var items = new List<ListViewItem>();
             foreach (int index in ListView.SelectedIndices)
             {
                 ListViewItem item = ListView.Items[index];
                 if (item.Name.EndsIgnoreCase(".max")) // Filter IES file
                 {
-                    items.Add(item.Name);
+                    items.Add(item);
                 }
             }
 
-            MaxScript.OnMergeModels(ListView, items, false);
+            // Sent as the drop menu's "Merge as xRef Scene" is: the xref merge action marks it.
+            MaxScript.OnDragDropListItems(ListView, new DragData(ListView.CurrentNode, items, true), Prinotix.Configuration.AssetCategory.Models,
+                Prinotix.Manager.Target.ViewPort, 0, Keys.None, default, ModelDropAction.MergeXRefScene);
         }
 
         public override void UpdateState(bool fastLook = false)

@@ -297,7 +297,7 @@ namespace Prinotix.Tests.Host
         private static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
 
         /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
-        private static void Select(MainForm form, string name)
+        internal static void Select(MainForm form, string name)
         {
             var list = form.ExplorerFilesList;
             var completed = false;
@@ -311,7 +311,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>The list's menu is opened (its items take the selection's state) and the item is clicked.</summary>
-        private static void Click(MainForm form, string item)
+        internal static void Click(MainForm form, string item)
         {
             var menu = form.ExplorerFilesList.ContextMenuStrip;
             menu.Show(form.ExplorerFilesList, 10, 10);
@@ -322,7 +322,7 @@ namespace Prinotix.Tests.Host
             Ui.Pump(200);
         }
 
-        private static ToolStripItem Find(ToolStripItemCollection items, string name) =>
+        internal static ToolStripItem Find(ToolStripItemCollection items, string name) =>
             items.Cast<ToolStripItem>().Select(item => item.Name == name ? item : item is ToolStripDropDownItem dropDown ? Find(dropDown.DropDownItems, name) : null)
                 .FirstOrDefault(item => item != null);
 

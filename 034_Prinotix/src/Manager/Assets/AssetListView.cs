@@ -214,6 +214,7 @@ namespace Prinotix.Manager.Assets
                     break;
 
                 case ListColumnType.NameExtension:
+                case ListColumnType.Name:
                     item.SubItems[column.Index].Text = AssetPath.GetFileName(assetListItem.AssetFile.AssetFileName);
                     break;
 
@@ -231,6 +232,7 @@ namespace Prinotix.Manager.Assets
                     break;
 
                 case ListColumnType.FullPath:
+                case ListColumnType.AssetPath:
                     item.SubItems[column.Index].Text = assetListItem.AssetFile.AssetFilePath;
                     break;
                 case ListColumnType.IsExternal:
@@ -254,6 +256,7 @@ namespace Prinotix.Manager.Assets
                     break;
 
                 case ListColumnType.Status:
+                case ListColumnType.AssetLocationType:
                     item.SubItems[column.Index].Text = assetListItem.AssetFile.FileStatus.ToString();
                     break;
 
