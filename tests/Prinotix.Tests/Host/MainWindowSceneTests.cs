@@ -79,6 +79,16 @@ namespace Prinotix.Tests.Host
         {
             Window((form, dir, room) =>
             {
+                // A brick.png beside the scene: the stripped link finds it.
+                File.Copy(Path.Combine(dir, "maps", "brick.png"), Path.Combine(dir, "brick.png"));
+                // The links the status panel shows for the file (its bitmaps and the missing ones).
+                var item = (MaxFileListItem)form.ExplorerFilesList.Items.Cast<ListViewItem>().Single(listed => listed.Text == "room.max");
+                (int, int) Links()
+                {
+                    item.FileInfo.GetAssetFiles(true, false);
+                    return ((Manager.AssetData.MaxDataFile)item.ItemData.Asset).Bitmaps;
+                }
+                Assert.Equal((2, 1), Links());
                 string[][] rows = null;
                 InManager((manager, list) =>
                 {
@@ -91,6 +101,8 @@ namespace Prinotix.Tests.Host
 
                 Assert.Equal(new[] { new[] { "brick.png", Path.Combine(dir, "maps") }, new[] { "wood.jpg", Path.Combine(dir, "old") } }, rows);
                 Assert.Equal(new[] { "brick.png", Path.Combine(dir, "lib", "wood.jpg") }, MaxStreamData.GetAssetMetadata(room).Select(asset => asset.FileName));
+                // The status panel reads the scene's links again: none is missing now.
+                Assert.Equal((2, 0), Links());
             });
         }
 

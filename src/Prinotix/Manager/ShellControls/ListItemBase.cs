@@ -144,7 +144,7 @@ namespace Prinotix.Manager.ShellControls
             SetShell(new ShellData(data));
         }
 
-        /// <summary>Sets the shell data; what was read of the old one (thumbnail, side files, tooltip) goes.</summary>
+        /// <summary>Sets the shell data; what was read of the old one (thumbnail, side files, tooltip, file data) goes.</summary>
         public virtual void SetShell(ShellData shell)
         {
             _shellUpdateAttempted = true;
@@ -152,6 +152,7 @@ namespace Prinotix.Manager.ShellControls
             _existFile = null;
             _statusUnknown = true;
             dependentFiles = null;
+            _itemData?.UpdateData();
             Thumbnail = null;
             HasThumbnail = ThumbFlag.Unknown;
             ToolTipText = string.Empty;
