@@ -25,7 +25,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            // The true flag distinguishes this from the reference merge, which passes false.
+            // The true flag asks for 3ds Max's merge dialog (a double-click merges without it).
             MaxScript.OnMergeModels(this.ListView, new List<string>() { ListView.GetSelectedItem(0)?.Name }, true);
         }
 
