@@ -3,7 +3,7 @@
 // the plug-in's macros create its other windows. Here every script sent is printed, and the macro
 // that opens the batch render and relink window creates that window as the plug-in's tool (its batch lists
 // beside the plug-in's settings, where the main window adds to them). Like the installer, it first puts
-// the plug-in's data files (Renderer.xml, Material.xml) where the plug-in reads them.
+// the plug-in's data files (Renderer.xml, Material.xml, the library template matIcon.mat) where the plug-in reads them.
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -51,6 +51,10 @@ namespace Host
         [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
         private static extern int symlink(string target, string linkPath);
 
+        /// <summary>Removes a link; a folder stays (unlink refuses it).</summary>
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int unlink(string path);
+
         /// <summary>
         /// What the installer does before the first start: the plug-in's settings folder and folder are made, and the data files
         /// beside the program (data/assets) go to the local application data's Prinotix\data\assets; files already
@@ -60,19 +64,24 @@ namespace Host
         {
             Directory.CreateDirectory(Path.Combine(PluginPaths.GetSettingsRoot(plugin, MaxScript.MaxVersion), "Settings"));
             // The plug-in's folder, where the main window starts its programs (bin/AssetViewer.exe), is this
-            // program's folder: a link to it where the installer would put the plug-in.
+            // program's folder: a link to it where the installer would put the plug-in, in place of a link to
+            // another folder (an installed plug-in's folder stays). A folder without the viewer is not linked.
             string root = PluginPaths.GetAssembliesRoot(plugin, MaxScript.MaxVersion).TrimEnd(Path.DirectorySeparatorChar);
-            if (!Directory.Exists(root) && Environment.OSVersion.Platform == PlatformID.Unix)
+            if (Environment.OSVersion.Platform == PlatformID.Unix && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "AssetViewer.exe")))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(root));
-                symlink(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), root);
+                unlink(root);
+                if (!Directory.Exists(root))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(root));
+                    symlink(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), root);
+                }
             }
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets");
             string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets");
             if (!Directory.Exists(source))
                 return;
             Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source, "*.xml"))
+            foreach (string file in Directory.GetFiles(source))
             {
                 string copy = Path.Combine(target, Path.GetFileName(file));
                 if (!File.Exists(copy))

@@ -266,9 +266,7 @@ namespace Prinotix.Tests.Host
                     form.Show();
                     Ui.Pump(30000, () => !form.BeforeLoad && form.ExplorerFilesList.ContextMenuStrip != null);
                     // The Models tab (the window opens on the tab it was closed on).
-                    var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
-                    tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, Prinotix.Configuration.AssetCategory.Models));
-                    Ui.Pump(10000, () => form.CurrentTreeView?.Type == Prinotix.Configuration.AssetCategory.Models);
+                    MainWindow.Tab(form, Prinotix.Configuration.AssetCategory.Models);
                     // The tree's Add Folder: the chosen folders are dropped on the tree.
                     var folders = new DataObject();
                     folders.SetData(DataFormats.FileDrop, new[] { a, b });
@@ -297,7 +295,7 @@ namespace Prinotix.Tests.Host
         private static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
 
         /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
-        private static void Select(MainForm form, string name)
+        internal static void Select(MainForm form, string name)
         {
             var list = form.ExplorerFilesList;
             var completed = false;
@@ -311,7 +309,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>The list's menu is opened (its items take the selection's state) and the item is clicked.</summary>
-        private static void Click(MainForm form, string item)
+        internal static void Click(MainForm form, string item)
         {
             var menu = form.ExplorerFilesList.ContextMenuStrip;
             menu.Show(form.ExplorerFilesList, 10, 10);
@@ -322,7 +320,7 @@ namespace Prinotix.Tests.Host
             Ui.Pump(200);
         }
 
-        private static ToolStripItem Find(ToolStripItemCollection items, string name) =>
+        internal static ToolStripItem Find(ToolStripItemCollection items, string name) =>
             items.Cast<ToolStripItem>().Select(item => item.Name == name ? item : item is ToolStripDropDownItem dropDown ? Find(dropDown.DropDownItems, name) : null)
                 .FirstOrDefault(item => item != null);
 
