@@ -446,7 +446,7 @@ namespace Prinotix.Forms
             switch (e.KeyCode)
             {
                 case Keys.Return:
-                    buttonGoto.PerformClick();
+                    ButtonGoto_Click(buttonGoto, EventArgs.Empty);
                     break;
 
                 case Keys.Escape:
