@@ -852,6 +852,31 @@ namespace Prinotix.Manager.ShellControls
             }
         }
 
+        /// <summary>
+        /// The rename commands switch LabelEdit on for one edit, and the commands and keys wait while it is on: the
+        /// edit's end, kept or cancelled, switches it off.
+        /// </summary>
+        protected override void OnAfterLabelEdit(LabelEditEventArgs e)
+        {
+            // Mono edits the label under a picture in a box of many lines, where the Enter that ends the edit stays
+            // as a line break; Windows' box takes one line. The handlers get the label without it.
+            var label = e.Label?.Replace("\r", string.Empty).Replace("\n", string.Empty);
+            if (label == e.Label)
+            {
+                base.OnAfterLabelEdit(e);
+            }
+            else
+            {
+                var item = Items[e.Item];
+                var args = new LabelEditEventArgs(e.Item, label);
+                base.OnAfterLabelEdit(args);
+                e.CancelEdit = true;
+                if (!args.CancelEdit)
+                    item.Text = label;
+            }
+            LabelEdit = false;
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             IsContextMenuFromKeyboard = e.KeyCode == Keys.Apps || (e.Shift && e.KeyCode == Keys.F10);
