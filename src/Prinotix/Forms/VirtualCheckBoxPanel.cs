@@ -143,12 +143,51 @@ namespace Prinotix.Forms
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
-            if (HotItem != null)
+            // The pointer leaves for the chip's right-click menu, whose commands act on that chip: it stays hot
+            // until the menu has closed.
+            if (ContextMenuStrip == null || !ContextMenuStrip.Visible)
+            {
+                ForgetHotItem();
+            }
+        }
+
+        private void ForgetHotItem()
+        {
+            if (HotItem != null && !ClientRectangle.Contains(PointToClient(MousePosition)))
             {
                 HotItem.MouseOver = false;
                 HotItem = null;
                 Invalidate();
             }
+        }
+
+        private void ItemMenu_Closed(object sender, ToolStripDropDownClosedEventArgs e)
+        {
+            ((ToolStripDropDown)sender).Closed -= ItemMenu_Closed;
+            BeginInvoke((Action)ForgetHotItem);
+        }
+
+        /// <summary>
+        /// A right click opens the chip's menu as the panel's own, which tells the menu (SourceControl) where it
+        /// was opened; Mono's menu shown by hand does not.
+        /// </summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right)
+            {
+                var item = ItemAt(e.Location);
+                if (item != null)
+                {
+                    HotItem = item;
+                }
+                ContextMenuStrip = item == null ? null : item.MenuStrip ?? ItemContextMenu;
+                if (ContextMenuStrip != null)
+                {
+                    ContextMenuStrip.Closed -= ItemMenu_Closed;
+                    ContextMenuStrip.Closed += ItemMenu_Closed;
+                }
+            }
+            base.OnMouseDown(e);
         }
 
         protected override void OnMouseClick(MouseEventArgs e)
@@ -160,11 +199,6 @@ namespace Prinotix.Forms
                 return;
             }
             HotItem = item;
-            if (e.Button == MouseButtons.Right)
-            {
-                (item.MenuStrip ?? ItemContextMenu)?.Show(this, e.Location);
-                return;
-            }
             if (e.Button != MouseButtons.Left)
             {
                 return;
