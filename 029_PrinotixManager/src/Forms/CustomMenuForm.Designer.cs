@@ -176,7 +176,7 @@ namespace Prinotix.Manager.Forms {
             this.checkBoxTextures.Name = "checkBoxTextures";
             this.checkBoxTextures.Size = new System.Drawing.Size(67, 17);
             this.checkBoxTextures.TabIndex = 10;
-            this.checkBoxTextures.Text = "纹理";
+            this.checkBoxTextures.Text = "Textures";
             this.checkBoxTextures.UseVisualStyleBackColor = false;
             this.checkBoxTextures.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
@@ -188,6 +188,8 @@ namespace Prinotix.Manager.Forms {
             this.checkBoxHDRI.Size = new System.Drawing.Size(53, 17);
             this.checkBoxHDRI.TabIndex = 11;
             this.checkBoxHDRI.Text = "HDRI";
+            // The asset categories (AssetCategory) hold no HDRI.
+            this.checkBoxHDRI.Visible = false;
             this.checkBoxHDRI.UseVisualStyleBackColor = false;
             this.checkBoxHDRI.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
@@ -198,7 +200,7 @@ namespace Prinotix.Manager.Forms {
             this.checkBoxMaterials.Name = "checkBoxMaterials";
             this.checkBoxMaterials.Size = new System.Drawing.Size(68, 17);
             this.checkBoxMaterials.TabIndex = 12;
-            this.checkBoxMaterials.Text = "材质";
+            this.checkBoxMaterials.Text = "Materials";
             this.checkBoxMaterials.UseVisualStyleBackColor = false;
             this.checkBoxMaterials.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 
@@ -209,7 +211,7 @@ namespace Prinotix.Manager.Forms {
             this.checkBoxModels.Name = "checkBoxModels";
             this.checkBoxModels.Size = new System.Drawing.Size(60, 17);
             this.checkBoxModels.TabIndex = 4;
-            this.checkBoxModels.Text = "模型";
+            this.checkBoxModels.Text = "Models";
             this.checkBoxModels.UseVisualStyleBackColor = false;
             this.checkBoxModels.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
             // 

@@ -600,9 +600,11 @@ namespace Prinotix.Manager.Forms
                         else
                         {
                             // A new entry is named after its file, without the extension, and
-                            // starts in only the category the dialog was opened for.
+                            // starts in only the category the dialog was opened for; it is a
+                            // script file that the custom menus and the toolbar run.
                             script.DisplayText = Path.GetFileNameWithoutExtension(script.Path);
                             script.Category = new[] { this._currentCategory };
+                            script.CustomizeType = Customize.Path | Customize.Menus | Customize.Button | Customize.CommandLine;
                             item = AddListViewItem(script);
                         }
                         listViewMenus.SelectedItems.Clear();
