@@ -216,6 +216,9 @@ public sealed partial class MainForm
     {
         InitEvents();
         InitContextMenus();
+        // The customizable shortcuts as the user left them (kept in Shortcuts.xml when the window closed).
+        foreach (var shortcut in new SystemShortcuts(PluginContext.Paths.Settings).GetShortcuts())
+            CommandManager.UpdateShortcut(shortcut);
         CurrentList?.FitColumns(false);
         Activate();
     }

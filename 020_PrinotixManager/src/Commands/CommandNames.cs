@@ -2,7 +2,8 @@ namespace Prinotix.Manager.Commands
 {
     /// <summary>
     /// Command identifiers assigned to each command's Name. Values follow declaration order from 0,
-    /// so inserting or reordering shifts every later value.
+    /// so inserting or reordering shifts every later value. The names marked CustomizeShortcut are the
+    /// commands whose shortcut follows the user's choice (UpdateParentShortcut).
     /// </summary>
     public enum CommandNames
     {
@@ -51,6 +52,7 @@ namespace Prinotix.Manager.Commands
          SaveMatFromSelection,
          SaveMatFromMatEditor,
          SaveSelectionToFile,
+         [CustomizeShortcut]
          CopyAssetsTo,
          SelectDependencyObjects,
          SelectAssetDependencyObjects,
@@ -81,11 +83,14 @@ namespace Prinotix.Manager.Commands
          ClearBookmarks,
          CollectSceneAssets,
          CommandCopy,
+         [CustomizeShortcut]
          CommandResolvePaths,
          ConvertImages,
          DeleteAsset,
          DeleteFolderDatabase,
+         [CustomizeShortcut]
          DeleteFromDrive,
+         [CustomizeShortcut]
          DeleteNode,
          DisableMapinViewport,
          DuplicateRemove,
@@ -135,6 +140,7 @@ namespace Prinotix.Manager.Commands
          Refresh,
          RefreshCategories,
          RefreshCategoryAssignments,
+         [CustomizeShortcut]
          Remove,
          RemoveFolderFromDatabase,
          RemoveNodeFromCategories,
@@ -143,6 +149,7 @@ namespace Prinotix.Manager.Commands
          RenameNode,
          RenderThumbnail,
          ReplaceSelectionFromSceneGui,
+         [CustomizeShortcut]
          SET_ASSET_LINK,
          SET_COMMON_ROOT,
          SaveAsMaterialLibrary,

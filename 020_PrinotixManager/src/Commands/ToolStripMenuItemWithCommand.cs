@@ -92,7 +92,8 @@ namespace Prinotix.Manager.Commands
             // A hidden command is also disabled, even if its own Enabled is true.
             this.Enabled = this.Command.Enabled && this.Command.Visible;
             this.Checked = this.Command.Checked;
-            this.ShortcutKeys = this.Command.ShortcutKeys;
+            // A shortcut the user switched off stays off the item (UpdateParentShortcut).
+            this.ShortcutKeys = this.Command.ShortcutEnabled ? this.Command.ShortcutKeys : Keys.None;
             if (this.DropDown != null)
             {
                 this.DropDown.Enabled = this.Enabled;

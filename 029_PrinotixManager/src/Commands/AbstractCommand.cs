@@ -122,7 +122,7 @@ namespace Prinotix.Manager.Commands
             }
         }
 
-        protected void UpdateParentShortcut()
+        protected internal void UpdateParentShortcut()
         {
 
             // Commands with no shortcut keys are never synced with the shortcut registry.

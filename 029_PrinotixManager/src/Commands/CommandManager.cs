@@ -67,7 +67,12 @@ namespace Prinotix.Manager.Commands
             // caller's edits.
             var index = _shortcuts.IndexOf(shortcut);
             if (index >= 0 && index < _shortcuts.Count)
+            {
                 _shortcuts[index] = shortcut;
+                // The commands of that name follow it at once (their menu items' keys).
+                foreach (var command in Commands.Values.Where(command => command.Name.ToString() == shortcut.Name))
+                    command.UpdateParentShortcut();
+            }
         }
 
         public static bool IsCustomizable(WinForm.Keys key)

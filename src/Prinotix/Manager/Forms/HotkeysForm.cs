@@ -10,13 +10,13 @@ namespace Prinotix.Manager.Forms
     using Resources = Prinotix.Manager.Localization.Properties.Resources;
     using Shortcut = Prinotix.Configuration.Shortcut;
     /// <summary>
-    /// The window's keyboard shortcuts: each command with its key. A customizable command takes the key combination
-    /// pressed while it is selected (Delete clears it); OK keeps the changes in the settings folder.
+    /// The window's keyboard shortcuts: each command with its key. A customizable command's shortcut is allowed while
+    /// ticked; OK applies the changes to the window's commands and keeps them in the settings folder.
     /// </summary>
     public sealed class HotkeysForm : MetroForm
     {
         private readonly SystemShortcuts _store;
-        private readonly ListView _list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
+        private readonly ListView _list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false, CheckBoxes = true };
 
         public HotkeysForm(string settingsPath)
         {
@@ -26,18 +26,20 @@ namespace Prinotix.Manager.Forms
             ClientSize = new Size(460, 420);
             MinimizeBox = MaximizeBox = false;
             ShowInTaskbar = false;
-            KeyPreview = true;
 
             _list.Columns.Add(Resources.Common_Name, 300);
             _list.Columns.Add(Resources.MainForm_HotKeys, 140);
-            var stored = _store.GetShortcuts();
             foreach (var shortcut in CommandManager.Shortcuts.OrderBy(shortcut => shortcut.Description ?? shortcut.Name))
             {
-                var current = stored.FirstOrDefault(saved => saved.Name == shortcut.Name && shortcut.Customizable);
-                var shown = current.Name != null ? current : shortcut;
-                _list.Items.Add(new ListViewItem(new[] { shortcut.Description ?? shortcut.Name, Shortcut.PrintShortcut(shown.Key) }) { Tag = shown });
+                _list.Items.Add(new ListViewItem(new[] { shortcut.Description ?? shortcut.Name, Shortcut.PrintShortcut(shortcut.Key) })
+                    { Tag = shortcut, Checked = shortcut.Enabled });
             }
-            _list.KeyDown += List_KeyDown;
+            // Only the customizable shortcuts can be switched off.
+            _list.ItemCheck += (sender, e) =>
+            {
+                if (!((Shortcut)_list.Items[e.Index].Tag).Customizable)
+                    e.NewValue = e.CurrentValue;
+            };
 
             var ok = new Prinotix.Forms.Button { Text = Resources.Common_OK, DialogResult = DialogResult.OK, Dock = DockStyle.Right, Width = 90 };
             var cancel = new Prinotix.Forms.Button { Text = Resources.Common_Cancel, DialogResult = DialogResult.Cancel, Dock = DockStyle.Right, Width = 90 };
@@ -47,20 +49,17 @@ namespace Prinotix.Manager.Forms
             Controls.Add(_list);
             Controls.Add(buttons);
             CancelButton = cancel;
-            ok.Click += (sender, e) => _store.UpdateShortcuts(_list.Items.Cast<ListViewItem>().Select(item => (Shortcut)item.Tag).Where(shortcut => shortcut.Customizable));
-        }
-
-        private void List_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (_list.SelectedItems.Count != 1 || !(_list.SelectedItems[0].Tag is Shortcut shortcut) || !shortcut.Customizable)
-                return;
-            Keys key = e.KeyCode == Keys.Delete ? Keys.None : e.KeyData;
-            if (key != Keys.None && (e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.Menu))
-                return;
-            shortcut.Key = key;
-            _list.SelectedItems[0].Tag = shortcut;
-            _list.SelectedItems[0].SubItems[1].Text = Shortcut.PrintShortcut(key);
-            e.Handled = e.SuppressKeyPress = true;
+            ok.Click += (sender, e) =>
+            {
+                var changed = _list.Items.Cast<ListViewItem>().Where(item => ((Shortcut)item.Tag).Customizable).Select(item =>
+                {
+                    var shortcut = (Shortcut)item.Tag;
+                    shortcut.Enabled = item.Checked;
+                    CommandManager.UpdateShortcut(shortcut);
+                    return shortcut;
+                }).ToList();
+                _store.UpdateShortcuts(changed);
+            };
         }
     }
 }

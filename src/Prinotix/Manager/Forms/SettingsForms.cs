@@ -120,7 +120,8 @@ namespace Prinotix.Manager.Forms
 
     /// <summary>
     /// The main window's customize dialog: the user's scripts and their places (the menu dialog),
-    /// with the command shortcuts that may be changed.
+    /// with the command shortcuts that may be changed: each is allowed while ticked. The callers
+    /// apply the list when the dialog has closed.
     /// </summary>
     public class CustomizeInterfaceForm : CustomMenuForm
     {
@@ -128,6 +129,21 @@ namespace Prinotix.Manager.Forms
             : base(customizeInterface, currentCategory)
         {
             Shortcuts = shortcuts ?? new List<Prinotix.Configuration.Shortcut>();
+            var list = new ListView { Dock = DockStyle.Fill, View = View.Details, CheckBoxes = true, FullRowSelect = true, HeaderStyle = ColumnHeaderStyle.Nonclickable };
+            list.Columns.Add(Resources.CustomizeInterface_AllowShortcut, 190);
+            list.Columns.Add(Resources.MainForm_HotKeys, 100);
+            foreach (var shortcut in Shortcuts)
+                list.Items.Add(new ListViewItem(new[] { shortcut.Description ?? shortcut.Name, shortcut.ToString() }) { Checked = shortcut.Enabled });
+            list.ItemChecked += (sender, e) =>
+            {
+                var shortcut = Shortcuts[e.Item.Index];
+                shortcut.Enabled = e.Item.Checked;
+                Shortcuts[e.Item.Index] = shortcut;
+            };
+            var group = new Prinotix.Forms.GroupBox { Text = Resources.CustomizeInterface_TabSystemShortcuts, Dock = DockStyle.Right, Width = 320, Padding = new Padding(6) };
+            group.Controls.Add(list);
+            Controls.Add(group);
+            ClientSize = new System.Drawing.Size(ClientSize.Width + group.Width, ClientSize.Height);
         }
 
         public List<Prinotix.Configuration.Shortcut> Shortcuts { get; }
