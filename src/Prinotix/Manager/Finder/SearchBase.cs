@@ -339,6 +339,12 @@ namespace Prinotix.Manager.Finder
                     {
                         _regex = new Regex(RegexPattern, RegexOptions.IgnoreCase);
                     }
+                    else
+                    {
+                        // The catalogue's query looks for each word in the searched columns.
+                        SQLPatterns.AddRange(FileNames.Select((word, i) => new VelroRen.Core.Services.DbService.SQLQuery
+                            { Query = "{0} LIKE @word" + i, Parameter = "@word" + i, Search = "%" + word + "%" }));
+                    }
                 }
             }
 
@@ -355,7 +361,7 @@ namespace Prinotix.Manager.Finder
             /// <summary>The file names to find (a list search), else the words of the text.</summary>
             public List<string> FileNames { get; }
 
-            /// <summary>The conditions of the catalogue's query; none from a typed text.</summary>
+            /// <summary>The conditions of the catalogue's query: each word of a typed text (a pattern matches by itself).</summary>
             public List<VelroRen.Core.Services.DbService.SQLQuery> SQLPatterns { get; } = new List<VelroRen.Core.Services.DbService.SQLQuery>();
 
             public List<FileFindData> Files { get; } = new List<FileFindData>();
