@@ -520,38 +520,53 @@ public sealed partial class MainForm
         if (ExplorerFilesList?.CurrentNode == recent) RefreshFolder(false, false);
     }
 
-    /// <summary>The search in the box, with its flags, becomes a smart category of the category tree under that name.</summary>
+    /// <summary>
+    /// The search in the box, with its flags, becomes a smart category of the category tree: SmartCategoryForm
+    /// gives it its name, parent category and icon.
+    /// </summary>
     internal override void SaveSearchAsSmartCategory(string text)
     {
         var tree = CurrentCategoryInfo?.CatTreeView;
         if (tree == null || string.IsNullOrWhiteSpace(text)) return;
-        var request = SearchRequest.Create(text, PluginContext.Config.Preferences.FilterFlagCurrent, null, null);
-        request.IsSmartCategory = true;
-        long? id = PluginContext.DataBase.GetDbService().AddSmartCategory(text, null, tree.Nodes.Count,
+        using var form = new Controls.SmartCategories.SmartCategoryForm(tree, CreateSearchRequestFromSettings(text),
+            (query, language) => QueryAiText(query, language, out _), TreeNodesData?.ColorProvider);
+        if (form.ShowDialog(this) != DialogResult.OK) return;
+        var parent = form.ParentDbIndex > 0 ? tree.FindNode(form.ParentDbIndex) : null;
+        var siblings = parent?.Nodes ?? tree.Nodes;
+        var request = form.Request;
+        long? id = PluginContext.DataBase.GetDbService().AddSmartCategory(form.CategoryName, parent?.DbIndex, siblings.Count,
             Prinotix.Manager.Settings.TreeDataBase.ConvertToDbCategory(tree.Type), request.ToJson());
         if (id == null) return;
-        var node = new SmartCategory(text) { DbIndex = id.Value, Query = request };
-        tree.Nodes.Add(node);
+        var node = new SmartCategory(form.CategoryName) { DbIndex = id.Value, Query = request };
+        siblings.Add(node);
+        if (form.IconId > 0)
+        {
+            node.ImageKey = node.SelectedImageKey = form.IconId.ToString();
+            TreeNodesData.AddUpdate(node, form.IconId);
+            TreeNodesData.UpdateChildNodesOf(new ShellTreeNode[] { node });
+        }
         tree.SelectedNode = node;
     }
 
-    /// <summary>The smart category's search text is edited in a small dialog and stored with it.</summary>
+    /// <summary>
+    /// SmartCategoryEditForm changes the smart category's search; while it is open the list shows what the edited
+    /// search finds, and afterwards what the category's search finds.
+    /// </summary>
     internal override void EditSmartCategory(SmartCategory node)
     {
-        if (node?.Query == null) return;
-        using var dialog = new Form { Text = node.Text, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
-            ClientSize = new Size(360, 64), MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false };
-        var box = new TextBox { Text = node.Query.Text, Location = new Point(8, 8), Width = 344 };
-        var ok = new Prinotix.Forms.Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(196, 34) };
-        var cancel = new Prinotix.Forms.Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(277, 34) };
-        dialog.Controls.AddRange(new Control[] { box, ok, cancel });
-        dialog.AcceptButton = ok;
-        dialog.CancelButton = cancel;
-        if (dialog.ShowDialog(this) != DialogResult.OK || string.IsNullOrWhiteSpace(box.Text)) return;
-        var query = node.Query.Clone();
-        query.Text = box.Text;
-        if (PluginContext.DataBase.GetDbService().SetSmartCategoryQuery(node.DbIndex, query.ToJson()))
-            node.Query = query;
+        var saved = node == null ? null : LoadSmartCategoryQuery(node);
+        if (saved == null) return;
+        using var form = new Controls.SmartCategories.SmartCategoryEditForm(saved, CanUseAiTextSearch(), PluginContext,
+            (query, language) => QueryAiText(query, language, out _));
+        form.PreviewRequested += (sender, request) => StartSearch(request.ForSmartCategoryRun());
+        var result = form.ShowDialog(this);
+        if (result == DialogResult.OK && PluginContext.DataBase.GetDbService().SetSmartCategoryQuery(node.DbIndex, form.Request.ToJson()))
+            node.Query = form.Request;
+        if (result != DialogResult.OK && !form.PreviewStarted) return;
+        if (ExplorerFilesList?.CurrentNode == node)
+            StartSmartCategorySearch(node);
+        else
+            RefreshFolder(true);
     }
 
     /// <summary>Whether one of the two folders holds the other, or they are the same folder.</summary>
