@@ -503,6 +503,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         {
             if (disposing && components != null)
                 components.Dispose();
+            // A closed window's tool strip takes no more of the customize dialog's changes.
+            Forms.UserCustomizeInterface.OnUpdateInterfaceElements -= UserCustomizeInterface_OnUpdateInterfaceElements;
             base.Dispose(disposing);
         }
     }
