@@ -45,16 +45,20 @@ namespace Host
                 }
             };
             scripts.Start();
-            // Closing the window only hides it, for 3ds Max to show again; the example has nothing else, so it
-            // then closes the window for good, as 3ds Max's shut-down does, and ends.
-            form.FormClosing += (_, e) =>
-            {
-                if (e.Cancel && form.FormHide)
-                    form.BeginInvoke(new Action(() => { form.FormHide = false; form.Close(); }));
-            };
+            EndWithWindow(form);
             Application.Run(form);
             return 0;
         }
+
+        /// <summary>
+        /// Closing the window only hides it, for 3ds Max to show again; the example has nothing else, so it then
+        /// closes the window for good, as 3ds Max's shut-down does, and ends.
+        /// </summary>
+        internal static void EndWithWindow(MainForm form) => form.FormClosing += (_, e) =>
+        {
+            if (e.Cancel && form.FormHide)
+                form.BeginInvoke(new Action(() => { form.FormHide = false; form.Close(); }));
+        };
 
         [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
         private static extern int symlink(string target, string linkPath);
