@@ -244,7 +244,7 @@ namespace Prinotix.Tests.Host
         /// plug-in's number and shown; the user adds folder a (chair.max, table.max) and folder b (empty) to the tree and
         /// opens a.
         /// </summary>
-        private static void Window(Action<MainForm, string, string> body)
+        internal static void Window(Action<MainForm, string, string> body)
         {
             Ui.Run(() =>
             {
@@ -287,17 +287,17 @@ namespace Prinotix.Tests.Host
         /// <summary>A scene file's content; files under 32 bytes get no comment.</summary>
         internal const string Chair = "chair, leather, four legs, one back, two arms";
 
-        private static void Go(MainForm form, string folder)
+        internal static void Go(MainForm form, string folder)
         {
             var tree = form.CurrentTreeView;
             tree.SelectedNode = tree.Nodes.Find(folder, true).Single();
             Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == folder);
         }
 
-        private static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+        internal static string[] Names(MainForm form) => form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
 
         /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
-        private static void Select(MainForm form, string name)
+        internal static void Select(MainForm form, string name)
         {
             var list = form.ExplorerFilesList;
             var completed = false;
@@ -311,7 +311,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>The list's menu is opened (its items take the selection's state) and the item is clicked.</summary>
-        private static void Click(MainForm form, string item)
+        internal static void Click(MainForm form, string item)
         {
             var menu = form.ExplorerFilesList.ContextMenuStrip;
             menu.Show(form.ExplorerFilesList, 10, 10);
@@ -322,22 +322,22 @@ namespace Prinotix.Tests.Host
             Ui.Pump(200);
         }
 
-        private static ToolStripItem Find(ToolStripItemCollection items, string name) =>
+        internal static ToolStripItem Find(ToolStripItemCollection items, string name) =>
             items.Cast<ToolStripItem>().Select(item => item.Name == name ? item : item is ToolStripDropDownItem dropDown ? Find(dropDown.DropDownItems, name) : null)
                 .FirstOrDefault(item => item != null);
 
         /// <summary>A click on a menu's item as the menu reports it to its ItemClicked handlers (Mono's PerformClick does not).</summary>
-        private static void ItemClicked(ToolStripItem item) =>
+        internal static void ItemClicked(ToolStripItem item) =>
             typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
 
-        private static T Field<T>(object owner, Type type, string name) =>
+        internal static T Field<T>(object owner, Type type, string name) =>
             (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
 
-        private static Prinotix.Forms.VirtualCheckItem[] Checkboxes(object section) =>
+        internal static Prinotix.Forms.VirtualCheckItem[] Checkboxes(object section) =>
             ((System.Collections.IEnumerable)section.GetType().GetMethod("GetCheckboxes").Invoke(section, new object[] { CheckState.Indeterminate }))
                 .Cast<Prinotix.Forms.VirtualCheckItem>().ToArray();
 
-        private static Control Find(Control parent, string name) =>
+        internal static Control Find(Control parent, string name) =>
             parent.Name == name ? parent : parent.Controls.Cast<Control>().Select(child => Find(child, name)).FirstOrDefault(found => found != null);
     }
 }
