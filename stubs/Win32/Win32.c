@@ -13,6 +13,7 @@
 #include <string.h>
 #include <wchar.h>
 #include <dlfcn.h>
+#include <unistd.h>
 
 typedef int (*EnumWindowsProc)(void *hwnd, void *lparam);
 
@@ -27,6 +28,23 @@ int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 
 int GetSystemMetrics(int index) { return 0; }
 /* No other window watches the clipboard, so the new viewer has no next one in the chain. */
 int SetClipboardViewer(int hwnd) { return 0; }
+/* The windows the library asks about by handle are not Win32 windows: none is known, so each call fails
+ * (the callers then leave the window as it is) and no window is in the foreground. */
+void *GetForegroundWindow(void) { return NULL; }
+void *GetParent(void *hwnd) { return NULL; }
+int IsWindow(void *hwnd) { return 0; }
+int IsWindowVisible(void *hwnd) { return 0; }
+int ShowWindow(void *hwnd, int command) { return 0; }
+int GetWindowPlacement(void *hwnd, void *placement) { return 0; }
+int GetWindowRect(void *hwnd, void *rect) { return 0; }
+int MoveWindow(void *hwnd, int x, int y, int width, int height, int repaint) { return 0; }
+int GetWindowLong(void *hwnd, int index) { return 0; }
+void *GetWindowDC(void *hwnd) { return NULL; }
+int ReleaseDC(void *hwnd, void *dc) { return 0; }
+int BringWindowToTop(void *hwnd) { return 0; }
+int AttachThreadInput(unsigned attach, unsigned attach_to, int do_attach) { return 0; }
+/* Mono's own windows keep the mouse capture; there is no Win32 capture to release. */
+int ReleaseCapture(void) { return 1; }
 
 /* uxtheme: no visual styles here, so a window keeps the look it has. */
 int SetWindowTheme(void *hwnd, const uint16_t *app, const uint16_t *ids) { return 0; }
@@ -55,6 +73,25 @@ unsigned SetThreadExecutionState(unsigned flags)
 /* A process "handle" is its id plus one, so 0 stays the failure value. */
 void *OpenProcess(unsigned access, int inherit, int pid) { return pid > 0 ? (void *)(intptr_t)(pid + 1) : NULL; }
 int CloseHandle(void *handle) { return 1; }
+
+unsigned GetCurrentThreadId(void) { return (unsigned)gettid(); }
+
+/* A module is loaded when the dynamic loader already holds a library of that name. */
+void *GetModuleHandle(const uint16_t *name)
+{
+    char path[1024];
+    size_t i = 0;
+    if (!name)
+        return dlopen(NULL, RTLD_LAZY);
+    for (; name[i] && i < sizeof path - 1; i++)
+        path[i] = (char)name[i];
+    path[i] = 0;
+    void *module = dlopen(path, RTLD_LAZY | RTLD_NOLOAD);
+    if (module)
+        dlclose(module);   /* RTLD_NOLOAD counted one more reference */
+    return module;
+}
+void *GetModuleHandleW(const uint16_t *name) { return GetModuleHandle(name); }
 
 /* Writes the image path as UTF-16 (the caller marshals a Unicode StringBuilder). */
 int QueryFullProcessImageNameW(void *handle, unsigned flags, uint16_t *name, int *size)
