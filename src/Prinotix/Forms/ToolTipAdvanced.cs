@@ -98,6 +98,7 @@ namespace Prinotix.Forms
         public new void Show(string text, IWin32Window window, Point point, int duration)
         {
             _shownOn = window;
+            LetPointerThrough();
             Visible = true;
             base.Show(text, window, point, duration);
         }
@@ -105,6 +106,7 @@ namespace Prinotix.Forms
         public new void Show(string text, IWin32Window window, int x, int y)
         {
             _shownOn = window;
+            LetPointerThrough();
             Visible = true;
             base.Show(text, window, x, y);
         }
@@ -175,6 +177,36 @@ namespace Prinotix.Forms
             if (handle == IntPtr.Zero || Environment.OSVersion.Platform != PlatformID.Win32NT)
                 return;
             SetClassLong(handle, GCL_STYLE, GetClassLong(handle, GCL_STYLE) & ~CS_DROPSHADOW);
+        }
+
+        [DllImport("libXext.so.6")]
+        private static extern void XShapeCombineRectangles(IntPtr display, IntPtr window, int kind, int x, int y, IntPtr rectangles, int count, int operation, int ordering);
+
+        /// <summary>
+        /// Windows' tooltips let the pointer through to the window below (the tree's node tooltip lies over the
+        /// node under the pointer). Mono's X11 tooltip window would take it, and the control below would lose
+        /// the pointer and hide the tooltip: its window gets an empty input region.
+        /// </summary>
+        private void LetPointerThrough()
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            const int ShapeInput = 2, ShapeSet = 0, Unsorted = 0;
+            var forms = typeof(Control).Assembly;
+            if (!(forms.GetType("System.Windows.Forms.XplatUIX11")?.GetField("DisplayHandle", flags)?.GetValue(null) is IntPtr display) || display == IntPtr.Zero
+                || !(typeof(ToolTip).GetField("tooltip_window", flags)?.GetValue(this) is Control window))
+                return;
+            var hwnd = forms.GetType("System.Windows.Forms.Hwnd")?.GetMethod("ObjectFromHandle", flags)?.Invoke(null, new object[] { window.Handle });
+            if (hwnd?.GetType().GetProperty("WholeWindow", flags)?.GetValue(hwnd) is IntPtr whole && whole != IntPtr.Zero)
+            {
+                try
+                {
+                    XShapeCombineRectangles(display, whole, ShapeInput, 0, 0, IntPtr.Zero, 0, ShapeSet, Unsorted);
+                }
+                catch (DllNotFoundException)
+                {
+                    // No shape extension: the tooltip keeps the pointer.
+                }
+            }
         }
     }
 }
