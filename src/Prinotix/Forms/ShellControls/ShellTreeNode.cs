@@ -81,9 +81,23 @@ namespace Prinotix.Forms.ShellControls
             (TreeView as TreeViewBase)?.RaiseNodesChanged(new NodeCollectionChangedEventArgs(Operation.Copy, Parent, this, source));
         }
 
-        /// <summary>Sets Name, Text, tooltip and image from <see cref="systemPath"/>.</summary>
+        /// <summary>
+        /// Sets Name, Text, tooltip and image from <see cref="systemPath"/>; a node made from a path takes the shell
+        /// item of that path when it exists (a missing folder keeps none).
+        /// </summary>
         protected virtual void SetupNode()
         {
+            if (_shell == null && !string.IsNullOrEmpty(systemPath) && Path.IsPathRooted(systemPath))
+            {
+                try
+                {
+                    _shell = ShellObject.FromParsingName(systemPath);
+                }
+                catch (Exception ex) when (ex is IOException || ex is ArgumentException || ex is UnauthorizedAccessException)
+                {
+                    // A missing folder: the node stays without a shell.
+                }
+            }
             Name = systemPath;
             ToolTipText = systemPath;
             Text = DisplayName;
