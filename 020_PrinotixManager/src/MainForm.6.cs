@@ -125,6 +125,14 @@ public sealed partial class MainForm : MainFormBase
                 newPath = Regex.Replace(path, Regex.Escape(treeView.PathSeparator + oldName) + "$", treeView.PathSeparator + e.Label);
             }
 
+            // The node's folder (on disk and in the catalogue) or catalog takes the new name; a failed
+            // rename keeps the old label.
+            if (e.Node is ShellTreeNode renamedNode && treeView is TreeViewBase treeViewBase && !treeViewBase.RenameNode(renamedNode, e.Label))
+            {
+                e.CancelEdit = true;
+                return;
+            }
+
             // When the renamed node is the folder shown in the list, its text and the address bar
             // are updated now instead of waiting for a refresh.
             if (e.Node.Equals(ExplorerFilesList.CurrentNode))
