@@ -166,7 +166,7 @@ public partial class TreeNodesData
                 AssetCategory treeType = GetTreeType(node);
                 // Only records that are not cached yet are added, which prevents duplicates when
                 // the same subfolders are fetched again.
-                var data = _colorProvider.GetSubdirs(node.CanonicalPath, parentDbIndex, (int)treeType).ToList();
+                var data = _colorProvider.GetSubdirs(node.CanonicalPath, parentDbIndex, (int)treeType, true).ToList();
                 List<long> iconIds = [];
                 foreach (NodeColorDataDto dirData in data)
                 {
@@ -277,7 +277,7 @@ public partial class TreeNodesData
         // The tree type is taken from the first folder, and records of any other tree type are
         // skipped. Every node passed in is therefore treated as belonging to the same tree.
         AssetCategory treeType = GetTreeType(folders[0]);
-        var data = _colorProvider.GetSubdirs(paths.ToArray(), dbIndexes.ToArray(), (int)treeType).ToList();
+        var data = _colorProvider.GetSubdirs(paths.ToArray(), dbIndexes.ToArray(), (int)treeType, true).ToList();
         List<long> iconIds = [];
         foreach (NodeColorDataDto dirData in data)
         {

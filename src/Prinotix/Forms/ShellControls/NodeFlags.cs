@@ -15,7 +15,6 @@ namespace Prinotix.Forms.ShellControls
         ExportCatalog = 1L << 6,
         Find = 1L << 7,
         Group = 1L << 8,
-        HasFileInSubDir = 1L << 9,
         Importing = 1L << 10,
         InUseTreeNode = 1L << 11,
         IsCatalog = 1L << 12,
@@ -40,14 +39,17 @@ namespace Prinotix.Forms.ShellControls
         Rescan = 1L << 31,
         Root = 1L << 32,
         Search = 1L << 33,
-        SearchIndex = 1L << 34,
         SearchParents = 1L << 35,
         SearchResults = 1L << 36,
         Searching = 1L << 37,
         ShowLoadingInfo = 1L << 38,
         ShowSubDirs = 1L << 39,
+        // The "show files in subfolders" switch: the command sets it, the list, the stored setting and the
+        // button read it under these names.
+        HasFileInSubDir = ShowSubDirs,
+        SearchIndex = ShowSubDirs,
+        ShowSubFiles = ShowSubDirs,
         ShowSubDirsExpanded = 1L << 40,
-        ShowSubFiles = 1L << 41,
         Special = 1L << 42,
         SpecialTreeNode = 1L << 43,
     }
