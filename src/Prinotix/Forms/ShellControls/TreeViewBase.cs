@@ -357,9 +357,34 @@ namespace Prinotix.Forms.ShellControls
                 return;
             }
             EndUpdate();
+            if (_sortedWhileSuspended != null)
+            {
+                // Mono places sorted nodes only when it sorts outside BeginUpdate/EndUpdate: the sort runs again now.
+                var (sorter, kept, sorted) = (_sortedWhileSuspended, TreeViewNodeSorter, Sorted);
+                _sortedWhileSuspended = null;
+                TreeViewNodeSorter = sorter;
+                base.Sort();
+                TreeViewNodeSorter = kept;
+                Sorted = sorted;
+            }
             if (refresh)
             {
                 Refresh();
+            }
+        }
+
+        private System.Collections.IComparer _sortedWhileSuspended;
+
+        /// <summary>
+        /// Sorts the nodes by <see cref="TreeView.TreeViewNodeSorter"/>; while drawing is suspended they are shown in
+        /// that order when it resumes.
+        /// </summary>
+        public new void Sort()
+        {
+            base.Sort();
+            if (_drawingSuspended > 0 && TreeViewNodeSorter != null)
+            {
+                _sortedWhileSuspended = TreeViewNodeSorter;
             }
         }
 
