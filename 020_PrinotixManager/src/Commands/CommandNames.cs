@@ -139,7 +139,6 @@ namespace Prinotix.Manager.Commands
          RemoveFolderFromDatabase,
          RemoveNodeFromCategories,
          RenameAtTree,
-         RenameInNode,
          RenameNode,
          RenderThumbnail,
          ReplaceSelectionFromSceneGui,
@@ -175,5 +174,6 @@ namespace Prinotix.Manager.Commands
          MassRename = FILES_RENAME,
          Refresh_List = RefreshList,
          ExportTo = ExportModelsTo,
+         RenameInNode = RenameNode,
     }
 }

@@ -53,6 +53,34 @@ namespace Prinotix.Forms
             Invalidate();
         }
 
+        /// <summary>
+        /// .NET closes a modal form only after the click's handlers have run; Mono closes it as soon as the
+        /// button hands its DialogResult to the form, before them (so a FormClosing handler would not see what
+        /// the click set). Under Mono the handlers run first here, then the form takes the result unless a
+        /// handler gave it one.
+        /// </summary>
+        protected override void OnClick(EventArgs e)
+        {
+            var result = DialogResult;
+            var form = FindForm();
+            if (result == DialogResult.None || form == null || !form.Modal || Type.GetType("Mono.Runtime") == null)
+            {
+                base.OnClick(e);
+                return;
+            }
+            DialogResult = DialogResult.None;
+            try
+            {
+                base.OnClick(e);
+            }
+            finally
+            {
+                DialogResult = result;
+            }
+            if (form.DialogResult == DialogResult.None)
+                form.DialogResult = result;
+        }
+
         protected override void OnPaint(PaintEventArgs pevent)
         {
             ButtonRenderer.ButtonPaint(this, _mouseOver, pevent);

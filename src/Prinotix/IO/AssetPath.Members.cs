@@ -121,6 +121,11 @@ namespace Prinotix.IO
             if (!IsLegalPath(path))
                 return string.Empty;
 
+            // A path on a drive (the catalogs' "C:\Categories\…" among them) is full as it is; off Windows
+            // Path.GetFullPath would put it under the working folder.
+            if (Path.DirectorySeparatorChar != '\\' && path.Length >= 3 && path[1] == ':' && IsSeparator(path[2]))
+                return path;
+
             try
             {
                 return Path.GetFullPath(path);
