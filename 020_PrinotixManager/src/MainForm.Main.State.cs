@@ -141,14 +141,18 @@ public sealed partial class MainForm
 
     private void ExplorerNavigationPanel_SizeChanged(object sender, EventArgs e) => FixUiElementsSize();
 
-    /// <summary>The tree's "add" link: a new folder (or catalogue in the category trees) through the tree's command.</summary>
+    /// <summary>
+    /// The tree's "add folder" link: the tree's Add folder command (a new catalogue in the category trees) runs on
+    /// that tree.
+    /// </summary>
     private void NewFolderCreateHandling(FolderBase selectedNode, AssetCategory treeType)
     {
         var tree = CategoryInfoDictionary.TryGetValue(treeType, out var info) ? info.ActiveTreeView : CurrentTreeView;
         if (tree != null && selectedNode != null && selectedNode.TreeView == tree)
             tree.SelectedNode = selectedNode;
-        var name = tree == CurrentCategoryInfo?.CatTreeView ? CommandNames.NewCategory : CommandNames.NewFolder;
-        CommandManager.GetCommand(Plugin, name)?.Execute();
+        var name = tree == CurrentCategoryInfo?.CatTreeView ? CommandNames.NewCategory : CommandNames.AddRootFolder;
+        using (TreeCommandTargetState.Scope(TreeCommandTarget.Resolve(tree)))
+            CommandManager.GetCommand(Plugin, name)?.Execute();
     }
 
     /// <summary>The number of items on the list, in the status panel.</summary>
