@@ -1,0 +1,254 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Prinotix.Configuration;
+using Prinotix.Forms;
+using Prinotix.Forms.ShellControls;
+using Prinotix.Manager;
+using Prinotix.Manager.Commands;
+using Prinotix.Manager.Forms;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    /// <summary>The main window's folder trees: what the user does on their nodes, and what is kept for the next start.</summary>
+    public class MainWindowTreeTests
+    {
+        [Fact]
+        public void CatalogueFolder_IsBrowsedAfterARestart_WithItsFilesSubfoldersAndPath()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("restart");
+                using (var form = MainWindow.Open())
+                    MainWindow.Drop(MainWindow.Textures(form), dir);
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var node = tree.Nodes.Find(dir, false).Cast<ShellTreeNode>().Single();
+                    tree.SelectedNode = node;
+                    Ui.Pump(20000, () => Names(form).Contains("wood.png"));
+
+                    Assert.Equal(dir, form.ExplorerNavigationPanel.AddressComboBox.Text);
+                    node.Expand();
+                    Assert.Equal(new[] { "sub" }, node.Nodes.Cast<TreeNode>().Select(child => child.Text));
+                }
+            });
+        }
+
+        [Fact]
+        public void RestingTheMouseOnANode_ShowsItsTooltip_AndTheWindowStays()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var node = MainWindow.Drop(tree, Folder("tooltip"));
+                var tooltip = (ToolTipAdvanced)typeof(TreeviewAsset).GetField("treeViewToolTip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree);
+
+                Ui.Raise(tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, node.Bounds.X + 4, node.Bounds.Y + 4, 0));
+                Ui.Pump(5000, () => tooltip.Visible);
+                // The tooltip draws itself over the node.
+                Ui.Pump(1000);
+
+                Assert.True(tooltip.Visible && form.Visible);
+            });
+        }
+
+        [Fact]
+        public void RenamedFolderAndCatalog_TakeTheirNewNamesOnDiskAndInTheCatalogue()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("rename");
+                var renamed = Path.Combine(Path.GetDirectoryName(dir), "renamed");
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = MainWindow.Drop(tree, dir);
+                    Ui.Raise(tree, "OnKeyUp", new KeyEventArgs(Keys.F2));
+                    Edit(tree, folder, "renamed");
+                    Assert.True(Directory.Exists(renamed) && !Directory.Exists(dir));
+                    Assert.Equal(renamed, folder.Name);
+
+                    Edit(tree, NewCatalog(tree), "Shelf");
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    Assert.Single(tree.Nodes.Find(renamed, false));
+                    Assert.Contains(tree.Nodes.OfType<Catalog>(), catalog => catalog.Text == "Shelf");
+                }
+            });
+        }
+
+        [Fact]
+        public void ShowFilesInSubfolders_ListsASubfoldersFile_AndIsKeptForTheNextStart()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("subfiles");
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    MainWindow.Drop(tree, dir);
+                    Ui.Pump(20000, () => Names(form).Contains("wood.png") && form.ExplorerFilesList.Items.Cast<ListItemBase>().All(item => item.HasRealThumbnail));
+
+                    ((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["buttonSubdirectories"].PerformClick();
+                    Ui.Pump(20000, () => Names(form).Contains("grass.png"));
+                    Assert.Contains("grass.png", Names(form));
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    tree.SelectedNode = tree.Nodes.Find(dir, false).Single();
+                    Ui.Pump(20000, () => Names(form).Contains("grass.png"));
+                    Assert.Contains("grass.png", Names(form));
+                }
+            });
+        }
+
+        [Fact]
+        public void SortByName_DrawsTheNodesInTheirNewOrder()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var parent = TestFiles.NewFolder("sort");
+                var zeta = MainWindow.Drop(tree, Directory.CreateDirectory(Path.Combine(parent, "zeta")).FullName);
+                var alpha = MainWindow.Drop(tree, Directory.CreateDirectory(Path.Combine(parent, "alpha")).FullName);
+
+                Run(tree, CommandNames.SortByName);
+
+                Assert.True(alpha.Index < zeta.Index);
+                Assert.True(alpha.Bounds.Y < zeta.Bounds.Y);
+            });
+        }
+
+        [Fact]
+        public void RenameWithAFolderAndACatalogSelected_OpensTheMassRename_WhichRenamesBoth()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var dir = Folder("mass");
+                var folder = (ShellTreeNode)MainWindow.Drop(tree, dir);
+                var catalog = NewCatalog(tree);
+                Edit(tree, catalog, "Crate");
+
+                tree.SelectedNode = folder;
+                tree.SelectedNodes = new[] { folder, catalog };
+                // The renamer's Find and Replace put a "2" after each "e"; the timer answers it as a user does.
+                var answer = new Timer { Interval = 300 };
+                answer.Tick += (sender, e) =>
+                {
+                    var renamer = Application.OpenForms.OfType<AdvancedFileRenamerForm>().SingleOrDefault();
+                    var find = renamer?.Controls.Find("textBoxFind", true).Single();
+                    if (find == null)
+                        return;
+                    if (find.Text != "e")
+                    {
+                        find.Text = "e";
+                        renamer.Controls.Find("textBoxReplace", true).Single().Text = "e2";
+                    }
+                    // The new names are worked out a moment after the typing.
+                    var list = Controls(renamer).OfType<ListView>().Single();
+                    var names = Enumerable.Range(0, list.Items.Count).Select(index => list.Items[index].SubItems[1].Text);
+                    if (!names.Contains("Crate2"))
+                        return;
+                    answer.Stop();
+                    ((IButtonControl)renamer.Controls.Find("buttonApply", true).Single()).PerformClick();
+                };
+                answer.Start();
+                var warnings = new System.Collections.Generic.List<string>();
+                using (ApiTests.AnswerMessageBoxes(warnings))
+                    Ui.Raise(tree, "OnKeyUp", new KeyEventArgs(Keys.F2));
+                answer.Dispose();
+
+                Assert.Empty(warnings);
+                var renamed = Path.Combine(Path.GetDirectoryName(dir), "asse2ts");
+                Assert.True(Directory.Exists(renamed));
+                Assert.Equal(renamed, folder.Name);
+                Assert.Equal("Crate2", catalog.Text);
+            });
+        }
+
+        [Fact]
+        public void AnEmptyTreesAddFolderLink_OpensTheFolderDialogOfTheAddFolderCommand()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tabs = (TabControl)form.Controls.Find("CategoryTabs", true).Single();
+                tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => Equals(page.Tag, AssetCategory.IES));
+                Ui.Pump(10000, () => form.CurrentTreeView?.Type == AssetCategory.IES);
+                var link = form.CurrentTreeView.Controls.OfType<Prinotix.Forms.Label>().First(label => label.Visible);
+
+                string dialog = null;
+                var answer = new Timer { Interval = 300 };
+                answer.Tick += (sender, e) =>
+                {
+                    var open = Application.OpenForms.Cast<Form>().FirstOrDefault(shown => shown.Modal && shown != form);
+                    if (open == null)
+                        return;
+                    answer.Stop();
+                    dialog = open.Text;
+                    open.DialogResult = DialogResult.Cancel;
+                };
+                answer.Start();
+                Ui.Raise(link, "OnClick", System.EventArgs.Empty);
+                answer.Dispose();
+
+                Assert.Equal("Browse For Folder", dialog);
+            });
+        }
+
+        /// <summary>Runs the command of the tree's menu on the tree, as its item or shortcut does.</summary>
+        private static void Run(TreeviewAsset tree, CommandNames name)
+        {
+            using (TreeCommandTargetState.Scope(TreeCommandTarget.Resolve(tree)))
+                tree.ContextMenuStrip.Items.OfType<ToolStripMenuItemWithCommand>().Single(item => item.Command?.Name == name).Command.Execute();
+        }
+
+        /// <summary>Types the label of the node being edited and presses Enter.</summary>
+        private static void Edit(TreeviewAsset tree, TreeNode node, string label)
+        {
+            Assert.True(node.IsEditing);
+            tree.Controls.OfType<TextBox>().Single(box => box.Visible).Text = label;
+            node.EndEdit(false);
+        }
+
+        /// <summary>A new catalog at the top level, through the tree's menu; its label is being edited.</summary>
+        private static Catalog NewCatalog(TreeviewAsset tree)
+        {
+            tree.SelectedNode = null;
+            tree.SelectedNodes = new ShellTreeNode[0];
+            Run(tree, CommandNames.NewCatalog);
+            return tree.Nodes.OfType<Catalog>().Single(catalog => catalog.IsEditing);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
+
+        private static string[] Names(MainForm form) =>
+            form.ExplorerFilesList.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
+
+        /// <summary>A folder with a picture and a subfolder with another, inside a new folder (see MainWindowTests.Assets).</summary>
+        private static string Folder(string name)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder(name), "assets")).FullName;
+            TestFiles.Png(dir, "wood.png", Color.SaddleBrown);
+            TestFiles.Png(Directory.CreateDirectory(Path.Combine(dir, "sub")).FullName, "grass.png", Color.Green);
+            return dir;
+        }
+    }
+}
