@@ -145,7 +145,6 @@ namespace Prinotix.Manager.Commands
          RemoveFolderFromDatabase,
          RemoveNodeFromCategories,
          RenameAtTree,
-         RenameInNode,
          RenameNode,
          RenderThumbnail,
          ReplaceSelectionFromSceneGui,
@@ -182,5 +181,6 @@ namespace Prinotix.Manager.Commands
          MassRename = FILES_RENAME,
          Refresh_List = RefreshList,
          ExportTo = ExportModelsTo,
+         RenameInNode = RenameNode,
     }
 }
