@@ -143,7 +143,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
         private void assign_ButtonClick(object sender, EventArgs e)
         {
-            var command = CommandManager.GetCommand(_plugin, CommandNames.AssignTextures);
+            var command = CommandManager.GetCommand(_plugin, CommandNames.AssignToSelection);
             if (command == null) return;
             command.Execute();
             command.DisplayMessage(MainForm);

@@ -515,7 +515,8 @@ namespace Prinotix.Manager.Assets
             // The main window's kinds of material list items.
             Bitmap = TextureMap,
             SceneMaterial = 1 << 5,
-            Template = 1 << 6,
+            // A material of a library, as assign to selection and the material renders test it (the older window's Material).
+            Template = Material,
             Gallery = 1 << 7,
             XRef = 1 << 8,
             Color = 1 << 9,
