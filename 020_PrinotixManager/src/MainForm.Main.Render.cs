@@ -107,14 +107,15 @@ public sealed partial class MainForm
     /// <summary>A material dropped on scene objects is assigned to them in the host.</summary>
     private void MaxScript_DragDropMaterialsItems(object sender, DragDropMaterialsItemsEventArgs e)
     {
-        var material = e.DragData?.ListItems?.OfType<MaterialListItem>().FirstOrDefault()?.MaterialInfo;
+        var item = e.DragData?.ListItems?.OfType<MaterialListItem>().FirstOrDefault();
+        var material = item?.MaterialInfo;
         if (material == null || material.AnimHandle == 0 || e.TargetNodeHandles.Length == 0)
         {
             e.Cancel = true;
             return;
         }
 
-        MaxScript.OnExecuteMaxScript($"(local m = getAnimByHandle {material.AnimHandle}; if m != undefined do for h in #({string.Join(", ", e.TargetNodeHandles)}) do " +
+        MaxScript.OnExecuteMaxScript($"(local m = getAnimByHandle {material.AnimHandle}; if m != undefined and m.name == {Quote(item.Name)} do for h in #({string.Join(", ", e.TargetNodeHandles)}) do " +
                                      "(local n = getAnimByHandle h; if isValidNode n do n.material = m))", Plugin);
     }
 

@@ -427,6 +427,11 @@ public sealed partial class MainForm
                 ManagedServices.MaxscriptSDK.ExecuteMaxscriptCommand(query.Script);
                 query.Result = ManagedServices.MaxscriptSDK.Answers.TryGetValue(query.Script, out var answer) && answer is string[] values ? values : new string[0];
                 break;
+            case ExecuteMaxScriptEventArgs<ulong[]> query:
+                // Handles (such as the selected objects'): the numbers of the array the host answers.
+                query.Result = (ManagedServices.MaxscriptSDK.ExecuteMaxscriptQuery(query.Script) as System.Collections.IEnumerable)?.Cast<object>()
+                    .Select(handle => Convert.ToUInt64(handle, System.Globalization.CultureInfo.InvariantCulture)).ToArray() ?? new ulong[0];
+                break;
             case ExecuteMaxScriptEventArgs<object> query when query.HasResult:
                 query.Result = ManagedServices.MaxscriptSDK.ExecuteMaxscriptQuery(query.Script);
                 break;

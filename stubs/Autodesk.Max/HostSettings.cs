@@ -4,11 +4,14 @@
 // the environment variable PRINOTIX_3DSMAX_SETTINGS or found as 3dsmax.standin.ini beside this
 // assembly. Keys: Version (maxVersion()[1], e.g. 26000), Renderers (its renderer classes, name=id0,id1;...),
 // ProjectFolder, FileInGamma, SceneMaterials (a library file holding the scene's materials), Scene and
-// SceneAssets (the open scene and its assets), and one key per host folder (MaxUserScripts=..., ...).
+// SceneAssets (the open scene and its assets), Selection (the handles of the scene's selected objects,
+// handle;handle;...), and one key per host folder (MaxUserScripts=..., ...).
 // A folder without a key lies under %LOCALAPPDATA%/3dsMax StandIn/.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace Autodesk.Max
 {
@@ -19,6 +22,13 @@ namespace Autodesk.Max
         public static string Get(string key, string fallback = null)
         {
             return Values.TryGetValue(key, out var value) ? value : fallback;
+        }
+
+        /// <summary>The scene handles a setting lists ("handle;handle;..."), such as the selected objects of Selection.</summary>
+        public static ulong[] GetHandles(string key)
+        {
+            return (Get(key) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(handle => ulong.Parse(handle.Trim(), CultureInfo.InvariantCulture)).ToArray();
         }
 
         /// <summary>A folder of the host, created on first use so that listing it works.</summary>

@@ -4,8 +4,9 @@
 // setting), and units.formatValue / units.decodeValue format and read a plain number. A query over
 // RendererClass.Classes lists the host's renderer classes as #(name, #(classId0, classId1)) from the
 // Renderers setting ("name=id0,id1;..."; the default is the scanline renderer, class 1,0). Any other
-// query gives the type's empty value. The open scene is the Scene setting (a file path), and its asset tracking lists
-// the files of the SceneAssets setting ("file;file;...").
+// query gives the type's empty value. The open scene is the Scene setting (a file path), its asset tracking lists
+// the files of the SceneAssets setting ("file;file;..."), and the handles of its selected objects are the Selection
+// setting's ("handle;handle;...").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +78,9 @@ namespace ManagedServices
                 return HostSettings.Get("Scene");
             if ((query ?? string.Empty).Contains("ATSOps.GetFiles"))
                 return (HostSettings.Get("SceneAssets") ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+
+            if ((query ?? string.Empty).Contains("in selection collect (getHandleByAnim obj)"))
+                return HostSettings.GetHandles("Selection").Cast<object>().ToArray();
 
             if ((query ?? string.Empty).Contains("RendererClass.Classes"))
                 return HostSettings.Get("Renderers", "Default_Scanline_Renderer=1,0")

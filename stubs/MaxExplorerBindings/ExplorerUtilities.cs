@@ -1,7 +1,8 @@
 // Stand-in for 3ds Max's MaxExplorerBindings assembly: what the scene explorer tells about the
-// scene. The stand-in has no scene nodes and no viewport, so nothing is selected and the cursor
-// is over neither.
-using System;
+// scene. The selected objects are those whose handles the Selection setting of the host's settings
+// lists (stubs/Autodesk.Max HostSettings); there is no viewport, so the cursor is over neither.
+using System.Linq;
+using Autodesk.Max;
 using ExplorerFramework;
 
 namespace MaxExplorerBindings
@@ -10,7 +11,7 @@ namespace MaxExplorerBindings
     {
         public static TraversalNode[] GetSelectedNodesFromScene()
         {
-            return Array.Empty<TraversalNode>();
+            return HostSettings.GetHandles("Selection").Select(handle => new TraversalNode(handle)).ToArray();
         }
 
         public static bool GetCursorOverViewport()
