@@ -171,6 +171,38 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void AssignToSelection_FromTheMenuAndTheToolbar_SendsTheLibraryMaterialForTheSelectedObjectsToTheHost()
+        {
+            // Two objects are selected in the host's scene (the stand-in's Selection setting).
+            var settings = (System.Collections.Generic.Dictionary<string, string>)typeof(HostSettings)
+                .GetField("Values", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            settings["Selection"] = "1001;1002";
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                    foreach (var name in new[] { "Wood", "Brick" })
+                    {
+                        Select(form, name);
+                        ManagedServices.MaxscriptSDK.Executed.Clear();
+                        if (name == "Wood")
+                            Click(form.ExplorerFilesList, "assignToSelectionToolStripMenuItem");
+                        else
+                            form.ExplorerUtilityToolStrip.ExplorerMenuStrip.Items.Find("explorer_material_button", true).Single().PerformClick();
+
+                        Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.Contains($"m.name == \"{name}\"")
+                            && script.Contains("for h in #(1001, 1002)") && script.Contains("n.material = m"));
+                    }
+                });
+            }
+            finally
+            {
+                settings.Remove("Selection");
+            }
+        }
+
         /// <summary>A Standard material with a bitmap map of the file in its first slot, made in the host's scene.</summary>
         private static IMtlBase Material(string name, string map)
         {
