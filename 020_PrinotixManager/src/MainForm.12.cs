@@ -598,7 +598,8 @@ namespace Prinotix.Manager
 				if (e.FoundItems.Length != 0)
 					itemsPortion.AddRange(e.FoundItems);
 
-				if (!IsAllowAddItems())
+				// The completion's flush is the search's last: its hits are shown however soon after the last portion.
+				if (!_flushingCompletedSearch && !IsAllowAddItems())
 					return;
 
 				_debounceTimer.Stop();
@@ -861,8 +862,9 @@ namespace Prinotix.Manager
 				// this search's id, which showing them needs, still holds.
 				if (itemsPortion.Count > 0 && _searchId == searchClass.SearchId && !searchClass.Cancelled)
 				{
-					_allowAddItems = true;
+					_flushingCompletedSearch = true;
 					explorerSearchClass_FoundItemsHandler(searchClass, new AddItemsEventArgs(string.Empty, Array.Empty<object>(), 0L, TimeSpan.Zero, AssetCategory.Scene, 0, false));
+					_flushingCompletedSearch = false;
 					await WaitForSearchBatchesAsync(searchClass);
 				}
 

@@ -704,6 +704,7 @@ namespace Prinotix.Manager
         private System.Windows.Forms.Timer _debounceTimer;
         private const int DEBOUNCEMS = 550;
         private bool _allowAddItems;
+        private bool _flushingCompletedSearch;
         private const string EMBEDDING_GROUP_KEY_PREFIX = "EmbeddingQuery";
         private const int TIME_RESET = 1000;
         private const int TIME_SORT = 5000;
