@@ -586,12 +586,12 @@ namespace Prinotix.Manager.Forms
 			{
 				if (_properties.Config.FormSettings.DisableDeleteFromMenu)
 				{
-					var shortcut = Prinotix.Manager.Commands.CommandManager.Shortcuts.FirstOrDefault(sh => sh.Customizable && sh.Name == "Delete");
+					var shortcut = Prinotix.Manager.Commands.CommandManager.Shortcuts.FirstOrDefault(sh => sh.Customizable && sh.Name == nameof(Prinotix.Manager.Commands.CommandNames.DeleteFromDrive));
 					// FirstOrDefault returns null when no customizable shortcut has this name, so
 					// Enabled is only safe to set if the shortcut exists.
 					shortcut.Enabled = false;
 					Prinotix.Manager.Commands.CommandManager.UpdateShortcut(shortcut);
-					shortcut = Prinotix.Manager.Commands.CommandManager.Shortcuts.FirstOrDefault(sh => sh.Customizable && sh.Name == "DeleteTreeNode");
+					shortcut = Prinotix.Manager.Commands.CommandManager.Shortcuts.FirstOrDefault(sh => sh.Customizable && sh.Name == nameof(Prinotix.Manager.Commands.CommandNames.DeleteNode));
 					shortcut.Enabled = false;
 					Prinotix.Manager.Commands.CommandManager.UpdateShortcut(shortcut);
 				}
