@@ -388,15 +388,45 @@ namespace Prinotix.Forms.ShellControls
             }
         }
 
-        /// <summary>Renames the node's folder and the node; false when the node cannot be renamed.</summary>
+        /// <summary>Set while the tree's label-edit handlers run; <see cref="_renamedInEdit"/> tells that one renamed the node.</summary>
+        private bool _inLabelEdit, _renamedInEdit;
+
+        protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
+        {
+            var outer = _inLabelEdit;
+            _inLabelEdit = true;
+            try
+            {
+                base.OnAfterLabelEdit(e);
+            }
+            finally
+            {
+                _inLabelEdit = outer;
+            }
+        }
+
+        /// <summary>
+        /// Renames the node's folder and the node; false when the node cannot be renamed. A rename made outside a
+        /// label edit (the folders' mass rename) goes through the tree's label-edit handlers as an edit does, so what
+        /// follows the node's name (its stored data, the history, the address bar) follows it; a node that no handler
+        /// renames is renamed here.
+        /// </summary>
         public bool RenameNode(ShellTreeNode node, string name)
         {
             if (node == null || !node.CanRename)
             {
                 return false;
             }
-            // The node's folder records the rename itself; NodesChanged carries no rename (its handlers take none).
-            return node.Rename(name);
+            if (_inLabelEdit)
+            {
+                _renamedInEdit = true;
+                // The node's folder records the rename itself; NodesChanged carries no rename (its handlers take none).
+                return node.Rename(name);
+            }
+            var edit = new NodeLabelEditEventArgs(node, name);
+            _renamedInEdit = false;
+            OnAfterLabelEdit(edit);
+            return !edit.CancelEdit && (_renamedInEdit || node.Rename(name));
         }
 
         /// <summary>The node whose tree path (<see cref="TreeNode.FullPath"/>) is <paramref name="fullPath"/>, among the loaded nodes.</summary>
