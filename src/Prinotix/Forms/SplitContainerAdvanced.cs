@@ -36,6 +36,7 @@ namespace Prinotix.Forms
         private bool _mouseOverSplitter;
         private HorizontalAlignment _textAlign = HorizontalAlignment.Center;
         private Point _mouseDown;
+        private bool _dragged;
 
         public SplitContainerAdvanced()
         {
@@ -59,7 +60,8 @@ namespace Prinotix.Forms
         public FlatStyle FlatStyle { get; set; } = FlatStyle.Standard;
 
         /// <summary>
-        /// The splitter distance restored when a closed panel opens again.
+        /// The size the closable panel opens to again: Panel1's width or height (the splitter distance) with
+        /// SplitStyle.MaxBounds, else Panel2's, counted from the far edge.
         /// </summary>
         [DefaultValue(0)]
         public int DefaultDistance { get; set; }
@@ -103,8 +105,13 @@ namespace Prinotix.Forms
         [Browsable(false)]
         public bool Panel1Closed => Panel1Collapsed;
 
+        /// <summary>Panel2 is closed when it is collapsed or the splitter stands at its edge (a panel of a pixel shows nothing).</summary>
         [Browsable(false)]
-        public bool Panel2Closed => Panel2Collapsed;
+        public bool Panel2Closed => Panel2Collapsed || SplitterDistance >= Panel2Edge - 1;
+
+        private int Panel2Edge => SplitSize - SplitterWidth - Panel2MinSize;
+
+        private int SplitSize => Orientation == Orientation.Vertical ? Width : Height;
 
         /// <summary>
         /// Opens or closes Panel1; an open panel gets the distance given, which is kept as
@@ -130,11 +137,19 @@ namespace Prinotix.Forms
                 if (!Panel1Collapsed && DefaultDistance > 0)
                     SetDistance(DefaultDistance);
             }
+            else if (Panel2Closed)
+            {
+                Panel2Collapsed = false;
+                if (DefaultDistance > 0)
+                    SetDistance(SplitSize - DefaultDistance);
+            }
             else
             {
-                Panel2Collapsed = !Panel2Collapsed;
-                if (!Panel2Collapsed && DefaultDistance > 0)
-                    SetDistance(DefaultDistance);
+                // Panel2 closes by moving the splitter to its edge: a collapsed panel would take the splitter, and the
+                // button that opens it again, out of sight.
+                if (DefaultDistance <= 0)
+                    DefaultDistance = SplitSize - SplitterDistance;
+                SplitterDistance = Panel2Edge;
             }
         }
 
@@ -151,6 +166,7 @@ namespace Prinotix.Forms
 
         private void Splitter_Moving(object sender, SplitterCancelEventArgs e)
         {
+            _dragged = true;
             if (SplitterMaximumDistance > 0)
             {
                 if (Orientation == Orientation.Vertical && e.SplitX > SplitterMaximumDistance)
@@ -162,8 +178,10 @@ namespace Prinotix.Forms
 
         private void Splitter_Moved(object sender, SplitterEventArgs e)
         {
-            if (!Panel1Collapsed && !Panel2Collapsed)
-                DefaultDistance = SplitterDistance;
+            // Only a drag of the user's sets the distance kept; the layout's moves leave it.
+            if (_dragged && !Panel1Collapsed && !Panel2Closed)
+                DefaultDistance = ButtonsStyle == SplitStyle.MaxBounds ? SplitterDistance : SplitSize - SplitterDistance;
+            _dragged = false;
             Invalidate();
         }
 
