@@ -628,18 +628,18 @@ namespace Prinotix.Manager
                 base.BeginInvoke(new Action(() => { this.Refresh(); }));
                 this.Update();
             }
+        }
 
-            // Shows the add-folder link when the tree has no nodes, or for SME with at most one
-            // node.
-            bool ShowAddFoderButton(TreeviewAsset treeview)
+        // Shows the add-folder link when the tree has no nodes, or for SME with at most one
+        // node.
+        private static bool ShowAddFoderButton(TreeviewAsset treeview)
+        {
+            if (treeview.Nodes.Count == 0)
             {
-                if (treeview.Nodes.Count == 0)
-                {
-                    return true;
-                }
-
-                return treeview.Type == AssetCategory.MaterialEditorLibrary && treeview.Nodes.Count <= 1;
+                return true;
             }
+
+            return treeview.Type == AssetCategory.MaterialEditorLibrary && treeview.Nodes.Count <= 1;
         }
 
         private void AddNewFolderButton(TreeviewAsset treeCurrent, bool showAddFoderButton)
@@ -668,6 +668,7 @@ namespace Prinotix.Manager
             {
                 var newNodeButton = new global::Prinotix.Forms.Label()
                 {
+                    Name = "addNewFolderForCategoryButton",
                     Text = string.Format(Localization.Properties.Resources.MainForm_AddFolderWithTypeFormat, treeCurrent.Type.GetLocalizedDescription()),
                     AutoSize = true,
                     Underline = true,
@@ -716,6 +717,7 @@ namespace Prinotix.Manager
                 {
                     return;
                 }
+                showAddFoderButton = ShowAddFoderButton(treeCurrent);
 
                 foreach (Control control in treeCurrent.Controls)
                 {

@@ -40,7 +40,10 @@ namespace Prinotix.Forms.ShellControls
     /// <summary>Adding, moving and copying nodes by their key (the node's Name, a path or a category).</summary>
     public static class TreeNodeCollectionExtensions
     {
-        /// <summary>Adds the node, unless one with its key is there already; returns the node that stands in the collection.</summary>
+        /// <summary>
+        /// Adds the node, unless one with its key is there already; returns the node that stands in the collection. The
+        /// tree's NodesChanged tells of the new node.
+        /// </summary>
         public static TreeNode AddNode(this TreeNodeCollection nodes, TreeNode node)
         {
             var existing = Find(nodes, node.Name, node);
@@ -49,6 +52,7 @@ namespace Prinotix.Forms.ShellControls
                 return existing;
             }
             nodes.Add(node);
+            (node.TreeView as TreeViewBase)?.RaiseNodesChanged(new NodeCollectionChangedEventArgs(Operation.New, node.Parent, node, null));
             return node;
         }
 
