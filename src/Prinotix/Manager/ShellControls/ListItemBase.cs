@@ -71,6 +71,15 @@ namespace Prinotix.Manager.ShellControls
             }
         }
 
+        /// <summary>Takes the item out of its list for good: out of the folder's items too, so a filter does not show it again.</summary>
+        public override void Remove()
+        {
+            if (ListView is ListViewBase list)
+                list.Items.Remove(new ListViewItem[] { this }, true);
+            else
+                base.Remove();
+        }
+
         /// <summary>The text shown for the item: its text unless an item says otherwise.</summary>
         public virtual string DisplayText
         {
