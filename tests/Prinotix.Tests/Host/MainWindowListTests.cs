@@ -54,6 +54,9 @@ namespace Prinotix.Tests.Host
                 Select(form, "table.max");
                 Key(list, Keys.Delete);
                 Assert.Equal(new[] { "armchair.max" }, Directory.GetFiles(a).Select(Path.GetFileName));
+                // A filter pass (a colour of the status panel clicked) shows the folder's items that it lets through.
+                typeof(MainForm).GetMethod("ApplyFilterColorsBatch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new ListViewItem[0] });
+                Assert.DoesNotContain("table.max", Names(form));
             });
         }
 
@@ -173,6 +176,39 @@ namespace Prinotix.Tests.Host
                 Select(next, "table.max");
                 Key(next.ExplorerFilesList, Keys.Delete);
                 Assert.False(File.Exists(Path.Combine(c, "table.max")));
+            });
+        }
+
+        [Fact]
+        public void Preferences_HidingDeleteFromDrive_SwitchesItsKeysOff()
+        {
+            Window((form, a, b) =>
+            {
+                var user = new Timer { Interval = 200 };
+                user.Tick += (sender, e) =>
+                {
+                    var preferences = Application.OpenForms.OfType<Manager.Forms.PreferencesForm>().FirstOrDefault();
+                    if (preferences == null) return;
+                    user.Stop();
+                    ((CheckBox)Find(preferences, "checkBoxDisableDeleteFromMenu")).Checked = true;
+                    preferences.Close();
+                };
+                user.Start();
+                var menu = Field<Manager.Controls.ManagerContextMenu.CustomizeContextMenu>(form, typeof(MainForm), "customizeContextMenu").Menu;
+                ItemClicked(Find(menu.Items, "preferencesToolStripMenuItem"));
+                user.Dispose();
+
+                var keys = CommandManager.Shortcuts.Where(shortcut => shortcut.Name == nameof(CommandNames.DeleteFromDrive) || shortcut.Name == nameof(CommandNames.DeleteNode)).ToArray();
+                // The other tests keep the Delete key.
+                form.PluginContext.Config.FormSettings.DisableDeleteFromMenu = false;
+                foreach (var shortcut in keys)
+                {
+                    var allowed = shortcut;
+                    allowed.Enabled = true;
+                    CommandManager.UpdateShortcut(allowed);
+                }
+                Assert.NotEmpty(keys);
+                Assert.DoesNotContain(keys, shortcut => shortcut.Enabled);
             });
         }
 

@@ -134,7 +134,7 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void RenameWithAFolderAndACatalogSelected_OpensTheMassRename_WhichRenamesBoth()
+        public void RenameWithAFolderAndACatalogSelected_OpensTheMassRename_WhichRenamesBoth_AndWhatFollowsTheirNames()
         {
             Ui.Run(() =>
             {
@@ -142,6 +142,8 @@ namespace Prinotix.Tests.Host
                 var tree = MainWindow.Textures(form);
                 var dir = Folder("mass");
                 var folder = (ShellTreeNode)MainWindow.Drop(tree, dir);
+                // The folder's stored setting: it shows the files of its subfolders.
+                ((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["buttonSubdirectories"].PerformClick();
                 var catalog = NewCatalog(tree);
                 Edit(tree, catalog, "Crate");
 
@@ -179,11 +181,13 @@ namespace Prinotix.Tests.Host
                 Assert.True(Directory.Exists(renamed));
                 Assert.Equal(renamed, folder.Name);
                 Assert.Equal("Crate2", catalog.Text);
+                Assert.True(form.TreeNodesData.GetFlagAndUpdateNode((FolderBase)folder).FilesInSubDirs);
+                Assert.Equal(renamed, form.ExplorerNavigationPanel.AddressComboBox.Text);
             });
         }
 
         [Fact]
-        public void AnEmptyTreesAddFolderLink_OpensTheFolderDialogOfTheAddFolderCommand()
+        public void AnEmptyTreesAddFolderLink_OpensTheFolderDialogOfTheAddFolderCommand_AndGoesWhenAFolderIsAdded()
         {
             Ui.Run(() =>
             {
@@ -209,6 +213,29 @@ namespace Prinotix.Tests.Host
                 answer.Dispose();
 
                 Assert.Equal("Browse For Folder", dialog);
+                MainWindow.Drop(form.CurrentTreeView, Folder("link"));
+                Assert.False(link.Visible);
+            });
+        }
+
+        [Fact]
+        public void ClickingTheCategoriesTitle_OpensOrClosesTheirTree_AndTheTitleStays()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var split = (SplitContainerAdvanced)MainWindow.Textures(form).Parent.Parent;
+                var heights = Enumerable.Range(0, 2).Select(click =>
+                {
+                    var title = split.SplitterRectangle;
+                    var at = new MouseEventArgs(MouseButtons.Left, 1, title.X + title.Width / 2, title.Y + title.Height / 2, 0);
+                    Ui.Raise(split, "OnMouseDown", at);
+                    Ui.Raise(split, "OnMouseUp", at);
+                    Assert.False(split.Panel2Collapsed);
+                    return split.Panel2.Height;
+                }).ToArray();
+
+                Assert.True(heights.Max() > 100 && heights.Min() <= 1);
             });
         }
 
