@@ -57,11 +57,32 @@ public sealed partial class MainForm
     /// <summary>The status panel, which counts the list's items after a filter pass.</summary>
     private StatusData StatusImageCountPanel => StatusDataPanel;
 
-    /// <summary>A search over the subfolders of the shown folder adds what it finds as a search does.</summary>
-    private void DisplaySubdirectories_FoundItemsHandler(object sender, AddItemsEventArgs e) => explorerSearchClass_FoundItemsHandler(sender, e);
+    /// <summary>
+    /// A search over the subfolders of the shown folder adds the files it finds to the folder's own, which the list
+    /// keeps showing (a search's results would take their place, and its folder the address box's).
+    /// </summary>
+    private void DisplaySubdirectories_FoundItemsHandler(object sender, AddItemsEventArgs e)
+    {
+        var searchClass = (SearchTree)sender;
+        this.InvokeIfNeeded(() =>
+        {
+            if (IsClosing || searchClass.Cancelled || _searchId != searchClass.SearchId || ExplorerFilesList != CurrentList)
+                return;
+            var shown = new HashSet<string>(ExplorerFilesList.GetAllItems(false).Select(item => item.Name), StringComparer.OrdinalIgnoreCase);
+            foreach (var item in e.FoundItems.Where(found => !shown.Contains((found as ListItemBase)?.Name ?? (found as string) ?? (found is IO.WinApi.FileFindData data ? data.Path : null))))
+                ProcessItem(item);
+            StartThumbnailsForListItems();
+        });
+    }
 
-    /// <summary>The search over the subfolders ends as a search ends.</summary>
-    private void FinishDisplaySubdirs(object sender, AddItemsEventArgs e) => ExplorerSearchClass_Completed(sender, e);
+    /// <summary>The search over the subfolders ends: what it found last joins the list, which is no longer busy.</summary>
+    private void FinishDisplaySubdirs(object sender, AddItemsEventArgs e)
+    {
+        DisplaySubdirectories_FoundItemsHandler(sender, e);
+        _isSearchProcessing = false;
+        UnfreezeListForSearch();
+        StatusDataPanel.StopProgress();
+    }
 
     /// <summary>The kind of asset the results are shown as: what the search found, else what it looked for.</summary>
     private static AssetCategory GetViewAssetType(AddItemsEventArgs e, SearchTree searchClass) =>
