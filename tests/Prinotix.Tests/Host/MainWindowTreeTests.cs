@@ -89,7 +89,7 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void ShowFilesInSubfolders_ListsASubfoldersFile_AndIsKeptForTheNextStart()
+        public void ShowFilesInSubfolders_ListsASubfoldersFile_WithTheFoldersOwn_AndIsKeptForTheNextStart()
         {
             Ui.Run(() =>
             {
@@ -110,7 +110,9 @@ namespace Prinotix.Tests.Host
                     var tree = MainWindow.Textures(form);
                     tree.SelectedNode = tree.Nodes.Find(dir, false).Single();
                     Ui.Pump(20000, () => Names(form).Contains("grass.png"));
-                    Assert.Contains("grass.png", Names(form));
+                    Ui.Pump(1000);
+                    Assert.Equal(new[] { "grass.png", "wood.png" }, Names(form).OrderBy(name => name));
+                    Assert.Equal(dir, form.ExplorerNavigationPanel.AddressComboBox.Text);
                 }
             });
         }
