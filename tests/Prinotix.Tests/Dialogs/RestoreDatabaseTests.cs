@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Prinotix.Manager;
 using Prinotix.Manager.Forms;
@@ -14,6 +17,43 @@ namespace Prinotix.Tests.Dialogs
 {
     public class RestoreDatabaseTests
     {
+        [DllImport("libX11")] private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
+        [DllImport("libX11")] private static extern int XSync(IntPtr display, bool discard);
+
+        [Fact]
+        public void UpdateWindowCloses_WhileTheRestoreDialogIsTheActiveWindow()
+        {
+            // The "Updating database" window of a catalogue update that the modal restore form started.
+            Manager.Controls.DatabaseUpdateProgress.Initialize("Updating");
+            var service = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(VelroRen.Core.Services.MySqlService));
+            void Raise(string name) => ((EventHandler)typeof(VelroRen.Core.Services.Updater)
+                .GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Invoke(service, EventArgs.Empty);
+            Form Progress() => Application.OpenForms.OfType<Manager.Controls.ProgressBarForm>().FirstOrDefault(form => form.Visible);
+            Form left = null;
+            Ui.Run(() =>
+            {
+                using var restore = new Form();
+                restore.Shown += (sender, e) =>
+                {
+                    Raise(nameof(VelroRen.Core.Services.Updater.BeginUpdateDatabase));
+                    Ui.Pump(5000, () => Progress() != null);
+                    // The restore form keeps the input focus (the active window where no window manager says otherwise).
+                    var display = (IntPtr)typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")
+                        .GetField("DisplayHandle", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    XSetInputFocus(display, restore.Handle, 2, IntPtr.Zero);
+                    XSync(display, false);
+                    Ui.Pump(500);
+                    Raise(nameof(VelroRen.Core.Services.Updater.EndUpdateDatabase));
+                    Ui.Pump(5000, () => Progress() == null);
+                    left = Progress();
+                    restore.DialogResult = DialogResult.Cancel;
+                };
+                restore.ShowDialog();
+            });
+            left?.Invoke(new Action(() => left.DialogResult = DialogResult.Cancel));
+            Assert.Null(left);
+        }
+
         [Fact]
         public void MariaDbCatalogueIsRestoredWholeFromItsBackup()
         {

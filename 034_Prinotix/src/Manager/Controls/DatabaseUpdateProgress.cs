@@ -75,7 +75,9 @@ namespace Prinotix.Manager.Controls
                     lock (_lock) close = _closeRequested;
                     if (close)
                     {
-                        try { form.Close(); } catch { }
+                        // A result ends the modal window where Close does not: Mono refuses to close it while
+                        // another modal window (the restore form that started the update) is the active one.
+                        try { form.DialogResult = DialogResult.Cancel; } catch { }
                     }
                 };
 
@@ -116,7 +118,7 @@ namespace Prinotix.Manager.Controls
                     {
                         form.BeginInvoke(new Action(() =>
                         {
-                            try { form.Close(); } catch { }
+                            try { form.DialogResult = DialogResult.Cancel; } catch { }
                         }));
                     }
                 }
