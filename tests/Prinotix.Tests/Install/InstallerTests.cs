@@ -19,7 +19,8 @@ namespace Prinotix.Tests
     /// </summary>
     public class InstallerTests
     {
-        private static readonly int Year = new Random().Next(2016, 2026);
+        // Not 2024: the host example links that plug-in folder to its build; an install would copy into it and the test remove the link.
+        private static readonly int Year = new Random().Next(2016, 2024);
 
         private static int RunMain(params string[] args)
         {
