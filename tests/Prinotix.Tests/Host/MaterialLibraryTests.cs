@@ -262,19 +262,7 @@ namespace Prinotix.Tests.Host
             Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == node);
         }
 
-        /// <summary>The item is selected; the window's panels have taken the selection when the list reports it complete.</summary>
-        private static void Select(MainForm form, string name)
-        {
-            var list = form.ExplorerFilesList;
-            var completed = false;
-            EventHandler handler = (sender, e) => completed = true;
-            list.ItemsSelectionCompleted += handler;
-            list.SelectedIndices.Clear();
-            list.Items.Cast<ListViewItem>().Single(item => item.Text == name).Selected = true;
-            Ui.Pump(10000, () => completed);
-            list.ItemsSelectionCompleted -= handler;
-            Ui.Pump(100);
-        }
+        private static void Select(MainForm form, string name) => MainWindowFileTests.Select(form, name);
 
         /// <summary>The control's menu is opened with the mouse on the node (for a tree) and its item is clicked.</summary>
         private static void Click(Control control, string item, TreeNode node = null)
