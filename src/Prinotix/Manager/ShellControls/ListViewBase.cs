@@ -789,7 +789,11 @@ namespace Prinotix.Manager.ShellControls
 
         internal void OnCacheStart()
         {
-            CacheStart?.Invoke(this, EventArgs.Empty);
+            // The previews' loading starts on a worker thread; the handlers update the window's status bar.
+            if (InvokeRequired)
+                BeginInvokeIfCreated(OnCacheStart);
+            else
+                CacheStart?.Invoke(this, EventArgs.Empty);
         }
 
         internal void OnCacheComplete()
