@@ -53,10 +53,17 @@ namespace Prinotix.Tests.Host
                 var dir = Assets("browse");
                 using var form = MainWindow.Open();
                 var tree = MainWindow.Textures(form);
+                var list = form.ExplorerFilesList;
+                // The window's handler shows the loading in the status bar, which only the window's thread may touch.
+                var cacheStarts = new System.Collections.Generic.List<System.Threading.Thread>();
+                list.CacheStart += (sender, e) => cacheStarts.Add(System.Threading.Thread.CurrentThread);
 
                 var node = MainWindow.Drop(tree, dir);
-                var list = form.ExplorerFilesList;
                 Ui.Pump(20000, () => list.Items.Count == 2 && list.Items.Cast<ListItemBase>().All(item => item.HasRealThumbnail));
+                // The items' catalogue data loads after the list's own previews, and loads the previews it keeps.
+                Ui.Pump(5000, () => cacheStarts.Count > 1);
+                Assert.True(cacheStarts.Count > 1, "the catalogue data did not load the previews");
+                Assert.All(cacheStarts, thread => Assert.Same(System.Threading.Thread.CurrentThread, thread));
 
                 Assert.Same(node, tree.SelectedNode);
                 Assert.Equal(dir, list.CurrentNode.NodeShell.ParsingName);
