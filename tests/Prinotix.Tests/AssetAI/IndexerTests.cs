@@ -55,7 +55,10 @@ namespace Prinotix.Tests.AssetAI
 
                 // The indexer opens its query pipe beside the command pipe, on a thread of its own.
                 Indexer.Until(AssetAIQuery.IsServiceRunning, "the indexer does not answer queries");
-                var text = AssetAIQuery.QueryTextSearch("red chair", "en", "en");
+                // Under Mono the probe's connection may still be closing on the indexer's side: a query then meets a
+                // broken pipe (no answer) until the pipe listens again.
+                AssetAIQuery.TextQueryResult text = null;
+                Indexer.Until(() => (text = AssetAIQuery.QueryTextSearch("red chair", "en", "en")) != null, "the query pipe does not answer");
                 Assert.True(text.Success, text.Error);
                 Assert.Equal(8, text.Embedding.Length);
                 var image = AssetAIQuery.QueryAnalyzeImages(new[] { System.IO.Path.Combine(indexer.Assets, "furniture", "red_chair.png") }).Single();
