@@ -335,10 +335,10 @@ namespace Prinotix.AssetAI
             }
         }
 
-        /// <summary>Whether a file is analysed as this asset type: models and their previews, material libraries, images.</summary>
+        /// <summary>Whether a file is analysed as this asset type: models and their previews, material libraries, images that exist.</summary>
         internal static bool FilterItem(DbCategory assetType, string file)
         {
-            if (string.IsNullOrWhiteSpace(file) || IsDirectoryExcluded(Path.GetDirectoryName(file)))
+            if (string.IsNullOrWhiteSpace(file) || !File.Exists(file) || IsDirectoryExcluded(Path.GetDirectoryName(file)))
                 return false;
             string extension = Path.GetExtension(file);
             if (assetType.HasFlag(DbCategory.Materials) && extension.Equals(".mat", StringComparison.OrdinalIgnoreCase))

@@ -81,9 +81,9 @@ namespace Prinotix.Tests.AssetAI
         }
 
         /// <summary>Starts the resident indexer and waits until its command pipe listens.</summary>
-        public void Start()
+        public void Start(string arguments = "")
         {
-            Process = Process.Start(StartInfo());
+            Process = Process.Start(StartInfo(arguments));
             Process.OutputDataReceived += (s, e) => { };
             Process.BeginOutputReadLine();
             Until(() => File.Exists(Log) && ReadLog().Contains("Waiting for client connection"), "the indexer did not start");

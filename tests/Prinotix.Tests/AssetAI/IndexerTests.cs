@@ -22,7 +22,10 @@ namespace Prinotix.Tests.AssetAI
         {
             using (var indexer = new Indexer("ai-scan"))
             {
-                indexer.Start();
+                // A file list as the plug-in hands it on: its picture and a file that no longer exists.
+                string list = System.IO.Path.Combine(indexer.Home, "files.txt");
+                System.IO.File.WriteAllLines(list, new[] { "red_chair.png", "gone_chair.png" }.Select(f => System.IO.Path.Combine(indexer.Assets, "furniture", f)));
+                indexer.Start($"--filelist \"{list}\"");
                 // The catalogue gets a file's row with its classification before its colours: the
                 // scan is through once the colours are there too.
                 Indexer.Until(() => new[] { "red_chair.png", "lamp.obj", "table.obj" }.All(f => Classification(indexer, f) != 0)
@@ -40,6 +43,8 @@ namespace Prinotix.Tests.AssetAI
                     "JOIN directorydata ON directorydata.ID = directory.DirectoryDataId WHERE filedata.Path LIKE '%/red_chair.png'").Select(r => (string)r[0]));
                 // The model's preview picture beside it was analysed for it.
                 Assert.Single(indexer.Query(Colours + "'%/lamp.obj'"));
+                // The listed file that does not exist gets no row.
+                Assert.Equal(0L, Classification(indexer, "gone_chair.png"));
 
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
                 Assert.True(indexer.Process.WaitForExit(30000), "Exit did not end the indexer");
