@@ -127,6 +127,30 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void SelectingAnIesFile_ShowsTheIesPage_WithTheRendererOfThePluginsBin()
+        {
+            // The renderer's stand-in where the build puts it: in the plug-in's bin folder, which is on the PATH, and
+            // in the bin folder beside the library.
+            var renderer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../build/bin/Debug/bin/IesRender.dll");
+            var plugin = Path.Combine(TestFiles.NewFolder("Prinotix Project Manager 3ds Max"), "bin");
+            foreach (var bin in new[] { plugin, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin") })
+                File.Copy(renderer, Path.Combine(Directory.CreateDirectory(bin).FullName, "IesRender.dll"), true);
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + Path.PathSeparator + plugin);
+            Manager.Thumbnail.IesRender.UpdatePaths();
+            Window((form, a, b) =>
+            {
+                File.WriteAllText(Path.Combine(a, "spot.ies"), "IESNA:LM-63-2002\r\nTILT=NONE\r\n1 1000 1 3 1 1 2 0.1 0.1 0\r\n1 1 10\r\n0 45 90\r\n0\r\n100 80 50\r\n");
+                MainWindow.Drop(MainWindow.Tab(form, Prinotix.Configuration.AssetCategory.IES), a);
+                Go(form, a);
+                // A click focuses the item, which the preview shows.
+                form.ExplorerFilesList.FocusedItem = form.ExplorerFilesList.Items.Cast<ListViewItem>().Single(item => item.Text == "spot.ies");
+                Select(form, "spot.ies");
+
+                Assert.True(Find(form, "IesRenderViewport").Visible);
+            });
+        }
+
+        [Fact]
         public void ManageCategories_TagsTheFileWithTheCheckedCategory()
         {
             Window((form, a, b) =>
