@@ -249,6 +249,14 @@ public sealed partial class MainForm : MainFormBase
         while (parentNode.Parent != null)
             parentNode = parentNode.Parent;
 
+        // The edited node's category takes the new name in the catalogue; a failed rename keeps the old label.
+        if (!treeView.RenameNode((ShellTreeNode)e.Node, e.Label))
+        {
+            e.CancelEdit = true;
+            treeView.LabelEdit = false;
+            return;
+        }
+
         // The edit landed on the filtered copy, so the original node gets the new text and name by
         // hand.
         if (treeView.IsFiltered)
@@ -266,6 +274,7 @@ public sealed partial class MainForm : MainFormBase
         }
 
         TreeNodesData.Rename(renamedNode, parentNode.DbIndex, newPath, path);
+        treeView.LabelEdit = false;
     }
 
     /// <summary>

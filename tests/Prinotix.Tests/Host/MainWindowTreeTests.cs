@@ -61,7 +61,7 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void RenamedFolderAndCatalog_TakeTheirNewNamesOnDiskAndInTheCatalogue()
+        public void RenamedFolderCatalogAndCategory_TakeTheirNewNamesOnDiskAndInTheCatalogue()
         {
             Ui.Run(() =>
             {
@@ -77,6 +77,9 @@ namespace Prinotix.Tests.Host
                     Assert.Equal(renamed, folder.Name);
 
                     Edit(tree, NewCatalog(tree), "Shelf");
+                    var categories = Categories(form);
+                    Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Oak");
+                    Assert.False(categories.LabelEdit);
                 }
 
                 using (var form = MainWindow.Open())
@@ -84,6 +87,7 @@ namespace Prinotix.Tests.Host
                     var tree = MainWindow.Textures(form);
                     Assert.Single(tree.Nodes.Find(renamed, false));
                     Assert.Contains(tree.Nodes.OfType<Catalog>(), catalog => catalog.Text == "Shelf");
+                    Assert.Contains(Categories(form).Nodes.OfType<Favorites>(), category => category.Text == "Oak");
                 }
             });
         }
@@ -257,13 +261,15 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>A new catalog at the top level, through the tree's menu; its label is being edited.</summary>
-        private static Catalog NewCatalog(TreeviewAsset tree)
+        private static Catalog NewCatalog(TreeviewAsset tree, CommandNames name = CommandNames.NewCatalog)
         {
             tree.SelectedNode = null;
             tree.SelectedNodes = new ShellTreeNode[0];
-            Run(tree, CommandNames.NewCatalog);
+            Run(tree, name);
             return tree.Nodes.OfType<Catalog>().Single(catalog => catalog.IsEditing);
         }
+
+        private static TreeviewAsset Categories(MainForm form) => (TreeviewAsset)form.Controls.Find("TexturesFavorites", true).Single();
 
         private static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
