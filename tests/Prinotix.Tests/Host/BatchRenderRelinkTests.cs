@@ -119,13 +119,14 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void Start_RelinksAMissingAssetToTheFileFoundInTheSearchFolders()
+        public void Start_RelinksEachMissingAssetToTheFileFoundInTheSearchFolders()
         {
             Ui.Run(() =>
             {
                 var dir = TestFiles.NewFolder("batch-search");
                 var found = TestFiles.Png(Directory.CreateDirectory(Path.Combine(dir, "textures")).FullName, "stone.png", System.Drawing.Color.Gray);
-                var scene = Scene(TestFiles.NewFolder("batch-search-scene"), "yard.max", Path.Combine(dir, "lost", "stone.png"));
+                var moss = TestFiles.Png(Path.Combine(dir, "textures"), "moss.png", System.Drawing.Color.Green);
+                var scene = MainWindowSceneTests.SceneFile(Path.Combine(TestFiles.NewFolder("batch-search-scene"), "yard.max"), Path.Combine(dir, "lost", "stone.png"), Path.Combine(dir, "lost", "moss.png"));
                 EventHandler<EventArgs> host = (sender, e) =>
                 {
                     if (e is MaxOps.ExecuteMaxScriptEventArgs<string[]> folders)
@@ -148,7 +149,7 @@ namespace Prinotix.Tests.Host
                     MaxOps.MaxScript.ExecuteMaxScript -= host;
                 }
 
-                Assert.Equal(found, MaxStreamData.GetAssetMetadata(scene).Single().FileName);
+                Assert.Equal(new[] { found, moss }, MaxStreamData.GetAssetMetadata(scene).Select(asset => asset.FileName));
             });
         }
 

@@ -128,6 +128,29 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AssetManagerSearchRelink_RelinksEachMissingMapToTheFileFoundInTheSearchFolders()
+        {
+            Window((form, dir, room) =>
+            {
+                var maps = TestFiles.NewFolder("scene-maps");
+                var found = new[] { TestFiles.Png(maps, "stone.png", Color.Gray), TestFiles.Png(maps, "moss.png", Color.Green) };
+                SceneFile(room, Path.Combine(dir, "old", "stone.png"), Path.Combine(dir, "old", "moss.png"));
+                InManager((manager, list) =>
+                {
+                    var collect = ((Manager.Controls.ExternalAssetManagerForm)manager).collectPanel;
+                    collect.GetType().GetMethod("FillSearchGrid", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(collect, new object[] { new System.Collections.Generic.Dictionary<string, bool> { [maps] = true } });
+                    ((CheckBox)manager.Controls.Find("CollectFiles", true)[0]).Checked = false;
+                    ((CheckBox)manager.Controls.Find("SearchRelink", true)[0]).Checked = true;
+                    ((Button)manager.Controls.Find("buttonStartSeacrhRelink", true)[0]).PerformClick();
+                    ((Button)manager.Controls.Find("buttonApply", true)[0]).PerformClick();
+                }, form);
+
+                Assert.Equal(found, MaxStreamData.GetAssetMetadata(room).Select(asset => asset.FileName));
+            });
+        }
+
+        [Fact]
         public void AssetTab_ListsTheHostScenesAssetsAndSendsARenamedLinkToTheHost()
         {
             Window((form, dir, room) =>

@@ -327,7 +327,8 @@ namespace Prinotix.Manager.Finder
                 Level = level;
                 _firstFileOnly = firstFileOnly;
                 RegexPattern = string.Join(" ", patterns).Trim();
-                if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FindList))
+                // A list of names: the asset search's, and the relinks' of their missing assets (020).
+                if ((searchFlag & (Prinotix.Configuration.SearchFlags.FindList | Prinotix.Configuration.SearchFlags.DontPromptForCaching | Prinotix.Configuration.SearchFlags.FileAttributes)) != 0)
                 {
                     FileNames = patterns.Where(name => !string.IsNullOrWhiteSpace(name)).Select(name => Path.GetFileName(name.Trim())).ToList();
                     _namesLeft = new HashSet<string>(FileNames, StringComparer.OrdinalIgnoreCase);
