@@ -511,9 +511,9 @@ public sealed partial class MainForm
             using (var stream = File.OpenRead(output))
             using (var picture = Image.FromStream(stream))
                 item.Thumbnail = new Bitmap(picture);
-            list.CacheThread?.ImageCache.Set(item.Name, item.Thumbnail);
+            list.CacheThread.ImageCache.Set(item.Name, item.Thumbnail);
+            list.CacheThread.ShowThumbnail(item, item.Thumbnail);
             item.HasThumbnail = ThumbFlag.Rendered;
-            item.Invalidate(false);
         }
     }
 

@@ -219,7 +219,9 @@ namespace Prinotix.Tests.Host
                 Assert.True(Sent().IndexOf("holdMaxFile()") < Sent().IndexOf(render) && Sent().IndexOf(render) < Sent().IndexOf("fetchMaxFile quiet:true"));
                 var item = form.ExplorerFilesList.Items.Cast<ListItemBase>().Single(listed => listed.Text == "room.max");
                 Assert.Equal(output, item.ItemData.ThumbFile);
-                var thumbnail = (Bitmap)item.Thumbnail;
+                // What the list draws for the item: its picture in the list's image list.
+                Assert.Equal(item.Name, item.ImageKey);
+                var thumbnail = (Bitmap)form.ExplorerFilesList.LargeImageList.Images[item.ImageKey];
                 Assert.True(thumbnail.GetPixel(thumbnail.Width / 2, thumbnail.Height / 2).R > 200);
             });
         }

@@ -116,7 +116,8 @@ namespace Prinotix.Manager.ShellControls
             _listView.InvokeIfNeeded(() => ShowThumbnail(item, image));
         }
 
-        private void ShowThumbnail(ListItemBase item, Image image)
+        /// <summary>Makes the picture the item's thumbnail and the one the list draws for it.</summary>
+        internal void ShowThumbnail(ListItemBase item, Image image)
         {
             if (_listView.IsDisposed)
             {
