@@ -233,6 +233,7 @@ namespace Prinotix.Manager
       this.treeSettingsPanel.Size = new System.Drawing.Size(300, 33);
       this.treeSettingsPanel.Dock = System.Windows.Forms.DockStyle.Top;
       this.treeSettingsPanel.Visible = false;
+      this.treeSettingsPanel.ViewSettingsVisibleChanged += new System.EventHandler(this.TreeSettingsPanel_VisibleChanged);
       // 
       // checkBoxRelationOR
       // 

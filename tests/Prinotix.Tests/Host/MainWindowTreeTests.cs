@@ -241,6 +241,68 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void TheTreeSettingsGear_OpensThePanelInTheTreesPlace_AndClosesIt_LeavingTheStrip()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var strip = form.Controls.Find("treeSettingsPanel", true).Single();
+                var height = strip.Height;
+                var gear = ((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["buttonSettings"];
+
+                gear.PerformClick();
+                Assert.True(form.Controls.Find("treeViewSettingsPanel", true).Single().Visible && !tree.Visible);
+                gear.PerformClick();
+                Assert.True(tree.Visible);
+                Assert.Equal(height, strip.Height);
+            });
+        }
+
+        [Fact]
+        public void IncludeToCatalog_ListsTheCatalogs_AndPutsTheFolderInTheChosenOne_OrInANewOne_WhileItStaysWhereItWas()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("include");
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = MainWindow.Drop(tree, dir);
+                    Edit(tree, NewCatalog(tree), "Shelf");
+                    Include(tree, folder, entries => entries.Single(entry => entry.Text == "Shelf"));
+                    var timer = new Timer { Interval = 200 };
+                    timer.Tick += (sender, e) => Application.OpenForms.OfType<NameForm>().FirstOrDefault()?.AcceptButton.PerformClick();
+                    timer.Start();
+                    Include(tree, folder, entries => entries.Last());
+                    timer.Dispose();
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    Assert.Single(tree.Nodes.Find(dir, false));
+                    var catalogs = tree.Nodes.OfType<Catalog>().ToList();
+                    Assert.Equal(2, catalogs.Count);
+                    Assert.All(catalogs, catalog => { catalog.Expand(); Assert.Single(catalog.Nodes.Find(dir, false)); });
+                }
+            });
+        }
+
+        /// <summary>The tree's menu, opened on the folder, and the entry of its Include to Catalog submenu that is chosen, clicked.</summary>
+        private static void Include(TreeviewAsset tree, TreeNode folder, System.Func<ToolStripItem[], ToolStripItem> choose)
+        {
+            var at = new Point(folder.Bounds.X + folder.Bounds.Width / 2, folder.Bounds.Y + folder.Bounds.Height / 2);
+            Cursor.Position = tree.PointToScreen(at);
+            Ui.Pump(200, () => Control.MousePosition == tree.PointToScreen(at));
+            tree.ContextMenuStrip.Show(tree, at);
+            var include = (ToolStripMenuItem)tree.ContextMenuStrip.Items["IncludeToCatalog"];
+            choose(include.DropDownItems.OfType<ToolStripMenuItem>().ToArray()).PerformClick();
+            tree.ContextMenuStrip.Close();
+            Ui.Pump(500);
+        }
+
         /// <summary>Runs the command of the tree's menu on the tree, as its item or shortcut does.</summary>
         private static void Run(TreeviewAsset tree, CommandNames name)
         {

@@ -142,6 +142,12 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             }
         }
 
+        protected override void ContextMenuOpening(object sender, CancelEventArgs e)
+        {
+            base.ContextMenuOpening(sender, e);
+            (IncludeToCatalog.Command as Commands.IncludeToCatalog)?.AddSubItems(IncludeToCatalog);
+        }
+
         private UserCustomizeInterface GetCustomInterface()
         {
             // The interface is looked up once and cached. It stays null when the form is not a

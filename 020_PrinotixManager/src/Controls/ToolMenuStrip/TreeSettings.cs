@@ -630,19 +630,19 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         }
 
         /// <summary>
-        /// Height is swapped with the settings panel: its current height is saved on hide and
-        /// restored on show, so the control keeps the size the user gave it with the panel open.
+        /// Height is swapped with the settings panel: the strip's height is saved on show and
+        /// restored on hide, so the strip keeps its size once the panel is closed.
         /// </summary>
         private void TreeViewSettingsPanel_VisibleChanged(object sender, EventArgs e)
         {
             this.Parent?.SuspendLayout();
             if (this.treeViewSettingsPanel.Visible)
             {
-                this.Height = this._defaultHeight;
+                this._defaultHeight = this.Height;
             }
             else
             {
-                this._defaultHeight = this.Height;
+                this.Height = this._defaultHeight;
             }
 
             this.buttonSettings.Checked = this.treeViewSettingsPanel.Visible;

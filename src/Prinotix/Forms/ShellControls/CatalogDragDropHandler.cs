@@ -50,6 +50,8 @@ namespace Prinotix.Forms.ShellControls
             var effect = GetDragDropEffect(dragData);
             if (effect == DragDropEffects.Scroll)
                 return DragDropEffects.None;
+            // The source's preferred effect (Include to Catalog's copy) overrides the computed one.
+            DragDropData.GetPreferredEffect(dragData, ref effect);
 
             OnHandleDrop(this);
             TreeDataBase database = GetDatabase();
