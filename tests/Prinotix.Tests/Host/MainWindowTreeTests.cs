@@ -270,29 +270,31 @@ namespace Prinotix.Tests.Host
                 {
                     var tree = MainWindow.Textures(form);
                     var folder = MainWindow.Drop(tree, dir);
-                    Edit(tree, NewCatalog(tree), "Shelf");
-                    Include(tree, folder, entries => entries.Single(entry => entry.Text == "Shelf"));
-                    var timer = new Timer { Interval = 200 };
+                    Edit(tree, NewCatalog(tree), "Included");
+                    Include(tree, folder, entries => entries.Single(entry => entry.Text == "Included"));
+                    // The new catalog's name dialog is answered with the name it offers.
+                    using var timer = new Timer { Interval = 200 };
                     timer.Tick += (sender, e) => Application.OpenForms.OfType<NameForm>().FirstOrDefault()?.AcceptButton.PerformClick();
                     timer.Start();
                     Include(tree, folder, entries => entries.Last());
-                    timer.Dispose();
                 }
 
                 using (var form = MainWindow.Open())
                 {
                     var tree = MainWindow.Textures(form);
                     Assert.Single(tree.Nodes.Find(dir, false));
-                    var catalogs = tree.Nodes.OfType<Catalog>().ToList();
-                    Assert.Equal(2, catalogs.Count);
-                    Assert.All(catalogs, catalog => { catalog.Expand(); Assert.Single(catalog.Nodes.Find(dir, false)); });
+                    var catalogs = tree.Nodes.OfType<Catalog>().Where(catalog => { catalog.Expand(); return catalog.Nodes.ContainsKey(dir); });
+                    Assert.Equal(2, catalogs.Count());
+                    Assert.Contains(catalogs, catalog => catalog.Text == "Included");
                 }
             });
         }
 
-        /// <summary>The tree's menu, opened on the folder, and the entry of its Include to Catalog submenu that is chosen, clicked.</summary>
+        /// <summary>The tree's menu, opened on the selected folder, and the entry of its Include to Catalog submenu that is chosen, clicked.</summary>
         private static void Include(TreeviewAsset tree, TreeNode folder, System.Func<ToolStripItem[], ToolStripItem> choose)
         {
+            folder.TreeView.SelectedNode = folder;
+            folder.EnsureVisible();
             var at = new Point(folder.Bounds.X + folder.Bounds.Width / 2, folder.Bounds.Y + folder.Bounds.Height / 2);
             Cursor.Position = tree.PointToScreen(at);
             Ui.Pump(200, () => Control.MousePosition == tree.PointToScreen(at));
