@@ -294,6 +294,37 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void ASubfolderDraggedOntoACatalog_JoinsIt_AndStaysUnderItsFolder()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("drag-sub");
+                var sub = Path.Combine(dir, "sub");
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = MainWindow.Drop(tree, dir);
+                    var catalog = NewCatalog(tree);
+                    Edit(tree, catalog, "Dragged");
+                    folder.Expand();
+                    // The tree's own drag: its nodes in a DragData, dropped on the catalog without Ctrl.
+                    DragDropHandler.GetDragDropHandler(tree, catalog).HandleDrop(new DataObject(new DragData(folder.Nodes.Cast<ShellTreeNode>())));
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = tree.Nodes.Find(dir, false).Single();
+                    folder.Expand();
+                    Assert.True(folder.Nodes.ContainsKey(sub));
+                    var catalog = tree.Nodes.OfType<Catalog>().Single(node => node.Text == "Dragged");
+                    catalog.Expand();
+                    Assert.True(catalog.Nodes.ContainsKey(sub));
+                }
+            });
+        }
+
         /// <summary>The tree's menu, opened on the selected folder, and the entry of its Include to Catalog submenu that is chosen, clicked.</summary>
         private static void Include(TreeviewAsset tree, TreeNode folder, System.Func<ToolStripItem[], ToolStripItem> choose)
         {

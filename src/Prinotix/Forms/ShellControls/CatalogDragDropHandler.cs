@@ -75,8 +75,9 @@ namespace Prinotix.Forms.ShellControls
                 if (!database.AddNode(folder, false).HasValue)
                     folder.Remove();
             }
-            // A moved folder leaves its old place in the tree and in the database.
-            foreach (var node in moved.Where(node => node.TreeView != null))
+            // A moved folder leaves its old place in the tree and in the database; one under a system folder has no row
+            // of its own and is copied, never moved (as TreeDragDropHandler does).
+            foreach (var node in moved.Where(node => node.TreeView != null && !(node.Parent is ISystemFolder)))
             {
                 database.RemoveNode(node);
                 node.Remove();
