@@ -234,6 +234,7 @@ namespace Prinotix.Manager
       this.treeSettingsPanel.Dock = System.Windows.Forms.DockStyle.Top;
       this.treeSettingsPanel.Visible = false;
       this.treeSettingsPanel.ViewSettingsVisibleChanged += new System.EventHandler(this.TreeSettingsPanel_VisibleChanged);
+      this.treeSettingsPanel.AssignColorClick += new System.EventHandler<Prinotix.Manager.Controls.ToolMenuStrip.AssignColorEventArgs>(this.TreeSettingsPanel_AssignColorClick);
       // 
       // checkBoxRelationOR
       // 

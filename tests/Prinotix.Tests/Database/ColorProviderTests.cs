@@ -22,7 +22,8 @@ namespace Prinotix.Tests.Database
             var folder = Path.Combine(Path.GetTempPath(), "assets", "furniture");
 
             Assert.True(colors.Add(new NodeColorDataDto { Path = folder, DbIndex = 7, ColorIndex = 3, AreFilesInSubDirs = true, TreeType = AssetCategory.Models }));
-            Assert.True(colors.Add(new NodeColorDataDto { Path = Path.Combine(folder, "chairs"), DbIndex = 7, ColorIndex = 5, TreeType = AssetCategory.Models }));
+            // A subfolder's path is joined with the trees' separator, a backslash.
+            Assert.True(colors.Add(new NodeColorDataDto { Path = folder + "\\chairs", DbIndex = 7, ColorIndex = 5, TreeType = AssetCategory.Models }));
 
             var tag = colors.GetByPath(folder + Path.DirectorySeparatorChar, 7);
             Assert.Equal(3, tag.ColorIndex);

@@ -8,6 +8,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager;
 using Prinotix.Manager.Commands;
+using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Tests.Browser;
@@ -265,6 +266,45 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AColourPickedInTheStripsPalette_ColoursTheSelectedSubfolder_AndIsKeptForTheNextStart_TillItsReset()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("colour");
+                var blue = NodeColorsPanel.GetPaletteDictionary().Single(color => color.Name == "Blue").Color.ToArgb();
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var sub = Sub(MainWindow.Drop(tree, dir));
+                    tree.SelectedNode = sub;
+                    var palette = Palette(form);
+                    // Opening the palette picks nothing; a click on Blue (second row, second cell) colours the folder's image.
+                    Assert.Equal(0, sub.ColorIndex);
+                    var grid = palette.Controls.OfType<ColorGridControl>().Single().Controls.OfType<System.Windows.Forms.DataGridView>().Single();
+                    var cell = grid.GetCellDisplayRectangle(1, 1, false);
+                    Assert.True(grid.ClientRectangle.Contains(cell));
+                    Click(grid, cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
+                    palette.ButtonClose.PerformClick();
+                    Assert.Equal(blue, sub.ColorIndex);
+                    Assert.NotNull(typeof(TreeviewAsset).GetMethod("GetNodeImage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { sub }));
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var sub = Sub(tree.Nodes.Find(dir, false).Single());
+                    // The subfolder is drawn in its colour as soon as its folder is opened.
+                    Assert.Equal(blue, sub.ColorIndex);
+                    tree.SelectedNode = sub;
+                    var palette = Palette(form);
+                    Click(palette.Controls.OfType<LinkLabel>().Single(link => link.Text == Prinotix.Manager.Localization.Properties.Resources.NodeColorsPanel_ResetToDefaultColor), 3, 5);
+                    palette.ButtonClose.PerformClick();
+                    Assert.Equal(0, sub.ColorIndex);
+                }
+            });
+        }
+
+        [Fact]
         public void IncludeToCatalog_ListsTheCatalogs_AndPutsTheFolderInTheChosenOne_OrInANewOne_WhileItStaysWhereItWas()
         {
             Ui.Run(() =>
@@ -292,6 +332,30 @@ namespace Prinotix.Tests.Host
                     Assert.Contains(catalogs, catalog => catalog.Text == "Included");
                 }
             });
+        }
+
+        /// <summary>The folder's subfolder, shown.</summary>
+        private static ShellTreeNode Sub(TreeNode folder)
+        {
+            folder.Expand();
+            return folder.Nodes.Cast<ShellTreeNode>().Single();
+        }
+
+        /// <summary>The colour palette of the strip above the tree, opened on the selected folder.</summary>
+        private static NodeColorsPanel Palette(MainForm form)
+        {
+            var button = (ToolStripDropDownButton)((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["stripButtonTreenodesColorPalette"];
+            button.ShowDropDown();
+            Ui.Pump(500);
+            return button.DropDown.Items.OfType<ToolStripControlHost>().Select(host => host.Control).OfType<NodeColorsPanel>().Single();
+        }
+
+        /// <summary>A left click at the point of the control.</summary>
+        private static void Click(Control control, int x, int y)
+        {
+            var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            Ui.Raise(control, "OnMouseDown", at);
+            Ui.Raise(control, "OnMouseUp", at);
         }
 
         /// <summary>The tree's menu, opened on the selected folder, and the entry of its Include to Catalog submenu that is chosen, clicked.</summary>

@@ -38,10 +38,12 @@ public sealed class NodeColorsPanel : UserControl
         Controls.Add(_edit);
         Controls.Add(comboBoxIcons);
         Controls.Add(header);
-        MaximumSize = new Size(260, 320);
+        // A fixed size: a menu that sizes its items to their preferred size (Mono's) keeps the whole palette.
+        MinimumSize = MaximumSize = new Size(260, 320);
         Size = MaximumSize;
 
-        _grid.SelectedCellChanged += (sender, e) =>
+        // Only a click picks: the grid also makes its first colour current when it is filled or shown.
+        ((System.Windows.Forms.DataGridView)_grid.Controls[0]).CellClick += (sender, e) =>
         {
             Color? color = _grid.GetColor();
             if (color.HasValue && _node != null)

@@ -80,6 +80,8 @@ namespace Prinotix.Forms.ShellControls
                 ImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
             }
             CreateImagelist();
+            // A node without an image of its own shows the list's first one, as Windows' tree does (Mono's shows none).
+            ImageIndex = 0;
         }
 
         /// <summary>Puts the shell icons of a closed and an open folder and of a drive into the image list.</summary>
@@ -122,7 +124,7 @@ namespace Prinotix.Forms.ShellControls
             }
         }
 
-        /// <summary>The picture drawn beside a node: its image from the image list.</summary>
+        /// <summary>The picture drawn beside a node: its image from the image list, or the tree's when it has none.</summary>
         protected virtual Image GetNodeImage(TreeNode node)
         {
             if (ImageList == null || node == null)
@@ -130,7 +132,11 @@ namespace Prinotix.Forms.ShellControls
                 return null;
             }
             var key = node.IsSelected && !string.IsNullOrEmpty(node.SelectedImageKey) ? node.SelectedImageKey : node.ImageKey;
-            return string.IsNullOrEmpty(key) || !ImageList.Images.ContainsKey(key) ? null : ImageList.Images[key];
+            if (string.IsNullOrEmpty(key))
+            {
+                return ImageIndex >= 0 && ImageIndex < ImageList.Images.Count ? ImageList.Images[ImageIndex] : null;
+            }
+            return ImageList.Images.ContainsKey(key) ? ImageList.Images[key] : null;
         }
 
         /// <summary>Whether a hit test found a node's text or image (not the indent, glyph or empty row).</summary>

@@ -1031,15 +1031,15 @@ namespace Prinotix.Manager.ColorProvider
         }
         /// <summary>
         /// Needs a non-empty string, since the last character is read directly. Callers check for
-        /// blank input first. Both '\' and '/' count as separators; the platform separator is the
-        /// one added.
+        /// blank input first. Both '\' and '/' count as separators; '\', which joins the trees'
+        /// stored paths on every platform, is the one added.
         /// </summary>
         private static string AddLastSeparator(string path)
         {
-            if (path[path.Length - 1] != Path.DirectorySeparatorChar
+            if (path[path.Length - 1] != '\\'
                 && path[path.Length - 1] != '/')
             {
-                return path + Path.DirectorySeparatorChar;
+                return path + '\\';
             }
             return path;
         }
@@ -1049,7 +1049,7 @@ namespace Prinotix.Manager.ColorProvider
         /// </summary>
         private static string RemoveLastSeparator(string path)
         {
-            if (path[path.Length - 1] == Path.DirectorySeparatorChar
+            if (path[path.Length - 1] == '\\'
                 || path[path.Length - 1] == '/')
             {
                 return path.Substring(0, path.Length - 1);
