@@ -42,7 +42,9 @@ namespace Prinotix.Tests.Host
             {
                 var list = form.ExplorerFilesList;
                 Select(form, "chair.max");
-                Key(list, Keys.F2);
+                // F2 again when the editor lost the focus as it opened (Mono's then ends the edit), at most three times.
+                for (var tries = 0; tries < 3 && !list.LabelEdit; tries++)
+                    Key(list, Keys.F2);
                 Assert.True(list.LabelEdit);
                 // Enter ends the edit; Mono's editor keeps it as a line break.
                 var chair = list.Items.Cast<ListViewItem>().Single(item => item.Text == "chair.max");
