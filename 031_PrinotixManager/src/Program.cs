@@ -54,7 +54,9 @@ internal static class Program
 
         var listener = new TcpListener(IPAddress.Loopback, new Random((int)parentHandle).Next(MIN_PORT, 65535));
         listener.Start();
-        new Thread(() => Listen(listener, form, panel)) { IsBackground = true }.Start();
+        // Listen hands each file to the window, so it starts once the window has its handle; a file sent
+        // before that waits in the listener's queue.
+        form.Load += (_, _) => new Thread(() => Listen(listener, form, panel)) { IsBackground = true }.Start();
         Application.Run(form);
         listener.Stop();
     }

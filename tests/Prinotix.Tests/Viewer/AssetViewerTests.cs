@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -107,6 +108,52 @@ namespace Prinotix.Tests.Viewer
                     listener.Stop();
                 }
             });
+        }
+
+        /// <summary>
+        /// The viewer program shows the first file that the main window sends the moment its port answers, before the
+        /// viewer's window exists: the program is held here just before its message loop makes the window (Mono's table
+        /// of window threads is locked while the file is sent).
+        /// </summary>
+        [Fact]
+        public void ViewerProgramShowsAFileSentBeforeItsWindowExists()
+        {
+            Ui.Run(() =>
+            {
+                var file = TestFiles.Png(TestFiles.NewFolder("viewer"), "first.png", Color.Green, 64, 48);
+                Host.BatchRenderRelinkTests.Install();
+                using var main = new MainForm((int)Product.Plugin.ProjectManager_3);
+                var port = new Random((int)main.Handle).Next(4000, 65535);
+                var program = new Thread(() => typeof(AssetViewPanel).Assembly.EntryPoint.Invoke(null, new object[] { new[] { main.Handle.ToString() } })) { IsBackground = true };
+                lock (typeof(Application).GetNestedType("MWFThread", BindingFlags.NonPublic).GetField("threads", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                {
+                    program.Start();
+                    SpinWait.SpinUntil(() => Answers(port), 20000);
+                    using (var picture = new Bitmap(file))
+                        typeof(MainForm).GetMethod("SendImage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { picture, file, AssetViewerShow.ActivateAlways });
+                }
+
+                Form Viewer() => Enumerable.Range(0, Application.OpenForms.Count).Select(i => Application.OpenForms[i])
+                    .FirstOrDefault(form => form.Controls.OfType<AssetViewPanel>().Any(panel => panel.FileName == file));
+                Ui.Pump(20000, () => Viewer() != null);
+                var viewer = Viewer();
+                Assert.NotNull(viewer);
+                viewer.Invoke(new MethodInvoker(viewer.Close));
+                program.Join();
+            });
+        }
+
+        private static bool Answers(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
     }
 }
