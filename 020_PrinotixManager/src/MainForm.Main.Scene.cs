@@ -480,8 +480,7 @@ public sealed partial class MainForm
         int size = ThumbnailSize(e.AssetType == AssetCategory.Materials ? AssetCategory.Materials : e.AssetType == AssetCategory.IES ? AssetCategory.IES : AssetCategory.Models);
         foreach (var item in (e.Items ?? Array.Empty<ListViewItem>()).OfType<MaterialListItem>())
         {
-            _renderMaterial ??= new RenderMaterial();
-            var image = _renderMaterial.Render(item, size);
+            var image = ExplorerPanel.RenderMaterial?.Render(item.MaterialInfo, size);
             if (image != null)
             {
                 item.Thumbnail = image;

@@ -18,7 +18,6 @@ using Prinotix.Thumbnail;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Manager.Shell;
 using Prinotix.Forms.ShellControls;
-using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager;
 
@@ -303,12 +302,9 @@ public sealed partial class MainForm
     {
         if (MaxScript.MaxVersion <= 2012 || !(e.Item?.Item is MaterialListItem item) || item.MaterialInfo == null)
             return;
-        _renderMaterial ??= new RenderMaterial();
-        e.Image = _renderMaterial.Render(item.MaterialInfo, e.Item.RenderSize);
+        e.Image = ExplorerPanel.RenderMaterial?.Render(item.MaterialInfo, e.Item.RenderSize);
         e.ThumbFlag = e.Image == null ? ThumbFlag.Error : ThumbFlag.Rendered;
     }
-
-    private RenderMaterial _renderMaterial;
 
     /// <summary>
     /// Carries out what was chosen in the shell's menu on a tree node (e.Parent is the current

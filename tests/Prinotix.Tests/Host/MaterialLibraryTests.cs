@@ -55,6 +55,36 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void MaterialPreviews_AreRenderedByTheWindowsRendererThatItsCloseDisposes()
+        {
+            Window((form, dir, a, b) =>
+            {
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                var wood = form.ExplorerFilesList.Items.Cast<MaterialListItem>().Single(item => item.Text == "Wood");
+                Image Preview() => Prinotix.MaxOps.MaxScript.OnRenderMaterialPreview(form.ExplorerFilesList, new Thumbnail.InteractiveRender.MaterialData(wood, null));
+                Assert.NotNull(Preview());
+
+                // The window's close disposes its renderer; then nothing renders (a renderer the handlers made of their own was never
+                // disposed, and its waiting thread kept the host example from ending).
+                ((Manager.Controls.ExplorerPanel)typeof(MainForm).GetField("ExplorerPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).RenderMaterial.Dispose();
+                Assert.Null(Preview());
+            });
+        }
+
+        [Fact]
+        public void RenderThumbnails_RendersTheLibraryMaterialsPreview()
+        {
+            Window((form, dir, a, b) =>
+            {
+                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                Select(form, "Wood");
+                ManagedServices.MaxscriptSDK.Executed.Clear();
+                MainWindowFileTests.Click(form, "renderThumbnailToolStripMenuItem");
+                Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.Contains("Rendered: Wood"));
+            });
+        }
+
+        [Fact]
         public void CopyAndCut_PasteMaterialsIntoAnotherLibrary()
         {
             Window((form, dir, a, b) =>
