@@ -34,7 +34,7 @@ using MaxCustomControls;
 using Prinotix.Classes.Extensions;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager
 {

@@ -23,7 +23,7 @@ using Prinotix.Forms.Extensions;
 using Prinotix.Manager.Localization;
 using Prinotix.Classes;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using static Prinotix.Manager.Extensions;
 using SearchFlags = Prinotix.Configuration.SearchFlags;
 

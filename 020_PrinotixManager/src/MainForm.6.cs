@@ -12,7 +12,7 @@ using Prinotix.Manager.Forms;
 using Prinotix.Manager.Localization;
 using Prinotix.Manager.ShellControls;
 using VelroRen.Core.Services;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

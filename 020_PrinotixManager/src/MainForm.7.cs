@@ -22,7 +22,7 @@ using Prinotix.Manager.Thumbnail;
 using VelroRen.Core.Services;
 using MaxCustomControls;
 using Microsoft.VisualBasic;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -19,7 +19,7 @@ using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.Shared;
 using Prinotix.Thumbnail;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -29,7 +29,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.ToolStripStatus;
 using MaxCustomControls;
 using Microsoft.VisualBasic;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Manager.Commands;
 using Prinotix.Thumbnail;
 using Microsoft.VisualBasic.CompilerServices;

@@ -28,7 +28,7 @@ namespace Prinotix.Manager
     using Prinotix.MaxOps;
     using static Prinotix.Product;
     using Prinotix.Settings;
-    using Microsoft.WindowsAPICodePacks.Shell;
+    using Microsoft.WindowsAPICodePack.Shell;
     using DownloadDemo = Prinotix.Manager.Install.DownloadDemo;
 
     public sealed partial class MainForm : MainFormBase

@@ -7,7 +7,7 @@ using Prinotix.IO.Shell;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -363,7 +363,7 @@ namespace Prinotix.Manager
                         {
                             try
                             {
-                                media_image = Microsoft.WindowsAPICodePacks.Shell.ShellObject.FromParsingName(file)
+                                media_image = Microsoft.WindowsAPICodePack.Shell.ShellObject.FromParsingName(file)
                                     .Thumbnail.ExtraLargeBitmap;
                             }
                             catch { }

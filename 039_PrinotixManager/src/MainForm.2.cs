@@ -16,7 +16,7 @@ namespace Prinotix.Manager
     using Prinotix.MaxOps;
     using Prinotix.Proxy;
     using Prinotix.WinApi.Window;
-    using Microsoft.WindowsAPICodePacks.Shell;
+    using Microsoft.WindowsAPICodePack.Shell;
     using System;
     using System.Collections;
     using System.Collections.Generic;

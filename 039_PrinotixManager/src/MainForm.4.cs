@@ -18,7 +18,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.IO;
 using Prinotix.MaxBindings;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.MaxOps;
 using ContextMenuResult = Shell.ContextMenuResult;
 using Point = System.Drawing.Point;

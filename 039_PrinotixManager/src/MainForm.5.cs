@@ -30,7 +30,7 @@ using static Prinotix.Product;
 using Prinotix.Properties;
 using Prinotix.Proxy;
 using Prinotix.Settings;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Point = System.Drawing.Point;
 
 #endregion

@@ -14,7 +14,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Forms.Extensions;
 using Prinotix.Utilities;
 using Prinotix.Forms.VisualStyles;

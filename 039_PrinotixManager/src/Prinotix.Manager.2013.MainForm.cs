@@ -40,7 +40,7 @@ using Prinotix.Renderers;
 using Prinotix.Resources;
 using Prinotix.Thumbnail;
 using ListViewItem = System.Windows.Forms.ListViewItem;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Manager.Forms.ContentPopupers;
 using Prinotix.Forms.Consts;
 using ListView = System.Windows.Forms.ListView;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace Microsoft.WindowsAPICodePacks.Shell
+namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>A folder the shell knows by name.</summary>
     public interface IKnownFolder

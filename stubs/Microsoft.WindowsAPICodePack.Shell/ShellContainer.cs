@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace Microsoft.WindowsAPICodePacks.Shell
+namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>Which children a folder enumeration returns.</summary>
     [Flags]

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 
-namespace Microsoft.WindowsAPICodePacks.Shell
+namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>What kind of shell item an object is.</summary>
     [Flags]

@@ -3,9 +3,9 @@
 using System;
 using System.IO;
 using System.Text;
-using Microsoft.WindowsAPICodePacks.Shell.PropertySystem;
+using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 
-namespace Microsoft.WindowsAPICodePacks.Shell
+namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>The properties of a shell item.</summary>
     public class ShellProperties
@@ -82,7 +82,7 @@ namespace Microsoft.WindowsAPICodePacks.Shell
     }
 }
 
-namespace Microsoft.WindowsAPICodePacks.Shell.PropertySystem
+namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
 {
     /// <summary>One property of a shell item, read when asked.</summary>
     public class ShellProperty<T>

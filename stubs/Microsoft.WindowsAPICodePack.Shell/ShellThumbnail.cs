@@ -6,7 +6,7 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 
-namespace Microsoft.WindowsAPICodePacks.Shell
+namespace Microsoft.WindowsAPICodePack.Shell
 {
     /// <summary>Whether a thumbnail, an icon, or either is wanted.</summary>
     public enum ShellThumbnailFormatOption

@@ -10,7 +10,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using static Prinotix.Manager.Extensions;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using JetBrains.Annotations;
 
 namespace Prinotix.Manager.Commands

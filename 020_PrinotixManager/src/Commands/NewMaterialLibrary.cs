@@ -7,7 +7,7 @@ using Prinotix.IO;
 using Prinotix.IO.Shell;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using XTreeView = Prinotix.Manager.ShellControls.TreeviewAsset;
 
 namespace Prinotix.Manager.Commands

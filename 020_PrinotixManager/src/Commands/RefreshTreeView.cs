@@ -12,7 +12,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Forms.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager.Commands
 {

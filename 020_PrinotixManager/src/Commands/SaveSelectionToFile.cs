@@ -7,7 +7,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Thumbnail;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
 using System.IO;

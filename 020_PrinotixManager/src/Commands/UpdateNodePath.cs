@@ -7,7 +7,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using TreeView = System.Windows.Forms.TreeView;
 
 namespace Prinotix.Manager.Commands;

@@ -14,7 +14,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using NavigateEventArgs = Prinotix.Manager.ShellControls.NavigateEventArgs;
 
 namespace Prinotix.Manager.Controls

@@ -12,7 +12,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.IO;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Resources;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Path = System.IO.Path;
 
 namespace Prinotix.Forms

@@ -15,7 +15,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using static Prinotix.Drawing.Thumbnail;
 using AssetFile = Prinotix.IO.AssetFile;
 using IesRender = Prinotix.Manager.Thumbnail.IesRender;

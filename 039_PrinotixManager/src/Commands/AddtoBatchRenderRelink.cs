@@ -10,7 +10,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Settings;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prop = Prinotix.Manager.CommonProperties;
 
 namespace Prinotix.Manager.Commands

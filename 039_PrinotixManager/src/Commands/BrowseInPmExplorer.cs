@@ -8,7 +8,7 @@ using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.Manager.Forms;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Plugin = Prinotix.Product.Plugin;
 
 namespace Prinotix.Manager.Commands

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.ShellControls;
 using Plugin = Prinotix.Product.Plugin;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prop = Prinotix.Manager.CommonProperties;
 
 namespace Prinotix.Manager.Commands

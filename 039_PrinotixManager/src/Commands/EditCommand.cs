@@ -8,7 +8,7 @@ using Prinotix.MaxOps;
 using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Manager.Assets.Properties;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.ShellControls;
 using B = System.Byte;

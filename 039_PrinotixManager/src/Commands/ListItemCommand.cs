@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Linq;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using B = System.Byte;
 using D = System.Double;
 using F = System.Single;

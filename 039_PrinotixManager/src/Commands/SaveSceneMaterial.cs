@@ -8,7 +8,7 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Plugin = Prinotix.Product.Plugin;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.IO;
 using Prinotix.Manager.Controls;
 

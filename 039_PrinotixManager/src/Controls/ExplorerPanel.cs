@@ -25,7 +25,7 @@ using Prinotix.Forms.VisualStyles;
 using Prinotix.Forms.WinApi;
 using Prinotix.Settings;
 using Prinotix.ShellIcons;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System.Drawing;
 using Prinotix.Resources;
 using Image = System.Drawing.Image;

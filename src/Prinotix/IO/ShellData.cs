@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.IO.WinApi;
 
 namespace Prinotix.IO

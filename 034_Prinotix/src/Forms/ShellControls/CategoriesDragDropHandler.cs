@@ -10,7 +10,7 @@ using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using VelroRen.Core.Types;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 // ReSharper disable PossibleMultipleEnumeration
 namespace Prinotix.Forms.ShellControls

@@ -21,7 +21,7 @@ using Prinotix.Manager.Finder;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 using VelroRen.Core.Helpers;
 using VelroRen.Core.Services;

@@ -152,7 +152,7 @@ namespace Prinotix.Forms.ShellControls
 					}
 
 					TreeNode.Nodes.Add(dropNode);
-					dropNode.SetShell(Microsoft.WindowsAPICodePacks.Shell.ShellObject.FromParsingName(newPath));
+					dropNode.SetShell(Microsoft.WindowsAPICodePack.Shell.ShellObject.FromParsingName(newPath));
 
 					// 移动, 那么更新容器
 					if(dropEffect == DragDropEffects.Move)

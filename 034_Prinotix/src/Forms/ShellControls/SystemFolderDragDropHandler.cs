@@ -20,7 +20,7 @@ using Prinotix.MaxOps;
 using Prinotix.Proxy;
 using Prinotix.Thumbnail;
 
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Forms.ShellControls
 {

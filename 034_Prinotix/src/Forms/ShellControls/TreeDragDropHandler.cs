@@ -12,7 +12,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager.Finder;
 
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Forms.ShellControls;
 

@@ -11,7 +11,7 @@ using Prinotix.MaxBindings.Plugin;
 using Prinotix.MaxOps;
 using Prinotix.IO;
 using Prinotix.Manager.Localization;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager.AssetData
 {

@@ -19,7 +19,7 @@ using Prinotix.IO.Shell;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using NativeMethods = Prinotix.IO.NativeMethods;
 
 namespace Prinotix.Manager.Controls

@@ -8,7 +8,7 @@ using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Proxy;
 using VelroRen.Core.Types;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
 using System.Linq;

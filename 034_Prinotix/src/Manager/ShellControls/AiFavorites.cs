@@ -1,5 +1,5 @@
 using Prinotix.Manager.Localization;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.ComponentModel;
 

@@ -1,4 +1,4 @@
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System.Runtime.Serialization;
 
 namespace Prinotix.Manager.ShellControls

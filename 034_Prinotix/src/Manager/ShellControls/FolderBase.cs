@@ -13,7 +13,7 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Configuration;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager.ShellControls
 {

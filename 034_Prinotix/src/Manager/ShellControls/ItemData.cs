@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Classes.Extensions;
 using Prinotix.Forms;
 using Prinotix.Forms.Extensions;

@@ -9,7 +9,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using VelroRen.Core.Services;
 using VelroRen.Core.Types;
 using MatLIbType = Prinotix.Manager.Extensions.MatLIbType;

@@ -10,7 +10,7 @@ using Prinotix.MaxLayers;
 using Plugin = Prinotix.Product.Plugin;
 using static Prinotix.Manager.Configuration;
 using Prinotix.Manager.Localization;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Maxscript = Prinotix.MaxLayers.Maxscript;
 // ReSharper disable PossibleUnintendedReferenceComparison
 // ReSharper disable once CheckNamespace

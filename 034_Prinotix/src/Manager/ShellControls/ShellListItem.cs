@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using Prinotix.IO;

@@ -1,7 +1,7 @@
 namespace Prinotix.Manager.ShellControls {
     using System;
     using System.Collections.Generic;
-    using Microsoft.WindowsAPICodePacks.Shell;
+    using Microsoft.WindowsAPICodePack.Shell;
     using System.ComponentModel;
     using System.Linq;
     using System.Windows.Forms;

@@ -1,4 +1,4 @@
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.Extensions;
 using Prinotix.Forms;
 using System.Windows.Forms;

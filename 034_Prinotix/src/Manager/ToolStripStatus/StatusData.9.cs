@@ -8,7 +8,7 @@ using Prinotix.Manager.AssetData;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Localization.Properties;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,7 @@ using Prinotix.Forms;
 using Prinotix.Forms.ShellControls;
 using Prinotix.Resources;
 using Prinotix.IO;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 using K = Prinotix.Forms.VisualStyles.ColorTheme;
 

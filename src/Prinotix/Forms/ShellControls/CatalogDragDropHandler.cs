@@ -5,7 +5,7 @@ using Prinotix.Configuration;
 using Prinotix.IO;
 using Prinotix.Manager.Settings;
 using Prinotix.Manager.ShellControls;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Forms.ShellControls
 {

@@ -21,7 +21,7 @@ namespace Prinotix.Forms.ShellControls
         public static bool IsArchive(this ShellTreeNode node) => node?.NodeShell != null && node.NodeShell.IsArchive();
 
         /// <summary>Whether the shell item is an archive file.</summary>
-        public static bool IsArchive(this Microsoft.WindowsAPICodePacks.Shell.ShellObject shell) =>
+        public static bool IsArchive(this Microsoft.WindowsAPICodePack.Shell.ShellObject shell) =>
             shell != null && Prinotix.IO.Shell.ArchiveHelper.IsArchive(shell.ParsingName);
 
         public static IEnumerable<TreeNode> GetAllSubNodes(this TreeNode node)

@@ -115,7 +115,7 @@ namespace Prinotix.IO.Shell
         /// Extracts what the shell item stands for: a whole archive, or a folder inside one (then only
         /// that folder's entries, relative to it).
         /// </summary>
-        public static bool ExtractFilesFromShell(Microsoft.WindowsAPICodePacks.Shell.ShellObject shell, string extractPath, ref int extractedCount,
+        public static bool ExtractFilesFromShell(Microsoft.WindowsAPICodePack.Shell.ShellObject shell, string extractPath, ref int extractedCount,
             ref List<string> extractedFiles, ref ExtractPolicy policy, Action<ExtractionDecision> onExisting)
         {
             string path = NormalizePath(shell?.ParsingName);

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager.ShellControls
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Prinotix.Manager.ShellControls
 {

@@ -14,7 +14,7 @@ using Prinotix.MaxOps;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Manager;
 using Plugin = Prinotix.Product.Plugin;
-using Microsoft.WindowsAPICodePacks.Shell;
+using Microsoft.WindowsAPICodePack.Shell;
 using Prinotix.IO.Shell;
 using Prinotix.Drawing;
 using Prinotix.ImageStorage;
