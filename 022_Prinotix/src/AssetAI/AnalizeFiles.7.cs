@@ -1,4 +1,4 @@
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.Drawing;
 using System.Text.Json;
 using Prinotix.Categories.Parser;

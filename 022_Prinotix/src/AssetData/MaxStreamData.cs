@@ -566,7 +566,7 @@ namespace Prinotix.AssetData
         {
             if (cFile == null || cFile.RootStorage == null)
                 return;
-            var streamDocumentSummaryInformation = GetSummaryInformationStream(cFile.RootStorage, NPOIX.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
+            var streamDocumentSummaryInformation = GetSummaryInformationStream(cFile.RootStorage, NPOI.HPSF.DocumentSummaryInformation.DEFAULT_STREAM_NAME);
             // Without a DocumentSummaryInformation stream, the method returns before it reads the
             // description from SummaryInformation.
             if (streamDocumentSummaryInformation == null)
@@ -669,7 +669,7 @@ namespace Prinotix.AssetData
 
             try
             {
-                var streamSummaryInformation = GetSummaryInformationStream(cFile.RootStorage, NPOIX.HPSF.SummaryInformation.DEFAULT_STREAM_NAME);
+                var streamSummaryInformation = GetSummaryInformationStream(cFile.RootStorage, NPOI.HPSF.SummaryInformation.DEFAULT_STREAM_NAME);
                 if (streamSummaryInformation != null)
                 {
                     try
@@ -677,9 +677,9 @@ namespace Prinotix.AssetData
                         var summaryInformationByte = streamSummaryInformation.GetData();
                         // Only bytes recognised as a property set are parsed. Otherwise
                         // Description is left unchanged.
-                        if (summaryInformationByte != null && summaryInformationByte.Length > 0 && NPOIX.HPSF.PropertySet.IsPropertySetStream(summaryInformationByte, 0, summaryInformationByte.Length))
+                        if (summaryInformationByte != null && summaryInformationByte.Length > 0 && NPOI.HPSF.PropertySet.IsPropertySetStream(summaryInformationByte, 0, summaryInformationByte.Length))
                         {
-                            var sumInfo = new NPOIX.HPSF.SummaryInformation(new NPOIX.HPSF.PropertySet(summaryInformationByte));
+                            var sumInfo = new NPOI.HPSF.SummaryInformation(new NPOI.HPSF.PropertySet(summaryInformationByte));
                             // A missing comment is stored as an empty string, never as null.
                             fileInfo.Description = sumInfo.Comments ?? string.Empty;
                         }
@@ -698,7 +698,7 @@ namespace Prinotix.AssetData
         }
 
         /// <summary>
-        /// Uses <see cref="NPOIX.HPSF.DocumentSummaryInformation"/> and <see cref="System.Text.Encoding"/> to read the value
+        /// Uses <see cref="NPOI.HPSF.DocumentSummaryInformation"/> and <see cref="System.Text.Encoding"/> to read the value
         /// </summary>
         /// <param name="cfstream"></param>
         /// <returns></returns>
@@ -709,9 +709,9 @@ namespace Prinotix.AssetData
                 if (cfstream != null)
                 {
                     var wholeData = GetStreamData(cfstream);
-                    if (wholeData != null && wholeData.Length > 0 && NPOIX.HPSF.PropertySet.IsPropertySetStream(wholeData, 0, wholeData.Length))
+                    if (wholeData != null && wholeData.Length > 0 && NPOI.HPSF.PropertySet.IsPropertySetStream(wholeData, 0, wholeData.Length))
                     {
-                        var docinfo = new NPOIX.HPSF.DocumentSummaryInformation(new NPOIX.HPSF.PropertySet(wholeData));
+                        var docinfo = new NPOI.HPSF.DocumentSummaryInformation(new NPOI.HPSF.PropertySet(wholeData));
                         if (docinfo.Docparts != null && docinfo.Docparts.Length > 0)
                         {
                             string str = System.Text.Encoding.UTF8.GetString(docinfo.Docparts);

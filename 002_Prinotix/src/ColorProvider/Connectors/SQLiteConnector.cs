@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLiteX;
+using System.Data.SQLite;
 using System.IO;
 using Prinotix.Manager.ColorProvider.Models.Enums;
 

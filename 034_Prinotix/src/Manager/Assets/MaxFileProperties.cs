@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using OpenMcdfT;
-using NPOIX.HPSF;
+using NPOI.HPSF;
 using System.Text.RegularExpressions;
 using System.Threading;
 
