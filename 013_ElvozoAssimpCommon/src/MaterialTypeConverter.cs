@@ -12,7 +12,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using System.Windows.Resources;
 
-namespace Elvozo.Assimp.Common
+namespace Ab3d.Assimp.Common
 {
     /// <summary>
     /// TypeConverter that converts string to Material object. <br/>
@@ -230,7 +230,7 @@ namespace Elvozo.Assimp.Common
                                         try
                                         {
                                             // A failure here is swallowed so that the search
-                                            // through assemblies referencing Elvozo.PowerToys
+                                            // through assemblies referencing Ab3d.PowerToys
                                             // still runs.
                                             imageStreamResondeInfo = Application.GetResourceStream(imageUri);
                                         }
@@ -241,7 +241,7 @@ namespace Elvozo.Assimp.Common
                                         // To load the mesh from our assembly, prepend "/PowerToysAssemblyName;Component"
                                         if ((imageStreamResondeInfo == null) && !text.Contains(";component/"))
                                         {
-                                            // Try PowerToys as the owner assembly (that will cover also Elvozo.DXEngine and Elvozo.DXEngine.Wpf - they reference Elvozo.PowerToys )
+                                            // Try PowerToys as the owner assembly (that will cover also Ab3d.DXEngine and Ab3d.DXEngine.Wpf - they reference Ab3d.PowerToys )
                                             try
                                             {
                                                 // The list is built once per AppDomain, on first
@@ -249,7 +249,7 @@ namespace Elvozo.Assimp.Common
                                                 // afterwards are never added.
                                                 if (_allAssemblyNamesThatUsePowerToys == null)
                                                 {
-                                                    IEnumerable<Assembly> loadedPT = AppDomain.CurrentDomain.GetAssemblies().Where((Assembly a) => a.GetReferencedAssemblies().Any((AssemblyName r) => r.Name == "Elvozo.PowerToys"));
+                                                    IEnumerable<Assembly> loadedPT = AppDomain.CurrentDomain.GetAssemblies().Where((Assembly a) => a.GetReferencedAssemblies().Any((AssemblyName r) => r.Name == "Ab3d.PowerToys"));
 
                                                     _allAssemblyNamesThatUsePowerToys = new List<string>();
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
 
-namespace Elvozo.Assimp.Common
+namespace Ab3d.Assimp.Common
 {
     /// <summary>
     /// Holds the polygon as a circular, doubly linked ring of vertices and marks each vertex convex

@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Elvozo.Assimp.Common
+namespace Ab3d.Assimp.Common
 {
     /// <summary>
     /// A node of the PolygonAnalyzer ring. Previous and Next are null until the ring is built, and

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media.Media3D;
 
-namespace Elvozo.Assimp.Common
+namespace Ab3d.Assimp.Common
 {
     /// <summary>
     /// Implementation of an algorithm that creates a list of triangle from the given polygon (List of Points). <br />

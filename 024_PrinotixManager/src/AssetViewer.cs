@@ -1,10 +1,10 @@
-using Elvozo;
-using Elvozo.Animation;
-using Elvozo.Assimp;
-using Elvozo.Cameras;
-using Elvozo.Common.Cameras;
-using Elvozo.Controls;
-using Elvozo.Visuals;
+using Ab3d;
+using Ab3d.Animation;
+using Ab3d.Assimp;
+using Ab3d.Cameras;
+using Ab3d.Common.Cameras;
+using Ab3d.Controls;
+using Ab3d.Visuals;
 using Assimp;
 using Assimp.Unmanaged;
 using System;
@@ -2058,7 +2058,7 @@ namespace Prinotix.Manager
                         currentBoneTransform.OffsetZ),
                     LineThickness = Math.Max(2, (5 - level) * 2),
                     LineColor = System.Windows.Media.Colors.Red,
-                    EndLineCap = Elvozo.Common.Models.LineCap.Round
+                    EndLineCap = Ab3d.Common.Models.LineCap.Round
                 };
 
                 BoneMarkersVisual3D.Children.Add(lineVisual);

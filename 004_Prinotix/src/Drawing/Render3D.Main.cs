@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.ExceptionServices;
-using Elvozo.Assimp;
+using Ab3d.Assimp;
 using Prinotix.Proxy;
 
 namespace Prinotix.Drawing

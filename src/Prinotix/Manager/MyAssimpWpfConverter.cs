@@ -1,4 +1,4 @@
-using Elvozo.Assimp;
+using Ab3d.Assimp;
 
 namespace Prinotix.Manager
 {
