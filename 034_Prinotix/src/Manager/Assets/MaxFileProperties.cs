@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text;
-using OpenMcdfT;
+using OpenMcdf;
 using NPOI.HPSF;
 using System.Text.RegularExpressions;
 using System.Threading;
