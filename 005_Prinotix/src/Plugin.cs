@@ -42,7 +42,6 @@ namespace Prinotix
             [Description("Sweep Profile")]
             SweepProfile  = 46,
 
-            // Members the code names that no copy of the enum held.
             None = -1,
             // RegistrationForm.Plugin after its window closed: the main window's Activation opens one only while it is 0.
             NONE = Unknown,
@@ -70,7 +69,7 @@ namespace Prinotix
             CollectAssets = 110,
             [Description("3ds Max")]
             Max = 111,
-            // Products the main window tells apart (020), which no copy of the enum held.
+            // Products the main window tells apart (020).
             AppMenuTab = 111,
             AssetPackagingTool = 112,
             BioWorldAssetManager = 113,

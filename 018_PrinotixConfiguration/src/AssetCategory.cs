@@ -16,7 +16,6 @@ namespace Prinotix.Configuration
 		Explorer = 1 << 5,
 		AssetTracking = 1 << 6,
 		Unknown = 1 << 7,
-		// Members the code names that the enum did not hold.
 		BitmapLights = 1 << 8,
 		Asset = 1 << 9,
 		// The "open with" programs' categories (012).

@@ -22,8 +22,8 @@ using Prinotix.Forms.ShellControls;
 namespace Prinotix.Manager;
 
 /// <summary>
-/// The main window's start and the members that only its older copy (039) held, in this copy's
-/// terms (PluginContext, AssetCategory tabs, the commands' names here).
+/// The main window's start (PluginContext, AssetCategory tabs, header menu, file list, events) and its
+/// handlers of the host's requests, the shell menu, renders and smart categories.
 /// </summary>
 public sealed partial class MainForm
 {

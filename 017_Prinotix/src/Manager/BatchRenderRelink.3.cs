@@ -1,6 +1,5 @@
-// The members of the batch render and relink window that this copy calls and only the older copy
-// (001_PrinotixManager/src/BatchRenderRelink*.cs) holds, brought over to this copy's settings
-// (BatchSettings.Relink, ProcessCategory by AssetCategory) and controls.
+// The batch render and relink window's settings (BatchSettings.Relink, ProcessCategory by AssetCategory),
+// texts, load and close, run and log, batch lists, model extensions and their menus' handlers.
 namespace Prinotix.Manager
 {
     using System;

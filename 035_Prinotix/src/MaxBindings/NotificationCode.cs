@@ -49,7 +49,6 @@ namespace Prinotix.MaxBindings
         /// </summary>
         Empty = 9,
 
-        // Members the code names that the enum did not hold.
         AssetRefresh = 10,
         AssetsUpdated = 11,
         ContainerFileNameChanged = 12,

@@ -14,7 +14,6 @@ namespace Prinotix.MaxOps
         SetPathOnSelection,
         RetargetCommonRoot,
         ResolveSelectionToAbsolute,
-        // Members the code names that the enum did not hold.
         LockAtsUI,
         ReloadPaths,
         StorePaths,

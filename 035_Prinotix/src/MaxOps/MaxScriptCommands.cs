@@ -57,7 +57,6 @@ namespace Prinotix.MaxOps
 
         SaveMaterialLibrary,
 
-        // Members the code names that the enum did not hold.
         AssetRelink,
         ClearCacheForCollect,
         CommandMergeXRef,

@@ -9,7 +9,6 @@ namespace Prinotix.MaxOps
         CheckMissingPaths,
         ClearMaterialEditor,
         ConfigureBitmapPaths,
-        // Members the code names that the enum did not hold.
         CheckNetworkPaths,
         ClearMaterials,
         ConfigurePaths,

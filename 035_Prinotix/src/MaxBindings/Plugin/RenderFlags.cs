@@ -31,7 +31,6 @@ namespace Prinotix.MaxBindings.Plugin
         FStormRender = 8192,
         Redshift_Renderer = 16384,
         Arnold = 32768,
-        // Members the code names that the enum did not hold.
         None = Unknown,
         Mrax = 65536,
         UseHDRI = 131072,
