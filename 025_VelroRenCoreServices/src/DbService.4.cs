@@ -279,7 +279,7 @@ namespace VelroRen.Core.Services
                 // Only versions strictly between 0 and 350 take the maintenance lock; 0 or a
                 // negative value skips the locked path and goes straight to the unlocked migration
                 // below.
-                if (version > 0 && version < 350)
+                if (version > 0 && version < PluginDbVersion)
                 {
                     if (!noDb.TryAcquireMaintenanceLock(60))
                         throw new InvalidOperationException(
@@ -293,7 +293,7 @@ namespace VelroRen.Core.Services
                         version = DbVersion;
                         // Returning inside the try still runs the finally block, so the lock is
                         // released on this early exit too.
-                        if (version >= 350) return;   // another user finished while we waited
+                        if (version >= PluginDbVersion) return;   // another user finished while we waited
 
                         OnBeforeUpdateDataBase();
                         // The version is bumped only when the updater reports success, so a failed
@@ -321,7 +321,7 @@ namespace VelroRen.Core.Services
             if (afterUpdate)
                 _dbVersion = -1;
             long v = DbVersion;
-            if (v > 0 && v < 350 && DbConnector is SQLiteConnector sqliteMigrating)
+            if (v > 0 && v < PluginDbVersion && DbConnector is SQLiteConnector sqliteMigrating)
             {
                 // If the lock cannot be acquired the start-up is aborted with a message for the
                 // user, rather than migrating alongside another process.
@@ -332,7 +332,7 @@ namespace VelroRen.Core.Services
                 {
                     _dbVersion = -1; // re-read inside the lock so we see other sessions' committed changes
                     v = DbVersion;
-                    if (v >= 350) return; // already satisfied (e.g. another session upgraded while we waited)
+                    if (v >= PluginDbVersion) return; // already satisfied (e.g. another session upgraded while we waited)
                     OnBeforeUpdateDataBase();
                     if (Updater.UpdateDataBase(this, v))
                         UpdateDbVersion();

@@ -62,7 +62,7 @@ namespace VelroRen.Core.Services
 
             // Runs on every start while DbVersion is below 350, even right after tables were
             // created just above; the update step has to cope with freshly created tables.
-            if (DbVersion < 350) UpdateDataBase(false);
+            if (DbVersion < PluginDbVersion) UpdateDataBase(false);
         }
 
         //Creation of tables

@@ -74,7 +74,7 @@ namespace VelroRen.Core.Services
 
             // This runs after any creation above, so a freshly created or patched database is
             // still brought up to version 350.
-            if (DbVersion < 350)
+            if (DbVersion < PluginDbVersion)
             {
                 UpdateDataBase();
             }
