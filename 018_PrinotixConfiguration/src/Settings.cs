@@ -567,8 +567,8 @@ namespace Prinotix.Configuration
     public class IESClass
     {
       /// <summary>
-      /// The static Default* accessors expose these constants, while the instance initializers
-      /// below repeat the same literals. Both places need changing together.
+      /// The static Default* accessors expose these constants, and the instance initializers
+      /// below start from them.
       /// </summary>
       private const double DEFAULT_DISTANCE = 0.22;
       private const double DEFAULT_BRIGHTNESS = 1.57;
@@ -584,10 +584,10 @@ namespace Prinotix.Configuration
       public double Xangle { get; set; }
       public double Yangle { get; set; }
       public double Zangle { get; set; }
-      public double Brightness { get; set; } = 1.57;
-      public double Distance { get; set; } = 0.22;
-      public double Zoom { get; set; } = 1.14;
-      public int Kelvin { get; set; } = 6300;
+      public double Brightness { get; set; } = DEFAULT_BRIGHTNESS;
+      public double Distance { get; set; } = DEFAULT_DISTANCE;
+      public double Zoom { get; set; } = DEFAULT_ZOOM;
+      public int Kelvin { get; set; } = WHITE_COLOR_KELVIN;
       public bool Exposive { get; set; } = true;
     }
   }
