@@ -746,9 +746,9 @@ namespace Prinotix.Manager
 			       !IsClosing &&
 			       !searchClass.Cancelled &&
 			       _searchId == searchClass.SearchId &&
-			       waitTime.ElapsedMilliseconds < 60000)
+			       waitTime.ElapsedMilliseconds < WAIT_BATCHES_MAX_MS)
 			{
-				await Task.Delay(25);
+				await Task.Delay(WAIT_BATCHES_POLL_MS);
 			}
 		}
 

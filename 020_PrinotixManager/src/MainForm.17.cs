@@ -221,7 +221,7 @@ public sealed partial class MainForm : MainFormBase
 		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
 			List<MatItemData> list = GetMaterialItems(context.recentNode);
-			if (list.Count <= 25)
+			if (list.Count <= MAX_RECENTS)
 			{
 				return false;
 			}
@@ -229,7 +229,7 @@ public sealed partial class MainForm : MainFormBase
 			List<long> list2 = new List<long>();
 			// Entries from position 25 onward are candidates for deletion. Root-level entries
 			// (ParentDbIndex <= 0) and items from the current selection are kept.
-			for (int i = 25; i < list.Count; i++)
+			for (int i = MAX_RECENTS; i < list.Count; i++)
 			{
 				MatItemData itemData = list[i];
 				if (itemData.ParentDbIndex <= 0 || selItems.Any((MaterialListItem item) => item.DbIndex == itemData.MatDbIndex))
@@ -250,7 +250,7 @@ public sealed partial class MainForm : MainFormBase
 		else
 		{
 			List<string> list3 = base.PluginContext.DataBase.GetDbService().GetItemsByCategories(new long[1] { ((FolderBase)context.recentNode).DbIndex }, Column.Index).ToList();
-			if (list3.Count <= 25)
+			if (list3.Count <= MAX_RECENTS)
 			{
 				return false;
 			}
@@ -258,7 +258,7 @@ public sealed partial class MainForm : MainFormBase
 			// This relies on GetItemsByCategories returning rows in the order the reversal
 			// assumes.
 			list3.Reverse();
-			List<string> range = list3.GetRange(25, list3.Count - 25);
+			List<string> range = list3.GetRange(MAX_RECENTS, list3.Count - MAX_RECENTS);
 			base.PluginContext.DataBase.GetDbService().RemoveShortCuts(range, ((FolderBase)context.recentNode).DbIndex, false);
 		}
 		return true;

@@ -713,7 +713,7 @@ public sealed partial class MainForm : MainFormBase
                             hideBatchTotal.AddRange(hideBatch);
                             // The stopwatch is never restarted, so once 2500 ms have passed, every
                             // chunk reapplies the whole hidden list so far.
-                            if (swRedraw.ElapsedMilliseconds >= 2500)
+                            if (swRedraw.ElapsedMilliseconds >= FILTER_REDRAW_MS)
                             {
                                 this.InvokeIfNeeded(() => ApplyFilterColorsBatch(hideBatchTotal));
                             }
