@@ -1386,7 +1386,7 @@ namespace Prinotix.Manager.Assets
             // A bonus for a multi-character substring
             if (result.Score < (SameFolderBonus + (SameFolderBonus * 0.6)))
             {
-                var subStr = LongestCommonSubstring(asset.NormalizedName, preview.NormalizedName, 5);
+                var subStr = LongestCommonSubstring(asset.NormalizedName, preview.NormalizedName, MinMatchLength);
                 if (subStr.Length >= MinMatchLength)
                 {
                     int subStrScore = subStr.Length * LongestSubstringWeight;

@@ -342,7 +342,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             // closes, so the caller reads FilesWithoutPreviews after Close.
             FilesWithoutPreviews = _withoutPreviewFiles
                 .OrderBy(path => path, StringComparer.OrdinalIgnoreCase)
-                .Take(10000).ToList();
+                .Take(MaxShownFilesWithoutPreviews).ToList();
             Close();
         }
 

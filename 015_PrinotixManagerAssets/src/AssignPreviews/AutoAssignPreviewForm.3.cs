@@ -99,10 +99,10 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             // not on battery, so a run that goes on battery lets the computer sleep again.
             var block = _sleepBlockDepth > 0 && !offBattery;
             if (block == _sleepBlocked) { return; }
-            // 0x80000000 keeps the state in force until the next call. Adding 0x00000001 holds off
-            // system sleep; passing 0x80000000 alone releases the hold. The call is made only when
+            // ES_CONTINUOUS keeps the state in force until the next call. Adding ES_SYSTEM_REQUIRED holds off
+            // system sleep; passing ES_CONTINUOUS alone releases the hold. The call is made only when
             // the wanted state differs from _sleepBlocked.
-            SetThreadExecutionState(unchecked((uint)(block ? 0x80000000 | 0x00000001 : 0x80000000)));
+            SetThreadExecutionState(block ? ES_CONTINUOUS | ES_SYSTEM_REQUIRED : ES_CONTINUOUS);
             _sleepBlocked = block;
         }
 
