@@ -100,7 +100,7 @@ namespace Prinotix.Forms
             if (!string.IsNullOrEmpty(Text))
             {
                 // With SquareSize 13 this is 2 + 13 + 1.5 + 4 = 20.5, truncated to 20.
-                int textX = (int)(2 + SquareSize + (1.5f) + 4);
+                int textX = (int)(2 + SquareSize + (1.5f) + TextGap);
 
                 Rectangle textRect = new Rectangle(textX, 0, Width - textX, Height);
 

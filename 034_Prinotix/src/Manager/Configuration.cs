@@ -321,7 +321,7 @@ namespace Prinotix.Manager
                     return flags;
                 }
 
-                [DefaultValue(88)]
+                [DefaultValue(DefaultMaterialPreviewSize)]
                 public int MaterialPreviewSize {
                     // The size is normalized both when read and when written, so only 88, 128, 256
                     // or 512 ever comes out.
