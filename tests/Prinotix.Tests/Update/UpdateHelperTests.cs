@@ -12,6 +12,7 @@ namespace Prinotix.Tests
     /// <summary>The update helper (CheckUpdate.exe, 009) started through its Main, against stubs/WebServer.</summary>
     public class UpdateHelperTests : IClassFixture<WebServer>
     {
+        private static readonly string ProjectManager = ((int)Product.Plugin.ProjectManager_3).ToString();
         private readonly WebServer _server;
 
         public UpdateHelperTests(WebServer server)
@@ -89,7 +90,7 @@ namespace Prinotix.Tests
                 Console.SetOut(output);
                 try
                 {
-                    Assert.Null(RunHelper("4242", "51", "2024", "1.0.0", "", "false", "true", "false"));
+                    Assert.Null(RunHelper("4242", ProjectManager, "2024", "1.0.0", "", "false", "true", "false"));
                 }
                 finally
                 {
@@ -104,7 +105,7 @@ namespace Prinotix.Tests
         [Fact]
         public void OffersNewerVersionToUnlicensedProduct()
         {
-            var shown = RunHelper("0", "51", "2024", "1.0.0", "", "false", "true", "false");
+            var shown = RunHelper("0", ProjectManager, "2024", "1.0.0", "", "false", "true", "false");
 
             Assert.Contains("Project Manager 2.1.0 is available. Installed version: 1.0.0.", shown);
             Assert.Contains("2.1.0: Tag filters.", shown);
@@ -115,7 +116,7 @@ namespace Prinotix.Tests
         [Fact]
         public void SaysWhenCurrentVersionIsNewest()
         {
-            var shown = RunHelper("0", "51", "2024", "2.1.0", "", "false", "true", "false");
+            var shown = RunHelper("0", ProjectManager, "2024", "2.1.0", "", "false", "true", "false");
 
             Assert.Contains("You have the newest version: 2.1.0.", shown);
             Assert.DoesNotContain("Download", shown);
@@ -126,7 +127,7 @@ namespace Prinotix.Tests
         {
             var output = Path.Combine(TestFiles.NewFolder("update-download"), "Setup.zip");
 
-            RunHelper(false, "0", "51", "2024", "1.0.0", "", "true", "false", "false", "false", output);
+            RunHelper(false, "0", ProjectManager, "2024", "1.0.0", "", "true", "false", "false", "false", output);
 
             Assert.Equal("setup 2.1.0", File.ReadAllText(output));
         }
