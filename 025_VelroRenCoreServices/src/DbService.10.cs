@@ -551,7 +551,7 @@ namespace VelroRen.Core.Services
 
                     // Int8 overfetches twice topK, so the exact rerank can reorder candidates that
                     // are near each other.
-                    k = Math.Min(topK * 2, n);
+                    k = Math.Min(topK * Int8OverfetchMultiplier, n);
                 }
                 else
                 {
@@ -827,7 +827,7 @@ namespace VelroRen.Core.Services
                     }
                 });
 
-                int k = Math.Min(topK * 2, n);
+                int k = Math.Min(topK * Int8OverfetchMultiplier, n);
                 // Take the k smallest negated dots (highest int8 similarity)
                 // per query, dropping that query's excluded id.
                 for (int q = 0; q < queryCount; q++)

@@ -181,7 +181,7 @@ namespace VelroRen.Core.Services
             var parallel = DbConnector is Connectors.MySqlConnector;
             // Four parallel workers are used only on MySQL. Other connectors get one worker, and
             // each of its deletes runs inside a maintenance scope.
-            var workerCount = parallel ? 4 : 1;
+            var workerCount = parallel ? OrphanDeleteWorkers : 1;
             var stopwatch = Stopwatch.StartNew();
             var resultSync = new object();
             long deletedRows = 0L, deletedEmbeddings = 0L;
@@ -348,7 +348,7 @@ namespace VelroRen.Core.Services
                     affectedRows = result.AffectedRows;
                     return OrphanChunkResult.Deleted;
                 }
-                if (retry >= 3 || !DbConnector.IsTransientLockError(result.Error))
+                if (retry >= OrphanDeleteRetries || !DbConnector.IsTransientLockError(result.Error))
                 {
                     Logging.Instance.Warn($"RemoveFiledataOrphans: {table}.{column} delete failed, cleanup stopped: {result.Error?.Message}");
                     affectedRows = 0;
