@@ -296,7 +296,7 @@ namespace Prinotix.Manager
 
 			if (_searchFreezeTimer == null)
 			{
-				_searchFreezeTimer = new System.Windows.Forms.Timer { Interval = 1000 };
+				_searchFreezeTimer = new System.Windows.Forms.Timer { Interval = SEARCH_FREEZE_MAX_MS };
 				_searchFreezeTimer.Tick += (s, e) => UnfreezeListForSearch();
 			}
 

@@ -549,7 +549,7 @@ namespace Prinotix.Manager
 			{
 				// The value grows by 10 on every call, even when the display is not updated. For
 				// example, 25 calls within 100 ms show 250 at once.
-				this.progressValue += 10;
+				this.progressValue += ArchiveProgressStep;
 				// The status panel is updated at most once every 100 ms, to avoid redrawing on
 				// every entry.
 				if (this.progressWatch.ElapsedMilliseconds < 100L)

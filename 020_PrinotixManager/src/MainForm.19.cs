@@ -109,7 +109,7 @@ namespace Prinotix.Manager
                             // The short delay yields back to the message loop between chunks so
                             // the list keeps repainting and handling input while a large remainder
                             // drains.
-                            await Task.Delay(10);
+                            await Task.Delay(FINISH_PORTION_DELAY_MS);
                         }
 
                         if (itemsPortion.Count <= 0)
@@ -493,7 +493,7 @@ namespace Prinotix.Manager
 
                         if (itemsPortion.Count > 0)
                         {
-                            await Task.Delay(10);
+                            await Task.Delay(FINISH_PORTION_DELAY_MS);
                         }
 
                         if (itemsPortion.Count <= 0)

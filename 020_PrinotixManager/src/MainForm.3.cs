@@ -281,11 +281,11 @@ namespace Prinotix.Manager
                                     // new notice pushes the single shot back by another 1000 ms,
                                     // so a burst of changes is handled once, a second after the
                                     // last notice arrives.
-                                    _refreshDebounceTimer = new System.Threading.Timer(OnDebounceTimerTick, null, 1000, Timeout.Infinite);
+                                    _refreshDebounceTimer = new System.Threading.Timer(OnDebounceTimerTick, null, DebounceDelayMs, Timeout.Infinite);
                                 }
                                 else
                                 {
-                                    _refreshDebounceTimer.Change(1000, Timeout.Infinite);
+                                    _refreshDebounceTimer.Change(DebounceDelayMs, Timeout.Infinite);
                                 }
                             }
                         }

@@ -720,7 +720,7 @@ public sealed partial class MainForm : MainFormBase
                         }
 
                         // Yields between chunks so the UI stays responsive.
-                        await Task.Delay(1);
+                        await Task.Delay(FILTER_PAUSE_MS);
                     }
                 }
             }
