@@ -265,7 +265,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             }
             // Tries one parent level, then two. Only assets still without previews go on to the
             // second level.
-            for (var formLevel = 1; formLevel <= 2 && orphans.Count > 0; formLevel++)
+            for (var formLevel = 1; formLevel <= MaxForcedParentLevel && orphans.Count > 0; formLevel++)
             {
                 if (!SearchForcedParentLevel(matcher, batchData, searchSettings, directory, thumbExtensions, logger, orphans, forcedDirsFilter, formLevel)) { return false; }
                 orphans = orphans.Where(path => !batchData.ContainsKey(path)).ToList();

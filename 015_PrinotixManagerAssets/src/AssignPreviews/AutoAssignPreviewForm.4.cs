@@ -32,7 +32,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             // minus 4294967290 as uint is 16, so the 200 ms throttle keeps working across the
             // wrap. An empty or whitespace directory always bypasses the throttle and clears the
             // label at once.
-            if ((uint)(nowTick - _lastLabelUpdateTick) < 200u &&
+            if ((uint)(nowTick - _lastLabelUpdateTick) < LabelUpdateIntervalMs &&
                 string.IsNullOrWhiteSpace(directory) == false)
             {
                 // The label is not redrawn this often, but the cancellation is still
@@ -75,7 +75,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             {
                 // The keep-awake block is refreshed only while one is held (depth above zero), and
                 // at most every 10 seconds.
-                if (_sleepBlockDepth > 0 && (uint)(nowTick - _lastSleepCheckTick) >= 10000u)
+                if (_sleepBlockDepth > 0 && (uint)(nowTick - _lastSleepCheckTick) >= SleepCheckIntervalMs)
                     UpdateSleepBlock();
 
                 _lastCancelPumpTick = nowTick;
