@@ -296,7 +296,7 @@ namespace Prinotix.Manager
 
 			if (_searchFreezeTimer == null)
 			{
-				_searchFreezeTimer = new System.Windows.Forms.Timer { Interval = 1000 };
+				_searchFreezeTimer = new System.Windows.Forms.Timer { Interval = SEARCH_FREEZE_MAX_MS };
 				_searchFreezeTimer.Tick += (s, e) => UnfreezeListForSearch();
 			}
 
@@ -746,9 +746,9 @@ namespace Prinotix.Manager
 			       !IsClosing &&
 			       !searchClass.Cancelled &&
 			       _searchId == searchClass.SearchId &&
-			       waitTime.ElapsedMilliseconds < 60000)
+			       waitTime.ElapsedMilliseconds < WAIT_BATCHES_MAX_MS)
 			{
-				await Task.Delay(25);
+				await Task.Delay(WAIT_BATCHES_POLL_MS);
 			}
 		}
 
