@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Prinotix;
 
-// The stamp the browser (034) puts in the names of a material library's cached previews.
+// The stamp the asset browser puts in the names of a material library's cached previews.
 public static partial class MatLibStamp
 {
     /// <summary>

@@ -70,7 +70,7 @@ namespace Prinotix
             CollectAssets = 110,
             [Description("3ds Max")]
             Max = 111,
-            // Products the main window tells apart (020), which no copy of the enum held.
+            // Products the main window tells apart, which no copy of the enum held.
             AppMenuTab = 111,
             AssetPackagingTool = 112,
             BioWorldAssetManager = 113,
@@ -113,7 +113,7 @@ namespace Prinotix
             // The batch window's own name for its product (74: its manual and licence library).
             [Description("Batch Render&Relink")]
             BatchRenderRelink = BatchRenderRelink_2,
-            // The tools that the preferences (029) set apart by their parent plug-in.
+            // The tools that the preferences set apart by their parent plug-in.
             MgrRelink = 120,
             MgrRelinkGui = 121,
             MgrRelinkForMaterial = 122,

@@ -19,7 +19,7 @@ namespace Prinotix.Configuration
 		// Members the code names that the enum did not hold.
 		BitmapLights = 1 << 8,
 		Asset = 1 << 9,
-		// The "open with" programs' categories (012).
+		// The "open with" programs' categories (ProgramsList).
 		Max = 1 << 10,
 		Map = 1 << 11,
 		File = 1 << 12,
@@ -39,9 +39,9 @@ namespace Prinotix.Configuration
 		AllTypes = 1 << 26,
 		// The singular name that most of the code uses.
 		Model = Models,
-		// The renamer's (030), the AI folder namer's (020) and the collector's (017) catch-all.
+		// The renamer's, the AI folder namer's and the collector's catch-all.
 		Other = 1 << 27,
-		// The main window's (020) tree and tab kinds: 3ds Max's plug-in classes, the project, the
+		// The main window's tree and tab kinds: 3ds Max's plug-in classes, the project, the
 		// material editor's library.
 		Plugin = 1 << 28,
 		Project = 1 << 29,

@@ -160,7 +160,7 @@ namespace Prinotix.Configuration
         {
             Exclude,
             Include,
-            // The asset tracking window's (020) name: only the listed ones.
+            // The asset tracking window's name: only the listed ones.
             Filter = Include
         }
 

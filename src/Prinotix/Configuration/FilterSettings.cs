@@ -43,7 +43,7 @@ namespace Prinotix.Configuration
 			Color = 1 << 8,
 			[Description("Similar Object(s)")]
 			Embedding = 1 << 9,
-			// The main window's (020) other filters.
+			// The main window's other filters.
 			Extension = 1 << 10,
 			DuplicateFiles = 1 << 11,
 			MissingFiles = 1 << 12,

@@ -39,12 +39,12 @@ namespace Prinotix.Configuration
 		MaterialPreviewUpscaleAntiRing,
 		[DefaultValue(256)]
 		MaterialPreviewSize,
-		// The support request dialog's sender (029).
+		// The support request dialog's sender.
 		SupportRequestName,
 		SupportRequestEmail,
 		// The batch window's name for the logging preference.
 		LogKeepALogFile = MakeLog,
-		// The preferences' (029) names: each key is read under the first and written under the second.
+		// The preferences' names: each key is read under the first and written under the second.
 		LOG_RELINKED = MakeLog,
 		REMOVE_MATERIAL_FROM_OBJECT = ClearMatEditor,
 		RemoveMaterials = ClearMatEditor,
@@ -55,7 +55,7 @@ namespace Prinotix.Configuration
 		MAX_ICON = MaterialPreviewSize,
 		MaterialPreviewWindowSize = MaterialPreviewSize,
 		LBL_USE_MAPS = BitmapProxyDisable,
-		// The main window's (020) names for the AI search's language and its text filter's threshold.
+		// The main window's names for the AI search's language and its text filter's threshold.
 		Prinotix_Explorer_AiSearch_TranslateLanguage = AiSearchLanguage,
 		TextFilterMinSimilarity = AiSearchSimilarityPercent,
 		SearchLanguage = AiSearchLanguage,

@@ -36,7 +36,7 @@ namespace Prinotix.Configuration
 		FilePaths = ByFilePaths,
 		FileNameAndLabel = FileName,
 		TagsAndCategory = Categories,
-		// The main window's filter and smart-category flags (020): new ones, then its other names.
+		// The main window's filter and smart-category flags: new ones, then its other names.
 		FileType = 1 << 20,
 		FileSubtype = 1 << 21,
 		FileExtension = 1 << 22,
@@ -46,7 +46,7 @@ namespace Prinotix.Configuration
 		SmartCategory = 1 << 26,
 		Advanced = 1 << 27,
 		String = 1 << 28,
-		// The relink's and the asset tracking window's file searches (020).
+		// The relink's and the asset tracking window's file searches.
 		DontPromptForCaching = 1 << 29,
 		FileAttributes = 1 << 30,
 		// The main window's search scopes: the shown folder, the selected catalogue, the subfolders of

@@ -52,7 +52,7 @@ public enum DbItemType
     Item360 = 15,
     Video = 16,
     Zip = 17,
-    // The preferences' (029) names: textures and assets are file data, categories the catalogue.
+    // The preferences' names: textures and assets are file data, categories the catalogue.
     Texture = File,
     Asset = File,
     Category = Catalog,

@@ -3,7 +3,7 @@ using Assimp.Unmanaged;
 
 namespace Prinotix.Drawing
 {
-    // The members of Render3D that the browser (034) calls besides 004's own.
+    // The members of Render3D that the asset browser calls and its other files lack.
     public sealed partial class Render3D
     {
         /// <summary>Whether the importer reads the format (motion capture .csm files are not rendered).</summary>

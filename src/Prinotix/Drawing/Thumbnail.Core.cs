@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Prinotix.Drawing
 {
-    // The previews of the other model formats the browser (034) shows: those a file keeps as an embedded PNG.
+    // The previews of the other model formats the asset browser shows: those a file keeps as an embedded PNG.
     public static partial class Thumbnail
     {
         private static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Forms
 {
-    /// <summary>The selection and badge helpers the main window (020) calls on any list view.</summary>
+    /// <summary>The selection and badge helpers the main window calls on any list view.</summary>
     public static class ListViewExtensions
     {
         /// <summary>The selected item at the index of the selection, or null.</summary>

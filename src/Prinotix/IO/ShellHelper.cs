@@ -7,7 +7,7 @@ using Microsoft.Win32;
 namespace Prinotix.IO
 {
     /// <summary>
-    /// Finds the external programs that the "open with" list offers (012's ProgramsList).
+    /// Finds the external programs that the "open with" list offers (ProgramsList).
     /// </summary>
     public static partial class ShellHelper
     {

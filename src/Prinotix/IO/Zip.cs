@@ -10,7 +10,7 @@ namespace Prinotix.IO
 {
     /// <summary>
     /// Writes a folder (and any further files) into a zip archive, reporting progress; the support
-    /// report (029) and the scene archive (020) build their archives with it.
+    /// report and the scene archive build their archives with it.
     /// </summary>
     public class Zip
     {

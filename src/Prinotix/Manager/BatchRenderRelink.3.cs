@@ -1,5 +1,5 @@
 // The members of the batch render and relink window that this copy calls and only the older copy
-// (001_PrinotixManager/src/BatchRenderRelink*.cs) holds, brought over to this copy's settings
+// (unused/Prinotix/Manager/BatchRenderRelink*.cs) holds, brought over to this copy's settings
 // (BatchSettings.Relink, ProcessCategory by AssetCategory) and controls.
 namespace Prinotix.Manager
 {

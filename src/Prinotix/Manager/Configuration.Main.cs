@@ -1,6 +1,6 @@
 namespace Prinotix.Manager
 {
-    /// <summary>The settings the main window (020) reads beside the plug-in's settings file.</summary>
+    /// <summary>The settings the main window reads beside the plug-in's settings file.</summary>
     public sealed partial class Configuration
     {
         /// <summary>What the list's messages (nothing found, reset the filters) refer to.</summary>

@@ -5,7 +5,7 @@ using Prinotix.WinApi.Window;
 namespace Prinotix.Manager
 {
     /// <summary>
-    /// The product's licence state, as the update check (009) asks for it. Each product's licence
+    /// The product's licence state, as the update check asks for it. Each product's licence
     /// answer comes from its native WinApi library through <see cref="DragDropTarget"/>; outside
     /// Windows those libraries are the stand-in of stubs/WinApi, which never reports a licence.
     /// </summary>

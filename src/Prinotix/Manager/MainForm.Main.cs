@@ -22,7 +22,7 @@ using Prinotix.Forms.ShellControls;
 namespace Prinotix.Manager;
 
 /// <summary>
-/// The main window's start and the members that only its older copy (039) held, in this copy's
+/// The main window's start and the members that only its older copy (unused/Prinotix/Manager/MainForm*.cs) held, in this copy's
 /// terms (PluginContext, AssetCategory tabs, the commands' names here).
 /// </summary>
 public sealed partial class MainForm

@@ -10,7 +10,7 @@ using static Prinotix.Manager.XmlUpdate;
 namespace Prinotix.Manager
 {
     /// <summary>
-    /// The update helper's window (009's Program runs it). It runs <see cref="UpdateCheck"/> for the
+    /// The update helper's window (its Program runs it). It runs <see cref="UpdateCheck"/> for the
     /// product it was started for, shows the version the server offers with its release notes, and
     /// lets the user download it or skip it. An automatic check (no manual check asked for) shows
     /// nothing when there is no newer version, when the server gives no answer, or when the offered

@@ -1,6 +1,6 @@
 namespace Prinotix.MaxOps
 {
-    // The open scene, as the browser (034) asks the host for it: its file and the material editor's renderer.
+    // The open scene, as the asset browser asks the host for it: its file and the material editor's renderer.
     public static partial class Scene
     {
         /// <summary>The path of the open scene file; empty for an unsaved scene or without a host.</summary>

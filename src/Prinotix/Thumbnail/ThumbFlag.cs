@@ -41,7 +41,7 @@ namespace Prinotix.Thumbnail
         /// Rendering error.
         /// </summary>
         Error = 256 | 128,
-        // The PDF export's (029) names: a blank image and a failed render.
+        // The PDF export's names: a blank image and a failed render.
         ThumbIsBlank = No,
         ThumbInvalid = Error,
         /// <summary>
@@ -81,7 +81,7 @@ namespace Prinotix.Thumbnail
         IsExistsFile = 1 << 29,
         ShrinkToFit = 1 << 30,
         KeepAspectRatio = 1 << 31,
-        // The main window's (020) names for the same states.
+        // The main window's names for the same states.
         None = 0,
         TH_NONE = None,
         Checked = Yes,

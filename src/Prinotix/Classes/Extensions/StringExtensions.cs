@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 namespace Prinotix.Classes.Extensions
 {
     /// <summary>
-    /// Case-insensitive string tests and the path and mask helpers the parts call on strings.
+    /// Case-insensitive string tests and the path and mask helpers the library calls on strings.
     /// </summary>
     public static partial class StringExtensions
     {

@@ -1,7 +1,7 @@
 namespace Prinotix.Manager.Assets
 {
     /// <summary>
-    /// An asset of the scene as the asset renamer lists it (030): its name is the path the scene
+    /// An asset of the scene as the asset renamer lists it: its name is the path the scene
     /// gives it, which the renamer changes.
     /// </summary>
     public class AssetFileRename : AssetFileBase

@@ -13,7 +13,7 @@ namespace Prinotix.Manager.Commands
 	public sealed class CustomizeInterfaceAttribute : Attribute
 	{
 		/// <summary>
-		/// For a MAXScript command (035): also whether it may go on a menu, and its caption there.
+		/// For a MAXScript command: also whether it may go on a menu, and its caption there.
 		/// </summary>
 		public CustomizeInterfaceAttribute(bool shortcut, bool toolbar, bool menu, Plugin[] supportedPlugins, string caption)
 			: this(shortcut, toolbar, supportedPlugins)

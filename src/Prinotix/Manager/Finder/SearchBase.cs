@@ -327,7 +327,7 @@ namespace Prinotix.Manager.Finder
                 Level = level;
                 _firstFileOnly = firstFileOnly;
                 RegexPattern = string.Join(" ", patterns).Trim();
-                // A list of names: the asset search's, and the relinks' of their missing assets (020).
+                // A list of names: the asset search's, and the relinks' of their missing assets.
                 if ((searchFlag & (Prinotix.Configuration.SearchFlags.FindList | Prinotix.Configuration.SearchFlags.DontPromptForCaching | Prinotix.Configuration.SearchFlags.FileAttributes)) != 0)
                 {
                     FileNames = patterns.Where(name => !string.IsNullOrWhiteSpace(name)).Select(name => Path.GetFileName(name.Trim())).ToList();

@@ -12,7 +12,7 @@ namespace Prinotix.Manager.Finder
         FolderContentShowed = 1 << 0,
     }
 
-    /// <summary>The search's members that the main window (020) reads when it ends.</summary>
+    /// <summary>The search's members that the main window reads when it ends.</summary>
     public sealed partial class SearchTree
     {
         public SearchStats Stats { get; set; }

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.Finder
 {
-    /// <summary>The wildcard searches that the preview assignment (015) calls.</summary>
+    /// <summary>The wildcard searches that the preview assignment calls.</summary>
     public static partial class SystemSearch
     {
         public static IEnumerable<string> GetFiles(string directory, string pattern, SearchOption option, bool doEvents = false)

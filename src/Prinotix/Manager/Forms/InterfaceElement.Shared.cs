@@ -5,7 +5,7 @@ namespace Prinotix.Manager.Forms
 {
     public partial struct InterfaceElement
     {
-        /// <summary>The asset categories for which this entry is the default "open with" program (012).</summary>
+        /// <summary>The asset categories for which this entry is the default "open with" program.</summary>
         [XmlElement]
         public AssetCategory[] DefaultForCategory;
     }

@@ -6,7 +6,7 @@ using Prinotix.Proxy;
 
 namespace Prinotix.Manager.Install
 {
-    /// <summary>The demo catalogue's requests that the main window (020) sends: a report and an asset's download.</summary>
+    /// <summary>The demo catalogue's requests that the main window sends: a report and an asset's download.</summary>
     public partial class DownloadDemo
     {
         /// <summary>The catalogue whose subscription is being checked (the answer is written into it).</summary>

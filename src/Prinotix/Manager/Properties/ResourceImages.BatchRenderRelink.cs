@@ -3,7 +3,7 @@ using System.Drawing;
 namespace Prinotix.Manager.Properties
 {
     /// <summary>
-    /// The batch window's images, under the names its newer copy (017) reads.
+    /// The batch window's images, under the names that BatchRenderRelink reads.
     /// </summary>
     internal static partial class ResourceImages
     {

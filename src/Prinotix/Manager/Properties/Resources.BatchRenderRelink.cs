@@ -1,7 +1,7 @@
 namespace Prinotix.Manager.Properties
 {
     /// <summary>
-    ///   The batch window's images of the Resources class; its resource manager is declared with 020's part.
+    ///   The batch window's images of the Resources class; its resource manager is declared in Resources.Designer.cs.
     /// </summary>
     partial class Resources
     {

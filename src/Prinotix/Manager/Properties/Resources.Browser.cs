@@ -1,6 +1,6 @@
 namespace Prinotix.Manager.Properties {
     /// <summary>
-    ///   The browser's images of the Resources class; its resource manager is declared with 020's part.
+    ///   The browser's images of the Resources class; its resource manager is declared in Resources.Designer.cs.
     /// </summary>
     partial class Resources {
         

@@ -6,7 +6,7 @@ using VelroRen.Core.Types;
 
 namespace Prinotix.Manager.Settings
 {
-    /// <summary>The catalogue's members that the main window (020) calls.</summary>
+    /// <summary>The catalogue's members that the main window calls.</summary>
     public sealed partial class TreeDataBase
     {
         /// <summary>The AI categories of the catalogue's trees, as the category trees are filled from them.</summary>

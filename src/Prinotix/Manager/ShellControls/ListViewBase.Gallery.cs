@@ -5,7 +5,7 @@ using Prinotix.Thumbnail;
 
 namespace Prinotix.Manager.ShellControls
 {
-    /// <summary>The list's members that the main window's gallery and item loading (020) use.</summary>
+    /// <summary>The list's members that the main window's gallery and item loading use.</summary>
     public partial class ListViewBase
     {
         /// <summary>The preview kinds an item must have; the gallery list names them per item, other lists none.</summary>

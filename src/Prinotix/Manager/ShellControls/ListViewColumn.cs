@@ -197,7 +197,7 @@ namespace Prinotix.Manager.ShellControls
 					TextAlign = HorizontalAlignment.Center;
 					break;
 				case ListColumnType.UnDefined:
-				// The renamers' (030) name, file and status columns, whose widths they set themselves.
+				// The renamers' name, file and status columns, whose widths they set themselves.
 				case ListColumnType.CONTROL:
 				case ListColumnType.STATUS:
 				case ListColumnType.File:

@@ -3,7 +3,7 @@ using Prinotix.Thumbnail.InteractiveRender;
 
 namespace Prinotix.Manager.ShellControls
 {
-    /// <summary>The gallery upscaler's hand-back (020's main window) to a material tile.</summary>
+    /// <summary>The gallery upscaler's hand-back (the main window's) to a material tile.</summary>
     public sealed partial class MaterialListItem
     {
         /// <summary>Whether the tile still shows a preview (the one the material editor's renderer made) in a list.</summary>

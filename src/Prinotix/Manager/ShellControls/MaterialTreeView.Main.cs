@@ -6,7 +6,7 @@ using Prinotix.Configuration;
 namespace Prinotix.Manager.ShellControls
 {
     /// <summary>
-    /// What 020's explorer panel and material commands call on the material tree: the node icons by
+    /// What the explorer panel and the material commands call on the material tree: the node icons by
     /// animation handle, the list item a node stands for.
     /// </summary>
     public partial class MaterialTreeView

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Prinotix.Manager.ShellControls
 {
-    /// <summary>The item lists the main window's filter pass (020) reads and the way it shows items again.</summary>
+    /// <summary>The item lists the main window's filter pass reads and the way it shows items again.</summary>
     public partial class ShellListView
     {
         /// <summary>Every item of the shown folder, those the filter hides included.</summary>

@@ -36,7 +36,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			Navigate,
 			Search,
 			FindSimilarByColor,
-			// The main window's (020) names for what the panel sends: for categories the
+			// The main window's names for what the panel sends: for categories the
 			// manage dialog, adding to and removing from the selected assets, the category
 			// shown in the tree and the category filters; for colour labels assigning, clearing
 			// and the label set's editor.

@@ -2,7 +2,7 @@ using Prinotix.Manager.ShellControls;
 
 namespace Prinotix.Manager.ToolStripStatus
 {
-    /// <summary>The status panel's members that the main window's search and filter passes (020) call.</summary>
+    /// <summary>The status panel's members that the main window's search and filter passes call.</summary>
     public partial class StatusData
     {
         /// <summary>The text of the panel's information line (the number of objects found).</summary>

@@ -5,7 +5,7 @@ using Product = Prinotix.Product;
 
 namespace Prinotix.WinApi.Window
 {
-    // The drop target the browser's lists (034) ask about besides the others: the Slate material editor's window.
+    // The drop target the asset browser's lists ask about besides the others: the Slate material editor's window.
     public static partial class DragDropTarget
     {
         /// <summary>Whether the window is the Slate material editor's main window, whose class names it "NodeJoe".</summary>

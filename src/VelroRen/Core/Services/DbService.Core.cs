@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace VelroRen.Core.Services
 {
-    // The form of MoveShortCuts that the browser's category drag and drop (034) calls.
+    // The form of MoveShortCuts that the browser's category drag and drop calls.
     public abstract partial class DbService
     {
         /// <summary>

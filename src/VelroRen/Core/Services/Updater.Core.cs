@@ -2,7 +2,7 @@ using System;
 
 namespace VelroRen.Core.Services
 {
-    // The events the plug-in's progress window (034's DatabaseUpdateProgress) listens to while a catalogue is updated.
+    // The events the plug-in's progress window (DatabaseUpdateProgress) listens to while a catalogue is updated.
     public static partial class Updater
     {
         /// <summary>Raised, with the service as sender, before a catalogue's structure is updated.</summary>

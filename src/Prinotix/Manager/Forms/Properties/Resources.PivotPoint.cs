@@ -1,6 +1,6 @@
 namespace Prinotix.Manager.Forms.Properties {
     /// <summary>
-    ///   The pivot images of the Resources class; its resource manager is declared with 029's part.
+    ///   The pivot images of the Resources class; its resource manager is declared in Resources.Designer.cs.
     /// </summary>
     partial class Resources {
         

@@ -1,8 +1,8 @@
 namespace Prinotix.Manager.Forms.Properties
 {
     /// <summary>
-    /// The button pictures of the place dialog (read by this part's ResourceImages); the images are
-    /// in Resources.resx beside 010's part of the class.
+    /// The button pictures of the place dialog (read by ResourceImages.PlaceObjects.cs); the images
+    /// are in Resources.resx.
     /// </summary>
     partial class Resources
     {

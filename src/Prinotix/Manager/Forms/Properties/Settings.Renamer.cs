@@ -1,6 +1,6 @@
 namespace Prinotix.Manager.Forms.Properties
 {
-    /// <summary>The renamers' settings (030): file and asset modes, window size, renderer formats, translation.</summary>
+    /// <summary>The renamers' settings: file and asset modes, window size, renderer formats, translation.</summary>
     public sealed partial class Settings
     {
         [global::System.Configuration.UserScopedSettingAttribute()]
