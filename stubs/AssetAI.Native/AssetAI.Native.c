@@ -1,6 +1,6 @@
 /*
  * Stand-in for the product's native image classifier Prinotix.AssetAI.Native.dll, which the AI
- * indexer (022, Native.cs) calls. The real library is not rebuilt; AssetAI.Native.targets compiles
+ * indexer (Native.cs) calls. The real library is not rebuilt; AssetAI.Native.targets compiles
  * this file into libPrinotix.AssetAI.Native.so, which Mono finds for "Prinotix.AssetAI.Native.dll".
  *
  * What it does: the colour analysis is real (the dominant colours of each image, in CIE L*a*b*,

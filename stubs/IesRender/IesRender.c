@@ -1,5 +1,5 @@
 /* Stand-in for the product's native IES renderer (IesRender.dll), which is not rebuilt: it renders
-   nothing. Every render answers NULL, which IesRender (029) takes as "no preview". */
+   nothing. Every render answers NULL, which IesRender takes as "no preview". */
 #include <stddef.h>
 
 void *RenderIes(const char *filename, int size, int cx, int cy, double rx, double ry, double rz,

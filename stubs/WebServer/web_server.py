@@ -3,7 +3,7 @@
 
 The programs' settings point these addresses at this server (WebInfo.Site and the installer's
 download sites in the .exe.config files):
-- the update check (009 UpdateCheck) posts product and version: the answer is the update XML file
+- the update check (UpdateCheck) posts product and version: the answer is the update XML file
   this server is given (what XmlUpdate.UpdateVersion parses);
 - downloads (the setup the update offers, the installer's AI and translation model archives) are
   the files of the folder it is given, named after the request's query (?onnx) or, without one,
@@ -12,7 +12,7 @@ download sites in the .exe.config files):
   line per pack; a pack request (redirect=<site>/<path>) gets the file named after the path;
 - the demo subscription check answers with no active date: no subscription is ever paid;
 - the licence server always refuses an activation;
-- a support request (029 SupportRequest, ?bug_report=1) uploads its report archive, which is kept in
+- a support request (SupportRequest, ?bug_report=1) uploads its report archive, which is kept in
   that folder under its own name.
 
     python3 web_server.py --port 8071 --xml update.xml --files folder

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the product's native WinApi libraries (ProjectManager_3.WinApi.dll,
  * FilePathFinderPro_4.WinApi.dll, BatchRenderRelink_2.WinApi.dll, FilePathFinderLight_4.WinApi.dll,
- * ModelsManager_2.WinApi.dll, MaterialsManager_2.WinApi.dll) that DragDropTarget (009) calls.
+ * ModelsManager_2.WinApi.dll, MaterialsManager_2.WinApi.dll) that DragDropTarget calls.
  * The real libraries are not rebuilt. WinApi.targets compiles this file once per library name
  * (lib<Name>.WinApi.so, which Mono finds for "<Name>.WinApi.dll").
  *

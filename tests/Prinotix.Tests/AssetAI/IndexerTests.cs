@@ -7,8 +7,8 @@ using Xunit;
 namespace Prinotix.Tests.AssetAI
 {
     /// <summary>
-    /// The AI indexer (022) as its own process on a plug-in catalogue: its scan, its command line,
-    /// and what the plug-in's side (008) sends and asks over the named pipes.
+    /// The AI indexer as its own process on a plug-in catalogue: its scan, its command line,
+    /// and what the plug-in's side (AssetAIQuery) sends and asks over the named pipes.
     /// </summary>
     public class IndexerTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Prinotix.Tests.AssetAI
 {
     /// <summary>
-    /// The AI tray (028) as its program runs it: its context starts the indexer beside it, watches
+    /// The AI tray as its program runs it: its context starts the indexer beside it, watches
     /// it, and its menu opens the settings dialog. The indexer gets the test's own profile.
     /// </summary>
     public class TrayTests

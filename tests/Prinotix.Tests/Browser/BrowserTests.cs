@@ -26,7 +26,7 @@ using SearchFlags = Prinotix.Configuration.SearchFlags;
 namespace Prinotix.Tests.Browser
 {
     /// <summary>
-    /// The asset browser (034) as the plug-in's main window joins it: the plug-in's context, a list and its tree,
+    /// The asset browser as the plug-in's main window joins it: the plug-in's context, a list and its tree,
     /// the address bar, the searches and the status panel, on a window of their own.
     /// </summary>
     public class BrowserTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Prinotix.Tests.Configuration
 {
-    /// <summary>The migration of the old .dsk sidecars into the catalogue and into the models (011).</summary>
+    /// <summary>The migration of the old .dsk sidecars into the catalogue and into the models.</summary>
     public class MetaMigrationTests
     {
         /// <summary>A .max scene: a compound file whose summary information holds the given comment.</summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Prinotix.Tests.Configuration
 {
-    /// <summary>The external "open with" programs for each asset category (012).</summary>
+    /// <summary>The external "open with" programs for each asset category.</summary>
     public class ProgramsListTests
     {
         private static T Call<T>(ProgramsList list, string method, params object[] args) =>

@@ -13,7 +13,7 @@ using Xunit;
 namespace Prinotix.Tests
 {
     /// <summary>
-    /// The installer (Project_Manager_Setup.exe, 026): its command line through Main, a silent
+    /// The installer (Project_Manager_Setup.exe): its command line through Main, a silent
     /// installation run from the build's output folder on a profile with a 3ds Max version, and the
     /// wizard's pages.
     /// </summary>

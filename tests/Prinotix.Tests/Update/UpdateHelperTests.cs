@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Prinotix.Tests
 {
-    /// <summary>The update helper (CheckUpdate.exe, 009) started through its Main, against stubs/WebServer.</summary>
+    /// <summary>The update helper (CheckUpdate.exe) started through its Main, against stubs/WebServer.</summary>
     public class UpdateHelperTests : IClassFixture<WebServer>
     {
         private readonly WebServer _server;
