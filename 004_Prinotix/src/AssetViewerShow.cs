@@ -11,8 +11,7 @@ namespace Prinotix
         Keep,
         Activate,
         Maximized,
-        // The names the main window sends: no change, activate even when hidden, clear the viewer.
-        Unknown = Keep,
+        // The names the main window sends: activate even when hidden, clear the viewer.
         ActivateAlways = 3,
         Unstatable = 4,
     }

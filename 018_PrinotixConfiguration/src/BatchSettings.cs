@@ -160,8 +160,6 @@ namespace Prinotix.Configuration
         {
             Exclude,
             Include,
-            // The asset tracking window's (020) name: only the listed ones.
-            Filter = Include
         }
 
         public FilterType ExcludeCollectType { get; set; }

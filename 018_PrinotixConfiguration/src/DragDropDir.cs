@@ -8,9 +8,5 @@ namespace Prinotix.Configuration
 		Enable,
 		AskUser,
 		Disable,
-		// The main window's names for the same modes.
-		Allow = Enable,
-		ConfirmDrop = AskUser,
-		DropOnlyThis = Disable
 	}
 }

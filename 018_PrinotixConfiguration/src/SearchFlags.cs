@@ -29,14 +29,7 @@ namespace Prinotix.Configuration
 		SQL = 1 << 17,
 		FindList = 1 << 18,
 		Highlight = 1 << 19,
-		ImageColor = ByColor,
-		AiCategory = ByAiCategories,
-		ColorLabel = ByColorLabel,
-		Embedding = ByEmbedding,
-		FilePaths = ByFilePaths,
-		FileNameAndLabel = FileName,
-		TagsAndCategory = Categories,
-		// The main window's filter and smart-category flags (020): new ones, then its other names.
+		// The main window's filter and smart-category flags (020).
 		FileType = 1 << 20,
 		FileSubtype = 1 << 21,
 		FileExtension = 1 << 22,
@@ -56,26 +49,6 @@ namespace Prinotix.Configuration
 		IsSubdirsSearch = 1L << 33,
 		ExternalSearch = 1L << 34,
 		SearchPosterized = 1L << 35,
-		And = AND,
-		Or = OR,
-		Name = FileName,
-		Filename = FileName,
-		Description = UserComment,
-		Comments = UserComment,
-		Category = Categories,
-		Tags = Categories,
-		FullPath = ByFilePaths,
-		Path = ByFilePaths,
-		Everywhere = EverywhereDatabase,
-		WholeDatabase = EverywhereDatabase,
-		RegularExpression = Regex,
-		SimpleRegex = Regex,
-		ExtendedSearch = CustomRegex,
-		AiFilter = AiSearch,
-		Directory = DirectoryName,
-		Directories = DirectoryName,
-		Assets = AssetFileNames,
-		EmbeddingCombined = ByEmbedding,
 	}
 
 	public enum SearchSort
@@ -83,8 +56,5 @@ namespace Prinotix.Configuration
 		Continuous,
 		FinalOnly,
 		Disabled,
-		// The main window's names.
-		SearchContinuous = Continuous,
-		Result = FinalOnly,
 	}
 }

@@ -45,7 +45,7 @@ namespace Prinotix.Manager
                 // (highlight and implicit filters) go on.
                 if (ExplorerFilesList.SelectedIndices.Count <= 0)
                 {
-                    if (type == StatusData.ManageType.Manage || type == StatusData.ManageType.AddToSelected || type == StatusData.ManageType.RemoveFromSelected)
+                    if (type == StatusData.ManageType.Dialog || type == StatusData.ManageType.Assign || type == StatusData.ManageType.Remove)
                     {
                         return;
                     }
@@ -56,7 +56,7 @@ namespace Prinotix.Manager
                 
                 switch (type)
                 {
-                    case StatusData.ManageType.Manage:
+                    case StatusData.ManageType.Dialog:
                     {
                         // This return comes after the handlers were detached at lines 49-50, so
                         // the list is left without them here.
@@ -133,7 +133,7 @@ namespace Prinotix.Manager
                         break;
                     }
                     
-                    case StatusData.ManageType.AddToSelected:
+                    case StatusData.ManageType.Assign:
                     {
                         if (ExplorerFilesList.SelectedIndices.Count <= 0)
                             return;
@@ -148,7 +148,7 @@ namespace Prinotix.Manager
                         break;
                     }
                     
-                    case StatusData.ManageType.RemoveFromSelected:
+                    case StatusData.ManageType.Remove:
                     {
                         if (ExplorerFilesList.SelectedIndices.Count <= 0)
                             return;
@@ -170,7 +170,7 @@ namespace Prinotix.Manager
                         break;
                     }
                     
-                    case StatusData.ManageType.HighlightCategory:
+                    case StatusData.ManageType.Navigate:
                     {
                         // IDs missing from the tree are skipped, and AddUnique stops a node from
                         // being selected twice.
@@ -191,7 +191,7 @@ namespace Prinotix.Manager
                         break;
                     }
 
-                    case StatusData.ManageType.SetImplicitFilters:
+                    case StatusData.ManageType.Filter:
                     {
                         // Material categories and other categories go to separate filter slots.
                         // The previously opened category filters are cleared first so only these
@@ -463,7 +463,7 @@ namespace Prinotix.Manager
 
             Render3D.Disable3dInteractiveRendering = PluginContext.Config.Explorer.Disable3dInteractiveRendering;
 
-            AssetUtility.RefreshState = PluginContext.Config.Properties.Preferences.RefreshStart ? AssetsRefresh.Force : AssetsRefresh.Queue;
+            AssetUtility.RefreshState = PluginContext.Config.Properties.Preferences.RefreshStart ? AssetsRefresh.FullRefresh : AssetsRefresh.None;
             FilterSimilarObjects.LoadPersistedTextSimilarity(PluginContext.Config.Preferences);
 
             UpdateToolStripItems();

@@ -90,7 +90,7 @@ namespace Prinotix.Manager
             if (!_embeddingGroupsActive || searchClass == null) return;
             // Grouping applies only to combined embedding searches with at least two queries. With
             // a single query every item would fall into one group.
-            if (!searchClass.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.EmbeddingCombined) ||
+            if (!searchClass.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByEmbedding) ||
                 (searchClass.QueryEmbeddings?.Count ?? 0) <= 1) return;
 
             var sc = searchClass;

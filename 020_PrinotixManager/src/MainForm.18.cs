@@ -603,7 +603,7 @@ namespace Prinotix.Manager
 					{
 						ListItemBase listItemBase = (ListItemBase)this.owner.ExplorerFilesList.Items[i];
 						// Categories are compared by exact name with the old node's name.
-						if (listItemBase.ItemData.HasCategories == ItemFlag.Enabled && listItemBase.ItemData.Categories.Any((CategoriesData fav) => fav.Name == this.e.OldNode.Name))
+						if (listItemBase.ItemData.HasCategories == ItemFlag.Yes && listItemBase.ItemData.Categories.Any((CategoriesData fav) => fav.Name == this.e.OldNode.Name))
 						{
 							list.Add(listItemBase);
 						}

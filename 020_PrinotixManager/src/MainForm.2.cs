@@ -102,14 +102,14 @@ public sealed partial class MainForm : MainFormBase
         Bitmap image = null;
         // Only plain images get a bitmap sent; 3D formats, photometric files, form or folder
         // previews and items still loading are sent with no image.
-        if (!Extensions.Formats3D.Contains(extension) && !Extensions.IsPhotometric(extension) && !item.HasThumbnail.HasFlag(ThumbFlag.KForm | ThumbFlag.FolderPreview) &&
+        if (!Extensions.Formats3D.Contains(extension) && !Extensions.IsPhotometric(extension) && !item.HasThumbnail.HasFlag(ThumbFlag.ThumbContainer | ThumbFlag.Gallery) &&
             item.ItemStatus != Status.Load)
         {
             // Enforce high quality for associated image
             Size bitmapSize = new Size(3000, 3000);
             // Embedded or scene thumbnails are already rendered, so they are copied instead of
             // rendered again at 3000x3000.
-            if (item.HasThumbnail.HasFlag(ThumbFlag.Embedded | ThumbFlag.MaxScene) && item.Thumbnail != null)
+            if (item.HasThumbnail.HasFlag(ThumbFlag.Embded | ThumbFlag.Embded) && item.Thumbnail != null)
             {
                 // create a copy of this thumbnail because it gets disposed later
                 image = new Bitmap(item.Thumbnail);
@@ -183,7 +183,7 @@ public sealed partial class MainForm : MainFormBase
             return;
         }
 
-        AssetViewerShow showMode = AssetViewerShow.Unknown;
+        AssetViewerShow showMode = AssetViewerShow.Keep;
         if (activateWindow)
         {
             showMode = wasVisible ? AssetViewerShow.Activate : AssetViewerShow.ActivateAlways;
@@ -197,7 +197,7 @@ public sealed partial class MainForm : MainFormBase
         }
     }
 
-    private void SendImage(Image image, string filename, AssetViewerShow show = AssetViewerShow.Unknown)
+    private void SendImage(Image image, string filename, AssetViewerShow show = AssetViewerShow.Keep)
     {
         // The port is derived from this window's handle as the Random seed, so the same handle
         // always yields the same port; the viewer receives this handle on its command line and
@@ -373,7 +373,7 @@ public sealed partial class MainForm : MainFormBase
                             targetItem.ItemData.GalleryCount = null;
                             targetItem.ItemData.ThumbFile = null;
                             targetItem.Thumbnail = null;
-                            targetItem.HasThumbnail = ThumbFlag.Styled;
+                            targetItem.HasThumbnail = ThumbFlag.ReAssign;
 
                             if (targetItem.Selected)
                             {

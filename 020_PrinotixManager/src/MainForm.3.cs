@@ -505,7 +505,7 @@ namespace Prinotix.Manager
 
                     // The cache is moved only when the configured cache path differs from the
                     // current one and sits on a fixed or mapped drive.
-                    if (!AssetPath.IsPathEquals(targetPath, PluginPaths.Cache) && EnumExtensions.HasAnyEnum(targetPath.GetDriveType(), Drive.Type.Fixed, Drive.Type.Mapped))
+                    if (!AssetPath.IsPathEquals(targetPath, PluginPaths.Cache) && EnumExtensions.HasAnyEnum(targetPath.GetDriveType(), Drive.Type.Local, Drive.Type.Mapped))
                     {
                         if (Directory.Exists(targetPath) || DirectoryEx.CreateDirectory(targetPath, true))
                         {

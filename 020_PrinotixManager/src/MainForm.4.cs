@@ -203,7 +203,7 @@ namespace Prinotix.Manager
         /// </summary>
         private void TreeView_DragOver(object sender, DragEventArgs e)
         {
-            if (this.PluginContext.Config.Explorer.DragDropDirectory != DragDropDir.DropOnlyThis)
+            if (this.PluginContext.Config.Explorer.DragDropDirectory != DragDropDir.Disable)
             {
                 return;
             }
@@ -271,18 +271,18 @@ namespace Prinotix.Manager
 
             // Allow mode and inapplicable drops pass without asking, so the mode checks below only
             // see copies or moves onto a covered target.
-            if (mode == DragDropDir.Allow ||
+            if (mode == DragDropDir.Enable ||
                 !IsDragDropOptionApplicable(sender, e, out bool isCategory))
             {
                 return true;
             }
 
-            if (mode == DragDropDir.DropOnlyThis)
+            if (mode == DragDropDir.Disable)
             {
                 return false;
             }
 
-            if (mode == DragDropDir.ConfirmDrop)
+            if (mode == DragDropDir.AskUser)
             {
                 bool isDragNode = IsDragNodes(e);
                 bool isMove = e.Effect.HasFlag(DragDropEffects.Move);

@@ -95,7 +95,7 @@ public sealed partial class MainForm : MainFormBase
         bool flag = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
-        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
+        if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.ShowSubDirs) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
         {
             if (((TreeNode)e.CurrentNode).Nodes.Count == 0)
             {
@@ -438,7 +438,7 @@ public sealed partial class MainForm : MainFormBase
                 if (item is ListItemBase listItem && item == ((ListViewExtended)lv).GetFocusedItem())
                 {
                     StatusDataPanel.UpdateStatusDataPanel();
-                    listItem.HasThumbnail = ThumbFlag.Refresh;
+                    listItem.HasThumbnail = ThumbFlag.ReAssign;
                     ExplorerPanel.UpdateActiveGallery(suspended: true);
                 }
             }

@@ -461,7 +461,7 @@ namespace Prinotix.Manager
                         this.ImageSizeSlider.Visible = false;
                         this.ViewStyleButton.Visible = false;
                         this.BackupSettings.Visible = false;
-                        this.CurrentList.View = ListViewType.Detail;
+                        this.CurrentList.View = ListViewType.Details;
                         break;
                     }
 
@@ -709,7 +709,7 @@ namespace Prinotix.Manager
         {
             switch (updateType)
             {
-                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Assigned:
+                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Assign:
                     {
                         // A null colour list assigns Color.Empty, the same as Clear.
                         var color = colors != null ? colors.FirstOrDefault() : Color.Empty;
@@ -718,7 +718,7 @@ namespace Prinotix.Manager
                         break;
                     }
 
-                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Clear:
+                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Remove:
                     {
                         this.ExplorerUtilityToolStrip.AssignColor(Color.Empty);
                         this.ApplyFilters();
@@ -740,7 +740,7 @@ namespace Prinotix.Manager
 
                         break;
                     }
-                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Setup:
+                case Prinotix.Manager.ToolStripStatus.StatusData.ManageType.Dialog:
                     {
                         CustomColorsForm colorsSetupForm = new CustomColorsForm();
 

@@ -140,7 +140,7 @@ namespace Prinotix.Manager
 
             switch (pathType)
             {
-                case ToolStripStatus.StatusData.PathType.Name:
+                case ToolStripStatus.StatusData.PathType.CopyClipBoard:
                     {
                         if (CurrentList.SelectedIndices.Count > 0)
                         {
@@ -157,7 +157,7 @@ namespace Prinotix.Manager
 
                         break;
                     }
-                case ToolStripStatus.StatusData.PathType.Path:
+                case ToolStripStatus.StatusData.PathType.ShowInExplorer:
                     {
                         // Material selections are not opened in Windows Explorer. They fall
                         // through to the current folder when the list is a shell list.

@@ -189,7 +189,7 @@ namespace Prinotix.Manager
 
           // Columns are fitted once per search, on the first non-thumbnail batch; _fitColumns
           // stops later batches from refitting and moving columns the user is viewing.
-          if ((ExplorerFilesList.View != ListViewType.Thumbnail) && !_fitColumns && ExplorerFilesList.Items.Count > 0)
+          if ((ExplorerFilesList.View != ListViewType.Thumbnails) && !_fitColumns && ExplorerFilesList.Items.Count > 0)
           {
             _fitColumns = true;
             ExplorerFilesList.FitColumns(false);
@@ -282,9 +282,9 @@ namespace Prinotix.Manager
         lastSortUpdate = Environment.TickCount;
         switch (PluginContext.Config.Explorer.SearchSortMode)
         {
-          case SearchSort.Result:
+          case SearchSort.FinalOnly:
             break;
-          case SearchSort.SearchContinuous:
+          case SearchSort.Continuous:
             return;
           case SearchSort.Disabled:
             return;
@@ -324,10 +324,10 @@ namespace Prinotix.Manager
         {
           switch (PluginContext.Config.Explorer.SearchSortMode)
           {
-            case SearchSort.Result:
+            case SearchSort.FinalOnly:
               e.Cancel = false;
               break;
-            case SearchSort.SearchContinuous:
+            case SearchSort.Continuous:
               var items = ExplorerFilesList.GetAllItems(false);
               // Continuous mode allows the sort only once every found item is listed or nothing
               // more is arriving.
@@ -460,7 +460,7 @@ namespace Prinotix.Manager
       toolStripMenuThumbnail.ShortcutKeys = Keys.F12;
       toolStripMenuThumbnail.Size = new Size(212, 28);
       toolStripMenuThumbnail.Text = Resources.InitCommonControls_Thumbnails;
-      toolStripMenuThumbnail.Tag = ListViewType.Thumbnail;
+      toolStripMenuThumbnail.Tag = ListViewType.Thumbnails;
       //
       // toolStripMenuDetails
       //

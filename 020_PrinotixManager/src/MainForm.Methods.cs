@@ -698,7 +698,7 @@ namespace Prinotix.Manager
                 _explorerSearchClass.Flags |= NodeFlags.Importing;
                 
                 _explorerSearchClass.StartSearch(Plugin, treeNodeCol, valueArray,
-                    SearchFlags.AssetFileNames | SearchFlags.Directories, levelMax, false, true);
+                    SearchFlags.AssetFileNames | SearchFlags.DirectoryName, levelMax, false, true);
                 
             }
         }

@@ -486,11 +486,11 @@ namespace Prinotix.Manager
                     var items = listView.SelectedShellItems.ToArray();
                     if (listView.SelectedIndices.Count > 1)
                     {
-                        this.StatusDataPanel.UpdateData(items, StatusPanel.ShellObject);
+                        this.StatusDataPanel.UpdateData(items, StatusPanel.All);
                     }
                     else if (item == listView.GetSelectedItem(0))
                     {
-                        this.StatusDataPanel.UpdateData(items, StatusPanel.ShellObject);
+                        this.StatusDataPanel.UpdateData(items, StatusPanel.All);
                         this.StatusDataPanel.UpdateStatusDataPanel();
                     }
                 });
@@ -500,7 +500,7 @@ namespace Prinotix.Manager
         // When an xref is merged into the scene: mark the assets as loaded and refresh the asset list if it is shown.
         private void Instance_XrefPostMerge(object sender, EventArgs e)
         {
-            AssetUtility.RefreshState = AssetsRefresh.FileLoaded;
+            AssetUtility.RefreshState = AssetsRefresh.FullRefresh;
             if (CurrentList == this.AssetFilesList)
                 AssetUtility.Refresh(true, NotificationCode.XrefPostMerge);
         }
@@ -527,7 +527,7 @@ namespace Prinotix.Manager
         {
             // Marks assets as loaded even when the asset list is not shown. The refresh itself is
             // only done for the visible list.
-            AssetUtility.RefreshState = AssetsRefresh.FileLoaded;
+            AssetUtility.RefreshState = AssetsRefresh.FullRefresh;
             if (CurrentList == this.AssetFilesList)
                 AssetUtility.Refresh(true, NotificationCode.FileLoad);
             else if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.SceneMaterials && ((TreeView)this.CurrentTreeView).SelectedNode is SceneMaterialFolder)
@@ -552,7 +552,7 @@ namespace Prinotix.Manager
             // scene. The path comparison ignores case, matching Windows paths.
             if (treeList.Length == 0 || !((AssetItem)treeList[0].File).ResolvedFile.Equals(scenePath, StringComparison.OrdinalIgnoreCase))
             {
-                AssetUtility.RefreshState = AssetsRefresh.FileLoaded;
+                AssetUtility.RefreshState = AssetsRefresh.FullRefresh;
                 if (CurrentList == this.AssetFilesList)
                     AssetUtility.Refresh(true, NotificationCode.FilePostSave);
             }

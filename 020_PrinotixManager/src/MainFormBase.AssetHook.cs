@@ -580,7 +580,7 @@ public sealed partial class MainForm : MainFormBase
                 this.ExplorerFilesList.Items[index] is ListItemBase listViewItem)
             {
                 listViewItem.SetShell(listViewItem.Shell);
-                listViewItem.HasThumbnail = ThumbFlag.Refresh;
+                listViewItem.HasThumbnail = ThumbFlag.ReAssign;
                 listViewItem.ItemData.GalleryCount = null;
                 if (listViewItem.Selected)
                 {

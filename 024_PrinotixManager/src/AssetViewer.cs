@@ -1215,8 +1215,6 @@ namespace Prinotix.Manager
             Media = 3,
             Model = 4,
             IES = 5,
-            /// <summary>The viewer program's name for Media (video and sound).</summary>
-            Video = Media,
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace Prinotix.Manager.Forms
 			assetListView.Size = new System.Drawing.Size(761, 194);
 			assetListView.TabIndex = 2;
 			assetListView.UseCompatibleStateImageBehavior = false;
-			assetListView.View = ListViewType.Detail;
+			assetListView.View = ListViewType.Details;
 			panelListView.Controls.Add(assetListView);
 		}
 	}

@@ -404,7 +404,7 @@ namespace Prinotix.Manager.Forms
             assetListView.Size = new System.Drawing.Size(761, 194);
             assetListView.TabIndex = 2;
             assetListView.UseCompatibleStateImageBehavior = false;
-            assetListView.View = ListViewType.Detail;
+            assetListView.View = ListViewType.Details;
             assetListView.VirtualMode = true;
             // In folder mode the text set in Init is used as given.
             assetListView.ManualItemText = _folders;

@@ -44,7 +44,7 @@ namespace Prinotix.Manager.Forms
                 HideSelection = false,
                 UseCompatibleStateImageBehavior = false,
                 VirtualMode = true,
-                View = ListViewType.SmallIcons,
+                View = ListViewType.SmallIcon,
                 Scrollable = false,
             };
             // 96-pixel thumbnails fit inside the 150-pixel strip height.

@@ -578,7 +578,7 @@ namespace Prinotix.Manager.Forms
             }
 
             var route = TranslationProvider.DescribeRoute(from, to);
-            var missing = route.Status == TranslationRouteStatus.NotInstalled;
+            var missing = route.Status == TranslationRouteStatus.DownloadRequired;
             labelTranslateRoute.Text = route.Text;
             toolTip1.SetToolTip(labelTranslateRoute,
                 !string.IsNullOrEmpty(route.Tip) ? route.Tip : route.Text ?? string.Empty);
@@ -587,7 +587,7 @@ namespace Prinotix.Manager.Forms
             toolTip1.SetToolTip(buttonTranslateDownload, missing ? route.Tip : string.Empty);
 
             if (IsTranslateMode &&
-                (route.Status == TranslationRouteStatus.Good || route.Status == TranslationRouteStatus.Review))
+                (route.Status == TranslationRouteStatus.QualityGood || route.Status == TranslationRouteStatus.QualityReview))
             {
                 // Load the model in the background, so a click on "Translate names"
                 // starts sooner.
@@ -615,13 +615,13 @@ namespace Prinotix.Manager.Forms
             }
 
             var route = provider.DescribeRoute(from, to);
-            if (route.Status == TranslationRouteStatus.NoRoute)
+            if (route.Status == TranslationRouteStatus.Unsupported)
             {
                 labelMessage.Text = Resources.Renamer_TranslateNoRoute;
                 return;
             }
 
-            if (route.Status == TranslationRouteStatus.NotInstalled)
+            if (route.Status == TranslationRouteStatus.DownloadRequired)
             {
                 var ask = string.Format(Resources.Renamer_TranslateDownloadAsk, route.LanguageName, route.DownloadMb);
                 if (MessageBox.Show(this, ask, Resources.Renamer_TabTranslate, MessageBoxButtons.YesNo, MessageBoxIcon.Question)
@@ -784,7 +784,7 @@ namespace Prinotix.Manager.Forms
             // The status is checked again because the button or prompt may be out of date; the
             // route label is refreshed instead.
             if (from == null || to == null ||
-                provider.DescribeRoute(from, to).Status != TranslationRouteStatus.NotInstalled)
+                provider.DescribeRoute(from, to).Status != TranslationRouteStatus.DownloadRequired)
             {
                 UpdateTranslateRoute();
                 return false;

@@ -61,7 +61,7 @@ public sealed class AssetViewPanel : AssetViewer
         labelPrev.MaximumSize = (labelNext.MaximumSize = maxSize);
         panelPrevNext.ParentChanged += PanelPrevNext_ParentChanged;
         base.OnViewportChanged += AssetViewPanel_OnViewportChanged;
-        SetDefaultMedia(AssetViewer.MediaType.Video);
+        SetDefaultMedia(AssetViewer.MediaType.Media);
     }
 
     private void AssetViewPanel_OnViewportChanged(object sender)

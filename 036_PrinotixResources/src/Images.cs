@@ -145,15 +145,6 @@ namespace Prinotix.Resources
             Medium = 120,
             [Description("30")]
             Large = 140,
-            // The same buckets under the names 029's UserCustomizeInterface reads.
-            None = Unknown,
-            _96 = Small,
-            _120 = Medium,
-            _140 = Large,
-            // And under the names 020's TreeNodesData reads.
-            Dpi96 = Small,
-            Dpi120 = Medium,
-            Dpi144 = Large
         }
 
         private static Dictionary<Dpi, ImageListStruct> _imageList;

@@ -41,9 +41,6 @@ namespace Prinotix.Thumbnail
         /// Rendering error.
         /// </summary>
         Error = 256 | 128,
-        // The PDF export's (029) names: a blank image and a failed render.
-        ThumbIsBlank = No,
-        ThumbInvalid = Error,
         /// <summary>
         /// No Image in the database.
         /// <para>Not synced with ScenePairing.SyncImage().</para>
@@ -81,27 +78,6 @@ namespace Prinotix.Thumbnail
         IsExistsFile = 1 << 29,
         ShrinkToFit = 1 << 30,
         KeepAspectRatio = 1 << 31,
-        // The main window's (020) names for the same states.
         None = 0,
-        TH_NONE = None,
-        Checked = Yes,
-        Embedded = Embded,
-        MaxScene = Embded,
-        FolderPreview = Gallery,
-        KForm = ThumbContainer,
-        Refresh = ReAssign,
-        ForceRefresh = ReAssign,
-        Styled = ReAssign,
-        ReInit = Unknown,
-        Waiting = Processing,
-        IsIes = TypeId,
-        BadImage = Error,
-        ThumbFailed = Error,
-        SkipRendering = Cancel,
-        MaxCreated = Render,
-        ViewportCreated = Rendered,
-        ThumbRendered = Rendered,
-        ThumbSaved = Database,
-        ThumbSystemGenerated = External,
     }
 }

@@ -17,9 +17,6 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             Selected,
             FolderItems,
             SelectedFolders,
-            Nodes = SelectedFolders,
-            WholeTree = SelectedFolders,
-            AllInFolder = FolderItems,
         }
 
         /// <summary>Queued gallery writes go to the database at least this often.</summary>

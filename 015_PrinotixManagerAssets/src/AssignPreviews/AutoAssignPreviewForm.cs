@@ -420,7 +420,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             SetIcons();
             // top scope (not from settings, default "all"): select the nodes,
             // otherwise start directly on all
-            _galleryScope = processNodes ? GalleryScope.Nodes : GalleryScope.All;
+            _galleryScope = processNodes ? GalleryScope.SelectedFolders : GalleryScope.All;
             UpdateGalleryTexts();
             ColorTheme.SetColor(this, false);
 

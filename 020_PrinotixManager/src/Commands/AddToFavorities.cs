@@ -35,7 +35,7 @@ namespace Prinotix.Manager.Commands
             foreach (int index in ListView.SelectedIndices)
             {
                 var item = (ListItemBase)ListView.Items[index];
-                if (item.ItemData.InFavorities == ItemFlag.True)
+                if (item.ItemData.InFavorities == ItemFlag.Yes)
                 {
                     selectedRemoveItems.Add(item);
                 }
@@ -91,7 +91,7 @@ namespace Prinotix.Manager.Commands
                 {
                     foreach (ListItemBase item in selectedAddedItems)
                     {
-                        item.ItemData.UpdateFlag(Prinotix.Forms.ItemControlType.InFavorities, ItemFlag.True);
+                        item.ItemData.UpdateFlag(Prinotix.Forms.ItemControlType.InFavorities, ItemFlag.Yes);
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace Prinotix.Manager.Commands
             }
             assetList.BeginUpdateRefresh();
             List<string> selectedFileNames = allowedItems.Select((ListItemBase itm) => ((ListViewItem)itm).Text).ToList();
-            SetPath setPath = (allowRename ? SetPath.RenameFile : SetPath.None);
+            SetPath setPath = (allowRename ? SetPath.Move : SetPath.Default);
             bool forceReset = false;
             bool modifieds = false;
             bool multiple = list.Count > 1;

@@ -52,7 +52,7 @@ namespace Prinotix.Manager.Commands
             }
 
             //  Check whether there is any valid material
-            if (this.ListView.SelectedShellItems.Cast<MaterialListItem>().All(itm => (itm.MaterialInfo.SuperClass & MaterialSuperClass.Template) == 0))
+            if (this.ListView.SelectedShellItems.Cast<MaterialListItem>().All(itm => (itm.MaterialInfo.SuperClass & MaterialSuperClass.Material) == 0))
             {
                 return;
             }
@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Commands
                 {
                     // Here the superclass must equal Template exactly, while Execute only tests
                     // the Template bit.
-                    selected = this.ListView.SelectedShellItems.Cast<MaterialListItem>().Any(itm => itm.MaterialInfo.SuperClass == MaterialSuperClass.Template);
+                    selected = this.ListView.SelectedShellItems.Cast<MaterialListItem>().Any(itm => itm.MaterialInfo.SuperClass == MaterialSuperClass.Material);
                 }
             }
 

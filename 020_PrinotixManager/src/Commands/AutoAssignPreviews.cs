@@ -133,7 +133,7 @@ namespace Prinotix.Manager.Commands
                     }
 
                     autoAssignPrv = new AutoAssignPreviewForm(tg.Plugin, GetProcessedItems, true);
-                    autoAssignPrv.SetGalleryScope(treeType, AutoAssignPreviewForm.GalleryScope.WholeTree,
+                    autoAssignPrv.SetGalleryScope(treeType, AutoAssignPreviewForm.GalleryScope.SelectedFolders,
                         nodes.Count);
 
                     var foldersToScan = new List<string>();
@@ -199,7 +199,7 @@ namespace Prinotix.Manager.Commands
                     // to the whole folder, matching how GetListItems picks its items.
                     var defScope = list.SelectedShellItems.Count > 0
                         ? AutoAssignPreviewForm.GalleryScope.Selected
-                        : AutoAssignPreviewForm.GalleryScope.AllInFolder;
+                        : AutoAssignPreviewForm.GalleryScope.FolderItems;
 
                     autoAssignPrv.SetGalleryScope(treeType, defScope, _listItems.Count);
                 }
@@ -247,7 +247,7 @@ namespace Prinotix.Manager.Commands
                         if (node is not MaterialListItem)
                             node.SetShell(node.Name);
                         // Marks each processed item's thumbnail as checked.
-                        node.HasThumbnail = ThumbFlag.Checked;
+                        node.HasThumbnail = ThumbFlag.Yes;
                     }
 
                     listView.ResumeDrawing();

@@ -139,7 +139,7 @@ namespace Prinotix.Manager.Commands
 
             foreach (AssetListItem item in items)
             {
-                if (item.AssetFile.SetAssetFileName(targetPath, multipleAssets, true, SetPath.NoFlag))
+                if (item.AssetFile.SetAssetFileName(targetPath, multipleAssets, true, SetPath.Default))
                 {
                     updateUtility = true;
                 }

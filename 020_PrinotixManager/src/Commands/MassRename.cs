@@ -82,7 +82,7 @@ namespace Prinotix.Manager.Commands
             }
             // Items without a thumbnail are flagged for re-initialisation so the new names get
             // thumbnails.
-            foreach (var item in allowedItems) if (item.Thumbnail == null) item.HasThumbnail = ThumbFlag.ReInit;
+            foreach (var item in allowedItems) if (item.Thumbnail == null) item.HasThumbnail = ThumbFlag.Unknown;
             ListView?.ResumeDrawing(true);
             base.OnCompleteCommand(mappings);
         }

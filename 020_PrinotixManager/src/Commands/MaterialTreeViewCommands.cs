@@ -619,7 +619,7 @@ namespace Prinotix.Manager.Commands
             }
 
             MaterialNode node = (MaterialNode)TreeView.SelectedNode;
-            if (node.MaterialInfo.SuperClass == MaterialSuperClass.Bitmap)
+            if (node.MaterialInfo.SuperClass == MaterialSuperClass.TextureMap)
             {
                 if (FileEx.Exists(node.MaterialInfo.BitmapPath))
                 {

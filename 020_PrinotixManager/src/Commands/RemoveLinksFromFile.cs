@@ -51,7 +51,7 @@ namespace Prinotix.Manager.Commands
             foreach (AssetListItem item in items)
             {
                // The result and invalidName are not checked, so every item is tried.
-               item.AssetFile.SetAssetFileName(string.Empty, ref invalidName, multipleAssets, true, SetPath.NoFlag);
+               item.AssetFile.SetAssetFileName(string.Empty, ref invalidName, multipleAssets, true, SetPath.Default);
             }
             // Passing false to EndUpdateRefresh here differs from the other commands, which pass
             // true.

@@ -55,7 +55,7 @@ namespace Prinotix.Manager.Commands
             if ( focusedItem != null )
             {
                 // External marks a link-only rename for the label edit that follows.
-                focusedItem.Tag = SetPath.External;
+                focusedItem.Tag = SetPath.Default;
                 focusedItem.Selected = true;
                 ListView.LabelEdit = true;
                 focusedItem.BeginEdit();

@@ -61,7 +61,7 @@ namespace Prinotix.Manager.Commands
             {
                 // The tag tells the label edit handler to change only the link, not the file on
                 // disk.
-                focusedItem.Tag = SetPath.External;
+                focusedItem.Tag = SetPath.Default;
                 focusedItem.Selected = true;
                 ListView.LabelEdit = true;
                 focusedItem.BeginEdit();

@@ -30,7 +30,7 @@ namespace Prinotix.Manager.Commands
                 focusedItem.Selected = true;
                 // All marks a rename of both the link and the file on disk for the label edit that
                 // follows.
-                focusedItem.Tag = SetPath.All;
+                focusedItem.Tag = SetPath.Move;
                 ListView.LabelEdit = true;
                 focusedItem.BeginEdit();
             }

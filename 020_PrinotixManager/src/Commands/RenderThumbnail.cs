@@ -106,7 +106,7 @@ namespace Prinotix.Manager.Commands
                     models.Clear();
                 }
 
-                // Materials render only in material trees and only for items flagged Template or
+                // Materials render only in material trees and only for items flagged Material or
                 // Gallery.
                 if (canceled == false && this.ListView.TreeView.Type == AssetCategory.Materials)
                 {
@@ -114,7 +114,7 @@ namespace Prinotix.Manager.Commands
                     {
                         var item = this.ListView.Items[(int)selectedItem] as MaterialListItem;
                         if (item != null &&
-                            item.MaterialInfo.SuperClass.HasAnyEnum(MaterialSuperClass.Template, MaterialSuperClass.Gallery))
+                            item.MaterialInfo.SuperClass.HasAnyEnum(MaterialSuperClass.Material, MaterialSuperClass.Gallery))
                         {
                             materials.Add(item);
                         }

@@ -82,7 +82,7 @@ namespace Prinotix.Manager.Commands
             {
                 // Each item is pointed at its own ResolvedFile, so several items can resolve to
                 // different targets.
-                if (item.AssetFile.SetAssetFileName(item.AssetFile.ResolvedFile, multipleAssets, true, SetPath.NoFlag))
+                if (item.AssetFile.SetAssetFileName(item.AssetFile.ResolvedFile, multipleAssets, true, SetPath.Default))
                 {
                     updateUtility = true;
                 }

@@ -168,7 +168,7 @@ namespace Prinotix.Manager.Commands
                         // Clearing the thumbnail and its flag forces the overwritten file's
                         // preview to be rebuilt.
                         item.Thumbnail = null;
-                        item.HasThumbnail = ThumbFlag.TH_NONE;
+                        item.HasThumbnail = ThumbFlag.None;
                         item.Selected = true;
                     }
                 }

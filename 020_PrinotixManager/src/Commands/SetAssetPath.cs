@@ -112,7 +112,7 @@ namespace Prinotix.Manager.Commands
 
             string fileName = form.FilePath;
             // With a shell rename the file moves as well; otherwise only the link changes.
-            SetPath setPath = form.AllowShellRename ? SetPath.All : SetPath.External;
+            SetPath setPath = form.AllowShellRename ? SetPath.Move : SetPath.Default;
 
             return item.AssetFile.SetAssetFileName( fileName, false, true, setPath );
         }
@@ -164,12 +164,12 @@ namespace Prinotix.Manager.Commands
             }
 
             string folder = form.FilePath;
-            SetPath setPath = form.AllowShellRename ? SetPath.Free : SetPath.External;
+            SetPath setPath = form.AllowShellRename ? SetPath.Move : SetPath.Default;
 
             bool IsTruePath = true;
             // A link-only change first goes through the scene update, and the paths are then set
             // without the true-path flag.
-            if ( setPath == SetPath.External )
+            if ( setPath == SetPath.Default )
             {
                 if ( MainForm is MainFormBase )
                 {

@@ -124,7 +124,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // Only bitmap materials that already have a path can be changed.
-            this.Enabled = node.MaterialInfo.SuperClass == MaterialSuperClass.Bitmap && !string.IsNullOrWhiteSpace(node.MaterialInfo.BitmapPath);
+            this.Enabled = node.MaterialInfo.SuperClass == MaterialSuperClass.TextureMap && !string.IsNullOrWhiteSpace(node.MaterialInfo.BitmapPath);
         }
     }
 }

@@ -111,7 +111,7 @@ namespace Prinotix.Manager.Commands
                 // stays the same.
                 var fileName = AssetPath.GetFileName(item.AssetFile.AssetFileName);
 
-                if (item.AssetFile.SetAssetFileName(fileName, multipleAssets, false, SetPath.NoFlag))
+                if (item.AssetFile.SetAssetFileName(fileName, multipleAssets, false, SetPath.Default))
                 {
                     updateUtility = true;
                 }

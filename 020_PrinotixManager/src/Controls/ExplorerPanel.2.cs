@@ -194,7 +194,7 @@ namespace Prinotix.Manager.Controls
             
             // Only scene materials and bitmaps are filled, and only while the item is still in a
             // list view.
-            if (item?.ListView == null || !item.MaterialInfo.SuperClass.HasAnyEnum(MaterialSuperClass.SceneMaterial, MaterialSuperClass.Bitmap)) { return; }
+            if (item?.ListView == null || !item.MaterialInfo.SuperClass.HasAnyEnum(MaterialSuperClass.SceneMaterial, MaterialSuperClass.TextureMap)) { return; }
 
 
             var currentMatNode = item.MaterialNode;
@@ -463,13 +463,13 @@ namespace Prinotix.Manager.Controls
             MaterialTree.Nodes.Clear();
             Material materialInfo0 = new Material(MaterialSuperClass.SceneMaterial, "VrayMtl", 0L, 0, 0L);
             var node1 = new MaterialNode("ConcretePlates02 (VrayMtl)", "ConcretePlates02", materialInfo0);
-            Material materialInfo1 = new Material(MaterialSuperClass.Bitmap, "VrayBitmap", 0L, 0, 0L);
+            Material materialInfo1 = new Material(MaterialSuperClass.TextureMap, "VrayBitmap", 0L, 0, 0L);
             var map1 = new MaterialNode("Mapping source: ConcretePlates02 (VRayBitmap: ConcretePlates02.jpg)", "ConcretePlates02", materialInfo1);
             this.MaterialTree.SetupNode(node1, true);
             this.MaterialTree.SetupNode(map1, true);
             node1.Nodes.Add(map1);
             node1.Nodes.Add((TreeNode)map1.Clone());
-            Material materialInfo2 = new Material(MaterialSuperClass.Bitmap, "VrayBitmap", 0L, 0, 0L);
+            Material materialInfo2 = new Material(MaterialSuperClass.TextureMap, "VrayBitmap", 0L, 0, 0L);
             var node2 = new MaterialNode("Mapping source: ConcretePlates03 (VRayBitmap: ConcretePlates02.jpg)", "ConcretePlates02", materialInfo2);
             this.MaterialTree.SetupNode(node2, true);
             map1.Nodes.Add(node2);

@@ -572,9 +572,9 @@ public sealed partial class ExplorerPanel : UserControl
         // never enumerates a collection it is modifying.
         foreach (var item in explorerListView.GetAllItems(false).ToArray())
         {
-            if (!item.HasThumbnail.HasFlag(Prinotix.Thumbnail.ThumbFlag.IsIes))
+            if (!item.HasThumbnail.HasFlag(Prinotix.Thumbnail.ThumbFlag.TypeId))
             {
-                item.HasThumbnail = Prinotix.Thumbnail.ThumbFlag.Waiting;
+                item.HasThumbnail = Prinotix.Thumbnail.ThumbFlag.Processing;
             }
         }
         explorerListView.EndUpdate();

@@ -153,7 +153,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		FastResolveAssets(parentFile, ref usedFiles);
 		this.usedFiles = usedFiles;
 		assetItemsRelation = new List<AssetItemsInfo>(usedFiles.Count);
-		duplicateOption = DuplicateFileCollect.AllForceCopyRename;
+		duplicateOption = DuplicateFileCollect.SetNewPathNotReplaceAutoRename;
 		collectPanel.PanelRelinkSettings.Visible = false;
 		collectPanel.PanelRelinkSubdirectories.Visible = false;
 		// The collect path row is laid out around SetRelativePath: the buttons are moved left by
@@ -525,7 +525,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 				{
 					return true;
 				}
-				SetPath setPath = Assets.SetPath.Collect;
+				SetPath setPath = Assets.SetPath.Copy;
 				Logging.Instance.Info($"{this}Start Collect");
 				// Files already in the collect folder are not copied again; the name match ignores
 				// the folder.
@@ -625,7 +625,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		finally
 		{
 			// Any duplicate choice made during this run applies to this run only.
-			duplicateOption = DuplicateFileCollect.AllForceCopyRename;
+			duplicateOption = DuplicateFileCollect.SetNewPathNotReplaceAutoRename;
 			assetListView.EndUpdateRefresh();
 			Cursor.Current = Cursors.Default;
 			Cursor.Show();

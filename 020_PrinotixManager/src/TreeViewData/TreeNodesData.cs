@@ -72,9 +72,9 @@ public partial class TreeNodesData
         var currentDpi = Images.GetCurrentDpi();
         int size = currentDpi switch
         {
-            Images.Dpi.Dpi96 => 16,
-            Images.Dpi.Dpi120 => 20,
-            Images.Dpi.Dpi144 => 24,
+            Images.Dpi.Small => 16,
+            Images.Dpi.Medium => 20,
+            Images.Dpi.Large => 24,
             _ => throw new ArgumentOutOfRangeException()
         };
         return size;
@@ -332,11 +332,11 @@ public partial class TreeNodesData
         {
             // A DemoCatalog gets the "files in subfolders" flag only when it has child nodes.
             if (node is not DemoCatalog || node.Nodes.Count > 0)
-                node.Flags |= NodeFlags.HasFileInSubDir;
+                node.Flags |= NodeFlags.ShowSubDirs;
         }
         else
         {
-            node.Flags &= ~NodeFlags.HasFileInSubDir;
+            node.Flags &= ~NodeFlags.ShowSubDirs;
         }
         node.ColorIndex = nodeData.ColorIndex;
 
@@ -349,7 +349,7 @@ public partial class TreeNodesData
         NodeData nodeData = FindNodeData(node, node.CanonicalPath);
         // The node's current flags and colour hold the requested state, and they are compared with
         // the stored record to decide between add, update and delete.
-        bool isFilesInSubDirs = (node.Flags & NodeFlags.HasFileInSubDir) == NodeFlags.HasFileInSubDir;
+        bool isFilesInSubDirs = (node.Flags & NodeFlags.ShowSubDirs) == NodeFlags.ShowSubDirs;
         if (isFilesInSubDirs)
         {
             // The flag is turned on here, and only when the stored record lacks it. If the write
@@ -478,7 +478,7 @@ public partial class TreeNodesData
     {
         if (!IsValidNode(node)) return;
         node.ColorIndex = 0;
-        node.Flags &= ~NodeFlags.HasFileInSubDir;
+        node.Flags &= ~NodeFlags.ShowSubDirs;
         // Rebuilds the node as it appears from storage. Custom state is cleared first, then its
         // own record is applied, then the colour of an ancestor that colours its subfolders if the
         // node has none.
@@ -517,7 +517,7 @@ public partial class TreeNodesData
         long folderDbIndex = node.RootDbIndex;
         // The files flag is taken from the node before the emptiness check, so clearing only that
         // flag leads to the row being deleted.
-        nodeData.FilesInSubDirs = (node.Flags & NodeFlags.HasFileInSubDir) == NodeFlags.HasFileInSubDir;
+        nodeData.FilesInSubDirs = (node.Flags & NodeFlags.ShowSubDirs) == NodeFlags.ShowSubDirs;
         if (IsEmpty(nodeData))
         {
             bool dbRemoved = _colorProvider.Remove(nodeData.FullPath ?? node.CanonicalPath , folderDbIndex);
@@ -879,11 +879,11 @@ public partial class TreeNodesData
         if (nodeData.FilesInSubDirs)
         {
             if (node is not DemoCatalog || node.Nodes.Count > 0)
-                node.Flags |= NodeFlags.HasFileInSubDir;
+                node.Flags |= NodeFlags.ShowSubDirs;
         }
         else
         {
-            node.Flags &= ~NodeFlags.HasFileInSubDir;
+            node.Flags &= ~NodeFlags.ShowSubDirs;
         }
 
         node.ColorIndex = nodeData.ColorIndex;

@@ -41,8 +41,6 @@ namespace Prinotix.IO
                 Local = 1 << 1,
                 Network = 1 << 2,
                 Mapped = 1 << 3,
-                // The main window's name for a drive of this machine.
-                Fixed = Local
             }
 
             public static Type GetDriveType(string path)

@@ -865,7 +865,7 @@ namespace Prinotix.Manager.Forms
             rbtnKeepOldPath.Size = new System.Drawing.Size(211, 18);
             rbtnKeepOldPath.TabIndex = 0;
             rbtnKeepOldPath.TabStop = true;
-            rbtnKeepOldPath.Tag = Prinotix.Settings.DuplicateFileCollect.KeepExisting;
+            rbtnKeepOldPath.Tag = Prinotix.Settings.DuplicateFileCollect.KeepOldPath;
             rbtnKeepOldPath.Text = "Keep old path (not copy-keep old link)";
 
             // rbtnSetNewPath
@@ -877,7 +877,7 @@ namespace Prinotix.Manager.Forms
             rbtnSetNewPath.Size = new System.Drawing.Size(216, 18);
             rbtnSetNewPath.TabIndex = 1;
             rbtnSetNewPath.TabStop = true;
-            rbtnSetNewPath.Tag = Prinotix.Settings.DuplicateFileCollect.Rename;
+            rbtnSetNewPath.Tag = Prinotix.Settings.DuplicateFileCollect.SetNewPath;
             rbtnSetNewPath.Text = "Set new path (not copy-relink to target)";
 
             // rbtnCopyRename
@@ -887,7 +887,7 @@ namespace Prinotix.Manager.Forms
             rbtnCopyRename.Size = new System.Drawing.Size(111, 18);
             rbtnCopyRename.TabIndex = 2;
             rbtnCopyRename.TabStop = true;
-            rbtnCopyRename.Tag = Prinotix.Settings.DuplicateFileCollect.CopyRename;
+            rbtnCopyRename.Tag = Prinotix.Settings.DuplicateFileCollect.SetNewPathNotReplaceAutoRename;
             rbtnCopyRename.Text = "Copy and rename";
 
             // rbtnDialog
@@ -897,7 +897,7 @@ namespace Prinotix.Manager.Forms
             rbtnDialog.Size = new System.Drawing.Size(216, 18);
             rbtnDialog.TabIndex = 3;
             rbtnDialog.TabStop = true;
-            rbtnDialog.Tag = Prinotix.Settings.DuplicateFileCollect.Dialog;
+            rbtnDialog.Tag = Prinotix.Settings.DuplicateFileCollect.DisplayFileCompareDialog;
             rbtnDialog.Text = "Display dialog (ask the user each time)";
 
             // tabMisc

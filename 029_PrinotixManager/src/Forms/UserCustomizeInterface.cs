@@ -69,14 +69,14 @@ namespace Prinotix.Manager.Forms {
             var dpi = Images.GetCurrentDpi(false);
             Size size;
             switch (dpi) {
-                case Images.Dpi.None:
-                case Images.Dpi._96:
+                case Images.Dpi.Unknown:
+                case Images.Dpi.Small:
                     size = new Size(20, 20);
                     break;
-                case Images.Dpi._120:
+                case Images.Dpi.Medium:
                     size = new Size(24, 24);
                     break;
-                case Images.Dpi._140:
+                case Images.Dpi.Large:
                     size = new Size(30, 30);
                     break;
                 default:

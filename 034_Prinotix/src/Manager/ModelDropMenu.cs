@@ -31,11 +31,6 @@ namespace Prinotix.Manager
             PlaceOption,
             CustomExcludeExpression,
             SetupPivotPoint,
-            // The main window's names.
-            PanelOptionsChanged = MergeOptions,
-            PlaceOptionChanged = PlaceOption,
-            RequestEditCustomExclude = CustomExcludeExpression,
-            RequestSetupPivot = SetupPivotPoint
         }
 
         public sealed class NotificationEventArgs : EventArgs

@@ -14,8 +14,5 @@ namespace Prinotix.Forms
         Gallery = 7,
         HeaderGallery = 8,
         TileAutoFit = 9,
-        Detail = Details,
-        SmallIcons = SmallIcon,
-        Thumbnail = Thumbnails,
     }
 }

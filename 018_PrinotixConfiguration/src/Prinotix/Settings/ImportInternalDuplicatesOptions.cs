@@ -11,11 +11,8 @@ namespace Prinotix.Settings
 		DoNotChange = 1 << 1,
 		ApplyToSession = 1 << 2,
 		SetDefault = 1 << 3,
-		// The asset collector's (020) names: no remembered choice, this file, the session, saved.
+		// The asset collector's (020) name for no remembered choice.
 		Ask = 0,
-		This = DoNotChange,
-		Session = ApplyToSession,
-		Save = SetDefault
 	}
 
 	public enum DuplicateFileCollect
@@ -26,17 +23,5 @@ namespace Prinotix.Settings
 		SetNewPathNotReplaceAutoRename = 3,
 		DisplayFileCompareDialog = 4,
 		StopRelink = 5,
-		// The preferences' (029) names for the relink choices.
-		KeepExisting = KeepOldPath,
-		Rename = SetNewPath,
-		CopyRename = SetNewPathNotReplaceAutoRename,
-		Dialog = DisplayFileCompareDialog,
-		// The asset collector's (020) names for what it does with a file already at the target.
-		Ignore = KeepOldPath,
-		RemapTarget = SetNewPathNotReplaceAutoRename,
-		RemapSourceAlpha = SetNewPathReplace,
-		Ask = DisplayFileCompareDialog,
-		// The asset tracking window's (020) choice: copy each file under a new name.
-		AllForceCopyRename = SetNewPathNotReplaceAutoRename
 	}
 }

@@ -15,8 +15,8 @@ using Prinotix.Manager.Localization.Properties;
 
 internal sealed partial class SmartCategoryEditForm : MetroForm
 {
-    private const SearchFlags ModeFlags = SearchFlags.String | SearchFlags.SmartCategory | SearchFlags.ExtendedSearch | SearchFlags.RegularExpression;
-    private const SearchFlags FieldFlags = SearchFlags.Name | SearchFlags.Description | SearchFlags.Categories | SearchFlags.FullPath | SearchFlags.Everywhere;
+    private const SearchFlags ModeFlags = SearchFlags.String | SearchFlags.SmartCategory | SearchFlags.CustomRegex | SearchFlags.Regex;
+    private const SearchFlags FieldFlags = SearchFlags.FileName | SearchFlags.UserComment | SearchFlags.Categories | SearchFlags.ByFilePaths | SearchFlags.EverywhereDatabase;
 
     private readonly SearchRequest _saved;
     private readonly PluginContext _properties;
@@ -161,11 +161,11 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
     /// </summary>
     private Dictionary<System.Windows.Forms.CheckBox, SearchFlags> FieldCheckBoxes => new()
     {
-        [checkBoxName] = SearchFlags.Name,
-        [checkBoxFullPath] = SearchFlags.FullPath,
-        [checkBoxDescription] = SearchFlags.Description,
+        [checkBoxName] = SearchFlags.FileName,
+        [checkBoxFullPath] = SearchFlags.ByFilePaths,
+        [checkBoxDescription] = SearchFlags.UserComment,
         [checkBoxCategories] = SearchFlags.Categories,
-        [checkBoxEverywhere] = SearchFlags.Everywhere
+        [checkBoxEverywhere] = SearchFlags.EverywhereDatabase
     };
 
     private bool IsAiSearchSelected => comboMode.SelectedData is SearchFlags mode && mode == SearchFlags.AiSearch;
@@ -205,10 +205,10 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
             var flags = request.Flags;
             // Regex wins over Advanced, then Or, then And, so a saved request with several mode
             // bits maps to exactly one combo entry.
-            _textMode = flags.HasFlag(SearchFlags.RegularExpression)
-                ? SearchFlags.RegularExpression
-                : flags.HasFlag(SearchFlags.ExtendedSearch)
-                    ? SearchFlags.ExtendedSearch
+            _textMode = flags.HasFlag(SearchFlags.Regex)
+                ? SearchFlags.Regex
+                : flags.HasFlag(SearchFlags.CustomRegex)
+                    ? SearchFlags.CustomRegex
                     : flags.HasFlag(SearchFlags.SmartCategory)
                         ? SearchFlags.SmartCategory
                         : SearchFlags.String;
@@ -223,8 +223,8 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
 
             comboMode.AddItem(Resources.ExplorerToolStrip_And, SearchFlags.String);
             comboMode.AddItem(Resources.ExplorerToolStrip_Or, SearchFlags.SmartCategory);
-            comboMode.AddItem(Resources.ExplorerToolStrip_Advanced, SearchFlags.ExtendedSearch);
-            comboMode.AddItem(Resources.ExplorerToolStrip_Regex, SearchFlags.RegularExpression);
+            comboMode.AddItem(Resources.ExplorerToolStrip_Advanced, SearchFlags.CustomRegex);
+            comboMode.AddItem(Resources.ExplorerToolStrip_Regex, SearchFlags.Regex);
             comboMode.SelectItem(request.IsAiSearch ? SearchFlags.AiSearch : _textMode);
 
             foreach (var item in FieldCheckBoxes)

@@ -369,14 +369,14 @@ namespace Prinotix.Manager.Controls.SmartCategories
             // as And.
             string queryType = flags.HasFlag(SearchFlags.Regex) ? Resources.ExplorerToolStrip_Regex :
                 flags.HasFlag(SearchFlags.Advanced) ? Resources.ExplorerToolStrip_Advanced :
-                flags.HasFlag(SearchFlags.Or) ? Resources.ExplorerToolStrip_Or : Resources.ExplorerToolStrip_And;
+                flags.HasFlag(SearchFlags.OR) ? Resources.ExplorerToolStrip_Or : Resources.ExplorerToolStrip_And;
 
             var scopes = new List<string>();
-            if (flags.HasFlag(SearchFlags.Name)) scopes.Add(Resources.Common_Name);
-            if (flags.HasFlag(SearchFlags.Path)) scopes.Add(Resources.ExplorerToolStrip_FullPath);
-            if (flags.HasFlag(SearchFlags.Description)) scopes.Add(Resources.Forms_ColumnDescription);
-            if (flags.HasFlag(SearchFlags.Tags)) scopes.Add(Resources.TreeViewMethods_CategoriesSplitterTitle);
-            if (flags.HasFlag(SearchFlags.Everywhere)) scopes.Add(Resources.SearchToolStrip_Everywhere);
+            if (flags.HasFlag(SearchFlags.FileName)) scopes.Add(Resources.Common_Name);
+            if (flags.HasFlag(SearchFlags.ByFilePaths)) scopes.Add(Resources.ExplorerToolStrip_FullPath);
+            if (flags.HasFlag(SearchFlags.UserComment)) scopes.Add(Resources.Forms_ColumnDescription);
+            if (flags.HasFlag(SearchFlags.Categories)) scopes.Add(Resources.TreeViewMethods_CategoriesSplitterTitle);
+            if (flags.HasFlag(SearchFlags.EverywhereDatabase)) scopes.Add(Resources.SearchToolStrip_Everywhere);
 
             content.Add($"{Resources.SmartCategoryForm_QueryType} {queryType}");
             content.Add($"{Resources.SmartCategoryForm_QueryText} {query}");

@@ -380,7 +380,7 @@ public partial class ExplorerToolStrip : UserControl
         // The AI prompt hint is shown only in the models view with the AI flag on. Every other
         // case falls back to the plain filter hint and an empty tooltip.
         var isModels = MainForm?.CurrentCategoryInfo?.TreeView?.Type == AssetCategory.Models;
-        if (isModels && _properties.Config.Properties.Preferences.GetFilterFlag().HasFlag(SearchFlags.AiFilter))
+        if (isModels && _properties.Config.Properties.Preferences.GetFilterFlag().HasFlag(SearchFlags.AiSearch))
         {
             TextBoxFilter.Placeholder = Manager.Localization.Properties.Resources.AiSearch_PlaceholderPromptFilter;
             toolTip1.SetToolTip(TextBoxFilter, Manager.Localization.Properties.Resources.AiSearch_Tooltip);

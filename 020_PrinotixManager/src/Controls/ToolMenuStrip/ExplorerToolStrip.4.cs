@@ -72,7 +72,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             MenuItemFilter_AiFilter.Visible = isDir;
             MenuItemFilter_AiLanguage.Visible = isDir;
             toolStripSeparatorAiFilter.Visible = isDir;
-            var aiFilterChecked = isDir && flags.HasFlag(SearchFlags.AiFilter);
+            var aiFilterChecked = isDir && flags.HasFlag(SearchFlags.AiSearch);
             MenuItemFilter_AiFilter.Checked = aiFilterChecked;
 
             if (isDir)
@@ -98,7 +98,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 if (item is not ToolStripMenuItem menuItem) continue;
                 if (menuItem.Tag is not SearchFlags sf) continue;
                 // Exempt AiFilter from the restriction so the user can always uncheck it.
-                if (sf == SearchFlags.AiFilter) continue;
+                if (sf == SearchFlags.AiSearch) continue;
                 // Every other tagged option follows the AI filter state: disabled while it is
                 // checked, enabled again once it is cleared.
                 menuItem.Enabled = !aiFilterChecked;
@@ -337,7 +337,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             _properties.Config.Preferences.FilterFlag ^= flag;
 
             // Toggling the AI filter only refreshes the placeholder and reapplies the filters.
-            if (flag == SearchFlags.AiFilter)
+            if (flag == SearchFlags.AiSearch)
             {
                 UpdateFilterPlaceholder();
                 ApplyFilters();
@@ -368,7 +368,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                                     SearchFlags.FileSubtype,
                                     SearchFlags.AssetType,
                                     SearchFlags.FileExtension,
-                                    SearchFlags.AiFilter))
+                                    SearchFlags.AiSearch))
                                 {
                                     if (!flag.Equals(menuItem.Tag))
                                     {
@@ -385,15 +385,15 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             // set; if clearing leaves none, the clicked flag is restored when it is one of them,
             // otherwise Assets is set.
             if (!_properties.Config.Preferences.FilterFlag.HasAnyEnum(
-                    SearchFlags.Directories,
-                    SearchFlags.Assets,
+                    SearchFlags.DirectoryName,
+                    SearchFlags.AssetFileNames,
                     SearchFlags.UsedMaterials,
                     SearchFlags.UnusedMaterials
                     ))
             {
                 if (flag.HasAnyEnum(
-                    SearchFlags.Directories,
-                    SearchFlags.Assets,
+                    SearchFlags.DirectoryName,
+                    SearchFlags.AssetFileNames,
                     SearchFlags.UsedMaterials,
                     SearchFlags.UnusedMaterials
                     ))
@@ -401,7 +401,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                     _properties.Config.Preferences.FilterFlag |= flag;
                 }
                 else
-                    _properties.Config.Preferences.FilterFlag |= SearchFlags.Assets;
+                    _properties.Config.Preferences.FilterFlag |= SearchFlags.AssetFileNames;
             }
 
             ApplyFilters();

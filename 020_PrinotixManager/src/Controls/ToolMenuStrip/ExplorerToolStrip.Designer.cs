@@ -441,7 +441,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_AiFilter.Name = "MenuItemFilter_AiFilter";
         this.MenuItemFilter_AiFilter.Size = new Size(133, 22);
         this.MenuItemFilter_AiFilter.Text = "AI Filter";
-        this.MenuItemFilter_AiFilter.Tag = Prinotix.Configuration.SearchFlags.AiFilter;
+        this.MenuItemFilter_AiFilter.Tag = Prinotix.Configuration.SearchFlags.AiSearch;
         this.MenuItemFilter_AiFilter.Visible = false;
         //
         // MenuItemFilter_AiLanguage
@@ -465,7 +465,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_And.Name = "MenuItemFilter_And";
         this.MenuItemFilter_And.Size = new Size(133, 22);
         this.MenuItemFilter_And.Text = "AND";
-        this.MenuItemFilter_And.Tag = Prinotix.Configuration.SearchFlags.And;
+        this.MenuItemFilter_And.Tag = Prinotix.Configuration.SearchFlags.AND;
         this.MenuItemFilter_And.ToolTipText = "Example:\nword1,word2,word3,word4";
 
         //
@@ -475,7 +475,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Or.Name = "MenuItemFilter_Or";
         this.MenuItemFilter_Or.Size = new Size(133, 22);
         this.MenuItemFilter_Or.Text = "OR";
-        this.MenuItemFilter_Or.Tag = Prinotix.Configuration.SearchFlags.Or;
+        this.MenuItemFilter_Or.Tag = Prinotix.Configuration.SearchFlags.OR;
         this.MenuItemFilter_Or.ToolTipText = "Example:\nword1,word2,word3,word4";
 
         //
@@ -485,7 +485,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_SimpleRegex.Name = "MenuItemFilter_SimpleRegex";
         this.MenuItemFilter_SimpleRegex.Size = new Size(133, 22);
         this.MenuItemFilter_SimpleRegex.Text = "Advanced";
-        this.MenuItemFilter_SimpleRegex.Tag = Prinotix.Configuration.SearchFlags.SimpleRegex;
+        this.MenuItemFilter_SimpleRegex.Tag = Prinotix.Configuration.SearchFlags.Regex;
         this.MenuItemFilter_SimpleRegex.ToolTipText = "Advanced Filters.\nExample:\nword1+word2|word3+word4\nword1+word2|word3-exclude1,exclude2";
 
         //
@@ -569,7 +569,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Directory.Name = "MenuItemFilter_Directory";
         this.MenuItemFilter_Directory.Size = new Size(133, 22);
         this.MenuItemFilter_Directory.Text = "Full Path";
-        this.MenuItemFilter_Directory.Tag = Prinotix.Configuration.SearchFlags.Directory;
+        this.MenuItemFilter_Directory.Tag = Prinotix.Configuration.SearchFlags.DirectoryName;
         this.MenuItemFilter_Directory.ToolTipText = "Filter by Full Path";
         //
         // MenuItemFilter_Comments
@@ -578,7 +578,7 @@ partial class ExplorerToolStrip
         this.MenuItemFilter_Comments.Name = "MenuItemFilter_Comments";
         this.MenuItemFilter_Comments.Size = new Size(133, 22);
         this.MenuItemFilter_Comments.Text = "Description";
-        this.MenuItemFilter_Comments.Tag = Prinotix.Configuration.SearchFlags.Comments;
+        this.MenuItemFilter_Comments.Tag = Prinotix.Configuration.SearchFlags.UserComment;
         this.MenuItemFilter_Comments.ToolTipText = "Filter by description";
 
         this.MenuItemFilter_Category.CheckOnClick = true;

@@ -760,7 +760,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             {
                 var folder = (FolderBase) node;
                 this._nodeColorsPanel.UpdateNode(folder);
-                if (folder.Flags.HasFlag(NodeFlags.ShowSubFiles))
+                if (folder.Flags.HasFlag(NodeFlags.ShowSubDirs))
                 {
                     this.buttonSubdirectories.Image = ImageResources.show_files_subfolders_active;
                 }

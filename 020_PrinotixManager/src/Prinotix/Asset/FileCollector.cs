@@ -98,7 +98,7 @@ namespace Prinotix.Asset
 			notUniqueFileNames = new List<string>();
 			assetsToMassCopy = new List<AssetDataCopy>();
 			assetsCopyIndividual = new List<AssetDataCopy>();
-			_duplicateOptionSession = DuplicateFileCollect.Ask;
+			_duplicateOptionSession = DuplicateFileCollect.DisplayFileCompareDialog;
 			
 			// Collect assets where there is a duplicate file name used in different folders
 			HashSet<string> hash = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -159,7 +159,7 @@ namespace Prinotix.Asset
 				return files;
 			}
 
-			var updateCollectOption = ActionDefault.This;
+			var updateCollectOption = ActionDefault.DoNotChange;
 			Dictionary<int, NameMapping> iflFiles = null;
 			if (processIflFiles)
 			{
@@ -196,7 +196,7 @@ namespace Prinotix.Asset
 			UpdateSettings(updateCollectOption);
 
 			// Widens the dialog choices again once collection is finished.
-			BitmapCompareForm.DefaultActions = ActionDefault.This | ActionDefault.Session | ActionDefault.Save;
+			BitmapCompareForm.DefaultActions = ActionDefault.DoNotChange | ActionDefault.ApplyToSession | ActionDefault.SetDefault;
 		}
 
 		/// <summary>
@@ -263,7 +263,7 @@ namespace Prinotix.Asset
 				// Without relink settings, the session choice or Ask decides.
 				if (_duplicateOptionSession == null)
 				{
-					_duplicateOptionSession = DuplicateFileCollect.Ask;
+					_duplicateOptionSession = DuplicateFileCollect.DisplayFileCompareDialog;
 				}
 
 				duplicateOption = _duplicateOptionSession.Value;
@@ -274,7 +274,7 @@ namespace Prinotix.Asset
 			// Always rename file on copy when Archive is enabled
 			if (_relinkSettings.EnableArchive)
 			{
-				duplicateOption = DuplicateFileCollect.Rename;
+				duplicateOption = DuplicateFileCollect.SetNewPath;
 			}
 			else if (_duplicateOptionSession != null)
 			{
@@ -354,19 +354,19 @@ namespace Prinotix.Asset
 
 						switch (duplicateOption)
 						{
-							case DuplicateFileCollect.Ignore:
+							case DuplicateFileCollect.KeepOldPath:
 								continue;
-							case DuplicateFileCollect.RemapTarget:
+							case DuplicateFileCollect.SetNewPathNotReplaceAutoRename:
 								assetFile.UpdateFileName(targetFullName);
 								isUpdated = true;
 								continue;
-							case DuplicateFileCollect.RemapSourceAlpha:
+							case DuplicateFileCollect.SetNewPathReplace:
 								AssetDataCopy dataAlpha = new AssetDataCopy(assetFile, assetFile.ResolvedFileName, targetFullName);
 								assetsToMassCopy.Add(dataAlpha);
 								assetFile.UpdateFileName(targetFullName);
 								isUpdated = true;
 								continue;
-							case DuplicateFileCollect.Rename:
+							case DuplicateFileCollect.SetNewPath:
 								int indexRename = 1;
 								// Numbers the name until it is free. Example: tex.png becomes "tex
 								// (1).png", then "tex (2).png".
@@ -382,7 +382,7 @@ namespace Prinotix.Asset
 								assetFile.UpdateFileName(targetFullName);
 								isUpdated = true;
 								continue;
-							case DuplicateFileCollect.Ask:
+							case DuplicateFileCollect.DisplayFileCompareDialog:
 								AssetDataCopy asset = new AssetDataCopy(assetFile, assetFile.ResolvedFileName, targetFullName);
 								assetsCopyIndividual.Add(asset);
 								continue;
@@ -453,16 +453,16 @@ namespace Prinotix.Asset
 				{
 					switch (updateCollectOption)
 					{
-						case ActionDefault.This:
+						case ActionDefault.DoNotChange:
 							// A choice for this file only is undone before the next file.
 							duplicateOption = duplicateOptionDefault;
 							break;
-						case ActionDefault.Session:
+						case ActionDefault.ApplyToSession:
 							// A choice for the session is kept for later runs through
 							// CollectOption.
 							_duplicateOptionSession = duplicateOption;
 							break;
-						case ActionDefault.Save:
+						case ActionDefault.SetDefault:
 							break;
 						default:
 							throw new ArgumentOutOfRangeException();
@@ -496,7 +496,7 @@ namespace Prinotix.Asset
 		{
 			// The choice is saved to settings only when asked for and never in archive mode, where
 			// Rename is forced.
-			if (updateCollectOption == ActionDefault.Save && 
+			if (updateCollectOption == ActionDefault.SetDefault && 
 			    _relinkSettings != null &&
 			    !_relinkSettings.EnableArchive)
 			{
@@ -553,9 +553,9 @@ namespace Prinotix.Asset
 			{
 				switch (duplicateOption)
 				{
-					case DuplicateFileCollect.Ignore:
+					case DuplicateFileCollect.KeepOldPath:
 						return true;
-					case DuplicateFileCollect.RemapTarget:
+					case DuplicateFileCollect.SetNewPathNotReplaceAutoRename:
 						return true;
 					default:
 						// Other options show the shell collision prompt, which may change the

@@ -406,7 +406,7 @@ namespace Prinotix.Pdf
                 // 230 target, anything under 184 is rendered again.
                 if (img == null || img.Size.Width < size.Width / 1.25)
                 {
-                    if (!item.HasThumbnail.HasFlag(ThumbFlag.ThumbIsBlank | ThumbFlag.ThumbInvalid))
+                    if (!item.HasThumbnail.HasFlag(ThumbFlag.No | ThumbFlag.Error))
                         img = ThumbnailsRender.GetThumbnail(size, item, _listView, true);
                 }
 

@@ -166,14 +166,14 @@ namespace Prinotix.Manager.AssetData
                 }
                 // A material with no renderer flags returns an empty array and is not cached, so
                 // it is checked again next time.
-                if (_item.MaterialInfo.Renderer == RenderFlags.None)
+                if (_item.MaterialInfo.Renderer == RenderFlags.Unknown)
                 {
                     return Array.Empty<string>();
                 }
                 _compatibleRenderers = new List<string>();
                 foreach (var renderer in PluginManager.Instance.Renderers)
                 {
-                    if (renderer.RenderFlags == RenderFlags.None) continue;
+                    if (renderer.RenderFlags == RenderFlags.Unknown) continue;
                     // Child renderers are skipped so each compatible renderer family is listed
                     // once, by its parent's name.
                     if (PluginManager.Renderer.HasParent(renderer)) continue;

@@ -666,7 +666,7 @@ namespace Prinotix.Manager.Assets
                 return string.Empty;
             }
 
-            if (matItem.MaterialInfo.Renderer == RenderFlags.None)
+            if (matItem.MaterialInfo.Renderer == RenderFlags.Unknown)
             {
                 return string.Empty;
             }
@@ -676,7 +676,7 @@ namespace Prinotix.Manager.Assets
             {
                 // Renderers with no flags or with a parent are skipped, so each family is listed
                 // once; HasFlag with None would match every material.
-                if (renderer.RenderFlags != RenderFlags.None &&
+                if (renderer.RenderFlags != RenderFlags.Unknown &&
                     !PluginManager.Renderer.HasParent(renderer) &&
                     matItem.MaterialInfo.Renderer.HasFlag(renderer.RenderFlags))
                 {

@@ -513,10 +513,7 @@ namespace Prinotix.Manager.Assets
             Missing_Mtl = 1 << 3,
             Missing_TextureMap = 1 << 4,
             // The main window's kinds of material list items.
-            Bitmap = TextureMap,
             SceneMaterial = 1 << 5,
-            // A material of a library, as assign to selection and the material renders test it (the older window's Material).
-            Template = Material,
             Gallery = 1 << 7,
             XRef = 1 << 8,
             Color = 1 << 9,

@@ -138,15 +138,15 @@ namespace Prinotix.Manager.Finder
 
             // Only one special search runs, picked in this order. Any other flag combination falls
             // through to the name and property search.
-            if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ImageColor))
+            if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByColor))
                 this.DataBaseSearchByColor();
-            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.AiCategory))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByAiCategories))
                 this.DataBaseSearchByAiCategories();
-            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ColorLabel))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByColorLabel))
                 this.DataBaseSearchByColorLabel();
-            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.Embedding))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByEmbedding))
                 this.DataBaseSearchByEmbedding();
-            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FilePaths))
+            else if (searchFlag.HasFlag(Prinotix.Configuration.SearchFlags.ByFilePaths))
                 this.DisplayFilePaths();
             else
             {
@@ -724,7 +724,7 @@ namespace Prinotix.Manager.Finder
             }
 
             var columnsToSearch = new List<Column>();
-            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileName))
                 columnsToSearch.Add(Column.FileName);
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
                 columnsToSearch.Add(Column.UserComment);
@@ -740,7 +740,7 @@ namespace Prinotix.Manager.Finder
                         && (settings.Columns.Contains(Column.FileName) || settings.Columns.Contains(Column.UserComment));
 
             var searchDirs = searchSettings.Directories;
-            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.TagsAndCategory))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.Categories))
             {
                 if (this.Categories?.Count > 0)
                     searchDirs = searchSettings.Directories.Concat(this.Categories.OfType<ShellTreeNode>()).Distinct().ToList();
@@ -865,7 +865,7 @@ namespace Prinotix.Manager.Finder
                 return;
 
             var columnsToSearch = new List<Column>();
-            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileNameAndLabel))
+            if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.FileName))
                 columnsToSearch.Add(Column.Name);
             if (searchSettings.SearchFlag.HasFlag(Prinotix.Configuration.SearchFlags.SQL))
                 columnsToSearch.Add(Column.UserComment);

@@ -6,8 +6,4 @@ public enum ItemFlag
     ReAssign,
     Yes,
     No,
-    // The favourites command's names.
-    True = Yes,
-    False = No,
-    Enabled = Yes
 }

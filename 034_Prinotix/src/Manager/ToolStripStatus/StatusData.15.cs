@@ -36,18 +36,6 @@ namespace Prinotix.Manager.ToolStripStatus
 			Navigate,
 			Search,
 			FindSimilarByColor,
-			// The main window's (020) names for what the panel sends: for categories the
-			// manage dialog, adding to and removing from the selected assets, the category
-			// shown in the tree and the category filters; for colour labels assigning, clearing
-			// and the label set's editor.
-			Manage = Dialog,
-			AddToSelected = Assign,
-			RemoveFromSelected = Remove,
-			HighlightCategory = Navigate,
-			SetImplicitFilters = Filter,
-			Assigned = Assign,
-			Clear = Remove,
-			Setup = Dialog,
 			// The duplicate check of the colours panel.
 			Include = FindSimilarByColor + 1,
 		}
@@ -58,9 +46,6 @@ namespace Prinotix.Manager.ToolStripStatus
 			CopyClipBoard,
 			ShowInExplorer,
 			ShowInManager,
-			// The main window's names.
-			Name = CopyClipBoard,
-			Path = ShowInExplorer,
 		}
 
 
@@ -85,8 +70,6 @@ namespace Prinotix.Manager.ToolStripStatus
 			ColorLabels = 1 << 2,
 			Colors = 1 << 3,
 			All = Categories | Materials | ColorLabels | Colors,
-			// The main window's name for the panels of one shell item.
-			ShellObject = All,
 		}
 
 

@@ -32,7 +32,6 @@ namespace Prinotix.MaxBindings.Plugin
         Redshift_Renderer = 16384,
         Arnold = 32768,
         // Members the code names that the enum did not hold.
-        None = Unknown,
         Mrax = 65536,
         UseHDRI = 131072,
         RenderGeneration_RenderBuffer = 262144

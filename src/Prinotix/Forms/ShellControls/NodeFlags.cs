@@ -44,11 +44,6 @@ namespace Prinotix.Forms.ShellControls
         Searching = 1L << 37,
         ShowLoadingInfo = 1L << 38,
         ShowSubDirs = 1L << 39,
-        // The "show files in subfolders" switch: the command sets it, the list, the stored setting and the
-        // button read it under these names.
-        HasFileInSubDir = ShowSubDirs,
-        SearchIndex = ShowSubDirs,
-        ShowSubFiles = ShowSubDirs,
         ShowSubDirsExpanded = 1L << 40,
         Special = 1L << 42,
         SpecialTreeNode = 1L << 43,

@@ -33,10 +33,6 @@ namespace Prinotix.Manager.Forms
         DownloadRequired,
         QualityReview,
         QualityGood,
-        NoRoute = Unsupported,
-        NotInstalled = DownloadRequired,
-        Review = QualityReview,
-        Good = QualityGood,
     }
 
     public sealed class TranslationRoute

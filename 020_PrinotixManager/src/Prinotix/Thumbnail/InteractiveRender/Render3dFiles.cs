@@ -34,13 +34,13 @@ namespace Prinotix.Thumbnail.InteractiveRender
 
                 _pauseEvent.WaitOne();
                 Image image = null;
-                ThumbFlag result = ThumbFlag.ThumbFailed;
+                ThumbFlag result = ThumbFlag.Error;
                 try
                 {
                     image = Render(data.Item, (int)MAX_IMAGE_SIZE);
                     if (image != null)
                     {
-                        result = ThumbFlag.ThumbRendered;
+                        result = ThumbFlag.Rendered;
                         if (!string.IsNullOrWhiteSpace(data.OutputFile))
                         {
                             Prinotix.Drawing.Thumbnail.SaveThumbnail(image, data.OutputFile);

@@ -189,14 +189,14 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     {
                         if (IsDisposed == false && item.Item is MaterialListItem listItem && listItem.Thumbnail == null)
                         {
-                            listItem.HasThumbnail = ThumbFlag.BadImage;
+                            listItem.HasThumbnail = ThumbFlag.Error;
                             listItem.Invalidate(true);
                         }
                     }
                     else
                     {
                         Image image = null;
-                        var thumbFlag = ThumbFlag.SkipRendering;
+                        var thumbFlag = ThumbFlag.Cancel;
 
                         // Blocks indefinitely while the renderer is paused.
                         _pauseEvent.WaitOne(-1);
@@ -209,7 +209,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 
                             if (item.Item is MaterialListItem listItem)
                             {
-                                if (listItem.ListView == null || listItem.HasThumbnail.HasFlag(ThumbFlag.SkipRendering))
+                                if (listItem.ListView == null || listItem.HasThumbnail.HasFlag(ThumbFlag.Cancel))
                                 {
                                     //Skip rendering
                                     continue;
@@ -234,7 +234,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                                 !MaterialSampleRender.IsIncompatiblePreview(image)
                                 )
                             {
-                                thumbFlag = ThumbFlag.ViewportCreated | ThumbFlag.MaxCreated;
+                                thumbFlag = ThumbFlag.Rendered | ThumbFlag.Render;
 
                                 // Stamps of 88 px or less are stretched to 176 px, e.g. an 88 px
                                 // PStamp is doubled; larger renders keep their own width.

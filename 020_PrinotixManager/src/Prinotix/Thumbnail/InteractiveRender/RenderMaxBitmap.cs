@@ -80,7 +80,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 				{
 					if (!IsDisposed && listItem.Thumbnail == null)
 					{
-						listItem.HasThumbnail = ThumbFlag.ThumbSaved;
+						listItem.HasThumbnail = ThumbFlag.Database;
 						listItem.Invalidate(true);
 					}
 
@@ -88,7 +88,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 				}
 
 				Image image = null;
-				ThumbFlag result = ThumbFlag.ThumbFailed;
+				ThumbFlag result = ThumbFlag.Error;
 
 				// Wait until there isn't another render happening (render controller can interrupt this by not sending a signal)
 				_pauseEvent.WaitOne(Timeout.Infinite);
@@ -97,7 +97,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 				{
 					// An item that already failed is skipped, but execution still reaches the
 					// OnAfterRenderItem call below and reports ThumbFailed for it again.
-					if (listItem.HasThumbnail.HasFlag(ThumbFlag.ThumbFailed))
+					if (listItem.HasThumbnail.HasFlag(ThumbFlag.Error))
 					{
 						continue;
 					}
@@ -124,7 +124,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 
 					if (!string.IsNullOrWhiteSpace(data.OutputFile) && image != null)
 					{
-						result = ThumbFlag.ThumbRendered | ThumbFlag.ThumbSystemGenerated;
+						result = ThumbFlag.Rendered | ThumbFlag.External;
 						// The image details are stored inside the saved thumbnail so they can be
 						// read back without opening the source file.
 						string imageTags = string.Join(Environment.NewLine, bitmapInfo.Format());

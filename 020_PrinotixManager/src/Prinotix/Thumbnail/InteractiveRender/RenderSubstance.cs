@@ -69,20 +69,20 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     {
                         if (IsDisposed == false && listItem.Thumbnail == null)
                         {
-                            listItem.HasThumbnail = ThumbFlag.BadImage;
+                            listItem.HasThumbnail = ThumbFlag.Error;
                             listItem.Invalidate(true);
                         }
                     }
                     else
                     {
                         Image image = null;
-                        var thumbFlag = ThumbFlag.SkipRendering;
+                        var thumbFlag = ThumbFlag.Cancel;
 
                         _pauseEvent.WaitOne(-1);
 
                         try
                         {
-                            if (listItem.HasThumbnail.HasFlag(ThumbFlag.SkipRendering)) continue;
+                            if (listItem.HasThumbnail.HasFlag(ThumbFlag.Cancel)) continue;
 
                             isPauseOneRender = true;
 
@@ -96,7 +96,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                             {
                                 image.SetPropertyItem(substanceName);
                                 image.SaveThumbnail(item.OutputFile);
-                                thumbFlag = ThumbFlag.ViewportCreated | ThumbFlag.MaxCreated;
+                                thumbFlag = ThumbFlag.Rendered | ThumbFlag.Render;
                             }
                         }
                         catch (Exception ex)

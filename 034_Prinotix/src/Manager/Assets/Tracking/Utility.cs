@@ -483,10 +483,6 @@ namespace Prinotix.Manager.Assets.Tracking
             None = 0,
             FullRefresh = 1 << 0,
             ListItemsRefresh = 1 << 1,
-            // The main window's names: refresh at once, leave it for later, a scene file was loaded.
-            Force = FullRefresh,
-            Queue = None,
-            FileLoaded = FullRefresh
         }
     }
 }
