@@ -903,13 +903,13 @@ namespace Prinotix.Manager
 				}
 
 				IsSearching = false;
-				StatusDataPanel.StopProgress();
+				StatusDataPanel.ResetProgress();
 				searchClass.WaitHandle.Set();
 
 				// Clearing the id makes any late batch of this search fail its id check.
 				_searchId = Guid.Empty;
 
-				if (PluginContext.DataBase.Database == null)
+				if (PluginContext.DataBase.DbService == null)
 				{
 					itemsPortion.Clear();
 					searchClass.Dispose();
@@ -937,8 +937,8 @@ namespace Prinotix.Manager
 					var finishedEventArgs = new AddItemsEventArgs(
 						searchClass.SearchParentPath,
 						finalResults,
-						e.Time,
-						e.TotalTime,
+						e.FoldersCount,
+						e.ElapsedTime,
 						viewAssetType,
 						searchClass.ItemsAccuracyCounter,
 						searchClass.Cancelled);
@@ -994,8 +994,8 @@ namespace Prinotix.Manager
 					IsApplyingFilters = false;
 					UnfreezeListForSearch();
 					IsSearching = false;
-					StatusDataPanel.StopProgress();
-					StatusDataPanel.RestoreInfoPanel();
+					StatusDataPanel.ResetProgress();
+					StatusDataPanel.UpdateStatusDataPanel();
 					searchClass?.WaitHandle.Set();
 				}
 				catch (Exception ex)

@@ -543,7 +543,7 @@ namespace Prinotix.Manager
                     var message = string.Format("Find {0} files in {1} directories [{2:00}:{3:00}]", searchClass.FoundFiles.Count, e.FoldersCount, e.ElapsedTime.Minutes, e.ElapsedTime.Seconds);
                     this.InvokeIfNeeded(() =>
                     {
-                        StatusDataPanel.UpdateSearchBoost(message);
+                        StatusDataPanel.UpdateCommonInfo(message);
                     });
                 }
 

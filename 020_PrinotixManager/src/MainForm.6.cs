@@ -782,7 +782,7 @@ public sealed partial class MainForm : MainFormBase
 
                 ExplorerFilesList.SetEmptyMessage(showEmpty);
 
-                StatusImageCountPanel.Update(ExplorerFilesList);
+                StatusDataPanel.UpdateObjectCountGridStatus(ExplorerFilesList);
 
                 CategoryInfo categoryInfo = CurrentCategoryInfo;
                 // When auto-show is on, the category frame is shown while a category filter is

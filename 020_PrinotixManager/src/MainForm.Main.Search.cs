@@ -54,9 +54,6 @@ public sealed partial class MainForm
         }
     }
 
-    /// <summary>The status panel, which counts the list's items after a filter pass.</summary>
-    private StatusData StatusImageCountPanel => StatusDataPanel;
-
     /// <summary>
     /// A search over the subfolders of the shown folder adds the files it finds to the folder's own, which the list
     /// keeps showing (a search's results would take their place, and its folder the address box's).
@@ -81,7 +78,7 @@ public sealed partial class MainForm
         DisplaySubdirectories_FoundItemsHandler(sender, e);
         _isSearchProcessing = false;
         UnfreezeListForSearch();
-        StatusDataPanel.StopProgress();
+        StatusDataPanel.ResetProgress();
     }
 
     /// <summary>The kind of asset the results are shown as: what the search found, else what it looked for.</summary>

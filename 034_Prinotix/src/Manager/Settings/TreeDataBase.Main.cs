@@ -15,9 +15,6 @@ namespace Prinotix.Manager.Settings
             public Dictionary<DbCategory, DataTable> RelationsData { get; } = new Dictionary<DbCategory, DataTable>();
         }
 
-        /// <summary>The catalogue's service; null once the catalogue is closed.</summary>
-        public DbService Database => DbService;
-
         /// <summary>Changes other clients made to the catalogue, as its listener reports them.</summary>
         public event EventHandler<DataBaseListener.DataBaseChangeEventArgs> DataBaseChanged
         {

@@ -12,15 +12,6 @@ namespace Prinotix.Manager.ToolStripStatus
             set => UpdateCommonInfo(value);
         }
 
-        /// <summary>Ends the progress of a search.</summary>
-        public void StopProgress() => ResetProgress();
-
-        /// <summary>The panel shows the list's data again once a search is over.</summary>
-        public void RestoreInfoPanel() => UpdateStatusDataPanel();
-
-        /// <summary>The AI search's message (how its results were ranked) on the information line.</summary>
-        public void UpdateSearchBoost(string message) => UpdateCommonInfo(message);
-
         /// <summary>The item count of the list: the list becomes the panel's list when it is not yet.</summary>
         public void UpdateObjectCountGridStatus(ListViewBase listView)
         {
@@ -28,8 +19,5 @@ namespace Prinotix.Manager.ToolStripStatus
                 _currentListView = listView;
             UpdateItemsCount();
         }
-
-        /// <summary>The item count of the list (after a filter pass).</summary>
-        public void Update(ListViewBase listView) => UpdateObjectCountGridStatus(listView);
     }
 }

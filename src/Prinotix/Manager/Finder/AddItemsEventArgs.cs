@@ -33,11 +33,5 @@ namespace Prinotix.Manager.Finder
         public int AccuracyCount { get; }
 
         public bool Cancel { get; }
-
-        /// <summary>The folder count under the name the finished search's handler reads it.</summary>
-        public long Time => FoldersCount;
-
-        /// <summary>The elapsed time under the name the finished search's handler reads it.</summary>
-        public TimeSpan TotalTime => ElapsedTime;
     }
 }
