@@ -125,8 +125,8 @@ public sealed partial class ExplorerPanel : UserControl
 		InitializeAssetsList();
 		// Removing before adding keeps a single ColorThemeChanged subscription if this handler was
 		// attached before; the global theme event would otherwise call it more than once.
-		ColorTheme.ColorChanged -= ColorThemeChanged;
-		ColorTheme.ColorChanged += ColorThemeChanged;
+		ColorTheme.ThemeChanged -= ColorThemeChanged;
+		ColorTheme.ThemeChanged += ColorThemeChanged;
 		panel.BringToFront();
 		fillMatNodeWorker = new SingleThreadPool();
 		fillMatNodeWorker.ProgressChanged += FillMatNodeWorker_ProgressChanged;
@@ -224,7 +224,7 @@ public sealed partial class ExplorerPanel : UserControl
 	/// </summary>
 	private void ExplorerPanel_HandleDestroyed(object sender, EventArgs e)
 	{
-		ColorTheme.ColorChanged -= ColorThemeChanged;
+		ColorTheme.ThemeChanged -= ColorThemeChanged;
 		if (explorerListView != null && !((Control)explorerListView).IsDisposed)
 		{
 			explorerListView.BeforeNavigate -= explorerListView_BeforeNavigate;

@@ -16,15 +16,6 @@ namespace Prinotix.Forms.VisualStyles
         /// </summary>
         public static event EventHandler ThemeChanged;
 
-        /// <summary>
-        /// The same event as ThemeChanged, under the name some panels use.
-        /// </summary>
-        public static event EventHandler ColorChanged
-        {
-            add => ThemeChanged += value;
-            remove => ThemeChanged -= value;
-        }
-
         public static void OnThemeChanged(object sender, EventArgs e)
         {
             ThemeChanged?.Invoke(sender, e);
