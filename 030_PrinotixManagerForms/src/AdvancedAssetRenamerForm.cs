@@ -199,7 +199,7 @@ namespace Prinotix.Manager.Forms
 				}
 				else
 				{
-					item.Text = file.Name;
+					item.Text = file.AssetFileName;
 				}
 				
 				// The new name starts equal to the old one, and the Tag keeps the full original
@@ -207,10 +207,10 @@ namespace Prinotix.Manager.Forms
 				item.SubItems[1].Text = item.Text;
 				if (IsIgnorePath)
 				{
-					item.SubItems[2].Text = AssetPath.GetDirectoryName(file.Name);
+					item.SubItems[2].Text = AssetPath.GetDirectoryName(file.AssetFileName);
 				}
 
-				item.Tag = file.Name;
+				item.Tag = file.AssetFileName;
 			}
 			
 			assetListView.Items.AddRange(list);

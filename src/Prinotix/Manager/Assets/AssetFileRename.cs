@@ -9,7 +9,5 @@ namespace Prinotix.Manager.Assets
         public AssetFileRename(string fileName, string resolvedFile, Status fileStatus, MaxFile parent) : base(fileName, resolvedFile, fileStatus, parent)
         {
         }
-
-        public string Name => AssetFileName;
     }
 }
