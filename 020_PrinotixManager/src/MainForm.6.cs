@@ -776,9 +776,9 @@ public sealed partial class MainForm : MainFormBase
 
             this.InvokeIfNeeded(() =>
             {
-                bool showEmpty = ExplorerFilesList.ItemCount == 0;
+                bool showEmpty = ExplorerFilesList.Items.Count == 0;
 
-                PluginContext.Config.DialogMessage.ItemCount = ExplorerFilesList.ItemCount;
+                PluginContext.Config.DialogMessage.ItemCount = ExplorerFilesList.Items.Count;
 
                 ExplorerFilesList.SetEmptyMessage(showEmpty);
 
@@ -789,7 +789,7 @@ public sealed partial class MainForm : MainFormBase
                 // active or the list is empty.
                 if (PluginContext.Config.UISettings.AutoShowCategoryFrame && categoryInfo.FilterPanelCategory != null)
                 {
-                    categoryInfo.FilterPanelCategory.Visible = PluginContext.Config.AssetFilters.IsFilterCategories() || ExplorerFilesList.ItemCount == 0;
+                    categoryInfo.FilterPanelCategory.Visible = PluginContext.Config.AssetFilters.IsFilterCategories() || ExplorerFilesList.Items.Count == 0;
                 }
             });
         }

@@ -134,10 +134,6 @@ namespace Prinotix.Manager.ShellControls
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool AllowUpdates { get; private set; } = true;
 
-        /// <summary>The number of shown items.</summary>
-        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public int ItemCount => Items.Count;
-
         /// <summary>The selected items.</summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public List<ListItemBase> SelectedShellItems => SelectedIndices.Cast<int>().Select(index => Items[index]).OfType<ListItemBase>().ToList();
