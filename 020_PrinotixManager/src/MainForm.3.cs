@@ -702,7 +702,7 @@ namespace Prinotix.Manager
                     Logging.Instance.Error(ex);
                 }
             }
-            else if (Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(e.Item.Name))
+            else if (Prinotix.Formats.IsMediaFormat(e.Item.Name))
             {
                 animator.Clear();
                 if (MediaPlayer.IsInstalled)

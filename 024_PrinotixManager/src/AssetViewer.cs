@@ -325,7 +325,7 @@ namespace Prinotix.Manager
             {
                 try
                 {
-                    if (Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(ext))
+                    if (Prinotix.Formats.IsMediaFormat(ext))
                     {
                         media = MediaType.Media;
                         isOK = true;
@@ -587,7 +587,7 @@ namespace Prinotix.Manager
                 return MediaType.Model;
             if (Extensions.IsPhotometric(ext))
                 return MediaType.IES;
-            if (Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(ext))
+            if (Prinotix.Formats.IsMediaFormat(ext))
                 return MediaType.Media;
             if (".gif".Equals(ext, StringComparison.OrdinalIgnoreCase) ||
                              ".ifl".Equals(ext, StringComparison.OrdinalIgnoreCase) ||
@@ -1274,7 +1274,7 @@ namespace Prinotix.Manager
                     Proxy.Logging.Instance.Error(ex, Proxy.Logging.GetCurrentMethod());
                 }
             }
-            else if (Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(FileName))
+            else if (Prinotix.Formats.IsMediaFormat(FileName))
             {
                 animator.FramesPerSecond = 1.5;
             }

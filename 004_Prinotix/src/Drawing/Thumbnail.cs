@@ -223,7 +223,7 @@ namespace Prinotix.Drawing
                 FreeImageAPI.FREE_IMAGE_FORMAT imageFormat = FreeImageAPI.FREE_IMAGE_FORMAT.FIF_UNKNOWN;
                 dib = FreeImageAPI.FreeImage.LoadEx(file, ref imageFormat);
 
-                if (dib.IsNull && Thumbnail.Formats.IsDotnetImageFormat(file))
+                if (dib.IsNull && Formats.IsDotnetImageFormat(file))
                 {
                     using (var drawingImage = Thumbnail.FromFile(file))
                     { return new BitmapInfo(drawingImage); }

@@ -20,16 +20,6 @@ namespace Prinotix.Drawing
         /// <summary>The Substance renderer the previews of .sbsar files are made with.</summary>
         public static string SbsRenderPath { get; set; } = string.Empty;
 
-        /// <summary>The formats the previews can show; the same tests as <see cref="Prinotix.Formats"/>.</summary>
-        public static class Formats
-        {
-            public static bool IsDotnetImageFormat(string file) => Prinotix.Formats.IsDotnetImageFormat(file);
-
-            public static bool IsFreeImageFormat(string file) => Prinotix.Formats.IsFreeImageFormat(file);
-
-            public static bool IsMediaFormat(string file) => Prinotix.Formats.IsMediaFormat(file);
-        }
-
         /// <summary>Reads an image without keeping the file open; the formats only FreeImage reads through FreeImage.</summary>
         public static Image FromFile(string file)
         {

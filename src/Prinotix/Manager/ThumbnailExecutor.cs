@@ -20,7 +20,7 @@ namespace Prinotix.Manager
             var list = _list();
             if (list == null || list.IsDisposed)
                 return;
-            foreach (var item in list.GetAllItems(true).Where(item => Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(item.Name)).ToList())
+            foreach (var item in list.GetAllItems(true).Where(item => Prinotix.Formats.IsMediaFormat(item.Name)).ToList())
             {
                 string cache = Dependents.GetThumbCacheFileName(item.Name, out _);
                 string gif = string.IsNullOrEmpty(cache) ? null : Path.ChangeExtension(cache, ".gif");

@@ -56,7 +56,7 @@ namespace Prinotix.Manager.Assets
                         assetType = AssetType.Model;
                         // OR-ing in Default adds no bits when Default is zero, so this line
                         // changes nothing in that case.
-                        if (Prinotix.Drawing.Thumbnail.Formats.IsDotnetImageFormat(Item.Name) || Prinotix.MaxOps.MaxScript.OnCanImportBitmap(Item.Name))
+                        if (Prinotix.Formats.IsDotnetImageFormat(Item.Name) || Prinotix.MaxOps.MaxScript.OnCanImportBitmap(Item.Name))
                             assetType |= AssetType.Default;
                     }
                 }
@@ -192,7 +192,7 @@ namespace Prinotix.Manager.Assets
                 ulong size = Item.SourceItem.Shell.Size;
                 // .NET-readable images up to 5 MB (5242880 bytes) are drawn from the file itself,
                 // so no cache path is returned.
-                if (Prinotix.Drawing.Thumbnail.Formats.IsDotnetImageFormat(extension) && size <= 5242880UL)
+                if (Prinotix.Formats.IsDotnetImageFormat(extension) && size <= 5242880UL)
                     return string.Empty;
                 string cacheDir = Prinotix.IO.AssetPath.Combine(PluginPaths.Cache, extension);
                 Prinotix.IO.DirectoryEx.CreateDirectory(cacheDir);

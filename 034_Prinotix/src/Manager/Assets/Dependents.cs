@@ -239,7 +239,7 @@ namespace Prinotix.Manager.Assets
             // name. For example, a 400000-byte "tex.tga" with hash H becomes
             // Cache\.tga\tex.tga.H.400000.jpeg. Size and hash in the name make it change when the
             // source changes.
-            if (fileSize > 307200 || !Prinotix.Drawing.Thumbnail.Formats.IsDotnetImageFormat(fileName))
+            if (fileSize > 307200 || !Prinotix.Formats.IsDotnetImageFormat(fileName))
             {
                 fromCache = true;
                 var cacheFolder = AssetPath.Combine(PluginPaths.Cache, AssetPath.GetExtension(fileName));

@@ -251,7 +251,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 
 			// Formats FreeImage can read skip the texture map entirely and always give a single
 			// frame.
-			if (Prinotix.Drawing.Thumbnail.Formats.IsFreeImageFormat(imagePath))
+			if (Prinotix.Formats.IsFreeImageFormat(imagePath))
 			{
 				Image thumbnail = Prinotix.Drawing.Thumbnail.ThumbnailFromFile(imagePath, null, null, imageSize.Width);
 				imageFiles.Add(thumbnail);
