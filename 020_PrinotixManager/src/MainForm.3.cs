@@ -39,7 +39,7 @@ using AssetFile = Prinotix.IO.AssetFile;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
 using Tables = VelroRen.Core.Types.Tables;
 using ApplicationOptions = VelroRen.Core.OptionId;
-using ListItemWithControls = Prinotix.Manager.ShellControls.ListItemBase;
+using ListItemBase = Prinotix.Manager.ShellControls.ListItemBase;
 
 
 namespace Prinotix.Manager
@@ -821,7 +821,7 @@ namespace Prinotix.Manager
                     animator?.Stop();
                     animator?.Clear();
 
-                    if (target is not ListItemWithControls item || animator is null)
+                    if (target is not ListItemBase item || animator is null)
                     {
                         Thread.Sleep(100);
                         continue;

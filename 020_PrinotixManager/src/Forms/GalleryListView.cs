@@ -11,7 +11,6 @@ using Prinotix.Forms;
 using static Prinotix.Manager.PluginContext;
 using Prinotix.Manager.ShellControls;
 using Prinotix.Thumbnail;
-using ListItemWithControls = Prinotix.Manager.ShellControls.ListItemBase;
 
 namespace Prinotix.Manager.Forms;
 
@@ -422,7 +421,7 @@ public sealed class GalleryListView : ShellListView
 			ListItemBase listItemBase = HitTest(point).Item as ListItemBase;
 			// When the selected item under the cursor has an active embedded control, the default
 			// click handling is skipped and a click is raised directly instead.
-			if (listItemBase is ListItemWithControls listItemWithControls && listItemWithControls.ItemControls.GetActiveControl(true) != null && listItemBase.Selected)
+			if (listItemBase is ListItemBase listItemWithControls && listItemWithControls.ItemControls.GetActiveControl(true) != null && listItemBase.Selected)
 			{
 				m.Result = IntPtr.Zero;
 				MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
