@@ -17,7 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using StatusDataPanel = Prinotix.Manager.ToolStripStatus.StatusData;
+using StatusData = Prinotix.Manager.ToolStripStatus.StatusData;
 
 namespace Prinotix.Manager
 {
@@ -557,7 +557,7 @@ namespace Prinotix.Manager
 					return;
 				}
 				this.progressWatch.Restart();
-				StatusDataPanel statusDataPanel = this.parent.owner.StatusDataPanel;
+				StatusData statusDataPanel = this.parent.owner.StatusDataPanel;
 				if (statusDataPanel == null)
 				{
 					return;
