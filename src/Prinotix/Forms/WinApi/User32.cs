@@ -60,20 +60,13 @@ namespace Prinotix.Forms.WinApi
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        public struct POINT
-        {
-            public int X;
-            public int Y;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
         public struct WINDOWPLACEMENT
         {
             public int length;
             public int flags;
             public int showCmd;
-            public POINT ptMinPosition;
-            public POINT ptMaxPosition;
+            public Prinotix.WinApi.Drawing.POINT ptMinPosition;
+            public Prinotix.WinApi.Drawing.POINT ptMaxPosition;
             public RECT rcNormalPosition;
         }
 
