@@ -98,8 +98,6 @@ namespace Prinotix.Classes.Extensions
                 yield return chunk.ToArray();
         }
 
-        public static IEnumerable<IEnumerable<T>> Split<T>(this IEnumerable<T> source, int size) => source.Chunk(size);
-
         public static IEnumerable<T> DistinctBy<T>(this IEnumerable<T> source, IEqualityComparer<T> comparer) => source.Distinct(comparer);
 
         /// <summary>

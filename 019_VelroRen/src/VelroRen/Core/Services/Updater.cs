@@ -611,7 +611,7 @@ namespace VelroRen.Core.Services
                 long timestamp = Prinotix.TimeUtils.UnixTime.GetNowUnixTimestamp();
 
                 //Split it to certain amount of parts
-                IEnumerable<IEnumerable<DataRow>> parts = directoriesTable.Rows.Cast<DataRow>().ToList().Split( 500 );
+                IEnumerable<IEnumerable<DataRow>> parts = directoriesTable.Rows.Cast<DataRow>().ToList().Chunk( 500 );
                 int pathIdParam = 0;
                 int pathId = 1;
                 foreach ( IEnumerable<DataRow> chunk in parts )
