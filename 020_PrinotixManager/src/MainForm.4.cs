@@ -198,7 +198,7 @@ namespace Prinotix.Manager
         }
 
         /// <summary>
-        /// In DropOnlyThis mode a drop that the option covers is refused outright, so the cursor
+        /// In Disable mode a drop that the option covers is refused outright, so the cursor
         /// shows prohibition during the drag rather than only at drop time.
         /// </summary>
         private void TreeView_DragOver(object sender, DragEventArgs e)

@@ -657,7 +657,7 @@ namespace Prinotix.Manager
 
         if (columnType != ListColumnType.None)
         {
-          // Bypass SearchContinuous cancel guard (SearchResultsArrived → cancel → revert)
+          // Bypass Continuous cancel guard (SearchResultsArrived → cancel → revert)
           Commands.FindSimilarObjects.ForceSort = true;
           try
           {

@@ -14,7 +14,7 @@ namespace Prinotix.Manager.Commands
     internal class MoveAssetsTo : CopyAssetsTo
     {
         /// <summary>
-        /// This command reuses the copy command's filter and folder picker, but passes MovePath and
+        /// This command reuses the copy command's filter and folder picker, but passes Move and
         /// runs on F6.
         /// </summary>
         public MoveAssetsTo(Plugin plugin, ListViewBase listView) : base(plugin, listView)
@@ -43,7 +43,7 @@ namespace Prinotix.Manager.Commands
             Cursor.Current = Cursors.WaitCursor;
             Cursor.Show();
 
-            // The MovePath flag changes the picker title and is handed on to SetAssetFileName for
+            // The Move flag changes the picker title and is handed on to SetAssetFileName for
             // each item.
             if (this.ProcessItems(items, SetPath.Move))
             {

@@ -184,7 +184,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     var materialInfo = (item.Item as MaterialListItem)?.MaterialInfo ?? (item.Item as MaterialNode)?.MaterialInfo;
 
                     // An existing thumbnail is kept unless the hook reports it as a stale rendered
-                    // preview; a list item with no image is marked BadImage.
+                    // preview; a list item with no image is marked Error.
                     if (File.Exists(item.OutputFile) && MaterialPreviewUpscaleHook.IsStaleRenderedPreview(materialInfo, item.OutputFile) == false)
                     {
                         if (IsDisposed == false && item.Item is MaterialListItem listItem && listItem.Thumbnail == null)

@@ -96,7 +96,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
 				try
 				{
 					// An item that already failed is skipped, but execution still reaches the
-					// OnAfterRenderItem call below and reports ThumbFailed for it again.
+					// OnAfterRenderItem call below and reports Error for it again.
 					if (listItem.HasThumbnail.HasFlag(ThumbFlag.Error))
 					{
 						continue;

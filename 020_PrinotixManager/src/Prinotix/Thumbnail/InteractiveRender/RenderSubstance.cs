@@ -64,7 +64,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     if (listItem == null) continue;
 
                     // Existing files are never re-rendered here; a list item with no image is
-                    // marked BadImage.
+                    // marked Error.
                     if (File.Exists(item.OutputFile))
                     {
                         if (IsDisposed == false && listItem.Thumbnail == null)
