@@ -12,8 +12,8 @@ using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Thumbnail;
 using Prinotix.Thumbnail.InteractiveRender;
-using AssetMeta = Prinotix.AssetData.AssetMetaData;
-using AssetMeta3 = Prinotix.AssetData.AssetMetaData3;
+using AssetMetaData = Prinotix.AssetData.AssetMetaData;
+using AssetMetaData3 = Prinotix.AssetData.AssetMetaData3;
 using MaxStreamData = Prinotix.AssetData.MaxStreamData;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
 using RendererProxy = Prinotix.MaxBindings.Plugin.Proxy;
@@ -363,7 +363,7 @@ public sealed partial class MainForm
 
     /// <summary>The assets in a scene file's asset table, with where they are found.</summary>
     private static IEnumerable<SceneAsset> StoredAssets(string file) =>
-        (MaxStreamData.GetAssetMetadata(file) ?? new List<AssetMeta>()).Where(asset => !string.IsNullOrWhiteSpace(asset.FileName))
+        (MaxStreamData.GetAssetMetadata(file) ?? new List<AssetMetaData>()).Where(asset => !string.IsNullOrWhiteSpace(asset.FileName))
         .Select(asset => SceneAssetOf(asset.FileName, AssetPath.GetDirectoryName(file), asset));
 
     /// <summary>Relinked assets (old name, new name) go into the scene file, or to the host for its open scene.</summary>
@@ -377,7 +377,7 @@ public sealed partial class MainForm
         else
             RelinkStoredAssets(assets.File, relinked);
         // The scene's assets as they are now.
-        assets.Result = assets.Result.Select(asset => new SceneAsset(new AssetMeta(asset.MetaData.Guid, asset.MetaData.Type, asset.ResolvedFileName, asset.ResolvedFileName))).ToArray();
+        assets.Result = assets.Result.Select(asset => new SceneAsset(new AssetMetaData(asset.MetaData.Guid, asset.MetaData.Type, asset.ResolvedFileName, asset.ResolvedFileName))).ToArray();
     }
 
     /// <summary>
@@ -410,12 +410,12 @@ public sealed partial class MainForm
         var stored = MaxStreamData.GetAssetMetadata(file);
         if (stored == null)
             return false;
-        var changed = new List<AssetMeta>();
+        var changed = new List<AssetMetaData>();
         foreach (var asset in stored)
         {
             var mapping = relinked.FirstOrDefault(pair => AssetPath.IsPathEquals(pair.OldPath, asset.FileName));
             if (mapping != null)
-                changed.Add(asset is AssetMeta3 ? new AssetMeta3(asset.Guid, asset.Type, mapping.NewPath, mapping.NewPath) : new AssetMeta(asset.Guid, asset.Type, mapping.NewPath, mapping.NewPath));
+                changed.Add(asset is AssetMetaData3 ? new AssetMetaData3(asset.Guid, asset.Type, mapping.NewPath, mapping.NewPath) : new AssetMetaData(asset.Guid, asset.Type, mapping.NewPath, mapping.NewPath));
         }
         if (changed.Count > 0)
             MaxStreamData.UpdateAssetsInFile(file, changed);
@@ -442,7 +442,7 @@ public sealed partial class MainForm
     }
 
     /// <summary>An asset and where it is found: at its path (Ok), beside the scene (Found), or nowhere (Missing).</summary>
-    private static SceneAsset SceneAssetOf(string file, string sceneFolder, AssetMeta stored = null)
+    private static SceneAsset SceneAssetOf(string file, string sceneFolder, AssetMetaData stored = null)
     {
         string resolved = file;
         var status = Status.Ok;
@@ -453,7 +453,7 @@ public sealed partial class MainForm
             resolved = found ? local : file;
             status = found ? Status.Found : Status.Missing;
         }
-        var asset = new SceneAsset(stored is AssetMeta3 ? new AssetMeta3(stored.Guid, stored.Type, file, resolved) : new AssetMeta(stored?.Guid ?? Guid.Empty, stored?.Type ?? AssetPath.GetExtension(file), file, resolved));
+        var asset = new SceneAsset(stored is AssetMetaData3 ? new AssetMetaData3(stored.Guid, stored.Type, file, resolved) : new AssetMetaData(stored?.Guid ?? Guid.Empty, stored?.Type ?? AssetPath.GetExtension(file), file, resolved));
         asset.SetStatus(status);
         return asset;
     }
