@@ -160,8 +160,6 @@ namespace Prinotix.Configuration
         {
             Exclude,
             Include,
-            // The asset tracking window's name: only the listed ones.
-            Filter = Include
         }
 
         public FilterType ExcludeCollectType { get; set; }

@@ -39,7 +39,7 @@ using AssetFile = Prinotix.IO.AssetFile;
 using NameMapping = Prinotix.IO.Shell.NameMapping;
 using Tables = VelroRen.Core.Types.Tables;
 using ApplicationOptions = VelroRen.Core.OptionId;
-using ListItemWithControls = Prinotix.Manager.ShellControls.ListItemBase;
+using ListItemBase = Prinotix.Manager.ShellControls.ListItemBase;
 
 
 namespace Prinotix.Manager
@@ -505,7 +505,7 @@ namespace Prinotix.Manager
 
                     // The cache is moved only when the configured cache path differs from the
                     // current one and sits on a fixed or mapped drive.
-                    if (!AssetPath.IsPathEquals(targetPath, PluginPaths.Cache) && EnumExtensions.HasAnyEnum(targetPath.GetDriveType(), Drive.Type.Fixed, Drive.Type.Mapped))
+                    if (!AssetPath.IsPathEquals(targetPath, PluginPaths.Cache) && EnumExtensions.HasAnyEnum(targetPath.GetDriveType(), Drive.Type.Local, Drive.Type.Mapped))
                     {
                         if (Directory.Exists(targetPath) || DirectoryEx.CreateDirectory(targetPath, true))
                         {
@@ -702,7 +702,7 @@ namespace Prinotix.Manager
                     Logging.Instance.Error(ex);
                 }
             }
-            else if (Prinotix.Drawing.Thumbnail.Formats.IsMediaFormat(e.Item.Name))
+            else if (Prinotix.Formats.IsMediaFormat(e.Item.Name))
             {
                 animator.Clear();
                 if (MediaPlayer.IsInstalled)
@@ -821,7 +821,7 @@ namespace Prinotix.Manager
                     animator?.Stop();
                     animator?.Clear();
 
-                    if (target is not ListItemWithControls item || animator is null)
+                    if (target is not ListItemBase item || animator is null)
                     {
                         Thread.Sleep(100);
                         continue;

@@ -776,20 +776,20 @@ public sealed partial class MainForm : MainFormBase
 
             this.InvokeIfNeeded(() =>
             {
-                bool showEmpty = ExplorerFilesList.ItemCount == 0;
+                bool showEmpty = ExplorerFilesList.Items.Count == 0;
 
-                PluginContext.Config.DialogMessage.ItemCount = ExplorerFilesList.ItemCount;
+                PluginContext.Config.DialogMessage.ItemCount = ExplorerFilesList.Items.Count;
 
                 ExplorerFilesList.SetEmptyMessage(showEmpty);
 
-                StatusImageCountPanel.Update(ExplorerFilesList);
+                StatusDataPanel.UpdateObjectCountGridStatus(ExplorerFilesList);
 
                 CategoryInfo categoryInfo = CurrentCategoryInfo;
                 // When auto-show is on, the category frame is shown while a category filter is
                 // active or the list is empty.
                 if (PluginContext.Config.UISettings.AutoShowCategoryFrame && categoryInfo.FilterPanelCategory != null)
                 {
-                    categoryInfo.FilterPanelCategory.Visible = PluginContext.Config.AssetFilters.IsFilterCategories() || ExplorerFilesList.ItemCount == 0;
+                    categoryInfo.FilterPanelCategory.Visible = PluginContext.Config.AssetFilters.IsFilterCategories() || ExplorerFilesList.Items.Count == 0;
                 }
             });
         }
