@@ -246,7 +246,7 @@ namespace Prinotix.Manager
                 {
                     var dataItemId = PluginContext.DataBase.GetMaterialDataItemID(materialListItem);
                     var query = $"DELETE FROM {Tables.material} WHERE {Column.ParentId} IN({categoriesStr}) " +
-                                $" AND {Column.MaterialDataID}={dataItemId}";
+                                $" AND {Column.MaterialDataId}={dataItemId}";
                     PluginContext.DataBase.UpdateTable(query);
                 }
             }

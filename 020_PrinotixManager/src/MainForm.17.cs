@@ -316,11 +316,11 @@ public sealed partial class MainForm : MainFormBase
 
 	internal static List<string> GetSortedRelatedAssets(DataRow rowData, out List<string> sortIdData)
 	{
-		// RelatedAssetsAbs, Index and ListIndex hold parallel comma-separated lists; element i of
+		// FileDataId, ID and ListIndex hold parallel comma-separated lists; element i of
 		// each describes the same related asset, so all three must have the same count or the
 		// indexing below throws.
-		List<string> list = rowData.Field<string>(Column.RelatedAssetsAbs).Split(',').ToList();
-		string value = rowData.Field<string>(Column.Index);
+		List<string> list = rowData.Field<string>(Column.FileDataId).Split(',').ToList();
+		string value = rowData.Field<string>(Column.ID);
 		sortIdData = value.Split(',').ToList();
 		string value2 = rowData.Field<string>(Column.ListIndex);
 		List<string> list2 = value2.Split(',').ToList();
@@ -349,10 +349,9 @@ public sealed partial class MainForm : MainFormBase
 			// that case "10" orders before "9".
 			defaultView.Sort = $"{Column.ListIndex} ASC";
 			dataTable = defaultView.ToTable();
-			// The rows are read back by the column names RelatedAssetsAbs and Index. These must
-			// match the names added above ("FileDataId", "ID") for the fields to resolve.
-			list = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.RelatedAssetsAbs)).ToList();
-			sortIdData = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.Index)).ToList();
+			// The rows are read back by the column names added above.
+			list = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.FileDataId)).ToList();
+			sortIdData = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.ID)).ToList();
 			dataTable.Dispose();
 			defaultView.Dispose();
 		}

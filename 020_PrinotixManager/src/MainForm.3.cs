@@ -348,11 +348,11 @@ namespace Prinotix.Manager
 
                                 // Rows whose table name does not parse as a known table are
                                 // ignored.
-                                if (!Enum.TryParse(row.Field<string>((int)Column.Tables), out Tables tableEnum))
+                                if (!Enum.TryParse(row.Field<string>((int)Column.ObjectName), out Tables tableEnum))
                                     continue;
 
                                 var state = (EntityState)row.Field<long>((int)Column.State);
-                                var id = row.Field<long>((int)Column.Id);
+                                var id = row.Field<long>((int)Column.ID);
                                 var cat = row.Field<long?>((int)Column.Type);
                                 var path = hasPathColumn ? row.Field<string>((int)Column.Path) : null;
                     switch (tableEnum)

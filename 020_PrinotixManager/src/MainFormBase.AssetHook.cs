@@ -236,7 +236,7 @@ public sealed partial class MainForm : MainFormBase
                 var galleryIds = SplitIntList(dbRow, out var previewIds);
 
                 var findQuery =
-                    $"SELECT {Column.Filename} FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
+                    $"SELECT {Column.FileName} FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
                 // The CASE expression returns the preview rows in the order of galleryIds. Without
                 // it, the database could return them in any order and the position mapping below
                 // would pair the wrong rows.
@@ -252,7 +252,7 @@ public sealed partial class MainForm : MainFormBase
                     var orderedIds = new List<string>();
                     foreach (DataRow previewRow in findTable.Rows)
                     {
-                        orderedIds.Add(previewRow.Field<string>(Column.Filename));
+                        orderedIds.Add(previewRow.Field<string>(Column.FileName));
                     }
 
                     if (orderedIds.Count > 1)

@@ -27,8 +27,8 @@ namespace VelroRen.Core.Services
             {
                 string query = $"SELECT {Tables.directorydata}.{Column.Path} " +
                                $"FROM {Tables.directory} " +
-                               $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId} " +
-                               $"WHERE {Tables.directory}.{Column.Id} = {directoryId} LIMIT 1";
+                               $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId} " +
+                               $"WHERE {Tables.directory}.{Column.ID} = {directoryId} LIMIT 1";
                 using (DataTable dt = DbConnector.GetTable(query))
                 {
                     if (dt?.Rows.Count > 0)
@@ -48,7 +48,7 @@ namespace VelroRen.Core.Services
             };
             string query0 = $"UPDATE {Tables.directory} SET {Column.ParentId}=@{Column.ParentId}, {Column.ListIndex}={newIndex}, " +
                            $"{Column.Category}={(int)newTreeType}, {Column.Timestamp}=@{Column.Timestamp}, " +
-                           $"{Column.SearchIndex}=@{Column.SearchIndex} WHERE {Column.Id}={targetId};";
+                           $"{Column.SearchIndex}=@{Column.SearchIndex} WHERE {Column.ID}={targetId};";
             try
             {
                 DbConnector.UpdateTable(query0, paramts);
@@ -69,7 +69,7 @@ namespace VelroRen.Core.Services
             var queries = new List<string>(nodesData.Count);
             foreach (var node in nodesData)
             {
-                queries.Add($"UPDATE {Tables.directory} SET {Column.ListIndex}={node.Value} WHERE {Column.Id}={node.Key};");
+                queries.Add($"UPDATE {Tables.directory} SET {Column.ListIndex}={node.Value} WHERE {Column.ID}={node.Key};");
             }
 
             try
@@ -215,15 +215,15 @@ namespace VelroRen.Core.Services
         private void DeleteMatLibUnderPath(DbParameter[] parameters)
         {
             // pick up material groups whose content matches the pattern or the fixed pattern
-            string query = $"SELECT {Tables.directory}.{Column.Id} FROM {Tables.directory}" +
-                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId}" +
+            string query = $"SELECT {Tables.directory}.{Column.ID} FROM {Tables.directory}" +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId}" +
                 $" WHERE ({DbConnector.GetLikeQuery($"{Tables.directorydata}.{Column.Path}", $"@{Column.Path}", true)}" +
                 $"     OR {DbConnector.GetLikeQuery($"{Tables.directorydata}.{Column.Path}", $"@fix{Column.Path}", true)})" +
                 $" AND {Column.Category} = {(int)DbCategory.Materials};";
             using (DataTable groupData = DbConnector.GetTable(query, parameters))
             {
                 long[] groupIds = groupData.Rows.Cast<DataRow>()
-                    .Select(r => r.Field<long?>(Column.Id))
+                    .Select(r => r.Field<long?>(Column.ID))
                     .Where(id => id.HasValue)
                     .Select(id => id.Value)
                     .ToArray();
@@ -243,7 +243,7 @@ namespace VelroRen.Core.Services
                 if (!matIds.Any()) { return; }
 
                 RemoveMaterialdataCascades(matIds);
-                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.Id} IN ({string.Join(",", matIds)});";
+                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.ID} IN ({string.Join(",", matIds)});";
 
                 DbConnector.UpdateTable(query, null, false);
             }
@@ -251,26 +251,26 @@ namespace VelroRen.Core.Services
         private void DeleteDirectoriesUnderPath(DbParameter[] parameters)
         {
             var directoryIds = new List<long>();
-            string query = $"SELECT {Column.Id} FROM {Tables.directorydata}" +
+            string query = $"SELECT {Column.ID} FROM {Tables.directorydata}" +
                 $" WHERE {DbConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}" +
                 $" OR {DbConnector.GetLikeQuery(Column.Path, $"@fix{Column.Path}", true)}";
             using (DataTable dt = DbConnector.GetTable(query, parameters))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    directoryIds.Add(r.Field<long>(Column.Id));
+                    directoryIds.Add(r.Field<long>(Column.ID));
                 }
             }
 
             if (!directoryIds.Any()) { return; }
 
             var fileQueryIds = new List<long>();
-            query = $"SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", directoryIds)})";
+            query = $"SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", directoryIds)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    fileQueryIds.Add(r.Field<long>(Column.Id));
+                    fileQueryIds.Add(r.Field<long>(Column.ID));
                 }
             }
 
@@ -279,22 +279,22 @@ namespace VelroRen.Core.Services
             var queries = new List<string>()
             {
                 $"DELETE FROM {Tables.directory}" +
-                    $"     WHERE {Column.Id}  IN ({string.Join(",", allDirectoryIds)});",
-                $"DELETE FROM {Tables.directorydata} WHERE {Column.Id}  IN ({string.Join(",", directoryIds)});"
+                    $"     WHERE {Column.ID}  IN ({string.Join(",", allDirectoryIds)});",
+                $"DELETE FROM {Tables.directorydata} WHERE {Column.ID}  IN ({string.Join(",", directoryIds)});"
             };
             DbConnector.UpdateTable(queries, null, false);
         }
         private void DeleteFiledataUnderPath(DbParameter[] parameters)
         {
             var fileIds = new List<long>();
-            string query = $"SELECT {Column.Id} FROM {Tables.filedata}" +
+            string query = $"SELECT {Column.ID} FROM {Tables.filedata}" +
                 $" WHERE {DbConnector.GetLikeQuery(Column.Path, $"@{Column.Path}", true)}" +
                 $" OR {DbConnector.GetLikeQuery(Column.Path, $"@fix{Column.Path}", true)}";
             using (DataTable dt = DbConnector.GetTable(query, parameters))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    fileIds.Add(r.Field<long>(Column.Id));
+                    fileIds.Add(r.Field<long>(Column.ID));
                 }
             }
 
@@ -308,15 +308,15 @@ namespace VelroRen.Core.Services
             if (allNodesToRemove.Count == 0) { return; }
 
             RemoveDirectoryCascades(allNodesToRemove);
-            string query = $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", allNodesToRemove)});";
+            string query = $"DELETE FROM {Tables.directory} WHERE {Column.ID} IN ({string.Join(",", allNodesToRemove)});";
             DbConnector.UpdateTable(query, null, false);
         }
         private void RemoveDirectorydataNodes(IEnumerable<long> nodes)
         {
             var dataIds = new List<long>();
             string query = $"SELECT DISTINCT {Column.DirectoryDataId} FROM {Tables.directory}" +
-                    $" INNER JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId}" +
-                    $" WHERE {Tables.directory}.{Column.Id} IN ({string.Join(",", nodes)})";
+                    $" INNER JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId}" +
+                    $" WHERE {Tables.directory}.{Column.ID} IN ({string.Join(",", nodes)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
@@ -328,21 +328,21 @@ namespace VelroRen.Core.Services
             if (dataIds.Count == 0) { return; }
 
             var directoryIds = new List<long>();
-            query = $"SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", dataIds)})";
+            query = $"SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IN ({string.Join(",", dataIds)})";
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    directoryIds.Add(r.Field<long>(Column.Id));
+                    directoryIds.Add(r.Field<long>(Column.ID));
                 }
             }
 
             var allDirectoryIds = GetAllDescendantDirectoryIds(directoryIds);
             RemoveDirectoryCascades(allDirectoryIds);
-            query = $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", allDirectoryIds)});";
+            query = $"DELETE FROM {Tables.directory} WHERE {Column.ID} IN ({string.Join(",", allDirectoryIds)});";
             DbConnector.UpdateTable(query, null, false);
 
-            query = $"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN ({string.Join(",", dataIds)});";
+            query = $"DELETE FROM {Tables.directorydata} WHERE {Column.ID} IN ({string.Join(",", dataIds)});";
             DbConnector.UpdateTable(query, null, false);
         }
         private List<long> GetAllDescendantDirectoryIds(IEnumerable<long> rootIds)
@@ -352,17 +352,17 @@ namespace VelroRen.Core.Services
 
             // the root nodes and every descendant directory
             string query = "WITH RECURSIVE descendants AS (" +
-                $"  SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({string.Join(",", rootList)})" +
+                $"  SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.ID} IN ({string.Join(",", rootList)})" +
                   "  UNION ALL" +
-                $"  SELECT d.{Column.Id} FROM {Tables.directory} d" +
-                $"  JOIN descendants ON d.{Column.ParentId} = descendants.{Column.Id}" +
-                $") SELECT {Column.Id} FROM descendants";
+                $"  SELECT d.{Column.ID} FROM {Tables.directory} d" +
+                $"  JOIN descendants ON d.{Column.ParentId} = descendants.{Column.ID}" +
+                $") SELECT {Column.ID} FROM descendants";
             var result = new List<long>();
             using (DataTable dt = DbConnector.GetTable(query))
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    result.Add(r.Field<long>(Column.Id));
+                    result.Add(r.Field<long>(Column.ID));
                 }
             }
 
@@ -421,7 +421,7 @@ namespace VelroRen.Core.Services
                     // remove file entries pointing at the removed filedata
                     $"DELETE FROM {Tables.file} WHERE {Column.FileDataId}  IN ({idList}) OR {Column.ParentFileId} IN ({idList});",
                     // remove the filedata rows
-                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN ({idList});"
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.ID} IN ({idList});"
                 }, null, false, 3600).IsSuccess;
                 if (deleted)
                 {

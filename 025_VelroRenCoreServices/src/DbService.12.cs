@@ -35,9 +35,9 @@ namespace VelroRen.Core.Services
             };
             var columns = new[]
             {
-                Column.FiledataID,
-                Column.FiledataID,
-                Column.FiledataID,
+                Column.FileDataId,
+                Column.FileDataId,
+                Column.FileDataId,
                 Column.ParentFileId,
             };
             var canSwapFiledataOrphans = false;

@@ -65,8 +65,8 @@ namespace VelroRen.Core.Services
             // through the parent path rows in the WHERE clause below.
             sql += $" LEFT JOIN {Tables.directory} on {Tables.directory}.{Column.Category} = {(int)category} ";
             sql += $" WHERE ";
-            sql += $"  {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.Id} ";
-            sql += $" AND {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} ";
+            sql += $"  {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.ID} ";
+            sql += $" AND {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.ID} ";
             int level = 0;
             // Full text search is used only for the first page (start 0). Later pages go through
             // the non-full-text branch of GetSearchQuery.
@@ -358,12 +358,12 @@ namespace VelroRen.Core.Services
                 }
             }
             sql += "CREATE TEMPORARY TABLE " + tempTableName + " AS " + Environment.NewLine;
-            string selectSql = $" SELECT {Column.Path}, {Column.UserComment}, {Tables.filedata}.{Column.Id}, {Column.FileName},{Column.Rating},{Column.ColorLabel} {Environment.NewLine} ";
+            string selectSql = $" SELECT {Column.Path}, {Column.UserComment}, {Tables.filedata}.{Column.ID}, {Column.FileName},{Column.Rating},{Column.ColorLabel} {Environment.NewLine} ";
             selectSql += $" FROM {Tables.filedata} ";
             // The id range covers start up to, but not including, start plus limit. For example,
             // start 100 and limit 50 select ids 100 to 149.
             string paginationSql = UseIdRangePaging(settings, limit)
-                 ? $" AND {Tables.filedata}.{Column.Id} >= {start} AND {Tables.filedata}.{Column.Id} < {start + limit} "
+                 ? $" AND {Tables.filedata}.{Column.ID} >= {start} AND {Tables.filedata}.{Column.ID} < {start + limit} "
                  : string.Empty;
 
             string whereSql = selectSql;
@@ -377,7 +377,7 @@ namespace VelroRen.Core.Services
                 // Files are selected by whether a parent path row exists in the given categories.
                 // Hidden parent rows are ignored when excludeHidden is true.
                 whereSql += $" EXISTS (SELECT 1 FROM {Tables.file} " +
-                        $"WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.ID} " +
                         hiddenFilter +
                         $"AND {Tables.file}.{Column.ParentId} IN ({string.Join(",", settings.Parent.IDs)})) {paginationSql} {Environment.NewLine}";
                 if (settings.Parent.Directories?.Length > 0)
@@ -498,12 +498,12 @@ namespace VelroRen.Core.Services
             //If categories are used we need to concatenate join files with categories
             if (CategoryOrDirFlags)
             {
-                sql += $" LEFT JOIN {Tables.file} ON {Column.FileDataId} = {tableName}.{Column.Id} {Environment.NewLine}";
+                sql += $" LEFT JOIN {Tables.file} ON {Column.FileDataId} = {tableName}.{Column.ID} {Environment.NewLine}";
             }
             //no parent directories searched ( meaning that  want everywhere)
             if (CategoryOrDirFlags)
             {
-                string concatClause = $"{Tables.directory}.{Column.Id} = {Tables.file}.{Column.ParentId}";
+                string concatClause = $"{Tables.directory}.{Column.ID} = {Tables.file}.{Column.ParentId}";
                 //Added categories
                 if ((null == settings.Parent.IDs || settings.Parent.IDs.Length == 0))
                 {
@@ -565,10 +565,10 @@ namespace VelroRen.Core.Services
                     // Without the join, a file is kept if it has at least one visible parent path
                     // row, or if it has no parent path rows at all.
                     sql += $" AND ( EXISTS (SELECT 1 FROM {Tables.file} " +
-                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.Id} " +
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.ID} " +
                         $"AND {Tables.file}.{Column.IsExcluded} = 0) " +
                         $"OR NOT EXISTS (SELECT 1 FROM {Tables.file} " +
-                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.Id}) ) {Environment.NewLine}";
+                        $"WHERE {Tables.file}.{Column.FileDataId} = {tableName}.{Column.ID}) ) {Environment.NewLine}";
                 }
             }
             return sql;
@@ -598,21 +598,21 @@ namespace VelroRen.Core.Services
             {
                 sql = MY_SQL_SET_MODE;
             }
-            sql += $"SELECT {Tables.materialdata}.{Column.Id}";
+            sql += $"SELECT {Tables.materialdata}.{Column.ID}";
             sql += $" FROM ({Tables.material},{Tables.materialdata} )";
-            sql += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.Id} ={Tables.material}.{Column.ParentId}";
+            sql += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.ID} ={Tables.material}.{Column.ParentId}";
             sql += " WHERE ";
             if (settings.Parent.IDs.Length > 0)
             {
                 // Filters on the given parent category IDs. The IDs are written into the SQL text
                 // as a joined list.
-                sql += $"{Tables.directory}.{Column.Id} IN ({string.Join(",", settings.Parent.IDs)}) AND ";
+                sql += $"{Tables.directory}.{Column.ID} IN ({string.Join(",", settings.Parent.IDs)}) AND ";
             }
-            sql += $"{Tables.materialdata}.{Column.Id}={Tables.material}.{Column.MaterialDataId} ";
+            sql += $"{Tables.materialdata}.{Column.ID}={Tables.material}.{Column.MaterialDataId} ";
             //if id f is defined parents directory 
             if (settings.Parent.IDs.Length > 0)
             {
-                sql += $" AND {Tables.directory}.{Column.Id} IN({string.Join(",", settings.Parent.IDs)})";
+                sql += $" AND {Tables.directory}.{Column.ID} IN({string.Join(",", settings.Parent.IDs)})";
             }
             // Level -1 and no full text search are used for material searches.
             int level = -1;
@@ -666,7 +666,7 @@ namespace VelroRen.Core.Services
                 // An unqualified rating column must resolve to a single table in this join.
                 sql += $" {Column.Rating}={rating} ";
             }
-            sql += $" GROUP BY {Tables.materialdata}.{Column.Id}";
+            sql += $" GROUP BY {Tables.materialdata}.{Column.ID}";
             if (settings.MaxResults > 0)
             {
                 sql += $" LIMIT {settings.MaxResults}";
@@ -686,7 +686,7 @@ namespace VelroRen.Core.Services
                 foreach (DataRow row in resultTable.Rows)
                 {
                     // Field<long> requires the id column to come back as a 64-bit integer.
-                    long fileId = row.Field<long>(Column.Id);
+                    long fileId = row.Field<long>(Column.ID);
                     fileIds.Add(fileId);
                 }
             }
@@ -697,15 +697,15 @@ namespace VelroRen.Core.Services
             {
                 sql = MY_SQL_SET_MODE;
             }
-            sql += $"SELECT {Tables.materialdata}.{Column.Id} as {Tables.materialdata}{Column.Id}, {Tables.material}.{Column.Id}, " +
+            sql += $"SELECT {Tables.materialdata}.{Column.ID} as {Tables.materialdata}{Column.ID}, {Tables.material}.{Column.ID}, " +
                 $" {Tables.material}.{Column.ListIndex}, {Column.Class},{Tables.materialdata}.{Column.Renderer}," +
                 $" {Column.Name}, {Column.FullName}, {Column.Image}, {Tables.materialdata}.{Column.LinksArray}, ";
             sql += $" {Tables.materialdata}.{Column.HashData}, ";
             sql += $"{Tables.directorydata}.{Column.Path} as matlibNode{Column.Path}, ";
-            sql += $"{Tables.directory}.{Column.Id} as {Tables.directory}{Column.Id}, ";
-            sql += $" matlibNode.{Column.Id} as matlibNode{Column.Id}";
+            sql += $"{Tables.directory}.{Column.ID} as {Tables.directory}{Column.ID}, ";
+            sql += $" matlibNode.{Column.ID} as matlibNode{Column.ID}";
             sql += $" FROM ({Tables.material},{Tables.materialdata} )";
-            sql += $" LEFT Join {Tables.matrenderimage} ON {Tables.materialdata}.{Column.Id} = {Tables.matrenderimage}.{Column.MaterialDataId} ";
+            sql += $" LEFT Join {Tables.matrenderimage} ON {Tables.materialdata}.{Column.ID} = {Tables.matrenderimage}.{Column.MaterialDataId} ";
             List<DbParameter> metadataParams = new List<DbParameter>();
             if (!string.IsNullOrWhiteSpace(renderer))
             {
@@ -718,17 +718,17 @@ namespace VelroRen.Core.Services
             string itemsFav = string.Join(",", EnumExtensions.ToArray<FavoritesType, int>());
             sql += $" LEFT JOIN {Tables.directory} ON {Tables.directory}.{Column.DirectoryType} IN ({itemsFav}) " +
                 $" AND {Tables.directory}.{Column.Category} = {(int)DirectoryType.MaterialLibrary}";
-            sql += $" AND {Tables.material}.{Column.ParentId}={Tables.directory}.{Column.Id} ";
+            sql += $" AND {Tables.material}.{Column.ParentId}={Tables.directory}.{Column.ID} ";
             sql += $" LEFT JOIN {Tables.directory} as matlibNode ON matlibNode.{Column.DirectoryType}=({(int)DirectoryType.MaterialLibrary})";
-            sql += $" AND {Tables.material}.{Column.ParentId}=matlibNode.{Column.Id}";
-            sql += $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}=matlibNode.{Column.DirectoryDataId}";
+            sql += $" AND {Tables.material}.{Column.ParentId}=matlibNode.{Column.ID}";
+            sql += $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}=matlibNode.{Column.DirectoryDataId}";
             // The ids come from the first query and are written inline into the SQL. Only
             // materials that have a non-empty HUGEBOARD full name are kept.
             sql += $" WHERE " +
-                $"  {Tables.materialdata}.{Column.Id} IN({string.Join(",", fileIds)}) AND " +
-                $" {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.Id} AND" +
+                $"  {Tables.materialdata}.{Column.ID} IN({string.Join(",", fileIds)}) AND " +
+                $" {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.ID} AND" +
                 $" IFNULL({Tables.directorydata}.{Column.Path},'')!='' " +
-                $" GROUP BY {Tables.materialdata}.{Column.Id}" +
+                $" GROUP BY {Tables.materialdata}.{Column.ID}" +
                 $" ORDER BY {Tables.material}.{Column.ListIndex}";
             DataTable resultsMetadata = null;
             // Any failure in the metadata query is logged together with the SQL, and null is

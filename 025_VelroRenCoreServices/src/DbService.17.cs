@@ -164,14 +164,14 @@ namespace VelroRen.Core.Services
             if (parentColumn == Column.ParentMaterialId)
             {
                 query += string.Format(" WHERE {0}", parentColumn)
-                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}={3} ) ", Column.MaterialDataId, Tables.material, Column.Id, parentItemId.Value);
+                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}={3} ) ", Column.MaterialDataId, Tables.material, Column.ID, parentItemId.Value);
             }
             else
             {
                 query += string.Format(" WHERE {0}={1} ", parentColumn, parentItemId.Value);
             }
             query += string.Format(" AND {0}.{1} IN ", Tables.file, Column.FileDataId)
-                + string.Format(" (SELECT {0} FROM {1} WHERE {2} IN({3}) )", Column.Id, Tables.filedata, Column.Path, filesQuery.Item1);
+                + string.Format(" (SELECT {0} FROM {1} WHERE {2} IN({3}) )", Column.ID, Tables.filedata, Column.Path, filesQuery.Item1);
             try
             {
                 DbConnector.UpdateTable(query, filesQuery.Item2, true, -1);
@@ -228,7 +228,7 @@ namespace VelroRen.Core.Services
                     likeConditions.Add(string.Format(" {0} LIKE @path{1} ", Column.Path, index));
                     index++;
                 }
-                fileCondition = string.Format(" AND {0} IN (SELECT {1} FROM {2} WHERE ( {3} ) )", Column.FileDataId, Column.Id, Tables.filedata, string.Join(" ESCAPE '|' OR", likeConditions));
+                fileCondition = string.Format(" AND {0} IN (SELECT {1} FROM {2} WHERE ( {3} ) )", Column.FileDataId, Column.ID, Tables.filedata, string.Join(" ESCAPE '|' OR", likeConditions));
             }
 
             bool noParents = parentItemIds == null || !parentItemIds.Any();
@@ -320,10 +320,10 @@ namespace VelroRen.Core.Services
                 likeConditions.Add(string.Format("{0}.{1} LIKE @path{2} ESCAPE '|'", Tables.filedata, Column.Path, i));
             }
 
-            string query = string.Format("SELECT {0}.{1} AS {1}, {2}.{3} AS {3}, parentdata.{3} AS ParentPath", Tables.file, Column.Id, Tables.filedata, Column.Path)
+            string query = string.Format("SELECT {0}.{1} AS {1}, {2}.{3} AS {3}, parentdata.{3} AS ParentPath", Tables.file, Column.ID, Tables.filedata, Column.Path)
                 + string.Format(" FROM {0}", Tables.file)
-                + string.Format(" INNER JOIN {0} ON {1}.{2} = {0}.{3}", Tables.filedata, Tables.file, Column.FileDataId, Column.Id)
-                + string.Format(" INNER JOIN {0} AS parentdata ON {1}.{2} = parentdata.{3}", Tables.filedata, Tables.file, Column.ParentFileId, Column.Id)
+                + string.Format(" INNER JOIN {0} ON {1}.{2} = {0}.{3}", Tables.filedata, Tables.file, Column.FileDataId, Column.ID)
+                + string.Format(" INNER JOIN {0} AS parentdata ON {1}.{2} = parentdata.{3}", Tables.filedata, Tables.file, Column.ParentFileId, Column.ID)
                 + " WHERE (" + string.Join(" OR ", likeConditions) + ")";
             if (parentItemIds != null)
             {
@@ -363,7 +363,7 @@ namespace VelroRen.Core.Services
                         // rows are deleted.
                         if (maskList.Any(mask => StringExtensions.ContainsLikeMask(below, mask)))
                         {
-                            idsToDelete.Add(Convert.ToInt64(row[Column.Id.ToString()]));
+                            idsToDelete.Add(Convert.ToInt64(row[Column.ID.ToString()]));
                         }
                     }
                 }
@@ -372,7 +372,7 @@ namespace VelroRen.Core.Services
                 // No ids means no statement.
                 for (int offset = 0; offset < idsToDelete.Count; offset += GalleryDeleteBatchSize)
                 {
-                    query = string.Format("DELETE FROM {0} WHERE {1} IN ({2})", Tables.file, Column.Id, string.Join(",", idsToDelete.Skip(offset).Take(GalleryDeleteBatchSize)));
+                    query = string.Format("DELETE FROM {0} WHERE {1} IN ({2})", Tables.file, Column.ID, string.Join(",", idsToDelete.Skip(offset).Take(GalleryDeleteBatchSize)));
                     DbConnector.UpdateTable(query, null, true, -1);
                 }
             }
@@ -395,7 +395,7 @@ namespace VelroRen.Core.Services
             string categories = category == DbCategory.Image
                 ? string.Format("{0},{1}", (int)DbCategory.Image, (int)DbCategory.Empty)
                 : string.Format("{0}", (int)category);
-            return string.Format("EXISTS (SELECT 1 FROM {0} WHERE {0}.{1} = {2}.{3}", Tables.filedata, Column.Id, Tables.file, Column.ParentFileId)
+            return string.Format("EXISTS (SELECT 1 FROM {0} WHERE {0}.{1} = {2}.{3}", Tables.filedata, Column.ID, Tables.file, Column.ParentFileId)
                 + string.Format(" AND {0}.{1} IN ({2}))", Tables.filedata, Column.Category, categories);
         }
 
@@ -411,7 +411,7 @@ namespace VelroRen.Core.Services
             if (parentColumn == Column.ParentMaterialId)
             {
                 query += string.Format(" WHERE {0}", parentColumn)
-                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}  IN ({3})) ", Column.MaterialDataId, Tables.material, Column.Id, string.Join(",", parentItemIds));
+                    + string.Format(" IN ( SELECT {0} FROM {1} WHERE {1}.{2}  IN ({3})) ", Column.MaterialDataId, Tables.material, Column.ID, string.Join(",", parentItemIds));
             }
             else
             {
@@ -489,7 +489,7 @@ namespace VelroRen.Core.Services
                 string parameterName = string.Format("@path{0}", index);
                 parameters.Add(DbConnector.GetDbParameter(parameterName, path));
                 conditions.Add(string.Format(" {0} {1}.{2} ", prefix, Tables.file, Column.FileDataId)
-                    + string.Format("IN( SELECT {0} FROM {1} WHERE {2})", Column.Id, Tables.filedata, DbConnector.GetLikeQuery(Column.Path, parameterName, true)));
+                    + string.Format("IN( SELECT {0} FROM {1} WHERE {2})", Column.ID, Tables.filedata, DbConnector.GetLikeQuery(Column.Path, parameterName, true)));
                 index++;
             }
             return Tuple.Create(conditions, parameters);

@@ -29,7 +29,7 @@ namespace VelroRen.Core.Services
                         // Both parts of the filter are named from enums and the id is a positive
                         // long, so the statement is built by formatting rather than with
                         // parameters.
-                        var sql = string.Format("SELECT {0} FROM {1} WHERE {2}={3};", column, table, Column.Id, itemId);
+                        var sql = string.Format("SELECT {0} FROM {1} WHERE {2}={3};", column, table, Column.ID, itemId);
                         using (var dataTable = DbConnector.GetTable(sql))
                         {
                             // A missing row and a null-returning connector both give default(T),
@@ -70,7 +70,7 @@ namespace VelroRen.Core.Services
                     var aiFilter =
                             $"  AND {Column.Score} > 0 " +
                             $"  AND {Column.IsExcluded} = 0 " +
-                            $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}));";
+                            $"  AND {Column.ParentId} IN (SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}));";
 
                     // This query keeps only files that still have a non-excluded AI link in an
                     // AI-typed directory. It is read before the DELETE below removes those links;
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
                         $"DELETE FROM {Tables.file} " +
                         $"WHERE {Column.FileDataId} IN ({chunkIdsList}) " +
                         $"  AND {Column.Score} > 0 " +
-                        $"  AND {Column.ParentId} IN (SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}))" +
+                        $"  AND {Column.ParentId} IN (SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypeList}))" +
                         (skipExcluded ? $"  AND {Column.IsExcluded} = 0" : "") + ";",
                         };
 
@@ -125,7 +125,7 @@ namespace VelroRen.Core.Services
                             $"{Column.HasClassification} = 0, " +
                             $"{Column.Rating} = 0, " +
                             $"{Column.UserComment} = NULL " +
-                            $"WHERE {Column.Id} IN ({filesIdsForUpdate});");
+                            $"WHERE {Column.ID} IN ({filesIdsForUpdate});");
 
                         cmds.Add($"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({filesIdsForUpdate});");
                     }
@@ -229,12 +229,12 @@ namespace VelroRen.Core.Services
                 // still yields its own id.
                 var recursiveDirsQuery = $@"
                                 WITH RECURSIVE dirs AS (
-                                    SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({categoryIdsList})
+                                    SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.ID} IN ({categoryIdsList})
                                   UNION ALL
-                                    SELECT d.{Column.Id} FROM {Tables.directory} d
-                                    JOIN dirs p ON d.{Column.ParentId} = p.{Column.Id}
+                                    SELECT d.{Column.ID} FROM {Tables.directory} d
+                                    JOIN dirs p ON d.{Column.ParentId} = p.{Column.ID}
                                 )
-                                SELECT {Column.Id} FROM dirs;
+                                SELECT {Column.ID} FROM dirs;
                                 ";
 
                 var directoriesInCategories = new List<long>();
@@ -244,7 +244,7 @@ namespace VelroRen.Core.Services
                     {
                         foreach (DataRow row in dirTable.Rows)
                         {
-                            var id = row.Field<long>(Column.Id);
+                            var id = row.Field<long>(Column.ID);
                             if (id > 0)
                                 directoriesInCategories.AddUnique(id);
                         }
@@ -315,15 +315,15 @@ namespace VelroRen.Core.Services
                 var categoryIdsList = string.Join(",", ids);
                 var recursiveDirsQuery = $@"
                                 WITH RECURSIVE dirs AS (
-                                    SELECT {Column.Id} FROM {Tables.directory} WHERE {Column.Id} IN ({categoryIdsList})
+                                    SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.ID} IN ({categoryIdsList})
                                   UNION ALL
-                                    SELECT d.{Column.Id} FROM {Tables.directory} d
-                                    JOIN dirs p ON d.{Column.ParentId} = p.{Column.Id}
+                                    SELECT d.{Column.ID} FROM {Tables.directory} d
+                                    JOIN dirs p ON d.{Column.ParentId} = p.{Column.ID}
                                 )
                                 SELECT DISTINCT fd.{Column.Path}
                                 FROM {Tables.filedata} fd
-                                JOIN {Tables.file} f ON f.{Column.FileDataId} = fd.{Column.Id}
-                                WHERE f.{Column.ParentId} IN (SELECT {Column.Id} FROM dirs)
+                                JOIN {Tables.file} f ON f.{Column.FileDataId} = fd.{Column.ID}
+                                WHERE f.{Column.ParentId} IN (SELECT {Column.ID} FROM dirs)
                                     AND fd.{Column.Path} IS NOT NULL AND fd.{Column.Path} <> '';
                                 ";
 
@@ -403,13 +403,13 @@ namespace VelroRen.Core.Services
                     }
 
                     if (conditions.Count == 0) continue;
-                    var selectFilesQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {string.Join(" OR ", conditions)};";
+                    var selectFilesQuery = $"SELECT {Column.ID} FROM {Tables.filedata} WHERE {string.Join(" OR ", conditions)};";
                     using (var dt = dbConnector.GetTable(selectFilesQuery, parameters.ToArray()))
                     {
                         if (dt == null) continue;
                         foreach (DataRow row in dt.Rows)
                         {
-                            var fileId = row.Field<long>(Column.Id);
+                            var fileId = row.Field<long>(Column.ID);
                             if (fileId > 0) fileIdsToRemove.Add(fileId);
                         }
                     }
@@ -446,7 +446,7 @@ namespace VelroRen.Core.Services
             var queryParts = new[]
             {
                 $" SELECT * FROM {Tables.directory} ",
-                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} ",
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} ",
                 $" WHERE {Tables.directory}.{Column.Category} = {(byte)treeType} {aiFilter} ",
                 $" ORDER BY {Tables.directory}.{Column.ParentId} ASC, {Tables.directory}.{Column.ListIndex} ASC"
             };
@@ -467,7 +467,7 @@ namespace VelroRen.Core.Services
         {
             // COALESCE makes an empty table return 0 instead of NULL, so the single row always
             // converts to a long.
-            var query = $"SELECT COALESCE(MAX({Column.Id}), 0) AS LatestId FROM {Tables.file} WHERE {Column.Score} > 0";
+            var query = $"SELECT COALESCE(MAX({Column.ID}), 0) AS LatestId FROM {Tables.file} WHERE {Column.Score} > 0";
             using (var result = DbConnector.GetTable(query))
             {
                 // A connector error is thrown rather than returning 0, so a failed read is never
@@ -498,14 +498,14 @@ namespace VelroRen.Core.Services
             {
                 $"SELECT * FROM {Tables.directory} " +
                 $" LEFT JOIN {Tables.directory} AS CatDir" +
-                $" ON {Tables.directory}.{Column.ParentId}=CatDir.{Column.Id}" +
+                $" ON {Tables.directory}.{Column.ParentId}=CatDir.{Column.ID}" +
                 $" AND CatDir.{Column.DirectoryType} IN ({typeList})" +
-                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} ",
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} ",
 
                 $" WHERE {Tables.directory}.{Column.Category} = {(byte)treeType} ",
 
                 $" AND ( {Tables.directory}.{Column.DirectoryType} IN ({typeList})" +
-                $" OR {Tables.directory}.{Column.ParentId}=CatDir.{Column.Id} )",
+                $" OR {Tables.directory}.{Column.ParentId}=CatDir.{Column.ID} )",
 
                 $" ORDER BY {Tables.directory}.{Column.ParentId} ASC, {Tables.directory}.{Column.ListIndex} ASC"
             };
@@ -529,7 +529,7 @@ namespace VelroRen.Core.Services
         public Dictionary<long, string> GetAllKeywords()
         {
             var keywords = new Dictionary<long, string>();
-            var query = $"SELECT {Column.Id}, {Column.Keyword} FROM {Tables.keywords}";
+            var query = $"SELECT {Column.ID}, {Column.Keyword} FROM {Tables.keywords}";
             try
             {
                 using (var dt = DbConnector.GetTable(query))
@@ -537,7 +537,7 @@ namespace VelroRen.Core.Services
                     if (dt == null) return keywords;
                     foreach (DataRow row in dt.Rows)
                     {
-                        var id = row.Field<long>(Column.Id);
+                        var id = row.Field<long>(Column.ID);
                         var name = row.Field<string>(Column.Keyword);
                         if (!string.IsNullOrWhiteSpace(name))
                         {
@@ -611,12 +611,12 @@ namespace VelroRen.Core.Services
             if (ids == null || ids.Count == 0) return result;
             var idsString = string.Join(",", ids);
             var query = $@"
-                        SELECT {Tables.directory}.{Column.Id}
+                        SELECT {Tables.directory}.{Column.ID}
                         FROM {Tables.directory}
-                        WHERE {Tables.directory}.{Column.Id} IN ({idsString})
+                        WHERE {Tables.directory}.{Column.ID} IN ({idsString})
                           AND EXISTS (SELECT 1 FROM {Tables.file}
                                       WHERE {Tables.file}.{Column.IsExcluded} = 0
-                                        AND {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.Id})";
+                                        AND {Tables.file}.{Column.ParentId} = {Tables.directory}.{Column.ID})";
             try
             {
                 using (var dt = DbConnector.GetTable(query))
@@ -632,7 +632,7 @@ namespace VelroRen.Core.Services
 
                     foreach (DataRow row in dt.Rows)
                     {
-                        result.Add(Convert.ToInt64(row[nameof(Column.Id)]));
+                        result.Add(Convert.ToInt64(row[nameof(Column.ID)]));
                     }
                 }
             }

@@ -80,7 +80,7 @@ namespace VelroRen.Core.Services
             var parentIdString = parentId == null ? " IS NULL" : "=" + parentId.Value.ToString();
             var query = $"SELECT {Column.ID} FROM {Tables.directory} " +
                         $" WHERE {Column.DirectoryDataId}={dataItemId.Value} " +
-                        $" AND {Column.ParentID}{parentIdString}";
+                        $" AND {Column.ParentId}{parentIdString}";
             long newid;
             using (DataTable dt = DbConnector.GetTable(query))
             {
@@ -95,14 +95,14 @@ namespace VelroRen.Core.Services
                 {
                     var parameters = new DbParameter[]
                     {
-                        DbConnector.GetDbParameter($"@{Column.ParentID}", parentId),
+                        DbConnector.GetDbParameter($"@{Column.ParentId}", parentId),
                         DbConnector.GetDbParameter($"@{Column.Timestamp}", UnixTime.GetNowUnixTimestamp()),
                         DbConnector.GetDbParameter($"@{Column.SearchIndex}", BuildDirectorySearchIndex(path, parentId)),
                     };
                     query = $"INSERT INTO {Tables.directory} " +
-                            $"({Column.ListIndex}, {Column.DirectoryType}, {Column.Category}, {Column.ParentID}," +
+                            $"({Column.ListIndex}, {Column.DirectoryType}, {Column.Category}, {Column.ParentId}," +
                             $"{Column.DirectoryDataId}, {Column.Timestamp}, {Column.SearchIndex}) " +
-                            $" VALUES ({nodeIndex}, {(int)folderType}, {(int)treeType}, @{Column.ParentID}, " +
+                            $" VALUES ({nodeIndex}, {(int)folderType}, {(int)treeType}, @{Column.ParentId}, " +
                             $" {dataItemId}, @{Column.Timestamp}, @{Column.SearchIndex});";
 
                     DbConnector.UpdateTable(query, parameters);
@@ -111,7 +111,7 @@ namespace VelroRen.Core.Services
                     // nodeIndex. For example, with siblings at 0,1,2 and an insert at 1, the old 1
                     // and 2 become 2 and 3. The new row is excluded so it keeps its index.
                     query = $"UPDATE {Tables.directory} SET {Column.ListIndex} = {Column.ListIndex} + 1 " +
-                            $" WHERE {Column.ParentID}=@{Column.ParentID} AND {Column.ListIndex} >= {nodeIndex}" +
+                            $" WHERE {Column.ParentId}=@{Column.ParentId} AND {Column.ListIndex} >= {nodeIndex}" +
                             $" AND {Column.Category}={(int)treeType} AND {Column.ID} != {newid};";
                     try
                     {

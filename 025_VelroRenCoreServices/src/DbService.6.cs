@@ -84,8 +84,8 @@ namespace VelroRen.Core.Services
                 string sqlString = string.Format($"SELECT {Tables.directory}.{Column.ParentId}, " +
                                                  $"       {Tables.directorydata}.{Column.Path} " +
                                                  $"FROM {Tables.directory} " +
-                                                 $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id} = {Tables.directory}.{Column.DirectoryDataId} " +
-                                                 $"WHERE {Tables.directory}.{Column.Id} = {nodeId.Value} LIMIT 1");
+                                                 $"JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID} = {Tables.directory}.{Column.DirectoryDataId} " +
+                                                 $"WHERE {Tables.directory}.{Column.ID} = {nodeId.Value} LIMIT 1");
                 using (DataTable resultTable = DbConnector.GetTable(sqlString))
                 {
                     if (resultTable is null || resultTable.Rows.Count == 0) break;
@@ -177,7 +177,7 @@ namespace VelroRen.Core.Services
 
                 outerQuery.Append(string.Format($"SELECT {Column.Path} FROM {Tables.directorydata} " +
                                                 $"WHERE EXISTS (SELECT 1 FROM {Tables.directory} " +
-                                                $"WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.Id} " +
+                                                $"WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.ID} " +
                                                 $"AND {Tables.directory}.{Column.DirectoryType} IN({filedataTypeValues}))"));
 
                 // UNION, not UNION ALL, so a path found in both tables is returned once.
@@ -242,7 +242,7 @@ namespace VelroRen.Core.Services
                                     $"({string.Join(",", localPaths.Select((path, index) => $"@uniquePath{index}"))})";
             string sqlString = "SELECT 1 " +
                                $" FROM {Tables.filedata} {filepathClauses}" +
-                               $" GROUP BY {Column.Path} HAVING COUNT({Column.Id}) > 1 LIMIT 1";
+                               $" GROUP BY {Column.Path} HAVING COUNT({Column.ID}) > 1 LIMIT 1";
 
             // A cheap existence probe that stops early when no path has two or more records,
             // before the heavier grouping query runs.
@@ -255,7 +255,7 @@ namespace VelroRen.Core.Services
                 $" WITH duplicate_paths AS ({string.Format($" SELECT {Column.Path}")}" +
                 $" FROM {Tables.filedata} {filepathClauses}" +
                 $" GROUP BY {Column.Path}" +
-                $" HAVING COUNT({Column.Id}) > 1)";
+                $" HAVING COUNT({Column.ID}) > 1)";
 
             var uniqueQueries = new List<string>();
             var metadataQueries = new List<string>();
@@ -263,7 +263,7 @@ namespace VelroRen.Core.Services
             // Ids come back as one comma-separated text per path. Descriptions are concatenated
             // with commas, and the numeric fields take the highest value across the duplicates.
             sqlString +=
-                $" SELECT {string.Format($" GROUP_CONCAT(f.{Column.Id}) as {Column.Id}, ")}" +
+                $" SELECT {string.Format($" GROUP_CONCAT(f.{Column.ID}) as {Column.ID}, ")}" +
                 $" f.{Column.Path}, " +
                 $"{string.Format($" GROUP_CONCAT(f.{Column.UserComment}) as {Column.UserComment}, ")}" +
                 $"{string.Format($" MAX(f.{Column.Rating}) as {Column.Rating}, ")}" +
@@ -287,7 +287,7 @@ namespace VelroRen.Core.Services
 
                 foreach (DataRow row in resultsTable.Rows)
                 {
-                    string filedataIdsText = row.Field(Column.Id) as string;
+                    string filedataIdsText = row.Field(Column.ID) as string;
 
                     if (filedataIdsText is not { } filedataIds) continue;
 
@@ -338,7 +338,7 @@ namespace VelroRen.Core.Services
                             $"{Column.ColorLabel}=@colorLabel{parameterIndex}, " +
                             $"{Column.HasClassification}=@hasClassification{parameterIndex}, " +
                             $"{Column.ClipVersion}=@clipVersion{parameterIndex} " +
-                            $"WHERE {Column.Id}={keepId}";
+                            $"WHERE {Column.ID}={keepId}";
                         metadataQueries.Add(sqlUpdate);
                     }
 
@@ -367,7 +367,7 @@ namespace VelroRen.Core.Services
                 uniqueQueries.AddRange(BuildDuplicateMetadataQueries(duplicateCascadeGroups));
 
                 string deleteStatement =
-                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN({string.Join(",", duplicateFiledataIds)})";
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", duplicateFiledataIds)})";
                 uniqueQueries.Add(deleteStatement);
 
                 // Triggers are off for both batches. The metadata updates run after the deletes
@@ -414,9 +414,9 @@ namespace VelroRen.Core.Services
                 queries.Add(
                     $"UPDATE {Tables.filedata} SET {Column.AIPreviewID}=(" +
                     $"SELECT src.preview FROM (SELECT MIN({Column.AIPreviewID}) AS preview FROM {Tables.filedata} " +
-                    $"WHERE {Column.Id} IN ({removedIds}) AND {Column.AIPreviewID} IS NOT NULL " +
+                    $"WHERE {Column.ID} IN ({removedIds}) AND {Column.AIPreviewID} IS NOT NULL " +
                     $"AND {Column.AIPreviewID}<>{keepId} AND {Column.AIPreviewID} NOT IN ({removedIds})) AS src) " +
-                    $"WHERE {Column.Id}={keepId} AND {Column.AIPreviewID} IS NULL;");
+                    $"WHERE {Column.ID}={keepId} AND {Column.AIPreviewID} IS NULL;");
 
                 // Move one thumbnail of the removed duplicates to the retained file when it has none.
                 queries.Add(
@@ -433,7 +433,7 @@ namespace VelroRen.Core.Services
                 // These statements are collected across all groups and appended last.
                 trashCleanupQueries.Add(
                     $"UPDATE {Tables.filedata} SET {Column.AIPreviewID}={keepId} " +
-                    $"WHERE {Column.AIPreviewID} IN ({removedIds}) AND {Column.Id}<>{keepId} AND {Column.Id} NOT IN ({removedIds});");
+                    $"WHERE {Column.AIPreviewID} IN ({removedIds}) AND {Column.ID}<>{keepId} AND {Column.ID} NOT IN ({removedIds});");
             }
 
             queries.AddRange(trashCleanupQueries);
@@ -456,10 +456,10 @@ namespace VelroRen.Core.Services
 
             string dbItemTypes = string.Join(",", badStatuses);
 
-            string sqlString = string.Format($"SELECT {Tables.directorydata}.{Column.Path}, COUNT({Tables.directorydata}.{Column.Id}) dublicates, GROUP_CONCAT({Tables.directorydata}.{Column.Id}) as origID") +
+            string sqlString = string.Format($"SELECT {Tables.directorydata}.{Column.Path}, COUNT({Tables.directorydata}.{Column.ID}) dublicates, GROUP_CONCAT({Tables.directorydata}.{Column.ID}) as origID") +
                                string.Format($" FROM {Tables.directorydata} ") +
                                string.Format($" WHERE EXISTS (SELECT 1 FROM {Tables.directory} ") +
-                               $"   WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.Id} " +
+                               $"   WHERE {Tables.directory}.{Column.DirectoryDataId}={Tables.directorydata}.{Column.ID} " +
                                $"   AND {Tables.directory}.{Column.DirectoryType} NOT IN({dbItemTypes}))" +
                                string.Format($" GROUP BY {Column.Path} HAVING dublicates > 1;");
 
@@ -479,7 +479,7 @@ namespace VelroRen.Core.Services
                             DbConnector.UpdateTable(sqlString, timeOut: 600);
 
                             DbConnector.UpdateTable(
-                                string.Format($"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN({duplicateIds}) "), timeOut: 600);
+                                string.Format($"DELETE FROM {Tables.directorydata} WHERE {Column.ID} IN({duplicateIds}) "), timeOut: 600);
 
                             Logging.Instance.Info(Logging.GetCurrentMethod() + " " + dataRow.Field<string>(Column.Path));
                         }
@@ -493,7 +493,7 @@ namespace VelroRen.Core.Services
 
             void RemoveDuplicateOnSameTreeLevel()
             {
-                sqlString = string.Format($"SELECT GROUP_CONCAT({Tables.directory}.{Column.Id}) as origID") +
+                sqlString = string.Format($"SELECT GROUP_CONCAT({Tables.directory}.{Column.ID}) as origID") +
                             string.Format($" FROM {Tables.directory}") +
                             string.Format($" GROUP BY {Column.ParentId}, {Column.DirectoryDataId}") +
                             string.Format($" HAVING COUNT(*) > 1");
@@ -509,7 +509,7 @@ namespace VelroRen.Core.Services
                             if (!string.IsNullOrWhiteSpace(duplicateIds))
                             {
                                 DbConnector.UpdateTable(
-                                    $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN({duplicateIds}) ", timeOut: 600);
+                                    $"DELETE FROM {Tables.directory} WHERE {Column.ID} IN({duplicateIds}) ", timeOut: 600);
                             }
                         }
                     }
@@ -556,7 +556,7 @@ namespace VelroRen.Core.Services
             {
                 if (usingTables.Count == 1)
                 {
-                    sqlString = string.Format($"SELECT COUNT(*) AS {Column.Id} FROM {usingTables[0]}");
+                    sqlString = string.Format($"SELECT COUNT(*) AS {Column.ID} FROM {usingTables[0]}");
                 }
                 else
                 {
@@ -602,8 +602,8 @@ namespace VelroRen.Core.Services
         {
             // A record counts as orphaned only when no media references it and every user field is
             // empty: no description, label, classification, tracking id, or a rating of 0 or null.
-            string sqlString = string.Format($"SELECT {Column.Id} FROM {Tables.filedata} ") +
-                               string.Format($"WHERE {Column.Id} NOT IN (SELECT {Column.FileDataId} FROM {Tables.file} ") +
+            string sqlString = string.Format($"SELECT {Column.ID} FROM {Tables.filedata} ") +
+                               string.Format($"WHERE {Column.ID} NOT IN (SELECT {Column.FileDataId} FROM {Tables.file} ") +
                                string.Format($"WHERE {Column.FileDataId} IS NOT NULL) ") +
                                string.Format($"AND ({Column.UserComment} IS NULL OR {Column.UserComment} = '') ") +
                                string.Format($"AND ({Column.ColorLabel}=0) ") +
@@ -619,7 +619,7 @@ namespace VelroRen.Core.Services
                 {
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
-                        orphanedIds.Add(dataRow.Field<long>(Column.Id));
+                        orphanedIds.Add(dataRow.Field<long>(Column.ID));
                     }
                 }
             }

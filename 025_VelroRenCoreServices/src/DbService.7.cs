@@ -47,7 +47,7 @@ namespace VelroRen.Core.Services
             if (!IsTableExist(Tables.options)) { return default(T); }
 
             string sql = $"SELECT {Column.Data}, {Column.Updated} FROM {Tables.options}" +
-                $" WHERE {Column.Id}={(int)option};";
+                $" WHERE {Column.ID}={(int)option};";
 
             using (var dataTable = DbConnector.GetTable(sql))
             {
@@ -205,7 +205,7 @@ namespace VelroRen.Core.Services
 
             if (applyCategory)
             {
-                sb.AppendLine($"JOIN {Tables.filedata} ON {Tables.filedata}.{Column.Id} = {alias}.{Column.FileDataId}");
+                sb.AppendLine($"JOIN {Tables.filedata} ON {Tables.filedata}.{Column.ID} = {alias}.{Column.FileDataId}");
             }
 
             var whereParts = new List<string>();
@@ -346,14 +346,14 @@ namespace VelroRen.Core.Services
 
             string labelList = string.Join(",", labels);
             string sql =
-                $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.ColorLabel} IN ({labelList})";
+                $"SELECT {Column.ID} FROM {Tables.filedata} WHERE {Column.ColorLabel} IN ({labelList})";
 
             var result = new List<long>();
             using (var dt = DbConnector.GetTable(sql))
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    long? id = row.Field<long?>(Column.Id);
+                    long? id = row.Field<long?>(Column.ID);
                     if (id.HasValue)
                         result.Add(id.Value);
                 }

@@ -533,7 +533,7 @@
         int dimensions = 0;
         using (SQLiteCommand sample = conn.CreateCommand())
         {
-          sample.CommandText = $"SELECT {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding} WHERE {Types.Column.EMBEDDING} IS NOT NULL LIMIT 1;";
+          sample.CommandText = $"SELECT {Types.Column.Embedding} FROM {Types.Tables.filedata_embedding} WHERE {Types.Column.Embedding} IS NOT NULL LIMIT 1;";
           // The blob stores one two-byte half-precision value per dimension, so a 768-byte blob
           // gives 384 dimensions.
           if (sample.ExecuteScalar() is byte[] blob) dimensions = blob.Length / 2;
@@ -541,14 +541,14 @@
         // When no page has an embedding, vec_items has already been dropped and is not recreated.
         if (dimensions == 0) return;
       
-        Exec(conn, $"CREATE VIRTUAL TABLE {VecItemsTable} USING vec0({Types.Column.ID} INTEGER PRIMARY KEY, {Types.Column.EMBEDDING} int8[{dimensions}]);");
+        Exec(conn, $"CREATE VIRTUAL TABLE {VecItemsTable} USING vec0({Types.Column.ID} INTEGER PRIMARY KEY, {Types.Column.Embedding} int8[{dimensions}]);");
       
         using SQLiteCommand read = conn.CreateCommand();
-        read.CommandText = $"SELECT {Types.Column.FileDataId}, {Types.Column.EMBEDDING} FROM {Types.Tables.filedata_embedding}";
+        read.CommandText = $"SELECT {Types.Column.FileDataId}, {Types.Column.Embedding} FROM {Types.Tables.filedata_embedding}";
         using SQLiteTransaction tx = conn.BeginTransaction();
         using SQLiteCommand insert = conn.CreateCommand();
         insert.Transaction = tx;
-        insert.CommandText = $"INSERT INTO {VecItemsTable} ({Types.Column.ID}, {Types.Column.EMBEDDING}) VALUES (@id, vec_int8(@emb));";
+        insert.CommandText = $"INSERT INTO {VecItemsTable} ({Types.Column.ID}, {Types.Column.Embedding}) VALUES (@id, vec_int8(@emb));";
         SQLiteParameter idParam = insert.CreateParameter(); idParam.ParameterName = "@id"; insert.Parameters.Add(idParam);
         SQLiteParameter embParam = insert.CreateParameter(); embParam.ParameterName = "@emb"; insert.Parameters.Add(embParam);
         insert.Prepare();
@@ -634,7 +634,7 @@
             using SQLiteCommand deleteVec = hasVecItems ? conn.CreateCommand() : null;
             using SQLiteCommand insertVec = hasVecItems ? conn.CreateCommand() : null;
             update.Transaction = tx;
-            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.filedata_embedding} ({Types.Column.FileDataId}, {Types.Column.EMBEDDING}) VALUES (@id, @emb);";
+            update.CommandText = $"INSERT OR REPLACE INTO {Types.Tables.filedata_embedding} ({Types.Column.FileDataId}, {Types.Column.Embedding}) VALUES (@id, @emb);";
             SQLiteParameter idParam = update.CreateParameter();
             idParam.ParameterName = "@id";
             update.Parameters.Add(idParam);
@@ -655,7 +655,7 @@
               deleteVec.Parameters.Add(deleteIdParam);
               deleteVec.Prepare();
               insertVec.Transaction = tx;
-              insertVec.CommandText = $"INSERT INTO {VecItemsTable} ({Types.Column.ID}, {Types.Column.EMBEDDING}) VALUES (@id, vec_int8(@emb));";
+              insertVec.CommandText = $"INSERT INTO {VecItemsTable} ({Types.Column.ID}, {Types.Column.Embedding}) VALUES (@id, vec_int8(@emb));";
               insertIdParam = insertVec.CreateParameter();
               insertIdParam.ParameterName = "@id";
               insertVec.Parameters.Add(insertIdParam);

@@ -222,17 +222,17 @@ namespace VelroRen.Core.Services
                 query = $"DELETE FROM {Tables.material} WHERE " +
                         $" {Tables.material}.{Column.ParentId}={parentId.Value} AND " +
                         $" {Tables.material}.{Column.MaterialDataId} IN " +
-                        $" (SELECT {Tables.materialdata}.{Column.Id} FROM {Tables.materialdata} " +
-                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) " +
-                        $"  AND {Tables.material}.{Column.MaterialDataId} = {Tables.materialdata}.{Column.Id} )";
+                        $" (SELECT {Tables.materialdata}.{Column.ID} FROM {Tables.materialdata} " +
+                        $" WHERE {Tables.material}.{Column.ID} IN({conditions}) " +
+                        $"  AND {Tables.material}.{Column.MaterialDataId} = {Tables.materialdata}.{Column.ID} )";
 
 
             }
             else
             {
-                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.Id} IN" +
+                query = $"DELETE FROM {Tables.materialdata} WHERE {Column.ID} IN" +
                         $" (SELECT {Tables.material}.{Column.MaterialDataId} FROM {Tables.material} " +
-                        $" WHERE {Tables.material}.{Column.Id} IN({conditions}) )";
+                        $" WHERE {Tables.material}.{Column.ID} IN({conditions}) )";
             }
 
             try
@@ -339,9 +339,9 @@ namespace VelroRen.Core.Services
                             }
 
                             parameters.Add(DbConnector.GetDbParameter("@" + Column.ParentId.ToString(), parentId));
-                            query = $"SELECT {Tables.directory}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                            query = $"SELECT {Tables.directory}.{Column.ID}, {Tables.directorydata}.{Column.Path} " +
                                     $"FROM {Tables.directory} " +
-                                    $"LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} " +
                                     $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
                                     $"AND {Tables.directory}.{Column.ParentId}=@{Column.ParentId} " +
                                     $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
@@ -349,15 +349,15 @@ namespace VelroRen.Core.Services
                             break;
 
                         case Tables.directorydata:
-                            query = $"SELECT {Tables.directorydata}.{Column.Id}, {Tables.directorydata}.{Column.Path} " +
+                            query = $"SELECT {Tables.directorydata}.{Column.ID}, {Tables.directorydata}.{Column.Path} " +
                                     $"FROM {Tables.directorydata} " +
-                                    $"LEFT JOIN {Tables.directory} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId} " +
+                                    $"LEFT JOIN {Tables.directory} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} " +
                                     $"WHERE IFNULL({$"  {Tables.directory}.{Column.DirectoryType} NOT IN({hiddenTypesString})"}, true) " +
                                     $"AND {Tables.directorydata}.{Column.Path} IN ({conditions})";
                             break;
 
                         default:
-                            query = $"SELECT {Column.Id}, {Column.Path} FROM {table} WHERE {Column.Path} IN ({conditions})";
+                            query = $"SELECT {Column.ID}, {Column.Path} FROM {table} WHERE {Column.Path} IN ({conditions})";
                             break;
                     }
 
@@ -366,7 +366,7 @@ namespace VelroRen.Core.Services
                         foreach (DataRow row in table1.Rows)
                         {
                             var path = row.Field<string>(Column.Path);
-                            var dbid = row.Field<long>(Column.Id);
+                            var dbid = row.Field<long>(Column.ID);
                             // Rows with an empty path are neither cached nor returned, so their
                             // lookup falls back to id 0.
                             if (string.IsNullOrEmpty(path))
@@ -419,14 +419,14 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Tables.material}.{Column.Id} FROM {Tables.material} " +
+            var query = $"SELECT {Tables.material}.{Column.ID} FROM {Tables.material} " +
                         $" INNER JOIN {Tables.materialdata} ON {Tables.materialdata}.{Column.HashData}={matAttrib} " +
-                        $" WHERE  {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.Id} " +
+                        $" WHERE  {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.ID} " +
                         $"AND {Tables.material}.{Column.ParentId}={parentId};";
 
             // Returns the value from the Id column of the query result, which may be null when no
             // material under that parent has the attribute.
-            return this.GetValue<long?>(query, Column.Id);
+            return this.GetValue<long?>(query, Column.ID);
         }
 
         public long? GetMaterialDataItemID(long matAttrib)
@@ -436,10 +436,10 @@ namespace VelroRen.Core.Services
                 return null;
             }
 
-            var query = $"SELECT {Column.Id} FROM {Tables.materialdata} " +
+            var query = $"SELECT {Column.ID} FROM {Tables.materialdata} " +
                         $" WHERE {Column.HashData}={matAttrib} ";
 
-            return this.GetValue<long?>(query, Column.Id);
+            return this.GetValue<long?>(query, Column.ID);
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace VelroRen.Core.Services
         public long[] GetMaterialDataID(IEnumerable<long> materialIds)
         {
             var query = $"SELECT {Column.MaterialDataId} FROM {Tables.material} " +
-                        $" WHERE {Column.Id} IN({string.Join(",", materialIds)} )";
+                        $" WHERE {Column.ID} IN({string.Join(",", materialIds)} )";
 
             using (var t = this.DbConnector.GetTable(query))
             {
@@ -498,10 +498,10 @@ namespace VelroRen.Core.Services
             for (int i = 0; i < ids.Count; i += filesSplitSize)
             {
                 var batchIds = string.Join(",", ids.Skip(i).Take(filesSplitSize));
-                var query = $"SELECT {Tables.filedata}.{Column.Id} FROM {Tables.filedata} " +
-                            $"WHERE {Tables.filedata}.{Column.Id} IN ({batchIds}) " +
-                            $"  AND (EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id} AND {Tables.file}.{Column.IsExcluded} = 0) " +
-                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.Id}))";
+                var query = $"SELECT {Tables.filedata}.{Column.ID} FROM {Tables.filedata} " +
+                            $"WHERE {Tables.filedata}.{Column.ID} IN ({batchIds}) " +
+                            $"  AND (EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.ID} AND {Tables.file}.{Column.IsExcluded} = 0) " +
+                            $"    OR NOT EXISTS (SELECT 1 FROM {Tables.file} WHERE {Tables.file}.{Column.FileDataId} = {Tables.filedata}.{Column.ID}))";
 
                 // A failing batch is logged and skipped, so the result can silently lack the ids
                 // of that batch while the other batches still count.
@@ -516,7 +516,7 @@ namespace VelroRen.Core.Services
 
                         foreach (DataRow row in table.Rows)
                         {
-                            result.Add(Convert.ToInt64(row[Column.Id.ToString()]));
+                            result.Add(Convert.ToInt64(row[Column.ID.ToString()]));
                         }
                     }
                 }

@@ -608,7 +608,7 @@ namespace VelroRen.Core.Services
             var currentTimestamp = UnixTime.GetNowUnixTimestamp();
             var dbParams = new DbParameter[]
             {
-                new MySqlParameter($"@{Column.OptionValue}", data)
+                new MySqlParameter($"@{Column.Data}", data)
             };
 
             // The row key is the option's integer value and the option value is passed as a
@@ -618,8 +618,8 @@ namespace VelroRen.Core.Services
                 Tables.options, Column.ID, Column.DataName, Column.Data, Column.Updated) +
                       string.Format("VALUES({0}, '{1}', @{2} ,{3}) ON DUPLICATE KEY UPDATE `{4}`='{5}', `{6}`= @{7}, {8}={9};",
                           (int) option, option,
-                          Column.OptionValue, currentTimestamp, Column.DataName, option, Column.Data,
-                          Column.OptionValue,
+                          Column.Data, currentTimestamp, Column.DataName, option, Column.Data,
+                          Column.Data,
                           Column.Updated, currentTimestamp);
             DbConnector.UpdateTable(qry, dbParams, foreignKeys: true);
             return true;

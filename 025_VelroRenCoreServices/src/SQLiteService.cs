@@ -635,10 +635,10 @@ namespace VelroRen.Core.Services
             // INSERT OR REPLACE overwrites that row, and Updated records the write time as Unix
             // seconds.
             var query = $"INSERT OR REPLACE INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) " +
-                            $" VALUES({(int)option}, '{option}', @{Column.OptionKey} ,{timestamp}) ";
+                            $" VALUES({(int)option}, '{option}', @{Column.Data} ,{timestamp}) ";
 
             // Only the value is bound as a parameter. The key and ID come from the enum.
-            var myParams = new DbParameter[] { new SQLiteParameter($"@{Column.OptionKey}", data) };
+            var myParams = new DbParameter[] { new SQLiteParameter($"@{Column.Data}", data) };
 
             DbConnector.UpdateTable(query, myParams);
             return true;

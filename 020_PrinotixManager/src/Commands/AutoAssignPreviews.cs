@@ -434,7 +434,7 @@ namespace Prinotix.Manager.Commands
 
                 if (matLibNodes.Count > 0 || favorites.Count > 0)
                 {
-                    var sql = $"SELECT {Column.Id} ";
+                    var sql = $"SELECT {Column.ID} ";
                     sql += $" FROM {Tables.material} ";
 
                     var touchedParents = favorites.Select(node => node.DbIndex).Where(index => index > 0).ToList();
@@ -448,7 +448,7 @@ namespace Prinotix.Manager.Commands
                     using (var dt = database.GetTable(sql))
                     {
                         foreach (DataRow row in dt.Rows)
-                            indexArray.Add(row.Field<long>(Column.Id));
+                            indexArray.Add(row.Field<long>(Column.ID));
                     }
                 }
             }
@@ -492,7 +492,7 @@ namespace Prinotix.Manager.Commands
 
                 if (folders.Count > 0)
                 {
-                    var sql = $"SELECT {Column.Id} ";
+                    var sql = $"SELECT {Column.ID} ";
                     sql += $" FROM {Tables.filedata} ";
                     sql += " WHERE ";
 
@@ -536,7 +536,7 @@ namespace Prinotix.Manager.Commands
                     using (var dt = database.GetTable(sql, pResult))
                     {
                         foreach (DataRow row in dt.Rows)
-                            indexArray.Add(row.Field<long>(Column.Id));
+                            indexArray.Add(row.Field<long>(Column.ID));
                     }
                 }
 

@@ -455,7 +455,7 @@ namespace Prinotix.AssetAI
             string query = $@"
                 SELECT {Tables.directorydata}.{Column.Path}, {Tables.directory}.{Column.Category}
                 FROM {Tables.directory}
-                INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id}
+                INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.ID}
                 WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.RelativeRoot}";
             using (var dt = db.DbConnector.GetTable(query))
             {
@@ -592,8 +592,8 @@ namespace Prinotix.AssetAI
 
             string tempIds = string.Join(",", existingFiles.Select(f => f.TempDbId));
             string metaQueryStr =
-                $"SELECT {Column.Id}, {Column.FileVersion}, {Column.FileRenderer}, {Column.FileModified} " +
-                $"FROM {Tables.filedata} WHERE {Column.Id} IN ({tempIds}) AND {Column.FileVersion} != 0";
+                $"SELECT {Column.ID}, {Column.FileVersion}, {Column.FileRenderer}, {Column.FileModified} " +
+                $"FROM {Tables.filedata} WHERE {Column.ID} IN ({tempIds}) AND {Column.FileVersion} != 0";
 
             // Reads from the temp store through Service. Writes go to the target, one UPDATE per
             // row.
@@ -602,7 +602,7 @@ namespace Prinotix.AssetAI
                 if (dt == null || dt.Rows.Count == 0) return;
                 foreach (DataRow row in dt.Rows)
                 {
-                    long tempFileId = row.Field<long>(Column.Id);
+                    long tempFileId = row.Field<long>(Column.ID);
                     if (!targetIdByTempId.TryGetValue(tempFileId, out long mainFileId)) continue;
 
                     long version = row.FieldConvert<long>(Column.FileVersion) ?? 0L;
@@ -611,7 +611,7 @@ namespace Prinotix.AssetAI
 
                     string updateSql = $"UPDATE {Tables.filedata} SET " +
                         $"{Column.FileVersion}=@v, {Column.FileRenderer}=@r, {Column.FileModified}=@m " +
-                        $"WHERE {Column.Id}={mainFileId}";
+                        $"WHERE {Column.ID}={mainFileId}";
 
                     var parameters = new List<DbParameter>
                     {
@@ -636,10 +636,10 @@ namespace Prinotix.AssetAI
             var tempFileIds = string.Join(",", existingFiles.Select(f => f.TempDbId));
 
             string selectTempQuery = $@"
-                            SELECT {Column.Id}, {Column.Path}, {Column.HasClassification},
+                            SELECT {Column.ID}, {Column.Path}, {Column.HasClassification},
                             {Column.AIPreviewID}, {Column.Category}
                             FROM {Tables.filedata}
-                            WHERE {Column.Id} IN ({tempFileIds})";
+                            WHERE {Column.ID} IN ({tempFileIds})";
 
             using (var tempDataTable = Service.DbConnector.GetTable(selectTempQuery))
             {
@@ -672,7 +672,7 @@ namespace Prinotix.AssetAI
 
                         foreach (DataRow row in batch)
                         {
-                            long tempFileId = row.Field<long>(Column.Id);
+                            long tempFileId = row.Field<long>(Column.ID);
                             // Rows without a mapping are skipped. If a whole batch is skipped, no
                             // statement is sent for it.
                             if (!tempToMainIdMap.TryGetValue(tempFileId, out long mainFileId))
@@ -701,14 +701,14 @@ namespace Prinotix.AssetAI
                             continue;
                         }
 
-                        string caseColumn = Column.Id.ToString();
+                        string caseColumn = Column.ID.ToString();
                         string idList = string.Join(",", validMainIds);
                         string updateQuery = $@"
                                 UPDATE {Tables.filedata}
                                 SET {Column.HasClassification} = CASE {caseColumn} {string.Join(" ", aiCategoryValues)} END,
                                     {Column.AIPreviewID} = CASE {caseColumn} {string.Join(" ", aiPreviewValues)} END,
                                     {Column.Category} = CASE {caseColumn} {string.Join(" ", itemCategoryValues)} END
-                                WHERE {Column.Id} IN ({idList})";
+                                WHERE {Column.ID} IN ({idList})";
 
                         targetDb.DbConnector.UpdateTable(updateQuery, null, false);
                     }
@@ -720,7 +720,7 @@ namespace Prinotix.AssetAI
 
                     foreach (DataRow row in tempDataTable.Rows)
                     {
-                        long tempFileId = row.Field<long>(Column.Id);
+                        long tempFileId = row.Field<long>(Column.ID);
                         // Uses the indexer, so a temp id with no mapping throws here. The MySQL
                         // branch skips it instead.
                         long mainFileId = tempToMainIdMap[tempFileId];
@@ -745,7 +745,7 @@ namespace Prinotix.AssetAI
                     SET {Column.HasClassification} = {aiModelCategory},
                         {Column.AIPreviewID} = {previewIdValue},
                         {catUpdate}
-                    WHERE {Column.Id} = {mainFileId}";
+                    WHERE {Column.ID} = {mainFileId}";
 
                         updateQueries.Add(query);
                     }
@@ -913,7 +913,7 @@ namespace Prinotix.AssetAI
                        STRAIGHT_JOIN {Tables.file} AS f
                            ON f.{Column.FileDataId} = sync_ids.{Column.FileDataId}
                        STRAIGHT_JOIN {Tables.directory} AS d
-                           ON d.{Column.Id} = f.{Column.ParentId}
+                           ON d.{Column.ID} = f.{Column.ParentId}
                           AND d.{Column.DirectoryType} IN ({aiParentList})
                        WHERE f.{Column.Score} > 0";
                 }
@@ -923,7 +923,7 @@ namespace Prinotix.AssetAI
                        WHERE {Column.FileDataId} IN ({idBatchStr})
                        AND {Column.Score} > 0
                        AND {Column.ParentId} IN (
-                           SELECT {Column.Id} FROM {Tables.directory}
+                           SELECT {Column.ID} FROM {Tables.directory}
                            WHERE {Column.DirectoryType} IN ({aiParentList})
                        )";
                 }
@@ -965,12 +965,12 @@ namespace Prinotix.AssetAI
 
             string getQuery = $@"
                             SELECT
-                                {Tables.filedata}.{Column.Id} as {Column.FileDataId},
+                                {Tables.filedata}.{Column.ID} as {Column.FileDataId},
                                 {Tables.filedata}.{Column.Path},
                                 {Tables.filedata}.{Column.Category},
                                 preview.{Column.Path} as PreviewPath
                             FROM {Tables.filedata}
-                            LEFT JOIN {Tables.filedata} preview ON {Tables.filedata}.{Column.AIPreviewID} = preview.{Column.Id}
+                            LEFT JOIN {Tables.filedata} preview ON {Tables.filedata}.{Column.AIPreviewID} = preview.{Column.ID}
                             LIMIT {SYNC_CHUNK_SIZE}";
 
             using (var tempDataTable = Service.DbConnector.GetTable(getQuery))
@@ -1017,13 +1017,13 @@ namespace Prinotix.AssetAI
                     parameters.Add(targetDb.DbConnector.GetDbParameter(paramName, batch[i]));
                 }
 
-                string query = $"SELECT {Column.Id}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", paramNames)})";
+                string query = $"SELECT {Column.ID}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", paramNames)})";
 
                 using (var dataTable = targetDb.DbConnector.GetTable(query, parameters))
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
-                        long mediaFileId = row.Field<long>(Column.Id);
+                        long mediaFileId = row.Field<long>(Column.ID);
                         string databasePath = row.Field<string>(Column.Path);
                         // If two rows differ only by case, the later one wins.
                         fileIdMap[databasePath] = mediaFileId;
@@ -1047,7 +1047,7 @@ namespace Prinotix.AssetAI
 
             var tempFileIds = string.Join(",", newFiles.Select(f => f.TempDbId));
 
-            string selectAllQuery = $"SELECT * FROM {Tables.filedata} WHERE {Column.Id} IN ({tempFileIds}) ORDER BY {Column.Id}";
+            string selectAllQuery = $"SELECT * FROM {Tables.filedata} WHERE {Column.ID} IN ({tempFileIds}) ORDER BY {Column.ID}";
 
             using (var tempDataTable = Service.DbConnector.GetTable(selectAllQuery))
             {
@@ -1101,7 +1101,7 @@ namespace Prinotix.AssetAI
                             if (colName.Equals("AIPreviewID", StringComparison.OrdinalIgnoreCase))
                             {
                                 // Use the preview ID of the target DB
-                                long tempFileDataId = row.Field<long>(Column.Id);
+                                long tempFileDataId = row.Field<long>(Column.ID);
                                 if (tempFileIdToPreviewIdMap.TryGetValue(tempFileDataId, out long? previewTempId) && previewTempId.HasValue)
                                 {
                                     value = previewTempId.Value;
@@ -1136,14 +1136,14 @@ namespace Prinotix.AssetAI
                         pathParameters.Add(targetDb.DbConnector.GetDbParameter(paramName, tempPaths[i]));
                     }
 
-                    string getIdsQuery = $"SELECT {Column.Id}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", pathParamNames)})";
+                    string getIdsQuery = $"SELECT {Column.ID}, {Column.Path} FROM {Tables.filedata} WHERE {Column.Path} IN ({string.Join(",", pathParamNames)})";
 
                     using (var idTable = targetDb.DbConnector.GetTable(getIdsQuery, pathParameters))
                     {
                         var pathToIdMap = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
                         foreach (DataRow idRow in idTable.Rows)
                         {
-                            long mediaFileId = idRow.Field<long>(Column.Id);
+                            long mediaFileId = idRow.Field<long>(Column.ID);
                             string path = idRow.Field<string>(Column.Path);
                             pathToIdMap[path] = mediaFileId;
                         }
@@ -1243,9 +1243,9 @@ namespace Prinotix.AssetAI
             // types with a non-empty value take part.
             string aiTypesList = string.Join(",", ((int[])Enum.GetValues(typeof(AIFavoritesType))));
             string query = $@"
-                SELECT d.{Column.Id} AS DirId, dd.{Column.HashData} AS HashData
+                SELECT d.{Column.ID} AS DirId, dd.{Column.HashData} AS HashData
                 FROM {Tables.directory} d
-                INNER JOIN {Tables.directorydata} dd ON d.{Column.DirectoryDataId} = dd.{Column.Id}
+                INNER JOIN {Tables.directorydata} dd ON d.{Column.DirectoryDataId} = dd.{Column.ID}
                 WHERE d.{Column.DirectoryType} IN ({aiTypesList})
                   AND dd.{Column.HashData} IS NOT NULL
                   AND dd.{Column.HashData} <> ''";
@@ -1323,7 +1323,7 @@ namespace Prinotix.AssetAI
         private Dictionary<long, long> BuildKeywordIdMap(
             DatabaseTarget targetDb, DbService primary)
         {
-            string query = $"SELECT {Column.Id}, {Column.Keyword} FROM {Tables.keywords}";
+            string query = $"SELECT {Column.ID}, {Column.Keyword} FROM {Tables.keywords}";
 
             var primaryKeywords = LoadKeywordIdNameMap(primary, query);
             var targetKwByName = LoadKeywordNameIdMap(targetDb.Service, query);
@@ -1666,7 +1666,7 @@ namespace Prinotix.AssetAI
                     $"DELETE FROM {Tables.file} WHERE {Column.FileDataId} IN ({idList});",
                     $"DELETE FROM {Tables.filedata_embedding} WHERE {Column.FileDataId} IN ({idList});",
                     $"DELETE FROM {Tables.imageColors} WHERE {Column.FileDataId} IN ({idList});",
-                    $"DELETE FROM {Tables.filedata} WHERE {Column.Id} IN ({idList});"
+                    $"DELETE FROM {Tables.filedata} WHERE {Column.ID} IN ({idList});"
                 }, null, false);
             }
         }
@@ -1988,7 +1988,7 @@ namespace Prinotix.AssetAI
         {
             if (assetType != DbCategory.Models) return string.Empty;
             return $"LEFT JOIN {Tables.filedata_embedding} " +
-                   $"ON {Tables.filedata_embedding}.{Column.FileDataId} = {Tables.filedata}.{Column.Id}";
+                   $"ON {Tables.filedata_embedding}.{Column.FileDataId} = {Tables.filedata}.{Column.ID}";
         }
 
         /// <summary>
@@ -2282,7 +2282,7 @@ namespace Prinotix.AssetAI
                 $"UPDATE {Tables.filedata} " +
                 $"SET {Column.FileVersion}={meta.Version}, " +
                 $"{Column.FileRenderer}=@renderer, {Column.FileModified}={meta.Modified} " +
-                $"WHERE {Column.Id}={fileDataId}", connection, transaction))
+                $"WHERE {Column.ID}={fileDataId}", connection, transaction))
             {
                 cmd.Parameters.AddWithValue("@renderer", meta.Renderer ?? String.Empty);
                 cmd.ExecuteNonQuery();
@@ -2490,7 +2490,7 @@ namespace Prinotix.AssetAI
                 + $" AND {Column.Category} = {(int)category}";
 
             string query = $"SELECT {Column.Path} FROM {Tables.directorydata}"
-                + $" WHERE {Tables.directorydata}.{Column.Id} IN ({whereQuery})";
+                + $" WHERE {Tables.directorydata}.{Column.ID} IN ({whereQuery})";
 
             List<string> result = new List<string>();
 
@@ -2539,11 +2539,11 @@ namespace Prinotix.AssetAI
         private Dictionary<string, long> LoadKeywordsFromDb()
         {
             var map = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
-            string query = $"SELECT {Column.Id},{Column.Keyword} FROM {Tables.keywords}";
+            string query = $"SELECT {Column.ID},{Column.Keyword} FROM {Tables.keywords}";
             using (var dt = PluginDatabase.DbConnector.GetTable(query))
             {
                 foreach (DataRow row in dt.Rows)
-                    map.Add(row.Field<string>(Column.Keyword), row.Field<long>(Column.Id));
+                    map.Add(row.Field<string>(Column.Keyword), row.Field<long>(Column.ID));
             }
             return map;
         }
@@ -2624,7 +2624,7 @@ namespace Prinotix.AssetAI
             var types = ((int[])Enum.GetValues(typeof(AIFavoritesType))).ToArray();
             string query = $@"
                         SELECT 
-                            {Tables.directory}.{Column.Id}, 
+                            {Tables.directory}.{Column.ID}, 
                             {Tables.directorydata}.{Column.Path}, 
                             {Tables.directorydata}.{Column.HashData} as FullPath, 
                             {Tables.directory}.{Column.DirectoryType}, 
@@ -2632,7 +2632,7 @@ namespace Prinotix.AssetAI
                             {Tables.directory}.{Column.ListIndex}, 
                             {Tables.directory}.{Column.AiLevel} 
                         FROM {Tables.directory} 
-                        INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id} 
+                        INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.ID} 
                         WHERE {Tables.directory}.{Column.DirectoryType} IN ({string.Join(",", types)})";
 
             try
@@ -2641,7 +2641,7 @@ namespace Prinotix.AssetAI
                 {
                     foreach (DataRow row in dt.Rows)
                     {
-                        long id = row.Field<long>(Column.Id);
+                        long id = row.Field<long>(Column.ID);
                         result.Add(new CategoryInfo
                         {
                             ID = id,
@@ -2696,8 +2696,8 @@ namespace Prinotix.AssetAI
             ForEachDatabase(target =>
             {
                 string upsertSql = target.Service is MySqlService
-                    ? $"INSERT INTO {Tables.options} ({Column.Id}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.DataName}='Classifier', {Column.Data}=@data, {Column.Updated}=@timestamp"
-                    : $"INSERT OR REPLACE INTO {Tables.options} ({Column.Id}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp)";
+                    ? $"INSERT INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.DataName}='Classifier', {Column.Data}=@data, {Column.Updated}=@timestamp"
+                    : $"INSERT OR REPLACE INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp)";
 
                 var parameters = new DbParameter[]
                 {
@@ -2737,7 +2737,7 @@ namespace Prinotix.AssetAI
 
             string qIds = $"SELECT {Column.DirectoryDataId} FROM  {Tables.directory} GROUP BY {Column.DirectoryDataId}";
             using (var dirDataSrc = PluginDatabase.DbConnector.GetTable(
-                $"SELECT * FROM  {Tables.directorydata} WHERE {Column.Id} IN({qIds})"))
+                $"SELECT * FROM  {Tables.directorydata} WHERE {Column.ID} IN({qIds})"))
             {
                 Service.DbConnector.TryReplaceTableData(Tables.directorydata, dirDataSrc, 2500);
             }
@@ -2816,7 +2816,7 @@ namespace Prinotix.AssetAI
 
             if (!string.IsNullOrEmpty(preview) && !string.Equals(path, preview, StringComparison.OrdinalIgnoreCase))
             {
-                string getPrevQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.Path} = @previewPath";
+                string getPrevQuery = $"SELECT {Column.ID} FROM {Tables.filedata} WHERE {Column.Path} = @previewPath";
                 using (var prevCommand = new SQLiteCommand(getPrevQuery, connection))
                 {
                     prevCommand.Parameters.AddWithValue("@previewPath", preview);
@@ -2850,7 +2850,7 @@ namespace Prinotix.AssetAI
             }
 
             // If the file exists, update it and return its ID
-            string getFileQuery = $"SELECT {Column.Id} FROM {Tables.filedata} WHERE {Column.Path} = @path";
+            string getFileQuery = $"SELECT {Column.ID} FROM {Tables.filedata} WHERE {Column.Path} = @path";
             using (var command = new SQLiteCommand(getFileQuery, connection))
             {
                 command.Parameters.AddWithValue("@path", path);
@@ -2875,7 +2875,7 @@ namespace Prinotix.AssetAI
 
                     if (sets.Count > 0)
                     {
-                        string updateQuery = $@"UPDATE {Tables.filedata} SET {string.Join(", ", sets)} WHERE {Column.Id} = @id";
+                        string updateQuery = $@"UPDATE {Tables.filedata} SET {string.Join(", ", sets)} WHERE {Column.ID} = @id";
                         try
                         {
                             using (var updateCmd = new SQLiteCommand(updateQuery, connection))
@@ -3137,11 +3137,11 @@ namespace Prinotix.AssetAI
                 }
             }
             // Query to retrieve all existing directories
-            string query = $@"SELECT {Tables.directory}.{Column.Id}, {Tables.directorydata}.{Column.Path},
+            string query = $@"SELECT {Tables.directory}.{Column.ID}, {Tables.directorydata}.{Column.Path},
                     {Tables.directorydata}.{Column.HashData} as FullPath,
                     {Tables.directory}.{Column.DirectoryType}
                     FROM {Tables.directory}
-                    INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.Id}
+                    INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.ID}
                     WHERE {Tables.directory}.{Column.DirectoryType} = {(int)dirType}";
 
             try
@@ -3155,7 +3155,7 @@ namespace Prinotix.AssetAI
                             service.DbConnector.LastError);
                     foreach (DataRow row in dt.Rows)
                     {
-                        long id = row.Field<long>(Column.Id);
+                        long id = row.Field<long>(Column.ID);
                         string rowPath = row.Field<string>(Column.Path);
                         string fullPath = row.Field<string>("FullPath");
                         DbItemType type = (DbItemType)(int)row.Field<long>(Column.DirectoryType);
@@ -3281,7 +3281,7 @@ namespace Prinotix.AssetAI
                     selectParams.Add(service.DbConnector.GetDbParameter($"@selFullPath{i}", fullPaths[i]));
                 }
 
-                string getIdsSql = $@"SELECT {Column.Id}, {Column.Path}, {Column.HashData} as FullPath
+                string getIdsSql = $@"SELECT {Column.ID}, {Column.Path}, {Column.HashData} as FullPath
                              FROM {Tables.directorydata}
                              WHERE {string.Join(" OR ", selectConditions)}";
 
@@ -3290,7 +3290,7 @@ namespace Prinotix.AssetAI
                 {
                     foreach (DataRow row in rows.Rows)
                     {
-                        long id = row.Field<long>(Column.Id);
+                        long id = row.Field<long>(Column.ID);
                         string path = row.Field<string>(Column.Path);
                         string fullPath = row.Field<string>("FullPath");
                         string mapKey = path + "|" + fullPath;
@@ -3340,12 +3340,12 @@ namespace Prinotix.AssetAI
 
                     // 4. Read back the relation ids in insertion order
                     string dataIds = string.Join(",", existingData.Values);
-                    string getRelIdsSql = $@"SELECT {Column.Id}, {Column.DirectoryDataId}
+                    string getRelIdsSql = $@"SELECT {Column.ID}, {Column.DirectoryDataId}
                                     FROM {Tables.directory}
                                     WHERE {Column.DirectoryDataId} IN ({dataIds})
                                       AND {Column.DirectoryType} = {(int)dirType}
                                       AND {Column.Timestamp} = {unixTime}
-                                    ORDER BY {Column.ListIndex}, {Column.Id}";
+                                    ORDER BY {Column.ListIndex}, {Column.ID}";
 
                     using (var rows = service.DbConnector.GetTable(getRelIdsSql))
                     {
@@ -3356,7 +3356,7 @@ namespace Prinotix.AssetAI
                             // makes the check below throw.
                             if (index < directoryIds.Length)
                             {
-                                directoryIds[index] = row.Field<long>(Column.Id);
+                                directoryIds[index] = row.Field<long>(Column.ID);
                                 index++;
                             }
                         }
@@ -3640,7 +3640,7 @@ namespace Prinotix.AssetAI
                             using (var cmd = new SQLiteCommand(
                                 $"UPDATE {Tables.filedata} " +
                                 $"SET {Column.HasClassification} = {(int)Classification.ModelWithoutPreview} " +
-                                $"WHERE {Column.Id} = {tuple.Item1}", connection))
+                                $"WHERE {Column.ID} = {tuple.Item1}", connection))
                             {
                                 cmd.ExecuteNonQuery();
                             }
@@ -3903,7 +3903,7 @@ namespace Prinotix.AssetAI
             string aiTypesList = string.Join(",", aiTypes);
 
             using (var aiDirs = connector.GetTable(
-                $"SELECT {Column.Id}, {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypesList})"))
+                $"SELECT {Column.ID}, {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType} IN ({aiTypesList})"))
             {
                 if (connector.LastError != null || aiDirs == null)
                     throw new InvalidOperationException(
@@ -3913,7 +3913,7 @@ namespace Prinotix.AssetAI
                     return;
 
                 string aiDirIds = string.Join(",",
-                    aiDirs.Rows.Cast<DataRow>().Select(row => row.Field<long>(Column.Id)));
+                    aiDirs.Rows.Cast<DataRow>().Select(row => row.Field<long>(Column.ID)));
                 string dataItemIds = string.Join(",",
                     aiDirs.Rows.Cast<DataRow>()
                         .Select(row => row.Field<long>(Column.DirectoryDataId))
@@ -3921,8 +3921,8 @@ namespace Prinotix.AssetAI
 
                 foreach (string cleanup in new[] {
                     $"DELETE FROM {Tables.file} WHERE {Column.ParentId} IN ({aiDirIds});",
-                    $"DELETE FROM {Tables.directory} WHERE {Column.Id} IN ({aiDirIds});",
-                    $"DELETE FROM {Tables.directorydata} WHERE {Column.Id} IN ({dataItemIds}) AND {Column.Id} NOT IN (SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IS NOT NULL);"
+                    $"DELETE FROM {Tables.directory} WHERE {Column.ID} IN ({aiDirIds});",
+                    $"DELETE FROM {Tables.directorydata} WHERE {Column.ID} IN ({dataItemIds}) AND {Column.ID} NOT IN (SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryDataId} IS NOT NULL);"
                 })
                 {
                     connector.UpdateTable(cleanup);

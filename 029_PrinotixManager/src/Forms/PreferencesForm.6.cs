@@ -450,7 +450,7 @@ namespace Prinotix.Manager.Forms
             var likeParam = $"@{Column.Path}Like";
             var whereClause = connector.GetLikeQuery(Column.Path, likeParam, true);
 
-            var queryMinMaxId = $"SELECT MIN({Column.Id}), MAX({Column.Id}) FROM {table}";
+            var queryMinMaxId = $"SELECT MIN({Column.ID}), MAX({Column.ID}) FROM {table}";
             long minId, maxId;
             using (var dtMinMax = connector.GetTable(queryMinMaxId))
             {
@@ -473,7 +473,7 @@ namespace Prinotix.Manager.Forms
                 var hi = lo + batchSize;
                 var sqlQuery = $"UPDATE {table} " +
                                $"SET {Column.Path} = {connector.GetReplaceQuery($"{Column.Path}, @{Column.Path}, @{Column.Path}New")} " +
-                               $"WHERE {whereClause} AND {Column.Id} >= @loId AND {Column.Id} < @hiId";
+                               $"WHERE {whereClause} AND {Column.ID} >= @loId AND {Column.ID} < @hiId";
                 var parameters = new DbParameter[]
                 {
                     connector.GetDbParameter($"@{Column.Path}", oldPath),

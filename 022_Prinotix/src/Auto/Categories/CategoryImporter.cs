@@ -311,7 +311,7 @@ namespace Auto.Categories
                 foreach (DataRow icon in icons.Rows)
                 {
                     string iconName = icon.Field<string>(Column.Range);
-                    long fontId = icon.Field<long>(Column.Id);
+                    long fontId = icon.Field<long>(Column.ID);
                     // Rows whose Range value is not one of the requested names are ignored. Their
                     // indices stay at 0.
                     if (iconToIndices.TryGetValue(iconName, out List<int> indices))

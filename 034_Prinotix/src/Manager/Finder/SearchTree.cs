@@ -890,8 +890,8 @@ namespace Prinotix.Manager.Finder
                     for (int i = tbl.Rows.Count - 1; i >= 0; i--)
                     {
                         var dbRow = tbl.Rows[i];
-                        var fileId = dbRow.Field<long?>($"{VelroRen.Core.Types.Tables.materialdata}{Column.Id}");
-                        var materialId = dbRow.Field<long?>(Column.Id);
+                        var fileId = dbRow.Field<long?>($"{VelroRen.Core.Types.Tables.materialdata}{Column.ID}");
+                        var materialId = dbRow.Field<long?>(Column.ID);
                         var materialValue = dbRow.Field<string>(Column.Name);
                         if (fileId.HasValue && foundId.Contains(fileId.Value))
                             dbRow.Delete();

@@ -476,7 +476,7 @@ namespace Prinotix.Manager.ToolStripStatus
                         // still counts as a leaf.
                         var childIds = dbTable.AsEnumerable()
                             .Where(r => (int)r.Field<long>(DbColumn.DirectoryType) != (int)DbDirectoryType.DemoCatalog)
-                            .Select(r => r.Field<long?>(DbColumn.ParentID))
+                            .Select(r => r.Field<long?>(DbColumn.ParentId))
                             .Where(id => id.HasValue)
                             .Select(id => id.Value)
                             .ToHashSet();

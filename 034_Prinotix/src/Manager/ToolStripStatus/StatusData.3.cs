@@ -367,7 +367,7 @@ private void UpdateMaterialsGeneralPanel()
                             try
                             {
                                 // Skip rows without a folder path
-                                string folderPath = DataRowExtensions.Field<string>(row, Column.Folder);
+                                string folderPath = DataRowExtensions.Field<string>(row, Column.Path);
                                 if (string.IsNullOrWhiteSpace(folderPath))
                                     continue;
 
@@ -377,7 +377,7 @@ private void UpdateMaterialsGeneralPanel()
 
                                 // The type column is read as long and narrowed to int before it is
                                 // cast to the enum.
-                                DirectoryType dirType = (DirectoryType)(int)DataRowExtensions.Field<long>(row, Column.Type);
+                                DirectoryType dirType = (DirectoryType)(int)DataRowExtensions.Field<long>(row, Column.DirectoryType);
                                 if (dirType != DirectoryType.MaterialLibrary)
                                     continue;
 

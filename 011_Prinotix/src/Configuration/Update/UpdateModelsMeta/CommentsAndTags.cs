@@ -54,7 +54,7 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
                     // keeps the first id seen.
                     if (id == parentId && !categories.Values.Any(cat => cat.EqualsIgnoreCase(catName)))
                     {
-                        categories[row.Field<long>(Column.Id)] = catName;
+                        categories[row.Field<long>(Column.ID)] = catName;
                     }
                 }
             }
@@ -237,8 +237,8 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
 
         private static long? GetParentId(DbService dbService, string parentCategory, DbCategory treeType)
         {
-            string sql = $"SELECT {Tables.directory}.{Column.Id} FROM {Tables.directory} " +
-                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.Id}={Tables.directory}.{Column.DirectoryDataId}" +
+            string sql = $"SELECT {Tables.directory}.{Column.ID} FROM {Tables.directory} " +
+                $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId}" +
                 $" WHERE Path=@{Column.Path} " +
                 $" AND {Column.DirectoryType}={(byte)DirectoryType.Favorites} AND {Column.Category}={(byte)treeType}";
 
@@ -252,7 +252,7 @@ namespace Prinotix.Configuration.Update.UpdateModelsMeta
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                parentId = dt.Rows[0].Field<long>(Column.Id);
+                parentId = dt.Rows[0].Field<long>(Column.ID);
             }
             else
             {
