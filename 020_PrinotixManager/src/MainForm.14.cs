@@ -361,7 +361,7 @@ namespace Prinotix.Manager
             if (missing == null || missing.Count == 0) return;
             try
             {
-                var shortCuts = PluginContext.SQLType == SQLType.SQLServer ? missing.Where(IsUncPath).ToList() : missing;
+                var shortCuts = PluginContext.SQLType == SQLType.MySQL ? missing.Where(IsUncPath).ToList() : missing;
                 if (shortCuts.Count == 0) return;
 
                 PluginContext.DataBase.GetDbService().RemoveShortCuts(shortCuts);

@@ -754,7 +754,7 @@ namespace Prinotix.Manager
                 {
                     // The teamwork suffix is added only on the explorer tab. The status text gets
                     // the same suffix even when there is no current list.
-                    if (PluginContext.SQLType == DataBase.SQLType.SqlTeamwork)
+                    if (PluginContext.SQLType == DataBase.SQLType.MySQL)
                     {
                         postfix = " [teamwork mode]";
                     }

@@ -499,7 +499,7 @@ namespace Prinotix.Manager
                 }
                 if (hasPathColumn)
                 {
-                    var targetPath = this.PluginContext.DataBase.GetOption(ApplicationOptions.CachePath);
+                    var targetPath = this.PluginContext.DataBase.GetOption(ApplicationOptions.cache);
 
 
 

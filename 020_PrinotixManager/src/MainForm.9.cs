@@ -422,14 +422,14 @@ namespace Prinotix.Manager
         }
 
         /// <summary>
-        /// Creates the database only for plugins that support one, only for SQLite3, and only when
+        /// Creates the database only for plugins that support one, only for SQLite, and only when
         /// the file does not exist yet. An existing file is never recreated.
         /// </summary>
         void CreateDataBase()
         {
             if (Product.SupportDataBase(this.Plugin))
             {
-                if (this.PluginContext.SQLType == DataBase.SQLType.SQLite3)
+                if (this.PluginContext.SQLType == DataBase.SQLType.SQLite)
                 {
                     if (!File.Exists(this.PluginContext.Paths.DataBasePath))
                     {

@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
             // database already reports.
             if (DbVersion > PluginDbVersion) return;
 
-            UpdateOption(PluginDbVersion.ToString(), OptionId.DbVersion);
+            UpdateOption(PluginDbVersion.ToString(), OptionId.version);
             _dbVersion = -1;
         }
 

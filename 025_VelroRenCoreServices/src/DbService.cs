@@ -90,7 +90,7 @@ namespace VelroRen.Core.Services
                             
                 // A missing or non-numeric option leaves the version at 0 after TryParse, and 0 is
                 // cached for the life of the service, so the option is not read again.
-                long.TryParse(this.GetOption<string>(OptionId.Db, Column.Data), out this._dbVersion);
+                long.TryParse(this.GetOption<string>(OptionId.version, Column.Data), out this._dbVersion);
                 return this._dbVersion;
             }
         }

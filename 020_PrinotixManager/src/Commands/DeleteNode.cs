@@ -397,7 +397,7 @@ namespace Prinotix.Manager.Commands
                 case Operation.Renamed:
                     // With a server database the update runs on a pool thread so the UI does not
                     // wait; local databases update inline, in order.
-                    if (context.DataBase.SQLType == DataBase.SQLType.Server)
+                    if (context.DataBase.SQLType == DataBase.SQLType.MySQL)
                     {
                         ThreadPool.QueueUserWorkItem(o =>
                         {
@@ -410,7 +410,7 @@ namespace Prinotix.Manager.Commands
                     }
                     break;
                 case Operation.Deleted:
-                    if (context.DataBase.SQLType == DataBase.SQLType.Server)
+                    if (context.DataBase.SQLType == DataBase.SQLType.MySQL)
                     {
                         ThreadPool.QueueUserWorkItem(o =>
                         {
@@ -424,7 +424,7 @@ namespace Prinotix.Manager.Commands
                     break;
                 // A folder deleted from disk is cleared through DeleteNode rather than RemoveNode.
                 case Operation.Changed:
-                    if (context.DataBase.SQLType == DataBase.SQLType.Server)
+                    if (context.DataBase.SQLType == DataBase.SQLType.MySQL)
                     {
                         ThreadPool.QueueUserWorkItem(o =>
                         {

@@ -302,7 +302,7 @@ namespace Prinotix.AssetAI
                 sqlType = SQLType.SQLite; // Default fallback
             }
 
-            if (settings.Explorer.UseSharedColorsIcons && sqlType == SQLType.MySql)
+            if (settings.Explorer.UseSharedColorsIcons && sqlType == SQLType.MySQL)
             {
                 var dbName = Product.GetDatabaseName(plugin, "prinotix_");
                 var dbClass = settings.DataBase;

@@ -2048,7 +2048,7 @@ namespace Prinotix.AssetAI
                 // primary switch cannot change it during enumeration.
                 lock (_syncLock)
                 {
-                    targets = _pluginDatabases.Where(t => t.Discovery?.SqlType == SQLType.MySql).ToArray();
+                    targets = _pluginDatabases.Where(t => t.Discovery?.SqlType == SQLType.MySQL).ToArray();
                 }
                 foreach (var target in targets)
                 {
@@ -2679,7 +2679,7 @@ namespace Prinotix.AssetAI
 
         public int GetClassifierVersion()
         {
-            string json = PluginDatabase.GetOption<string>(OptionId.AssetAI, Column.Data);
+            string json = PluginDatabase.GetOption<string>(OptionId.Classifier, Column.Data);
             // Reads the "version" number from the stored JSON. Missing or unmatched text gives 1.
             var match = System.Text.RegularExpressions.Regex.Match(json, @"""version""\s*:\s*(\d+)");
             if (match.Success)
@@ -2696,8 +2696,8 @@ namespace Prinotix.AssetAI
             ForEachDatabase(target =>
             {
                 string upsertSql = target.Service is MySqlService
-                    ? $"INSERT INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.DataName}='Classifier', {Column.Data}=@data, {Column.Updated}=@timestamp"
-                    : $"INSERT OR REPLACE INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.AssetAI},'Classifier', @data, @timestamp)";
+                    ? $"INSERT INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.Classifier},'Classifier', @data, @timestamp) ON DUPLICATE KEY UPDATE {Column.DataName}='Classifier', {Column.Data}=@data, {Column.Updated}=@timestamp"
+                    : $"INSERT OR REPLACE INTO {Tables.options} ({Column.ID}, {Column.DataName}, {Column.Data}, {Column.Updated}) VALUES ({(int)OptionId.Classifier},'Classifier', @data, @timestamp)";
 
                 var parameters = new DbParameter[]
                 {

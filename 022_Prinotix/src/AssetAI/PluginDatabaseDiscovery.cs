@@ -66,7 +66,7 @@ namespace Prinotix.AssetAI
         {
             try
             {
-                if (database.SqlType == SQLType.MySql)
+                if (database.SqlType == SQLType.MySQL)
                 {
                     var db = database.PrimarySettings.DataBase;
                     SQLAbsConnector connector = new MySqlConnector(db.Host, db.Port, db.User, db.Password, GetMySqlDatabaseName(database), true);
@@ -96,7 +96,7 @@ namespace Prinotix.AssetAI
         /// </summary>
         public static IReadOnlyList<string> ResolveEmbeddingMirrorPaths(DiscoveredDatabase database)
         {
-            if (database == null || database.SqlType != SQLType.MySql)
+            if (database == null || database.SqlType != SQLType.MySQL)
                 return new List<string>();
             return database.Installations
                            .Select(i => Path.Combine(i.SettingsPath, "embedding_mirror.db"))
@@ -170,11 +170,11 @@ namespace Prinotix.AssetAI
             if (db == null || !Enum.TryParse(db.SQLType, true, out SQLType sqlType))
                 sqlType = SQLType.SQLite;
 
-            if (sqlType == SQLType.MySql)
+            if (sqlType == SQLType.MySQL)
             {
                 string name = Product.GetDatabaseName(installation.Plugin, "prinotix_");
                 string location = $"{db.Host}:{db.Port}/{name}";
-                return new DiscoveredDatabase(SQLType.MySql, location, ("mysql|" + location).ToLowerInvariant());
+                return new DiscoveredDatabase(SQLType.MySQL, location, ("mysql|" + location).ToLowerInvariant());
             }
             if (sqlType != SQLType.SQLite)
                 return null;

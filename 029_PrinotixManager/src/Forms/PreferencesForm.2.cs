@@ -519,7 +519,7 @@ namespace Prinotix.Manager.Forms
             // cleared to an empty string.
             if (SettingsMain.Explorer.UseTeamWorkCachePath == true && this._properties.SQLType == SQLType.SQLite)
             {
-                string cachePath = this._properties.DataBase.GetOption(OptionId.TeamWorkPath);
+                string cachePath = this._properties.DataBase.GetOption(OptionId.cache);
                 if (!string.IsNullOrWhiteSpace(cachePath))
                 {
                     // When the network path is the same as the local cache, the path is reported

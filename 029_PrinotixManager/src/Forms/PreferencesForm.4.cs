@@ -53,7 +53,7 @@ namespace Prinotix.Manager.Forms
 				{
 					textBoxCache.Text = SettingsMain.Explorer.Cache = FolderPath;
 					DataBaseSettings.UpdateDataBasePathToCache(_properties, OldPath, true, false);
-					if (checkBoxTeamWorkCachePath.Checked && _properties.SQLType == SQLType.MySql)
+					if (checkBoxTeamWorkCachePath.Checked && _properties.SQLType == SQLType.MySQL)
 					{
 						// Detach the handler while setting Checked below; otherwise each
 						// assignment would run CheckBoxTeamWorkCachePath_CheckedChanged and
@@ -100,9 +100,9 @@ namespace Prinotix.Manager.Forms
 			string FolderPath;
 			// The shared team path is only used with MySQL. In every other case the local explorer
 			// path applies.
-			if (SettingsMain.Explorer.UseTeamWorkCachePath && _properties.SQLType == SQLType.MySql)
+			if (SettingsMain.Explorer.UseTeamWorkCachePath && _properties.SQLType == SQLType.MySQL)
 			{
-				FolderPath = _properties.DataBase.GetOption(OptionId.Cache);
+				FolderPath = _properties.DataBase.GetOption(OptionId.cache);
 			}
 			else
 			{
@@ -129,7 +129,7 @@ namespace Prinotix.Manager.Forms
 		private void buttonSetTeamWorkPath_Click(object sender, EventArgs e)
 		{
 			Control control = (Control)sender;
-			if (_properties.SQLType != SQLType.MySql)
+			if (_properties.SQLType != SQLType.MySQL)
 			{
 				string message = Resources.Preferences_ChangeDbTypeToMySqlMessage;
 				MessageBox.Show(this, message, control.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -256,7 +256,7 @@ namespace Prinotix.Manager.Forms
 				case SQLType.SQLite:
 					radioButtonSqlLite.Checked = true;
 					break;
-				case SQLType.MySql:
+				case SQLType.MySQL:
 					radioButtonMySQL.Checked = true;
 					break;
 				default:
@@ -469,12 +469,12 @@ namespace Prinotix.Manager.Forms
 			{
 				panelSQLite.Enabled = false;
 				panelMySQL.Enabled = true;
-				newDbType = SQLType.MySql;
+				newDbType = SQLType.MySQL;
 			}
 
 			if (Visible)
 			{
-				if (newDbType == SQLType.MySql)
+				if (newDbType == SQLType.MySQL)
 				{
 					string Host = SettingsMain.DataBase.Host;
 					string Username = SettingsMain.DataBase.User;

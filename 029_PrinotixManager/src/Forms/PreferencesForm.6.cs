@@ -738,7 +738,7 @@ namespace Prinotix.Manager.Forms
                 }
 
                 // preserve cache optimize option
-                var cacheOption = dbTarget.GetOption(OptionId.DatabaseLwCache);
+                var cacheOption = dbTarget.GetOption(OptionId.cache);
                 var mysqlTarget = dbTarget.GetDbService()?.DbConnector as MySqlConnector;
                 // A MySQL target must be locked for maintenance, with a 60 second wait, before its
                 // tables are dropped. The lock is released in the worker's finally.
@@ -774,7 +774,7 @@ namespace Prinotix.Manager.Forms
                             if (connectorTarget.CopyNodeTable(dbSource.GetDbService().DbConnector,
                                                               tablesDirectory))
                             {
-                                dbTarget.UpdateOption(cacheOption, OptionId.DatabaseLwCache);
+                                dbTarget.UpdateOption(cacheOption, OptionId.cache);
                                 dbTarget.UpdateDataBase(true);
                                 copied = true;
                             }
@@ -791,7 +791,7 @@ namespace Prinotix.Manager.Forms
                     isupdate = true;
                     // After copying MySQL to SQLite, node colors are handed to any listener
                     // together with the target SQLite file path.
-                    if (sqlType == SQLType.MySql && newType == SQLType.SQLite)
+                    if (sqlType == SQLType.MySQL && newType == SQLType.SQLite)
                     {
                         var mysqlDb = SettingsMain.DataBase;
                         var mysqlSchema = Product.GetDatabaseName(_properties.Plugin);
@@ -829,13 +829,13 @@ namespace Prinotix.Manager.Forms
         private void OfferImportToMySql()
         {
             // This is offered only when MySQL is the current database type.
-            if (_properties.SQLType != SQLType.MySql)
+            if (_properties.SQLType != SQLType.MySQL)
             {
                 return;
             }
 
             var question =
-                string.Format(Resources.Preferences_ImportToMySqlQuestion, SQLType.SQLite, SQLType.MySql);
+                string.Format(Resources.Preferences_ImportToMySqlQuestion, SQLType.SQLite, SQLType.MySQL);
             if (MessageBox.Show(this, question, Resources.Preferences_ImportDatabaseMenuCaption,
                                 MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             {
@@ -843,7 +843,7 @@ namespace Prinotix.Manager.Forms
             }
 
             var update = false;
-            var copyTables = new Dictionary<SQLType, SQLType> { { SQLType.SQLite, SQLType.MySql } };
+            var copyTables = new Dictionary<SQLType, SQLType> { { SQLType.SQLite, SQLType.MySQL } };
             try
             {
                 // The copy runs without the confirmation because the user has just agreed to it.
@@ -851,7 +851,7 @@ namespace Prinotix.Manager.Forms
             }
             catch (Exception exception)
             {
-                Logging.Instance.Error(exception, $"{Logging.GetCurrentMethod()}: {SQLType.SQLite} -> {SQLType.MySql}");
+                Logging.Instance.Error(exception, $"{Logging.GetCurrentMethod()}: {SQLType.SQLite} -> {SQLType.MySQL}");
                 MessageBox.Show(this, exception.Message, Resources.Preferences_ImportDatabaseFailedCaption,
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;

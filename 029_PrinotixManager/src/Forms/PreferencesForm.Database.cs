@@ -127,7 +127,7 @@ namespace Prinotix.Manager.Forms
 						DataBaseSettings.BackUpDataBase(_properties, dbTarget.GetDbService(), true, false);
 
 						// save connection options
-						string lastOptions = dbTarget.GetOption(OptionId.ConnectOptions);
+						string lastOptions = dbTarget.GetOption(OptionId.LastAttach);
 
 						// get the DB path the Connecter DB will be attached to
 						string connDBPath;
@@ -157,7 +157,7 @@ namespace Prinotix.Manager.Forms
 						dbTarget.GetDbService().ImportConnectDatabase(connDBPath, connecterPath, appendMode);
 
 						// restore connection options
-						dbTarget.UpdateOption(lastOptions, OptionId.ConnectOptions);
+						dbTarget.UpdateOption(lastOptions, OptionId.LastAttach);
 
 						// Optimization errors are only logged, so a finished import still returns
 						// true.

@@ -410,7 +410,7 @@ public class RestoreDataBaseForm : WrapperForm
             {
                 list = new DirectoryInfo(_pathToBackup).EnumerateFiles().ToList();
                 // Only .sql and .db files are listed. Anything else is GetSqlType UNK.
-                list.RemoveAll((FileInfo file) => GetSqlType(file.FullName) == SQLType.UNK);
+                list.RemoveAll((FileInfo file) => GetSqlType(file.FullName) == SQLType.Unknown);
             }
         }
         catch (Exception ex)
@@ -454,7 +454,7 @@ public class RestoreDataBaseForm : WrapperForm
         {
             return SQLType.SQLite;
         }
-        return SQLType.UNK;
+        return SQLType.Unknown;
     }
 
     private async Task RestoreSQLiteDatabaseAsync(ListViewItem item)

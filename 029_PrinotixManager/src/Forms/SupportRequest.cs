@@ -430,11 +430,11 @@ namespace Prinotix.Manager.Forms
                 WriteSchemaDump(q => dbConnector.GetTable(q), separatedFile, SQLType.SQLite);
                 WriteTableStats(q => dbConnector.GetTable(q), Path.Combine(folder, "Table Stats.txt"), SQLType.SQLite);
             }
-            if (treeDataBase.SQLType == SQLType.MySql)
+            if (treeDataBase.SQLType == SQLType.MySQL)
             {
                 var separatedFile = Path.Combine(folder, _plugin + ".mysql");
-                WriteSchemaDump(q => dbConnector.GetTable(q), separatedFile, SQLType.MySql);
-                WriteTableStats(q => dbConnector.GetTable(q), Path.Combine(folder, "Table Stats.txt"), SQLType.MySql);
+                WriteSchemaDump(q => dbConnector.GetTable(q), separatedFile, SQLType.MySQL);
+                WriteTableStats(q => dbConnector.GetTable(q), Path.Combine(folder, "Table Stats.txt"), SQLType.MySQL);
 
                 string dualDir = null;
                 string slowLogFile = null;
@@ -495,7 +495,7 @@ namespace Prinotix.Manager.Forms
                 var lines = new List<string>();
                 long totalBytes = 0;
 
-                if (type == SQLType.MySql)
+                if (type == SQLType.MySQL)
                 {
                     const string sql = "SELECT TABLE_NAME, TABLE_ROWS, AUTO_INCREMENT, DATA_LENGTH, INDEX_LENGTH, DATA_FREE, ENGINE, TABLE_COLLATION "
                         + "FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_TYPE = 'BASE TABLE' "
@@ -621,7 +621,7 @@ namespace Prinotix.Manager.Forms
                     }
                 }
             }
-            else if (type == SQLType.MySql)
+            else if (type == SQLType.MySQL)
             {
                 var names = new List<string>();
                 using (var tables = getTable("SHOW TABLES"))

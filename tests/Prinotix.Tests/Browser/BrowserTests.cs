@@ -190,8 +190,8 @@ namespace Prinotix.Tests.Browser
                 context.Config.DataBase.Password = MariaDb.Password;
                 try
                 {
-                    Assert.True(DataBaseSettings.ChangeDataBaseType(context, SQLType.MySql, true));
-                    Assert.Equal(SQLType.MySql, context.SQLType);
+                    Assert.True(DataBaseSettings.ChangeDataBaseType(context, SQLType.MySQL, true));
+                    Assert.Equal(SQLType.MySQL, context.SQLType);
                     Assert.IsType<VelroRen.Core.Connectors.MySqlConnector>(context.DataBase.GetDbService().DbConnector);
                     var id = context.DataBase.AddFile("/models/chair.max");
                     Assert.True(id > 0);

@@ -33,7 +33,7 @@ namespace Prinotix.Tests.Host
 
                 using (var form = MainWindow.Open(plugin))
                 {
-                    Assert.Equal(SQLType.MySql, form.PluginContext.SQLType);
+                    Assert.Equal(SQLType.MySQL, form.PluginContext.SQLType);
                     Assert.IsType<VelroRen.Core.Connectors.MySqlConnector>(form.PluginContext.DataBase.GetDbService().DbConnector);
                     MainWindow.Drop(form.CurrentTreeView, folder);
                     Ui.Pump(10000, () => form.ExplorerFilesList.Items.Count > 0);

@@ -13,19 +13,6 @@ public enum SQLType
     MySQL,
     // The preferences' import of a Connecter database file, beside the two kinds it can copy between.
     Advanced,
-
-    // Other names the code gives these types: the server database is MySQL/MariaDB.
-    None = Unknown,
-    UNK = Unknown,
-    Undefined = Unknown,
-    Sqlite = SQLite,
-    SQLite3 = SQLite,
-    MySql = MySQL,
-    Server = MySQL,
-    SQLServer = MySQL,
-    SqlTeamwork = MySQL,
-    Team = MySQL,
-    PostgreSQL = MySQL,
 }
 
 /// <summary>

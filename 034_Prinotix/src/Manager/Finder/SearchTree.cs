@@ -764,7 +764,7 @@ namespace Prinotix.Manager.Finder
                 }
             }
 
-            if (dataBase.SQLType == SQLType.PostgreSQL)
+            if (dataBase.SQLType == SQLType.MySQL)
             {
                 if (idRangePaging)
                 {

@@ -154,7 +154,7 @@ namespace Prinotix.Manager.Settings
 
                 CheckAiCategories();
 
-                if (_properties.SQLType != SQLType.MySql)
+                if (_properties.SQLType != SQLType.MySQL)
                 {
                     return;
                 }
@@ -214,7 +214,7 @@ namespace Prinotix.Manager.Settings
 
         private void GetDataBaseChanges()
         {
-            if (_properties.SQLType != SQLType.MySql || _isStopped || _isDisposed)
+            if (_properties.SQLType != SQLType.MySQL || _isStopped || _isDisposed)
             {
                 return;
             }
@@ -254,7 +254,7 @@ namespace Prinotix.Manager.Settings
             }
 
             var query = string.Empty;
-            if (_properties.DataBase.SQLType == SQLType.MySql)
+            if (_properties.DataBase.SQLType == SQLType.MySQL)
             {
                 query = "SET sql_mode=(SELECT REPLACE(@@sql_mode, 'ONLY_FULL_GROUP_BY', ''));SET"
                     + " group_concat_max_len = 1000000;";

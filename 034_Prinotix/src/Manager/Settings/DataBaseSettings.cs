@@ -117,7 +117,7 @@ namespace Prinotix.Manager.Settings
 		public static TreeDataBase GetDataBase(PluginContext properties, SQLType sqlType, bool silent = false)
 		{
 			switch (sqlType) {
-				case SQLType.Sqlite: {
+				case SQLType.SQLite: {
 					string sqLiteDirectory = properties.Config.DataBase.SQLiteDirectory;
 					if (string.IsNullOrWhiteSpace(sqLiteDirectory))
 						sqLiteDirectory = properties.Config.DataBase.SQLiteDirectory = properties.Paths.Settings;
@@ -175,7 +175,7 @@ namespace Prinotix.Manager.Settings
 					break;
 				}
 
-				case SQLType.MySql: {
+				case SQLType.MySQL: {
 					string dbHost = properties.Config.DataBase.Host;
 					string dbPort = properties.Config.DataBase.Port;
 					string dbUser = properties.Config.DataBase.User;
@@ -245,7 +245,7 @@ namespace Prinotix.Manager.Settings
 					break;
 				}
 
-				case SQLType.None:
+				case SQLType.Unknown:
 					return null;
 
 				default:
@@ -324,14 +324,14 @@ namespace Prinotix.Manager.Settings
 
 			try {
 				switch (dbType) {
-					case SQLType.Sqlite:
+					case SQLType.SQLite:
 						dataBase = GetDataBase(properties, dbType);
 						if (dataBase?.GetDbService() == null)
 							return false;
 
 						break;
 
-					case SQLType.MySql:
+					case SQLType.MySQL:
 						// If there was an exception to connect on the data base, use the default local database
 						try {
 							dataBase = GetDataBase(properties, dbType, silent);
@@ -339,11 +339,11 @@ namespace Prinotix.Manager.Settings
 						catch {
 							// Every failure to reach the server falls back to the local database.
 							// The fallbacks that are not silent can show their own messages.
-							return ChangeDataBaseType(properties, SQLType.Sqlite, silent);
+							return ChangeDataBaseType(properties, SQLType.SQLite, silent);
 						}
 
 						if (dataBase?.GetDbService() == null)
-							return ChangeDataBaseType(properties, SQLType.Sqlite, false);
+							return ChangeDataBaseType(properties, SQLType.SQLite, false);
 
 						if (!dataBase.IsDatabaseAvalible) {
 							if (!silent) {
@@ -351,7 +351,7 @@ namespace Prinotix.Manager.Settings
 								MessageBox.Show(message, Resources.DataBaseSettings_MySqlDatabaseCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 							}
 
-							return ChangeDataBaseType(properties, SQLType.Sqlite, false);
+							return ChangeDataBaseType(properties, SQLType.SQLite, false);
 						}
 
 						break;
@@ -374,8 +374,8 @@ namespace Prinotix.Manager.Settings
 				properties.Config.Properties.Explorer.SetUseSharedColorsIcons(properties.Config.Explorer.UseSharedColorsIcons);
 
 				string cachePath;
-				if (properties.Config.Explorer.UseTeamWorkCachePath && properties.SQLType == SQLType.MySql) {
-					cachePath = properties.DataBase.GetOption(OptionId.TeamWork);
+				if (properties.Config.Explorer.UseTeamWorkCachePath && properties.SQLType == SQLType.MySQL) {
+					cachePath = properties.DataBase.GetOption(OptionId.cache);
 					if (string.IsNullOrWhiteSpace(cachePath))
 						cachePath = properties.Config.Properties.Explorer.GetCache();
 				}
@@ -410,8 +410,8 @@ namespace Prinotix.Manager.Settings
 			catch (Exception e) {
 				MessageBox.Show(e.Message, Resources.DataBaseSettings_UpdateDatabaseCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-				if (dbType != SQLType.Sqlite)
-					return ChangeDataBaseType(properties, SQLType.Sqlite, false);
+				if (dbType != SQLType.SQLite)
+					return ChangeDataBaseType(properties, SQLType.SQLite, false);
 
 				return false;
 			}
@@ -467,7 +467,7 @@ namespace Prinotix.Manager.Settings
 			// fails.
 			if (File.Exists(fileName)) {
 				IniSettings.DelIniSetting(settingsFile, "Update", "SQLiteForUpdate");
-				TreeDataBase dataBase = GetDataBase(properties, SQLType.Sqlite);
+				TreeDataBase dataBase = GetDataBase(properties, SQLType.SQLite);
 
 				// Only update if the table is empty
 				if (dataBase != null && dataBase.GetNumNodes(Tables.directory) == 0) {
@@ -491,7 +491,7 @@ namespace Prinotix.Manager.Settings
 					properties.Config.DataBase.Password = IniSettings.GetIniSetting(settingsFile, "Update", "Password", "");
 
 				// Only update if the table is empty
-				dataBase = GetDataBase(properties, SQLType.MySql, true);
+				dataBase = GetDataBase(properties, SQLType.MySQL, true);
 
 				if (dataBase != null && dataBase.GetNumNodes(Tables.directory) == 0) {
 					string dbHost = IniSettings.GetIniSetting(settingsFile, "Update", "Host", "");
@@ -850,10 +850,10 @@ namespace Prinotix.Manager.Settings
 			}
 
 			if (updateTeamWorkPath) {
-				if (properties.SQLType != SQLType.MySql)
+				if (properties.SQLType != SQLType.MySQL)
 					return false; // TeamWork settings are stored only in the shared database
 
-				string teamWorkDataBase = properties.DataBase.GetOption(OptionId.TeamWork);
+				string teamWorkDataBase = properties.DataBase.GetOption(OptionId.cache);
 
 				if (AssetPath.IsPathEquals(teamWorkDataBase, properties.Config.Properties.Explorer.GetCache()))
 					return true;
@@ -862,7 +862,7 @@ namespace Prinotix.Manager.Settings
 				// The shared option is only changed when the cache sits on a remote or UNC drive.
 				// A local path would not be reachable from other machines.
 				if (typeOfCachePath.HasAnyEnum(Drive.Type.Mapped, Drive.Type.Network))
-					return properties.DataBase.UpdateOption(properties.Config.Properties.Explorer.GetCache(), OptionId.TeamWork);
+					return properties.DataBase.UpdateOption(properties.Config.Properties.Explorer.GetCache(), OptionId.cache);
 			}
 
 			return false;
