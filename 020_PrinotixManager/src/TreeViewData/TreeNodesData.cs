@@ -1004,7 +1004,7 @@ public partial class TreeNodesData
                 if (data != null && data.Rows.Count > 0)
                 {
                     string text = data.Rows[0].Field<string>(Column.NAME);
-                    var dirType = (DirectoryType)data.Rows[0].Field<long>(Column.TYPE);
+                    var dirType = (DirectoryType)data.Rows[0].Field<long>(Column.DirectoryType);
                     // Favourite-type directories are labelled as a category. Others are labelled
                     // with their directory type.
                     if (EnumExtensions.ToArray<FavoritesType, DirectoryType>().Contains(dirType))

@@ -101,7 +101,6 @@ public enum Column
     MaterialId,
     NAME,
     Range,
-    TYPE,
     Type,
     ValuesString,
 }
