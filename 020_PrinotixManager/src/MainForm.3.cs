@@ -358,7 +358,7 @@ namespace Prinotix.Manager
                     switch (tableEnum)
                     {
                         
-                        // Directories falls through into Categories: a deleted directory is only
+                        // directory falls through into directorydata: a deleted directory is only
                         // recorded for unstaging, any other added or modified directory or
                         // category row is treated as a category change.
                         case Tables.directory:

@@ -193,7 +193,7 @@ public sealed partial class MainForm : MainFormBase
     }
 
     /// <summary>
-    /// Rewrites GallerySort for every gallery group whose preview filenames sort differently under
+    /// Rewrites the ListIndex of every gallery group whose preview filenames sort differently under
     /// the given comparer. It returns whether more pages may follow.
     /// </summary>
     private bool SetGalleryNewSorting(Column parentColumn, FilenameComparer sorting, ref int limit,

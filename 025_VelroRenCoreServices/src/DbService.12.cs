@@ -104,7 +104,7 @@ namespace VelroRen.Core.Services
             }
 
             var links = new List<KeyValuePair<long, long>>();
-            // The self-join keeps owners whose AIPreviewID points at no existing Filedata row.
+            // The self-join keeps owners whose AIPreviewID points at no existing filedata row.
             if (!TryGetTable($"SELECT owner.{Column.ID} AS OwnerId, owner.{Column.AIPreviewID} AS PreviewId " +
                              $"FROM {Tables.filedata} owner " +
                              $"LEFT JOIN {Tables.filedata} preview ON preview.{Column.ID} = owner.{Column.AIPreviewID} " +
@@ -273,7 +273,7 @@ namespace VelroRen.Core.Services
                         }
 
                         long end = Math.Min(maxId, start + OrphanCleanupRangeSize - 1);
-                        // The LEFT JOIN with a null Filedata id keeps only values whose Filedata
+                        // The LEFT JOIN with a null filedata id keeps only values whose filedata
                         // row is gone. DISTINCT lets each value appear once even when many rows
                         // share it.
                         if (!TrySelectIds(
@@ -478,7 +478,7 @@ namespace VelroRen.Core.Services
                 // MySQL materializes the descendant set once into a temporary table.
                 var tempTable = $"tmp_descendants_{targetId}";
                 // The recursive set includes targetId itself and every folder under it through
-                // FolderHierarchyParentID.
+                // ParentId.
                 var materializeDescendants = $"CREATE TEMPORARY TABLE {tempTable} AS " +
                                              "WITH RECURSIVE descendants AS ( " +
                                              $"  SELECT {Tables.directory}.{Column.ID} " +
@@ -575,7 +575,7 @@ namespace VelroRen.Core.Services
         private void MakeFilesUniqueUnder(string directory)
         {
             var dirExtended = NormalizeDir(directory);
-            // Finds paths under the directory that are stored on more than one Filedata row.
+            // Finds paths under the directory that are stored on more than one filedata row.
             var duplicatePathsQuery = $"SELECT {Tables.filedata}.{Column.Path} FROM {Tables.filedata} " +
                                       $"WHERE {Tables.filedata}.{Column.Path} LIKE @prefix{Column.Path} ESCAPE '|' " +
                                       $"GROUP BY {Tables.filedata}.{Column.Path} " +

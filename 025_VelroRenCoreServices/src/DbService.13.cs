@@ -68,7 +68,7 @@ namespace VelroRen.Core.Services
         /// <summary>
         /// Return up to <paramref name="limit"/> files stored under <paramref name="folderPath"/>,
         /// taken in turn from each first-level sub-folder (inside a sub-folder, files with a
-        /// CategoryId come first, then by id). An optional <paramref name="accept"/> filter can
+        /// AIPreviewID come first, then by id). An optional <paramref name="accept"/> filter can
         /// drop files.
         /// </summary>
         public List<FolderSampleFile> GetFolderSampleFiles(string folderPath, int limit,
@@ -124,7 +124,7 @@ namespace VelroRen.Core.Services
                         ? path.Substring(normalized.Length) : string.Empty;
                     // Both separator kinds are checked because stored paths may use either.
                     int sep = rest.IndexOfAny(new[] { '\\', '/' });
-                    // Files with a non-null CategoryId get rank 0 and come first inside their
+                    // Files with a non-null AIPreviewID get rank 0 and come first inside their
                     // folder.
                     bool hasImage = row.FieldConvert<long>((Column)Column.AIPreviewID) != null;
                     candidates.Add((

@@ -581,7 +581,7 @@ namespace VelroRen.Core.Services
                     return result;
                 foreach (DataRow row in table.Rows)
                 {
-                    // A NULL search_query is stored as a null value under its directory id.
+                    // A NULL SearchQuery is stored as a null value under its directory id.
                     result[row.Field<long>(Column.DirectoryId)] = row.Field<string>(Column.SearchQuery);
                 }
             }

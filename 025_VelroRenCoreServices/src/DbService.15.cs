@@ -709,7 +709,7 @@ namespace VelroRen.Core.Services
             List<DbParameter> metadataParams = new List<DbParameter>();
             if (!string.IsNullOrWhiteSpace(renderer))
             {
-                // The renderer condition is added to the COMPMAT join's ON clause, so it narrows
+                // The renderer condition is added to the matrenderimage join's ON clause, so it narrows
                 // the joined rows rather than the materials returned.
                 sql += $" AND {Tables.matrenderimage}.{Column.Renderer}=@renderer ";
                 metadataParams.Add(DbConnector.GetDbParameter("@renderer", renderer));
@@ -723,7 +723,7 @@ namespace VelroRen.Core.Services
             sql += $" AND {Tables.material}.{Column.ParentId}=matlibNode.{Column.ID}";
             sql += $" LEFT JOIN {Tables.directorydata} ON {Tables.directorydata}.{Column.ID}=matlibNode.{Column.DirectoryDataId}";
             // The ids come from the first query and are written inline into the SQL. Only
-            // materials that have a non-empty HUGEBOARD full name are kept.
+            // materials whose material library has a non-empty directorydata Path are kept.
             sql += $" WHERE " +
                 $"  {Tables.materialdata}.{Column.ID} IN({string.Join(",", fileIds)}) AND " +
                 $" {Tables.material}.{Column.MaterialDataId}={Tables.materialdata}.{Column.ID} AND" +

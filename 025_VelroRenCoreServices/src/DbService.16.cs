@@ -614,10 +614,10 @@ namespace VelroRen.Core.Services
 
         /// <summary>
         /// MySQL CTE:
-        ///   FastFtsMatches — collects FILEDATAIDs matched by the FULLTEXT search on FILENAME/USERCOMMENT
-        ///     and by the FULLTEXT search index of the files in view; each branch is limited to an
+        ///   FastFtsMatches — collects filedata ids matched by the FULLTEXT search on FileName/UserComment
+        ///     and by the FULLTEXT SearchIndex of the files' directories; each branch is limited to an
         ///     overfetch window.
-        ///   Final query — joins FastFtsMatches to FILEDATA/FILES/FILESINVIEW so all term-pattern
+        ///   Final query — joins FastFtsMatches to filedata/file/directory so all term-pattern
         ///     conditions evaluate against resolved column values.
         /// </summary>
         private string BuildFTSCTEQuery(DbService.SearchSettings settings, List<string> paramRegexDirs, bool excludeHidden, string ftsAgainst, long start, int limit)
@@ -647,7 +647,7 @@ namespace VelroRen.Core.Services
             StringBuilder fastCte = new StringBuilder();
             fastCte.AppendLine("WITH FastFtsMatches AS (");
 
-            // FILENAME and USERCOMMENT are matched with one MATCH over both columns.
+            // FileName and UserComment are matched with one MATCH over both columns.
             List<Column> filesColumns = new List<Column>();
             if (settings.Columns.Contains(Column.FileName))
             {
@@ -691,7 +691,7 @@ namespace VelroRen.Core.Services
             fastCte.AppendLine("  )");
             fastCte.AppendLine(")");
 
-            //FILESINVIEW scope for the joined alias d
+            //directory scope for the joined alias d
             string filesInViewJoinScope = filesInViewScope.Replace($"{Tables.directory}.", "d.");
 
             //Columns the term patterns are evaluated against

@@ -386,7 +386,7 @@ public abstract partial class DbService : IDisposable
     }
 
     /// <summary>
-    /// Writes one column of a single FILE_DATA or MATERIALS row through a parameter. Any other
+    /// Writes one column of a single filedata or materialdata row through a parameter. Any other
     /// table throws. Returns false without writing when fileId is null or not positive.
     /// </summary>
     public bool AddItemData<T>(long? fileId, Tables table, Column column, T data)
@@ -449,7 +449,7 @@ public abstract partial class DbService : IDisposable
 
     /// <summary>
     /// Returns cached metadata keyed by path, compared case-insensitively. Paths not found in
-    /// FILE_DATA are simply absent from the result.
+    /// filedata are simply absent from the result.
     /// </summary>
     public Dictionary<string, (long fileId, int mtimeSeconds, long size)> GetFilesCachedMeta(IList<string> paths)
     {

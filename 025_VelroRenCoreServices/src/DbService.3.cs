@@ -164,7 +164,7 @@ namespace VelroRen.Core.Services
         }
 
         /// <summary>
-        /// Deletes AiFileDescription rows for files under each given folder and its subfolders.
+        /// Deletes ai_directoriescache rows for paths under each given folder and its subfolders.
         /// Empty or whitespace entries are ignored, and paths differing only in case count once.
         /// </summary>
         private void ClearAiDirectories(IEnumerable<string> directories)
@@ -602,7 +602,7 @@ namespace VelroRen.Core.Services
 
         /// <summary>
         /// Returns the given categories that hold at least one non-excluded file link. Ids not
-        /// present in Directories never appear.
+        /// in the directory table never appear.
         /// </summary>
         public HashSet<long> GetCategoriesWithFiles(IEnumerable<long> categoryIds, bool failOnError)
         {

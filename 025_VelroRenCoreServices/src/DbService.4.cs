@@ -139,7 +139,7 @@ namespace VelroRen.Core.Services
             List<Tables> tablesToCheck = Enum.GetValues(typeof(Tables)).Cast<Tables>().ToList();
             tablesToCheck.Remove(Tables.None);
             tablesToCheck.Remove(Tables.All);
-            // The SQLite store is not expected to hold the MetaData table, so it is never reported
+            // The SQLite store is not expected to hold the changelog table, so it is never reported
             // missing there.
             if (DbConnector is SQLiteConnector)
                 tablesToCheck.Remove(Tables.changelog);

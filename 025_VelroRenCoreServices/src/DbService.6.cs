@@ -441,11 +441,11 @@ namespace VelroRen.Core.Services
         }
 
         /// <summary>
-        /// Makes the directory structure unique by merging duplicate nodeinfo records and removing duplicate nodes.
+        /// Makes the directory structure unique by merging duplicate directorydata records and removing duplicate nodes.
         /// </summary>
         /// <remarks>
-        /// Nodeinfo records that share a path (excluding directories and favorites) are merged into one record,
-        /// and nodes that share both parent and nodeinfo on the same tree level are removed.
+        /// directorydata records that share a path (excluding directories and favorites) are merged into one record,
+        /// and nodes that share both parent and directorydata on the same tree level are removed.
         /// </remarks>
         public void MakeDirectoryUnique()
         {
@@ -532,7 +532,7 @@ namespace VelroRen.Core.Services
         {
             var usingTables = Enum.GetValues(typeof(Tables)).Cast<Tables>().ToList();
 
-            // Zero is treated as Node. All and the zero member are removed, so only single flags
+            // Zero is treated as directory. All and the zero member are removed, so only single flags
             // contained in the argument are counted.
             tables = tables == 0 ? Tables.directory : tables;
             usingTables.RemoveAll(table => table == Tables.All || table == 0 || !tables.HasFlag(table));

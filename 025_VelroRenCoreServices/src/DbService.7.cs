@@ -151,13 +151,13 @@ namespace VelroRen.Core.Services
                 conds.Add($"{p}{Column.Percent} >= 1");
             }
             // ×== 割合の設定 --ここまで
-            int queryColdSq = target.L * target.L + target.A * target.A + target.B * target.B;
+            int querySqrLab = target.L * target.L + target.A * target.A + target.B * target.B;
             // Widens the squared-magnitude window by the ellipsoid's reach. With scale 1.5 the
             // radius term is sqrt(thresholdSq * 4.25). Any colour inside the ellipsoid has a
             // magnitude within term1 of the query's, so this BETWEEN never excludes a real match
-            // and lets the ColdSq index prune early.
+            // and lets the SqrLab condition prune early.
             double term1 = Math.Sqrt(thresholdSq * (scale * scale + 2.0));
-            double term2 = Math.Sqrt((double)queryColdSq);
+            double term2 = Math.Sqrt((double)querySqrLab);
             int minSq = (int)Math.Pow(Math.Max(0.0, term2 - term1), 2); // 値がマイナスにならないようにガード
             // The +1 offsets truncation of the double result to int, so a boundary colour is not
             // lost.
@@ -229,8 +229,8 @@ namespace VelroRen.Core.Services
 
         /// <summary>
         /// AND検索: 全色について deltaAB 超球で一致するファイルのみ返す（EXISTS サブクエリ）
-        ///   SELECT DISTINCT c1.file_id
-        ///   FROM files_colors c1
+        ///   SELECT DISTINCT c1.FileDataId
+        ///   FROM imageColors c1
         ///   WHERE (c1色の条件) AND [EXISTS(c2色の条件), EXISTS(c3色の条件), ...]
         /// </summary>
         private string BuildAndColorSql(
@@ -375,7 +375,7 @@ namespace VelroRen.Core.Services
             string joinSql = group.HasStyles
                 ? $"\n                INNER JOIN {Tables.file} f3 ON f1.{Column.FileDataId} = f3.{Column.FileDataId}"
                 : "";
-            // Styles are also rows with AiType 0, matched through a second self-join on the same
+            // Styles are also rows with IsExcluded 0, matched through a second self-join on the same
             // file.
             string styleSql = group.HasStyles
                 ? $"\n                AND f3.{Column.IsExcluded} = 0 AND ({jc(group.AiStyles, "f3")})"

@@ -358,7 +358,7 @@ namespace VelroRen.Core.Services
                 using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + sqlitePath + ";Read Only=True;"))
                 {
                     conn.Open();
-                    // Column check: current mirrors have exactly FILE_DATA_ID + EMBEDDING.
+                    // Column check: current mirrors have exactly FileDataId + Embedding.
                     int colCount = 0;
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {

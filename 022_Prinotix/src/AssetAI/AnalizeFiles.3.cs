@@ -530,7 +530,7 @@ namespace Prinotix.AssetAI
                     using var transaction = connection.BeginTransaction();
                     foreach (var data in batch)
                     {
-                        // Always update preview (type & date_modified) regardless of classification results.
+                        // Always update the preview link and category regardless of classification results.
                         var (itemId, previewId) = Database.InsertOrGetFileData(connection, data.Path, data.Preview, data.AssetType);
 
                         // Write all MaxFile* fields computed from file properties
@@ -701,7 +701,7 @@ namespace Prinotix.AssetAI
                                 }
                             }
 
-                            // Preview type + date_modified already updated in InsertOrGetFileData above.
+                            // Preview link and category already updated in InsertOrGetFileData above.
                             // Final UPDATE sets classification status + embedding.
                             UpdateClassification(itemId, classType, connection, data.Embedding);
                         }

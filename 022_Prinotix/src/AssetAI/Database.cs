@@ -1239,7 +1239,7 @@ namespace Prinotix.AssetAI
         /// </summary>
         private Dictionary<long, long> BuildParentIdMap(DatabaseTarget targetDb, DbService primary)
         {
-            // Matching is done on the DirectoryMd5Hash column of directory data. Only AI directory
+            // Matching is done on the HashData column of directorydata. Only AI directory
             // types with a non-empty value take part.
             string aiTypesList = string.Join(",", ((int[])Enum.GetValues(typeof(AIFavoritesType))));
             string query = $@"
@@ -2712,7 +2712,7 @@ namespace Prinotix.AssetAI
 
         /// <summary>
         /// Copies keywords and the two root directory types from the primary into the temp store.
-        /// DirectoryData is copied last, because its id filter reads the DirectoryRelation rows
+        /// directorydata is copied last, because its id filter reads the directory rows
         /// copied just before.
         /// </summary>
         public void CopyTables()
@@ -2767,7 +2767,7 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// Adds one link row to the temp store. The probability is stored in UniqueId and the
+        /// Adds one link row to the temp store. The probability is stored in Score and the
         /// keyword as its cached id, or 0 when unknown. SQLite errors are printed and swallowed.
         /// </summary>
         public void InsertFileAssignment(
@@ -3316,7 +3316,7 @@ namespace Prinotix.AssetAI
                     if (existingData.TryGetValue(checkKey, out long dataId))
                     {
                         string searchIndex = VelroRen.Core.Services.DbService.BuildSearchIndex(fullPaths[i], keyword);
-                        // MarkedIndex holds the input position i. It is used below to return ids
+                        // ListIndex holds the input position i. It is used below to return ids
                         // in input order.
                         relationValues.Add($"({i}, {categoryLevel}, {unixTime}, {(int)dirType}, {categoryLevel}, {parentIdValue}, {dataId}, @searchIndex{i})");
                         relationParameters.Add(service.DbConnector.GetDbParameter($"@searchIndex{i}", searchIndex));
@@ -3723,8 +3723,8 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// Wipes <c>UpdatedDirs</c> on every AI store and the temporary
-        /// <c>Files</c>, <c>FileAssignment</c> and <c>ImageColors</c> tables.
+        /// Wipes <c>ai_directoriescache</c> on every AI store and the temporary
+        /// <c>filedata</c>, <c>file</c> and <c>imageColors</c> tables.
         /// </summary>
         /// <param name="reason">Reason written to the log.</param>
         public void ResetScanCache(string reason = null)

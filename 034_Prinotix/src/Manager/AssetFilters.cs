@@ -948,7 +948,7 @@ namespace Prinotix.Manager
 			}
 
 			/// <summary>
-			/// Returns the maximum ModifyDate (as Unix timestamp) across all categories.
+			/// Returns the maximum Timestamp (a Unix timestamp) across all categories.
 			/// Call this each time the filter fires to detect changes since the last cache update.
 			/// </summary>
 			public long GetCategoriesMaxTimestamp(TreeDataBase dataBase)

@@ -229,7 +229,7 @@ namespace Prinotix.Forms.ShellControls
                                 // Update material seen to default.
                                 string idIn = string.Join(",", ids);
                                 // For a catalog source, the materials collected into ids by
-                                // ConvertNode are reset with media_type set to 3. Example: ids 4
+                                // ConvertNode are reset with DirectoryType set to 3. Example: ids 4
                                 // and 9 give "IN(4,9)". An empty ids list would give "IN()".
                                 string seenSql = $"UPDATE {VelroRen.Core.Types.Tables.directory} SET {Column.DirectoryType}={3} WHERE {Column.ID} IN({idIn});";
                                 dataBase.UpdateTable(seenSql);
@@ -570,7 +570,7 @@ namespace Prinotix.Forms.ShellControls
             Dictionary<FolderBase, List<ListViewItem>> parentMap = GetParentNodes(TreeNode, items);
             foreach (KeyValuePair<FolderBase, List<ListViewItem>> keyValue in parentMap)
             {
-                // Rows are deleted per owning folder, so each node_id is matched only with its own
+                // Rows are deleted per owning folder, so each ParentId is matched only with its own
                 // item IDs.
                 IEnumerable<long> ids = keyValue.Value.Cast<MaterialListItem>().Select(item => item.DbIndex);
 

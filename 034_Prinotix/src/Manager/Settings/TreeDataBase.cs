@@ -549,7 +549,7 @@ namespace Prinotix.Manager.Settings
                 var localRenderer = 2;
                 var localSlotindex = 0;
                 var localCustAttrib = 0;
-                // The Data row's ListBGColor is passed as the second slot index of the material.
+                // The Data row's ListIndex is passed as the second slot index of the material.
                 var localSlotindex1 = (int)(localRow.Field<long?>(Column.ListIndex) ?? 0);
                 var localMaterial = new Assets.Properties.Material(localRenderer, localName, localSlotindex, localSlotindex1, localCustAttrib);
                 var localRenderer1 = localRow.Field<long?>(Column.Renderer);
@@ -1118,7 +1118,7 @@ namespace Prinotix.Manager.Settings
             if (sourceIds.Count == 0)
                 return copiedPaths;
 
-            // Members are read in ListBGColor order, which keeps the gallery order of each source
+            // Members are read in ListIndex order, which keeps the gallery order of each source
             // item.
             var galleries = new Dictionary<long, List<long>>();
             var sourceIdList = sourceIds.Values.Distinct().ToList();
@@ -1500,7 +1500,7 @@ namespace Prinotix.Manager.Settings
                             $" LEFT JOIN {Tables.keywords} ON {Tables.keywords}.{Column.ID}={Tables.file}.{Column.KeywordId} " +
                             $" WHERE {Tables.filedata}.{Column.Path} IN ({queryCommans}) ";
 
-                // Hidden links are left out by requiring IsHidden = 0 on the joined link row.
+                // Hidden links are left out by requiring IsExcluded = 0 on the joined link row.
                 if (excludeHidden)
                     sqlQuery += $" AND ({Tables.file}.{Column.IsExcluded} = 0) ";
 
@@ -2189,7 +2189,7 @@ namespace Prinotix.Manager.Settings
             if (dTable == null || dTable.Rows.Count == 0)
                 return null;
 
-            // The library stamp is stored in the MATCustAttrib column of the node info row.
+            // The library stamp is stored in the HashData column of the directorydata row.
             return dTable.Rows[0].Field<string>(Column.HashData);
         }
 
@@ -3396,7 +3396,7 @@ namespace Prinotix.Manager.Settings
             {
                 if (dataRow is { Rows.Count: > 0 })
                 {
-                    // The stored NodesType value is cast to AssetCategory to choose the node
+                    // The stored Category value is cast to AssetCategory to choose the node
                     // class.
                     var type = (AssetCategory)(int)dataRow.Rows[0].Field<long>(Column.Category);
                     node = MakeNode(dataRow.Rows[0], null, type);
