@@ -94,13 +94,9 @@ public enum Column
     SearchQuery,
     AltName,
     CreatedUTC,
-    Directory,
-    Index,
-    MasterDataBaseID,
     MatIndex,
     MaterialId,
     NAME,
-    Range,
     Type,
     ValuesString,
 }
