@@ -246,7 +246,7 @@ namespace Prinotix.Manager
                 {
                     var dataItemId = PluginContext.DataBase.GetMaterialDataItemID(materialListItem);
                     var query = $"DELETE FROM {Tables.material} WHERE {Column.ParentId} IN({categoriesStr}) " +
-                                $" AND {Column.MaterialDataID}={dataItemId}";
+                                $" AND {Column.MaterialDataId}={dataItemId}";
                     PluginContext.DataBase.UpdateTable(query);
                 }
             }
@@ -371,7 +371,7 @@ namespace Prinotix.Manager
         {
             using (DataTable dataTable = PluginContext.DataBase.GetCategoriesData(selItems, CurrentTreeView.Type, -1, true))
             {
-                string idColumn = $"{Column.Directory}{Column.ID}";
+                string idColumn = $"{Column.Category}{Column.ID}";
                 if (dataTable == null || dataTable.Rows.Count <= 0)
                     return;
 

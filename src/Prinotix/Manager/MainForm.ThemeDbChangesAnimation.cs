@@ -348,17 +348,17 @@ namespace Prinotix.Manager
 
                                 // Rows whose table name does not parse as a known table are
                                 // ignored.
-                                if (!Enum.TryParse(row.Field<string>((int)Column.Tables), out Tables tableEnum))
+                                if (!Enum.TryParse(row.Field<string>((int)Column.ObjectName), out Tables tableEnum))
                                     continue;
 
                                 var state = (EntityState)row.Field<long>((int)Column.State);
-                                var id = row.Field<long>((int)Column.Id);
+                                var id = row.Field<long>((int)Column.ID);
                                 var cat = row.Field<long?>((int)Column.Type);
                                 var path = hasPathColumn ? row.Field<string>((int)Column.Path) : null;
                     switch (tableEnum)
                     {
                         
-                        // Directories falls through into Categories: a deleted directory is only
+                        // directory falls through into directorydata: a deleted directory is only
                         // recorded for unstaging, any other added or modified directory or
                         // category row is treated as a category change.
                         case Tables.directory:
@@ -499,7 +499,7 @@ namespace Prinotix.Manager
                 }
                 if (hasPathColumn)
                 {
-                    var targetPath = this.PluginContext.DataBase.GetOption(ApplicationOptions.CachePath);
+                    var targetPath = this.PluginContext.DataBase.GetOption(ApplicationOptions.cache);
 
 
 

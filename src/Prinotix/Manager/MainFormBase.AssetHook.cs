@@ -193,7 +193,7 @@ public sealed partial class MainForm : MainFormBase
     }
 
     /// <summary>
-    /// Rewrites GallerySort for every gallery group whose preview filenames sort differently under
+    /// Rewrites the ListIndex of every gallery group whose preview filenames sort differently under
     /// the given comparer. It returns whether more pages may follow.
     /// </summary>
     private bool SetGalleryNewSorting(Column parentColumn, FilenameComparer sorting, ref int limit,
@@ -236,7 +236,7 @@ public sealed partial class MainForm : MainFormBase
                 var galleryIds = SplitIntList(dbRow, out var previewIds);
 
                 var findQuery =
-                    $"SELECT {Column.Filename} FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
+                    $"SELECT {Column.FileName} FROM {Tables.filedata} WHERE {Column.ID} IN({string.Join(",", galleryIds)})";
                 // The CASE expression returns the preview rows in the order of galleryIds. Without
                 // it, the database could return them in any order and the position mapping below
                 // would pair the wrong rows.
@@ -252,7 +252,7 @@ public sealed partial class MainForm : MainFormBase
                     var orderedIds = new List<string>();
                     foreach (DataRow previewRow in findTable.Rows)
                     {
-                        orderedIds.Add(previewRow.Field<string>(Column.Filename));
+                        orderedIds.Add(previewRow.Field<string>(Column.FileName));
                     }
 
                     if (orderedIds.Count > 1)
@@ -531,7 +531,7 @@ public sealed partial class MainForm : MainFormBase
             }
 
             var newPreviews = new HashSet<string>(kvp.Value, StringComparer.OrdinalIgnoreCase);
-            var stale = dbService.GetGalleryShortCuts(parentId, Column.MasterDataBaseID, false).Where(path =>
+            var stale = dbService.GetGalleryShortCuts(parentId, Column.ParentFileId, false).Where(path =>
                 !string.IsNullOrEmpty(path) &&
                 !newPreviews.Contains(path) &&
                 e.ReplaceGalleryFolders.Contains((AssetPath.GetDirectoryName(path) ?? string.Empty)
@@ -542,7 +542,7 @@ public sealed partial class MainForm : MainFormBase
             }
 
             Logging.Instance.Info($"[AutoAssign] {parentPath}: {stale.Count} gallery links to regenerated previews removed");
-            dbService.RemoveGalleryShortCuts(parentId, Column.MasterDataBaseID, stale);
+            dbService.RemoveGalleryShortCuts(parentId, Column.ParentFileId, stale);
             removedFor.Add(parentPath);
         }
 
