@@ -249,7 +249,7 @@ public sealed partial class MainForm : MainFormBase
 		}
 		else
 		{
-			List<string> list3 = base.PluginContext.DataBase.GetDbService().GetItemsByCategories(new long[1] { ((FolderBase)context.recentNode).DbIndex }, Column.ID).ToList();
+			List<string> list3 = base.PluginContext.DataBase.GetDbService().GetItemsByCategories(new long[1] { ((FolderBase)context.recentNode).DbIndex }, Column.Index).ToList();
 			if (list3.Count <= MAX_RECENTS)
 			{
 				return false;

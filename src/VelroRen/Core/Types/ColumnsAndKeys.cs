@@ -94,9 +94,13 @@ public enum Column
     SearchQuery,
     AltName,
     CreatedUTC,
+    Directory,
+    Index,
+    MasterDataBaseID,
     MatIndex,
     MaterialId,
     NAME,
+    Range,
     Type,
     ValuesString,
 }
