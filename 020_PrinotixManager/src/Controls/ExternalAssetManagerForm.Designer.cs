@@ -426,8 +426,8 @@ public sealed partial class ExternalAssetManagerForm
 	private void ViewStyle_Click(object sender, EventArgs e)
 	{
 		ViewStyleButton.DropDownItems.AddRange(ViewStyleButtons);
-		int num = ViewStyleButton.DropDownItems.IndexOf(ViewStyleButton.DefaultItem);
-		int index = ((num != ViewStyleButton.DropDownItems.Count - 1) ? (num + 1) : 0);
+		int defaultIndex = ViewStyleButton.DropDownItems.IndexOf(ViewStyleButton.DefaultItem);
+		int index = ((defaultIndex != ViewStyleButton.DropDownItems.Count - 1) ? (defaultIndex + 1) : 0);
 		ViewStyleButton.DropDownItems[index].PerformClick();
 	}
 
@@ -529,9 +529,9 @@ public sealed partial class ExternalAssetManagerForm
 			if (e.Control)
 			{
 				assetListView.BeginUpdateRefresh();
-				System.Collections.Generic.List<int> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<int>(assetListView.SelectedIndices));
-				System.Collections.Generic.HashSet<int> exceptIndices = new System.Collections.Generic.HashSet<int>(list);
-				list.Clear();
+				System.Collections.Generic.List<int> selectedIndices = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<int>(assetListView.SelectedIndices));
+				System.Collections.Generic.HashSet<int> exceptIndices = new System.Collections.Generic.HashSet<int>(selectedIndices);
+				selectedIndices.Clear();
 				assetListView.SelectedIndices.Clear();
 				for (int i = 0; i < assetListView.Items.Count; i++)
 				{
@@ -553,18 +553,18 @@ public sealed partial class ExternalAssetManagerForm
 			new ViewImage3dMax(assetListView.Plugin, assetListView).Execute();
 			return;
 		}
-		bool flag = false;
+		bool handled = false;
 		foreach (object menuItem in assetListView.ContextMenuStrip.Items)
 		{
 			if (menuItem is System.Windows.Forms.ToolStripItem toolStripItem && toolStripItem is ToolStripMenuItemWithCommand toolStripMenuItemWithCommand && e.KeyData == toolStripMenuItemWithCommand.ShortcutKeys)
 			{
 				toolStripMenuItemWithCommand.Command.Execute();
 				e.Handled = true;
-				flag = true;
+				handled = true;
 				break;
 			}
 		}
-		if (flag)
+		if (handled)
 		{
 			return;
 		}
@@ -596,12 +596,12 @@ public sealed partial class ExternalAssetManagerForm
 		{
 			return;
 		}
-		string text = ItemDescription.GetTooltip(e.Item as ListItemBase);
+		string toolTip = ItemDescription.GetTooltip(e.Item as ListItemBase);
 		if (sender is ShellListView shellListView && (shellListView.CurrentNode == null || shellListView.CurrentNode is Favorites))
 		{
-			text = AssetPath.GetDirectoryName(e.Item.Name) + "\n" + text;
+			toolTip = AssetPath.GetDirectoryName(e.Item.Name) + "\n" + toolTip;
 		}
-		e.Item.ToolTipText = text;
+		e.Item.ToolTipText = toolTip;
 	}
 
 	private void InitMenu(Controls.ManagerContextMenu.AssignPathExplorerMenu menu, System.Windows.Forms.Control parent)
@@ -680,13 +680,12 @@ public sealed partial class ExternalAssetManagerForm
 
 	private void FillListView()
 	{
-		List<AssetFile> list = new List<AssetFile>(usedFiles.Count);
+		List<AssetFile> dependentFiles = new List<AssetFile>(usedFiles.Count);
 		foreach (AssetItem usedFile in usedFiles)
 		{
-			AssetFile item = new AssetFile(usedFile.AssetFileName, usedFile.ResolvedFile, usedFile.FileStatus, assetListView.CurrentMaxFile);
-			list.Add(item);
+			dependentFiles.Add(new AssetFile(usedFile.AssetFileName, usedFile.ResolvedFile, usedFile.FileStatus, assetListView.CurrentMaxFile));
 		}
-		assetListView.CurrentMaxFile.DependentFiles.AddRange(list.ToArray());
+		assetListView.CurrentMaxFile.DependentFiles.AddRange(dependentFiles.ToArray());
 		assetListView.SetCurrentMaxFile(assetListView.CurrentMaxFile);
 		ListItemBase[] items = assetListView.GetAllItems(onlyVisible: false).ToList().ToArray();
 		for (int index = 0; index < items.Length; index++)
@@ -705,26 +704,25 @@ public sealed partial class ExternalAssetManagerForm
 		assetListView.BeginUpdate();
 		AssetListItemResolvedEqualityComparer comparer = new AssetListItemResolvedEqualityComparer();
 		HashSet<AssetListItem> hashSet = new HashSet<AssetListItem>(comparer);
-		List<Status> list = new CheckBox[3] { checkBoxMissingStatus, checkBoxFoundStatus, checkBoxOkStatus }.Where((CheckBox itm) => itm.Checked).Select((CheckBox item) => (Status)item.Tag)
+		List<Status> checkedStatuses = new CheckBox[3] { checkBoxMissingStatus, checkBoxFoundStatus, checkBoxOkStatus }.Where((CheckBox itm) => itm.Checked).Select((CheckBox item) => (Status)item.Tag)
 			.ToList();
 		List<ListItemBase> duplicates = new List<ListItemBase>();
 		foreach (ListItemBase listItem in e.Items)
 		{
 			AssetListItem assetItem = (AssetListItem)listItem;
-			if (!list.Contains(assetItem.AssetFile.FileStatus) || string.IsNullOrWhiteSpace(assetItem.AssetFile.AssetFileName))
+			if (!checkedStatuses.Contains(assetItem.AssetFile.FileStatus) || string.IsNullOrWhiteSpace(assetItem.AssetFile.AssetFileName))
 			{
 				continue;
 			}
 			if (!hashSet.Add(assetItem))
 			{
 				assetListView.CurrentMaxFile.DependentFiles.Remove(assetItem.AssetFile);
-				int num = assetItemsRelation.FindIndex((AssetItemsInfo item) => item.Item == assetItem);
-				if (num >= 0)
+				int relationIndex = assetItemsRelation.FindIndex((AssetItemsInfo item) => item.Item == assetItem);
+				if (relationIndex >= 0)
 				{
-					int index = assetItemsRelation[num].Index;
+					int index = assetItemsRelation[relationIndex].Index;
 					AssetListItem item = hashSet.First((AssetListItem itm) => comparer.Equals(itm, assetItem));
-					AssetItemsInfo value = new AssetItemsInfo(item, item.AssetFile.AssetFileName, index);
-					assetItemsRelation[num] = value;
+					assetItemsRelation[relationIndex] = new AssetItemsInfo(item, item.AssetFile.AssetFileName, index);
 				}
 				duplicates.AddUnique(assetItem);
 			}

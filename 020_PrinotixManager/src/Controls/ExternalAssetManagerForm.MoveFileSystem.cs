@@ -18,13 +18,13 @@ public sealed partial class ExternalAssetManagerForm
 		{
 			// Each backup gets its own GUID-named folder under temp, so backups of files with the
 			// same name do not collide.
-			string text = Path.Combine(Path.GetTempPath(), "PrinotixTmp", "MoveBackup", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(text);
-			string text2 = Path.Combine(text, Path.GetFileName(path));
+			string backupFolder = Path.Combine(Path.GetTempPath(), "PrinotixTmp", "MoveBackup", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(backupFolder);
+			string backupPath = Path.Combine(backupFolder, Path.GetFileName(path));
 			// File.Copy without overwrite throws if the file exists, which the fresh folder rules
 			// out.
-			File.Copy(path, text2);
-			return text2;
+			File.Copy(path, backupPath);
+			return backupPath;
 		}
 
 		public void RestoreBackup(string backupPath, string path)

@@ -269,20 +269,20 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			return;
 		}
 		// The new label is treated as a file name inside the item's current folder.
-		string text = AssetPath.Combine(item.AssetFile.ResolvedPath, e.Label);
-		string resolvedFile = text;
+		string newPath = AssetPath.Combine(item.AssetFile.ResolvedPath, e.Label);
+		string resolvedFile = newPath;
 		Status status = Status.Missing;
-		if (FileEx.Exists(text))
+		if (FileEx.Exists(newPath))
 		{
 			status = Status.Ok;
 		}
 		else
 		{
-			FindResolvedFile(item.AssetFile, text, ref resolvedFile, ref status);
+			FindResolvedFile(item.AssetFile, newPath, ref resolvedFile, ref status);
 		}
 		// A manual rename replaces any queued move for the same item.
 		_pendingMoves.Remove(item);
-		item.AssetFile.Update(text, resolvedFile, status);
+		item.AssetFile.Update(newPath, resolvedFile, status);
 		// The database cache and thumbnail cache are refreshed because the item now points at
 		// another file.
 		CommonProperties.DataBase?.GetDbService()?.UpdateCache();
@@ -347,10 +347,10 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 
 	private string[] GetMissingMaps()
 	{
-		List<string> list = new List<string>(assetListView.CurrentMaxFile.MissingFiles);
+		List<string> missingFiles = new List<string>(assetListView.CurrentMaxFile.MissingFiles);
 		// Blank entries are dropped so they do not count as missing.
-		list.RemoveAll(string.IsNullOrWhiteSpace);
-		return list.ToArray();
+		missingFiles.RemoveAll(string.IsNullOrWhiteSpace);
+		return missingFiles.ToArray();
 	}
 
 	private void CurrentMaxFile_BeforePathChanged(object sender, AssetPathChangeEventArgs e)
@@ -372,22 +372,22 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			{
 				return;
 			}
-			string text = e.NewPath;
+			string newPath = e.NewPath;
 			// Only a relative path that differs from the current resolved file is re-resolved;
 			// rooted paths are left as given.
-			if (!AssetPath.IsPathRooted(text) && !AssetPath.IsPathEquals(text, e.ListItem.AssetFile.ResolvedFile))
+			if (!AssetPath.IsPathRooted(newPath) && !AssetPath.IsPathEquals(newPath, e.ListItem.AssetFile.ResolvedFile))
 			{
 				Status status = Status.Missing;
-				List<AssetItem> list = new List<AssetItem>
+				List<AssetItem> assetFiles = new List<AssetItem>
 				{
-					new AssetItem(text, text, (int)status)
+					new AssetItem(newPath, newPath, (int)status)
 				};
-				FastResolveAssets(ParentFile, ref list);
-				string resolvedFile = list[0].ResolvedFile;
-				status = list[0].FileStatus;
-				if (!AssetPath.IsPathEquals(text, resolvedFile))
+				FastResolveAssets(ParentFile, ref assetFiles);
+				string resolvedFile = assetFiles[0].ResolvedFile;
+				status = assetFiles[0].FileStatus;
+				if (!AssetPath.IsPathEquals(newPath, resolvedFile))
 				{
-					e.ListItem.AssetFile.Update(text, resolvedFile, status);
+					e.ListItem.AssetFile.Update(newPath, resolvedFile, status);
 				}
 			}
 		}
@@ -399,20 +399,20 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			{
 				return;
 			}
-			string text2 = e.NewPath;
+			string newPath = e.NewPath;
 			bool cancel = e.Cancel;
 			// When the target already exists under another name, the shell copy asks how to handle
 			// the duplicate; otherwise the copy runs directly.
-			if (!e.ListItem.AssetFile.AssetFileName.Equals(text2, StringComparison.OrdinalIgnoreCase) && FileEx.Exists(text2))
+			if (!e.ListItem.AssetFile.AssetFileName.Equals(newPath, StringComparison.OrdinalIgnoreCase) && FileEx.Exists(newPath))
 			{
 				ActionDefault fileAction = ActionDefault.DoNotChange;
-				if (!Utility.ShellFileProcessStart(e.ListItem, FileOperationType.Copy, ref text2, ref cancel, ref duplicateOption, ref fileAction))
+				if (!Utility.ShellFileProcessStart(e.ListItem, FileOperationType.Copy, ref newPath, ref cancel, ref duplicateOption, ref fileAction))
 				{
 					e.Cancel = true;
 					return;
 				}
 			}
-			else if (!Utility.ShellFileProcessEnd(e.ListItem, FileOperationType.Copy, ref text2, renameOnCollision: false))
+			else if (!Utility.ShellFileProcessEnd(e.ListItem, FileOperationType.Copy, ref newPath, renameOnCollision: false))
 			{
 				e.Cancel = true;
 				return;
@@ -420,7 +420,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			// The shell step may change the target path or cancel it, and both are passed back to
 			// the caller.
 			e.Cancel = cancel;
-			e.NewPath = text2;
+			e.NewPath = newPath;
 		}
 	}
 
@@ -579,19 +579,19 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 				{
 					foreach (KeyValuePair<AssetListItem, string> found in revealFoundAssets)
 					{
-						AssetListItem key = found.Key;
-						string value = found.Value;
-						string text = AssetPath.Combine(collectFullPath, AssetPath.GetFileName(key.AssetFile.AssetFileName));
-						Status fileStatus = key.AssetFile.FileStatus;
-						if (fileStatus == Status.Missing || !AssetPath.IsPathEquals(key.AssetFile.AssetFileName, text))
+						AssetListItem listItem = found.Key;
+						string foundFile = found.Value;
+						string targetPath = AssetPath.Combine(collectFullPath, AssetPath.GetFileName(listItem.AssetFile.AssetFileName));
+						Status fileStatus = listItem.AssetFile.FileStatus;
+						if (fileStatus == Status.Missing || !AssetPath.IsPathEquals(listItem.AssetFile.AssetFileName, targetPath))
 						{
 							// A missing item is first pointed at the found file so the collect
 							// step has a source.
 							if (fileStatus == Status.Missing)
 							{
-								key.AssetFile.Update(key.AssetFile.AssetFileName, value, Status.Missing);
+								listItem.AssetFile.Update(listItem.AssetFile.AssetFileName, foundFile, Status.Missing);
 							}
-							key.AssetFile.SetAssetFileName(text, ref cancel, setQuietMode, retargetAssets: true, setPath);
+							listItem.AssetFile.SetAssetFileName(targetPath, ref cancel, setQuietMode, retargetAssets: true, setPath);
 							collectedCount++;
 							if (cancel)
 							{
@@ -613,11 +613,11 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			Logging.Instance.Info($"{this}Start Relink");
 			foreach (KeyValuePair<AssetListItem, string> found in revealFoundAssets)
 			{
-				AssetListItem key2 = found.Key;
-				string text2 = found.Value;
-				if (key2.AssetFile.FileStatus != Status.Ok)
+				AssetListItem listItem = found.Key;
+				string foundFile = found.Value;
+				if (listItem.AssetFile.FileStatus != Status.Ok)
 				{
-					key2.AssetFile.Update(text2, text2, Status.Ok);
+					listItem.AssetFile.Update(foundFile, foundFile, Status.Ok);
 				}
 			}
 			return false;
@@ -674,8 +674,7 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			}
 		}
 		List<string> fileNames = new List<string>();
-		ListItemBase[] array = assetListView.GetAllItems(onlyVisible: false).ToArray();
-		foreach (ListItemBase listItem in array)
+		foreach (ListItemBase listItem in assetListView.GetAllItems(onlyVisible: false).ToArray())
 		{
 			if (!(listItem is AssetListItem { AssetFile: { } assetFile }))
 			{
@@ -683,14 +682,14 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			}
 			// Existing files are searched again only when their folder passes the directory
 			// filter; missing files are always searched.
-			bool flag = false;
+			bool passesFilter = false;
 			if (assetFile.FileStatus != Status.Missing)
 			{
 				FilterItemsEventArgs filterItemsEventArgs = new FilterItemsEventArgs(ParentFile, assetFile.ResolvedFile);
 				SearchClass_IsFilterItem(this, filterItemsEventArgs);
-				flag = !filterItemsEventArgs.IsFilter;
+				passesFilter = !filterItemsEventArgs.IsFilter;
 			}
-			if (flag || assetFile.FileStatus == Status.Missing)
+			if (passesFilter || assetFile.FileStatus == Status.Missing)
 			{
 				string assetFileName = assetFile.AssetFileName;
 				if (!string.IsNullOrWhiteSpace(assetFileName))
@@ -707,22 +706,18 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		if (dbFiles.Count > 0)
 		{
 			// The loop walks a copy because matches are removed from dbFiles inside it.
-			using (List<string>.Enumerator enumerator = dbFiles.ToList().GetEnumerator())
+			foreach (string dbFile in dbFiles.ToList())
 			{
-				while (enumerator.MoveNext())
+				FilterItemsEventArgs filterItemsEventArgs = new FilterItemsEventArgs(ParentFile, dbFile);
+				SearchClass_IsFilterItem(this, filterItemsEventArgs);
+				if (!filterItemsEventArgs.IsFilter)
 				{
-					string dbFile = enumerator.Current;
-					FilterItemsEventArgs filterItemsEventArgs2 = new FilterItemsEventArgs(ParentFile, dbFile);
-					SearchClass_IsFilterItem(this, filterItemsEventArgs2);
-					if (!filterItemsEventArgs2.IsFilter)
-					{
-						dbFiles.Remove(dbFile);
-					}
-					else
-					{
-						// A name found in the database is not searched for on disk.
-						fileNames.RemoveAll((string asset) => AssetPath.GetFileName(asset).EqualsIgnoreCase(AssetPath.GetFileName(dbFile)));
-					}
+					dbFiles.Remove(dbFile);
+				}
+				else
+				{
+					// A name found in the database is not searched for on disk.
+					fileNames.RemoveAll((string asset) => AssetPath.GetFileName(asset).EqualsIgnoreCase(AssetPath.GetFileName(dbFile)));
 				}
 			}
 			foundFiles.AddRange(dbFiles);
@@ -775,42 +770,42 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 		{
 			return;
 		}
-		string[] array = Settings.Relink[_assetType].FilterDirectories.Filters.ToArray();
-		for (int i = 0; i < array.Length; i++)
+		string[] filterPatterns = Settings.Relink[_assetType].FilterDirectories.Filters.ToArray();
+		for (int i = 0; i < filterPatterns.Length; i++)
 		{
 			// <FileName> in a filter is replaced by the lowercased scene file name without
 			// extension, e.g. "<FileName>_tex" for scene "Room.max" becomes "room_tex".
-			if (array[i].Contains("<FileName>", ignoreCase: true))
+			if (filterPatterns[i].Contains("<FileName>", ignoreCase: true))
 			{
 				string fileName = Path.GetFileNameWithoutExtension(e.ParentFile).ToLowerInvariant();
-				array[i] = array[i].ToLowerInvariant().Replace("<FileName>".ToLowerInvariant(), fileName).Trim();
+				filterPatterns[i] = filterPatterns[i].ToLowerInvariant().Replace("<FileName>".ToLowerInvariant(), fileName).Trim();
 			}
 		}
-		string pattern = ConvertFiltersToRegex(array);
+		string pattern = ConvertFiltersToRegex(filterPatterns);
 		Regex filterRegex = new Regex(pattern, RegexOptions.IgnoreCase);
 		// Each folder name on the path is tested on its own, so a filter matches a single folder
 		// name, not the whole path.
-		bool flag = Path.GetDirectoryName(e.Path).TrimEnd(Path.DirectorySeparatorChar).Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries)
+		bool isFolderMatched = Path.GetDirectoryName(e.Path).TrimEnd(Path.DirectorySeparatorChar).Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries)
 			.Any((string path) => filterRegex.IsMatch(path));
 		string ConvertFiltersToRegex(string[] filters)
 		{
-			List<string> list = new List<string>();
+			List<string> patterns = new List<string>();
 			foreach (string filter in filters)
 			{
 				// * becomes .* and everything else is literal, e.g. "back*" becomes "back.*". No
 				// anchors are added, so a filter also matches part of a folder name.
-				string item = Regex.Escape(filter).Replace("\\*", ".*");
-				list.Add(item);
+				string escapedFilter = Regex.Escape(filter).Replace("\\*", ".*");
+				patterns.Add(escapedFilter);
 			}
-			return string.Join("|", list);
+			return string.Join("|", patterns);
 		}
 		switch (Settings.Relink[_assetType].FilterDirectories.FilterType)
 		{
 		case RelinkSettings.FilterType.Exclude:
-			e.IsFilter = !flag;
+			e.IsFilter = !isFolderMatched;
 			break;
 		case RelinkSettings.FilterType.Include:
-			e.IsFilter = flag;
+			e.IsFilter = isFolderMatched;
 			break;
 		}
 	}
@@ -821,9 +816,9 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 	/// </summary>
 	private Dictionary<AssetListItem, string> GetRevealFoundAssets(List<string> filesForCollect)
 	{
-		List<AssetListItem> list = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
+		List<AssetListItem> items = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
 		Dictionary<AssetListItem, string> dictionary = new Dictionary<AssetListItem, string>();
-		foreach (AssetListItem assetItem in list)
+		foreach (AssetListItem assetItem in items)
 		{
 			if (assetItem == null || dictionary.ContainsKey(assetItem))
 			{
@@ -832,30 +827,29 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			if (assetItem.AssetFile.FileStatus != Status.Missing)
 			{
 				// Matches by file name only, so the first found file with the same name wins.
-				string text = filesForCollect.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, assetItem.AssetFile.AssetFileName));
-				if (text != null)
+				string foundFile = filesForCollect.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, assetItem.AssetFile.AssetFileName));
+				if (foundFile != null)
 				{
-					FilterItemsEventArgs e = new FilterItemsEventArgs(ParentFile, text);
+					FilterItemsEventArgs e = new FilterItemsEventArgs(ParentFile, foundFile);
 					SearchClass_IsFilterItem(this, e);
 					if (e.IsFilter)
 					{
-						dictionary[assetItem] = text;
+						dictionary[assetItem] = foundFile;
 						continue;
 					}
 				}
 			}
 			if (assetItem.AssetFile.FileStatus == Status.Missing)
 			{
-				string text2 = filesForCollect.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, assetItem.AssetFile.AssetFileName));
-				if (text2 != null)
+				string foundFile = filesForCollect.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, assetItem.AssetFile.AssetFileName));
+				if (foundFile != null)
 				{
-					dictionary[assetItem] = text2;
+					dictionary[assetItem] = foundFile;
 				}
 			}
 			else
 			{
-				string resolvedFile = assetItem.AssetFile.ResolvedFile;
-				dictionary[assetItem] = resolvedFile;
+				dictionary[assetItem] = assetItem.AssetFile.ResolvedFile;
 			}
 		}
 		return dictionary;
@@ -871,12 +865,11 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			{
 				return;
 			}
-			List<AssetListItem> list = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
-			NameMapping[] operationResult = fileOperation.OperationResult;
-			foreach (NameMapping copied in operationResult)
+			List<AssetListItem> items = assetListView.GetAllItems(onlyVisible: false).Cast<AssetListItem>().ToList();
+			foreach (NameMapping copied in fileOperation.OperationResult)
 			{
 				// One copied file can update several rows that resolved to the same source.
-				List<AssetListItem> matches = list.FindAll((AssetListItem item) => AssetPath.IsPathEquals(copied.OldPath, item.AssetFile.ResolvedFile));
+				List<AssetListItem> matches = items.FindAll((AssetListItem item) => AssetPath.IsPathEquals(copied.OldPath, item.AssetFile.ResolvedFile));
 				if (matches == null || matches.Count == 0)
 				{
 					continue;
@@ -898,24 +891,24 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 
 	private string GetCollectFullPath()
 	{
-		string text = collectPanel.TextBoxCollectPath.Text;
-		string text2 = collectPanel.CollectSubFolder.Text;
+		string collectPath = collectPanel.TextBoxCollectPath.Text;
+		string subFolder = collectPanel.CollectSubFolder.Text;
 		// Relative collect paths are resolved against the scene file.
-		string fullPath = Paths.GetFullPath(text, ParentFile);
+		string fullPath = Paths.GetFullPath(collectPath, ParentFile);
 		// When the subfolder contains <FileName>, the whole subfolder becomes the scene name, plus
 		// a Maps folder for any category but Project; e.g. scene "Room.max" gives "Room\Maps".
-		if (text2.Contains("<FileName>", ignoreCase: true))
+		if (subFolder.Contains("<FileName>", ignoreCase: true))
 		{
 			if (_assetType == AssetCategory.Project)
 			{
-				text2 = Path.GetFileNameWithoutExtension(ParentFile);
+				subFolder = Path.GetFileNameWithoutExtension(ParentFile);
 			}
 			else
 			{
-				text2 = Path.GetFileNameWithoutExtension(ParentFile) + "\\Maps";
+				subFolder = Path.GetFileNameWithoutExtension(ParentFile) + "\\Maps";
 			}
 		}
-		return AssetPath.NormalizeDir(AssetPath.Combine(fullPath, text2));
+		return AssetPath.NormalizeDir(AssetPath.Combine(fullPath, subFolder));
 	}
 
 	private void FindResolvedFile(AssetItem prevItem, string newPath, ref string resolvedFile, ref Status status)
@@ -953,33 +946,33 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 	/// </summary>
 	private void FastResolveAssets(string rootDirectory, ref List<AssetItem> assetFiles)
 	{
-		List<string> list = new List<string>();
+		List<string> namePatterns = new List<string>();
 		foreach (AssetItem assetFile in assetFiles)
 		{
 			if (assetFile.FileStatus == Status.Missing && !string.IsNullOrWhiteSpace(assetFile.AssetFileName))
 			{
-				string text = AssetPath.GetFileName(assetFile.AssetFileName);
+				string fileName = AssetPath.GetFileName(assetFile.AssetFileName);
 				// Names are regex-escaped because they are joined with | into one pattern.
-				list.AddUnique(Regex.Escape(text), ignoreCase: true);
+				namePatterns.AddUnique(Regex.Escape(fileName), ignoreCase: true);
 			}
 		}
-		if (list.Count <= 0)
+		if (namePatterns.Count <= 0)
 		{
 			return;
 		}
 		// A rooted root is taken as a file and its folder is searched; a relative one is searched
 		// as given.
 		string searchDirectory = (AssetPath.IsPathRooted(rootDirectory) ? AssetPath.GetDirectoryName(rootDirectory) : rootDirectory);
-		List<string> list2 = new List<string>();
-		string searchPattern = string.Join("|", list.ToArray());
-		list.Clear();
-		SystemSearch.GetFiles(searchDirectory, list2, 2, searchPattern, true);
+		List<string> foundFiles = new List<string>();
+		string searchPattern = string.Join("|", namePatterns.ToArray());
+		namePatterns.Clear();
+		SystemSearch.GetFiles(searchDirectory, foundFiles, 2, searchPattern, true);
 		string collectFullPath = GetCollectFullPath();
 		if (AssetPath.IsLegalPath(collectFullPath))
 		{
-			SystemSearch.GetFiles(collectFullPath, list2, 1, searchPattern, true);
+			SystemSearch.GetFiles(collectFullPath, foundFiles, 1, searchPattern, true);
 		}
-		if (list2.Count <= 0)
+		if (foundFiles.Count <= 0)
 		{
 			return;
 		}
@@ -988,14 +981,14 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			AssetItem item = assetFiles[i];
 			if (item.FileStatus == Status.Missing && !string.IsNullOrWhiteSpace(item.AssetFileName))
 			{
-				string text2 = list2.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, item.AssetFileName));
-				if (!string.IsNullOrWhiteSpace(text2))
+				string foundFile = foundFiles.FirstOrDefault((string file) => AssetPath.IsFileNameEquals(file, item.AssetFileName));
+				if (!string.IsNullOrWhiteSpace(foundFile))
 				{
-					assetFiles[i] = new AssetItem(item.AssetFileName, text2, 1);
+					assetFiles[i] = new AssetItem(item.AssetFileName, foundFile, 1);
 				}
 			}
 		}
-		list2.Clear();
+		foundFiles.Clear();
 	}
 
 	private ScrollDataGridView SearchDirsGrid => collectPanel.GridViewSearchDirs;

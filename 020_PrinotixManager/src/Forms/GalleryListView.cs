@@ -109,16 +109,16 @@ public sealed class GalleryListView : ShellListView
 			return 1;
 		}
 		int top = ((ListView.ListViewItemCollection)base.Items)[0].Bounds.Top;
-		int num = 1;
+		int count = 1;
 		for (int i = 1; i < base.Items.Count; i++)
 		{
 			if (Math.Abs(((ListView.ListViewItemCollection)base.Items)[i].Bounds.Top - top) >= 5)
 			{
 				break;
 			}
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	private bool IsItemAtRowEdge(int itemIndex, bool checkLeft)
@@ -130,12 +130,12 @@ public sealed class GalleryListView : ShellListView
 		int columnsCount = GetColumnsCount();
 		// Assumes every row holds the same number of columns. With 4 columns, index 7 gives 3,
 		// which is the right edge.
-		int num = itemIndex % columnsCount;
+		int column = itemIndex % columnsCount;
 		if (checkLeft)
 		{
-			return num == 0;
+			return column == 0;
 		}
-		return num == columnsCount - 1;
+		return column == columnsCount - 1;
 	}
 
 	private int GetInsertionTargetIndex(int hoveredIndex, bool insertAfter)
@@ -172,103 +172,103 @@ public sealed class GalleryListView : ShellListView
 		Point point = PointToClient(Control.MousePosition);
 		int columnsCount = GetColumnsCount();
 		// The line is offset 4 pixels outside the hovered item's edge.
-		float num = 4f;
-		int num2 = bounds.Left + bounds.Width / 2;
-		int num3 = bounds.Top + bounds.Height / 2;
-		bool flag = point.X < num2;
-		bool flag2 = point.Y < num3;
-		float num5;
+		float offset = 4f;
+		int centerX = bounds.Left + bounds.Width / 2;
+		int centerY = bounds.Top + bounds.Height / 2;
+		bool isLeftOfCenter = point.X < centerX;
+		bool isAboveCenter = point.Y < centerY;
+		float x;
 		float y;
 		int length;
 		// A grid with several columns gets a vertical line beside the item. A single column gets a
 		// horizontal line above or below it.
 		if (columnsCount > 1)
 		{
-			bool flag3 = flag;
+			bool before = isLeftOfCenter;
 			if (insertionMode == InsertionMode.BeforeOnly)
 			{
-				flag3 = true;
+				before = true;
 			}
 			else if (insertionMode == InsertionMode.AfterOnly)
 			{
-				flag3 = false;
+				before = false;
 			}
-			float num4;
-			if (flag3)
+			float lineX;
+			if (before)
 			{
 				Insertion.AppearsAfterItem = false;
-				num4 = (float)bounds.Left - num;
+				lineX = bounds.Left - offset;
 			}
 			else
 			{
 				Insertion.AppearsAfterItem = true;
-				num4 = (float)bounds.Right + num;
+				lineX = bounds.Right + offset;
 			}
 			// If the offset would leave the client area, the line falls back to the item's own
 			// edge.
-			if (num4 < 0f)
+			if (lineX < 0f)
 			{
-				num4 = bounds.Left;
+				lineX = bounds.Left;
 			}
-			else if (num4 > (float)base.ClientRectangle.Right)
+			else if (lineX > base.ClientRectangle.Right)
 			{
-				num4 = bounds.Right;
+				lineX = bounds.Right;
 			}
-			num5 = num4;
+			x = lineX;
 			y = bounds.Top;
 			length = bounds.Height;
-			DrawInsertionLine(num5, y, length, isVertical: true);
+			DrawInsertionLine(x, y, length, isVertical: true);
 			return;
 		}
-		bool flag4 = flag2;
+		bool above = isAboveCenter;
 		if (insertionMode == InsertionMode.BeforeOnly)
 		{
-			flag4 = true;
+			above = true;
 		}
 		else if (insertionMode == InsertionMode.AfterOnly)
 		{
-			flag4 = false;
+			above = false;
 		}
-		float num6;
-		if (flag4)
+		float lineY;
+		if (above)
 		{
 			Insertion.AppearsAfterItem = false;
-			num6 = (float)bounds.Top - num;
+			lineY = bounds.Top - offset;
 		}
 		else
 		{
 			Insertion.AppearsAfterItem = true;
-			num6 = (float)bounds.Bottom + num;
+			lineY = bounds.Bottom + offset;
 		}
-		if (num6 < 0f)
+		if (lineY < 0f)
 		{
-			num6 = bounds.Top;
+			lineY = bounds.Top;
 		}
-		else if (num6 > (float)base.ClientRectangle.Bottom)
+		else if (lineY > base.ClientRectangle.Bottom)
 		{
 			// A line below the visible area is not drawn at all.
 			return;
 		}
-		num5 = bounds.Left;
-		y = num6;
+		x = bounds.Left;
+		y = lineY;
 		length = bounds.Width;
-		DrawInsertionLine(num5, y, length, isVertical: false);
+		DrawInsertionLine(x, y, length, isVertical: false);
 	}
 
 	private void DrawInsertionLine(float x, float y, int length, bool isVertical)
 	{
 		// A vertical line is shortened by 20 pixels at each end so it does not span the whole
 		// item.
-		int num = 20;
+		int inset = 20;
 		using Graphics graphics = CreateGraphics();
 		using Pen pen = new Pen(Insertion.Color);
 		if (isVertical)
 		{
-			graphics.DrawLine(pen, x, (float)y + (float)num, x, (float)y + (float)length - (float)num);
+			graphics.DrawLine(pen, x, y + inset, x, y + length - inset);
 		}
 		else
 		{
-			graphics.DrawLine(pen, x, y, x + (float)length, y);
+			graphics.DrawLine(pen, x, y, x + length, y);
 		}
 	}
 
@@ -281,29 +281,29 @@ public sealed class GalleryListView : ShellListView
 		}
 		if (base.DragDropHandler == null && e.Data.GetDataPresent(DataFormats.FileDrop) && e.Data is DataObject dataObject)
 		{
-			List<string> list = new List<string>(new StringCollectionEnumerable(dataObject.GetFileDropList()));
+			List<string> droppedPaths = new List<string>(new StringCollectionEnumerable(dataObject.GetFileDropList()));
 			// The drop is refused if any dropped path already matches an item name, compared
 			// without regard to case.
-			if (this.GetAllItems().Any((ListItemBase item) => list.Contains(item.Name, true)))
+			if (this.GetAllItems().Any((ListItemBase item) => droppedPaths.Contains(item.Name, true)))
 			{
 				e.Effect = DragDropEffects.None;
 				return;
 			}
-			if (list.Count > 0)
+			if (droppedPaths.Count > 0)
 			{
-				List<ListViewItem> list2 = new List<ListViewItem>();
-				foreach (string item in list)
+				List<ListViewItem> items = new List<ListViewItem>();
+				foreach (string path in droppedPaths)
 				{
-					ListItemBase listItemBase = this.CreateListItem(item);
+					ListItemBase listItemBase = this.CreateListItem(path);
 					// Paths that yield no shell object are skipped.
 					if (listItemBase.Shell != null)
 					{
-						list2.Add(listItemBase);
+						items.Add(listItemBase);
 					}
 				}
 				if (this.FindForm() is MainFormBase mainFormBase)
 				{
-					Prinotix.Forms.ShellControls.DragData dragData = new Prinotix.Forms.ShellControls.DragData((Prinotix.Forms.ShellControls.ShellTreeNode)null, list2, true);
+					Prinotix.Forms.ShellControls.DragData dragData = new Prinotix.Forms.ShellControls.DragData((Prinotix.Forms.ShellControls.ShellTreeNode)null, items, true);
 					// The DragData is stored in the drag data so that later drag stages can read
 					// the wrapped items.
 					e.Data.SetData(dragData);
