@@ -49,7 +49,7 @@ public sealed partial class MainForm : MainFormBase
 	/// </summary>
 	internal static bool IsItemUpdated(ListItemBase item, HashSet<long> updatedIds, HashSet<string> updatedPaths = null)
 	{
-		if ((object)item != null && updatedPaths?.Contains(item.Name) == true)
+		if (item != null && updatedPaths?.Contains(item.Name) == true)
 		{
 			return true;
 		}
@@ -128,23 +128,23 @@ public sealed partial class MainForm : MainFormBase
 	{
 		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
-			List<MatItemData> list = GetMaterialItems(context.recentNode);
+			List<MatItemData> recentItems = GetMaterialItems(context.recentNode);
 			MaterialCategoriesDragDropHandler materialCategoriesDragDropHandler = new MaterialCategoriesDragDropHandler(CurrentCategoryInfo.CatTreeView, (FolderBase)context.recentNode);
 			Dictionary<IMaterialLibrary, List<ListViewItem>> dictionary = new Dictionary<IMaterialLibrary, List<ListViewItem>>();
-			foreach (ListItemBase item2 in context.selItems)
+			foreach (ListItemBase selItem in context.selItems)
 			{
-				MaterialListItem materialListItem = (MaterialListItem)item2;
+				MaterialListItem materialListItem = (MaterialListItem)selItem;
 				long? materialDataId = base.PluginContext.DataBase?.GetMaterialDataItemID(materialListItem);
 				// MatItemData is a struct, so when nothing matches, FirstOrDefault returns a
 				// zeroed value. A MatDbIndex of 0 therefore means the item is not yet in the
 				// recent list.
-				MatItemData matItemData = list.FirstOrDefault((MatItemData itm) => itm.MaterialDataId == materialDataId.GetValueOrDefault() && materialDataId.HasValue);
+				MatItemData matItemData = recentItems.FirstOrDefault((MatItemData itm) => itm.MaterialDataId == materialDataId.GetValueOrDefault() && materialDataId.HasValue);
 				// An item that is already present is removed from the working list rather than
 				// dropped again. This keeps the renumbering below from treating it as an existing
 				// neighbour.
 				if (matItemData.MatDbIndex != 0L)
 				{
-					list.Remove(matItemData);
+					recentItems.Remove(matItemData);
 					continue;
 				}
 				IMaterialLibrary parentNode = materialListItem.ParentNode;
@@ -159,10 +159,10 @@ public sealed partial class MainForm : MainFormBase
 					dictionary[parentNode].Add(materialListItem);
 				}
 			}
-			foreach (KeyValuePair<IMaterialLibrary, List<ListViewItem>> item in dictionary)
+			foreach (KeyValuePair<IMaterialLibrary, List<ListViewItem>> libraryItems in dictionary)
 			{
-				ShellTreeNode source = (ShellTreeNode)(object)item.Key;
-				List<ListViewItem> items = item.Value;
+				ShellTreeNode source = (ShellTreeNode)libraryItems.Key;
+				List<ListViewItem> items = libraryItems.Value;
 				DragData data = new DragData(source, items, left: true);
 				DataObject dataObject = new DataObject();
 				dataObject.SetData(data);
@@ -171,33 +171,33 @@ public sealed partial class MainForm : MainFormBase
 					materialCategoriesDragDropHandler.HandleDrop(dataObject);
 				}
 			}
-			// num starts at the list count and is lowered to the smallest ListIndex found among
-			// the existing entries. With indexes {4,7}, for example, num becomes 4.
-			int num = list.Count;
-			foreach (MatItemData item3 in list)
+			// listIndex starts at the list count and is lowered to the smallest ListIndex found among
+			// the existing entries. With indexes {4,7}, for example, listIndex becomes 4.
+			int listIndex = recentItems.Count;
+			foreach (MatItemData recentItem in recentItems)
 			{
-				if (item3.ListIndex < num)
+				if (recentItem.ListIndex < listIndex)
 				{
-					num = (int)item3.ListIndex;
+					listIndex = (int)recentItem.ListIndex;
 				}
 			}
-			// When the smallest index is 0, num starts at -1 instead, so the first decrement
+			// When the smallest index is 0, listIndex starts at -1 instead, so the first decrement
 			// yields -2.
-			if (num == 0)
+			if (listIndex == 0)
 			{
-				num = -1;
+				listIndex = -1;
 			}
-			List<MatItemData> dt = GetMaterialItems(context.recentNode);
+			List<MatItemData> currentItems = GetMaterialItems(context.recentNode);
 			StringBuilder stringBuilder = new StringBuilder();
 			// Rows missing from the pre-drop list are the newly added ones. Each gets a ListIndex
 			// one lower than the previous, so the newest items sort ahead of the older entries.
-			// With num=4 and two new rows, they receive 3 and 2.
-			foreach (MatItemData item4 in dt)
+			// With listIndex=4 and two new rows, they receive 3 and 2.
+			foreach (MatItemData currentItem in currentItems)
 			{
-				if (!list.Any((MatItemData itm) => itm.MatDbIndex == item4.MatDbIndex))
+				if (!recentItems.Any((MatItemData itm) => itm.MatDbIndex == currentItem.MatDbIndex))
 				{
-					num--;
-					stringBuilder.AppendLine($"UPDATE {Tables.material} SET {Column.ListIndex} = {num} WHERE ({Column.ID}={item4.MatID} );");
+					listIndex--;
+					stringBuilder.AppendLine($"UPDATE {Tables.material} SET {Column.ListIndex} = {listIndex} WHERE ({Column.ID}={currentItem.MatID} );");
 				}
 			}
 			// All the updates go to the database as one batch. An empty builder sends an empty
@@ -206,9 +206,9 @@ public sealed partial class MainForm : MainFormBase
 		}
 		else
 		{
-			List<string> list2 = (from item in context.selItems.ToList()
+			List<string> names = (from item in context.selItems.ToList()
 				select item.Name).ToList();
-			base.PluginContext.DataBase.AddShortCuts((FolderBase)context.recentNode, list2);
+			base.PluginContext.DataBase.AddShortCuts((FolderBase)context.recentNode, names);
 		}
 	}
 
@@ -220,45 +220,44 @@ public sealed partial class MainForm : MainFormBase
 	{
 		if (CurrentCategoryInfo.CatTreeView.Type == AssetCategory.Materials)
 		{
-			List<MatItemData> list = GetMaterialItems(context.recentNode);
-			if (list.Count <= 25)
+			List<MatItemData> recentItems = GetMaterialItems(context.recentNode);
+			if (recentItems.Count <= 25)
 			{
 				return false;
 			}
 			IEnumerable<MaterialListItem> selItems = context.selItems.Cast<MaterialListItem>();
-			List<long> list2 = new List<long>();
+			List<long> materialDataIds = new List<long>();
 			// Entries from position 25 onward are candidates for deletion. Root-level entries
 			// (ParentDbIndex <= 0) and items from the current selection are kept.
-			for (int i = 25; i < list.Count; i++)
+			for (int i = 25; i < recentItems.Count; i++)
 			{
-				MatItemData itemData = list[i];
+				MatItemData itemData = recentItems[i];
 				if (itemData.ParentDbIndex <= 0 || selItems.Any((MaterialListItem item) => item.DbIndex == itemData.MatDbIndex))
 				{
 					continue;
 				}
 				// When no material data id is found, GetValueOrDefault adds 0 to the IN list.
-				long num = base.PluginContext.DataBase.GetMaterialDataItemID(itemData.MatDbIndex).GetValueOrDefault();
-				list2.Add(num);
+				materialDataIds.Add(base.PluginContext.DataBase.GetMaterialDataItemID(itemData.MatDbIndex).GetValueOrDefault());
 			}
-			string text = string.Join(",", list2);
-			if (list2.Count > 0)
+			string idList = string.Join(",", materialDataIds);
+			if (materialDataIds.Count > 0)
 			{
-				string newVal = $"DELETE FROM {Tables.material} WHERE {Column.ParentId}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({text})";
+				string newVal = $"DELETE FROM {Tables.material} WHERE {Column.ParentId}={((FolderBase)context.recentNode).DbIndex} " + $" AND {Column.MaterialDataId} IN({idList})";
 				base.PluginContext.DataBase.UpdateTable(newVal);
 			}
 		}
 		else
 		{
-			List<string> list3 = base.PluginContext.DataBase.GetDbService().GetItemsByCategories(new long[1] { ((FolderBase)context.recentNode).DbIndex }, Column.Index).ToList();
-			if (list3.Count <= 25)
+			List<string> recentFiles = base.PluginContext.DataBase.GetDbService().GetItemsByCategories(new long[1] { ((FolderBase)context.recentNode).DbIndex }, Column.Index).ToList();
+			if (recentFiles.Count <= 25)
 			{
 				return false;
 			}
 			// The list is reversed so that the first 25 entries are kept and the rest are removed.
 			// This relies on GetItemsByCategories returning rows in the order the reversal
 			// assumes.
-			list3.Reverse();
-			List<string> range = list3.GetRange(25, list3.Count - 25);
+			recentFiles.Reverse();
+			List<string> range = recentFiles.GetRange(25, recentFiles.Count - 25);
 			base.PluginContext.DataBase.GetDbService().RemoveShortCuts(range, ((FolderBase)context.recentNode).DbIndex, false);
 		}
 		return true;
@@ -319,28 +318,27 @@ public sealed partial class MainForm : MainFormBase
 		// RelatedAssetsAbs, Index and ListIndex hold parallel comma-separated lists; element i of
 		// each describes the same related asset, so all three must have the same count or the
 		// indexing below throws.
-		List<string> list = rowData.Field<string>(Column.RelatedAssetsAbs).Split(',').ToList();
-		string value = rowData.Field<string>(Column.Index);
-		sortIdData = value.Split(',').ToList();
-		string value2 = rowData.Field<string>(Column.ListIndex);
-		List<string> list2 = value2.Split(',').ToList();
+		List<string> relatedAssets = rowData.Field<string>(Column.RelatedAssetsAbs).Split(',').ToList();
+		sortIdData = rowData.Field<string>(Column.Index).Split(',').ToList();
+		string listIndexText = rowData.Field<string>(Column.ListIndex);
+		List<string> listIndexes = listIndexText.Split(',').ToList();
 		// Sorting descending and then reversing gives ascending order by numeric ListIndex. For
 		// example, "3,1,2" becomes "1,2,3", which differs from the stored order, so a re-sort is
 		// needed. Any entry that is not an integer makes int.Parse throw.
-		List<string> list3 = (from x in list2.OrderByDescending((string color) => int.Parse(color))
+		List<string> sortedIndexes = (from x in listIndexes.OrderByDescending((string color) => int.Parse(color))
 			select x).ToList();
-		list3.Reverse();
+		sortedIndexes.Reverse();
 		// The DataTable re-sort runs only when the stored order is not already ascending.
-		if (!list2.SequenceEqual(list3))
+		if (!listIndexes.SequenceEqual(sortedIndexes))
 		{
-			List<string> list4 = value2.Split(',').ToList();
+			List<string> listIndexValues = listIndexText.Split(',').ToList();
 			DataTable dataTable = new DataTable();
 			dataTable.Columns.Add("ListIndex");
 			dataTable.Columns.Add("ID");
 			dataTable.Columns.Add("FileDataId");
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < relatedAssets.Count; i++)
 			{
-				object[] values = new object[3] { list4[i], sortIdData[i], list[i] };
+				object[] values = new object[3] { listIndexValues[i], sortIdData[i], relatedAssets[i] };
 				dataTable.Rows.Add(values);
 			}
 			DataView defaultView = dataTable.DefaultView;
@@ -351,12 +349,12 @@ public sealed partial class MainForm : MainFormBase
 			dataTable = defaultView.ToTable();
 			// The rows are read back by the column names RelatedAssetsAbs and Index. These must
 			// match the names added above ("FileDataId", "ID") for the fields to resolve.
-			list = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.RelatedAssetsAbs)).ToList();
+			relatedAssets = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.RelatedAssetsAbs)).ToList();
 			sortIdData = dataTable.Rows.OfType<DataRow>().Select((DataRow dr) => dr.Field<string>(Column.Index)).ToList();
 			dataTable.Dispose();
 			defaultView.Dispose();
 		}
-		return list;
+		return relatedAssets;
 	}
 
 	private struct MatItemData : IEquatable<MatItemData>
@@ -531,8 +529,8 @@ public sealed partial class MainForm : MainFormBase
 			// is added.
 			if (IsAllowAddLibrary(section, out string _))
 			{
-				string text = "Chaos Cosmos";
-				FolderBase parentNode = ((NewCatalog)CommandManager.GetCommand(_treeview.Plugin, CommandNames.NewCatalog)).AddNode(_treeview, null, text, false);
+				string catalogName = "Chaos Cosmos";
+				FolderBase parentNode = ((NewCatalog)CommandManager.GetCommand(_treeview.Plugin, CommandNames.NewCatalog)).AddNode(_treeview, null, catalogName, false);
 				ProcessAssetLibrary(section, parentNode);
 			}
 		}

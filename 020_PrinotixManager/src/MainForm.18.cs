@@ -50,8 +50,7 @@ namespace Prinotix.Manager
 
 			internal string GetParsingName(ListItemBase itm)
 			{
-				var shell = itm.Shell;
-				return ((shell != null) ? shell.ParsingName : null);
+				return itm.Shell?.ParsingName;
 			}
 
 			internal bool IsNotArchive(ListItemBase item)
@@ -66,8 +65,7 @@ namespace Prinotix.Manager
 
 			internal bool IsArchiveItem(ListItemBase item)
 			{
-				var shell = item.Shell;
-				return ArchiveHelper.IsArchive((shell != null) ? shell.ParsingName : null);
+				return ArchiveHelper.IsArchive(item.Shell?.ParsingName);
 			}
 
 			internal string GetItemParsingName(ListItemBase item)
@@ -138,8 +136,7 @@ namespace Prinotix.Manager
 				}
 				// If even one material item is present, the whole batch takes the per-item path,
 				// including any file items in it.
-				bool flag = items.Any(itm => itm is MaterialListItem);
-				if (flag)
+				if (items.Any(itm => itm is MaterialListItem))
 				{
 					foreach (ListItemBase item in items)
 					{
@@ -154,13 +151,13 @@ namespace Prinotix.Manager
 				// Items without a material go through one batched catalogue query instead of one
 				// lookup per item. If the database is absent, the list is null and every item
 				// falls through to SetItemData with null.
-				List<ItemData> list = this.owner.PluginContext.DataBase?.GetFilesItemData(items as List<ListItemBase> ?? items.ToList<ListItemBase>(), true);
+				List<ItemData> itemsData = this.owner.PluginContext.DataBase?.GetFilesItemData(items as List<ListItemBase> ?? items.ToList<ListItemBase>(), true);
 				// Names are matched case-insensitively. If the query returns the same name twice,
 				// the later entry replaces the earlier one.
 				Dictionary<string, ItemData> dictionary = new Dictionary<string, ItemData>(items.Count, StringComparer.OrdinalIgnoreCase);
-				if (list != null)
+				if (itemsData != null)
 				{
-					foreach (ItemData itemData in list)
+					foreach (ItemData itemData in itemsData)
 					{
 						if (!string.IsNullOrEmpty(itemData.Name))
 						{
@@ -170,23 +167,23 @@ namespace Prinotix.Manager
 				}
 				foreach (ListItemBase listItemBase in items)
 				{
-					ItemData itemData2;
-					dictionary.TryGetValue(listItemBase.Name, out itemData2);
+					ItemData itemData;
+					dictionary.TryGetValue(listItemBase.Name, out itemData);
 					// Only items whose data is not yet initialised are overwritten, so data that
 					// is already loaded is kept. An item missing from the result receives null
 					// here.
 					if (!listItemBase.ItemData.IsInit)
 					{
-						listItemBase.SetItemData(itemData2, false);
+						listItemBase.SetItemData(itemData, false);
 					}
 				}
 				// Controls are built in a second pass, after all data is set, so each control is
 				// created from the final ItemData rather than a partial one.
-				foreach (ListItemBase listItemBase2 in items)
+				foreach (ListItemBase listItemBase in items)
 				{
-					if (listItemBase2.ItemControls.Count == 0)
+					if (listItemBase.ItemControls.Count == 0)
 					{
-						this.owner.InitItemControls(listItemBase2, listItemBase2.ItemData);
+						this.owner.InitItemControls(listItemBase, listItemBase.ItemData);
 					}
 				}
 			}
@@ -204,54 +201,26 @@ namespace Prinotix.Manager
 		{
 			internal void RemoveDeletedDirectories()
 			{
-				using (IEnumerator<AssetCategory> enumerator = this.owner.CategoryInfoDictionary.Keys.GetEnumerator())
+				foreach (AssetCategory key in this.owner.CategoryInfoDictionary.Keys)
 				{
-					while (enumerator.MoveNext())
+					CategoryInfo categoryInfo = this.owner.CategoryInfoDictionary[key];
+					// Drawing is suspended on both trees for the whole batch of removals and
+					// resumed afterwards. Each Suspend must be paired with a Resume, or the
+					// tree stays frozen.
+					if (categoryInfo != null && categoryInfo.IsInitialized && categoryInfo.TreeView != null)
 					{
-						AssetCategory key = enumerator.Current;
-						CategoryInfo categoryInfo = this.owner.CategoryInfoDictionary[key];
-						// Drawing is suspended on both trees for the whole batch of removals and
-						// resumed afterwards. Each Suspend must be paired with a Resume, or the
-						// tree stays frozen.
-						if (categoryInfo != null && categoryInfo.IsInitialized && categoryInfo.TreeView != null)
+						categoryInfo.TreeView?.SuspendDrawing();
+						categoryInfo.CatTreeView?.SuspendDrawing();
+						foreach (long directoryId in this.deletedDirectories)
 						{
-							TreeviewAsset treeView = categoryInfo.TreeView;
-							if (treeView != null)
-							{
-								treeView.SuspendDrawing();
-							}
-							TreeviewAsset catTreeView = categoryInfo.CatTreeView;
-							if (catTreeView != null)
-							{
-								catTreeView.SuspendDrawing();
-							}
-							foreach (long num in this.deletedDirectories)
-							{
-								// Each deleted id is looked up separately in the folder tree and
-								// in the category tree, because a node may exist in either, both
-								// or neither.
-								ShellTreeNode shellTreeNode = categoryInfo.TreeView?.FindNode(num);
-								if (shellTreeNode != null)
-								{
-									shellTreeNode.Remove();
-								}
-								ShellTreeNode shellTreeNode2 = categoryInfo.CatTreeView?.FindNode(num);
-								if (shellTreeNode2 != null)
-								{
-									shellTreeNode2.Remove();
-								}
-							}
-							TreeviewAsset treeView2 = categoryInfo.TreeView;
-							if (treeView2 != null)
-							{
-								treeView2.ResumeDrawing(true);
-							}
-							TreeviewAsset catTreeView2 = categoryInfo.CatTreeView;
-							if (catTreeView2 != null)
-							{
-								catTreeView2.ResumeDrawing(true);
-							}
+							// Each deleted id is looked up separately in the folder tree and
+							// in the category tree, because a node may exist in either, both
+							// or neither.
+							categoryInfo.TreeView?.FindNode(directoryId)?.Remove();
+							categoryInfo.CatTreeView?.FindNode(directoryId)?.Remove();
 						}
+						categoryInfo.TreeView?.ResumeDrawing(true);
+						categoryInfo.CatTreeView?.ResumeDrawing(true);
 					}
 				}
 			}
@@ -260,11 +229,11 @@ namespace Prinotix.Manager
 			{
 				// Files are matched by index id or by path. Either set alone is enough to select
 				// an item.
-				List<ListItemBase> list = this.FindAffectedItems(this.deletedIndexes, this.deletedFiles);
-				if (list.Count > 0)
+				List<ListItemBase> deletedItems = this.FindAffectedItems(this.deletedIndexes, this.deletedFiles);
+				if (deletedItems.Count > 0)
 				{
 					this.owner.CurrentList.SuspendDrawing();
-					foreach (ListItemBase listItemBase in list)
+					foreach (ListItemBase listItemBase in deletedItems)
 					{
 						((ListViewItem)listItemBase).Remove();
 					}
@@ -275,11 +244,11 @@ namespace Prinotix.Manager
 			internal void RemoveDeletedMaterials()
 			{
 				// Materials are matched by id only. No path set is passed.
-				List<ListItemBase> list = this.FindAffectedItems(this.deletedMaterials, null);
-				if (list.Count > 0)
+				List<ListItemBase> deletedItems = this.FindAffectedItems(this.deletedMaterials, null);
+				if (deletedItems.Count > 0)
 				{
 					this.owner.CurrentList.SuspendDrawing();
-					foreach (ListItemBase listItemBase in list)
+					foreach (ListItemBase listItemBase in deletedItems)
 					{
 						((ListViewItem)listItemBase).Remove();
 					}
@@ -293,12 +262,12 @@ namespace Prinotix.Manager
 				// visible item actually changed.
 				if (this.HasAffectedItems(this.updatedIndexes, null))
 				{
-					List<ItemData> list = this.owner.PluginContext.DataBase.GetFilesItemData(this.updatedIndexes, false);
-					if (list != null && list.Any<ItemData>())
+					List<ItemData> itemsData = this.owner.PluginContext.DataBase.GetFilesItemData(this.updatedIndexes, false);
+					if (itemsData != null && itemsData.Any<ItemData>())
 					{
 						// Unlike FillItemsData, duplicate names here keep the first entry of each
 						// group.
-						Dictionary<string, ItemData> dictionary = list?.GroupBy((ItemData dt) => dt.Name, StringComparer.OrdinalIgnoreCase).ToDictionary((IGrouping<string, ItemData> g) => g.Key, (IGrouping<string, ItemData> g) => g.First<ItemData>(), StringComparer.OrdinalIgnoreCase);
+						Dictionary<string, ItemData> dictionary = itemsData?.GroupBy((ItemData dt) => dt.Name, StringComparer.OrdinalIgnoreCase).ToDictionary((IGrouping<string, ItemData> g) => g.Key, (IGrouping<string, ItemData> g) => g.First<ItemData>(), StringComparer.OrdinalIgnoreCase);
 						this.shellListF.BeginUpdateRefresh();
 						foreach (ListItemBase listItemBase in this.FindAffectedItems(this.updatedIndexes, this.updatedFiles))
 						{
@@ -422,7 +391,7 @@ namespace Prinotix.Manager
 				var dbListener = this.owner.PluginContext.DataBase?.DbListener;
 				// Events from any object other than the current database listener are ignored, and
 				// in that case e.Applied is left unchanged.
-				if (this.sender != (object)dbListener)
+				if (this.sender != dbListener)
 				{
 					return;
 				}
@@ -433,10 +402,10 @@ namespace Prinotix.Manager
 					TreeviewAsset treeviewAsset = ((categoryInfo != null) ? categoryInfo.CatTreeView : null);
 					if (treeviewAsset != null && !treeviewAsset.IsDisposed)
 					{
-						bool flag = categoryInfo.FilterPanelCategory?.TextBoxFilter?.IsFiltered ?? false;
+						bool isTextFiltered = categoryInfo.FilterPanelCategory?.TextBoxFilter?.IsFiltered ?? false;
 						// A tree with an active text filter or tree filter is not refreshed. The
 						// result is reported as not applied, so the change can be applied later.
-						if (flag || treeviewAsset.IsFiltered)
+						if (isTextFiltered || treeviewAsset.IsFiltered)
 						{
 							applied = false;
 						}
@@ -598,19 +567,19 @@ namespace Prinotix.Manager
 					// are attached again before ResetItemsData runs.
 					this.owner.ExplorerFilesList.ItemsChanged -= this.owner.ListView_ItemsChanged;
 					this.owner.ExplorerFilesList.InitItemControls -= this.owner.ListView_InitItemControls;
-					List<ListItemBase> list = new List<ListItemBase>();
+					List<ListItemBase> categoryItems = new List<ListItemBase>();
 					for (int i = 0; i < this.owner.ExplorerFilesList.Items.Count; i++)
 					{
 						ListItemBase listItemBase = (ListItemBase)this.owner.ExplorerFilesList.Items[i];
 						// Categories are compared by exact name with the old node's name.
 						if (listItemBase.ItemData.HasCategories == ItemFlag.Enabled && listItemBase.ItemData.Categories.Any((CategoriesData fav) => fav.Name == this.e.OldNode.Name))
 						{
-							list.Add(listItemBase);
+							categoryItems.Add(listItemBase);
 						}
 					}
 					this.owner.ExplorerFilesList.ItemsChanged += this.owner.ListView_ItemsChanged;
 					this.owner.ExplorerFilesList.InitItemControls += this.owner.ListView_InitItemControls;
-					this.owner.ExplorerFilesList.ResetItemsData(list);
+					this.owner.ExplorerFilesList.ResetItemsData(categoryItems);
 					this.owner.ListView_SelectionComplete(this.owner.ExplorerFilesList, this.e);
 				}
 			}

@@ -148,18 +148,18 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				CheckOnClick = false,
 				Name = "Proxy"
 			};
-			foreach (string text in keys)
+			foreach (string extension in keys)
 			{
-				ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(text.ToLowerInvariant())
+				ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(extension.ToLowerInvariant())
 				{
-					Checked = (extensions.ContainsKey(text) && extensions[text]),
+					Checked = (extensions.ContainsKey(extension) && extensions[extension]),
 					CheckOnClick = false,
-					ShortcutKeyDisplayString = ItemDescription.GetFileDescription(text),
-					Name = text
+					ShortcutKeyDisplayString = ItemDescription.GetFileDescription(extension),
+					Name = extension
 				};
 				// Extensions listed in PluginManager.ProxyExtensions go under the Proxy submenu.
 				// All other extensions go straight into the models drop-down.
-				if (ListExtensions.Contains(PluginManager.ProxyExtensions, text, true))
+				if (ListExtensions.Contains(PluginManager.ProxyExtensions, extension, true))
 				{
 					this.proxyMenuItem.DropDownItems.Add(toolStripMenuItem);
 				}
@@ -344,13 +344,11 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 						string name = row.Field<string>(Column.Name);
 						// Value throws if the ColorLabel column is null. The stored long is cut to
 						// int, the ARGB form written by UpdateColors.
-						long? num = row.FieldConvert<long>(Column.Color);
-						Color color = Color.FromArgb((int)num.Value);
+						Color color = Color.FromArgb((int)row.FieldConvert<long>(Column.Color).Value);
 						// Blank names and the reserved "Default" name are dropped, and so are
 						// names already taken, compared without case. The first row with a given
 						// name wins.
-						bool flag = !string.IsNullOrWhiteSpace(name) && name != "Default" && !color.IsEmpty && !Enumerable.Any<ColorGridControl.ColorData>(colorsDatas, (ColorGridControl.ColorData col) => col.Name.EqualsIgnoreCase(name));
-						if (flag)
+						if (!string.IsNullOrWhiteSpace(name) && name != "Default" && !color.IsEmpty && !colorsDatas.Any((ColorGridControl.ColorData col) => col.Name.EqualsIgnoreCase(name)))
 						{
 							colorsDatas.Add(new ColorGridControl.ColorData(name, color));
 						}
@@ -363,11 +361,10 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					colorsDatas.Add(new ColorGridControl.ColorData("Default", Color.Empty));
 				}
 			}
-			bool flag2 = colorsDatas == null || colorsDatas.Count == 0;
 			List<ColorGridControl.ColorData> result;
-			if (flag2)
+			if (colorsDatas == null || colorsDatas.Count == 0)
 			{
-				result = Enumerable.ToList<ColorGridControl.ColorData>(Enumerable.Append<ColorGridControl.ColorData>(Enumerable.Select<ValueTuple<string, Color>, ColorGridControl.ColorData>(ColorLabelDefaults.Labels, (ValueTuple<string, Color> l) => new ColorGridControl.ColorData(l.Item1, l.Item2)), new ColorGridControl.ColorData("Default", Color.Empty)));
+				result = ColorLabelDefaults.Labels.Select(((string, Color) l) => new ColorGridControl.ColorData(l.Item1, l.Item2)).Append(new ColorGridControl.ColorData("Default", Color.Empty)).ToList();
 			}
 			else
 			{
@@ -385,8 +382,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 		{
 			StringBuilder cmd = new StringBuilder(string.Format("DELETE FROM {0} WHERE {1}={2};", Tables.customColors, Column.Type, 1));
 			List<DbParameter> parameters = new List<DbParameter>();
-			bool flag = colors != null && colors.Count > 0;
-			if (flag)
+			if (colors != null && colors.Count > 0)
 			{
 				cmd.Append(string.Format("INSERT INTO {0} ({1}, {2}, {3}) VALUES ", new object[]
 				{
@@ -402,8 +398,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				// integers, and Color.Empty is written as 0.
 				foreach (ColorGridControl.ColorData col in colors)
 				{
-					bool flag2 = !firstTime;
-					if (flag2)
+					if (!firstTime)
 					{
 						cmd.Append(',');
 					}
@@ -447,19 +442,18 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			bool needRefresh = false;
 			// ToArray takes a snapshot, so changes to the selection while the loop runs do not
 			// affect it.
-			foreach (ListItemBase item3 in this.MainForm.ExplorerFilesList.SelectedShellItems.ToArray())
+			foreach (ListItemBase listItem in this.MainForm.ExplorerFilesList.SelectedShellItems.ToArray())
 			{
-				bool flag = item3.ItemData.ColorLabel == color;
-				if (!flag)
+				if (listItem.ItemData.ColorLabel != color)
 				{
-					item3.ItemData.ColorLabel = color;
-					IDataBaseItem item = item3 as IDataBaseItem;
-					if (item != null)
+					listItem.ItemData.ColorLabel = color;
+					IDataBaseItem dataBaseItem = listItem as IDataBaseItem;
+					if (dataBaseItem != null)
 					{
-						long? dataIndex = item.DbIndex;
+						long? dataIndex = dataBaseItem.DbIndex;
 						Tables table;
 						MaterialListItem materialItem;
-						if ((materialItem = (item as MaterialListItem)) != null)
+						if ((materialItem = (dataBaseItem as MaterialListItem)) != null)
 						{
 							table = Tables.materialdata;
 							// Materials are found through their CustAttrib id, not DbIndex. A
@@ -467,8 +461,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 							// then looked up again. If the second lookup also gives null, nothing
 							// is stored.
 							dataIndex = this._properties.DataBase.GetDbService().GetMaterialDataItemID((long)materialItem.MaterialInfo.CustAttrib);
-							bool flag2 = dataIndex == null;
-							if (flag2)
+							if (dataIndex == null)
 							{
 								FolderBase folder = (this.MainForm.ExplorerFilesList.CurrentNode as FolderBase);
 								this._properties.DataBase.AddMaterials(new MaterialListItem[]
@@ -484,14 +477,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 							// A file not yet in the database (index zero or below) is added first.
 							// With a null DbIndex the comparison is false, so no row is added,
 							// dataIndex stays null and the store below is skipped.
-							bool flag3 = item.DbIndex <= 0L;
-							if (flag3)
+							if (dataBaseItem.DbIndex <= 0L)
 							{
-								dataIndex = this._properties.DataBase.AddFile(item3.Name, null, 0);
+								dataIndex = this._properties.DataBase.AddFile(listItem.Name, null, 0);
 							}
 						}
-						bool flag4 = dataIndex != null;
-						if (flag4)
+						if (dataIndex != null)
 						{
 							this._properties.DataBase.AddItemData<int>(dataIndex, table, Column.ColorLabel, color);
 						}
@@ -499,8 +490,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					needRefresh = true;
 				}
 			}
-			bool flag5 = needRefresh;
-			if (flag5)
+			if (needRefresh)
 			{
 				// The status panel updates only when at least one label changed. The list is
 				// redrawn in every case.
@@ -524,13 +514,11 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				return;
 			}
 			List<string> extensions = new List<string>();
-			bool flag = this.proxyMenuItem == e.ClickedItem;
-			if (flag)
+			if (this.proxyMenuItem == e.ClickedItem)
 			{
 				// An Unchecked or Indeterminate proxy parent becomes Checked. Only a fully Checked
 				// parent becomes Unchecked.
-				bool flag2 = this.proxyMenuItem.CheckState != CheckState.Checked;
-				if (flag2)
+				if (this.proxyMenuItem.CheckState != CheckState.Checked)
 				{
 					filterItem.Checked = true;
 				}
@@ -538,9 +526,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				{
 					filterItem.Checked = false;
 				}
-				foreach (object obj in this.proxyMenuItem.DropDownItems)
+				foreach (ToolStripMenuItem item in this.proxyMenuItem.DropDownItems)
 				{
-					ToolStripMenuItem item = (ToolStripMenuItem)obj;
 					item.Checked = this.proxyMenuItem.Checked;
 					extensions.Add(item.Text);
 				}
@@ -551,8 +538,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			{
 				filterItem.Checked = !filterItem.Checked;
 				extensions.Add(filterItem.Text);
-				bool flag3 = filterItem.OwnerItem == this.proxyMenuItem;
-				if (flag3)
+				if (filterItem.OwnerItem == this.proxyMenuItem)
 				{
 					// A single proxy format changed, so the parent may move between Checked,
 					// Indeterminate and Unchecked.
@@ -575,21 +561,18 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			}
 			else
 			{
-				bool flag4 = this.MainForm.ExplorerFilesList != null;
-				if (flag4)
+				if (this.MainForm.ExplorerFilesList != null)
 				{
 					List<ListViewItem> removeItems = new List<ListViewItem>();
-					foreach (ListItemBase item2 in this.MainForm.ExplorerFilesList.GetAllItems(false).ToList<ListItemBase>())
+					foreach (ListItemBase listItem in this.MainForm.ExplorerFilesList.GetAllItems(false).ToList<ListItemBase>())
 					{
-						bool flag5 = item2 == null;
-						if (!flag5)
+						if (listItem != null)
 						{
 							// Names are matched by suffix without regard to case, against each
 							// extension text as shown in the menu.
-							bool flag6 = Enumerable.Any<string>(extensions, (string ext) => item2.Name.EndsIgnoreCase(ext));
-							if (flag6)
+							if (extensions.Any((string ext) => listItem.Name.EndsIgnoreCase(ext)))
 							{
-								removeItems.Add(item2);
+								removeItems.Add(listItem);
 							}
 						}
 					}
@@ -611,11 +594,9 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 		{
 			bool allChecked = true;
 			bool hasChecked = false;
-			foreach (object obj in this.proxyMenuItem.DropDownItems)
+			foreach (ToolStripMenuItem item in this.proxyMenuItem.DropDownItems)
 			{
-				ToolStripMenuItem item = (ToolStripMenuItem)obj;
-				bool flag = !item.Checked;
-				if (flag)
+				if (!item.Checked)
 				{
 					allChecked = false;
 				}
@@ -624,15 +605,13 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 					hasChecked = true;
 				}
 			}
-			bool flag2 = allChecked;
-			if (flag2)
+			if (allChecked)
 			{
 				this.proxyMenuItem.CheckState = CheckState.Checked;
 			}
 			else
 			{
-				bool flag3 = hasChecked;
-				if (flag3)
+				if (hasChecked)
 				{
 					this.proxyMenuItem.CheckState = CheckState.Indeterminate;
 				}
