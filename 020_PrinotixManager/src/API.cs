@@ -70,7 +70,7 @@ namespace Prinotix.Manager
 				}
 				else
 				{
-					return nodes[0] as TreeNode;
+					return nodes[0];
 				}
 			}
 
@@ -93,7 +93,7 @@ namespace Prinotix.Manager
 				}
 				else
 				{
-					selectedNode = treeView.FindNode(parentID) as FolderBase;
+					selectedNode = treeView.FindNode(parentID);
 					if (selectedNode is Favorites)
 					{
 						// AI favorites cannot hold custom nodes, so the request is refused with
@@ -125,7 +125,7 @@ namespace Prinotix.Manager
 				var categoryInfo = form.CategoryInfoDictionary[category];
 				form.FillCategoryTreeView(category);
 
-				var node = categoryInfo.CatTreeView.FindNode(parentID) as FolderBase;
+				var node = categoryInfo.CatTreeView.FindNode(parentID);
 				// Only Favorites folders accept shortcuts; an unknown id or other folder type
 				// returns false.
 				if (node is Favorites)

@@ -372,7 +372,7 @@ namespace Prinotix.Manager
         private void UpdateToolStripItems()
         {
             ToolStrip menuStrip;
-            if (((TabControl)_PanelSwichTab).SelectedTab == _Tab3DExplorer)
+            if (_PanelSwichTab.SelectedTab == _Tab3DExplorer)
             {
                 menuStrip = this.ExplorerUtilityToolStrip.ExplorerMenuStrip;
                 // The open-file drop-down is disabled only for the SME category in the explorer.
@@ -498,7 +498,7 @@ namespace Prinotix.Manager
 
         private void CategoryTabs_SelectedPageChanging(object sender, TabControlCancelEventArgs e)
         {
-            var tagCurrent = ((TabControl)this._CategoryTabs).SelectedTab?.Tag;
+            var tagCurrent = _CategoryTabs.SelectedTab?.Tag;
             if (tagCurrent is AssetCategory)
             {
                 AssetCategory catCurrent = (AssetCategory)tagCurrent;
@@ -608,8 +608,8 @@ namespace Prinotix.Manager
 
             CurrentCategoryInfo.FilterPanel?.TextBoxFilter?.Resume();
             CurrentCategoryInfo.FilterPanelCategory?.TextBoxFilter?.Resume();
-            ((Control)currTreeView).Parent.ResumeLayout(false);
-            ((Control)currTreeView).Parent.PerformLayout();
+            currTreeView.Parent.ResumeLayout(false);
+            currTreeView.Parent.PerformLayout();
 
             if (freezeStarted)
             {

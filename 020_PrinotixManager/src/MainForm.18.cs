@@ -235,7 +235,7 @@ namespace Prinotix.Manager
 					this.owner.CurrentList.SuspendDrawing();
 					foreach (ListItemBase listItemBase in deletedItems)
 					{
-						((ListViewItem)listItemBase).Remove();
+						listItemBase.Remove();
 					}
 					this.owner.CurrentList.ResumeDrawing(true);
 				}
@@ -250,7 +250,7 @@ namespace Prinotix.Manager
 					this.owner.CurrentList.SuspendDrawing();
 					foreach (ListItemBase listItemBase in deletedItems)
 					{
-						((ListViewItem)listItemBase).Remove();
+						listItemBase.Remove();
 					}
 					this.owner.CurrentList.ResumeDrawing(true);
 				}

@@ -591,7 +591,7 @@ public sealed partial class MainForm : MainFormBase
             {
                 if (senderList.SelectedIndices.Count == 1)
                 {
-                    OpenViewport3DWindow(senderList.GetSelectedItem(0) as ListItemBase, false);
+                    OpenViewport3DWindow(senderList.GetSelectedItem(0), false);
                 }
 
                 return;

@@ -514,7 +514,7 @@ namespace Prinotix.Manager {
                     if (node is FolderBase item) {
                         var parent = item;
                         while (parent.Parent != null) {
-                            parent = parent.Parent as FolderBase;
+                            parent = parent.Parent;
                         }
                         nodes.Add(parent);
                     }
@@ -562,7 +562,7 @@ namespace Prinotix.Manager {
 
                     var parent = node;
                     while (parent.Parent != null) {
-                        parent = parent.Parent as FolderBase;
+                        parent = parent.Parent;
                     }
                     // AddUnique means a root shared by several nodes is refreshed only once.
                     parents.AddUnique(parent);

@@ -137,8 +137,8 @@ public sealed partial class MainForm : MainFormBase
             // are updated now instead of waiting for a refresh.
             if (e.Node.Equals(ExplorerFilesList.CurrentNode))
             {
-                ((TreeNode)ExplorerFilesList.CurrentNode).Text = e.Label; // To Show Changes In SubFolder Immediately
-                ((TreeNode)ExplorerFilesList.CurrentNode).Name = e.Node.Name;
+                ExplorerFilesList.CurrentNode.Text = e.Label; // To Show Changes In SubFolder Immediately
+                ExplorerFilesList.CurrentNode.Name = e.Node.Name;
                 ExplorerNavigationPanel.AddressComboBox.UpdateNode(e.Node as ShellTreeNode, true);
             }
 
@@ -268,8 +268,8 @@ public sealed partial class MainForm : MainFormBase
         // The address bar and list header are updated only when a Favorites node is the one shown.
         if (ExplorerFilesList.CurrentNode is Favorites && renamedNode.Equals(ExplorerFilesList.CurrentNode))
         {
-            ((TreeNode)ExplorerFilesList.CurrentNode).Text = e.Label; // To Show Changes In SubFolder Immediately
-            ((TreeNode)ExplorerFilesList.CurrentNode).Name = e.Node.Name;
+            ExplorerFilesList.CurrentNode.Text = e.Label; // To Show Changes In SubFolder Immediately
+            ExplorerFilesList.CurrentNode.Name = e.Node.Name;
             ExplorerNavigationPanel.AddressComboBox.UpdateNode(renamedNode, true);
         }
 

@@ -52,9 +52,9 @@ public sealed partial class MainForm : MainFormBase
         // twice.
         ExplorerFilesList.OnFilterItems -= ExplorerFilesList_OnFilterItems;
         ExplorerFilesList.OnFilterItems += ExplorerFilesList_OnFilterItems;
-        if (((ListViewBase)ExplorerFilesList).Items.Count > 0)
+        if (ExplorerFilesList.Items.Count > 0)
         {
-            ((ListView)ExplorerFilesList).EnsureVisible(0);
+            ExplorerFilesList.EnsureVisible(0);
         }
         base.StatusDataPanel.UpdateStatusDataPanel();
         if (ExplorerFilesList.CurrentNode == null)
@@ -87,40 +87,40 @@ public sealed partial class MainForm : MainFormBase
             }
         }
         ((ListView)ExplorerFilesList).EndUpdate();
-        ((Control)ExplorerFilesList).Invalidate(true);
+        ExplorerFilesList.Invalidate(true);
         if (!((ScrollListView)ExplorerFilesList).InUpdateMode)
         {
-            ((Control)ExplorerFilesList).Update();
+            ExplorerFilesList.Update();
         }
         bool flag = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
         if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
         {
-            if (((TreeNode)e.CurrentNode).Nodes.Count == 0)
+            if (e.CurrentNode.Nodes.Count == 0)
             {
                 // Loads the child nodes on demand when none are present yet, so the count check
                 // below sees them.
                 e.CurrentNode.UpdateNodes(true, true);
             }
-            if (((TreeNode)e.CurrentNode).Nodes.Count > 0)
+            if (e.CurrentNode.Nodes.Count > 0)
             {
                 flag = true;
                 // Drawing stays suspended only when the list is empty and the freeze succeeded.
                 // The caller then keeps the list frozen while the search fills it.
-                if (((ListViewBase)ExplorerFilesList).Items.Count == 0 && FreezeListForSearch())
+                if (ExplorerFilesList.Items.Count == 0 && FreezeListForSearch())
                 {
                     e.KeepDrawingSuspended = true;
                 }
                 DisplaySubdirectories();
             }
         }
-        _selNodes = ((TreeViewBase)ActiveTreeView).SelectedNodes.ToArray();
+        _selNodes = ActiveTreeView.SelectedNodes.ToArray();
         if (!flag && ExplorerFilesList.CurrentNode is Favorites && !e.FilterMode)
         {
             base.StatusDataPanel.UpdateStatusDataPanel();
         }
-        else if (((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        else if (ExplorerFilesList.Items.Count == 0)
         {
             base.StatusDataPanel.UpdateStatusDataPanel();
         }
@@ -135,12 +135,12 @@ public sealed partial class MainForm : MainFormBase
         // processed.
         if (ExplorerFilesList.CurrentNode is MaterialLibrary materialLibrary && !(ExplorerFilesList.CurrentNode is SceneMaterialLibrary))
         {
-            MaterialListItem[] unassignedItems = (from matItem in ((ListViewBase)ExplorerFilesList).GetAllItems(false).Cast<MaterialListItem>().ToList().Select((MaterialListItem matItem) => matItem)
+            MaterialListItem[] unassignedItems = (from matItem in ExplorerFilesList.GetAllItems(false).Cast<MaterialListItem>().ToList().Select((MaterialListItem matItem) => matItem)
                 where matItem.MaterialInfo.CustAttrib == 0
                 select matItem).ToArray();
             foreach (MaterialListItem materialListItem in unassignedItems)
             {
-                var num = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, ((TreeNode)materialLibrary).Name);
+                var num = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
                 // A non-positive result leaves CustAttrib at 0, so that material is tried again on
                 // the next navigation.
                 if (num > 0)
@@ -150,21 +150,21 @@ public sealed partial class MainForm : MainFormBase
             }
             if (unassignedItems.Length != 0)
             {
-                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, true);
+                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, true);
             }
         }
         UpdateFormTitle();
-        if (_isFilterItems && ((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        if (_isFilterItems && ExplorerFilesList.Items.Count == 0)
         {
-            ((Control)resetFiltersLabel).Show();
+            resetFiltersLabel.Show();
         }
-        else if (!e.FilterMode && ((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        else if (!e.FilterMode && ExplorerFilesList.Items.Count == 0)
         {
             // An empty list outside filter mode may be an archive the shell cannot list. The
             // filtered-empty case shows the reset-filters label instead.
             CheckOpenedArchive(ExplorerFilesList.CurrentNode?.NodeShell);
         }
-        if (((ListViewBase)ExplorerFilesList).Items.Count > 0)
+        if (ExplorerFilesList.Items.Count > 0)
         {
             StartClassification();
         }
@@ -175,7 +175,7 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        if (ActiveTreeView == null || ((TreeViewBase)ActiveTreeView).SelectedNodes.Length <= 1)
+        if (ActiveTreeView == null || ActiveTreeView.SelectedNodes.Length <= 1)
         {
             if (FreezeListForSearch())
             {
@@ -220,7 +220,7 @@ public sealed partial class MainForm : MainFormBase
             }
             // BeginInvoke needs a window handle. Without one, or while the form closes, nothing is
             // posted.
-            if (archiveMsg != null && !base.IsClosing && ((Control)this).IsHandleCreated)
+            if (archiveMsg != null && !base.IsClosing && this.IsHandleCreated)
             {
                 // BeginInvoke can still throw InvalidOperationException if the handle is destroyed
                 // between the check and the call. The message is then dropped.
@@ -230,11 +230,11 @@ public sealed partial class MainForm : MainFormBase
                     {
                         // These checks are repeated on the UI thread because the list or form
                         // state may have changed while the archive was being read.
-                        if (!base.IsClosing && generation == _archiveCheckGeneration && ((ListViewBase)ExplorerFilesList).Items.Count <= 0)
+                        if (!base.IsClosing && generation == _archiveCheckGeneration && ExplorerFilesList.Items.Count <= 0)
                         {
-                            ((Control)archiveProblemLabel).Text = archiveMsg;
-                            ((Control)archiveProblemLabel).Show();
-                            ((Control)archiveProblemLabel).BringToFront();
+                            archiveProblemLabel.Text = archiveMsg;
+                            archiveProblemLabel.Show();
+                            archiveProblemLabel.BringToFront();
                         }
                     });
                 }
@@ -258,7 +258,7 @@ public sealed partial class MainForm : MainFormBase
         try
         {
             ShellFolderEnumerationOptions options = ShellFolderEnumerationOptions.Folders | ShellFolderEnumerationOptions.NonFolders | ShellFolderEnumerationOptions.Storage;
-            using IEnumerator<ShellObject> enumerator = ((ShellContainer)shellFolder).GetEnumerator(options);
+            using IEnumerator<ShellObject> enumerator = shellFolder.GetEnumerator(options);
             return enumerator.MoveNext();
         }
         catch (Exception ex)
@@ -282,7 +282,7 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        List<ListItemBase> list = ((ListViewBase)ExplorerFilesList).GetAllItems(true).Where(delegate (ListItemBase item)
+        List<ListItemBase> list = ExplorerFilesList.GetAllItems(true).Where(delegate (ListItemBase item)
         {
             if (item?.ItemData == null || item.ListView == null)
             {
@@ -351,7 +351,7 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void ExplorerFilesList_MouseDoubleClick(object sender, MouseEventArgs e)
     {
-        if (!(sender is ShellListView shellListView) || ((ListView)shellListView).SelectedIndices.Count != 1)
+        if (!(sender is ShellListView shellListView) || shellListView.SelectedIndices.Count != 1)
         {
             return;
         }
@@ -395,13 +395,13 @@ public sealed partial class MainForm : MainFormBase
         }
         else if (item is ShellListItem sli)
         {
-            if (string.IsNullOrWhiteSpace(((ListItemBase)sli).Name) || string.IsNullOrWhiteSpace(e.Label) || ((ListItemBase)sli).Shell == null)
+            if (string.IsNullOrWhiteSpace(sli.Name) || string.IsNullOrWhiteSpace(e.Label) || sli.Shell == null)
             {
                 return;
             }
             // For a .lnk item, the link file's own parsing path is renamed rather than the item
             // name.
-            string oldPath = (sli.Text.EndsIgnoreCase(".lnk") ? ((ListItemBase)sli).Shell.ParsingName : ((ListItemBase)sli).Name);
+            string oldPath = (sli.Text.EndsIgnoreCase(".lnk") ? sli.Shell.ParsingName : sli.Name);
             string newPath = AssetPath.Combine(AssetPath.GetDirectoryName(oldPath), AssetPath.GetFileName(e.Label));
             // When the resulting path is unchanged, only the label is updated and no file
             // operation runs.
@@ -416,26 +416,26 @@ public sealed partial class MainForm : MainFormBase
                 item.Text = e.Label;
                 List<NameMapping> list = new List<NameMapping>();
                 list.AddRange(fileOperation.OperationResult);
-                MassItemsRename.RenameShellItem(ExplorerFilesList, (ListItemBase)sli, newPath, list);
-                ((ListItemBase)sli).SetShell(new ShellData(fileOperation.OperationResult[0].NewPath));
+                MassItemsRename.RenameShellItem(ExplorerFilesList, sli, newPath, list);
+                sli.SetShell(new ShellData(fileOperation.OperationResult[0].NewPath));
                 base.PluginContext.DataBase.RenameShortCuts(list);
                 MassItemsRename.UpdateAssets(ExplorerFilesList, list.ToArray());
-                ((Control)lv).InvokeIfNeeded((Action)delegate
+                lv.InvokeIfNeeded(delegate
                 {
-                    ((Control)ExplorerFilesList).Invalidate(((Control)lv).ClientRectangle);
+                    ExplorerFilesList.Invalidate(lv.ClientRectangle);
                 });
             }
         }
-        ((Control)this).InvokeIfNeeded((Action)delegate
+        ((Control)this).InvokeIfNeeded(delegate
         {
-            if (((ListView)lv).SelectedIndices.Count != 0)
+            if (lv.SelectedIndices.Count != 0)
             {
                 ListItemBase[] states = lv.SelectedShellItems.ToArray();
-                if (((ListView)lv).SelectedIndices.Count > 0)
+                if (lv.SelectedIndices.Count > 0)
                 {
                     StatusDataPanel.UpdateData(states);
                 }
-                if (item is ListItemBase listItem && item == ((ListViewExtended)lv).GetFocusedItem())
+                if (item is ListItemBase listItem && item == lv.GetFocusedItem())
                 {
                     StatusDataPanel.UpdateStatusDataPanel();
                     listItem.HasThumbnail = ThumbFlag.Refresh;
@@ -459,9 +459,9 @@ public sealed partial class MainForm : MainFormBase
             }
             mtlBase.Name = newLabel;
             matItem.SetName(newLabel);
-            ((ListViewItem)matItem).Text = newLabel;
+            matItem.Text = newLabel;
             matItem.DisplayText = Prinotix.MaxLayers.Utilities.GetMaterialFullName(mtlBase);
-            ((ListViewItem)matItem).Text = newLabel;
+            matItem.Text = newLabel;
         }
         void UpdateMaterialItem(MaterialLibrary matlibraryNode)
         {
@@ -471,8 +471,8 @@ public sealed partial class MainForm : MainFormBase
             matItem.Reset();
             if (matItem.MaterialNode != null)
             {
-                ((TreeNode)matItem.MaterialNode).Name = newLabel;
-                ((TreeNode)matItem.MaterialNode).Text = matItem.DisplayText;
+                matItem.MaterialNode.Name = newLabel;
+                matItem.MaterialNode.Text = matItem.DisplayText;
             }
             // The database is updated only for library items already stored, meaning DbIndex is
             // greater than zero.
@@ -510,10 +510,10 @@ public sealed partial class MainForm : MainFormBase
             UpdateMaterialDependents(matItem, newLabel, materialLibrary);
             UpdateMaterial();
             // Library-file work runs only when the library node's name is an existing file path.
-            if (File.Exists(((TreeNode)materialLibrary).Name))
+            if (File.Exists(materialLibrary.Name))
             {
                 long parentDbIndex = (matItem.ParentNode as MaterialLibrary)?.DbIndex ?? 0;
-                var num = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, ((TreeNode)materialLibrary).Name);
+                var num = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
                 if (num > 0)
                 {
                     matItem.MaterialInfo.CustAttrib = num;
@@ -521,7 +521,7 @@ public sealed partial class MainForm : MainFormBase
                 // The old cache library is deleted before saving. The path is computed again
                 // afterwards because the attribute just assigned can change it.
                 FileEx.Delete(MaterialDependents.GetCacheMatLibFile(matItem, parentDbIndex));
-                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, false))
+                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, false))
                 {
                     base.PluginContext.DataBase?.UpdateMatLibHash(materialLibrary);
                 }
@@ -532,7 +532,7 @@ public sealed partial class MainForm : MainFormBase
                 }
                 else
                 {
-                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + ((TreeNode)materialLibrary).Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={num})");
+                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + materialLibrary.Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={num})");
                 }
             }
             UpdateMaterialItem(materialLibrary);

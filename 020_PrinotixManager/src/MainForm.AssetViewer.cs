@@ -37,7 +37,7 @@ namespace Prinotix.Manager
             var listView = (ListViewBase)sender;
             if (listView.SelectedIndices.Count == 1)
             {
-                var item = (ListItemBase)listView.GetSelectedItem(0);
+                var item = listView.GetSelectedItem(0);
                 OpenViewport3DWindow(item, true);
             }
         }
@@ -74,7 +74,7 @@ namespace Prinotix.Manager
             var selection = listView.SelectedShellItems.ToArray();
             if (listView.SelectedIndices.Count == 1)
             {
-                item = (ListItemBase)listView.GetSelectedItem(0);
+                item = listView.GetSelectedItem(0);
 
                 // A single selection with no asset ends the handler before the status panel is
                 // refreshed.

@@ -266,7 +266,7 @@ public sealed partial class MainForm
     }
 
     private static void SaveLibrary(IMtlBaseLib library, MaterialLibrary node) =>
-        MaxScript.OnSaveMaterialLibrary(GetHandle(library), ((TreeNode)node).Name, false);
+        MaxScript.OnSaveMaterialLibrary(GetHandle(library), node.Name, false);
 
     /// <summary>
     /// The material commands (the others are left to the scene's handler): a library saved to its file

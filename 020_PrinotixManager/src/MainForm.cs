@@ -530,7 +530,7 @@ namespace Prinotix.Manager
             AssetUtility.RefreshState = AssetsRefresh.FileLoaded;
             if (CurrentList == this.AssetFilesList)
                 AssetUtility.Refresh(true, NotificationCode.FileLoad);
-            else if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.SceneMaterials && ((TreeView)this.CurrentTreeView).SelectedNode is SceneMaterialFolder)
+            else if (this.CurrentTreeView != null && this.CurrentTreeView.Type == AssetCategory.SceneMaterials && CurrentTreeView.SelectedNode is SceneMaterialFolder)
                 this.RefreshFolder(true);
 
             if (this.Visible)
@@ -550,7 +550,7 @@ namespace Prinotix.Manager
             var treeList = this.AssetFilesList.ScenesListView.Items;
             // A refresh is needed only when the list is empty or its first item is not the saved
             // scene. The path comparison ignores case, matching Windows paths.
-            if (treeList.Length == 0 || !((AssetItem)treeList[0].File).ResolvedFile.Equals(scenePath, StringComparison.OrdinalIgnoreCase))
+            if (treeList.Length == 0 || !treeList[0].File.ResolvedFile.Equals(scenePath, StringComparison.OrdinalIgnoreCase))
             {
                 AssetUtility.RefreshState = AssetsRefresh.FileLoaded;
                 if (CurrentList == this.AssetFilesList)

@@ -634,7 +634,7 @@ public sealed partial class MainForm : MainFormBase
         {
             if (this.ExplorerFilesList.GetSelectedItem(i).Equals(e.ParentItem))
             {
-                targetItem = this.ExplorerFilesList.GetSelectedItem(i) as ListItemBase;
+                targetItem = this.ExplorerFilesList.GetSelectedItem(i);
                 break;
             }
         }

@@ -175,7 +175,7 @@ namespace Prinotix.Manager
         /// file changed on disk; the node takes its handle. Null when the file is missing.
         /// </summary>
         internal static IMtlBaseLib GetLibrary(MaterialLibrary node) {
-            string path = ((TreeNode)node).Name;
+            string path = node.Name;
             lock (_materialCache) {
                 if (_materialCache.TryGetValue(path, out MaterialCache cached) && IsCurrent(cached) &&
                     GlobalInterface.Instance.Animatable.GetAnimByHandle((UIntPtr)(ulong)cached.AnimHandle) is IMtlBaseLib loaded) {

@@ -318,7 +318,7 @@ namespace Prinotix.Manager
                 {
                     if (_listView.SelectedIndices.Count == 1)
                     {
-                        itemSelected = _listView.GetSelectedItem(0) as ListItemBase;
+                        itemSelected = _listView.GetSelectedItem(0);
                     }
 
                     if (itemSelected == dscItem && itemSelected != null)
@@ -565,7 +565,7 @@ namespace Prinotix.Manager
             ListItemBase item = null;
             if (_listView.SelectedIndices.Count == 1)
             {
-                item = _listView.GetSelectedItem(0) as ListItemBase;
+                item = _listView.GetSelectedItem(0);
             }
 
             if (item == null || fileMetaSave == null || fileMetaSave.ItemID != item.Name)

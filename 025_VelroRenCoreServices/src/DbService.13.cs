@@ -56,9 +56,9 @@ namespace VelroRen.Core.Services
                 {
                     // Null ids become 0.
                     list.Add(new AiCategoryRow(
-                        row.FieldConvert<long>((Column)Column.ID) ?? 0L,
-                        row.FieldConvert<long>((Column)Column.ParentId) ?? 0L,
-                        row.Field<string>((Column)Column.Path) ?? string.Empty));
+                        row.FieldConvert<long>(Column.ID) ?? 0L,
+                        row.FieldConvert<long>(Column.ParentId) ?? 0L,
+                        row.Field<string>(Column.Path) ?? string.Empty));
                 }
             }
 
@@ -114,7 +114,7 @@ namespace VelroRen.Core.Services
 
                 foreach (DataRow row in table.Rows)
                 {
-                    string path = row.Field<string>((Column)Column.Path) ?? string.Empty;
+                    string path = row.Field<string>(Column.Path) ?? string.Empty;
                     // The filter runs before grouping, so rejected files take no round-robin slot.
                     if (accept != null && !accept(path))
                         continue;
@@ -126,9 +126,9 @@ namespace VelroRen.Core.Services
                     int sep = rest.IndexOfAny(new[] { '\\', '/' });
                     // Files with a non-null CategoryId get rank 0 and come first inside their
                     // folder.
-                    bool hasImage = row.FieldConvert<long>((Column)Column.AIPreviewID) != null;
+                    bool hasImage = row.FieldConvert<long>(Column.AIPreviewID) != null;
                     candidates.Add((
-                        row.FieldConvert<long>((Column)Column.ID) ?? 0L,
+                        row.FieldConvert<long>(Column.ID) ?? 0L,
                         path,
                         sep < 0 ? string.Empty : rest.Substring(0, sep).ToLowerInvariant(),
                         hasImage ? 0 : 1 // positive signal first, uncertain rows after
@@ -197,7 +197,7 @@ namespace VelroRen.Core.Services
 
                 foreach (DataRow row in table.Rows)
                 {
-                    string path = row.Field<string>((Column)Column.Path);
+                    string path = row.Field<string>(Column.Path);
                     // Rows with a null or empty path are dropped before accept is called.
                     if (string.IsNullOrEmpty(path))
                         continue;
@@ -271,8 +271,8 @@ namespace VelroRen.Core.Services
 
                     foreach (DataRow row in table.Rows)
                     {
-                        long? fileDataId = row.FieldConvert<long>((Column)Column.FileDataId);
-                        long? aiCategoryId = row.FieldConvert<long>((Column)Column.ParentId);
+                        long? fileDataId = row.FieldConvert<long>(Column.FileDataId);
+                        long? aiCategoryId = row.FieldConvert<long>(Column.ParentId);
 
                         // Rows missing either id are skipped rather than mapped to 0.
                         if (!fileDataId.HasValue || !aiCategoryId.HasValue)
@@ -560,9 +560,9 @@ namespace VelroRen.Core.Services
                     {
                         if (row.IsNull("Embedding")) continue;
 
-                        var vec = DecodeHalfBlob(row.Field<byte[]>((Column)Column.Embedding));
+                        var vec = DecodeHalfBlob(row.Field<byte[]>(Column.Embedding));
                         if (vec != null && vec.Length > 0)
-                            result[row.Field<long>((Column)Column.FileDataId)] = vec;
+                            result[row.Field<long>(Column.FileDataId)] = vec;
                     }
                 }
             }
@@ -664,7 +664,7 @@ namespace VelroRen.Core.Services
                 if (row.IsNull("Embedding"))
                     return null;
 
-                return DecodeHalfBlob((byte[])row.Field<byte[]>((Column)Column.Embedding));
+                return DecodeHalfBlob(row.Field<byte[]>(Column.Embedding));
             }
         }
 

@@ -157,7 +157,7 @@ namespace VelroRen.Core.Services
             // magnitude within term1 of the query's, so this BETWEEN never excludes a real match
             // and lets the ColdSq index prune early.
             double term1 = Math.Sqrt(thresholdSq * (scale * scale + 2.0));
-            double term2 = Math.Sqrt((double)queryColdSq);
+            double term2 = Math.Sqrt(queryColdSq);
             int minSq = (int)Math.Pow(Math.Max(0.0, term2 - term1), 2); // 値がマイナスにならないようにガード
             // The +1 offsets truncation of the double result to int, so a boundary colour is not
             // lost.
@@ -198,7 +198,7 @@ namespace VelroRen.Core.Services
         {
             // The files join is added only when filtering by category, to avoid a join on every
             // search.
-            bool applyCategory = (int)parameters.Category != 0;
+            bool applyCategory = parameters.Category != 0;
             var sb = new StringBuilder();
             sb.AppendLine($"SELECT DISTINCT {alias}.{Column.FileDataId}");
             sb.AppendLine($"FROM {Tables.imageColors} {alias}");

@@ -410,7 +410,7 @@ namespace VelroRen.Core.Services
                         $"WHERE {Tables.file}.{Column.ParentId} IN ({ids})" +
                         (excludeHidden ? $" AND {Tables.file}.{Column.IsExcluded}=0" : "") +
                         $" GROUP BY {Tables.filedata}.{Column.ID}, {Tables.filedata}.{Column.Path}" +
-                        $" ORDER BY MIN({Tables.file}.{orderby ?? (Enum)Column.ListIndex})" +
+                        $" ORDER BY MIN({Tables.file}.{orderby ?? Column.ListIndex})" +
                         (maxItems > 0 ? $" LIMIT {maxItems}" : "");
             using (var table = DbConnector.GetTable(query))
             {

@@ -195,7 +195,7 @@ namespace Prinotix.Manager.Forms
 					// With the path ignored, the name column shows only the file name and the
 					// directory goes to the path column at SubItems[2]. That index only exists
 					// after the path column was inserted above.
-					item.Text = AssetPath.GetFileName(((AssetItem)item.AssetFile).AssetFileName);
+					item.Text = AssetPath.GetFileName(item.AssetFile.AssetFileName);
 				}
 				else
 				{

@@ -514,7 +514,7 @@ namespace Prinotix.Manager.Forms
             }
             assetListView.SetCheckBoxesFast(IsTranslateMode);
             // The drawn checkboxes read their state from the exclusion set only in AI mode.
-            assetListView.DrawnCheckSource = aiName ? (System.Func<ListViewItem, bool>)IsAiRowChecked : null;
+            assetListView.DrawnCheckSource = aiName ? IsAiRowChecked : null;
             if (aiName)
             {
                 UpdateAiSourceControls();

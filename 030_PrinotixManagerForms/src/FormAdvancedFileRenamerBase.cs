@@ -336,7 +336,7 @@ namespace Prinotix.Manager.Forms
 		{
 			// This cast succeeds only if the sequence is actually an IEnumerable<AssetItem>.
 			// Otherwise it throws InvalidCastException.
-			usedFiles = new List<AssetItem>((IEnumerable<AssetItem>)items);
+			usedFiles = new List<AssetItem>(items);
 		}
 
 		private protected FormAdvancedFileRenamerBase() : base()

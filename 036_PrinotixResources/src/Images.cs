@@ -365,7 +365,7 @@ namespace Prinotix.Resources
                     // A 180° turn makes the forward or ascending icon into its back or descending
                     // partner.
                     copyImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                    imageList[newFile] = (Image)copyImage;
+                    imageList[newFile] = copyImage;
                 }
 
                 if (createNewCopyTransposate.Keys.Contains(fileName))
@@ -375,7 +375,7 @@ namespace Prinotix.Resources
                     // A 90° turn of sort_asc becomes go_to_button. The key is listed in both maps,
                     // so it yields two copies.
                     copyImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                    imageList[newFile] = (Image)copyImage;
+                    imageList[newFile] = copyImage;
                 }
             }
         }

@@ -258,7 +258,7 @@ namespace Prinotix.Drawing
                 bitmapInfo.Add(1.0F);
                 bitmapInfo.Add(alpha);
                 bitmapInfo.Add(firstFrame);
-                bitmapInfo.Add((Int32)1);
+                bitmapInfo.Add(1);
                 bitmapInfo.Add(type);
                 bitmapInfo.Add(flags);
                 if (bitmapInfo.Count >= 13)
@@ -288,7 +288,7 @@ namespace Prinotix.Drawing
             var description = GetDescription(file);
             int width = source.Width;
             int height = source.Height;
-            int bitsRGBNumber = (Int32)source.ColorDepth;
+            int bitsRGBNumber = source.ColorDepth;
             switch (source.ColorType)
             {
                 case FreeImageAPI.FREE_IMAGE_COLOR_TYPE.FIC_RGB: { bitsRGBNumber /= 3; break; }
@@ -301,7 +301,7 @@ namespace Prinotix.Drawing
             int bitsAlphaNumber = bitsRGBNumber;
             float aspectRatio = Convert.ToSingle(source.Width) / source.Height;
             bool alpha = source.IsTransparent;
-            int frameCount = (int)source.FrameCount;
+            int frameCount = source.FrameCount;
             BitmapTypes type = BitmapFreeImageWrapper.GetBitmapTypes(source);
             BitmapFlags flags = alpha ? BitmapFlags.MAP_HAS_ALPHA : BitmapFlags.MAP_NOFLAGS;
 

@@ -59,7 +59,7 @@ namespace Prinotix.Manager.Commands
                 list.Add(renameItem2);
             }
             assetList.BeginUpdateRefresh();
-            List<string> selectedFileNames = allowedItems.Select((ListItemBase itm) => ((ListViewItem)itm).Text).ToList();
+            List<string> selectedFileNames = allowedItems.Select((ListItemBase itm) => itm.Text).ToList();
             SetPath setPath = (allowRename ? SetPath.RenameFile : SetPath.None);
             bool forceReset = false;
             bool modifieds = false;
@@ -116,10 +116,10 @@ namespace Prinotix.Manager.Commands
                         // Scrolls to the last reselected item that was found.
                         if (itemTarget != null)
                         {
-                            ((ListViewItem)itemTarget).EnsureVisible();
+                            itemTarget.EnsureVisible();
                         }
                     }
-                    ((Control)assetList).Select();
+                    assetList.Select();
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace Prinotix.Manager.Commands
             var selectedItem = this.ListView.GetSelectedItem(0);
             // IES web files are assigned directly to lights and skip the material drag-and-drop
             // path.
-            if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem as ListItemBase))
+            if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem))
             {
                 //  Web files
                 MaxScript.OnAssignWebFile(this.ListView, selectedItem.Name);
@@ -65,7 +65,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            var data = ListViewDragDropHandler.GetDragDropHandler((Form)this.MainForm, this.ListView, this.ListView.TreeView.Type, dragData);
+            var data = ListViewDragDropHandler.GetDragDropHandler(MainForm, this.ListView, this.ListView.TreeView.Type, dragData);
             if (data == null)
             {
                 return;
@@ -128,7 +128,7 @@ namespace Prinotix.Manager.Commands
             }
             else
             {
-                var selectedItem = this.ListView.GetSelectedItem(0)  as ListItemBase;
+                var selectedItem = this.ListView.GetSelectedItem(0);
                 if (ItemsFilter.FilterItem(AssetCategory.IES, selectedItem))
                 {
                     //  Check whether there is any light selected in 3DSMax environment

@@ -31,8 +31,8 @@ internal class ConvertToCatalog : TreeViewCommand
             return;
         }
 
-        ((TreeView)TreeView).BeginUpdate();
-        ShellTreeNode focusedNode = ((TreeView)TreeView).SelectedNode as ShellTreeNode;
+        TreeView.BeginUpdate();
+        ShellTreeNode focusedNode = TreeView.SelectedNode as ShellTreeNode;
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
         List<ShellTreeNode> list = new List<ShellTreeNode>(processedTreeNodes.Count);
         ShellTreeNode node = null;
@@ -40,37 +40,37 @@ internal class ConvertToCatalog : TreeViewCommand
         {
             // A root such as a drive has no file name, so the node text is used as the catalog
             // name instead.
-            string text = AssetPath.GetFileName(((TreeNode)item).Name);
+            string text = AssetPath.GetFileName(item.Name);
             if (string.IsNullOrWhiteSpace(text))
             {
-                text = ((TreeNode)item).Text;
+                text = item.Text;
             }
 
             Catalog catalog = new Catalog(text);
-            if (((TreeNode)item).Nodes.Count > 0)
+            if (item.Nodes.Count > 0)
             {
-                ((ShellTreeNode)item).UpdateNodes(refresh: true, invalidate: false);
-                TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(((TreeNode)item).Nodes));
-                ((TreeNode)item).Nodes.Clear();
-                ((TreeNode)catalog).Nodes.AddRange(nodes);
+                item.UpdateNodes(refresh: true, invalidate: false);
+                TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(item.Nodes));
+                item.Nodes.Clear();
+                catalog.Nodes.AddRange(nodes);
             }
 
             // The database record and the tree node are removed before the catalog is inserted at
             // the same index under the same parent.
             base.PluginContext.DataBase.RemoveNode(item);
             FolderBase parent = item.Parent;
-            int index = ((TreeNode)item).Index;
-            ((ShellTreeNode)item).RemoveNode();
+            int index = item.Index;
+            item.RemoveNode();
             if (parent == null)
             {
-                ((TreeView)TreeView).Nodes.Insert(index, (TreeNode)catalog);
+                TreeView.Nodes.Insert(index, catalog);
             }
             else
             {
-                ((TreeNode)parent).Nodes.Insert(index, (TreeNode)catalog);
+                parent.Nodes.Insert(index, catalog);
             }
 
-            list.Add((ShellTreeNode)catalog);
+            list.Add(catalog);
             if (item == focusedNode)
             {
                 node = catalog;
@@ -78,18 +78,18 @@ internal class ConvertToCatalog : TreeViewCommand
 
             // Each moved child that has no children gets a DefaultNode placeholder, so it can
             // still be expanded.
-            foreach (FolderBase item2 in ((TreeNode)catalog).Nodes.OfType<FolderBase>())
+            foreach (FolderBase item2 in catalog.Nodes.OfType<FolderBase>())
             {
-                if (((TreeNode)item2).Nodes.Count == 0)
+                if (item2.Nodes.Count == 0)
                 {
-                    ((TreeNode)item2).Nodes.Add(new DefaultNode());
+                    item2.Nodes.Add(new DefaultNode());
                 }
             }
 
             base.PluginContext.DataBase.AddNode(catalog, true);
         }
 
-        ((TreeView)TreeView).EndUpdate();
+        TreeView.EndUpdate();
         RestoreSelection(node, list);
     }
 
@@ -132,12 +132,12 @@ internal class ConvertToCatalog : TreeViewCommand
 
         // Top-level folders can always be converted. A folder inside Favorites or inside a system
         // folder cannot.
-        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent == null))
+        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => treeNode.Parent == null))
         {
             return true;
         }
 
-        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is Favorites))
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => treeNode.Parent is Favorites))
         {
             return false;
         }
@@ -147,7 +147,7 @@ internal class ConvertToCatalog : TreeViewCommand
             return true;
         }
 
-        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is SystemFolder))
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => treeNode.Parent is SystemFolder))
         {
             return false;
         }

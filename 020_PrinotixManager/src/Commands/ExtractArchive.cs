@@ -30,7 +30,7 @@ namespace Prinotix.Manager.Commands
         private string ArchivePath => TargetControl switch
         {
             TreeView => GetFocusedNode()?.NodeShell?.ParsingName,
-            ShellListView listView when listView.SelectedIndices.Count == 1 => (listView.GetSelectedItem(0) as ListItemBase)?.Name,
+            ShellListView listView when listView.SelectedIndices.Count == 1 => listView.GetSelectedItem(0)?.Name,
             _ => null
         };
 

@@ -269,7 +269,7 @@ internal class FindSimilarByImage : ShellListItemCommand
 
                 // Percentage is capped by the weakest dominant color across
                 // the query images.
-                int minPercent = searchColors.SelectMany(g => g).Min(c => (int)c.Percent);
+                int minPercent = searchColors.SelectMany(g => g).Min(c => c.Percent);
 
                 ColorSearcher.Parameters searchParam = new ColorSearcher.Parameters
                 {
@@ -310,7 +310,7 @@ internal class FindSimilarByImage : ShellListItemCommand
                         continue;
 
                     foreach (var c in r.Categories)
-                        queryCategories.Add(new CategoriesData(c.ID, c.Name, fontType, null, null, (long)c.Score));
+                        queryCategories.Add(new CategoriesData(c.ID, c.Name, fontType, null, null, c.Score));
                 }
 
                 int topK = embeddingVectors.Count > 1

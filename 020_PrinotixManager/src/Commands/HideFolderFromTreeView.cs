@@ -100,7 +100,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
             MainForm.TreeNodesData.ExcludeByDbIndex(TreeView.Type, dbIndexes);
             foreach (FolderBase item in virtualDirs)
             {
-                ((TreeNode)item).Remove();
+                item.Remove();
             }
         }
 
@@ -112,13 +112,13 @@ internal class HideFolderFromTreeView : TreeViewCommand
                 // The stored key must be the same property that HideDirectories compares: Name for
                 // full path, FullPath for relative path, Text for a name.
                 case ExcludeType.FullPath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).Name));
+                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.Name));
                     break;
                 case ExcludeType.RelativePath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).FullPath));
+                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.FullPath));
                     break;
                 case ExcludeType.ByName:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).Text));
+                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.Text));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -127,14 +127,14 @@ internal class HideFolderFromTreeView : TreeViewCommand
             MainForm.TreeNodesData.ExcludeByText(TreeView.Type, hideText);
             // This walks the whole tree, so every node whose key matches is removed, not just the
             // selected ones.
-            HideDirectories(((TreeView)TreeView).Nodes, hideText, excludeType);
+            HideDirectories(TreeView.Nodes, hideText, excludeType);
         }
 
         // If the selected node changed because nodes were removed, the list view is moved to the
         // new selection.
-        if (TreeView.ListView != null && ((TreeView)TreeView).SelectedNode != TreeView.ListView.CurrentNode)
+        if (TreeView.ListView != null && TreeView.SelectedNode != TreeView.ListView.CurrentNode)
         {
-            TreeView.ListView.Navigate((FolderBase)((TreeView)TreeView).SelectedNode, true, true);
+            TreeView.ListView.Navigate((FolderBase)TreeView.SelectedNode, true, true);
         }
     }
 

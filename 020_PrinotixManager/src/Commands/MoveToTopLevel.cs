@@ -34,7 +34,7 @@ internal class MoveToTopLevel : TreeViewCommand
 
         TreeView.BeginUpdateRefresh();
         ((ListView)TreeView.ListView)?.BeginUpdateRefresh();
-        ShellTreeNode shellTreeNode = ((TreeView)TreeView).SelectedNode as ShellTreeNode;
+        ShellTreeNode shellTreeNode = TreeView.SelectedNode as ShellTreeNode;
         FolderBase focusedNode = GetFocusedNode();
         List<FolderBase> list = GetProcessedTreeNodes().Cast<FolderBase>().ToList();
         // Each item is inserted at index 1. Processing in reverse order leaves the items in their
@@ -45,7 +45,7 @@ internal class MoveToTopLevel : TreeViewCommand
         foreach (FolderBase item in list)
         {
             FolderBase folderBase = item;
-            string fullPath = ((TreeNode)folderBase).FullPath;
+            string fullPath = folderBase.FullPath;
             FolderBase folderBase2 = folderBase;
             bool flag = false;
             // The database index of the original root is kept so the tree data can be renamed or
@@ -58,18 +58,18 @@ internal class MoveToTopLevel : TreeViewCommand
             long dbIndex = folderBase2.DbIndex;
             if (folderBase.Parent is Catalog)
             {
-                ((TreeNode)folderBase).Remove();
+                folderBase.Remove();
             }
             else
             {
                 flag = true;
                 // A folder whose parent is not a catalog stays in place, and a clone is placed at
                 // the top level instead.
-                folderBase = (FolderBase)((TreeNode)folderBase).Clone();
+                folderBase = (FolderBase)folderBase.Clone();
             }
 
-            ((TreeView)TreeView).Nodes.Insert(1, (TreeNode)folderBase);
-            list2.Add((ShellTreeNode)folderBase);
+            TreeView.Nodes.Insert(1, folderBase);
+            list2.Add(folderBase);
             if (item == shellTreeNode)
             {
                 shellTreeNode2 = folderBase;
@@ -88,15 +88,15 @@ internal class MoveToTopLevel : TreeViewCommand
 
             if (flag)
             {
-                MainForm.TreeNodesData.Copy(fullPath, dbIndex, ((TreeNode)folderBase).FullPath, folderBase.DbIndex);
+                MainForm.TreeNodesData.Copy(fullPath, dbIndex, folderBase.FullPath, folderBase.DbIndex);
             }
             else
             {
-                MainForm.TreeNodesData.Rename(folderBase, folderBase.DbIndex, dbIndex, ((TreeNode)folderBase).FullPath, fullPath);
+                MainForm.TreeNodesData.Rename(folderBase, folderBase.DbIndex, dbIndex, folderBase.FullPath, fullPath);
             }
         }
 
-        MainForm.TreeNodesData.UpdateChildNodesOf((ShellTreeNode)focusedNode, update: true);
+        MainForm.TreeNodesData.UpdateChildNodesOf(focusedNode, update: true);
         // The new nodes are put back into display order before the selection is restored.
         list2.Reverse();
         RestoreSelection(shellTreeNode2 ?? shellTreeNode, list2);
@@ -117,14 +117,14 @@ internal class MoveToTopLevel : TreeViewCommand
         }
 
         ShellTreeNode shellTreeNode = GetFocusedNode();
-        if (shellTreeNode == null || ((TreeNode)shellTreeNode).Level == 0)
+        if (shellTreeNode == null || shellTreeNode.Level == 0)
         {
             return false;
         }
 
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
         // Every selected node must share the focused node's parent.
-        if (processedTreeNodes.Any((ShellTreeNode node) => !(((TreeNode)node).Parent == ((TreeNode)shellTreeNode).Parent)))
+        if (processedTreeNodes.Any((ShellTreeNode node) => !(node.Parent == shellTreeNode.Parent)))
         {
             return false;
         }
@@ -148,7 +148,7 @@ internal class MoveToTopLevel : TreeViewCommand
 
             // The caption follows the last item checked, which is consistent because all selected
             // items share one parent.
-            if (((TreeNode)item).Parent is Catalog)
+            if (item.Parent is Catalog)
             {
                 base.Caption = Resources.TreeViewCommands_MoveToTopLevel;
             }
@@ -157,7 +157,7 @@ internal class MoveToTopLevel : TreeViewCommand
                 base.Caption = Resources.TreeViewCommands_CopyToTopLevel;
             }
 
-            if (((TreeNode)item).Parent is Favorites && !(item is Favorites))
+            if (item.Parent is Favorites && !(item is Favorites))
             {
                 return false;
             }

@@ -35,7 +35,7 @@ namespace Prinotix.Manager.Commands
             }
 
             var form = this.MainForm as MainFormBase;
-            form?.OpenViewport3DWindow(this.ListView.GetSelectedItem(0) as ListItemBase, false);
+            form?.OpenViewport3DWindow(this.ListView.GetSelectedItem(0), false);
         }
 
         public override void UpdateState(bool fastLook = false)
@@ -54,7 +54,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // Direct cast throws when the selected item is not a ListItemBase.
-            ListItemBase item = (ListItemBase)this.ListView.GetSelectedItem(0);
+            ListItemBase item = this.ListView.GetSelectedItem(0);
             if (item == null || item.ItemStatus != Prinotix.Manager.Assets.Status.Ok)
             {
                 this.Enabled = false;

@@ -83,7 +83,7 @@ namespace Prinotix.Manager.Commands
             {
                 // The focused node's own tree view takes precedence over the target control when
                 // it is an asset tree.
-                var fivol = GetFocusedNode() as FolderBase;
+                var fivol = GetFocusedNode();
 
                 if (fivol?.TreeView is TreeviewAsset v)
                     trview = v;

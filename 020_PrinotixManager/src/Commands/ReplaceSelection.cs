@@ -69,7 +69,7 @@ namespace Prinotix.Manager.Commands
 
             // Requires exactly one selected Model or IES item plus at least one selected scene
             // node; the Info message names the first unmet condition.
-            bool enableCommand = ListView.SelectedIndices.Count == 1 && (ItemsFilter.FilterItem(AssetCategory.Model, ListView.GetSelectedItem(0) as ListItemBase) || ItemsFilter.FilterItem(AssetCategory.IES, ListView.GetSelectedItem(0) as ListItemBase)) &&
+            bool enableCommand = ListView.SelectedIndices.Count == 1 && (ItemsFilter.FilterItem(AssetCategory.Model, ListView.GetSelectedItem(0)) || ItemsFilter.FilterItem(AssetCategory.IES, ListView.GetSelectedItem(0))) &&
                 AbstractCommand.GetNumSelectedNodesFromScene() > 0;
             if (!enableCommand)
             {

@@ -20,7 +20,7 @@ namespace Prinotix.Manager.Commands
             // Sends the animation handles of the selected materials; every selected item is cast
             // to MaterialListItem.
             var selected = this.ListView.SelectedShellItems.Select(item => ((MaterialListItem)item).MaterialInfo.AnimHandle);
-            MaxScript.OnMaxScriptCommand(this.ListView, MaxScriptCommands.ShowInViewport, (object)selected.ToArray<long>());
+            MaxScript.OnMaxScriptCommand(this.ListView, MaxScriptCommands.ShowInViewport, selected.ToArray<long>());
         }
 
         public override void UpdateState(bool fastLook = false)

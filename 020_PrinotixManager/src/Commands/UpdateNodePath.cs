@@ -33,7 +33,7 @@ internal class UpdateNodePath : TreeViewCommand
 
         FolderBase focusedNode = GetFocusedNode();
         FolderBrowser folderBrowser = new FolderBrowser(string.Empty, multiSelect: false);
-        string initialDirectory = GetInitialDirectory(((TreeNode)focusedNode).Name);
+        string initialDirectory = GetInitialDirectory(focusedNode.Name);
         if (AssetPath.IsLegalPath(initialDirectory))
         {
             folderBrowser.SelectedPath = initialDirectory;
@@ -49,11 +49,11 @@ internal class UpdateNodePath : TreeViewCommand
 
         // The old name is captured before SetShell, so the database can find the record under its
         // previous key.
-        string name = ((TreeNode)focusedNode).Name;
-        ((ShellTreeNode)focusedNode).SetShell(ShellObject.FromParsingName(folderBrowser.SelectedPath));
+        string name = focusedNode.Name;
+        focusedNode.SetShell(ShellObject.FromParsingName(folderBrowser.SelectedPath));
         base.PluginContext.DataBase.UpdateNodeRename(focusedNode, name, null);
-        ((ShellTreeNode)focusedNode).UpdateNodes(refresh: true, invalidate: true);
-        TreeView.Invalidate(((TreeNode)focusedNode).Bounds);
+        focusedNode.UpdateNodes(refresh: true, invalidate: true);
+        TreeView.Invalidate(focusedNode.Bounds);
         MainForm.RefreshFolder(false, false);
         folderBrowser.Dispose();
     }
@@ -69,7 +69,7 @@ internal class UpdateNodePath : TreeViewCommand
         FolderBase focusedNode = GetFocusedNode();
         // The command is offered only for a system folder that has a database record (DbIndex 1 or
         // more) and no resolved shell object.
-        if (focusedNode == null || ((ShellTreeNode)focusedNode).NodeShell != null || !(focusedNode is SystemFolder) || focusedNode.DbIndex < 1)
+        if (focusedNode == null || focusedNode.NodeShell != null || !(focusedNode is SystemFolder) || focusedNode.DbIndex < 1)
         {
             base.Visible = false;
             return false;

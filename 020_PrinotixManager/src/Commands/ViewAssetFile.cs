@@ -23,7 +23,7 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
-            (MainForm as Prinotix.Manager.MainForm)?.OpenViewport3DWindow(ListView.GetSelectedItem(0) as ListItemBase, false);
+            (MainForm as Prinotix.Manager.MainForm)?.OpenViewport3DWindow(ListView.GetSelectedItem(0), false);
         }
 
         public override void UpdateState(bool fastLook = false)
@@ -37,7 +37,7 @@ namespace Prinotix.Manager.Commands
             }
 
             // Count is exactly one here, so index 0 is the only selected item.
-            ListItemBase item = (ListItemBase)ListView.GetSelectedItem(0);
+            ListItemBase item = ListView.GetSelectedItem(0);
             if (item == null || item.ItemStatus != Prinotix.Manager.Assets.Status.Ok)
             {
                 // Invalid items stay disabled but keep the caption from the previous update.

@@ -457,7 +457,7 @@ namespace Prinotix.Manager.Commands
             selectedNodes = null;
             if (Subject is TreeviewAsset && LabelEdit == false)
             {
-                TreeCommandTarget targetNode = Target as TreeCommandTarget;
+                TreeCommandTarget targetNode = Target;
                 TreeviewAsset targetTree = targetNode?.Tree as TreeviewAsset;
                 if (targetTree == null) return false;
                 selectedNodes = targetNode.Nodes.ToList();

@@ -49,22 +49,22 @@ public sealed partial class ExplorerPanel : UserControl
 		}
 		foreach (ToolStripButtonEx button in new ToolStripButtonEx[4] { buttonGalleryTab, buttonMaterialTreeTab, buttonAssetsTab, button_3d_view })
 		{
-			Image image = ((ToolStripItem)button).Image;
+			Image image = button.Image;
 			// The checked image is an accent-coloured copy of the normal image, and the normal
 			// image is put back, so each tab button shows the accent colour only while checked.
 			button.CheckedImage = ImageUtils.ChangeColor(image, ThemeColors.AccentColor, true);
-			((ToolStripItem)button).Image = image;
+			button.Image = image;
 		}
 		PanelPlaceParent.Controls.Add(PanelPlaceObjects);
 		PanelPlaceParent.BackColor = PanelPlaceObjects.BackColor;
 		PanelPlaceObjects.SuspendLayout();
-		((Control)PanelPlaceObjects).Dock = DockStyle.Bottom;
-		((Control)PanelPlaceObjects).ForeColor = SystemColors.ControlText;
-		((Control)PanelPlaceObjects).Location = new Point(0, 16);
-		((Control)PanelPlaceObjects).AutoSize = false;
-		((Control)PanelPlaceObjects).Name = "PanelPlaceObjects";
-		((Control)PanelPlaceObjects).Size = new Size(585, 110);
-		((Control)PanelPlaceObjects).TabIndex = 0;
+		PanelPlaceObjects.Dock = DockStyle.Bottom;
+		PanelPlaceObjects.ForeColor = SystemColors.ControlText;
+		PanelPlaceObjects.Location = new Point(0, 16);
+		PanelPlaceObjects.AutoSize = false;
+		PanelPlaceObjects.Name = "PanelPlaceObjects";
+		PanelPlaceObjects.Size = new Size(585, 110);
+		PanelPlaceObjects.TabIndex = 0;
 		PanelPlaceObjects.ResumeLayout(performLayout: false);
 		_properties = properties;
 		explorerListView = new ShellListView(_properties.Plugin);
@@ -73,37 +73,37 @@ public sealed partial class ExplorerPanel : UserControl
 		// The material tree is built over the explorer list view, so explorerListView must exist
 		// before this line.
 		MaterialTree = new MaterialTreeView(explorerListView);
-		((Control)MaterialTree).Name = "MaterialTree";
+		MaterialTree.Name = "MaterialTree";
 		Panel panel = new Panel();
 		panel.Dock = DockStyle.Fill;
 		panel.Name = "listViewPanel";
 		panel.Controls.Add(explorerListView);
-		((SplitContainer)GalleryParent).Panel1.SuspendLayout();
-		((SplitContainer)GalleryParent).Panel2.SuspendLayout();
+		GalleryParent.Panel1.SuspendLayout();
+		GalleryParent.Panel2.SuspendLayout();
 		GalleryParent.SuspendLayout();
-		((SplitContainer)GalleryPanelSplit).Panel1.Controls.Add(panel);
-		((Control)GalleryPanelSplit).Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery;
-		((SplitContainer)GalleryParent).Panel2.Controls.Add(galleryListView);
-		((Control)galleryListView).BringToFront();
-		((SplitContainer)GalleryParent).Panel2.Controls.Add(assetListView);
-		((Control)assetListView).BringToFront();
-		((SplitContainer)GalleryParent).Panel1.ResumeLayout(performLayout: false);
-		((SplitContainer)GalleryParent).Panel2.ResumeLayout(performLayout: false);
+		GalleryPanelSplit.Panel1.Controls.Add(panel);
+		GalleryPanelSplit.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery;
+		GalleryParent.Panel2.Controls.Add(galleryListView);
+		galleryListView.BringToFront();
+		GalleryParent.Panel2.Controls.Add(assetListView);
+		assetListView.BringToFront();
+		GalleryParent.Panel1.ResumeLayout(performLayout: false);
+		GalleryParent.Panel2.ResumeLayout(performLayout: false);
 		GalleryParent.ResumeLayout(performLayout: false);
-		((ToolStripItem)buttonGalleryTab).Tag = GalleryPanelType.Gallery;
-		((ToolStripItem)buttonMaterialTreeTab).Tag = GalleryPanelType.MaterialTree;
-		((ToolStripItem)buttonAssetsTab).Tag = GalleryPanelType.Assets;
-		((ToolStripItem)buttonGalleryTab).Click += ButtonGalleryView_CheckedChanged;
-		((ToolStripItem)buttonMaterialTreeTab).Click += ButtonGalleryView_CheckedChanged;
-		((ToolStripItem)buttonAssetsTab).Click += ButtonGalleryView_CheckedChanged;
+		buttonGalleryTab.Tag = GalleryPanelType.Gallery;
+		buttonMaterialTreeTab.Tag = GalleryPanelType.MaterialTree;
+		buttonAssetsTab.Tag = GalleryPanelType.Assets;
+		buttonGalleryTab.Click += ButtonGalleryView_CheckedChanged;
+		buttonMaterialTreeTab.Click += ButtonGalleryView_CheckedChanged;
+		buttonAssetsTab.Click += ButtonGalleryView_CheckedChanged;
 		toolTip1.SetToolTip((ToolStripItem)(object)buttonGalleryTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery);
 		toolTip1.SetToolTip((ToolStripItem)(object)buttonMaterialTreeTab, global::Prinotix.Manager.Localization.Properties.Resources.CustomizeInterface_CategoryMaterials);
 		toolTip1.SetToolTip((ToolStripItem)(object)buttonAssetsTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets);
 		toolTip1.SetToolTip((ToolStripItem)(object)button_3d_view, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Show3DViewportTooltip);
-		((ToolStripItem)buttonAssetsTab).Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets;
+		buttonAssetsTab.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets;
 		ObjectPlaceSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ObjectPaint;
 		OptionSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.Common_Settings;
-		((ToolStripItem)GalleryViewType).ToolTipText = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_MaximumColumnsTooltip;
+		GalleryViewType.ToolTipText = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_MaximumColumnsTooltip;
 		itemRows1.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_SingleColumn;
 		itemRows2.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_TwoColumns;
 		itemRows3.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ThreeColumns;
@@ -111,14 +111,14 @@ public sealed partial class ExplorerPanel : UserControl
 		toolTip1.SetToolTip((ToolStripItem)(object)GalleryViewType);
 		MaterialTreeViewPanel.Visible = false;
 		MaterialTreeViewPanel.Controls.Add(MaterialTree);
-		((Control)MaterialTree).BringToFront();
-		((TreeView)MaterialTree).BeforeExpand += MaterialTree_BeforeExpand;
-		((TreeView)MaterialTree).AfterSelect += MaterialTree_AfterSelect;
-		((TreeView)MaterialTree).BeforeLabelEdit += MaterialTree_BeforeLabelEdit;
+		MaterialTree.BringToFront();
+		MaterialTree.BeforeExpand += MaterialTree_BeforeExpand;
+		MaterialTree.AfterSelect += MaterialTree_AfterSelect;
+		MaterialTree.BeforeLabelEdit += MaterialTree_BeforeLabelEdit;
 		MaterialTree.PreviewImageChanged += MaterialTree_PreviewImageChanged;
-		((Control)explorerListView).Text = "Prinotix";
-		((Control)galleryListView).Text = "Prinotix";
-		((Control)assetListView).Text = "Prinotix";
+		explorerListView.Text = "Prinotix";
+		galleryListView.Text = "Prinotix";
+		assetListView.Text = "Prinotix";
 		InitializeExplorerFilesList();
 		InitOptionPanels();
 		InitializeGalleryFilesList();
@@ -156,9 +156,9 @@ public sealed partial class ExplorerPanel : UserControl
 		base.HandleDestroyed += ExplorerPanel_HandleDestroyed;
 		OptionSplitterButton.CheckedChanged += optionSplitterButton_CheckedChanged;
 		ObjectPlaceSplitterButton.CheckedChanged += ObjectPlaceSplitterButton_CheckedChanged;
-		((SplitContainer)GalleryPanelSplit).SplitterMoved += GalleryPanelSplit_SplitterMoved;
-		((ToolStripDropDownItem)GalleryViewType).DropDownItemClicked += GalleryViewType_DropDownItemClicked;
-		((ToolStripButton)button_3d_view).CheckedChanged += Button_3d_view_CheckedChanged;
+		GalleryPanelSplit.SplitterMoved += GalleryPanelSplit_SplitterMoved;
+		GalleryViewType.DropDownItemClicked += GalleryViewType_DropDownItemClicked;
+		button_3d_view.CheckedChanged += Button_3d_view_CheckedChanged;
 		// Adds to the screenshot-save handlers rather than replacing them, so
 		// handlers already attached stay in place.
 		assetViewer.OnScreenshotSave += AssetViewer_OnScreenshotSave;
@@ -225,16 +225,16 @@ public sealed partial class ExplorerPanel : UserControl
 	private void ExplorerPanel_HandleDestroyed(object sender, EventArgs e)
 	{
 		ColorTheme.ColorChanged -= ColorThemeChanged;
-		if (explorerListView != null && !((Control)explorerListView).IsDisposed)
+		if (explorerListView != null && !explorerListView.IsDisposed)
 		{
 			explorerListView.BeforeNavigate -= explorerListView_BeforeNavigate;
 			explorerListView.ItemsSelectionCompleted -= ExplorerListView_SelectionComplete;
 			explorerListView.NavigationComplete -= ExplorerListView_NavigationComplete;
 			explorerListView.OnClearItems -= ExplorerListView_OnClearItems;
 		}
-		if (assetListView != null && !((Control)assetListView).IsDisposed)
+		if (assetListView != null && !assetListView.IsDisposed)
 		{
-			((ListView)assetListView).ItemMouseHover -= AssetListView_ItemMouseHover;
+			assetListView.ItemMouseHover -= AssetListView_ItemMouseHover;
 		}
 		if (fillMatNodeWorker != null)
 		{
@@ -312,14 +312,14 @@ public sealed partial class ExplorerPanel : UserControl
 		}
 		// If the INI file has no tooltip value, "Bottom-Center" is used.
 		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.ActivePivotTitle, "Bottom-Center");
-		((ToolTip)toolTip1).SetToolTip((Control)(object)PanelPlaceObjects.OverwritePivot, iniSetting);
+		toolTip1.SetToolTip((Control)(object)PanelPlaceObjects.OverwritePivot, iniSetting);
 		int height = PanelPlaceObjects.ButtonPivotAlign.Height;
 		// Capping the size to the current height keeps the pivot button square, for example 24 by
 		// 24 at most.
 		PanelPlaceObjects.ButtonPivotAlign.MaximumSize = new Size(height, height);
 		void InitMenu(AssignPathExplorerMenu menu)
 		{
-			menu.AddMenuCommands(assetListView.Plugin, (Control)assetListView);
+			menu.AddMenuCommands(assetListView.Plugin, assetListView);
 			menu.Menu.Renderer = ColorTheme.GetToolStripRenderer();
 			menu.Menu.BackColor = BackColor;
 			menu.Menu.ForeColor = ForeColor;
@@ -341,7 +341,7 @@ public sealed partial class ExplorerPanel : UserControl
 			return;
 		}
 		UpdateGalleryPanel(ignoreIfSameType: true, GalleryPanelType.List);
-		((TreeView)MaterialTree).LabelEdit = e.NewCategory == AssetCategory.Materials;
+		MaterialTree.LabelEdit = e.NewCategory == AssetCategory.Materials;
 		bool panelVisible = _properties.Config.Properties.Interface.GetPanelVisible(explorerListView.TreeView.Type);
 		OptionSplitterButton.Checked = panelVisible;
 		SetOptionPanelVisibility(panelVisible);
@@ -361,11 +361,11 @@ public sealed partial class ExplorerPanel : UserControl
 			PanelPlaceParent.Visible = false;
 		}
 		galleryListView.SetTreeView(explorerListView.TreeView);
-		((SplitContainer)GalleryPanelSplit).Panel1.ResumeLayout(performLayout: false);
-		((SplitContainer)GalleryPanelSplit).Panel2.ResumeLayout(performLayout: false);
-		((SplitContainer)GalleryPanelSplit).Panel1.PerformLayout();
-		((SplitContainer)GalleryPanelSplit).Panel2.PerformLayout();
-		((Control)GalleryPanelSplit).PerformLayout();
+		GalleryPanelSplit.Panel1.ResumeLayout(performLayout: false);
+		GalleryPanelSplit.Panel2.ResumeLayout(performLayout: false);
+		GalleryPanelSplit.Panel1.PerformLayout();
+		GalleryPanelSplit.Panel2.PerformLayout();
+		GalleryPanelSplit.PerformLayout();
 		UpdatePlaceHoldersVisibility();
 	}
 
@@ -379,43 +379,43 @@ public sealed partial class ExplorerPanel : UserControl
 		{
 			return;
 		}
-		((Control)MaterialTree).Dock = DockStyle.Fill;
-		((Control)MaterialTree).Location = new Point(0, 0);
-		((TreeView)MaterialTree).HideSelection = true;
-		((Control)MaterialTree).Name = "MaterialTree";
-		((Control)explorerListView).AllowDrop = true;
-		((Control)explorerListView).ForeColor = Color.Black;
-		((Control)explorerListView).Dock = DockStyle.Fill;
+		MaterialTree.Dock = DockStyle.Fill;
+		MaterialTree.Location = new Point(0, 0);
+		MaterialTree.HideSelection = true;
+		MaterialTree.Name = "MaterialTree";
+		explorerListView.AllowDrop = true;
+		explorerListView.ForeColor = Color.Black;
+		explorerListView.Dock = DockStyle.Fill;
 		explorerListView.BorderStyle = BorderStyle.None;
-		((ListViewBase)explorerListView).AssetCategory = AssetCategory.Models;
-		((ListView)explorerListView).FullRowSelect = true;
+		explorerListView.AssetCategory = AssetCategory.Models;
+		explorerListView.FullRowSelect = true;
 		explorerListView.GridLines = true;
-		((ListView)explorerListView).HideSelection = false;
+		explorerListView.HideSelection = false;
 		explorerListView.ImageSize = 246;
-		((Control)explorerListView).Location = new Point(0, 0);
-		((Control)explorerListView).Name = "explorerListView";
-		((Control)explorerListView).Text = "Prinotix";
-		((ListView)explorerListView).ShowItemToolTips = true;
-		((Control)explorerListView).Size = new Size(581, 196);
-		((Control)explorerListView).TabIndex = 0;
-		((ListView)explorerListView).TileSize = new Size(260, 267);
-		((ListView)explorerListView).UseCompatibleStateImageBehavior = false;
+		explorerListView.Location = new Point(0, 0);
+		explorerListView.Name = "explorerListView";
+		explorerListView.Text = "Prinotix";
+		explorerListView.ShowItemToolTips = true;
+		explorerListView.Size = new Size(581, 196);
+		explorerListView.TabIndex = 0;
+		explorerListView.TileSize = new Size(260, 267);
+		explorerListView.UseCompatibleStateImageBehavior = false;
 		ListViewColumn listViewColumn = new ListViewColumn(explorerListView);
 		ListViewColumn listViewColumn2 = new ListViewColumn(explorerListView, ListColumnType.Type);
 		ListViewColumn listViewColumn3 = new ListViewColumn(explorerListView, ListColumnType.Path);
 		ListViewColumn listViewColumn4 = new ListViewColumn(explorerListView, ListColumnType.SizeOnDisk);
 		ListViewColumn listViewColumn5 = new ListViewColumn(explorerListView, ListColumnType.ModifiedDate);
-		((ColumnHeader)listViewColumn).Width = 150;
+		listViewColumn.Width = 150;
 		// The Type column is added but starts hidden.
 		listViewColumn2.Visible = false;
-		((ColumnHeader)listViewColumn3).Width = 400;
-		((ColumnHeader)listViewColumn4).Name = "Size";
-		((ColumnHeader)listViewColumn4).Width = 50;
-		((ColumnHeader)listViewColumn5).Width = 50;
-		((ListView)explorerListView).Columns.AddRange(new ColumnHeader[5] { listViewColumn, listViewColumn2, listViewColumn3, listViewColumn4, listViewColumn5 });
-		((ListViewBase)explorerListView).SortByColumn(listViewColumn, SortOrder.Ascending);
+		listViewColumn3.Width = 400;
+		listViewColumn4.Name = "Size";
+		listViewColumn4.Width = 50;
+		listViewColumn5.Width = 50;
+		explorerListView.Columns.AddRange(new ColumnHeader[5] { listViewColumn, listViewColumn2, listViewColumn3, listViewColumn4, listViewColumn5 });
+		explorerListView.SortByColumn(listViewColumn, SortOrder.Ascending);
 		explorerListView.BeforeNavigate += explorerListView_BeforeNavigate;
-		((ListViewBase)explorerListView).OnClearItems += ExplorerListView_OnClearItems;
+		explorerListView.OnClearItems += ExplorerListView_OnClearItems;
 		explorerListView.ItemsSelectionCompleted += ExplorerListView_SelectionComplete;
 		explorerListView.NavigationComplete += ExplorerListView_NavigationComplete;
 		MaterialViewType materialViewType = MaterialViewType.Details;

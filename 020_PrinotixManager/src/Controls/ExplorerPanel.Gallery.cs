@@ -260,7 +260,7 @@ namespace Prinotix.Manager.Controls
             assetListView.FullRowSelect = true;
             assetListView.HideSelection = false;
             assetListView.Visible = false;
-            ((ListView)assetListView).ItemMouseHover += AssetListView_ItemMouseHover;
+            assetListView.ItemMouseHover += AssetListView_ItemMouseHover;
         }
 
         /// <summary>Hovering an asset previews its file.</summary>

@@ -158,7 +158,7 @@ namespace Prinotix.Manager.Controls
             // band.
             for (int index = trackBar.Minimum; index < trackBar.Maximum; index += 1000)
             {
-                using (var linearGradientBrush = new LinearGradientBrush(new RectangleF(num2, 0.0f, num1, (float)height),
+                using (var linearGradientBrush = new LinearGradientBrush(new RectangleF(num2, 0.0f, num1, height),
                     ColorTemperature.ToRgb(index), ColorTemperature.ToRgb(index + 1000), LinearGradientMode.Horizontal))
                 {
                     gfs.FillRectangle(linearGradientBrush, num2, 0.0f, num1, height);

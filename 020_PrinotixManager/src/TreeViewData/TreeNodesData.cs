@@ -838,7 +838,7 @@ public partial class TreeNodesData
     {
         while (node?.Parent != null)
         {
-            node = (FolderBase)node.Parent;
+            node = node.Parent;
         }
         return node;
     }

@@ -78,9 +78,9 @@ namespace Prinotix.Manager.AssetForms
 
             // Captured after the saved settings are applied, so a right-click restores the user's
             // saved value, not the designer value.
-            _defaultBrightness = (int)trackBarBrightness.Value;
-            _defaultDistance = (int)trackBarDistance.Value;
-            _defaultZoom = (int)trackBarZoom.Value;
+            _defaultBrightness = trackBarBrightness.Value;
+            _defaultDistance = trackBarDistance.Value;
+            _defaultZoom = trackBarZoom.Value;
 
             ResetZoomPan(zoom);
 
@@ -616,7 +616,7 @@ namespace Prinotix.Manager.AssetForms
         private void trackBarZoom_ValueChanged(object sender, EventArgs e)
         {
             // Keeps the picture box's zoom in step with the slider, so 500 becomes 5.0.
-            pictureBox1.UpdateZoom((double)trackBarZoom.Value / DEFAULT_MULTIPLY);
+            pictureBox1.UpdateZoom(trackBarZoom.Value / DEFAULT_MULTIPLY);
 
             UpdatePreviewIes();
         }

@@ -47,7 +47,7 @@ namespace Prinotix.Manager.Forms
         {
             InitializeComponent();
             UseDarkTheme = ColorTheme.UseDarkTheme;
-            ((Control)CheckBox).Visible = false;
+            CheckBox.Visible = false;
             // Result kept when the dialog closes without a button, for example from the title bar.
             DialogResult = System.Windows.Forms.DialogResult.Cancel;
             labelMessage.LinkClicked += labelMessage_LinkClicked;
@@ -56,7 +56,7 @@ namespace Prinotix.Manager.Forms
         /// <summary>
         /// True if the visible checkbox is ticked now, or was ticked when the dialog closed.
         /// </summary>
-        public bool Checked => ((Control)CheckBox).Visible && CheckBox.Checked || _isChecked;
+        public bool Checked => CheckBox.Visible && CheckBox.Checked || _isChecked;
 
         public string Caption { get; set; }
         
@@ -161,7 +161,7 @@ namespace Prinotix.Manager.Forms
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            _isChecked = ((Control)CheckBox).Visible && CheckBox.Checked;
+            _isChecked = CheckBox.Visible && CheckBox.Checked;
             base.OnClosing(e);
         }
 
@@ -169,8 +169,8 @@ namespace Prinotix.Manager.Forms
         {
             if (!string.IsNullOrWhiteSpace(text))
             {
-                ((Control)CheckBox).Visible = true;
-                ((Control)CheckBox).Text = text;
+                CheckBox.Visible = true;
+                CheckBox.Text = text;
                 CheckBox.Checked = isChecked;
             }
         }

@@ -293,7 +293,7 @@ namespace Prinotix.Manager
                                 {
                                     //add the target material to the tree database
                                     dataBase.AddMaterials(new ShellControls.MaterialListItem[] { materialListItem }, folderBase, Scene.Renderers.MeditRend);
-                                    var query = dataBase.GetDbService()?.GetMaterialItemID((long)materialListItem.MaterialInfo.CustAttrib, folderBase.DbIndex);
+                                    var query = dataBase.GetDbService()?.GetMaterialItemID(materialListItem.MaterialInfo.CustAttrib, folderBase.DbIndex);
                                     if (query != null)
                                     {
                                         materialListItem.DbIndex = query.Value;

@@ -51,7 +51,7 @@ namespace Prinotix.Manager.Commands
             if (fileName != null)
                 MaxScript.OnSaveMaterialLibrary(found.AnimHandle, fileName, false);
             else
-                MaxScript.OnSaveMaterialLibrary(found.AnimHandle, ((TreeNode)found).Name, false);
+                MaxScript.OnSaveMaterialLibrary(found.AnimHandle, found.Name, false);
 
         }
 

@@ -58,7 +58,7 @@ internal class ExternalAssetManager
 			shellListView.NavigationComplete += ExplorerListView_NavigationComplete;
 		}
 		((ScrollListView)listViewBase).ItemsSelectionCompleted += ExplorerListView_ItemsSelectionCompleted;
-		((Component)listViewBase).Disposed += ExplorerListView_Disposed;
+		listViewBase.Disposed += ExplorerListView_Disposed;
 		// Runs asynchronously, so AllowManageFiles stays false until the check completes.
 		UpdateAllowManageFiles();
 	}
@@ -106,7 +106,7 @@ internal class ExternalAssetManager
 
 	private void RelinkMaxFile()
 	{
-		ListItemBase listItemBase = listViewBase.GetSelectedItem() as ListItemBase;
+		ListItemBase listItemBase = listViewBase.GetSelectedItem();
 		if (listItemBase == null)
 		{
 			return;
@@ -130,8 +130,8 @@ internal class ExternalAssetManager
 		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, AssetCategory.Max, name, list);
 		externalAssetManagerForm.Text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsFor3dsMaxFileFormat, Path.GetFileName(name));
 		// The main form is reactivated after the modal dialog closes.
-		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(((Control)listViewBase).FindForm(), externalAssetManagerForm);
-		((Control)listViewBase).FindForm()?.Activate();
+		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(listViewBase.FindForm(), externalAssetManagerForm);
+		listViewBase.FindForm()?.Activate();
 		if (dialogResult != DialogResult.OK)
 		{
 			return;
@@ -153,9 +153,9 @@ internal class ExternalAssetManager
 		{
 			return;
 		}
-		((ListViewItem)listItemBase).Selected = false;
+		listItemBase.Selected = false;
 		listItemBase.SetShell(listItemBase.Shell);
-		((ListViewItem)listItemBase).Selected = true;
+		listItemBase.Selected = true;
 	}
 
 	private void RelinkMaterials()
@@ -181,7 +181,7 @@ internal class ExternalAssetManager
 			// A node that is not a library means scene materials, so the relink targets the open
 			// scene file.
 			parsingName = Scene.MaxFileName;
-			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, ((TreeNode)shellListView.CurrentNode).Text);
+			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, shellListView.CurrentNode.Text);
 			assetCategory = AssetCategory.Max;
 		}
 		List<AssetItem> list = new List<AssetItem>();
@@ -192,8 +192,8 @@ internal class ExternalAssetManager
 		}
 		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, assetCategory, parsingName, list);
 		externalAssetManagerForm.Text = text;
-		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(((Control)listViewBase).FindForm(), externalAssetManagerForm);
-		((Control)listViewBase).FindForm()?.Activate();
+		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(listViewBase.FindForm(), externalAssetManagerForm);
+		listViewBase.FindForm()?.Activate();
 		if (dialogResult != DialogResult.OK)
 		{
 			return;
@@ -215,12 +215,12 @@ internal class ExternalAssetManager
 		}
 		// Cached thumbnails are dropped so that the items reload after the relink.
 		listViewBase.CacheThread?.RemoveFromCache(array.ToList(), true);
-		List<int> list2 = ((ListView)listViewBase).SelectedIndices.Cast<int>().ToList();
-		((ListView)listViewBase).SelectedIndices.Clear();
+		List<int> list2 = listViewBase.SelectedIndices.Cast<int>().ToList();
+		listViewBase.SelectedIndices.Clear();
 		shellListView.Navigate((FolderBase)shellListView.CurrentNode, true, true);
 		// Old selection indices are restored only if navigation selected nothing, and only those
 		// indices still in range.
-		if (((ListView)listViewBase).SelectedIndices.Count == 0)
+		if (listViewBase.SelectedIndices.Count == 0)
 		{
 			foreach (int item2 in list2)
 			{
@@ -240,7 +240,7 @@ internal class ExternalAssetManager
 			{
 				return AssetCategory.Materials;
 			}
-			if ((listViewBase.GetSelectedItem() as ListItemBase)?.ItemData.Asset is MaxDataFile)
+			if (listViewBase.GetSelectedItem()?.ItemData.Asset is MaxDataFile)
 			{
 				return AssetCategory.Max;
 			}
@@ -271,7 +271,7 @@ internal class ExternalAssetManager
 			}
 			cancellationTokenSource.Dispose();
 		}
-		if (((Control)listViewBase).IsDisposed)
+		if (listViewBase.IsDisposed)
 		{
 			return false;
 		}
@@ -293,7 +293,7 @@ internal class ExternalAssetManager
 				return true;
 			}
 		}
-		else if (((ListView)listViewBase).SelectedIndices.Count == 1)
+		else if (listViewBase.SelectedIndices.Count == 1)
 		{
 			ListViewItem f = ((ListView)listViewBase).GetSelectedItem();
 			if (f is MaxFileListItem maxItem)
@@ -353,7 +353,7 @@ internal class ExternalAssetManager
 			bool flag = await IsSupportRelink();
 			// Results from a check that has been superseded, or from a disposed view, are
 			// discarded.
-			if (!token.IsCancellationRequested && listViewBase != null && !((Control)listViewBase).IsDisposed)
+			if (!token.IsCancellationRequested && listViewBase != null && !listViewBase.IsDisposed)
 			{
 				AllowManageFiles = flag;
 			}

@@ -460,7 +460,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 							// material with no row is first added under the current folder and
 							// then looked up again. If the second lookup also gives null, nothing
 							// is stored.
-							dataIndex = this._properties.DataBase.GetDbService().GetMaterialDataItemID((long)materialItem.MaterialInfo.CustAttrib);
+							dataIndex = this._properties.DataBase.GetDbService().GetMaterialDataItemID(materialItem.MaterialInfo.CustAttrib);
 							if (dataIndex == null)
 							{
 								FolderBase folder = (this.MainForm.ExplorerFilesList.CurrentNode as FolderBase);
@@ -468,7 +468,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 								{
 									materialItem
 								}, folder, Renderers.MeditRend);
-								dataIndex = this._properties.DataBase.GetDbService().GetMaterialDataItemID((long)materialItem.MaterialInfo.CustAttrib);
+								dataIndex = this._properties.DataBase.GetDbService().GetMaterialDataItemID(materialItem.MaterialInfo.CustAttrib);
 							}
 						}
 						else

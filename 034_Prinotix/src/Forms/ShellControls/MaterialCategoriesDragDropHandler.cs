@@ -426,7 +426,7 @@ namespace Prinotix.Forms.ShellControls
                 if (insertedItems.Count > 0)
                 {
                     // Update item in listview.
-                    ((ListViewItem)insertedItems[0]).EnsureVisible();
+                    insertedItems[0].EnsureVisible();
                 }
             }
             else if (dragDropData.Node is Favorites && IsDropNodeCurrent(dragDropData) && action == Operation.MoveMaterial)

@@ -410,7 +410,7 @@ namespace Prinotix.Forms.ShellControls
                                 newSubItems.Add( string.Empty );
                             break;
                         case ListColumnType.Class:
-                            newSubItems.Add( ( newItem as MaterialListItem )!.MaterialInfo!.Localizedname );
+                            newSubItems.Add( newItem!.MaterialInfo!.Localizedname );
                             break;
                         case ListColumnType.Id:
                             newSubItems.Add( newId.ToString() );
@@ -596,7 +596,7 @@ namespace Prinotix.Forms.ShellControls
                                   .ToList();
 
             var materialData =
-                items.Select( item => new MatDictionary( ( ListViewItem )item, item.Name ) ).ToList();
+                items.Select( item => new MatDictionary( item, item.Name ) ).ToList();
             MaxScript.OnMaterialsOperation( Tree.ListView, ref materialData, TreeNode, Operation.Delete );
 
             var database = GetDatabase();

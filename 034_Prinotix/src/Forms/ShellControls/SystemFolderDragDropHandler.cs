@@ -788,10 +788,10 @@ namespace Prinotix.Forms.ShellControls
 
             var srcNodes = dragDropData.Nodes.Cast<FolderBase>().ToList();
 
-            var selectedNode = ((TreeView)this.Tree).SelectedNode;
+            var selectedNode = Tree.SelectedNode;
 
             if (srcNodes.Any(node => node.IsSelected)
-                || (((TreeView)this.Tree).SelectedNode != null && srcNodes.Any(node => ShellObject.IsAncestorOf(node.NodeShell, ((ShellTreeNode)((TreeView)this.Tree).SelectedNode).NodeShell, false))))
+                || (Tree.SelectedNode != null && srcNodes.Any(node => ShellObject.IsAncestorOf(node.NodeShell, ((ShellTreeNode)Tree.SelectedNode).NodeShell, false))))
             {
                 // Moving the selected node, or an ancestor of it, would leave the selection on a
                 // path that no longer exists, so the selection is cleared before the operation and
@@ -799,7 +799,7 @@ namespace Prinotix.Forms.ShellControls
                 if (operationType == FileOperationType.Move)
                 {
                     isCopied = true;
-                    ((TreeView)this.Tree).SelectedNode = null;
+                    Tree.SelectedNode = null;
                 }
             }
 
@@ -883,9 +883,9 @@ namespace Prinotix.Forms.ShellControls
 
             if (operationType == FileOperationType.Move && this.Tree.ListView != null && isCopied)
             {
-                ((TreeView)this.Tree).SelectedNode = null;
+                Tree.SelectedNode = null;
 
-                ((TreeView)this.Tree).SelectedNode = selectedNode;
+                Tree.SelectedNode = selectedNode;
             }
 
             this.Tree.EndUpdateRefresh();

@@ -112,7 +112,7 @@ namespace Prinotix.Manager.Assets
                 string[] names = Enum.GetNames(typeof(MatLIbType));
                 return fileType.EqualsIgnoreCase(".max")
                          || fileType.EqualsIgnoreCase(".maxc")
-                         || ((IEnumerable<string>)names).Any<string>(ext => ("." + ext).EqualsIgnoreCase(fileType))
+                         || names.Any<string>(ext => ("." + ext).EqualsIgnoreCase(fileType))
                          ? GetMapsFolder(Item.Name) : string.Empty;
             }
         }

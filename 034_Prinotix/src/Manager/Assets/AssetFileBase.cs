@@ -94,7 +94,7 @@ namespace Prinotix.Manager.Assets
             // and a list item is attached.
             if (!update || this.ParentItem == null)
                 return;
-            ShellData shell = (ShellData)null;
+            ShellData shell = null;
             if (status != Status.Missing)
             {
                 try
@@ -106,7 +106,7 @@ namespace Prinotix.Manager.Assets
                 }
                 catch (Exception ex)
                 {
-                    Prinotix.Proxy.Logging.Instance.Error(ex, resolvedPath, (object)null);
+                    Prinotix.Proxy.Logging.Instance.Error(ex, resolvedPath, null);
                 }
             }
             // Missing or unreadable files use an empty placeholder file with the same extension,
@@ -132,11 +132,11 @@ namespace Prinotix.Manager.Assets
             if (this.ParentItem.ListView == null)
                 return;
             listView = (ListViewBase)this.ParentItem.ListView;
-            ((Control)listView).InvokeIfNeeded((Action)(() =>
+            listView.InvokeIfNeeded(() =>
             {
                 listView.AddImageKeyItem(this.ParentItem);
                 this.UpdateText();
-            }));
+            });
         }
 
         public override string ToString() => this.AssetFileName;
@@ -155,7 +155,7 @@ namespace Prinotix.Manager.Assets
                 // A MaxFile has no parent of its own, so it names itself as owner in the log.
                 if (owner == null && this is MaxFile)
                     owner = (MaxFile)this;
-                string logText = string.Format("Incorrect path to resolved file!\n3ds Max file:{0}\nAssetFileName: {1}\nResolvedFile: {2}", (object)owner, (object)this.AssetFileName, (object)value);
+                string logText = string.Format("Incorrect path to resolved file!\n3ds Max file:{0}\nAssetFileName: {1}\nResolvedFile: {2}", owner, AssetFileName, value);
                 Prinotix.Proxy.Logging.Instance.Error(logText);
             }
         }

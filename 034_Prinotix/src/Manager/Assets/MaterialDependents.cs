@@ -130,9 +130,9 @@ namespace Prinotix.Manager.Assets
                 return this.Item.TreeNode.NodeShell?.ParsingName;
             if (this.Item.TreeNode is Favorites item)
             {
-                if (((System.Windows.Forms.TreeNode)item).TreeView is TreeviewAsset && this.Item.SourceItem is MaterialListItem sourceItem)
+                if (item.TreeView is TreeviewAsset && this.Item.SourceItem is MaterialListItem sourceItem)
                 {
-                    var plugin = ((TreeviewAsset)((System.Windows.Forms.TreeNode)item).TreeView).Plugin;
+                    var plugin = ((TreeviewAsset)item.TreeView).Plugin;
                     var context = PluginContext.Get(plugin);
                     // Under favourites the library path comes from the plugin database by DbIndex;
                     // it stays null when the database is missing.

@@ -2515,7 +2515,7 @@ namespace Prinotix.Manager.Settings
             if (node.Parent != null && node.Parent.Nodes.Count > 0 &&
                 node.Parent.Nodes[node.Parent.Nodes.Count - 1] is DefaultNode)
                 node.Parent.UpdateNodes(true);
-            var nodes = node.Parent == null ? ((TreeNode)node).TreeView.Nodes : node.Parent.Nodes;
+            var nodes = node.Parent == null ? node.TreeView.Nodes : node.Parent.Nodes;
             // The node's own index is recorded even when it has no siblings.
             var dbNodeIndexes = new Dictionary<long, int> { { node.DbIndex, node.Index } };
             if (nodes.Count > 1)

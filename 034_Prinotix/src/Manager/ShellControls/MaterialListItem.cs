@@ -395,7 +395,7 @@ namespace Prinotix.Manager.ShellControls
 
 					// The lookup is keyed by the material's custom attribute and the parent
 					// folder's database index.
-					Int64? dbIndex = context.DataBase.GetDbService()?.GetMaterialItemID((Int64)MaterialInfo.CustAttrib, parentNode.DbIndex);
+					Int64? dbIndex = context.DataBase.GetDbService()?.GetMaterialItemID(MaterialInfo.CustAttrib, parentNode.DbIndex);
 
 					if (dbIndex != null)
 					{

@@ -182,7 +182,7 @@ namespace Prinotix.Manager.ShellControls
             // Copies the delegate first so a subscriber leaving between the null check and the
             // call cannot cause a null invocation.
             var handler = PreviewNeedsUpscale;
-            if (handler == null || (object)item == null || source == null) return;
+            if (handler == null || item == null || source == null) return;
             try
             {
                 // Subscriber exceptions are caught and logged so a failing enhancement service

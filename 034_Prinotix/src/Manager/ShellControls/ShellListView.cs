@@ -334,7 +334,7 @@ namespace Prinotix.Manager.ShellControls {
             }
 
 
-            DragData drgData = new DragData((ShellTreeNode)cur, items, true);
+            DragData drgData = new DragData(cur, items, true);
             dataObj.SetData(drgData);
 
 
@@ -707,7 +707,7 @@ namespace Prinotix.Manager.ShellControls {
         /// </summary>
         public void Navigate(List<Favorites> treeNodes)
         {
-            if ((object)treeNodes == null)
+            if (treeNodes == null)
             {
                 Navigate((FolderBase)null);
                 return;

@@ -89,7 +89,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			this.defaultProxyData = new ProxyDataFile(null);
 			// The cast picks the ListItemBase constructor overload, since a bare null would not
 			// choose one.
-			this.defaultModelData = new ModelDataFile((ListItemBase)null);
+			this.defaultModelData = new ModelDataFile(null);
 			this.defaultVrscanData = new VrscanDataFile(null);
 			this.defaultMaterialData = new MaterialDataFile(null);
 			this.defaultTextureData = new TextureDataFile(null);
