@@ -92,7 +92,7 @@ public sealed partial class MainForm : MainFormBase
         {
             ExplorerFilesList.Update();
         }
-        bool flag = false;
+        bool showsSubdirectories = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
         if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.SearchIndex) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
@@ -105,7 +105,7 @@ public sealed partial class MainForm : MainFormBase
             }
             if (e.CurrentNode.Nodes.Count > 0)
             {
-                flag = true;
+                showsSubdirectories = true;
                 // Drawing stays suspended only when the list is empty and the freeze succeeded.
                 // The caller then keeps the list frozen while the search fills it.
                 if (ExplorerFilesList.Items.Count == 0 && FreezeListForSearch())
@@ -116,7 +116,7 @@ public sealed partial class MainForm : MainFormBase
             }
         }
         _selNodes = ActiveTreeView.SelectedNodes.ToArray();
-        if (!flag && ExplorerFilesList.CurrentNode is Favorites && !e.FilterMode)
+        if (!showsSubdirectories && ExplorerFilesList.CurrentNode is Favorites && !e.FilterMode)
         {
             base.StatusDataPanel.UpdateStatusDataPanel();
         }
@@ -140,12 +140,12 @@ public sealed partial class MainForm : MainFormBase
                 select matItem).ToArray();
             foreach (MaterialListItem materialListItem in unassignedItems)
             {
-                var num = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
+                var custAttrib = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
                 // A non-positive result leaves CustAttrib at 0, so that material is tried again on
                 // the next navigation.
-                if (num > 0)
+                if (custAttrib > 0)
                 {
-                    materialListItem.MaterialInfo.CustAttrib = num;
+                    materialListItem.MaterialInfo.CustAttrib = custAttrib;
                 }
             }
             if (unassignedItems.Length != 0)
@@ -282,7 +282,7 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        List<ListItemBase> list = ExplorerFilesList.GetAllItems(true).Where(delegate (ListItemBase item)
+        List<ListItemBase> itemsToAnalyze = ExplorerFilesList.GetAllItems(true).Where(delegate (ListItemBase item)
         {
             if (item?.ItemData == null || item.ListView == null)
             {
@@ -296,12 +296,12 @@ public sealed partial class MainForm : MainFormBase
             // with no category of a known AI type scored above zero.
             return ActiveTreeView.Type == AssetCategory.Textures ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
         }).ToList();
-        if (!list.Any())
+        if (!itemsToAnalyze.Any())
         {
             return;
         }
         // Names sent before are skipped, so revisiting a folder does not re-queue the same files.
-        List<string> source = list.Select((ListItemBase item) => item.Name).Where((string name) => !_lastClassifyFiles.Contains(name)).ToList();
+        List<string> source = itemsToAnalyze.Select((ListItemBase item) => item.Name).Where((string name) => !_lastClassifyFiles.Contains(name)).ToList();
         if (!source.Any())
         {
             return;
@@ -312,28 +312,28 @@ public sealed partial class MainForm : MainFormBase
         {
             _lastClassifyFiles.Clear();
         }
-        foreach (string item2 in source)
+        foreach (string name in source)
         {
-            _lastClassifyFiles.Add(item2);
+            _lastClassifyFiles.Add(name);
         }
         // File names are passed through a UTF-8 temp file rather than on the command line. Each
         // argument is a flag and its value separated by a newline.
         string tempFileName = Path.GetTempFileName();
         File.WriteAllLines(tempFileName, source, System.Text.Encoding.UTF8);
-        List<string> list2 = new List<string>();
-        list2.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
-        list2.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
-        list2.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
+        List<string> arguments = new List<string>();
+        arguments.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
+        arguments.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
+        arguments.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
         if (ActiveTreeView.Type == AssetCategory.Models)
         {
-            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
-            AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
+            arguments.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
+            AssetAI.SendArgumentsToRunningInstance(arguments.ToArray());
             return;
         }
         if (ActiveTreeView.Type == AssetCategory.Textures)
         {
-            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
-            AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
+            arguments.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
+            AssetAI.SendArgumentsToRunningInstance(arguments.ToArray());
         }
     }
 
@@ -358,13 +358,13 @@ public sealed partial class MainForm : MainFormBase
         ListItemBase listItemBase = ((ListView)shellListView).GetSelectedItem(0) as ListItemBase;
         if (ItemsFilter.FilterItem(AssetCategory.Models, listItemBase))
         {
-            List<ListViewItem> list = new List<ListViewItem>(1) { listItemBase };
+            List<ListViewItem> items = new List<ListViewItem>(1) { listItemBase };
             // The filter may remove the item, so the insert happens only if the list is still
             // non-empty.
-            MaxScript.OnFilterDragDropItems(shellListView, list);
-            if (list.Count != 0)
+            MaxScript.OnFilterDragDropItems(shellListView, items);
+            if (items.Count != 0)
             {
-                DragData dd = new DragData(shellListView.CurrentNode, list.First(), fromFileExplorer: true);
+                DragData dd = new DragData(shellListView.CurrentNode, items.First(), fromFileExplorer: true);
                 MaxScript.OnInsertModel(shellListView, dd);
             }
         }
@@ -414,12 +414,12 @@ public sealed partial class MainForm : MainFormBase
             if (fileOperation.DoOperationSilent(FileOperationType.Rename))
             {
                 item.Text = e.Label;
-                List<NameMapping> list = new List<NameMapping>();
-                list.AddRange(fileOperation.OperationResult);
-                MassItemsRename.RenameShellItem(ExplorerFilesList, sli, newPath, list);
+                List<NameMapping> renamed = new List<NameMapping>();
+                renamed.AddRange(fileOperation.OperationResult);
+                MassItemsRename.RenameShellItem(ExplorerFilesList, sli, newPath, renamed);
                 sli.SetShell(new ShellData(fileOperation.OperationResult[0].NewPath));
-                base.PluginContext.DataBase.RenameShortCuts(list);
-                MassItemsRename.UpdateAssets(ExplorerFilesList, list.ToArray());
+                base.PluginContext.DataBase.RenameShortCuts(renamed);
+                MassItemsRename.UpdateAssets(ExplorerFilesList, renamed.ToArray());
                 lv.InvokeIfNeeded(delegate
                 {
                     ExplorerFilesList.Invalidate(lv.ClientRectangle);
@@ -513,10 +513,10 @@ public sealed partial class MainForm : MainFormBase
             if (File.Exists(materialLibrary.Name))
             {
                 long parentDbIndex = (matItem.ParentNode as MaterialLibrary)?.DbIndex ?? 0;
-                var num = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
-                if (num > 0)
+                var custAttrib = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
+                if (custAttrib > 0)
                 {
-                    matItem.MaterialInfo.CustAttrib = num;
+                    matItem.MaterialInfo.CustAttrib = custAttrib;
                 }
                 // The old cache library is deleted before saving. The path is computed again
                 // afterwards because the attribute just assigned can change it.
@@ -532,7 +532,7 @@ public sealed partial class MainForm : MainFormBase
                 }
                 else
                 {
-                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + materialLibrary.Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={num})");
+                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + materialLibrary.Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={custAttrib})");
                 }
             }
             UpdateMaterialItem(materialLibrary);
@@ -552,12 +552,12 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        List<NameMapping> list = new List<NameMapping>();
-        foreach (List<NameMapping> value in maps.Values)
+        List<NameMapping> mappings = new List<NameMapping>();
+        foreach (List<NameMapping> mappingsOfType in maps.Values)
         {
-            list.AddRange(value);
+            mappings.AddRange(mappingsOfType);
         }
-        FileOperation fileOperation = new FileOperation(list.ToArray());
+        FileOperation fileOperation = new FileOperation(mappings.ToArray());
         fileOperation.DoOperationSilent(FileOperationType.Rename);
     }
 

@@ -38,37 +38,36 @@ namespace Prinotix.Manager.Commands
         private void UpdateSceneAssets(IEnumerable<ListItemRename> renameItems, AssetListView assetList, IEnumerable<ListItemBase> allowedItems, bool allowRename)
         {
             // A disposed main form means the application is shutting down, so nothing is renamed.
-            if (_mainForm == null || ((Form)(object)_mainForm).IsDisposed)
+            if (_mainForm == null || ((Form)_mainForm).IsDisposed)
             {
                 return;
             }
-            List<ListItemRename> list = new List<ListItemRename>();
+            List<ListItemRename> itemsToRename = new List<ListItemRename>();
             foreach (ListItemRename renameItem in renameItems)
             {
-                List<ListViewItem> list2 = assetList.Items.Find(renameItem.ResolvedFileName, searchAllSubItems: false).ToList();
+                List<ListViewItem> matches = assetList.Items.Find(renameItem.ResolvedFileName, searchAllSubItems: false).ToList();
                 // Only selected AssetListItem rows are eligible.
-                list2.RemoveAll((ListViewItem item) => !item.Selected || !(item is AssetListItem));
-                if (list2.Count == 0)
+                matches.RemoveAll((ListViewItem item) => !item.Selected || !(item is AssetListItem));
+                if (matches.Count == 0)
                 {
                     // If one item can't be matched, the whole batch is abandoned, not just that
                     // item.
                     return;
                 }
-                AssetListItem assetListItem = (AssetListItem)(object)list2[0];
-                ListItemRename renameItem2 = new ListItemRename(assetListItem, renameItem.OldFileName, renameItem.NewFileName, renameItem.ResolvedFileName);
-                list.Add(renameItem2);
+                AssetListItem assetListItem = (AssetListItem)matches[0];
+                itemsToRename.Add(new ListItemRename(assetListItem, renameItem.OldFileName, renameItem.NewFileName, renameItem.ResolvedFileName));
             }
             assetList.BeginUpdateRefresh();
             List<string> selectedFileNames = allowedItems.Select((ListItemBase itm) => itm.Text).ToList();
             SetPath setPath = (allowRename ? SetPath.RenameFile : SetPath.None);
             bool forceReset = false;
             bool modifieds = false;
-            bool multiple = list.Count > 1;
+            bool multiple = itemsToRename.Count > 1;
             // Keeps the earlier quiet-mode value so the finally block can restore it.
             bool quietMode = MaxScript.SetQuietMode(onOff: true);
             try
             {
-                foreach (ListItemRename item in list)
+                foreach (ListItemRename item in itemsToRename)
                 {
                     AssetListItem asset = (AssetListItem)item.Item;
                     string fileName = item.NewFileName;
@@ -105,9 +104,9 @@ namespace Prinotix.Manager.Commands
                     if (selectedFileNames.Count > 1)
                     {
                         ListViewItem itemTarget = null;
-                        foreach (string item2 in selectedFileNames)
+                        foreach (string selectedFileName in selectedFileNames)
                         {
-                            itemTarget = assetList.FindItemWithText(item2);
+                            itemTarget = assetList.FindItemWithText(selectedFileName);
                             if (itemTarget != null)
                             {
                                 itemTarget.Selected = true;

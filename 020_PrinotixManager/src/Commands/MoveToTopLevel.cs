@@ -36,43 +36,43 @@ internal class MoveToTopLevel : TreeViewCommand
         ((ListView)TreeView.ListView)?.BeginUpdateRefresh();
         ShellTreeNode shellTreeNode = TreeView.SelectedNode as ShellTreeNode;
         FolderBase focusedNode = GetFocusedNode();
-        List<FolderBase> list = GetProcessedTreeNodes().Cast<FolderBase>().ToList();
+        List<FolderBase> folders = GetProcessedTreeNodes().Cast<FolderBase>().ToList();
         // Each item is inserted at index 1. Processing in reverse order leaves the items in their
         // original order, directly after the first root node.
-        list.Reverse();
-        List<ShellTreeNode> list2 = new List<ShellTreeNode>(list.Count);
-        ShellTreeNode shellTreeNode2 = null;
-        foreach (FolderBase item in list)
+        folders.Reverse();
+        List<ShellTreeNode> movedNodes = new List<ShellTreeNode>(folders.Count);
+        ShellTreeNode newSelectedNode = null;
+        foreach (FolderBase item in folders)
         {
             FolderBase folderBase = item;
             string fullPath = folderBase.FullPath;
-            FolderBase folderBase2 = folderBase;
-            bool flag = false;
+            FolderBase root = folderBase;
+            bool isCloned = false;
             // The database index of the original root is kept so the tree data can be renamed or
             // copied from its old key.
-            while (folderBase2.Parent != null)
+            while (root.Parent != null)
             {
-                folderBase2 = folderBase2.Parent;
+                root = root.Parent;
             }
 
-            long dbIndex = folderBase2.DbIndex;
+            long dbIndex = root.DbIndex;
             if (folderBase.Parent is Catalog)
             {
                 folderBase.Remove();
             }
             else
             {
-                flag = true;
+                isCloned = true;
                 // A folder whose parent is not a catalog stays in place, and a clone is placed at
                 // the top level instead.
                 folderBase = (FolderBase)folderBase.Clone();
             }
 
             TreeView.Nodes.Insert(1, folderBase);
-            list2.Add(folderBase);
+            movedNodes.Add(folderBase);
             if (item == shellTreeNode)
             {
-                shellTreeNode2 = folderBase;
+                newSelectedNode = folderBase;
             }
 
             // A folder with no database record is added as new. Otherwise its record is moved to
@@ -86,7 +86,7 @@ internal class MoveToTopLevel : TreeViewCommand
                 base.PluginContext.DataBase.MoveNode(folderBase, null);
             }
 
-            if (flag)
+            if (isCloned)
             {
                 MainForm.TreeNodesData.Copy(fullPath, dbIndex, folderBase.FullPath, folderBase.DbIndex);
             }
@@ -98,8 +98,8 @@ internal class MoveToTopLevel : TreeViewCommand
 
         MainForm.TreeNodesData.UpdateChildNodesOf(focusedNode, update: true);
         // The new nodes are put back into display order before the selection is restored.
-        list2.Reverse();
-        RestoreSelection(shellTreeNode2 ?? shellTreeNode, list2);
+        movedNodes.Reverse();
+        RestoreSelection(newSelectedNode ?? shellTreeNode, movedNodes);
         TreeView.EndUpdateRefresh();
         ((ListView)TreeView.ListView)?.EndUpdateRefresh(false);
     }

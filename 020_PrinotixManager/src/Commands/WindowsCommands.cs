@@ -371,17 +371,17 @@ namespace Prinotix.Manager.Commands
 
                 ShellListView shellList = (ShellListView)Subject;
                 Visible = shellList.TreeView != null && shellList.TreeView.Type != Prinotix.Configuration.AssetCategory.Materials;
-                ShellListItem item2 = null;
+                ShellListItem selectedItem = null;
                 if (shellList.SelectedIndices.Count == 1)
                 {
-                    item2 = shellList.GetSelectedItem(0) as ShellListItem;
+                    selectedItem = shellList.GetSelectedItem(0) as ShellListItem;
                 }
                 // Exactly one selected .max or .mat file is required; multiple selections leave
-                // item2 null and disable the command.
-                Enabled = item2 != null && item2.Shell != null
-                    && (item2.Name.EndsIgnoreCase(".max")
-                    || item2.Name.EndsIgnoreCase(".mat"));
-                item = item2;
+                // selectedItem null and disable the command.
+                Enabled = selectedItem != null && selectedItem.Shell != null
+                    && (selectedItem.Name.EndsIgnoreCase(".max")
+                    || selectedItem.Name.EndsIgnoreCase(".mat"));
+                item = selectedItem;
                 
                 node = shellList.CurrentNode;
                 return node != null || item != null;

@@ -95,7 +95,7 @@ namespace Prinotix.Manager.Controls
                     for (int i = 0; i < noUsedMapsList.Count; i++)
                     {
                         Prinotix.Manager.Assets.AssetItem[] summary = assetsUsedSummary[i];
-                        Prinotix.Manager.ShellControls.MaterialListItem mtlItem = (Prinotix.Manager.ShellControls.MaterialListItem)(object)noUsedMapsList[i];
+                        Prinotix.Manager.ShellControls.MaterialListItem mtlItem = (Prinotix.Manager.ShellControls.MaterialListItem)noUsedMapsList[i];
                         assetResults.AddRange(summary);
                         // Cache the fetched maps on the item, so the next refresh puts it into
                         // assetResults directly.

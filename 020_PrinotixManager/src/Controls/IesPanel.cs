@@ -150,19 +150,19 @@ namespace Prinotix.Manager.Controls
             // Width of one 1000 K band, leaving 5 px at each end for the thumb margin. With the
             // designer range 250..25000 and a width of 211, this gives (211-10)/24.75 ≈ 8.12 px
             // per band.
-            float num1 = (trackBar.Width - 10) / ((trackBar.Maximum - trackBar.Minimum) / 1000f);
-            float num2 = 5f;
+            float bandWidth = (trackBar.Width - 10) / ((trackBar.Maximum - trackBar.Minimum) / 1000f);
+            float x = 5f;
 
             // Bands start at Minimum and step by 1000 K, so their edges fall on 250, 1250, 2250
             // and so on. The last band runs past Maximum to Maximum+1000 and is drawn as a full
             // band.
             for (int index = trackBar.Minimum; index < trackBar.Maximum; index += 1000)
             {
-                using (var linearGradientBrush = new LinearGradientBrush(new RectangleF(num2, 0.0f, num1, height),
+                using (var linearGradientBrush = new LinearGradientBrush(new RectangleF(x, 0.0f, bandWidth, height),
                     ColorTemperature.ToRgb(index), ColorTemperature.ToRgb(index + 1000), LinearGradientMode.Horizontal))
                 {
-                    gfs.FillRectangle(linearGradientBrush, num2, 0.0f, num1, height);
-                    num2 += num1;
+                    gfs.FillRectangle(linearGradientBrush, x, 0.0f, bandWidth, height);
+                    x += bandWidth;
                 }
             }
         }

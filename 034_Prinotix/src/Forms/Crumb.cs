@@ -710,13 +710,13 @@ namespace Prinotix.Forms
                         // this index.
                         fullPath = GetFullPath(iterateFullPath, lastIter);
 
-                        string text3 = _directoriesList[currentIteration];
+                        string directoryName = _directoriesList[currentIteration];
 
-                        var item3 = new CrumbData
+                        var crumb = new CrumbData
 
                         {
 
-                            Text = text3,
+                            Text = directoryName,
 
                             Visible = true
 
@@ -726,9 +726,9 @@ namespace Prinotix.Forms
 
                         {
 
-                            item3.TreeNode = (ShellTreeNode)nodes[currentIteration];
+                            crumb.TreeNode = (ShellTreeNode)nodes[currentIteration];
 
-                            item3.Path = item3.TreeNode.Name;
+                            crumb.Path = crumb.TreeNode.Name;
 
                         }
 
@@ -736,11 +736,11 @@ namespace Prinotix.Forms
 
                         {
 
-                            item3.Path = fullPath;
+                            crumb.Path = fullPath;
 
                         }
 
-                        allElements.Add(item3);
+                        allElements.Add(crumb);
 
                     }
 
@@ -756,15 +756,15 @@ namespace Prinotix.Forms
 
                     int currentIteration = _directoriesList.Count - 1;
 
-                    string text = _directoriesList.Last();
+                    string directoryName = _directoriesList.Last();
 
                     fullPath = GetFullPath(iterateFullPath, currentIteration);
 
-                    var item = new CrumbData
+                    var crumb = new CrumbData
 
                     {
 
-                        Text = text,
+                        Text = directoryName,
 
                         Visible = true,
 
@@ -774,9 +774,9 @@ namespace Prinotix.Forms
 
                     {
 
-                        item.TreeNode = (ShellTreeNode)nodes[currentIteration];
+                        crumb.TreeNode = (ShellTreeNode)nodes[currentIteration];
 
-                        item.Path = item.TreeNode.Name;
+                        crumb.Path = crumb.TreeNode.Name;
 
                     }
 
@@ -784,11 +784,11 @@ namespace Prinotix.Forms
 
                     {
 
-                        item.Path = fullPath;
+                        crumb.Path = fullPath;
 
                     }
 
-                    allElements.Add(item);
+                    allElements.Add(crumb);
 
                 }
 
@@ -806,7 +806,7 @@ namespace Prinotix.Forms
 
                     {
 
-                        var item2 = new CrumbData
+                        var crumb = new CrumbData
 
                         {
 
@@ -824,9 +824,9 @@ namespace Prinotix.Forms
 
                         {
 
-                            item2.TreeNode = (ShellTreeNode)nodes[lastIter];
+                            crumb.TreeNode = (ShellTreeNode)nodes[lastIter];
 
-                            item2.Path = item2.TreeNode.Name;
+                            crumb.Path = crumb.TreeNode.Name;
 
                         }
 
@@ -836,11 +836,11 @@ namespace Prinotix.Forms
 
                             fullPath = GetFullPath(iterateFullPath, lastIter);
 
-                            item2.Path = fullPath;
+                            crumb.Path = fullPath;
 
                         }
 
-                        allElements[lastIter] = item2;
+                        allElements[lastIter] = crumb;
 
                     }
 

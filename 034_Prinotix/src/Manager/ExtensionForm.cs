@@ -41,24 +41,23 @@ namespace Prinotix.Manager
         /// </summary>
         private void ExtensionForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            List<string> list = new List<string>();
-            string[] lines = TextBoxExtension.Lines;
-            foreach (string text in lines)
+            List<string> extensions = new List<string>();
+            foreach (string line in TextBoxExtension.Lines)
             {
-                string text2 = text.Trim();
+                string extension = line.Trim();
                 // The duplicate check runs before the dot is added, so "obj" and ".obj" both pass
                 // it and each yields ".obj".
-                if (!string.IsNullOrWhiteSpace(text2) && !list.Contains(text2, StringComparer.OrdinalIgnoreCase))
+                if (!string.IsNullOrWhiteSpace(extension) && !extensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
                 {
-                    if (!text2.StartsWith("."))
+                    if (!extension.StartsWith("."))
                     {
-                        text2 = "." + text2;
+                        extension = "." + extension;
                     }
-                    list.Add(text2.ToLowerInvariant());
+                    extensions.Add(extension.ToLowerInvariant());
                 }
             }
             // Callers read the result back from TextBoxExtension after the form closes.
-            TextBoxExtension.Lines = list.ToArray();
+            TextBoxExtension.Lines = extensions.ToArray();
         }
 
         protected override void Dispose(bool disposing)

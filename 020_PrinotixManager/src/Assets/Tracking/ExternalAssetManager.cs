@@ -146,10 +146,10 @@ internal class ExternalAssetManager
 			oldFileList,
 			newFileList
 		};
-		object obj = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
+		object result = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
 		// Only an explicit false result aborts. Any other result, including null, counts as
 		// success.
-		if (obj is bool && obj.Equals(false))
+		if (result is bool && result.Equals(false))
 		{
 			return;
 		}
@@ -170,28 +170,28 @@ internal class ExternalAssetManager
 			return;
 		}
 		string parsingName;
-		string text;
+		string caption;
 		if (shellListView.CurrentNode is MaterialLibrary)
 		{
 			parsingName = shellListView.CurrentNode.NodeShell?.ParsingName;
-			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsMaterialLibraryFormat, Path.GetFileName(parsingName));
+			caption = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsMaterialLibraryFormat, Path.GetFileName(parsingName));
 		}
 		else
 		{
 			// A node that is not a library means scene materials, so the relink targets the open
 			// scene file.
 			parsingName = Scene.MaxFileName;
-			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, shellListView.CurrentNode.Text);
+			caption = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, shellListView.CurrentNode.Text);
 			assetCategory = AssetCategory.Max;
 		}
-		List<AssetItem> list = new List<AssetItem>();
+		List<AssetItem> usedMaps = new List<AssetItem>();
 		// Used maps from every item are combined, and duplicates are not removed here.
 		foreach (ListItemBase item in listViewBase.GetAllItems().ToArray())
 		{
-			list.AddRange(item.DependentFiles.UsedMaps);
+			usedMaps.AddRange(item.DependentFiles.UsedMaps);
 		}
-		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, assetCategory, parsingName, list);
-		externalAssetManagerForm.Text = text;
+		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, assetCategory, parsingName, usedMaps);
+		externalAssetManagerForm.Text = caption;
 		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(listViewBase.FindForm(), externalAssetManagerForm);
 		listViewBase.FindForm()?.Activate();
 		if (dialogResult != DialogResult.OK)
@@ -201,10 +201,10 @@ internal class ExternalAssetManager
 		ReadOnlyCollection<NameMapping> assetFiles = externalAssetManagerForm.AssetFiles;
 		string[] oldFileList = assetFiles.Select((NameMapping file) => file.OldPath).ToArray();
 		string[] newFileList = assetFiles.Select((NameMapping file) => file.NewPath).ToArray();
-		ListItemBase[] array = listViewBase.GetAllItems().ToArray();
-		object[] args = new object[4] { assetCategory, array, oldFileList, newFileList };
-		object obj = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
-		if (obj is bool && obj.Equals(false))
+		ListItemBase[] items = listViewBase.GetAllItems().ToArray();
+		object[] args = new object[4] { assetCategory, items, oldFileList, newFileList };
+		object result = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
+		if (result is bool && result.Equals(false))
 		{
 			return;
 		}
@@ -214,19 +214,19 @@ internal class ExternalAssetManager
 			MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, false);
 		}
 		// Cached thumbnails are dropped so that the items reload after the relink.
-		listViewBase.CacheThread?.RemoveFromCache(array.ToList(), true);
-		List<int> list2 = listViewBase.SelectedIndices.Cast<int>().ToList();
+		listViewBase.CacheThread?.RemoveFromCache(items.ToList(), true);
+		List<int> selectedIndices = listViewBase.SelectedIndices.Cast<int>().ToList();
 		listViewBase.SelectedIndices.Clear();
 		shellListView.Navigate((FolderBase)shellListView.CurrentNode, true, true);
 		// Old selection indices are restored only if navigation selected nothing, and only those
 		// indices still in range.
 		if (listViewBase.SelectedIndices.Count == 0)
 		{
-			foreach (int item2 in list2)
+			foreach (int index in selectedIndices)
 			{
-				if (listViewBase.Items.Count > item2)
+				if (listViewBase.Items.Count > index)
 				{
-					((ListView.ListViewItemCollection)listViewBase.Items)[item2].Selected = true;
+					((ListView.ListViewItemCollection)listViewBase.Items)[index].Selected = true;
 				}
 			}
 		}
@@ -285,10 +285,10 @@ internal class ExternalAssetManager
 			{
 				return false;
 			}
-			bool flag = false;
+			bool hasFile = false;
 			// A scene material node requires the current scene file to exist on disk.
-			flag = ((shellListView.CurrentNode is MaterialLibrary) ? true : FileEx.Exists(Scene.MaxFileName));
-			if (flag && shellListView.GetAllItems().Any())
+			hasFile = ((shellListView.CurrentNode is MaterialLibrary) ? true : FileEx.Exists(Scene.MaxFileName));
+			if (hasFile && shellListView.GetAllItems().Any())
 			{
 				return true;
 			}
@@ -350,12 +350,12 @@ internal class ExternalAssetManager
 		{
 			// The flag is reset first, so the action stays disabled while a check is running.
 			AllowManageFiles = false;
-			bool flag = await IsSupportRelink();
+			bool isSupported = await IsSupportRelink();
 			// Results from a check that has been superseded, or from a disposed view, are
 			// discarded.
 			if (!token.IsCancellationRequested && listViewBase != null && !listViewBase.IsDisposed)
 			{
-				AllowManageFiles = flag;
+				AllowManageFiles = isSupported;
 			}
 		}
 		catch (Exception)

@@ -140,12 +140,12 @@ namespace Prinotix.Manager.Install
             foreach (UserControl p in pages)
             {
                 p.Dock = DockStyle.Fill;
-                ((WizardPage)(object)p).ButtonPress += WizardPage_ButtonPress;
+                ((WizardPage)p).ButtonPress += WizardPage_ButtonPress;
 
                 panelPageContainer.Controls.Add(p);
                 p.Hide();
 
-                _pages.Add((WizardPage)(object)p);
+                _pages.Add((WizardPage)p);
             }
         }
 
@@ -198,12 +198,12 @@ namespace Prinotix.Manager.Install
 
             if (_currentIndex >= 0 && _currentIndex < _pages.Count)
             {
-                ((UserControl)(object)_pages[_currentIndex]).Hide();
+                ((UserControl)_pages[_currentIndex]).Hide();
             }
 
             _currentIndex = index;
             var next = _pages[_currentIndex];
-            var nextControl = (UserControl)(object)next;
+            var nextControl = (UserControl)next;
 
             // ShowPage runs before the page is displayed. If the form is gone or has no handle
             // afterwards, nothing is shown.

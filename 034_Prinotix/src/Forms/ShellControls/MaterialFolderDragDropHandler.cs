@@ -97,7 +97,7 @@ namespace Prinotix.Forms.ShellControls
 			{
 				// Each library is sent together with its maps folder when one exists, so textures
 				// stay beside the .mat file after the operation.
-				var path = ((FolderBase)(object)sourceNode).NodeShell.ParsingName;
+				var path = ((FolderBase)sourceNode).NodeShell.ParsingName;
 				var maps = Dependents.GetMapsFolder(path);
 				if(AssetDirectory.Exists(maps))
 				{
@@ -147,7 +147,7 @@ namespace Prinotix.Forms.ShellControls
 					else // 移动
 					{
 						// The node is detached before it is re-added, so it never has two parents.
-						dropNode = (FolderBase)(object)dragNode;
+						dropNode = (FolderBase)dragNode;
 						dropNode.Remove();
 					}
 

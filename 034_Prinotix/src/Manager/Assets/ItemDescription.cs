@@ -572,8 +572,8 @@ namespace Prinotix.Manager.Assets
 
         public static string UseBitmaps(ListItemBase item, string suffix)
         {
-            var item2 = GetMatItem(item);
-            if (item2 == null ||
+            var matItem = GetMatItem(item);
+            if (matItem == null ||
                 item.DependentFiles?.UsedMaps == null)
             {
                 return string.Empty;
@@ -583,33 +583,33 @@ namespace Prinotix.Manager.Assets
             // scene for the parent tree node and stored on the item, so later calls reuse them.
             if (item.DependentFiles.UsedMaps.Count == 0)
             {
-                var node = item2.ParentNode as System.Windows.Forms.TreeNode;
+                var node = matItem.ParentNode as System.Windows.Forms.TreeNode;
                 if (node != null)
                 {
                     // Serializes the scene query and the store of its result across callers.
                     lock (LockObject)
                     {
-                        var usedMaps = MaxScript.OnGetMaterialsUsedMaps(node, new List<System.Windows.Forms.ListViewItem> { item2 });
+                        var usedMaps = MaxScript.OnGetMaterialsUsedMaps(node, new List<System.Windows.Forms.ListViewItem> { matItem });
                         // The controls may have been torn down while the query ran; in that case
                         // nothing is stored and no text is returned.
                         if (usedMaps.Length == 0 ||
                             node.TreeView == null ||
                             node.TreeView.IsDisposed ||
-                            item2.ListView == null ||
-                            item2.ListView.IsDisposed)
+                            matItem.ListView == null ||
+                            matItem.ListView.IsDisposed)
                         {
                             return string.Empty;
                         }
 
                         AssetItem[] maps = usedMaps[0];
-                        item2.DependentFiles.SetUsedMaps(maps);
+                        matItem.DependentFiles.SetUsedMaps(maps);
                     }
                 }
             }
 
             // With no maps, only real materials still show "Use 0 Bitmaps"; texture maps and other
             // superclasses show nothing.
-            if (item.DependentFiles.UsedMaps.Count == 0 && item2.MaterialInfo.SuperClass != Properties.MaterialSuperClass.Material)
+            if (item.DependentFiles.UsedMaps.Count == 0 && matItem.MaterialInfo.SuperClass != Properties.MaterialSuperClass.Material)
             {
                 return string.Empty;
             }

@@ -116,8 +116,7 @@ namespace Prinotix.Manager.Assets
                 myStamp = "-" + MatLibStamp.ForCacheName(matItem.DependentFiles.MatLibFile);
             string cacheMatLibDir = System.IO.Path.Combine(PluginPaths.CacheMaterials + "-libs", parentDbIndex.ToString() + myStamp);
             DirectoryEx.CreateDirectory(cacheMatLibDir);
-            string str = System.IO.Path.Combine(cacheMatLibDir, custAttrib.ToString() + ".mat");
-            return str;
+            return System.IO.Path.Combine(cacheMatLibDir, custAttrib.ToString() + ".mat");
         }
 
         private string GetMatlibFile()
@@ -128,11 +127,11 @@ namespace Prinotix.Manager.Assets
                 return string.Empty;
             if (this.Item.TreeNode is Prinotix.Manager.ShellControls.MaterialLibrary)
                 return this.Item.TreeNode.NodeShell?.ParsingName;
-            if (this.Item.TreeNode is Favorites item)
+            if (this.Item.TreeNode is Favorites favorites)
             {
-                if (item.TreeView is TreeviewAsset && this.Item.SourceItem is MaterialListItem sourceItem)
+                if (favorites.TreeView is TreeviewAsset && this.Item.SourceItem is MaterialListItem sourceItem)
                 {
-                    var plugin = ((TreeviewAsset)item.TreeView).Plugin;
+                    var plugin = ((TreeviewAsset)favorites.TreeView).Plugin;
                     var context = PluginContext.Get(plugin);
                     // Under favourites the library path comes from the plugin database by DbIndex;
                     // it stays null when the database is missing.
@@ -156,21 +155,21 @@ namespace Prinotix.Manager.Assets
             string matlibFile = GetMatlibFile();
             if (!string.IsNullOrWhiteSpace(matlibFile))
             {
-                string str1 = GetMapsFolder(matlibFile);
-                string str2 = GetFixMatName();
+                string mapsFolder = GetMapsFolder(matlibFile);
+                string matName = GetFixMatName();
                 // Lookup order: name.mat.jpg, name.mat.png, name.jpg, name.png; when none exists
                 // the name.mat.png path is returned, so the caller gets a path that may not exist
                 // yet.
-                string str3 = AssetPath.Combine(str1, str2 + ".mat.jpg");
-                if (FileEx.Exists(str3))
-                    return str3;
-                string str4 = AssetPath.Combine(str1, str2 + ".mat.png");
-                if (FileEx.Exists(str4))
-                    return str4;
-                string str5 = AssetPath.Combine(str1, str2 + ".jpg");
-                if (!FileEx.Exists(str5))
-                    str5 = AssetPath.Combine(str1, str2 + ".png");
-                return !FileEx.Exists(str5) ? str4 : str5;
+                string matJpg = AssetPath.Combine(mapsFolder, matName + ".mat.jpg");
+                if (FileEx.Exists(matJpg))
+                    return matJpg;
+                string matPng = AssetPath.Combine(mapsFolder, matName + ".mat.png");
+                if (FileEx.Exists(matPng))
+                    return matPng;
+                string imageFile = AssetPath.Combine(mapsFolder, matName + ".jpg");
+                if (!FileEx.Exists(imageFile))
+                    imageFile = AssetPath.Combine(mapsFolder, matName + ".png");
+                return !FileEx.Exists(imageFile) ? matPng : imageFile;
             }
             return string.Empty;
         }
@@ -189,8 +188,8 @@ namespace Prinotix.Manager.Assets
             if (sourceItem?.MaterialInfo == null)
                 return string.Empty;
             Prinotix.Manager.Assets.Properties.Material materialInfo = sourceItem.MaterialInfo;
-            bool flag1 = true;
-            string str1 = string.Empty;
+            bool readFileStamp = true;
+            string fileStamp = string.Empty;
             if (this.Item.TreeNode is SceneMaterialFolder)
             {
                 filename = Prinotix.MaxOps.Scene.MaxFileName;
@@ -198,8 +197,8 @@ namespace Prinotix.Manager.Assets
                 {
                     // Scene materials with no saved scene file use the "undefined.max" stamp, and
                     // the file stamp is skipped because there is no file to read.
-                    filename = str1 = "undefined.max";
-                    flag1 = false;
+                    filename = fileStamp = "undefined.max";
+                    readFileStamp = false;
                 }
                 animHandle = materialInfo.AnimHandle.ToString();
             }
@@ -207,12 +206,12 @@ namespace Prinotix.Manager.Assets
                 return string.Empty;
 
             cacheMeditRend = Prinotix.MaxOps.Scene.Renderers.MeditRend;
-            if (flag1)
-                str1 = MatLibStamp.ForCacheName(filename);
+            if (readFileStamp)
+                fileStamp = MatLibStamp.ForCacheName(filename);
             string fileName = AssetPath.GetFileName(filename) + ".";
             // Every field that changes how the material renders is joined into the key, so a
             // change in any of them gives a new cache file.
-            string pathPart = $".{str1}.{sourceItem.Text}.{materialInfo.Localizedname}.{materialInfo.SuperClass}.{materialInfo.BitmapPath}.{cacheMeditRend}.{materialInfo.SlotIndex}.{animHandle}";
+            string pathPart = $".{fileStamp}.{sourceItem.Text}.{materialInfo.Localizedname}.{materialInfo.SuperClass}.{materialInfo.BitmapPath}.{cacheMeditRend}.{materialInfo.SlotIndex}.{animHandle}";
 
             if (materialInfo.ParentAnimHandle > 0L)
             {
