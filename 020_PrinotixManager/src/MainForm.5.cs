@@ -74,7 +74,7 @@ namespace Prinotix.Manager {
 
             #region Improve File.FileName when drag and drop files
 
-            int num = default;
+            int extractedCount = default;
             List<string> files = default;
             Prinotix.Configuration.ExtractPolicy tempArchiveExtractPolicy = default;
             _archiveExtractState = new ArchiveExtractState { owner = this };
@@ -137,7 +137,7 @@ namespace Prinotix.Manager {
                         string tempFolder = Paths.GetArchiveExtractPath(this.PluginContext.Config.MergeOptions.ExtractArchivePath, shellListView.CurrentNode.NodeShell?.ParsingName);
 
                         tempArchiveExtractPolicy = this.PluginContext.Config.MergeOptions.ExtractArchivePolicy;
-                        if (!Prinotix.IO.Shell.ArchiveHelper.ExtractFilesFromShell(shellListView.CurrentNode?.NodeShell, tempFolder, ref num, ref files, ref tempArchiveExtractPolicy, this.ProcessNextTempExtractFile) || _archiveExtractState.userCancelled) {
+                        if (!Prinotix.IO.Shell.ArchiveHelper.ExtractFilesFromShell(shellListView.CurrentNode?.NodeShell, tempFolder, ref extractedCount, ref files, ref tempArchiveExtractPolicy, this.ProcessNextTempExtractFile) || _archiveExtractState.userCancelled) {
                             e.Cancel = true;
                             return;
                         }
@@ -240,7 +240,7 @@ namespace Prinotix.Manager {
                                 StatusDataPanel?.ResetProgress();
                             }
                         }
-                        num += archiveExtractedFileCount;
+                        extractedCount += archiveExtractedFileCount;
 
                         if (_archiveExtractState.userCancelled) {
                             e.Cancel = true;

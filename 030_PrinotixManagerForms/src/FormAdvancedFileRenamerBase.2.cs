@@ -40,37 +40,37 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
         // marks from an earlier attempt are cleared.
         Font font = new Font(assetListView.Font, FontStyle.Bold);
         assetListView.BeginUpdate();
-        int num = 0;
+        int renamedCount = 0;
         foreach (ListItemBase allItem in assetListView.GetAllItems(true))
         {
             try
             {
                 allItem.Font = assetListView.Font;
                 string oldName = allItem.Tag.ToString();
-                string text = allItem.SubItems[columnHeaderNewName.Index].Text;
-                if (!string.IsNullOrWhiteSpace(text))
+                string newName = allItem.SubItems[columnHeaderNewName.Index].Text;
+                if (!string.IsNullOrWhiteSpace(newName))
                 {
                     // When the path is ignored, the new name is only a file name, so it is placed
                     // back in the old file's directory.
                     if (IsIgnorePath)
                     {
-                        text = AssetPath.Combine(AssetPath.GetDirectoryName(oldName), text);
+                        newName = AssetPath.Combine(AssetPath.GetDirectoryName(oldName), newName);
                     }
                     // Full-path normalisation is only tried when the name changed and contains a
                     // separator. A path that is not valid keeps its raw text instead of failing
                     // the row.
-                    if (oldName != text
-                        && text.IndexOfAny(new[] { io.Path.DirectorySeparatorChar, io.Path.AltDirectorySeparatorChar, io.Path.VolumeSeparatorChar }) >= 0)
+                    if (oldName != newName
+                        && newName.IndexOfAny(new[] { io.Path.DirectorySeparatorChar, io.Path.AltDirectorySeparatorChar, io.Path.VolumeSeparatorChar }) >= 0)
                     {
-                        try { text = AssetPath.GetFullPath(text); }
+                        try { newName = AssetPath.GetFullPath(newName); }
                         catch (Exception ex) when (ex is ArgumentException || ex is NotSupportedException || ex is io.PathTooLongException) { }
                     }
 
                 }
 
-                ListItemRename item = new ListItemRename(allItem, oldName, text, allItem.Name);
+                ListItemRename item = new ListItemRename(allItem, oldName, newName, allItem.Name);
                 list.Add(item);
-                num++;
+                renamedCount++;
             }
             catch (Exception ex)
             {
@@ -310,12 +310,12 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
         }
 
         // Even positions go to the buttonPath column and odd positions to the buttonName column,
-        // two per row. For example, i = 3 lands in the buttonName column at top = num + 1 * stepY.
+        // two per row. For example, i = 3 lands in the buttonName column at top = firstRowTop + 1 * stepY.
         int sharedTop = buttonPath.Left;
         int leftTop = buttonName.Left;
         int sharedHeight = buttonPath.Width;
         int leftHeight = buttonName.Width;
-        int num = textBoxFileMask.Bottom + 3;
+        int firstRowTop = textBoxFileMask.Bottom + 3;
         int stepY = buttonName.Height + 1;
 
         // Without the asset tracking row, reflow the remaining buttons in place
@@ -325,7 +325,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
             : new Control[] { buttonName, buttonExtension, buttonCounter };
         for (int i = 0; i < reflow.Length; i++)
         {
-            PlaceMaskControl(reflow[i], i % 2 == 0 ? sharedTop : leftTop, i % 2 == 0 ? sharedHeight : leftHeight, num + (i / 2 * stepY));
+            PlaceMaskControl(reflow[i], i % 2 == 0 ? sharedTop : leftTop, i % 2 == 0 ? sharedHeight : leftHeight, firstRowTop + (i / 2 * stepY));
         }
     }
 
@@ -357,9 +357,9 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
     {
         // Keeps only the button caption's first word as the token. For example, "Name   (file)"
         // becomes "Name".
-        string text = Regex.Replace(((Button)sender).Text, "\\s{1,}.*", string.Empty).Trim();
+        string token = Regex.Replace(((Button)sender).Text, "\\s{1,}.*", string.Empty).Trim();
         // The path token is always put at the front of the mask rather than at the caret.
-        if (text == PATH)
+        if (token == PATH)
         {
             textBoxFileMask.Text = PATH + textBoxFileMask.Text;
             Init();
@@ -367,7 +367,7 @@ public abstract partial class FormAdvancedFileRenamerBase : kf.MetroForm
         }
         else
         {
-            textBoxFileMask.Paste(text);
+            textBoxFileMask.Paste(token);
         }
     }
 

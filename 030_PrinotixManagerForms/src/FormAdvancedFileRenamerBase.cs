@@ -778,15 +778,15 @@ namespace Prinotix.Manager.Forms
 			collection.Remove(value);
 			if (collection.Count > 0)
 			{
-				int num = collection.Count;
+				int count = collection.Count;
 				if (collection.Count > 15)
 				{
 					// Counting down from the last index to 16 keeps indices 0 through 15, so at
 					// most 16 older entries stay before the current value is inserted at the
 					// front. Example: 20 entries keep indices 0 to 15, then the insert makes 17.
-					for (int num2 = num - 1; num2 > 15; num2--)
+					for (int index = count - 1; index > 15; index--)
 					{
-						collection.RemoveAt(num2);
+						collection.RemoveAt(index);
 					}
 				}
 				collection.Insert(0, value);

@@ -358,13 +358,13 @@ namespace Prinotix.Drawing
                 ushort[] value = orientation.Value as ushort[];
                 if (value != null && value.Length > 0)
                 {
-                    int num = value[0];
-                    if (num == 5 || num == 6 || num == 7 || num == 8)
+                    int exifOrientation = value[0];
+                    if (exifOrientation == 5 || exifOrientation == 6 || exifOrientation == 7 || exifOrientation == 8)
                     {
-                        int num2 = width;
-                        int num3 = height;
-                        height = num2;
-                        width = num3;
+                        int oldWidth = width;
+                        int oldHeight = height;
+                        height = oldWidth;
+                        width = oldHeight;
                     }
                 }
             }

@@ -47,12 +47,12 @@ internal class HideFolderFromTreeView : TreeViewCommand
 
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
         FolderBase[] virtualDirs = processedTreeNodes.Where((ShellTreeNode node) => node is Catalog).Cast<FolderBase>().ToArray();
-        ShellTreeNode[] array = processedTreeNodes.Where((ShellTreeNode node) => !Enumerable.Contains(virtualDirs, node)).ToArray();
+        ShellTreeNode[] directories = processedTreeNodes.Where((ShellTreeNode node) => !Enumerable.Contains(virtualDirs, node)).ToArray();
         // Hiding by relative path is offered only when every selected node is below the root level
         // and none is a catalog.
-        bool flag = processedTreeNodes.All((ShellTreeNode node) => node.Level > 0 && !(node is Catalog));
+        bool allowsRelativePath = processedTreeNodes.All((ShellTreeNode node) => node.Level > 0 && !(node is Catalog));
         ExcludeType excludeType = ExcludeType.FullPath;
-        if (array.Any())
+        if (directories.Any())
         {
             // The run of tabs widens the first line of the message, which in turn widens the
             // dialog.
@@ -73,7 +73,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
             };
             List<CustomMessageForm.Buttons> list = new List<CustomMessageForm.Buttons>();
             list.Add(new CustomMessageForm.Buttons(Resources.TreeViewCommands_HideByFullPath, ExcludeType.FullPath));
-            if (flag)
+            if (allowsRelativePath)
             {
                 list.Add(new CustomMessageForm.Buttons(Resources.TreeViewCommands_HideByRelativePath, ExcludeType.RelativePath));
             }
@@ -104,7 +104,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
             }
         }
 
-        if (array.Any())
+        if (directories.Any())
         {
             string[] hideText;
             switch (excludeType)
@@ -112,13 +112,13 @@ internal class HideFolderFromTreeView : TreeViewCommand
                 // The stored key must be the same property that HideDirectories compares: Name for
                 // full path, FullPath for relative path, Text for a name.
                 case ExcludeType.FullPath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.Name));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.Name));
                     break;
                 case ExcludeType.RelativePath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.FullPath));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.FullPath));
                     break;
                 case ExcludeType.ByName:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => node.Text));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.Text));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

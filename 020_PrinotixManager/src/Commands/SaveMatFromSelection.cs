@@ -77,22 +77,22 @@ namespace Prinotix.Manager.Commands
 
             // Requires an active material library, a nonempty scene selection, and at least one
             // selected object whose Mat property is a Material.
-            bool flag = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Mat && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
-            if (!flag)
+            bool canSave = (ListView.CurrentNode as MaterialLibrary) != null && (ListView.CurrentNode as MaterialLibrary).Type == Extensions.MatLIbType.Mat && AbstractCommand.GetNumSelectedNodesFromScene() != 0 ? MaxScript.OnExecuteMaxScript<bool>("(local objWithMats = false;for obj in selection where isProperty obj #Mat and superClassOf obj.Mat == Material do exit with objWithMats = true;objWithMats)", 0) : false;
+            if (!canSave)
             {
                 // The message names the first failing condition in order: empty selection, wrong
                 // target node, then no materials.
-                string empty = string.Empty;
+                string message = string.Empty;
                 if (AbstractCommand.GetNumSelectedNodesFromScene() == 0)
-                    empty += Resources.Commands_SelectionSetEmptyMessage;
+                    message += Resources.Commands_SelectionSetEmptyMessage;
                 else if (!(ListView.CurrentNode is MaterialLibrary))
-                    empty += Resources.Commands_SelectMaterialLibraryFileMessage;
+                    message += Resources.Commands_SelectMaterialLibraryFileMessage;
                 else
-                    empty += Resources.Commands_SelectionHasNoMaterialsMessage;
-                Info = new Message(Resources.Commands_SaveMaterialsCaption, empty);
+                    message += Resources.Commands_SelectionHasNoMaterialsMessage;
+                Info = new Message(Resources.Commands_SaveMaterialsCaption, message);
             }
-            Enabled = flag;
-            return flag;
+            Enabled = canSave;
+            return canSave;
         }
 
         public override void UpdateState(bool fastLook = false)

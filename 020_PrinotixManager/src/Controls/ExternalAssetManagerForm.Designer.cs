@@ -776,14 +776,13 @@ public sealed partial class ExternalAssetManagerForm
 		SearchRelink.Checked = Settings.Relink[_assetType].EnableSearchRelink;
 		CollectFiles.Checked = Settings.Relink[_assetType].EnableCollect;
 		SearchInSubdirs.Checked = Settings.Relink[_assetType].SearchInSubDirs;
-		string text = Settings.Relink[_assetType].CollectPath;
-		if (string.IsNullOrWhiteSpace(text) || !AssetPath.IsLegalPath(text))
+		string collectPath = Settings.Relink[_assetType].CollectPath;
+		if (string.IsNullOrWhiteSpace(collectPath) || !AssetPath.IsLegalPath(collectPath))
 		{
-			text = "<FilePath>";
+			collectPath = "<FilePath>";
 		}
-		collectPanel.TextBoxCollectPath.Text = text;
-		string text2 = Settings.Relink[_assetType].CollectSubFolder;
-		collectPanel.CollectSubFolder.Text = text2;
+		collectPanel.TextBoxCollectPath.Text = collectPath;
+		collectPanel.CollectSubFolder.Text = Settings.Relink[_assetType].CollectSubFolder;
 		CollectFiles.CheckedChanged += SettingsChanged;
 		SearchRelink.CheckedChanged += SettingsChanged;
 		SearchInSubdirs.CheckedChanged += SettingsChanged;

@@ -628,18 +628,18 @@ namespace Prinotix.Manager
                         return 0;
                     }
 
-                    int num = 0;
+                    int numElements = 0;
                     // Order of choice: first the count saved for this renderer's flags, then the
                     // DefaultValue of the preview for the default display, then the DefaultValue
                     // of the first preview.
                     if (settings.MergeOptions.Proxy.TryGetValue((Prinotix.Configuration.Renderer)renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
-                        num = data.NumElements;
+                        numElements = data.NumElements;
                     }
                     else if (renderer.Proxy.ProxyView.NumElements.ContainsKey(renderer.Proxy.ProxyView.Default)) {
                         ProxyView.Preview preview = renderer.Proxy.ProxyView.NumElements[renderer.Proxy.ProxyView.Default];
-                        num = preview.DefaultValue;
-                        if (num > preview.MaxValue || num < preview.MinValue) {
-                            num = preview.DefaultValue;
+                        numElements = preview.DefaultValue;
+                        if (numElements > preview.MaxValue || numElements < preview.MinValue) {
+                            numElements = preview.DefaultValue;
                         }
                     }
                     else if (renderer.Proxy.ProxyView.NumElements.Count > 0)
@@ -651,7 +651,7 @@ namespace Prinotix.Manager
                         }
                     }
 
-                    return num;
+                    return numElements;
                 }
 
                 public int GetDefaultPreviewType(Prinotix.MaxBindings.Plugin.Proxy proxy)

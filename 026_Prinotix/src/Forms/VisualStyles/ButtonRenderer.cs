@@ -103,30 +103,30 @@ namespace Prinotix.Forms.VisualStyles
 
                 if (button.Checked == true)
                 {
-                    Image image3;
+                    Image checkImage;
                     if (button.Enabled && mouseOver)
                     {
-                        image3 = ColorTheme.CheckBoxCheckHightlight;
+                        checkImage = ColorTheme.CheckBoxCheckHightlight;
                     }
                     else
                     {
-                        image3 = ColorTheme.CheckBoxCheck;
+                        checkImage = ColorTheme.CheckBoxCheck;
                     }
                     // The check mark is positioned from the padded rectangle and not from the
                     // inset box, so it is centred on the full glyph area.
-                    DrawImage(e.Graphics, image3, rectangle, button.CheckAlign, button.Enabled);
+                    DrawImage(e.Graphics, checkImage, rectangle, button.CheckAlign, button.Enabled);
                 }
 
                 // DrawRectangle takes integer bounds here, so the float box is truncated to whole
                 // pixels.
-                Rectangle rectangle3 = new((int)rectangleF.X, (int)rectangleF.Y, (int)rectangleF.Width, (int)rectangleF.Height);
+                Rectangle outlineRectangle = new((int)rectangleF.X, (int)rectangleF.Y, (int)rectangleF.Width, (int)rectangleF.Height);
                 Color border_color = Color.Empty;
-                Color color2;
+                Color outlineColor;
                 if (!button.Enabled)
                 {
                     // The outline is darker than the fill: offset -35 when disabled, -20 when
                     // enabled.
-                    color2 = Colors.GetOffsetColor(ThemeColors.CheckboxFillColor, -35);
+                    outlineColor = Colors.GetOffsetColor(ThemeColors.CheckboxFillColor, -35);
                 }
                 else
                 {
@@ -143,11 +143,11 @@ namespace Prinotix.Forms.VisualStyles
                             border_color = button.FlatAppearance.BorderColor;
                         }
                     }
-                    color2 = Colors.GetOffsetColor(ThemeColors.CheckboxFillColor, -20);
+                    outlineColor = Colors.GetOffsetColor(ThemeColors.CheckboxFillColor, -20);
                 }
-                using (Pen pen = new(color2))
+                using (Pen pen = new(outlineColor))
                 {
-                    e.Graphics.DrawRectangle(pen, rectangle3);
+                    e.Graphics.DrawRectangle(pen, outlineRectangle);
                 }
                 // The outer border is drawn only when a colour was found above, which needs an
                 // enabled Flat check box with a border size above zero.
@@ -157,8 +157,8 @@ namespace Prinotix.Forms.VisualStyles
                     // edges of the pen inside the control.
                     rectangle.Height--;
                     rectangle.Width -= 2;
-                    using Pen pen2 = new(border_color);
-                    e.Graphics.DrawRectangle(pen2, rectangle);
+                    using Pen borderPen = new(border_color);
+                    e.Graphics.DrawRectangle(borderPen, rectangle);
                 }
 
                 // Blank or whitespace-only text is skipped so no empty layout pass is made.
@@ -253,24 +253,24 @@ namespace Prinotix.Forms.VisualStyles
                     // Inflating by -(width - 2) on each side leaves a dot with a diameter of 4 -
                     // width; for a 12 px circle that is -6, which GDI+ draws as a dot spanning
                     // from 10 to 4 pixels in.
-                    int num = rectangle.Width - 2;
-                    if (num > 0)
+                    int inset = rectangle.Width - 2;
+                    if (inset > 0)
                     {
-                        rectangle.Inflate(-num, -num);
+                        rectangle.Inflate(-inset, -inset);
                     }
-                    Color color2;
+                    Color dotColor;
                     if (button.Enabled && mouseOver)
                     {
                         // White marks the dot while hovered; otherwise the theme's checked colour
                         // is used.
-                        color2 = Color.White;
+                        dotColor = Color.White;
                     }
                     else
                     {
-                        color2 = ThemeColors.CheckboxCheckedColor;
+                        dotColor = ThemeColors.CheckboxCheckedColor;
                     }
-                    using SolidBrush brush2 = new(color2);
-                    e.Graphics.FillEllipse(brush2, rectangle);
+                    using SolidBrush dotBrush = new(dotColor);
+                    e.Graphics.FillEllipse(dotBrush, rectangle);
                 }
                 if (string.IsNullOrWhiteSpace(button.Text) == false)
                 {

@@ -256,14 +256,14 @@ namespace Prinotix.Manager.Forms.Preferences
             // folder.
             SQLAbsConnector sqlConnector = _dataBase.GetDbService().DbConnector;
             List<DbParameter> parameters = new List<DbParameter>();
-            int num = 0;
+            int index = 0;
             // This guard keeps an empty IN() list out of the SQL when nothing was removed.
             if (_removePaths.Count > 0)
             {
                 foreach (string path in _removePaths)
                 {
-                    parameters.Add(sqlConnector.GetDbParameter($"@path{num}", path));
-                    num++;
+                    parameters.Add(sqlConnector.GetDbParameter($"@path{index}", path));
+                    index++;
                 }
                 string placeHolders = string.Join(",", parameters.Select(param => param.ParameterName));
                 // Removed folders are flagged 2 rather than deleted, and the load query skips rows

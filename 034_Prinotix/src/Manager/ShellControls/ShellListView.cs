@@ -721,9 +721,9 @@ namespace Prinotix.Manager.ShellControls {
             
             if (this.BeforeNavigate != null)
             {
-				int[] array = this.SelectedIndices.Cast<int>().ToArray<int>();
+				int[] selectedIndices = this.SelectedIndices.Cast<int>().ToArray<int>();
                 // Only the first node is reported as the target and becomes CurrentNode.
-                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, (treeNodes.Count > 0) ? treeNodes[0] : null, array);
+                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, (treeNodes.Count > 0) ? treeNodes[0] : null, selectedIndices);
                 this.BeforeNavigate(this, e);            
                 
                 if (e.Cancel)
@@ -902,8 +902,8 @@ namespace Prinotix.Manager.ShellControls {
 
             if (this.BeforeNavigate != null)
             {
-				int[] array = this.SelectedIndices.Cast<int>().ToArray<int>();
-                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, treeNode, array);
+				int[] selectedIndices = this.SelectedIndices.Cast<int>().ToArray<int>();
+                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, treeNode, selectedIndices);
                 this.BeforeNavigate(this, e);            
                 
                 if (e.Cancel)

@@ -104,24 +104,24 @@ namespace Prinotix.Manager.ToolStripStatus
 				Color scrollHelperColor = ThemeColors.ScrollHelperColor;
 				// Indicator width in pixels; each panel's scroll margin is 2 more, so 3 gives a
 				// margin of 5 and the indicator does not overlap the content.
-				int num = 3;
-				this.categoriesSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper = new ScrollHelper(this.categoriesSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				int indicatorWidth = 3;
+				this.categoriesSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper categoriesScrollHelper = new ScrollHelper(this.categoriesSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.materialsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper2 = new ScrollHelper(this.materialsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.materialsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper materialsScrollHelper = new ScrollHelper(this.materialsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.colorLabelsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper3 = new ScrollHelper(this.colorLabelsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.colorLabelsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper colorLabelsScrollHelper = new ScrollHelper(this.colorLabelsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.colorsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper4 = new ScrollHelper(this.colorsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.colorsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper colorsScrollHelper = new ScrollHelper(this.colorsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
@@ -130,19 +130,19 @@ namespace Prinotix.Manager.ToolStripStatus
 				{
 					{
 						StatusData.StatusPanel.Categories,
-						scrollHelper
+						categoriesScrollHelper
 					},
 					{
 						StatusData.StatusPanel.Materials,
-						scrollHelper2
+						materialsScrollHelper
 					},
 					{
 						StatusData.StatusPanel.ColorLabels,
-						scrollHelper3
+						colorLabelsScrollHelper
 					},
 					{
 						StatusData.StatusPanel.Colors,
-						scrollHelper4
+						colorsScrollHelper
 					}
 				};
 			};

@@ -387,8 +387,8 @@ namespace Prinotix.Manager.ToolStripStatus
         {
             // Clicking the active option turns it off; otherwise it is enabled and the
             // selected-category filter is cleared, since "has categories" replaces it.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
-            if (flag)
+            bool isActive = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.Yes;
+            if (isActive)
                 GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.Yes, false);
             else
             {
@@ -402,8 +402,8 @@ namespace Prinotix.Manager.ToolStripStatus
         private void OnFilterNoCategoriesOnClick(object sender, EventArgs e)
         {
             // Same toggle as the "has categories" option, for items without categories.
-            bool flag = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.No;
-            if (flag)
+            bool isActive = GetConfig().AssetFilters.EnableFilterCategories == FilterHas.No;
+            if (isActive)
                 GetConfig().AssetFilters.Update(AssetFilter.Categories, FilterHas.No, false);
             else
             {
@@ -426,14 +426,14 @@ namespace Prinotix.Manager.ToolStripStatus
             ContextMenuStrip menu = (ContextMenuStrip)sender;
             // The general list gets a reduced menu: sorting, managing, visibility, selecting and
             // removing are hidden.
-            bool flag = menu.SourceControl == categoriesSectionPanel.GeneralList;
+            bool isGeneralList = menu.SourceControl == categoriesSectionPanel.GeneralList;
             sortCatsMenuItem.Visible =
                 manageCategoriesCatsMenuItem.Visible =
                     toolStripSeparatorAIvisible.Visible =
                         aICategoriesCatsMenuItem.Visible =
                             userCategoriesCatsMenuItem.Visible =
                                 selectMatchingCatsMenuItem.Visible =
-                                    removeCatsMenuItem.Visible = !flag;
+                                    removeCatsMenuItem.Visible = !isGeneralList;
 
             userCategoriesCatsMenuItem.Checked = GetConfig().Explorer.ShowUserCategories;
             aICategoriesCatsMenuItem.Checked = GetConfig().Explorer.ShowAiCategories;
@@ -441,7 +441,7 @@ namespace Prinotix.Manager.ToolStripStatus
             bool category = _treeType == AssetCategory.Catalog;
             // The AI and user category toggles apply only to the catalog tree and never to the
             // general list.
-            aICategoriesCatsMenuItem.Visible = userCategoriesCatsMenuItem.Visible = category && !flag;
+            aICategoriesCatsMenuItem.Visible = userCategoriesCatsMenuItem.Visible = category && !isGeneralList;
 
             var filterHas = GetConfig().AssetFilters.EnableFilterCategories;
             filterCatsMenuItem.Checked =
