@@ -226,7 +226,7 @@ public sealed partial class MainForm : MainFormBase
                 // between the check and the call. The message is then dropped.
                 try
                 {
-                    ((Control)this).BeginInvoke((Action)delegate
+                    this.BeginInvoke((Action)delegate
                     {
                         // These checks are repeated on the UI thread because the list or form
                         // state may have changed while the archive was being read.

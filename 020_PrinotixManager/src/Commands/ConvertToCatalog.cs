@@ -34,23 +34,23 @@ internal class ConvertToCatalog : TreeViewCommand
         TreeView.BeginUpdate();
         ShellTreeNode focusedNode = TreeView.SelectedNode as ShellTreeNode;
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
-        List<ShellTreeNode> list = new List<ShellTreeNode>(processedTreeNodes.Count);
-        ShellTreeNode node = null;
+        List<ShellTreeNode> catalogs = new List<ShellTreeNode>(processedTreeNodes.Count);
+        ShellTreeNode focusedCatalog = null;
         foreach (FolderBase item in processedTreeNodes.Cast<FolderBase>())
         {
             // A root such as a drive has no file name, so the node text is used as the catalog
             // name instead.
-            string text = AssetPath.GetFileName(item.Name);
-            if (string.IsNullOrWhiteSpace(text))
+            string catalogName = AssetPath.GetFileName(item.Name);
+            if (string.IsNullOrWhiteSpace(catalogName))
             {
-                text = item.Text;
+                catalogName = item.Text;
             }
 
-            Catalog catalog = new Catalog(text);
+            Catalog catalog = new Catalog(catalogName);
             if (item.Nodes.Count > 0)
             {
                 item.UpdateNodes(refresh: true, invalidate: false);
-                TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(item.Nodes));
+                TreeNode[] nodes = item.Nodes.Cast<TreeNode>().ToArray();
                 item.Nodes.Clear();
                 catalog.Nodes.AddRange(nodes);
             }
@@ -70,19 +70,19 @@ internal class ConvertToCatalog : TreeViewCommand
                 parent.Nodes.Insert(index, catalog);
             }
 
-            list.Add(catalog);
+            catalogs.Add(catalog);
             if (item == focusedNode)
             {
-                node = catalog;
+                focusedCatalog = catalog;
             }
 
             // Each moved child that has no children gets a DefaultNode placeholder, so it can
             // still be expanded.
-            foreach (FolderBase item2 in catalog.Nodes.OfType<FolderBase>())
+            foreach (FolderBase childFolder in catalog.Nodes.OfType<FolderBase>())
             {
-                if (item2.Nodes.Count == 0)
+                if (childFolder.Nodes.Count == 0)
                 {
-                    item2.Nodes.Add(new DefaultNode());
+                    childFolder.Nodes.Add(new DefaultNode());
                 }
             }
 
@@ -90,7 +90,7 @@ internal class ConvertToCatalog : TreeViewCommand
         }
 
         TreeView.EndUpdate();
-        RestoreSelection(node, list);
+        RestoreSelection(focusedCatalog, catalogs);
     }
 
     protected override bool IsEnable()

@@ -96,10 +96,10 @@ public sealed partial class ExplorerPanel : UserControl
 		buttonGalleryTab.Click += ButtonGalleryView_CheckedChanged;
 		buttonMaterialTreeTab.Click += ButtonGalleryView_CheckedChanged;
 		buttonAssetsTab.Click += ButtonGalleryView_CheckedChanged;
-		toolTip1.SetToolTip((ToolStripItem)buttonGalleryTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery);
-		toolTip1.SetToolTip((ToolStripItem)buttonMaterialTreeTab, global::Prinotix.Manager.Localization.Properties.Resources.CustomizeInterface_CategoryMaterials);
-		toolTip1.SetToolTip((ToolStripItem)buttonAssetsTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets);
-		toolTip1.SetToolTip((ToolStripItem)button_3d_view, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Show3DViewportTooltip);
+		toolTip1.SetToolTip(buttonGalleryTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Gallery);
+		toolTip1.SetToolTip(buttonMaterialTreeTab, global::Prinotix.Manager.Localization.Properties.Resources.CustomizeInterface_CategoryMaterials);
+		toolTip1.SetToolTip(buttonAssetsTab, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets);
+		toolTip1.SetToolTip(button_3d_view, global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Show3DViewportTooltip);
 		buttonAssetsTab.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_Assets;
 		ObjectPlaceSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ObjectPaint;
 		OptionSplitterButton.Text = global::Prinotix.Manager.Localization.Properties.Resources.Common_Settings;
@@ -108,7 +108,7 @@ public sealed partial class ExplorerPanel : UserControl
 		itemRows2.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_TwoColumns;
 		itemRows3.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_ThreeColumns;
 		itemRows4.Text = global::Prinotix.Manager.Localization.Properties.Resources.ExplorerPanel_FourColumns;
-		toolTip1.SetToolTip((ToolStripItem)GalleryViewType);
+		toolTip1.SetToolTip(GalleryViewType);
 		MaterialTreeViewPanel.Visible = false;
 		MaterialTreeViewPanel.Controls.Add(MaterialTree);
 		MaterialTree.BringToFront();
@@ -267,7 +267,7 @@ public sealed partial class ExplorerPanel : UserControl
 		{
 			Render3dFiles?.Dispose();
 		}
-		((Component)MaterialTree).Dispose();
+		MaterialTree.Dispose();
 	}
 
 	/// <summary>
@@ -312,7 +312,7 @@ public sealed partial class ExplorerPanel : UserControl
 		}
 		// If the INI file has no tooltip value, "Bottom-Center" is used.
 		string iniSetting = PanelPlaceObjects.GetIniSetting(PlaceObjectsPanel.Settings.ActivePivotTitle, "Bottom-Center");
-		toolTip1.SetToolTip((Control)PanelPlaceObjects.OverwritePivot, iniSetting);
+		toolTip1.SetToolTip(PanelPlaceObjects.OverwritePivot, iniSetting);
 		int height = PanelPlaceObjects.ButtonPivotAlign.Height;
 		// Capping the size to the current height keeps the pivot button square, for example 24 by
 		// 24 at most.
