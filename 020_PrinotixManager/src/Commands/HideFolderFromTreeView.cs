@@ -145,7 +145,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
     /// </summary>
     private static void HideDirectories(TreeNodeCollection treeViewNodes, string[] hideText, ExcludeType excludeType)
     {
-        List<TreeNode> list = new List<TreeNode>();
+        List<TreeNode> nodesToHide = new List<TreeNode>();
         foreach (TreeNode item in treeViewNodes)
         {
             if (item == null)
@@ -171,7 +171,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
 
             if (Enumerable.Contains(hideText, value, StringComparer.OrdinalIgnoreCase))
             {
-                list.Add(item);
+                nodesToHide.Add(item);
             }
             else
             {
@@ -179,9 +179,9 @@ internal class HideFolderFromTreeView : TreeViewCommand
             }
         }
 
-        foreach (TreeNode item2 in list)
+        foreach (TreeNode node in nodesToHide)
         {
-            item2.Remove();
+            node.Remove();
         }
     }
 

@@ -703,10 +703,9 @@ namespace Prinotix.Manager
                     get
                     {
                         // Auto => Import when Renderer not support Proxy
-                        ModelMerge flag = settings.MergeOptions.ModelMerge == ModelMerge.AsProxy && !RendererSupportProxy
+                        return settings.MergeOptions.ModelMerge == ModelMerge.AsProxy && !RendererSupportProxy
                             ? ModelMerge.AsXref
                             : settings.MergeOptions.ModelMerge;
-                        return flag;
                     }
                     set => settings.MergeOptions.ModelMerge = value;
                 }
@@ -716,10 +715,9 @@ namespace Prinotix.Manager
                     {
                         // A stored SceneMerge reads back as SceneFileMerge. The setter stores any
                         // value unchanged.
-                        MaterialMerge flag = settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.KeepName
+                        return settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.KeepName
                             ? MaterialMerge.UseMergedMaterial
                             : (MaterialMerge)settings.MergeOptions.SceneMaterialMerge;
-                        return flag;
                     }
                     set => settings.MergeOptions.SceneMaterialMerge = (int)value;
                 }

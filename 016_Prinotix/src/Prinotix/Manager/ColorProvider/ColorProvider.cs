@@ -673,8 +673,8 @@ namespace Prinotix.Manager.ColorProvider
                         return 0;
                     }
 
-                    int.TryParse(dt.Rows[0].ItemArray[0].ToString(), out var num);
-                    return num;
+                    int.TryParse(dt.Rows[0].ItemArray[0].ToString(), out var count);
+                    return count;
                 }
             }
             if (dbSource is null || dbTarget is null)
