@@ -74,7 +74,7 @@ namespace Prinotix.Manager.Commands
                 List<string> images = new List<string>();
                 List<string> models = new List<string>();
                 List<ListViewItem> materials = new List<ListViewItem>();
-                StringBuilder stringBuilder1 = new StringBuilder(), stringBuilder2 = new StringBuilder(), stringBuilder3 = new StringBuilder();
+                StringBuilder iesScripts = new StringBuilder(), modelScripts = new StringBuilder(), materialScripts = new StringBuilder();
 
                 foreach (int selectedItem in this.ListView.SelectedIndices)
                 {
@@ -94,14 +94,14 @@ namespace Prinotix.Manager.Commands
                     }
                 }
 
-                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.IES, images, ref stringBuilder1,
+                canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.IES, images, ref iesScripts,
                     true);
                 // Lists are cleared after each pass since the render call receives them by
                 // reference.
                 images.Clear();
                 if (canceled == false)
                 {
-                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Model, models, ref stringBuilder2,
+                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Model, models, ref modelScripts,
                         true);
                     models.Clear();
                 }
@@ -120,36 +120,36 @@ namespace Prinotix.Manager.Commands
                         }
                     }
 
-                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Materials, materials, ref stringBuilder3, true);
+                    canceled = MaxScript.OnStartRender(this.MainForm, this.ListView, AssetCategory.Materials, materials, ref materialScripts, true);
                 }
 
                 // Each non-empty render log is printed to the script listener as its own block
                 // followed by a blank line.
-                var stringBuilder = new StringBuilder();
-                if (stringBuilder1.Length > 0)
+                var scripts = new StringBuilder();
+                if (iesScripts.Length > 0)
                 {
-                    stringBuilder.AppendFormat("(format \"%\n\n\" \"{0}\");", stringBuilder1);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", iesScripts);
                 }
 
-                if (stringBuilder2.Length > 0)
+                if (modelScripts.Length > 0)
                 {
-                    stringBuilder.AppendFormat("(format \"%\n\n\" \"{0}\");", stringBuilder2);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", modelScripts);
                 }
 
-                if (stringBuilder3.Length > 0)
+                if (materialScripts.Length > 0)
                 {
-                    stringBuilder.AppendFormat("(format \"%\n\n\" \"{0}\");", stringBuilder3);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", materialScripts);
                 }
 
-                if (stringBuilder.Length > 0)
+                if (scripts.Length > 0)
                 {
-                    Maxscript.ExecuteMaxscriptCommand(stringBuilder.ToString());
+                    Maxscript.ExecuteMaxscriptCommand(scripts.ToString());
                 }
 
-                stringBuilder.Clear();
-                stringBuilder1.Clear();
-                stringBuilder2.Clear();
-                stringBuilder3.Clear();
+                scripts.Clear();
+                iesScripts.Clear();
+                modelScripts.Clear();
+                materialScripts.Clear();
 
                 if (this.MainForm != null && this.MainForm.IsDisposed == false)
                 {

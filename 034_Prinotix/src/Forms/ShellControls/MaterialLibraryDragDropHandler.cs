@@ -183,8 +183,8 @@ namespace Prinotix.Forms.ShellControls
 
             // Reaching this point implies DragData is present, since file drops either returned
             // above or failed validation.
-            var dragData2 = ( DragData )dragData.GetData( typeof( DragData ) );
-            var data = dragData2.Node as MaterialLibrary;
+            var draggedData = ( DragData )dragData.GetData( typeof( DragData ) );
+            var data = draggedData.Node as MaterialLibrary;
 
             // 若拖入的是本地材质库
             if ( data != null && data.Type == MatLIbType.VrMat )
@@ -200,10 +200,10 @@ namespace Prinotix.Forms.ShellControls
 
             // Only material items take part in the paste; other list items are dropped from the
             // drag data itself.
-            dragData2.ListItems.RemoveAll( item => !( item is MaterialListItem ) );
+            draggedData.ListItems.RemoveAll( item => !( item is MaterialListItem ) );
 
-            var matDictionary = new List<MatDictionary>( dragData2.ListItems.Count );
-            matDictionary.AddRange( dragData2.ListItems.Select( item => new MatDictionary( item, item.Name ) ) );
+            var matDictionary = new List<MatDictionary>( draggedData.ListItems.Count );
+            matDictionary.AddRange( draggedData.ListItems.Select( item => new MatDictionary( item, item.Name ) ) );
 
             Operation matOperation;
 
@@ -222,7 +222,7 @@ namespace Prinotix.Forms.ShellControls
             var itemsBeforePaste = TreeNode == Tree.ListView.CurrentNode
                 ? Tree.ListView.GetAllItems( false ).OfType<MaterialListItem>().ToList()
                 : null;
-            MaxScript.OnPasteMaterials( Tree.ListView, ref matDictionary, dragData2.Node, TreeNode, matOperation );
+            MaxScript.OnPasteMaterials( Tree.ListView, ref matDictionary, draggedData.Node, TreeNode, matOperation );
             if ( itemsBeforePaste != null )
             {
                 InvalidateReplacedMaterialPreviews( itemsBeforePaste, matDictionary );
@@ -349,7 +349,7 @@ namespace Prinotix.Forms.ShellControls
                     }
                 }
 
-                var matDictionary2 = matDictionary.Select( item => ( MaterialListItem )item.Item! ).ToArray();
+                var materialItems = matDictionary.Select( item => ( MaterialListItem )item.Item! ).ToArray();
                 // mat 写数据库
                 var db = GetDatabase();
                 // AddNode is called unconditionally here, unlike HandleDrop, and success is then
@@ -357,7 +357,7 @@ namespace Prinotix.Forms.ShellControls
                 db.AddNode( TreeNode, false );
                 if ( TreeNode!.DbIndex < 1 )
                     throw new System.IO.InvalidDataException( $"{Logging.GetCurrentMethod()} can't add material node {TreeNode} to database" );
-                db.AddMaterials( matDictionary2, TreeNode, Scene.Renderers.MeditRend );
+                db.AddMaterials( materialItems, TreeNode, Scene.Renderers.MeditRend );
             }
 
             if ( TreeNode == Tree.ListView.CurrentNode )

@@ -613,10 +613,10 @@ namespace Prinotix.Manager.Assets
                 if (matItem.MaterialInfo.ParentAnimHandle > 0)
                 {
                     matLib = GlobalInterface.Instance.Animatable.GetAnimByHandle(new System.UIntPtr((ulong)matItem.MaterialInfo.ParentAnimHandle)) as IMtlBaseLib;
-                    long animHandle2 = matItem.MaterialInfo.ParentAnimHandle;
+                    long libraryHandle = matItem.MaterialInfo.ParentAnimHandle;
                     if (matLib != null)
                     {
-                        UpdateHandle(matItem, matLib, animHandle2);
+                        UpdateHandle(matItem, matLib, libraryHandle);
                     }
                 }
 
@@ -633,8 +633,8 @@ namespace Prinotix.Manager.Assets
                                 core9.LoadMaterialLib(tempfile, matLib);
                                 if (matLib != null)
                                 {
-                                    long animHandle2 = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(matLib);
-                                    UpdateHandle(matItem, matLib, animHandle2);
+                                    long libraryHandle = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(matLib);
+                                    UpdateHandle(matItem, matLib, libraryHandle);
                                 }
                             }
                         }
@@ -651,13 +651,13 @@ namespace Prinotix.Manager.Assets
                                     core9.LoadMaterialLib(filename, matLib);
                                     if (matLib != null)
                                     {
-                                        long animHandle2 = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(matLib);
-                                        if (matItem.ParentNode is MaterialLibrary library1 && library1.AnimHandle == 0)
+                                        long libraryHandle = (long)(ulong)GlobalInterface.Instance.Animatable.GetHandleByAnim(matLib);
+                                        if (matItem.ParentNode is MaterialLibrary libraryNode && libraryNode.AnimHandle == 0)
                                         {
-                                            library1.AnimHandle = animHandle2;
+                                            libraryNode.AnimHandle = libraryHandle;
                                         }
 
-                                        UpdateHandle(matItem, matLib, animHandle2);
+                                        UpdateHandle(matItem, matLib, libraryHandle);
                                     }
                                 }
                             }

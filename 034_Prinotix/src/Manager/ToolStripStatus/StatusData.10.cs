@@ -291,25 +291,25 @@ namespace Prinotix.Manager.ToolStripStatus
 				this.itemColorsMatchOrItem.Checked = colorFilterParameters.Search.Equals(this.itemColorsMatchOrItem.Tag);
 				this.itemColorsMatchAndItem.Checked = colorFilterParameters.Search.Equals(this.itemColorsMatchAndItem.Tag);
 			};
-			foreach (ToolStripItem toolStripItem2 in this.itemColorsFilterOptions.DropDownItems)
+			foreach (ToolStripItem toolStripItem in this.itemColorsFilterOptions.DropDownItems)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem2.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem2, toolStripItem2.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
-			foreach (ToolStripItem toolStripItem3 in this.menuObjectCategories.Items)
+			foreach (ToolStripItem toolStripItem in this.menuObjectCategories.Items)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem3.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem3, toolStripItem3.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
-			foreach (ToolStripItem toolStripItem4 in this.menuMaterialCategories.Items)
+			foreach (ToolStripItem toolStripItem in this.menuMaterialCategories.Items)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem4.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem4, toolStripItem4.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
 			// Sort items carry their SortCategoriesType in Tag. The materials menu has no Checked
