@@ -74,11 +74,11 @@ namespace VelroRen.Core.Services
 
             public SearchSettings DeepClone()
             {
-                SearchSettings obj = (SearchSettings)MemberwiseClone();
-                obj.FileNames = FileNames?.ToArray();
-                obj.Columns = Columns?.ToArray();
+                SearchSettings clone = (SearchSettings)MemberwiseClone();
+                clone.FileNames = FileNames?.ToArray();
+                clone.Columns = Columns?.ToArray();
                 if (SQLPatterns != null)
-                    obj.SQLPatterns = new ReadOnlyCollection<SQLQuery>(SQLPatterns.ToList());
+                    clone.SQLPatterns = new ReadOnlyCollection<SQLQuery>(SQLPatterns.ToList());
                 ParentData parent = default;
                 if (!Parent.IsEmpty)
                 {
@@ -86,8 +86,8 @@ namespace VelroRen.Core.Services
                     parent.IDs = Parent.IDs?.ToArray();
                     parent.DirectoryTypes = Parent.DirectoryTypes?.ToArray();
                 }
-                obj.Parent = parent;
-                return obj;
+                clone.Parent = parent;
+                return clone;
             }
         }
     }
