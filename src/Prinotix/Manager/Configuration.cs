@@ -628,18 +628,18 @@ namespace Prinotix.Manager
                         return 0;
                     }
 
-                    int num = 0;
+                    int numElements = 0;
                     // Order of choice: first the count saved for this renderer's flags, then the
                     // DefaultValue of the preview for the default display, then the DefaultValue
                     // of the first preview.
                     if (settings.MergeOptions.Proxy.TryGetValue((Prinotix.Configuration.Renderer)renderer.RenderFlags, out Prinotix.Configuration.Settings.ProxyData data)) {
-                        num = data.NumElements;
+                        numElements = data.NumElements;
                     }
                     else if (renderer.Proxy.ProxyView.NumElements.ContainsKey(renderer.Proxy.ProxyView.Default)) {
                         ProxyView.Preview preview = renderer.Proxy.ProxyView.NumElements[renderer.Proxy.ProxyView.Default];
-                        num = preview.DefaultValue;
-                        if (num > preview.MaxValue || num < preview.MinValue) {
-                            num = preview.DefaultValue;
+                        numElements = preview.DefaultValue;
+                        if (numElements > preview.MaxValue || numElements < preview.MinValue) {
+                            numElements = preview.DefaultValue;
                         }
                     }
                     else if (renderer.Proxy.ProxyView.NumElements.Count > 0)
@@ -651,7 +651,7 @@ namespace Prinotix.Manager
                         }
                     }
 
-                    return num;
+                    return numElements;
                 }
 
                 public int GetDefaultPreviewType(Prinotix.MaxBindings.Plugin.Proxy proxy)
@@ -703,10 +703,9 @@ namespace Prinotix.Manager
                     get
                     {
                         // Auto => Import when Renderer not support Proxy
-                        ModelMerge flag = settings.MergeOptions.ModelMerge == ModelMerge.AsProxy && !RendererSupportProxy
+                        return settings.MergeOptions.ModelMerge == ModelMerge.AsProxy && !RendererSupportProxy
                             ? ModelMerge.AsXref
                             : settings.MergeOptions.ModelMerge;
-                        return flag;
                     }
                     set => settings.MergeOptions.ModelMerge = value;
                 }
@@ -716,10 +715,9 @@ namespace Prinotix.Manager
                     {
                         // A stored SceneMerge reads back as SceneFileMerge. The setter stores any
                         // value unchanged.
-                        MaterialMerge flag = settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.KeepName
+                        return settings.MergeOptions.SceneMaterialMerge == (int)MaterialMerge.KeepName
                             ? MaterialMerge.UseMergedMaterial
                             : (MaterialMerge)settings.MergeOptions.SceneMaterialMerge;
-                        return flag;
                     }
                     set => settings.MergeOptions.SceneMaterialMerge = (int)value;
                 }

@@ -52,9 +52,9 @@ public sealed partial class MainForm : MainFormBase
         // twice.
         ExplorerFilesList.OnFilterItems -= ExplorerFilesList_OnFilterItems;
         ExplorerFilesList.OnFilterItems += ExplorerFilesList_OnFilterItems;
-        if (((ListViewBase)ExplorerFilesList).Items.Count > 0)
+        if (ExplorerFilesList.Items.Count > 0)
         {
-            ((ListView)ExplorerFilesList).EnsureVisible(0);
+            ExplorerFilesList.EnsureVisible(0);
         }
         base.StatusDataPanel.UpdateStatusDataPanel();
         if (ExplorerFilesList.CurrentNode == null)
@@ -87,40 +87,40 @@ public sealed partial class MainForm : MainFormBase
             }
         }
         ((ListView)ExplorerFilesList).EndUpdate();
-        ((Control)ExplorerFilesList).Invalidate(true);
+        ExplorerFilesList.Invalidate(true);
         if (!((ScrollListView)ExplorerFilesList).InUpdateMode)
         {
-            ((Control)ExplorerFilesList).Update();
+            ExplorerFilesList.Update();
         }
-        bool flag = false;
+        bool showsSubdirectories = false;
         // Search-index folders outside the material tree are expanded into subdirectories. This is
         // skipped in filter mode so that filtering does not re-trigger the search.
         if (e.CurrentNode != null && e.CurrentNode.Flags.HasFlag(NodeFlags.ShowSubDirs) && CurrentTreeView != null && CurrentTreeView.Type != AssetCategory.Materials && !e.FilterMode)
         {
-            if (((TreeNode)e.CurrentNode).Nodes.Count == 0)
+            if (e.CurrentNode.Nodes.Count == 0)
             {
                 // Loads the child nodes on demand when none are present yet, so the count check
                 // below sees them.
                 e.CurrentNode.UpdateNodes(true, true);
             }
-            if (((TreeNode)e.CurrentNode).Nodes.Count > 0)
+            if (e.CurrentNode.Nodes.Count > 0)
             {
-                flag = true;
+                showsSubdirectories = true;
                 // Drawing stays suspended only when the list is empty and the freeze succeeded.
                 // The caller then keeps the list frozen while the search fills it.
-                if (((ListViewBase)ExplorerFilesList).Items.Count == 0 && FreezeListForSearch())
+                if (ExplorerFilesList.Items.Count == 0 && FreezeListForSearch())
                 {
                     e.KeepDrawingSuspended = true;
                 }
                 DisplaySubdirectories();
             }
         }
-        _selNodes = ((TreeViewBase)ActiveTreeView).SelectedNodes.ToArray();
-        if (!flag && ExplorerFilesList.CurrentNode is Favorites && !e.FilterMode)
+        _selNodes = ActiveTreeView.SelectedNodes.ToArray();
+        if (!showsSubdirectories && ExplorerFilesList.CurrentNode is Favorites && !e.FilterMode)
         {
             base.StatusDataPanel.UpdateStatusDataPanel();
         }
-        else if (((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        else if (ExplorerFilesList.Items.Count == 0)
         {
             base.StatusDataPanel.UpdateStatusDataPanel();
         }
@@ -135,36 +135,36 @@ public sealed partial class MainForm : MainFormBase
         // processed.
         if (ExplorerFilesList.CurrentNode is MaterialLibrary materialLibrary && !(ExplorerFilesList.CurrentNode is SceneMaterialLibrary))
         {
-            MaterialListItem[] unassignedItems = (from matItem in ((ListViewBase)ExplorerFilesList).GetAllItems(false).Cast<MaterialListItem>().ToList().Select((MaterialListItem matItem) => matItem)
+            MaterialListItem[] unassignedItems = (from matItem in ExplorerFilesList.GetAllItems(false).Cast<MaterialListItem>().ToList().Select((MaterialListItem matItem) => matItem)
                 where matItem.MaterialInfo.CustAttrib == 0
                 select matItem).ToArray();
             foreach (MaterialListItem materialListItem in unassignedItems)
             {
-                var num = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, ((TreeNode)materialLibrary).Name);
+                var custAttrib = MaxScript.OnMaterialAttribute(ExplorerFilesList, materialListItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
                 // A non-positive result leaves CustAttrib at 0, so that material is tried again on
                 // the next navigation.
-                if (num > 0)
+                if (custAttrib > 0)
                 {
-                    materialListItem.MaterialInfo.CustAttrib = num;
+                    materialListItem.MaterialInfo.CustAttrib = custAttrib;
                 }
             }
             if (unassignedItems.Length != 0)
             {
-                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, true);
+                MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, true);
             }
         }
         UpdateFormTitle();
-        if (_isFilterItems && ((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        if (_isFilterItems && ExplorerFilesList.Items.Count == 0)
         {
-            ((Control)resetFiltersLabel).Show();
+            resetFiltersLabel.Show();
         }
-        else if (!e.FilterMode && ((ListViewBase)ExplorerFilesList).Items.Count == 0)
+        else if (!e.FilterMode && ExplorerFilesList.Items.Count == 0)
         {
             // An empty list outside filter mode may be an archive the shell cannot list. The
             // filtered-empty case shows the reset-filters label instead.
             CheckOpenedArchive(ExplorerFilesList.CurrentNode?.NodeShell);
         }
-        if (((ListViewBase)ExplorerFilesList).Items.Count > 0)
+        if (ExplorerFilesList.Items.Count > 0)
         {
             StartClassification();
         }
@@ -175,7 +175,7 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        if (ActiveTreeView == null || ((TreeViewBase)ActiveTreeView).SelectedNodes.Length <= 1)
+        if (ActiveTreeView == null || ActiveTreeView.SelectedNodes.Length <= 1)
         {
             if (FreezeListForSearch())
             {
@@ -220,21 +220,21 @@ public sealed partial class MainForm : MainFormBase
             }
             // BeginInvoke needs a window handle. Without one, or while the form closes, nothing is
             // posted.
-            if (archiveMsg != null && !base.IsClosing && ((Control)this).IsHandleCreated)
+            if (archiveMsg != null && !base.IsClosing && this.IsHandleCreated)
             {
                 // BeginInvoke can still throw InvalidOperationException if the handle is destroyed
                 // between the check and the call. The message is then dropped.
                 try
                 {
-                    ((Control)this).BeginInvoke((Action)delegate
+                    this.BeginInvoke((Action)delegate
                     {
                         // These checks are repeated on the UI thread because the list or form
                         // state may have changed while the archive was being read.
-                        if (!base.IsClosing && generation == _archiveCheckGeneration && ((ListViewBase)ExplorerFilesList).Items.Count <= 0)
+                        if (!base.IsClosing && generation == _archiveCheckGeneration && ExplorerFilesList.Items.Count <= 0)
                         {
-                            ((Control)archiveProblemLabel).Text = archiveMsg;
-                            ((Control)archiveProblemLabel).Show();
-                            ((Control)archiveProblemLabel).BringToFront();
+                            archiveProblemLabel.Text = archiveMsg;
+                            archiveProblemLabel.Show();
+                            archiveProblemLabel.BringToFront();
                         }
                     });
                 }
@@ -258,7 +258,7 @@ public sealed partial class MainForm : MainFormBase
         try
         {
             ShellFolderEnumerationOptions options = ShellFolderEnumerationOptions.Folders | ShellFolderEnumerationOptions.NonFolders | ShellFolderEnumerationOptions.Storage;
-            using IEnumerator<ShellObject> enumerator = ((ShellContainer)shellFolder).GetEnumerator(options);
+            using IEnumerator<ShellObject> enumerator = shellFolder.GetEnumerator(options);
             return enumerator.MoveNext();
         }
         catch (Exception ex)
@@ -282,7 +282,7 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        List<ListItemBase> list = ((ListViewBase)ExplorerFilesList).GetAllItems(true).Where(delegate (ListItemBase item)
+        List<ListItemBase> itemsToAnalyze = ExplorerFilesList.GetAllItems(true).Where(delegate (ListItemBase item)
         {
             if (item?.ItemData == null || item.ListView == null)
             {
@@ -296,12 +296,12 @@ public sealed partial class MainForm : MainFormBase
             // with no category of a known AI type scored above zero.
             return ActiveTreeView.Type == AssetCategory.Textures ? (!item.ItemData.ColorsData.Any()) : !item.ItemData.Categories.Any((CategoriesData itm) => aitypes.Contains(itm.Type) && itm.Score > 0);
         }).ToList();
-        if (!list.Any())
+        if (!itemsToAnalyze.Any())
         {
             return;
         }
         // Names sent before are skipped, so revisiting a folder does not re-queue the same files.
-        List<string> source = list.Select((ListItemBase item) => item.Name).Where((string name) => !_lastClassifyFiles.Contains(name)).ToList();
+        List<string> source = itemsToAnalyze.Select((ListItemBase item) => item.Name).Where((string name) => !_lastClassifyFiles.Contains(name)).ToList();
         if (!source.Any())
         {
             return;
@@ -312,28 +312,28 @@ public sealed partial class MainForm : MainFormBase
         {
             _lastClassifyFiles.Clear();
         }
-        foreach (string item2 in source)
+        foreach (string name in source)
         {
-            _lastClassifyFiles.Add(item2);
+            _lastClassifyFiles.Add(name);
         }
         // File names are passed through a UTF-8 temp file rather than on the command line. Each
         // argument is a flag and its value separated by a newline.
         string tempFileName = Path.GetTempFileName();
         File.WriteAllLines(tempFileName, source, System.Text.Encoding.UTF8);
-        List<string> list2 = new List<string>();
-        list2.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
-        list2.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
-        list2.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
+        List<string> arguments = new List<string>();
+        arguments.Add($"--{AssetAI.Arguments.filelist}\n{tempFileName}");
+        arguments.Add($"--{AssetAI.Arguments.assetType}\n{ActiveTreeView.Type}");
+        arguments.Add($"--{AssetAI.Arguments.maxVersion}\n{MaxScript.MaxVersion}");
         if (ActiveTreeView.Type == AssetCategory.Models)
         {
-            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
-            AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
+            arguments.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Classify}");
+            AssetAI.SendArgumentsToRunningInstance(arguments.ToArray());
             return;
         }
         if (ActiveTreeView.Type == AssetCategory.Textures)
         {
-            list2.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
-            AssetAI.SendArgumentsToRunningInstance(list2.ToArray());
+            arguments.Add($"--{AssetAI.Arguments.analyzeMode}\n{AssetAI.AnalyzeMode.Colors}");
+            AssetAI.SendArgumentsToRunningInstance(arguments.ToArray());
         }
     }
 
@@ -351,20 +351,20 @@ public sealed partial class MainForm : MainFormBase
     /// </summary>
     private void ExplorerFilesList_MouseDoubleClick(object sender, MouseEventArgs e)
     {
-        if (!(sender is ShellListView shellListView) || ((ListView)shellListView).SelectedIndices.Count != 1)
+        if (!(sender is ShellListView shellListView) || shellListView.SelectedIndices.Count != 1)
         {
             return;
         }
         ListItemBase listItemBase = ((ListView)shellListView).GetSelectedItem(0) as ListItemBase;
         if (ItemsFilter.FilterItem(AssetCategory.Models, listItemBase))
         {
-            List<ListViewItem> list = new List<ListViewItem>(1) { listItemBase };
+            List<ListViewItem> items = new List<ListViewItem>(1) { listItemBase };
             // The filter may remove the item, so the insert happens only if the list is still
             // non-empty.
-            MaxScript.OnFilterDragDropItems(shellListView, list);
-            if (list.Count != 0)
+            MaxScript.OnFilterDragDropItems(shellListView, items);
+            if (items.Count != 0)
             {
-                DragData dd = new DragData(shellListView.CurrentNode, list.First(), fromFileExplorer: true);
+                DragData dd = new DragData(shellListView.CurrentNode, items.First(), fromFileExplorer: true);
                 MaxScript.OnInsertModel(shellListView, dd);
             }
         }
@@ -395,13 +395,13 @@ public sealed partial class MainForm : MainFormBase
         }
         else if (item is ShellListItem sli)
         {
-            if (string.IsNullOrWhiteSpace(((ListItemBase)sli).Name) || string.IsNullOrWhiteSpace(e.Label) || ((ListItemBase)sli).Shell == null)
+            if (string.IsNullOrWhiteSpace(sli.Name) || string.IsNullOrWhiteSpace(e.Label) || sli.Shell == null)
             {
                 return;
             }
             // For a .lnk item, the link file's own parsing path is renamed rather than the item
             // name.
-            string oldPath = (sli.Text.EndsIgnoreCase(".lnk") ? ((ListItemBase)sli).Shell.ParsingName : ((ListItemBase)sli).Name);
+            string oldPath = (sli.Text.EndsIgnoreCase(".lnk") ? sli.Shell.ParsingName : sli.Name);
             string newPath = AssetPath.Combine(AssetPath.GetDirectoryName(oldPath), AssetPath.GetFileName(e.Label));
             // When the resulting path is unchanged, only the label is updated and no file
             // operation runs.
@@ -414,28 +414,28 @@ public sealed partial class MainForm : MainFormBase
             if (fileOperation.DoOperationSilent(FileOperationType.Rename))
             {
                 item.Text = e.Label;
-                List<NameMapping> list = new List<NameMapping>();
-                list.AddRange(fileOperation.OperationResult);
-                MassItemsRename.RenameShellItem(ExplorerFilesList, (ListItemBase)sli, newPath, list);
-                ((ListItemBase)sli).SetShell(new ShellData(fileOperation.OperationResult[0].NewPath));
-                base.PluginContext.DataBase.RenameShortCuts(list);
-                MassItemsRename.UpdateAssets(ExplorerFilesList, list.ToArray());
-                ((Control)lv).InvokeIfNeeded((Action)delegate
+                List<NameMapping> renamed = new List<NameMapping>();
+                renamed.AddRange(fileOperation.OperationResult);
+                MassItemsRename.RenameShellItem(ExplorerFilesList, sli, newPath, renamed);
+                sli.SetShell(new ShellData(fileOperation.OperationResult[0].NewPath));
+                base.PluginContext.DataBase.RenameShortCuts(renamed);
+                MassItemsRename.UpdateAssets(ExplorerFilesList, renamed.ToArray());
+                lv.InvokeIfNeeded(delegate
                 {
-                    ((Control)ExplorerFilesList).Invalidate(((Control)lv).ClientRectangle);
+                    ExplorerFilesList.Invalidate(lv.ClientRectangle);
                 });
             }
         }
-        ((Control)this).InvokeIfNeeded((Action)delegate
+        ((Control)this).InvokeIfNeeded(delegate
         {
-            if (((ListView)lv).SelectedIndices.Count != 0)
+            if (lv.SelectedIndices.Count != 0)
             {
                 ListItemBase[] states = lv.SelectedShellItems.ToArray();
-                if (((ListView)lv).SelectedIndices.Count > 0)
+                if (lv.SelectedIndices.Count > 0)
                 {
                     StatusDataPanel.UpdateData(states);
                 }
-                if (item is ListItemBase listItem && item == ((ListViewExtended)lv).GetFocusedItem())
+                if (item is ListItemBase listItem && item == lv.GetFocusedItem())
                 {
                     StatusDataPanel.UpdateStatusDataPanel();
                     listItem.HasThumbnail = ThumbFlag.ReAssign;
@@ -459,9 +459,9 @@ public sealed partial class MainForm : MainFormBase
             }
             mtlBase.Name = newLabel;
             matItem.SetName(newLabel);
-            ((ListViewItem)matItem).Text = newLabel;
+            matItem.Text = newLabel;
             matItem.DisplayText = Prinotix.MaxLayers.Utilities.GetMaterialFullName(mtlBase);
-            ((ListViewItem)matItem).Text = newLabel;
+            matItem.Text = newLabel;
         }
         void UpdateMaterialItem(MaterialLibrary matlibraryNode)
         {
@@ -471,8 +471,8 @@ public sealed partial class MainForm : MainFormBase
             matItem.Reset();
             if (matItem.MaterialNode != null)
             {
-                ((TreeNode)matItem.MaterialNode).Name = newLabel;
-                ((TreeNode)matItem.MaterialNode).Text = matItem.DisplayText;
+                matItem.MaterialNode.Name = newLabel;
+                matItem.MaterialNode.Text = matItem.DisplayText;
             }
             // The database is updated only for library items already stored, meaning DbIndex is
             // greater than zero.
@@ -510,18 +510,18 @@ public sealed partial class MainForm : MainFormBase
             UpdateMaterialDependents(matItem, newLabel, materialLibrary);
             UpdateMaterial();
             // Library-file work runs only when the library node's name is an existing file path.
-            if (File.Exists(((TreeNode)materialLibrary).Name))
+            if (File.Exists(materialLibrary.Name))
             {
                 long parentDbIndex = (matItem.ParentNode as MaterialLibrary)?.DbIndex ?? 0;
-                var num = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, ((TreeNode)materialLibrary).Name);
-                if (num > 0)
+                var custAttrib = MaxScript.OnMaterialAttribute(listView, matItem.MaterialInfo.AnimHandle, AttributeEventArgs.Action.Set, materialLibrary.Name);
+                if (custAttrib > 0)
                 {
-                    matItem.MaterialInfo.CustAttrib = num;
+                    matItem.MaterialInfo.CustAttrib = custAttrib;
                 }
                 // The old cache library is deleted before saving. The path is computed again
                 // afterwards because the attribute just assigned can change it.
                 FileEx.Delete(MaterialDependents.GetCacheMatLibFile(matItem, parentDbIndex));
-                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, ((TreeNode)materialLibrary).Name, false))
+                if (MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, false))
                 {
                     base.PluginContext.DataBase?.UpdateMatLibHash(materialLibrary);
                 }
@@ -532,7 +532,7 @@ public sealed partial class MainForm : MainFormBase
                 }
                 else
                 {
-                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + ((TreeNode)materialLibrary).Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={num})");
+                    Proxy.Logging.Instance.Warn("RenameMaterialItem: no cache matlib for '" + newLabel + "' in '" + materialLibrary.Name + "' " + $"(CustAttrib={matItem.MaterialInfo.CustAttrib}, parentDbIndex={parentDbIndex}, matId={custAttrib})");
                 }
             }
             UpdateMaterialItem(materialLibrary);
@@ -552,12 +552,12 @@ public sealed partial class MainForm : MainFormBase
         {
             return;
         }
-        List<NameMapping> list = new List<NameMapping>();
-        foreach (List<NameMapping> value in maps.Values)
+        List<NameMapping> mappings = new List<NameMapping>();
+        foreach (List<NameMapping> mappingsOfType in maps.Values)
         {
-            list.AddRange(value);
+            mappings.AddRange(mappingsOfType);
         }
-        FileOperation fileOperation = new FileOperation(list.ToArray());
+        FileOperation fileOperation = new FileOperation(mappings.ToArray());
         fileOperation.DoOperationSilent(FileOperationType.Rename);
     }
 

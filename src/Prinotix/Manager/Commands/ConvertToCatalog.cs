@@ -31,66 +31,66 @@ internal class ConvertToCatalog : TreeViewCommand
             return;
         }
 
-        ((TreeView)TreeView).BeginUpdate();
-        ShellTreeNode focusedNode = ((TreeView)TreeView).SelectedNode as ShellTreeNode;
+        TreeView.BeginUpdate();
+        ShellTreeNode focusedNode = TreeView.SelectedNode as ShellTreeNode;
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
-        List<ShellTreeNode> list = new List<ShellTreeNode>(processedTreeNodes.Count);
-        ShellTreeNode node = null;
+        List<ShellTreeNode> catalogs = new List<ShellTreeNode>(processedTreeNodes.Count);
+        ShellTreeNode focusedCatalog = null;
         foreach (FolderBase item in processedTreeNodes.Cast<FolderBase>())
         {
             // A root such as a drive has no file name, so the node text is used as the catalog
             // name instead.
-            string text = AssetPath.GetFileName(((TreeNode)item).Name);
-            if (string.IsNullOrWhiteSpace(text))
+            string catalogName = AssetPath.GetFileName(item.Name);
+            if (string.IsNullOrWhiteSpace(catalogName))
             {
-                text = ((TreeNode)item).Text;
+                catalogName = item.Text;
             }
 
-            Catalog catalog = new Catalog(text);
-            if (((TreeNode)item).Nodes.Count > 0)
+            Catalog catalog = new Catalog(catalogName);
+            if (item.Nodes.Count > 0)
             {
-                ((ShellTreeNode)item).UpdateNodes(refresh: true, invalidate: false);
-                TreeNode[] nodes = Enumerable.ToArray(Enumerable.Cast<TreeNode>(((TreeNode)item).Nodes));
-                ((TreeNode)item).Nodes.Clear();
-                ((TreeNode)catalog).Nodes.AddRange(nodes);
+                item.UpdateNodes(refresh: true, invalidate: false);
+                TreeNode[] nodes = item.Nodes.Cast<TreeNode>().ToArray();
+                item.Nodes.Clear();
+                catalog.Nodes.AddRange(nodes);
             }
 
             // The database record and the tree node are removed before the catalog is inserted at
             // the same index under the same parent.
             base.PluginContext.DataBase.RemoveNode(item);
             FolderBase parent = item.Parent;
-            int index = ((TreeNode)item).Index;
-            ((ShellTreeNode)item).RemoveNode();
+            int index = item.Index;
+            item.RemoveNode();
             if (parent == null)
             {
-                ((TreeView)TreeView).Nodes.Insert(index, (TreeNode)catalog);
+                TreeView.Nodes.Insert(index, catalog);
             }
             else
             {
-                ((TreeNode)parent).Nodes.Insert(index, (TreeNode)catalog);
+                parent.Nodes.Insert(index, catalog);
             }
 
-            list.Add((ShellTreeNode)catalog);
+            catalogs.Add(catalog);
             if (item == focusedNode)
             {
-                node = catalog;
+                focusedCatalog = catalog;
             }
 
             // Each moved child that has no children gets a DefaultNode placeholder, so it can
             // still be expanded.
-            foreach (FolderBase item2 in ((TreeNode)catalog).Nodes.OfType<FolderBase>())
+            foreach (FolderBase childFolder in catalog.Nodes.OfType<FolderBase>())
             {
-                if (((TreeNode)item2).Nodes.Count == 0)
+                if (childFolder.Nodes.Count == 0)
                 {
-                    ((TreeNode)item2).Nodes.Add(new DefaultNode());
+                    childFolder.Nodes.Add(new DefaultNode());
                 }
             }
 
             base.PluginContext.DataBase.AddNode(catalog, true);
         }
 
-        ((TreeView)TreeView).EndUpdate();
-        RestoreSelection(node, list);
+        TreeView.EndUpdate();
+        RestoreSelection(focusedCatalog, catalogs);
     }
 
     protected override bool IsEnable()
@@ -132,12 +132,12 @@ internal class ConvertToCatalog : TreeViewCommand
 
         // Top-level folders can always be converted. A folder inside Favorites or inside a system
         // folder cannot.
-        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent == null))
+        if (Enumerable.All(processedTreeNodes, (ShellTreeNode treeNode) => treeNode.Parent == null))
         {
             return true;
         }
 
-        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is Favorites))
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => treeNode.Parent is Favorites))
         {
             return false;
         }
@@ -147,7 +147,7 @@ internal class ConvertToCatalog : TreeViewCommand
             return true;
         }
 
-        if (processedTreeNodes.Any((ShellTreeNode treeNode) => ((TreeNode)treeNode).Parent is SystemFolder))
+        if (processedTreeNodes.Any((ShellTreeNode treeNode) => treeNode.Parent is SystemFolder))
         {
             return false;
         }

@@ -47,12 +47,12 @@ internal class HideFolderFromTreeView : TreeViewCommand
 
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
         FolderBase[] virtualDirs = processedTreeNodes.Where((ShellTreeNode node) => node is Catalog).Cast<FolderBase>().ToArray();
-        ShellTreeNode[] array = processedTreeNodes.Where((ShellTreeNode node) => !Enumerable.Contains(virtualDirs, node)).ToArray();
+        ShellTreeNode[] directories = processedTreeNodes.Where((ShellTreeNode node) => !Enumerable.Contains(virtualDirs, node)).ToArray();
         // Hiding by relative path is offered only when every selected node is below the root level
         // and none is a catalog.
-        bool flag = processedTreeNodes.All((ShellTreeNode node) => node.Level > 0 && !(node is Catalog));
+        bool allowsRelativePath = processedTreeNodes.All((ShellTreeNode node) => node.Level > 0 && !(node is Catalog));
         ExcludeType excludeType = ExcludeType.FullPath;
-        if (array.Any())
+        if (directories.Any())
         {
             // The run of tabs widens the first line of the message, which in turn widens the
             // dialog.
@@ -73,7 +73,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
             };
             List<CustomMessageForm.Buttons> list = new List<CustomMessageForm.Buttons>();
             list.Add(new CustomMessageForm.Buttons(Resources.TreeViewCommands_HideByFullPath, ExcludeType.FullPath));
-            if (flag)
+            if (allowsRelativePath)
             {
                 list.Add(new CustomMessageForm.Buttons(Resources.TreeViewCommands_HideByRelativePath, ExcludeType.RelativePath));
             }
@@ -100,11 +100,11 @@ internal class HideFolderFromTreeView : TreeViewCommand
             MainForm.TreeNodesData.ExcludeByDbIndex(TreeView.Type, dbIndexes);
             foreach (FolderBase item in virtualDirs)
             {
-                ((TreeNode)item).Remove();
+                item.Remove();
             }
         }
 
-        if (array.Any())
+        if (directories.Any())
         {
             string[] hideText;
             switch (excludeType)
@@ -112,13 +112,13 @@ internal class HideFolderFromTreeView : TreeViewCommand
                 // The stored key must be the same property that HideDirectories compares: Name for
                 // full path, FullPath for relative path, Text for a name.
                 case ExcludeType.FullPath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).Name));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.Name));
                     break;
                 case ExcludeType.RelativePath:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).FullPath));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.FullPath));
                     break;
                 case ExcludeType.ByName:
-                    hideText = Enumerable.ToArray(Enumerable.Select(array, (ShellTreeNode node) => ((TreeNode)node).Text));
+                    hideText = Enumerable.ToArray(Enumerable.Select(directories, (ShellTreeNode node) => node.Text));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -127,14 +127,14 @@ internal class HideFolderFromTreeView : TreeViewCommand
             MainForm.TreeNodesData.ExcludeByText(TreeView.Type, hideText);
             // This walks the whole tree, so every node whose key matches is removed, not just the
             // selected ones.
-            HideDirectories(((TreeView)TreeView).Nodes, hideText, excludeType);
+            HideDirectories(TreeView.Nodes, hideText, excludeType);
         }
 
         // If the selected node changed because nodes were removed, the list view is moved to the
         // new selection.
-        if (TreeView.ListView != null && ((TreeView)TreeView).SelectedNode != TreeView.ListView.CurrentNode)
+        if (TreeView.ListView != null && TreeView.SelectedNode != TreeView.ListView.CurrentNode)
         {
-            TreeView.ListView.Navigate((FolderBase)((TreeView)TreeView).SelectedNode, true, true);
+            TreeView.ListView.Navigate((FolderBase)TreeView.SelectedNode, true, true);
         }
     }
 
@@ -145,7 +145,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
     /// </summary>
     private static void HideDirectories(TreeNodeCollection treeViewNodes, string[] hideText, ExcludeType excludeType)
     {
-        List<TreeNode> list = new List<TreeNode>();
+        List<TreeNode> nodesToHide = new List<TreeNode>();
         foreach (TreeNode item in treeViewNodes)
         {
             if (item == null)
@@ -171,7 +171,7 @@ internal class HideFolderFromTreeView : TreeViewCommand
 
             if (Enumerable.Contains(hideText, value, StringComparer.OrdinalIgnoreCase))
             {
-                list.Add(item);
+                nodesToHide.Add(item);
             }
             else
             {
@@ -179,9 +179,9 @@ internal class HideFolderFromTreeView : TreeViewCommand
             }
         }
 
-        foreach (TreeNode item2 in list)
+        foreach (TreeNode node in nodesToHide)
         {
-            item2.Remove();
+            node.Remove();
         }
     }
 

@@ -34,45 +34,45 @@ internal class MoveToTopLevel : TreeViewCommand
 
         TreeView.BeginUpdateRefresh();
         ((ListView)TreeView.ListView)?.BeginUpdateRefresh();
-        ShellTreeNode shellTreeNode = ((TreeView)TreeView).SelectedNode as ShellTreeNode;
+        ShellTreeNode shellTreeNode = TreeView.SelectedNode as ShellTreeNode;
         FolderBase focusedNode = GetFocusedNode();
-        List<FolderBase> list = GetProcessedTreeNodes().Cast<FolderBase>().ToList();
+        List<FolderBase> folders = GetProcessedTreeNodes().Cast<FolderBase>().ToList();
         // Each item is inserted at index 1. Processing in reverse order leaves the items in their
         // original order, directly after the first root node.
-        list.Reverse();
-        List<ShellTreeNode> list2 = new List<ShellTreeNode>(list.Count);
-        ShellTreeNode shellTreeNode2 = null;
-        foreach (FolderBase item in list)
+        folders.Reverse();
+        List<ShellTreeNode> movedNodes = new List<ShellTreeNode>(folders.Count);
+        ShellTreeNode newSelectedNode = null;
+        foreach (FolderBase item in folders)
         {
             FolderBase folderBase = item;
-            string fullPath = ((TreeNode)folderBase).FullPath;
-            FolderBase folderBase2 = folderBase;
-            bool flag = false;
+            string fullPath = folderBase.FullPath;
+            FolderBase root = folderBase;
+            bool isCloned = false;
             // The database index of the original root is kept so the tree data can be renamed or
             // copied from its old key.
-            while (folderBase2.Parent != null)
+            while (root.Parent != null)
             {
-                folderBase2 = folderBase2.Parent;
+                root = root.Parent;
             }
 
-            long dbIndex = folderBase2.DbIndex;
+            long dbIndex = root.DbIndex;
             if (folderBase.Parent is Catalog)
             {
-                ((TreeNode)folderBase).Remove();
+                folderBase.Remove();
             }
             else
             {
-                flag = true;
+                isCloned = true;
                 // A folder whose parent is not a catalog stays in place, and a clone is placed at
                 // the top level instead.
-                folderBase = (FolderBase)((TreeNode)folderBase).Clone();
+                folderBase = (FolderBase)folderBase.Clone();
             }
 
-            ((TreeView)TreeView).Nodes.Insert(1, (TreeNode)folderBase);
-            list2.Add((ShellTreeNode)folderBase);
+            TreeView.Nodes.Insert(1, folderBase);
+            movedNodes.Add(folderBase);
             if (item == shellTreeNode)
             {
-                shellTreeNode2 = folderBase;
+                newSelectedNode = folderBase;
             }
 
             // A folder with no database record is added as new. Otherwise its record is moved to
@@ -86,20 +86,20 @@ internal class MoveToTopLevel : TreeViewCommand
                 base.PluginContext.DataBase.MoveNode(folderBase, null);
             }
 
-            if (flag)
+            if (isCloned)
             {
-                MainForm.TreeNodesData.Copy(fullPath, dbIndex, ((TreeNode)folderBase).FullPath, folderBase.DbIndex);
+                MainForm.TreeNodesData.Copy(fullPath, dbIndex, folderBase.FullPath, folderBase.DbIndex);
             }
             else
             {
-                MainForm.TreeNodesData.Rename(folderBase, folderBase.DbIndex, dbIndex, ((TreeNode)folderBase).FullPath, fullPath);
+                MainForm.TreeNodesData.Rename(folderBase, folderBase.DbIndex, dbIndex, folderBase.FullPath, fullPath);
             }
         }
 
-        MainForm.TreeNodesData.UpdateChildNodesOf((ShellTreeNode)focusedNode, update: true);
+        MainForm.TreeNodesData.UpdateChildNodesOf(focusedNode, update: true);
         // The new nodes are put back into display order before the selection is restored.
-        list2.Reverse();
-        RestoreSelection(shellTreeNode2 ?? shellTreeNode, list2);
+        movedNodes.Reverse();
+        RestoreSelection(newSelectedNode ?? shellTreeNode, movedNodes);
         TreeView.EndUpdateRefresh();
         ((ListView)TreeView.ListView)?.EndUpdateRefresh(false);
     }
@@ -117,14 +117,14 @@ internal class MoveToTopLevel : TreeViewCommand
         }
 
         ShellTreeNode shellTreeNode = GetFocusedNode();
-        if (shellTreeNode == null || ((TreeNode)shellTreeNode).Level == 0)
+        if (shellTreeNode == null || shellTreeNode.Level == 0)
         {
             return false;
         }
 
         List<ShellTreeNode> processedTreeNodes = GetProcessedTreeNodes();
         // Every selected node must share the focused node's parent.
-        if (processedTreeNodes.Any((ShellTreeNode node) => !(((TreeNode)node).Parent == ((TreeNode)shellTreeNode).Parent)))
+        if (processedTreeNodes.Any((ShellTreeNode node) => !(node.Parent == shellTreeNode.Parent)))
         {
             return false;
         }
@@ -148,7 +148,7 @@ internal class MoveToTopLevel : TreeViewCommand
 
             // The caption follows the last item checked, which is consistent because all selected
             // items share one parent.
-            if (((TreeNode)item).Parent is Catalog)
+            if (item.Parent is Catalog)
             {
                 base.Caption = Resources.TreeViewCommands_MoveToTopLevel;
             }
@@ -157,7 +157,7 @@ internal class MoveToTopLevel : TreeViewCommand
                 base.Caption = Resources.TreeViewCommands_CopyToTopLevel;
             }
 
-            if (((TreeNode)item).Parent is Favorites && !(item is Favorites))
+            if (item.Parent is Favorites && !(item is Favorites))
             {
                 return false;
             }

@@ -334,7 +334,7 @@ namespace Prinotix.Manager.ShellControls {
             }
 
 
-            DragData drgData = new DragData((ShellTreeNode)cur, items, true);
+            DragData drgData = new DragData(cur, items, true);
             dataObj.SetData(drgData);
 
 
@@ -707,7 +707,7 @@ namespace Prinotix.Manager.ShellControls {
         /// </summary>
         public void Navigate(List<Favorites> treeNodes)
         {
-            if ((object)treeNodes == null)
+            if (treeNodes == null)
             {
                 Navigate((FolderBase)null);
                 return;
@@ -721,9 +721,9 @@ namespace Prinotix.Manager.ShellControls {
             
             if (this.BeforeNavigate != null)
             {
-				int[] array = this.SelectedIndices.Cast<int>().ToArray<int>();
+				int[] selectedIndices = this.SelectedIndices.Cast<int>().ToArray<int>();
                 // Only the first node is reported as the target and becomes CurrentNode.
-                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, (treeNodes.Count > 0) ? treeNodes[0] : null, array);
+                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, (treeNodes.Count > 0) ? treeNodes[0] : null, selectedIndices);
                 this.BeforeNavigate(this, e);            
                 
                 if (e.Cancel)
@@ -902,8 +902,8 @@ namespace Prinotix.Manager.ShellControls {
 
             if (this.BeforeNavigate != null)
             {
-				int[] array = this.SelectedIndices.Cast<int>().ToArray<int>();
-                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, treeNode, array);
+				int[] selectedIndices = this.SelectedIndices.Cast<int>().ToArray<int>();
+                NavigateEventArgs e = new NavigateEventArgs(this.CurrentNode, treeNode, selectedIndices);
                 this.BeforeNavigate(this, e);            
                 
                 if (e.Cancel)

@@ -89,7 +89,7 @@ namespace Prinotix.Manager.ToolStripStatus
 			this.defaultProxyData = new ProxyDataFile(null);
 			// The cast picks the ListItemBase constructor overload, since a bare null would not
 			// choose one.
-			this.defaultModelData = new ModelDataFile((ListItemBase)null);
+			this.defaultModelData = new ModelDataFile(null);
 			this.defaultVrscanData = new VrscanDataFile(null);
 			this.defaultMaterialData = new MaterialDataFile(null);
 			this.defaultTextureData = new TextureDataFile(null);
@@ -104,24 +104,24 @@ namespace Prinotix.Manager.ToolStripStatus
 				Color scrollHelperColor = ThemeColors.ScrollHelperColor;
 				// Indicator width in pixels; each panel's scroll margin is 2 more, so 3 gives a
 				// margin of 5 and the indicator does not overlap the content.
-				int num = 3;
-				this.categoriesSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper = new ScrollHelper(this.categoriesSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				int indicatorWidth = 3;
+				this.categoriesSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper categoriesScrollHelper = new ScrollHelper(this.categoriesSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.materialsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper2 = new ScrollHelper(this.materialsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.materialsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper materialsScrollHelper = new ScrollHelper(this.materialsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.colorLabelsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper3 = new ScrollHelper(this.colorLabelsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.colorLabelsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper colorLabelsScrollHelper = new ScrollHelper(this.colorLabelsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
-				this.colorsSectionPanel.SetScrollMargin(num + 2);
-				ScrollHelper scrollHelper4 = new ScrollHelper(this.colorsSectionPanel.ScrollContentPanel, num, ScrollOrientation.VerticalScroll, true)
+				this.colorsSectionPanel.SetScrollMargin(indicatorWidth + 2);
+				ScrollHelper colorsScrollHelper = new ScrollHelper(this.colorsSectionPanel.ScrollContentPanel, indicatorWidth, ScrollOrientation.VerticalScroll, true)
 				{
 					IndicatorColor = scrollHelperColor
 				};
@@ -130,19 +130,19 @@ namespace Prinotix.Manager.ToolStripStatus
 				{
 					{
 						StatusData.StatusPanel.Categories,
-						scrollHelper
+						categoriesScrollHelper
 					},
 					{
 						StatusData.StatusPanel.Materials,
-						scrollHelper2
+						materialsScrollHelper
 					},
 					{
 						StatusData.StatusPanel.ColorLabels,
-						scrollHelper3
+						colorLabelsScrollHelper
 					},
 					{
 						StatusData.StatusPanel.Colors,
-						scrollHelper4
+						colorsScrollHelper
 					}
 				};
 			};
@@ -291,25 +291,25 @@ namespace Prinotix.Manager.ToolStripStatus
 				this.itemColorsMatchOrItem.Checked = colorFilterParameters.Search.Equals(this.itemColorsMatchOrItem.Tag);
 				this.itemColorsMatchAndItem.Checked = colorFilterParameters.Search.Equals(this.itemColorsMatchAndItem.Tag);
 			};
-			foreach (ToolStripItem toolStripItem2 in this.itemColorsFilterOptions.DropDownItems)
+			foreach (ToolStripItem toolStripItem in this.itemColorsFilterOptions.DropDownItems)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem2.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem2, toolStripItem2.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
-			foreach (ToolStripItem toolStripItem3 in this.menuObjectCategories.Items)
+			foreach (ToolStripItem toolStripItem in this.menuObjectCategories.Items)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem3.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem3, toolStripItem3.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
-			foreach (ToolStripItem toolStripItem4 in this.menuMaterialCategories.Items)
+			foreach (ToolStripItem toolStripItem in this.menuMaterialCategories.Items)
 			{
-				if (!string.IsNullOrWhiteSpace(toolStripItem4.ToolTipText))
+				if (!string.IsNullOrWhiteSpace(toolStripItem.ToolTipText))
 				{
-					this._toolTip.SetToolTip(toolStripItem4, toolStripItem4.ToolTipText);
+					this._toolTip.SetToolTip(toolStripItem, toolStripItem.ToolTipText);
 				}
 			}
 			// Sort items carry their SortCategoriesType in Tag. The materials menu has no Checked

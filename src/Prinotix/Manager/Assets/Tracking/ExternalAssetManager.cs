@@ -58,7 +58,7 @@ internal class ExternalAssetManager
 			shellListView.NavigationComplete += ExplorerListView_NavigationComplete;
 		}
 		((ScrollListView)listViewBase).ItemsSelectionCompleted += ExplorerListView_ItemsSelectionCompleted;
-		((Component)listViewBase).Disposed += ExplorerListView_Disposed;
+		listViewBase.Disposed += ExplorerListView_Disposed;
 		// Runs asynchronously, so AllowManageFiles stays false until the check completes.
 		UpdateAllowManageFiles();
 	}
@@ -106,7 +106,7 @@ internal class ExternalAssetManager
 
 	private void RelinkMaxFile()
 	{
-		ListItemBase listItemBase = listViewBase.GetSelectedItem() as ListItemBase;
+		ListItemBase listItemBase = listViewBase.GetSelectedItem();
 		if (listItemBase == null)
 		{
 			return;
@@ -130,8 +130,8 @@ internal class ExternalAssetManager
 		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, AssetCategory.Max, name, list);
 		externalAssetManagerForm.Text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsFor3dsMaxFileFormat, Path.GetFileName(name));
 		// The main form is reactivated after the modal dialog closes.
-		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(((Control)listViewBase).FindForm(), externalAssetManagerForm);
-		((Control)listViewBase).FindForm()?.Activate();
+		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(listViewBase.FindForm(), externalAssetManagerForm);
+		listViewBase.FindForm()?.Activate();
 		if (dialogResult != DialogResult.OK)
 		{
 			return;
@@ -146,16 +146,16 @@ internal class ExternalAssetManager
 			oldFileList,
 			newFileList
 		};
-		object obj = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
+		object result = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
 		// Only an explicit false result aborts. Any other result, including null, counts as
 		// success.
-		if (obj is bool && obj.Equals(false))
+		if (result is bool && result.Equals(false))
 		{
 			return;
 		}
-		((ListViewItem)listItemBase).Selected = false;
+		listItemBase.Selected = false;
 		listItemBase.SetShell(listItemBase.Shell);
-		((ListViewItem)listItemBase).Selected = true;
+		listItemBase.Selected = true;
 	}
 
 	private void RelinkMaterials()
@@ -170,30 +170,30 @@ internal class ExternalAssetManager
 			return;
 		}
 		string parsingName;
-		string text;
+		string caption;
 		if (shellListView.CurrentNode is MaterialLibrary)
 		{
 			parsingName = shellListView.CurrentNode.NodeShell?.ParsingName;
-			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsMaterialLibraryFormat, Path.GetFileName(parsingName));
+			caption = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsMaterialLibraryFormat, Path.GetFileName(parsingName));
 		}
 		else
 		{
 			// A node that is not a library means scene materials, so the relink targets the open
 			// scene file.
 			parsingName = Scene.MaxFileName;
-			text = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, ((TreeNode)shellListView.CurrentNode).Text);
+			caption = string.Format(Prinotix.Manager.Localization.Properties.Resources.ExternalAssetManager_ManageAssetsBracketFormat, shellListView.CurrentNode.Text);
 			assetCategory = AssetCategory.Max;
 		}
-		List<AssetItem> list = new List<AssetItem>();
+		List<AssetItem> usedMaps = new List<AssetItem>();
 		// Used maps from every item are combined, and duplicates are not removed here.
 		foreach (ListItemBase item in listViewBase.GetAllItems().ToArray())
 		{
-			list.AddRange(item.DependentFiles.UsedMaps);
+			usedMaps.AddRange(item.DependentFiles.UsedMaps);
 		}
-		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, assetCategory, parsingName, list);
-		externalAssetManagerForm.Text = text;
-		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(((Control)listViewBase).FindForm(), externalAssetManagerForm);
-		((Control)listViewBase).FindForm()?.Activate();
+		ExternalAssetManagerForm externalAssetManagerForm = new ExternalAssetManagerForm(listViewBase.Plugin, assetCategory, parsingName, usedMaps);
+		externalAssetManagerForm.Text = caption;
+		DialogResult dialogResult = BlurHelper.ShowDialogWithBlur(listViewBase.FindForm(), externalAssetManagerForm);
+		listViewBase.FindForm()?.Activate();
 		if (dialogResult != DialogResult.OK)
 		{
 			return;
@@ -201,10 +201,10 @@ internal class ExternalAssetManager
 		ReadOnlyCollection<NameMapping> assetFiles = externalAssetManagerForm.AssetFiles;
 		string[] oldFileList = assetFiles.Select((NameMapping file) => file.OldPath).ToArray();
 		string[] newFileList = assetFiles.Select((NameMapping file) => file.NewPath).ToArray();
-		ListItemBase[] array = listViewBase.GetAllItems().ToArray();
-		object[] args = new object[4] { assetCategory, array, oldFileList, newFileList };
-		object obj = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
-		if (obj is bool && obj.Equals(false))
+		ListItemBase[] items = listViewBase.GetAllItems().ToArray();
+		object[] args = new object[4] { assetCategory, items, oldFileList, newFileList };
+		object result = MaxScript.OnMaxScriptCommand(listViewBase, MaxScriptCommands.AssetRelink, args);
+		if (result is bool && result.Equals(false))
 		{
 			return;
 		}
@@ -214,19 +214,19 @@ internal class ExternalAssetManager
 			MaxScript.OnSaveMaterialLibrary(materialLibrary.AnimHandle, materialLibrary.Name, false);
 		}
 		// Cached thumbnails are dropped so that the items reload after the relink.
-		listViewBase.CacheThread?.RemoveFromCache(array.ToList(), true);
-		List<int> list2 = ((ListView)listViewBase).SelectedIndices.Cast<int>().ToList();
-		((ListView)listViewBase).SelectedIndices.Clear();
+		listViewBase.CacheThread?.RemoveFromCache(items.ToList(), true);
+		List<int> selectedIndices = listViewBase.SelectedIndices.Cast<int>().ToList();
+		listViewBase.SelectedIndices.Clear();
 		shellListView.Navigate((FolderBase)shellListView.CurrentNode, true, true);
 		// Old selection indices are restored only if navigation selected nothing, and only those
 		// indices still in range.
-		if (((ListView)listViewBase).SelectedIndices.Count == 0)
+		if (listViewBase.SelectedIndices.Count == 0)
 		{
-			foreach (int item2 in list2)
+			foreach (int index in selectedIndices)
 			{
-				if (listViewBase.Items.Count > item2)
+				if (listViewBase.Items.Count > index)
 				{
-					((ListView.ListViewItemCollection)listViewBase.Items)[item2].Selected = true;
+					((ListView.ListViewItemCollection)listViewBase.Items)[index].Selected = true;
 				}
 			}
 		}
@@ -240,7 +240,7 @@ internal class ExternalAssetManager
 			{
 				return AssetCategory.Materials;
 			}
-			if ((listViewBase.GetSelectedItem() as ListItemBase)?.ItemData.Asset is MaxDataFile)
+			if (listViewBase.GetSelectedItem()?.ItemData.Asset is MaxDataFile)
 			{
 				return AssetCategory.Max;
 			}
@@ -271,7 +271,7 @@ internal class ExternalAssetManager
 			}
 			cancellationTokenSource.Dispose();
 		}
-		if (((Control)listViewBase).IsDisposed)
+		if (listViewBase.IsDisposed)
 		{
 			return false;
 		}
@@ -285,15 +285,15 @@ internal class ExternalAssetManager
 			{
 				return false;
 			}
-			bool flag = false;
+			bool hasFile = false;
 			// A scene material node requires the current scene file to exist on disk.
-			flag = ((shellListView.CurrentNode is MaterialLibrary) ? true : FileEx.Exists(Scene.MaxFileName));
-			if (flag && shellListView.GetAllItems().Any())
+			hasFile = ((shellListView.CurrentNode is MaterialLibrary) ? true : FileEx.Exists(Scene.MaxFileName));
+			if (hasFile && shellListView.GetAllItems().Any())
 			{
 				return true;
 			}
 		}
-		else if (((ListView)listViewBase).SelectedIndices.Count == 1)
+		else if (listViewBase.SelectedIndices.Count == 1)
 		{
 			ListViewItem f = ((ListView)listViewBase).GetSelectedItem();
 			if (f is MaxFileListItem maxItem)
@@ -350,12 +350,12 @@ internal class ExternalAssetManager
 		{
 			// The flag is reset first, so the action stays disabled while a check is running.
 			AllowManageFiles = false;
-			bool flag = await IsSupportRelink();
+			bool isSupported = await IsSupportRelink();
 			// Results from a check that has been superseded, or from a disposed view, are
 			// discarded.
-			if (!token.IsCancellationRequested && listViewBase != null && !((Control)listViewBase).IsDisposed)
+			if (!token.IsCancellationRequested && listViewBase != null && !listViewBase.IsDisposed)
 			{
-				AllowManageFiles = flag;
+				AllowManageFiles = isSupported;
 			}
 		}
 		catch (Exception)
