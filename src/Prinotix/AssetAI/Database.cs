@@ -456,7 +456,7 @@ namespace Prinotix.AssetAI
                 SELECT {Tables.directorydata}.{Column.Path}, {Tables.directory}.{Column.Category}
                 FROM {Tables.directory}
                 INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.ID}
-                WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.RelativeRoot}";
+                WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.Directory}";
             using (var dt = db.DbConnector.GetTable(query))
             {
                 // A failed read throws instead of returning an empty list. An empty list would
@@ -2486,7 +2486,7 @@ namespace Prinotix.AssetAI
         public string[] GetDirectories(DbCategory category)
         {
             if (PluginDatabase == null) return Array.Empty<string>();
-            string whereQuery = $"SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType}={(int)DirectoryType.RelativeRoot}"
+            string whereQuery = $"SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType}={(int)DirectoryType.Directory}"
                 + $" AND {Column.Category} = {(int)category}";
 
             string query = $"SELECT {Column.Path} FROM {Tables.directorydata}"
@@ -2725,8 +2725,8 @@ namespace Prinotix.AssetAI
 
             var directoryTypes = new List<DirectoryType>
             {
-                DirectoryType.RootClassifier,
-                DirectoryType.RootMax
+                DirectoryType.AiFavorites,
+                DirectoryType.Directory
             };
             string idsStr = string.Join(",", directoryTypes.Select(d => (int)d));
             using (var dirRelationSrc = PluginDatabase.DbConnector.GetTable(

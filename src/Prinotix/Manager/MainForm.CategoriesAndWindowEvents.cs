@@ -196,8 +196,8 @@ namespace Prinotix.Manager
                         // Material categories and other categories go to separate filter slots.
                         // The previously opened category filters are cleared first so only these
                         // categories apply.
-                        AssetFilters.Category[] dirCategories = categories.Where(cat => cat.Type != DirectoryType.Materials).Select(cat => cat).ToArray();
-                        AssetFilters.Category[] matCategories = categories.Where(cat => cat.Type == DirectoryType.Materials).Select(cat => cat).ToArray();
+                        AssetFilters.Category[] dirCategories = categories.Where(cat => cat.Type != DirectoryType.MaterialLibrary).Select(cat => cat).ToArray();
+                        AssetFilters.Category[] matCategories = categories.Where(cat => cat.Type == DirectoryType.MaterialLibrary).Select(cat => cat).ToArray();
                         
                         PluginContext.Config.AssetFilters.ClearFilters(AssetFilter.OpenedCategories | 
                                                                        AssetFilter.OpenedMaterialCategories);
@@ -260,7 +260,7 @@ namespace Prinotix.Manager
                 {
                     var dirType = PluginContext.DataBase.GetDbService().GetValue<long>(
                         string.Format("SELECT {0} FROM {1} WHERE {2}={3}", Column.DirectoryType, Tables.directory, Column.ID, categoryId), Column.DirectoryType);
-                    var isCollection = dirType == (int)DirectoryType.Collections;
+                    var isCollection = dirType == (int)DirectoryType.AiFavorites;
 
                     PluginContext.DataBase.GetDbService().RemoveShortCuts(names, categoryId, isCollection);
                 }

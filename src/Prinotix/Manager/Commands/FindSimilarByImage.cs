@@ -302,7 +302,7 @@ internal class FindSimilarByImage : ShellListItemCommand
 
                 // Font categories the analysis assigned to the query images.
                 List<CategoriesData> queryCategories = new List<CategoriesData>();
-                DirectoryType        fontType        = DirectoryType.Font;
+                DirectoryType        fontType        = DirectoryType.RemoveFonts;
 
                 foreach (var r in embeddings)
                 {

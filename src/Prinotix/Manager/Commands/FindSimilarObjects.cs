@@ -220,7 +220,7 @@ internal class FindSimilarObjects : FilterSimilarObjects
                 foreach (var cat in itemCategories)
                 {
                     // Only font-type categories are kept for the category group.
-                    if (cat.Type != VelroRen.Core.Types.DirectoryType.Font)
+                    if (cat.Type != VelroRen.Core.Types.DirectoryType.RemoveFonts)
                         continue;
 
                     if (seenKeywords.Add(cat.Keyword))

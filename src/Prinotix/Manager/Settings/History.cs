@@ -900,7 +900,7 @@ namespace Prinotix.Manager.Settings
                     return DirectoryType.Catalog;
                 }
 
-                return DirectoryType.None;
+                return DirectoryType.Default;
             }
         }
 

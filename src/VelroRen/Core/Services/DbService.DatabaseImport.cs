@@ -259,8 +259,8 @@ namespace VelroRen.Core.Services
                 {
                     if (append)
                     {
-                        importedCatalogId = EnsureImportedRoot(connection, Types.DirectoryType.imported);
-                        importedFavoritesId = EnsureImportedRoot(connection, Types.DirectoryType.favoritesImported);
+                        importedCatalogId = EnsureImportedRoot(connection, Types.DirectoryType.Catalog);
+                        importedFavoritesId = EnsureImportedRoot(connection, Types.DirectoryType.Favorites);
                         // The highest folder ID is read after both imported roots exist.
                         // FillSearchIndex then only touches folders added after this point, and
                         // the roots already got their index when they were created.

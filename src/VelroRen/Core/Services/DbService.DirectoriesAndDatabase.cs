@@ -21,30 +21,30 @@ namespace VelroRen.Core.Services
     {
         public long? AddDirectory(DirectoryType folderType, string path, long? parentId, int nodeIndex, DbCategory treeType)
         {
-            if (folderType == DirectoryType.None)
+            if (folderType == DirectoryType.Default)
                 return null;
 
-            // Favorites and text documents are not looked up by path; a new directory row is
+            // Favorites and catalogs are not looked up by path; a new directory row is
             // always created for them.
             long? dataItemId = null;
 
-            // Every FavoritesType value plus TextDocument counts as self-managed; these skip the
+            // Every FavoritesType value plus Catalog counts as self-managed; these skip the
             // path lookup, so dataItemId stays null and a new directory row is always inserted.
             var selfManaged = Enum.GetValues(typeof(FavoritesType)).Cast<int>().ToList();
-            selfManaged.Add((int)DirectoryType.TextDocument);
+            selfManaged.Add((int)DirectoryType.Catalog);
             if (!selfManaged.Contains((int)folderType))
             {
                 //Get the Dataitem id first
                 dataItemId = GetDataItemID(path, Tables.directorydata);
             }
-            // MatLib directories get a stamp in their labels; all other directories get an empty one.
+            // MaterialLibrary directories get a stamp in their labels; all other directories get an empty one.
             var stamp = string.Empty;
 
             // A lookup result of 0 is treated like "not found", so a new directory row is
             // inserted.
             if (dataItemId == null || dataItemId == 0)
             {
-                if (folderType == DirectoryType.MatLib)
+                if (folderType == DirectoryType.MaterialLibrary)
                     stamp = Prinotix.MatLibStamp.ForDatabase(path) ?? string.Empty;
 
                 var parameters = new DbParameter[]

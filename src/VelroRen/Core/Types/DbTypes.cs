@@ -69,19 +69,12 @@ public enum DirectoryType
     Version = 18,
     RemoveFonts = 19,
 
-    // Other names the code gives these types.
-    None = Default,
+    // No code names these. They stay because the hidden-directories list prints a node's type by
+    // its name, and under Mono these three, in this order, make Default, Directory and Catalog print
+    // as Root, RelativeRoot and TextDocument.
     Root = Default,
-    MatLib = MaterialLibrary,
     TextDocument = Catalog,
-    imported = Catalog,
-    favoritesImported = Favorites,
     RelativeRoot = Directory,
-    RootMax = Directory,
-    RootClassifier = AiFavorites,
-    Font = RemoveFonts,
-    Materials = MaterialLibrary,
-    Collections = AiFavorites,
 }
 
 public enum Classification
