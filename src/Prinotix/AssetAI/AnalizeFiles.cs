@@ -196,7 +196,7 @@ namespace Prinotix.AssetAI
                             if (regularQueue.IsEmpty)
                             {
                                 // Item2 holds the directories actually read. They are marked
-                                // ClassifiedHasTags below even when they yielded no files, so a
+                                // Processed below even when they yielded no files, so a
                                 // later discovery does not return them.
                                 var collectRes = CollectFilesFromDirectories(allUnprocessedDirs, assetType);
                                 var collectedFiles = collectRes.Item1;
@@ -221,7 +221,7 @@ namespace Prinotix.AssetAI
 
                                 // Marked before the empty-batch check below, so a batch of
                                 // directories with no data files still counts as completed.
-                                _aiDatabase.AddCacheDirectories(processedDirs, assetType, CacheState.ClassifiedHasTags);
+                                _aiDatabase.AddCacheDirectories(processedDirs, assetType, CacheState.Processed);
 
                                 if (collectedFiles.Count == 0)
                                 {
@@ -674,7 +674,7 @@ namespace Prinotix.AssetAI
             // are empty; per-root GetUnprocessedAt/GetFirstInCache queries made the classifier look
             // stopped after a fast area finished.
             var completedDirectories = new HashSet<string>(
-                _aiDatabase.GetCacheDirectories(new[] { CacheState.ClassifiedHasTags, CacheState.ClassifiedNoTags }, assetType, checkDate: false),
+                _aiDatabase.GetCacheDirectories(new[] { CacheState.Processed, CacheState.Completed }, assetType, checkDate: false),
                 StringComparer.OrdinalIgnoreCase);
 
             foreach (var dir in dirs)

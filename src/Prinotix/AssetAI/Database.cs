@@ -1734,7 +1734,7 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// Full check over every directory in Processing state; skipped while a check is already
+        /// Full check over every directory in Processed state; skipped while a check is already
         /// running.
         /// </summary>
         public void UpdateCompletedDirectories(DbCategory assetType)
@@ -1757,7 +1757,7 @@ namespace Prinotix.AssetAI
 
                 Prinotix.Proxy.Logging.Instance.Info("Checking for completed directories...");
 
-                string[] processingDirs = GetCacheDirectories(new[] { CacheState.Processing }, assetType, false);
+                string[] processingDirs = GetCacheDirectories(new[] { CacheState.Processed }, assetType, false);
                 if (processingDirs.Length == 0)
                 {
                     Prinotix.Proxy.Logging.Instance.Info("No processed directories to check");
@@ -3616,7 +3616,7 @@ namespace Prinotix.AssetAI
             var svc = GetDbConnector();
             svc.DbConnector.UpdateTable(
                 $"DELETE FROM {Tables.ai_directoriescache} " +
-                $"WHERE {stateColumn} IN ({(int)CacheState.Processing},{(int)CacheState.Completed});");
+                $"WHERE {stateColumn} IN ({(int)CacheState.Processed},{(int)CacheState.Completed});");
         }
 
         /// <summary>
@@ -3687,7 +3687,7 @@ namespace Prinotix.AssetAI
                     long updatedRaw = row.Field<long>(updatedCol);
 
                     bool shouldInclude = !checkDate ||
-                        (state != (long)CacheState.Processing || updatedRaw < now);
+                        (state != (long)CacheState.Processed || updatedRaw < now);
 
                     if (shouldInclude)
                     {

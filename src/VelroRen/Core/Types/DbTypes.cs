@@ -35,12 +35,6 @@ public enum CacheState
     Default = 0,
     Processed = 1,
     Completed = 2,
-
-    // Other names the AI indexer gives these states: a directory whose files were collected, and
-    // one whose files are all classified.
-    Processing = Processed,
-    ClassifiedHasTags = Processed,
-    ClassifiedNoTags = Completed,
 }
 
 /// <summary>
