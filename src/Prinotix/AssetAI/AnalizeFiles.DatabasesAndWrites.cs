@@ -563,20 +563,20 @@ namespace Prinotix.AssetAI
                             // Prepare and insert color data
                             var colorTuples = new List<(int l, int a, int b, int colorgrade)>();
 
-                            // Status rules: no colour data gives Classified, and otherwise
-                            // AllDone. A model without an embedding is later lowered to Complete
+                            // Status rules: no colour data gives OnlyCategory, and otherwise
+                            // CategoryAndColor. A model without an embedding is later lowered to Complete
                             // so it is retried.
-                            classType = Classification.AllDone; // default about completed with both colors + classification
+                            classType = Classification.CategoryAndColor; // default about completed with both colors + classification
                             if (data.ColorData == null)
                             {
-                                classType = Classification.Classified; //no colors, but has classification saved
+                                classType = Classification.OnlyCategory; //no colors, but has classification saved
                             }
                             else if (data.ColorData.Length == 0)
                             {
                                 // An empty colour array means the colours were analysed and none
                                 // were found, so old rows are deleted and an empty list is
                                 // written.
-                                classType = Classification.AllDone;
+                                classType = Classification.CategoryAndColor;
 
                                 // Clear stale FileColors from previous runs.
                                 Database.DeleteColors(connection, itemId, transaction);
@@ -696,7 +696,7 @@ namespace Prinotix.AssetAI
                                 if (data.Embedding == null || data.Embedding.Length == 0)
                                 {
                                     // No embedding captured — mark as unanalyzed for retry
-                                    if (classType == Classification.Classified || classType == Classification.AllDone)
+                                    if (classType == Classification.OnlyCategory || classType == Classification.CategoryAndColor)
                                         classType = Classification.Complete;
                                 }
                             }

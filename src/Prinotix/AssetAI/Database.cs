@@ -2012,8 +2012,8 @@ namespace Prinotix.AssetAI
         // Classifications that require a stored embedding.
         private static readonly Classification[] EmbeddingRequired = new[]
         {
-            Classification.Source,
-            Classification.Chunk
+            Classification.OnlyCategory,
+            Classification.CategoryAndColor
         };
 
         // Periodic check of the embedding mirrors of MySQL targets.

@@ -79,14 +79,9 @@ public enum Classification
     CategoryAndColor,
     Empty,
 
-    // The AI indexer's states: analysed with nothing to keep, and a model without a preview; its
-    // other names for the states above.
+    // The AI indexer's states: analysed with nothing to keep, and a model without a preview.
     Complete,
-    ModelWithoutPreview,
-    Classified = OnlyCategory,
-    AllDone = CategoryAndColor,
-    Source = OnlyCategory,
-    Chunk = CategoryAndColor
+    ModelWithoutPreview
 }
 
 public enum EntityState
