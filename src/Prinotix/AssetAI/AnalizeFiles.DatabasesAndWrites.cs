@@ -234,13 +234,13 @@ namespace Prinotix.AssetAI
                 var aiTree = _aiDatabase.GetAllCategories();
 
                 _objectCategoriesTree = aiTree
-                    .Where(c => c.DirectoryType == DbItemType.Models)
+                    .Where(c => c.DirectoryType == DbItemType.AiFavorites)
                     .ToList();
                 _materialCategoriesTree = aiTree
-                    .Where(c => c.DirectoryType == DbItemType.Materials)
+                    .Where(c => c.DirectoryType == DbItemType.AiMaterialFavorites)
                     .ToList();
                 _stylesCategoriesTree = aiTree
-                    .Where(c => c.DirectoryType == DbItemType.Styles)
+                    .Where(c => c.DirectoryType == DbItemType.AiStyles)
                     .ToList();
 
                 Logging.Instance.Info($"[AnalizeFiles] Category trees reloaded: objects={_objectCategoriesTree.Count}, " +

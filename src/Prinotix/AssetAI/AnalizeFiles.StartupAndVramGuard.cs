@@ -824,13 +824,13 @@ namespace Prinotix.AssetAI
             styleNames.RemoveAll(string.IsNullOrWhiteSpace);
             List<string> styleKeywords = styleNames.ToList();
             database.CreateCategories(styleNames.ToArray(), styleKeywords.ToArray(), new string[styleNames.Count], new long[styleNames.Count],
-                null, null, level, DbCategory.Models, DataBase.DbItemType.AiStyle);
+                null, null, level, DbCategory.Models, DataBase.DbItemType.AiStyles);
 
             List<string> objectNames = File.ReadAllLines(Path.Combine(_pathToConfig, Defaults.Name, "text_features", "class_names_a.txt")).ToList();
             objectNames.RemoveAll(string.IsNullOrWhiteSpace);
             List<string> objectKeywords = objectNames.ToList();
             database.CreateCategories(objectNames.ToArray(), objectKeywords.ToArray(), new string[objectNames.Count], new long[objectNames.Count],
-                null, null, level, DbCategory.Models, DataBase.DbItemType.AiCategory);
+                null, null, level, DbCategory.Models, DataBase.DbItemType.AiFavorites);
 
             database.SetClassifierVersion(Defaults.Name, Defaults.Version);
             Auto.Categories.CategoryImporter.ImportFromJson(database, DbCategory.Models, jsonPath);

@@ -3075,7 +3075,7 @@ namespace Prinotix.AssetAI
             // NodeColorDataDto keeps the root directory id in DbIndex.
             string rootPath = fullPaths[0];
             if (!existing.TryGetValue(
-                    CreateCategoryKey(categoryNames[0], rootPath, DbItemType.RootClassifier),
+                    CreateCategoryKey(categoryNames[0], rootPath, DbItemType.AiFavorites),
                     out long rootId))
                 return 0;
             // ColorProvider already has this branch.
@@ -3090,7 +3090,7 @@ namespace Prinotix.AssetAI
             for (int i = 0; i < categoryNames.Length; i++)
             {
                 if (!existing.ContainsKey(CreateCategoryKey(
-                        categoryNames[i], fullPaths[i], DbItemType.RootClassifier)))
+                        categoryNames[i], fullPaths[i], DbItemType.AiFavorites)))
                     continue;
                 var style = CreateAiNodeColorData(
                     rootId, fullPaths[i], colors[i], fontIds[i], assetType);

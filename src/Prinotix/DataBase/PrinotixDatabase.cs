@@ -33,22 +33,9 @@ public enum DbItemType
     SmartCategory = 12,
 
     // Kinds of file data that the code names besides the tree items above.
-    None = File,
     Image = 13,
     CameraRaw = 14,
     Item360 = 15,
     Video = 16,
-    Zip = 17,
-    // The preferences' names: textures and assets are file data, categories the catalogue.
-    Texture = File,
-    Asset = File,
-    Category = Catalog,
-
-    // The AI indexer's names for its category trees: objects, materials and styles.
-    Models = AiFavorites,
-    Materials = AiMaterialFavorites,
-    Styles = AiStyles,
-    AiCategory = AiFavorites,
-    AiStyle = AiStyles,
-    RootClassifier = AiFavorites
+    Zip = 17
 }

@@ -389,7 +389,7 @@ namespace Prinotix.Manager.Database
                 // The file scan runs only for the files variant; the directory variant stops here.
                 if (optimizeDb == OptimizeDb.RemoveMissingDirsFiles) {
                     worker.ReportProgress(0, Resources.Preferences_ProgressMissingFiles);
-                    paths = _database.GetPaths(Prinotix.DataBase.DbItemType.None);
+                    paths = _database.GetPaths(Prinotix.DataBase.DbItemType.File);
                     paths.Sort(StringComparer.OrdinalIgnoreCase);
 
                     // Distinct removes duplicates so that a file path is not checked or deleted

@@ -253,7 +253,7 @@ namespace Prinotix.Manager.Forms
 
                 var startLimit  = 0;
                 var continue1   = true;
-                var inputTypes = new List<DbItemType> { DbItemType.Texture, DbItemType.Asset };
+                var inputTypes = new List<DbItemType> { DbItemType.File };
                 while (continue1)
                 {
                     // Pages through paths 3000 at a time. Textures and assets go first, then one
@@ -545,7 +545,7 @@ namespace Prinotix.Manager.Forms
                 tables = Tables.directory;
             }
 
-            if (types.Contains(DbItemType.Texture) || types.Contains(DbItemType.Asset))
+            if (types.Contains(DbItemType.File))
             {
                 // Directories together with textures or assets means every table. Directories
                 // alone means only the directory tree, and textures or assets alone means only the

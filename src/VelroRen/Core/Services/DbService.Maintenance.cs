@@ -148,9 +148,9 @@ namespace VelroRen.Core.Services
             {
                 switch (dbType)
                 {
-                    case DbItemType.None:
+                    case DbItemType.File:
                     {
-                        // None selects every filedata path, whatever its type. Types not listed in
+                        // File selects every filedata path, whatever its type. Types not listed in
                         // this switch are ignored.
                         otherTypes = $"SELECT {Column.Path} FROM {Tables.filedata}";
                         break;

@@ -122,7 +122,7 @@ namespace Prinotix.Manager.Forms.Preferences
 
         private void CacheDirectoriesForm_Load(object sender, EventArgs e)
         {
-            _defaultPaths = _dataBase.GetPaths(DbItemType.Category, 0, -1);
+            _defaultPaths = _dataBase.GetPaths(DbItemType.Catalog, 0, -1);
             // Only top-level folders are shown. Duplicates that differ only by letter case are
             // collapsed into one entry.
             IEnumerable<string> directories = _defaultPaths.RemoveSubDirectories().Distinct(StringComparer.OrdinalIgnoreCase);
