@@ -456,7 +456,7 @@ namespace Prinotix.AssetAI
                 SELECT {Tables.directorydata}.{Column.Path}, {Tables.directory}.{Column.Category}
                 FROM {Tables.directory}
                 INNER JOIN {Tables.directorydata} ON {Tables.directory}.{Column.DirectoryDataId} = {Tables.directorydata}.{Column.ID}
-                WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.RelativeRoot}";
+                WHERE {Tables.directory}.{Column.DirectoryType} = {(int)DirectoryType.Directory}";
             using (var dt = db.DbConnector.GetTable(query))
             {
                 // A failed read throws instead of returning an empty list. An empty list would
@@ -1734,7 +1734,7 @@ namespace Prinotix.AssetAI
         }
 
         /// <summary>
-        /// Full check over every directory in Processing state; skipped while a check is already
+        /// Full check over every directory in Processed state; skipped while a check is already
         /// running.
         /// </summary>
         public void UpdateCompletedDirectories(DbCategory assetType)
@@ -1757,7 +1757,7 @@ namespace Prinotix.AssetAI
 
                 Prinotix.Proxy.Logging.Instance.Info("Checking for completed directories...");
 
-                string[] processingDirs = GetCacheDirectories(new[] { CacheState.Processing }, assetType, false);
+                string[] processingDirs = GetCacheDirectories(new[] { CacheState.Processed }, assetType, false);
                 if (processingDirs.Length == 0)
                 {
                     Prinotix.Proxy.Logging.Instance.Info("No processed directories to check");
@@ -2012,8 +2012,8 @@ namespace Prinotix.AssetAI
         // Classifications that require a stored embedding.
         private static readonly Classification[] EmbeddingRequired = new[]
         {
-            Classification.Source,
-            Classification.Chunk
+            Classification.OnlyCategory,
+            Classification.CategoryAndColor
         };
 
         // Periodic check of the embedding mirrors of MySQL targets.
@@ -2486,7 +2486,7 @@ namespace Prinotix.AssetAI
         public string[] GetDirectories(DbCategory category)
         {
             if (PluginDatabase == null) return Array.Empty<string>();
-            string whereQuery = $"SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType}={(int)DirectoryType.RelativeRoot}"
+            string whereQuery = $"SELECT {Column.DirectoryDataId} FROM {Tables.directory} WHERE {Column.DirectoryType}={(int)DirectoryType.Directory}"
                 + $" AND {Column.Category} = {(int)category}";
 
             string query = $"SELECT {Column.Path} FROM {Tables.directorydata}"
@@ -2725,8 +2725,8 @@ namespace Prinotix.AssetAI
 
             var directoryTypes = new List<DirectoryType>
             {
-                DirectoryType.RootClassifier,
-                DirectoryType.RootMax
+                DirectoryType.AiFavorites,
+                DirectoryType.Directory
             };
             string idsStr = string.Join(",", directoryTypes.Select(d => (int)d));
             using (var dirRelationSrc = PluginDatabase.DbConnector.GetTable(
@@ -3075,7 +3075,7 @@ namespace Prinotix.AssetAI
             // NodeColorDataDto keeps the root directory id in DbIndex.
             string rootPath = fullPaths[0];
             if (!existing.TryGetValue(
-                    CreateCategoryKey(categoryNames[0], rootPath, DbItemType.RootClassifier),
+                    CreateCategoryKey(categoryNames[0], rootPath, DbItemType.AiFavorites),
                     out long rootId))
                 return 0;
             // ColorProvider already has this branch.
@@ -3090,7 +3090,7 @@ namespace Prinotix.AssetAI
             for (int i = 0; i < categoryNames.Length; i++)
             {
                 if (!existing.ContainsKey(CreateCategoryKey(
-                        categoryNames[i], fullPaths[i], DbItemType.RootClassifier)))
+                        categoryNames[i], fullPaths[i], DbItemType.AiFavorites)))
                     continue;
                 var style = CreateAiNodeColorData(
                     rootId, fullPaths[i], colors[i], fontIds[i], assetType);
@@ -3616,7 +3616,7 @@ namespace Prinotix.AssetAI
             var svc = GetDbConnector();
             svc.DbConnector.UpdateTable(
                 $"DELETE FROM {Tables.ai_directoriescache} " +
-                $"WHERE {stateColumn} IN ({(int)CacheState.Processing},{(int)CacheState.Completed});");
+                $"WHERE {stateColumn} IN ({(int)CacheState.Processed},{(int)CacheState.Completed});");
         }
 
         /// <summary>
@@ -3687,7 +3687,7 @@ namespace Prinotix.AssetAI
                     long updatedRaw = row.Field<long>(updatedCol);
 
                     bool shouldInclude = !checkDate ||
-                        (state != (long)CacheState.Processing || updatedRaw < now);
+                        (state != (long)CacheState.Processed || updatedRaw < now);
 
                     if (shouldInclude)
                     {

@@ -35,12 +35,6 @@ public enum CacheState
     Default = 0,
     Processed = 1,
     Completed = 2,
-
-    // Other names the AI indexer gives these states: a directory whose files were collected, and
-    // one whose files are all classified.
-    Processing = Processed,
-    ClassifiedHasTags = Processed,
-    ClassifiedNoTags = Completed,
 }
 
 /// <summary>
@@ -69,19 +63,12 @@ public enum DirectoryType
     Version = 18,
     RemoveFonts = 19,
 
-    // Other names the code gives these types.
-    None = Default,
+    // No code names these. They stay because the hidden-directories list prints a node's type by
+    // its name, and under Mono these three, in this order, make Default, Directory and Catalog print
+    // as Root, RelativeRoot and TextDocument.
     Root = Default,
-    MatLib = MaterialLibrary,
     TextDocument = Catalog,
-    imported = Catalog,
-    favoritesImported = Favorites,
     RelativeRoot = Directory,
-    RootMax = Directory,
-    RootClassifier = AiFavorites,
-    Font = RemoveFonts,
-    Materials = MaterialLibrary,
-    Collections = AiFavorites,
 }
 
 public enum Classification
@@ -92,14 +79,9 @@ public enum Classification
     CategoryAndColor,
     Empty,
 
-    // The AI indexer's states: analysed with nothing to keep, and a model without a preview; its
-    // other names for the states above.
+    // The AI indexer's states: analysed with nothing to keep, and a model without a preview.
     Complete,
-    ModelWithoutPreview,
-    Classified = OnlyCategory,
-    AllDone = CategoryAndColor,
-    Source = OnlyCategory,
-    Chunk = CategoryAndColor
+    ModelWithoutPreview
 }
 
 public enum EntityState
