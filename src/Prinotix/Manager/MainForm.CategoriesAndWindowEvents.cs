@@ -371,7 +371,7 @@ namespace Prinotix.Manager
         {
             using (DataTable dataTable = PluginContext.DataBase.GetCategoriesData(selItems, CurrentTreeView.Type, -1, true))
             {
-                string idColumn = $"{Column.Directory}{Column.ID}";
+                string idColumn = $"{Column.Category}{Column.ID}";
                 if (dataTable == null || dataTable.Rows.Count <= 0)
                     return;
 

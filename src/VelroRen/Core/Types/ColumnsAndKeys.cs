@@ -94,7 +94,6 @@ public enum Column
     SearchQuery,
     AltName,
     CreatedUTC,
-    Directory,
     Index,
     MasterDataBaseID,
     MatIndex,
