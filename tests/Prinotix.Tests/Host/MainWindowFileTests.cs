@@ -157,25 +157,44 @@ namespace Prinotix.Tests.Host
             {
                 var name = "Chairs " + Path.GetFileName(Path.GetDirectoryName(a));
                 var category = (TreeNode)API.AddCategory(form, name, 0, "Models");
-                Select(form, "chair.max");
-                var tagger = new Timer { Interval = 200 };
-                tagger.Tick += (sender, e) =>
+                // The user opens the dialog on the selection, reads the category's check and sets it, and picks OK.
+                CheckState? Manage(CheckState set)
                 {
-                    var dialog = Application.OpenForms.OfType<Manager.Forms.CategoriesForm>().FirstOrDefault();
-                    if (dialog == null) return;
-                    tagger.Stop();
-                    var categories = Dialogs.ConvertImagesTests.Find<CheckedListBox>(dialog, box => true);
-                    categories.SetItemChecked(categories.Items.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(name), true);
-                    Dialogs.ConvertImagesTests.Find<Button>(dialog, button => button.DialogResult == DialogResult.OK).PerformClick();
-                };
-                tagger.Start();
-                Click(form, "manageCategoriesMenuItem");
-                tagger.Dispose();
+                    CheckState? shown = null;
+                    var tagger = new Timer { Interval = 200 };
+                    tagger.Tick += (sender, e) =>
+                    {
+                        var dialog = Application.OpenForms.OfType<Manager.Forms.CategoriesForm>().FirstOrDefault();
+                        if (dialog == null) return;
+                        tagger.Stop();
+                        var categories = Dialogs.ConvertImagesTests.Find<CheckedListBox>(dialog, box => true);
+                        var index = categories.Items.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(name);
+                        shown = categories.GetItemCheckState(index);
+                        categories.SetItemCheckState(index, set);
+                        Dialogs.ConvertImagesTests.Find<Button>(dialog, button => button.DialogResult == DialogResult.OK).PerformClick();
+                    };
+                    tagger.Start();
+                    Click(form, "manageCategoriesMenuItem");
+                    tagger.Dispose();
+                    return shown;
+                }
+                Select(form, "chair.max");
+                Assert.Equal(CheckState.Unchecked, Manage(CheckState.Checked));
 
                 // The category lists the file.
                 category.TreeView.SelectedNode = category;
                 Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == category);
                 Assert.Equal(new[] { "chair.max" }, Names(form));
+
+                // Opened again on both files: the category is mixed, and checked once both have it; cleared, it lists none.
+                Go(form, a);
+                foreach (ListViewItem each in form.ExplorerFilesList.Items) each.Selected = true;
+                Ui.Pump(200);
+                Assert.Equal(CheckState.Indeterminate, Manage(CheckState.Checked));
+                Assert.Equal(CheckState.Checked, Manage(CheckState.Unchecked));
+                category.TreeView.SelectedNode = category;
+                Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == category);
+                Assert.Empty(Names(form));
             });
         }
 
