@@ -310,9 +310,9 @@ namespace Auto.Categories
             {
                 foreach (DataRow icon in icons.Rows)
                 {
-                    string iconName = icon.Field<string>(Column.Range);
+                    string iconName = icon.Field<string>(Column.Name);
                     long fontId = icon.Field<long>(Column.ID);
-                    // Rows whose Range value is not one of the requested names are ignored. Their
+                    // Rows whose Name is not one of the requested names are ignored. Their
                     // indices stay at 0.
                     if (iconToIndices.TryGetValue(iconName, out List<int> indices))
                     {
