@@ -115,11 +115,11 @@ namespace Prinotix.Tests.AssetAI
             return last >= 0 && log.IndexOf("Waiting for client connection", last, StringComparison.Ordinal) >= 0;
         }
 
-        /// <summary>Rows of a query on the catalogue, each as its columns' values.</summary>
-        public List<object[]> Query(string sql)
+        /// <summary>Rows of a query on the catalogue (or another database file), each as its columns' values.</summary>
+        public List<object[]> Query(string sql, string database = null)
         {
             var rows = new List<object[]>();
-            using (var connection = new SQLiteConnection($"Data Source={Catalogue};Version=3;"))
+            using (var connection = new SQLiteConnection($"Data Source={database ?? Catalogue};Version=3;"))
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(sql, connection))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Prinotix.Shared;
 using VelroRen.Core.Types;
@@ -48,6 +49,28 @@ namespace Prinotix.Tests.AssetAI
 
                 Prinotix.Shared.AssetAI.SendArgumentsToRunningInstance(new[] { "--action", "Exit" });
                 Assert.True(indexer.Process.WaitForExit(30000), "Exit did not end the indexer");
+            }
+        }
+
+        [Fact]
+        public void ImportedCategoriesGetTheIconsTheCategoriesFileNames()
+        {
+            using (var indexer = new Indexer("ai-icons"))
+            {
+                // The plug-in's icon table (beside its catalogue) holds an icon that two categories name.
+                string icons = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(indexer.Catalogue), "TreeNodesData-SQLite.db");
+                var provider = new Manager.ColorProvider.ColorProvider(new Manager.ColorProvider.Connectors.SQLiteConnector(icons), 2);
+                Assert.True(provider.StoreSvgToDatabase("Shapes", "test", new List<Manager.ColorProvider.IconsLoader.IconData>
+                    { new Manager.ColorProvider.IconsLoader.IconData { Name = "star", Data = "<svg/>" } }));
+                long star = Convert.ToInt64(indexer.Query("SELECT ID FROM NodeIconData WHERE Name = 'star'", icons).Single()[0]);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(indexer.Config, "categories-data.json"),
+                    "{ \"Furniture\": { \"Icon\": \"star\", \"Chairs\": [\"chair\"], \"Tables\": [\"table\"] }, \"Lighting\": { \"Lamps\": { \"Icon\": \"star, moon\", \"Items\": [\"lamp\"] } } }");
+                indexer.Start();
+
+                // Each category that names the icon is marked with it; the others get no marking.
+                const string Marks = "SELECT Path, ImageKey FROM NodeColorData ORDER BY Path";
+                Indexer.Until(() => indexer.Query(Marks, icons).Count == 2 || indexer.ReadLog().Contains("import failed"), "the categories were not imported");
+                Assert.Equal(new[] { "Furniture=" + star, "Lighting\\Lamps=" + star }, indexer.Query(Marks, icons).Select(r => r[0] + "=" + r[1]));
             }
         }
 
