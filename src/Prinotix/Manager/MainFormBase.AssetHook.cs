@@ -531,7 +531,7 @@ public sealed partial class MainForm : MainFormBase
             }
 
             var newPreviews = new HashSet<string>(kvp.Value, StringComparer.OrdinalIgnoreCase);
-            var stale = dbService.GetGalleryShortCuts(parentId, Column.MasterDataBaseID, false).Where(path =>
+            var stale = dbService.GetGalleryShortCuts(parentId, Column.ParentFileId, false).Where(path =>
                 !string.IsNullOrEmpty(path) &&
                 !newPreviews.Contains(path) &&
                 e.ReplaceGalleryFolders.Contains((AssetPath.GetDirectoryName(path) ?? string.Empty)
@@ -542,7 +542,7 @@ public sealed partial class MainForm : MainFormBase
             }
 
             Logging.Instance.Info($"[AutoAssign] {parentPath}: {stale.Count} gallery links to regenerated previews removed");
-            dbService.RemoveGalleryShortCuts(parentId, Column.MasterDataBaseID, stale);
+            dbService.RemoveGalleryShortCuts(parentId, Column.ParentFileId, stale);
             removedFor.Add(parentPath);
         }
 

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Prinotix.Manager.Assets.AssignPreviews;
 using Prinotix.MaxOps;
+using Prinotix.Tests.Browser;
 using Xunit;
 
 namespace Prinotix.Tests.Dialogs
@@ -37,13 +39,7 @@ namespace Prinotix.Tests.Dialogs
             MaxScript.AddToGalleryDatabase += host;
             try
             {
-                using (var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), true))
-                {
-                    form.AddDirectories(new[] { root }, true);
-                    form.AddAssetExtensions(new[] { ".max" });
-                    form.Show();
-                    ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart").PerformClick();
-                }
+                Run(root);
             }
             finally
             {
@@ -53,6 +49,48 @@ namespace Prinotix.Tests.Dialogs
             Assert.Equal(new[] { armchairPreview }, written[armchair]);
             Assert.Equal(new[] { oakTablePreview }, written[oakTable]);
             Assert.Equal(2, written.Count);
+        }
+
+        [Fact]
+        public void RegeneratedPdfImagesReplaceTheModelsOldGalleryLinksInTheMainWindow()
+        {
+            var root = TestFiles.NewFolder("auto-assign-pdf");
+            var chair = Path.Combine(root, "chair.max");
+            File.WriteAllText(chair, "model");
+            var images = Directory.CreateDirectory(Path.Combine(root, "pdf-images")).FullName;
+            // The PDF converter's images of the model, in a folder its marker calls current.
+            File.WriteAllText(Path.Combine(images, ".prinotix-pdf-images"), "4");
+            var replaced = TestFiles.Png(images, "chair_1.jpg", Color.Red);
+            var messages = new List<string>();
+
+            Ui.Run(() =>
+            {
+                // The main window writes the gallery (the host example's window), and the run is made twice: the
+                // second finds the catalogue's images regenerated under another name.
+                using var window = Host.MainWindow.Open();
+                using var answer = Host.ApiTests.AnswerMessageBoxes(messages);
+                Run(root);
+                File.Delete(replaced);
+                var regenerated = TestFiles.Png(images, "chair_2.jpg", Color.Blue);
+                Run(root);
+
+                var db = window.PluginContext.DataBase;
+                Assert.Empty(messages);
+                Assert.Equal(new[] { regenerated },
+                    db.GetDbService().GetGalleryShortCuts(db.GetFilesItemData(new List<string> { chair }).Single().Id, useCache: false));
+            });
+        }
+
+        /// <summary>Runs the dialog on the models of a folder and its subfolders, as its Start button does.</summary>
+        private static void Run(string root)
+        {
+            using (var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), true))
+            {
+                form.AddDirectories(new[] { root }, true);
+                form.AddAssetExtensions(new[] { ".max" });
+                form.Show();
+                ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart").PerformClick();
+            }
         }
     }
 }

@@ -96,7 +96,6 @@ public enum Column
     CreatedUTC,
     Directory,
     Index,
-    MasterDataBaseID,
     MatIndex,
     MaterialId,
     NAME,
