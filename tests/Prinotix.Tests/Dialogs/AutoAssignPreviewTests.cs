@@ -65,10 +65,11 @@ namespace Prinotix.Tests.Dialogs
 
             Ui.Run(() =>
             {
-                // The main window writes the gallery (the host example's window), and the run is made twice: the
-                // second finds the catalogue's images regenerated under another name.
+                // The main window writes the gallery (the host example's window); the run is made again on the same
+                // images, which are all linked already, then once the catalogue's images are regenerated under another name.
                 using var window = Host.MainWindow.Open();
                 using var answer = Host.ApiTests.AnswerMessageBoxes(messages);
+                Run(root);
                 Run(root);
                 File.Delete(replaced);
                 var regenerated = TestFiles.Png(images, "chair_2.jpg", Color.Blue);

@@ -324,7 +324,8 @@ namespace VelroRen.Core.Services
         /// <summary>
         /// Attaches preview filedata ids to each parent filedata id in one batch. Parents whose
         /// first preview changes (an empty gallery, or insertAtFirst) are added to
-        /// newFirstPreviewParents before the write.
+        /// newFirstPreviewParents before the write. Links that all stand already leave nothing to
+        /// write, and that is no failure.
         /// </summary>
         public bool AddAttachShortCutsByIds(Dictionary<long, List<long>> parentFilesWithIds, bool insertAtFirst = false,
             HashSet<long> newFirstPreviewParents = null)
@@ -334,7 +335,7 @@ namespace VelroRen.Core.Services
             var queries = new List<string>();
             foreach (var pair in parentFilesWithIds)
                 queries.AddRange(GetAttachQueries(pair.Key, pair.Value, Column.ParentFileId, insertAtFirst, newFirstPreviewParents));
-            return WriteAttachQueries(queries);
+            return queries.Count == 0 || WriteAttachQueries(queries);
         }
 
         private bool AttachPreviews(long parentItemId, List<long> previewIds, Column parentColumn, bool insertAtFirst,
