@@ -431,6 +431,9 @@ namespace Prinotix.AssetAI
                     // dropped at this point.
                     preview = file; 
                     break;
+                case DbCategory.Textures: //textures - the picture is its own preview
+                    preview = file;
+                    break;
                 // Styles leave the preview empty, so they fail the check below and are never added
                 // to the result.
                 case DbCategory.Styles: //UE styles - no preview 

@@ -335,13 +335,15 @@ namespace Prinotix.AssetAI
             }
         }
 
-        /// <summary>Whether a file is analysed as this asset type: models and their previews, material libraries, images that exist.</summary>
+        /// <summary>Whether a file is analysed as this asset type: models and their previews, material libraries, texture pictures; files that exist.</summary>
         internal static bool FilterItem(DbCategory assetType, string file)
         {
             if (string.IsNullOrWhiteSpace(file) || !File.Exists(file) || IsDirectoryExcluded(Path.GetDirectoryName(file)))
                 return false;
             string extension = Path.GetExtension(file);
             if (assetType.HasFlag(DbCategory.Materials) && extension.Equals(".mat", StringComparison.OrdinalIgnoreCase))
+                return true;
+            if (assetType.HasFlag(DbCategory.Textures) && Formats.IsEmbeddedPreview(file))
                 return true;
             if (assetType.HasFlag(DbCategory.Models))
             {
