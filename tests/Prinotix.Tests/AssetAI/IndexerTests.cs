@@ -52,6 +52,25 @@ namespace Prinotix.Tests.AssetAI
         }
 
         [Fact]
+        public void ATexturesFolderShownInTheMainWindowGetsItsPicturesColours()
+        {
+            using (var indexer = new Indexer("ai-textures"))
+            {
+                // A folder of the Textures tab, and the list the main window sends when it shows it.
+                string textures = System.IO.Path.Combine(indexer.Assets, "textures");
+                System.IO.Directory.CreateDirectory(textures);
+                string bricks = TestFiles.Png(textures, "bricks.png", System.Drawing.Color.Red);
+                using (var db = new VelroRen.Core.Services.SQLiteService(new VelroRen.Core.Connectors.SQLiteConnector(indexer.Catalogue)))
+                    db.AddDirectory(DirectoryType.Directory, textures, null, 0, DbCategory.Textures);
+                string list = System.IO.Path.Combine(indexer.Home, "files.txt");
+                System.IO.File.WriteAllLines(list, new[] { bricks });
+                indexer.Start($"--filelist \"{list}\" --assetType Textures --analyzeMode Colors");
+                Indexer.Until(() => indexer.Query(Colours + "'%/bricks.png'").Count > 0, "the picture's colours were not written");
+                Assert.InRange(Convert.ToInt64(indexer.Query(Colours + "'%/bricks.png'").Single()[1]), 75, 85);
+            }
+        }
+
+        [Fact]
         public void ThePlugInsQueriesAreAnsweredAndPauseReachesTheIndexer()
         {
             using (var indexer = new Indexer("ai-query"))
