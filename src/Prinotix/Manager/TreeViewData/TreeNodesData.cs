@@ -1003,7 +1003,7 @@ public partial class TreeNodesData
                 using DataTable data = dataBase.GetNodeData(nodeIndex);
                 if (data != null && data.Rows.Count > 0)
                 {
-                    string text = data.Rows[0].Field<string>(Column.NAME);
+                    string text = data.Rows[0].Field<string>(Column.Path);
                     var dirType = (DirectoryType)data.Rows[0].Field<long>(Column.DirectoryType);
                     // Favourite-type directories are labelled as a category. Others are labelled
                     // with their directory type.

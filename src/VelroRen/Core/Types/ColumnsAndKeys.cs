@@ -99,7 +99,6 @@ public enum Column
     MasterDataBaseID,
     MatIndex,
     MaterialId,
-    NAME,
     Range,
     Type,
     ValuesString,
