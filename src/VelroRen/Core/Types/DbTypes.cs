@@ -62,13 +62,6 @@ public enum DirectoryType
     SaveAllowed = 17,
     Version = 18,
     RemoveFonts = 19,
-
-    // No code names these. They stay because the hidden-directories list prints a node's type by
-    // its name, and under Mono these three, in this order, make Default, Directory and Catalog print
-    // as Root, RelativeRoot and TextDocument.
-    Root = Default,
-    TextDocument = Catalog,
-    RelativeRoot = Directory,
 }
 
 public enum Classification
