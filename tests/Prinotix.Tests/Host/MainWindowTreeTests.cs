@@ -266,6 +266,47 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void TheGearPanel_ListsAHiddenCatalogAndFolder_AndShowsEachAgainWhenRemoved()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Tab(form, AssetCategory.Models);
+                var dir = Folder("hidden");
+                var folder = (ShellTreeNode)MainWindow.Drop(tree, dir);
+                var catalog = NewCatalog(tree);
+                Edit(tree, catalog, "Hidden crate");
+                tree.SelectedNode = folder;
+                tree.SelectedNodes = new[] { folder, catalog };
+                // The folder's question is answered with its first button, Hide by full path.
+                using (var answer = new Timer { Interval = 200 })
+                {
+                    answer.Tick += (sender, e) => Application.OpenForms.OfType<CustomMessageForm>().SelectMany(Controls)
+                        .OfType<Prinotix.Forms.Button>().FirstOrDefault()?.PerformClick();
+                    answer.Start();
+                    Run(tree, CommandNames.HideFolder);
+                }
+                Assert.Empty(tree.Nodes.Find(dir, false));
+                var gear = ((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["buttonSettings"];
+
+                gear.PerformClick();
+                var list = (ListView)form.Controls.Find("hideDirectoriesListView", true).Single();
+                Assert.Equal(new[] { "Catalog: Hidden crate", dir }, list.Items.Cast<ListViewItem>().Select(item => item.Text).OrderBy(text => text.Length));
+                foreach (var item in list.Items.Cast<ListViewItem>().ToArray())
+                {
+                    list.SelectedItems.Clear();
+                    item.Selected = true;
+                    ((IButtonControl)form.Controls.Find("buttonRemove", true).Single()).PerformClick();
+                }
+                gear.PerformClick();
+
+                Assert.Empty(list.Items);
+                Assert.Single(tree.Nodes.Find(dir, false));
+                Assert.Contains(tree.Nodes.OfType<Catalog>(), node => node.Text == "Hidden crate");
+            });
+        }
+
+        [Fact]
         public void AColourPickedInTheStripsPalette_ColoursTheSelectedSubfolder_AndIsKeptForTheNextStart_TillItsReset()
         {
             Ui.Run(() =>

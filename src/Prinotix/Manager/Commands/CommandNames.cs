@@ -168,7 +168,6 @@ namespace Prinotix.Manager.Commands
          UpdateItemPath,
          UpdateNodePath,
          UpdateTreeViewCategories,
-         UpdateTreeViewRoots,
          ViewImage,
          ViewImage3dMax,
          View_Image,

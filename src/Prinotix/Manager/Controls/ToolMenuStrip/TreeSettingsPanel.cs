@@ -138,7 +138,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 
 		private void UpdateTree()
 		{
-			var command = CommandManager.GetCommand(_properties.Plugin, CommandNames.UpdateTreeViewRoots) as TreeViewCommand;
+			var command = CommandManager.GetCommand(_properties.Plugin, CommandNames.Refresh) as TreeViewCommand;
 			if (command != null && FormParent != null) command.Execute();
 
 			command = CommandManager.GetCommand(_properties.Plugin, CommandNames.UpdateTreeViewCategories) as TreeViewCommand;
