@@ -55,6 +55,26 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void TheStatusBarsMaterialCategories_ListTheLibrariesOfTheCatalogue()
+        {
+            Window((form, dir, a, b) =>
+            {
+                // The libraries' rows, as the material cache writes one before it keeps a library's materials.
+                foreach (var library in new[] { a, b })
+                    PluginContext.Get(Prinotix.Product.Plugin.ProjectManager_3).DataBase.AddNode((FolderBase)form.CurrentTreeView.Nodes.Find(library, true).Single());
+                // The status bar reads the tab's categories when the tab is chosen.
+                MainWindow.Tab(form, AssetCategory.Models);
+                MainWindow.Tab(form, AssetCategory.Materials);
+
+                var status = MainWindowFileTests.Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
+                var materials = MainWindowFileTests.Field<Manager.ToolStripStatus.CategorySectionPanel>(status, typeof(Manager.ToolStripStatus.StatusData), "materialsSectionPanel");
+                var listed = materials.GeneralList.Items.SelectMany(item => ((Prinotix.DataBase.CategoriesData[])item.Tag).Select(category => (item.Text, category.FullPath)));
+                Assert.Contains(("a.mat", a), listed);
+                Assert.Contains(("b.mat", b), listed);
+            });
+        }
+
+        [Fact]
         public void MaterialPreviews_AreRenderedByTheWindowsRendererThatItsCloseDisposes()
         {
             Window((form, dir, a, b) =>

@@ -386,7 +386,7 @@ private void UpdateMaterialsGeneralPanel()
                                 // "A/B/Wood" it is "Wood".
                                 string catName = Path.GetFileName(folderPath);
 
-                                string altName = DataRowExtensions.Field<string>(row, Column.AltName);
+                                string altName = DataRowExtensions.Field<string>(row, Column.Path);
                                 // Without an alternate name, the full folder path is used in its
                                 // place.
                                 if (string.IsNullOrWhiteSpace(altName))

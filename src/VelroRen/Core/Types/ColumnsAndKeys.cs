@@ -92,7 +92,6 @@ public enum Column
     UpdatedTextures,
     DirectoryId,
     SearchQuery,
-    AltName,
     CreatedUTC,
     Directory,
     Index,
