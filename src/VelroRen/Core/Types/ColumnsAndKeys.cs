@@ -93,12 +93,9 @@ public enum Column
     DirectoryId,
     SearchQuery,
     CreatedUTC,
-    Directory,
     Index,
-    MasterDataBaseID,
     MatIndex,
     MaterialId,
-    Range,
     Type,
     ValuesString,
 }
