@@ -155,7 +155,8 @@ public class IconsLoader : IDisposable
                     ID = Convert.ToInt64(row[nameof(Column.ID)]),
                     FontID = Convert.ToInt64(row[nameof(Column.font_id)]),
                     CharCode = row.IsNull(nameof(Column.data_char)) ? 0 : Convert.ToInt32(row[nameof(Column.data_char)]),
-                    Data = row[nameof(Column.data_svg)] as string,
+                    // SQLite declares data_svg a BLOB, so its text comes back as bytes there.
+                    Data = row[nameof(Column.data_svg)] is byte[] svg ? Encoding.UTF8.GetString(svg) : row[nameof(Column.data_svg)] as string,
                     Name = row[nameof(Column.Name)] as string
                 };
             }
