@@ -414,7 +414,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>The colour palette of the strip above the tree, opened on the selected folder.</summary>
-        private static NodeColorsPanel Palette(MainForm form)
+        internal static NodeColorsPanel Palette(MainForm form)
         {
             var button = (ToolStripDropDownButton)((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["stripButtonTreenodesColorPalette"];
             button.ShowDropDown();
@@ -423,7 +423,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>A left click at the point of the control.</summary>
-        private static void Click(Control control, int x, int y)
+        internal static void Click(Control control, int x, int y)
         {
             var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
             Ui.Raise(control, "OnMouseDown", at);

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Prinotix.Configuration;
+using Prinotix.Forms.ShellControls;
+using Prinotix.Manager;
+using Prinotix.Manager.ColorProvider;
+using Prinotix.Manager.Controls.ToolMenuStrip;
+using Prinotix.Manager.ShellControls;
+using Prinotix.Tests.Browser;
+using Xunit;
+
+namespace Prinotix.Tests.Host
+{
+    using Resources = Prinotix.Manager.Localization.Properties.Resources;
+
+    /// <summary>The icon part of the tree strip's palette, in the Models tab: the icon sets and the folders' icons.</summary>
+    public class MainWindowIconTests
+    {
+        [Fact]
+        public void AddSvg_MakesASetThatTheChooserListsWithItsIcons_TheSameFilesAgainAddNothing_AndUnreadableFilesAreSaid()
+        {
+            Ui.Run(() =>
+            {
+                var svgs = Svgs("add-svg");
+                using var form = MainWindow.Open();
+                var palette = Open(form, Folder("add-svg-folders"));
+
+                Assert.Equal(new[] { Resources.NodeColorsPanel_CantAddSvgFilesMessage },
+                    Answer(new[] { Path.Combine(Path.GetDirectoryName(svgs[0]), "notes.svg") }, () => Manage(palette, Resources.NodeColorsPanel_AddSvg)));
+                Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
+                var set = Assert.IsType<IconsLoader.FontData>(palette.comboBoxIcons.SelectedItem);
+                Assert.Equal(Path.GetFileName(Path.GetDirectoryName(svgs[0])), set.Name);
+                Assert.Equal(3, Icons(palette).Items.Count);
+
+                var sets = palette.comboBoxIcons.Items.Count;
+                Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
+                Assert.Equal(sets, palette.comboBoxIcons.Items.Count);
+                Assert.Equal(3, form.TreeNodesData.ColorProvider.LoadIcons(set.ID).Rows.Count);
+                palette.ButtonClose.PerformClick();
+            });
+        }
+
+        [Fact]
+        public void AClickedIcon_GoesToBothSelectedFolders_AndIsKeptForTheNextStart_TillTheIconsAreReset()
+        {
+            Ui.Run(() =>
+            {
+                var svgs = Svgs("assign-svg");
+                var dir = Folder("assign-folders");
+                long icon;
+                using (var form = MainWindow.Open())
+                {
+                    var palette = Open(form, dir);
+                    Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
+                    var item = Icons(palette).Items[0];
+                    icon = (long)item.Tag;
+                    item.Focused = item.Selected = true;
+                    // A click on an icon activates it (the list's one-click activation).
+                    typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Icons(palette), new object[] { EventArgs.Empty });
+                    palette.ButtonClose.PerformClick();
+                    Assert.All(Subfolders(form, dir), folder => Assert.Equal(icon.ToString(), folder.ImageKey));
+                }
+
+                using (var form = MainWindow.Open())
+                {
+                    var folders = Subfolders(form, dir);
+                    // Both are drawn with the icon as soon as their folder is opened.
+                    Assert.All(folders, folder => Assert.Equal(icon.ToString(), folder.ImageKey));
+                    Assert.True(folders[0].TreeView.ImageList.Images.ContainsKey(icon.ToString()));
+                    Select(folders);
+                    var palette = MainWindowTreeTests.Palette(form);
+                    MainWindowTreeTests.Click(Links(palette).Single(link => link.Text == Resources.NodeColorsPanel_ResetIconsToDefault), 3, 5);
+                    palette.ButtonClose.PerformClick();
+                    Assert.All(folders, folder => Assert.Equal(folder.DefaultImageKey, folder.ImageKey));
+                }
+
+                using (var form = MainWindow.Open())
+                    Assert.All(Subfolders(form, dir), folder => Assert.NotEqual(icon.ToString(), folder.ImageKey));
+            });
+        }
+
+        [Fact]
+        public void RemoveCurrentSet_AsksAndThenTakesTheSetAndItsIconsOut()
+        {
+            Ui.Run(() =>
+            {
+                var svgs = Svgs("remove-svg");
+                using var form = MainWindow.Open();
+                var palette = Open(form, Folder("remove-folders"));
+                Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
+                var set = (IconsLoader.FontData)palette.comboBoxIcons.SelectedItem;
+
+                Assert.Equal(new[] { Resources.NodeColorsPanel_RemoveSetFromDatabaseQuestion },
+                    Answer(null, () => Manage(palette, Resources.NodeColorsPanel_RemoveCurrentSet)));
+                Assert.DoesNotContain(palette.comboBoxIcons.Items.Cast<IconsLoader.FontData>(), listed => listed.ID == set.ID);
+                Assert.Equal(0, form.TreeNodesData.ColorProvider.LoadIcons(set.ID).Rows.Count);
+                palette.ButtonClose.PerformClick();
+            });
+        }
+
+        /// <summary>A folder with the subfolders Chairs and Tables.</summary>
+        private static string Folder(string name)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder(name), "models")).FullName;
+            Directory.CreateDirectory(Path.Combine(dir, "Chairs"));
+            Directory.CreateDirectory(Path.Combine(dir, "Tables"));
+            return dir;
+        }
+
+        /// <summary>The folder dropped on the Models tree, its two subfolders selected and the palette opened on them.</summary>
+        private static NodeColorsPanel Open(MainForm form, string dir)
+        {
+            MainWindow.Drop(MainWindow.Tab(form, AssetCategory.Models), dir);
+            Select(Subfolders(form, dir));
+            return MainWindowTreeTests.Palette(form);
+        }
+
+        /// <summary>The subfolders of the Models tree's folder, shown.</summary>
+        private static FolderBase[] Subfolders(MainForm form, string dir)
+        {
+            var folder = MainWindow.Tab(form, AssetCategory.Models).Nodes.Find(dir, false).Single();
+            folder.Expand();
+            return folder.Nodes.Cast<FolderBase>().ToArray();
+        }
+
+        /// <summary>Selects the folders together, as a click and a Ctrl+click do.</summary>
+        private static void Select(FolderBase[] folders)
+        {
+            var tree = (TreeViewBase)folders[0].TreeView;
+            tree.SelectedNode = folders[0];
+            tree.SelectedNodes = folders;
+        }
+
+        /// <summary>Three SVG files of their own (a circle, a square and a star) in a new folder, and a text file that is no SVG beside them.</summary>
+        private static string[] Svgs(string name)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder(name), "icons-" + Guid.NewGuid().ToString("N").Substring(0, 6))).FullName;
+            File.WriteAllText(Path.Combine(dir, "notes.svg"), "no picture");
+            var shapes = new Dictionary<string, string>
+            {
+                ["circle"] = "<circle cx=\"12\" cy=\"12\" r=\"9\"/>",
+                ["square"] = "<rect x=\"4\" y=\"4\" width=\"16\" height=\"16\"/>",
+                ["star"] = "<path d=\"M12 2l3 7h7l-5.5 4.5 2 7.5-6.5-4.5-6.5 4.5 2-7.5L2 9h7z\"/>"
+            };
+            // Each set's files are its own: the database keeps one icon of a picture.
+            return shapes.Select(shape =>
+            {
+                var file = Path.Combine(dir, shape.Key + ".svg");
+                File.WriteAllText(file, $"<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\"><!-- {dir} -->{shape.Value}</svg>");
+                return file;
+            }).ToArray();
+        }
+
+        /// <summary>Clicks "Manage icons sets" and the entry of its menu.</summary>
+        private static void Manage(NodeColorsPanel palette, string entry)
+        {
+            var manage = Links(palette).Single(link => link.Text == Resources.NodeColorsPanel_ManageIconsSets);
+            MainWindowTreeTests.Click(manage, 3, 5);
+            manage.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == entry).PerformClick();
+            manage.ContextMenuStrip.Close();
+        }
+
+        /// <summary>
+        /// Runs the action, answering its dialogs as the user does: the file dialog with the files, the set's name as offered, a
+        /// question with Yes, a message with OK; returns the messages and questions shown.
+        /// </summary>
+        private static List<string> Answer(string[] files, Action action)
+        {
+            var messages = new List<string>();
+            using var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(open => open.Modal && open.AcceptButton != null).ToArray())
+                {
+                    if (dialog.GetType().Name == "MessageBoxForm")
+                        messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
+                    else if (dialog.GetType().Name == "DialogForm")
+                        Descendants(dialog).OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text =
+                            string.Join(" ", files.Select(file => $"\"{file}\""));
+                    dialog.AcceptButton.PerformClick();
+                }
+            };
+            timer.Start();
+            action();
+            return messages;
+        }
+
+        private static ListView Icons(NodeColorsPanel palette) => Descendants(palette).OfType<ListView>().Single();
+
+        private static IEnumerable<LinkLabel> Links(NodeColorsPanel palette) => Descendants(palette).OfType<LinkLabel>();
+
+        private static IEnumerable<Control> Descendants(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+    }
+}
