@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -58,6 +59,51 @@ public class IconsLoader : IDisposable
     {
         _color = color;
         _provider = provider;
+    }
+
+    /// <summary>
+    /// The characters of a font file as icons for <see cref="ColorProvider.StoreFontToDatabase"/>:
+    /// each code point that the font maps to a glyph, named by the glyph's name where the font has
+    /// one (else null). A control or space character is left out when its glyph draws nothing.
+    /// Empty when the bytes are no font.
+    /// </summary>
+    public static List<IconData> ReadFontIcons(byte[] fontData)
+    {
+        var icons = new List<IconData>();
+        Typography.OpenFont.Typeface typeface;
+        try
+        {
+            using (var stream = new MemoryStream(fontData ?? new byte[0]))
+            {
+                typeface = new Typography.OpenFont.OpenFontReader().Read(stream, 0, Typography.OpenFont.ReadFlags.Full);
+            }
+        }
+        catch (Exception exception)
+        {
+            Proxy.Logging.Instance.Warn($"No font: {exception.Message}");
+            return icons;
+        }
+        if (typeface == null) return icons;
+
+        var names = new Dictionary<ushort, string>();
+        foreach (var map in typeface.GetGlyphNameIter()) names[map.glyphIndex] = map.glyphName;
+
+        var codePoints = new List<uint>();
+        typeface.CollectUnicode(codePoints);
+        foreach (var codePoint in codePoints.Distinct().OrderBy(code => code))
+        {
+            // Glyph 0 is .notdef, the font's mark for a character it does not have.
+            var glyphIndex = typeface.GetGlyphIndex((int)codePoint);
+            if (glyphIndex == 0) continue;
+
+            var bounds = typeface.GetGlyph(glyphIndex).Bounds;
+            var blank = codePoint < 0x10000 && (char.IsControl((char)codePoint) || char.IsWhiteSpace((char)codePoint));
+            if (blank && bounds.XMax <= bounds.XMin) continue;
+
+            names.TryGetValue(glyphIndex, out var name);
+            icons.Add(new IconData { CharCode = (int)codePoint, Name = name });
+        }
+        return icons;
     }
 
     /// <summary>
