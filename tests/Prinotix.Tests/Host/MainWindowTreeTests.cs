@@ -307,6 +307,37 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void TheGearPanel_ListsAHiddenCategory_AndShowHiddenOrRemovingItShowsItInTheCategoriesTreeAtOnce()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                MainWindow.Textures(form);
+                var categories = Categories(form);
+                Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Hidden oak");
+                bool Shown() => categories.Nodes.OfType<Favorites>().Any(node => node.Text == "Hidden oak");
+                categories.SelectedNode = categories.Nodes.OfType<Favorites>().Single(node => node.Text == "Hidden oak");
+                Run(categories, CommandNames.HideFolderFromTreeview);
+                Assert.False(Shown());
+                var gear = ((ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single()).Items["buttonSettings"];
+
+                gear.PerformClick();
+                var list = (ListView)form.Controls.Find("hideDirectoriesListView", true).Single();
+                Assert.Equal("Category: Hidden oak", list.Items.Cast<ListViewItem>().Single().Text);
+                var showHidden = (Prinotix.Forms.CheckBox)form.Controls.Find("checkBoxShowHiddenDirectories", true).Single();
+                showHidden.Checked = true;
+                Assert.True(Shown());
+                showHidden.Checked = false;
+                Assert.False(Shown());
+                list.Items[0].Selected = true;
+                ((IButtonControl)form.Controls.Find("buttonRemove", true).Single()).PerformClick();
+                gear.PerformClick();
+
+                Assert.True(Shown());
+            });
+        }
+
+        [Fact]
         public void AColourPickedInTheStripsPalette_ColoursTheSelectedSubfolder_AndIsKeptForTheNextStart_TillItsReset()
         {
             Ui.Run(() =>

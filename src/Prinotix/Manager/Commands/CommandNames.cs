@@ -167,7 +167,6 @@ namespace Prinotix.Manager.Commands
          UnlockSelected,
          UpdateItemPath,
          UpdateNodePath,
-         UpdateTreeViewCategories,
          ViewImage,
          ViewImage3dMax,
          View_Image,

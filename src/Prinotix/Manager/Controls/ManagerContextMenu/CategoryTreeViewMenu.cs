@@ -62,7 +62,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
       MoveAbove.AddCommand(new MoveAbove(plugin, parent as TreeviewAsset, CommandNames.MoveAbove));
       MoveBelow.AddCommand(new MoveBelow(plugin, parent as TreeviewAsset, CommandNames.MoveBelow));
       SortByName.AddCommand(new SortByName(plugin, parent as TreeviewAsset, CommandNames.SortByName));
-      RefreshMenuItem.AddCommand(new RefreshCategoriesTreeView(plugin, parent as TreeviewAsset));
+      RefreshMenuItem.AddCommand(new RefreshCategoriesTreeView(plugin, parent as TreeviewAsset), true);
       Copy.AddCommand(new CopyNode(plugin, parent as TreeviewAsset, CommandNames.Copy));
       Cut.AddCommand(new CutNode(plugin, parent as TreeviewAsset, CommandNames.Cut));
       Paste.AddCommand(new PasteNode(plugin, parent as TreeviewAsset, CommandNames.Paste));

@@ -141,7 +141,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			var command = CommandManager.GetCommand(_properties.Plugin, CommandNames.Refresh) as TreeViewCommand;
 			if (command != null && FormParent != null) command.Execute();
 
-			command = CommandManager.GetCommand(_properties.Plugin, CommandNames.UpdateTreeViewCategories) as TreeViewCommand;
+			command = CommandManager.GetCommand(_properties.Plugin, CommandNames.RefreshCategoryAssignments) as TreeViewCommand;
 			if (command != null && FormParent != null) command.Execute();
 		}
 
