@@ -15,6 +15,7 @@ using Prinotix.IO;
 using Prinotix.Manager.Assets;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls.ManagerContextMenu;
+using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Manager.Finder;
 using Prinotix.Manager.Settings;
 using Prinotix.Proxy;
@@ -185,6 +186,7 @@ namespace Prinotix.Manager
 					}
 					_mediaPlayer?.Dispose();
 					MenuIconCache.Dispose();
+					IconEmbeddingScanner.Stop();
 
 					if (AssetFilesList != null)
 					{

@@ -11,6 +11,7 @@ using Prinotix.Forms;
 using Prinotix.IO;
 using Prinotix.Manager.Commands;
 using Prinotix.Manager.Controls.ManagerContextMenu;
+using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Manager.ShellControls;
 using Prinotix.MaxOps;
 using Prinotix.Proxy;
@@ -97,6 +98,15 @@ public sealed partial class MainForm
         if (PluginContext.DataBase?.DbListener != null)
             PluginContext.DataBase.DbListener.AiCategoriesChanged += DbListener_AiCategoriesChanged;
         Initialize();
+        // The icon back end: the product's default icons, the menus' icons, the icon index that the smart-category
+        // dialog and the palette ask, and the scanner that gives the catalogue's icons their embeddings. SQLite attaches
+        // the default icons' file by the full path, which Mono's path mapping gives the platform's separator.
+        var defaultIcons = Path.GetFullPath(AssetPath.Combine(Prinotix.Shared.PluginPaths.DefaultIconsPath, "defaultIcons.db"));
+        TreeNodesData.ColorProvider.ImportDefaultIcons(defaultIcons);
+        MenuIconCache.Initialize(TreeNodesData.ColorProvider);
+        IconAiIndex.Initialize(() => TreeNodesData?.ColorProvider,
+            (text, userQuery) => QueryAiText(text, null, out _, userQuery)?.Embedding);
+        IconEmbeddingScanner.Start(() => TreeNodesData?.ColorProvider, defaultIcons);
         foreach (var label in new[] { resetFiltersLabel, nothingFoundLabel, archiveProblemLabel })
             ExplorerFilesList?.Controls.Add(label);
         resetFiltersLabel.Click += (sender, e) => ClearFilters();
