@@ -75,6 +75,49 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void TheStatusBarsMaterialCategories_OnTheModelsTab_ListNoneOfTheMaterialsTabsLibraries()
+        {
+            Window((form, dir, a, b) =>
+            {
+                foreach (var library in new[] { a, b })
+                    form.PluginContext.DataBase.AddNode((FolderBase)form.CurrentTreeView.Nodes.Find(library, true).Single());
+                MainWindow.Tab(form, AssetCategory.Models);
+                MainWindow.Tab(form, AssetCategory.Materials);
+
+                // The Models tab's query returns no library, so its general list shows none (it showed the Materials tab's).
+                MainWindow.Tab(form, AssetCategory.Models);
+                Assert.Empty(General(form, "materialsSectionPanel"));
+            });
+        }
+
+        [Fact]
+        public void TheStatusBarsCategories_OnATabWithoutCategories_ListNoneOfAnotherTabs()
+        {
+            Window((form, dir, a, b) =>
+            {
+                var explorer = form.PluginContext.Config.Explorer;
+                var showUserCategories = explorer.ShowUserCategories;
+                explorer.ShowUserCategories = true;
+                try
+                {
+                    var oak = form.PluginContext.DataBase.GetDbService().AddDirectory(VelroRen.Core.Types.DirectoryType.Favorites,
+                        "Oak " + Guid.NewGuid().ToString("N").Substring(0, 6), null, 0, VelroRen.Core.Types.DbCategory.Materials).Value;
+                    MainWindow.Tab(form, AssetCategory.Models);
+                    MainWindow.Tab(form, AssetCategory.Materials);
+                    Assert.Contains(General(form, "categoriesSectionPanel"), category => category.ID == oak);
+
+                    // The IES tab has no category: its general list shows none of the Materials tab's.
+                    MainWindow.Tab(form, AssetCategory.IES);
+                    Assert.DoesNotContain(General(form, "categoriesSectionPanel"), category => category.ID == oak);
+                }
+                finally
+                {
+                    explorer.ShowUserCategories = showUserCategories;
+                }
+            });
+        }
+
+        [Fact]
         public void MaterialPreviews_AreRenderedByTheWindowsRendererThatItsCloseDisposes()
         {
             Window((form, dir, a, b) =>
@@ -304,6 +347,14 @@ namespace Prinotix.Tests.Host
                 MainWindow.Drop(MainWindow.Tab(form, AssetCategory.Materials), dir).Expand();
                 body(form, dir, a, b);
             });
+        }
+
+        /// <summary>The categories that the status bar's section shows in its General list (none while the list is hidden).</summary>
+        private static Prinotix.DataBase.CategoriesData[] General(MainForm form, string section)
+        {
+            var status = MainWindowFileTests.Field<Manager.ToolStripStatus.StatusData>(form, typeof(MainFormBase), "StatusDataPanel");
+            var list = MainWindowFileTests.Field<Manager.ToolStripStatus.CategorySectionPanel>(status, typeof(Manager.ToolStripStatus.StatusData), section).GeneralList;
+            return list.Visible ? list.Items.SelectMany(item => (Prinotix.DataBase.CategoriesData[])item.Tag).ToArray() : new Prinotix.DataBase.CategoriesData[0];
         }
 
         private static void Go(MainForm form, TreeNode node)

@@ -418,6 +418,7 @@ namespace Prinotix.Manager.ToolStripStatus
                 using (System.Data.DataTable dbTable = ctx.DataBase.GetDbService()
                     .GetAllCategories(TreeDataBase.ConvertToDbCategory(_treeType)))
                 {
+                    _cachedLeafCategories = (new List<CategoriesData>(), _treeType, dbMaxTimestamp);
                     if (dbTable != null && dbTable.Rows.Count > 0)
                     {
                         // Returns null for rows with no personal path, and for any row whose
@@ -457,10 +458,9 @@ namespace Prinotix.Manager.ToolStripStatus
                                 allCats.Add((CategoriesData) parsed);
                         }
 
-                        // These early returns leave the cache untouched. The check after the cache
-                        // block then stores an empty list stamped with the current tree type and
-                        // timestamp, so an empty database is not queried again until its timestamp
-                        // changes.
+                        // These early returns leave the empty list stored above, stamped with the
+                        // current tree type and timestamp, so an empty database is not queried
+                        // again until its timestamp changes.
                         if (allCats.Count == 0)
                             return new List<CategoriesData>();
 
@@ -507,8 +507,8 @@ namespace Prinotix.Manager.ToolStripStatus
                 }
             }
 
-            // This also covers a null or empty table, where the cache was never assigned inside
-            // the block above.
+            // This also covers a null or empty table, for which the block above stored an empty
+            // list.
             if (_cachedLeafCategories.Item1 == null || _cachedLeafCategories.Item1.Count == 0)
             {
                 _cachedLeafCategories = (new List<CategoriesData>(), _treeType, dbMaxTimestamp);

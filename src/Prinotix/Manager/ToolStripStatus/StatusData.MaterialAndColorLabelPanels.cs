@@ -396,12 +396,11 @@ private void UpdateMaterialsGeneralPanel()
                             }
                             catch { }
                         }
-
-                        // The cache is stored only when the query returned rows. An empty result
-                        // is cached below with the current keys, so the same empty query is not
-                        // repeated.
-                        _cachedLeafMaterialCategories = (materials, _treeType, maxTimestamp);
                     }
+
+                    // The cache holds what the query returned, an empty result included, under
+                    // the current keys, so the same query is not repeated.
+                    _cachedLeafMaterialCategories = (materials, _treeType, maxTimestamp);
                 }
             }
 
