@@ -56,11 +56,7 @@ namespace Prinotix.Tests.Host
                 {
                     var palette = Open(form, dir);
                     Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
-                    var item = Icons(palette).Items[0];
-                    icon = (long)item.Tag;
-                    item.Focused = item.Selected = true;
-                    // A click on an icon activates it (the list's one-click activation).
-                    typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Icons(palette), new object[] { EventArgs.Empty });
+                    icon = Activate(Icons(palette).Items[0]);
                     palette.ButtonClose.PerformClick();
                     Assert.All(Subfolders(form, dir), folder => Assert.Equal(icon.ToString(), folder.ImageKey));
                 }
@@ -84,21 +80,80 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
-        public void RemoveCurrentSet_AsksAndThenTakesTheSetAndItsIconsOut()
+        public void RemoveCurrentSet_AsksAndThenTakesTheSetAndItsIconsOut_TheFoldersGettingTheirDefaultImagesBack()
         {
             Ui.Run(() =>
             {
                 var svgs = Svgs("remove-svg");
+                var dir = Folder("remove-folders");
                 using var form = MainWindow.Open();
-                var palette = Open(form, Folder("remove-folders"));
+                var palette = Open(form, dir);
                 Answer(svgs, () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
                 var set = (IconsLoader.FontData)palette.comboBoxIcons.SelectedItem;
+                Activate(Icons(palette).Items[0]);
 
                 Assert.Equal(new[] { Resources.NodeColorsPanel_RemoveSetFromDatabaseQuestion },
                     Answer(null, () => Manage(palette, Resources.NodeColorsPanel_RemoveCurrentSet)));
                 Assert.DoesNotContain(palette.comboBoxIcons.Items.Cast<IconsLoader.FontData>(), listed => listed.ID == set.ID);
                 Assert.Equal(0, form.TreeNodesData.ColorProvider.LoadIcons(set.ID).Rows.Count);
+                Assert.All(Subfolders(form, dir), folder => Assert.Equal(folder.DefaultImageKey, folder.ImageKey));
                 palette.ButtonClose.PerformClick();
+            });
+        }
+
+        [Fact]
+        public void AddFont_MakesASetOfTheFontsCharacters_TheSameFileAgainIsAlreadyInTheDatabase_AndNoFontAddsNothing()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("add-font");
+                // The test's own font, made unlike any other stored by the bytes after its tables.
+                var font = Path.Combine(dir, "tiny.ttf");
+                File.WriteAllBytes(font, Database.IconFontTests.TinyFont().Concat(Guid.NewGuid().ToByteArray()).ToArray());
+                var broken = Path.Combine(dir, "broken.ttf");
+                File.WriteAllText(broken, "no font");
+                using var form = MainWindow.Open();
+                var palette = Open(form, Folder("add-font-folders"));
+                var sets = palette.comboBoxIcons.Items.Count;
+
+                Assert.Empty(Answer(new[] { broken }, () => Manage(palette, Resources.NodeColorsPanel_AddFont)));
+                Assert.Equal(sets, palette.comboBoxIcons.Items.Count);
+
+                Assert.Equal(new[] { Resources.NodeColorsPanel_AddFontToDatabaseMessage }, Answer(new[] { font }, () => Manage(palette, Resources.NodeColorsPanel_AddFont)));
+                var set = Assert.IsType<IconsLoader.FontData>(palette.comboBoxIcons.SelectedItem);
+                Assert.Equal("tiny", set.Name);
+                Assert.Equal(new[] { "home", "star" }, Icons(palette).Items.Cast<ListViewItem>().Select(item => item.ToolTipText));
+
+                Assert.Equal(new[] { Resources.NodeColorsPanel_FontAlreadyInDatabaseMessage }, Answer(new[] { font }, () => Manage(palette, Resources.NodeColorsPanel_AddFont)));
+                Assert.Equal(sets + 1, palette.comboBoxIcons.Items.Count);
+                palette.ButtonClose.PerformClick();
+            });
+        }
+
+        [Fact]
+        public void WhereTheAiIsInstalled_AutoAssignAndTheSuggestionsRunAndFindNothingHere()
+        {
+            Ui.Run(() =>
+            {
+                // The AI tray's program counts the AI engine as installed; its classifier here gives no icon an embedding.
+                var tray = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "bin", "Prinotix.AssetAI.Tray.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(tray));
+                File.WriteAllText(tray, string.Empty);
+                try
+                {
+                    using var form = MainWindow.Open();
+                    var palette = Open(form, Folder("auto-assign-folders"));
+                    palette.comboBoxIcons.SelectedItem = palette.comboBoxIcons.Items.Cast<IconsLoader.FontData>().Single(set => set.Name == Resources.NodeColorsPanel_AiSuggested);
+                    Assert.Empty(Icons(palette).Items);
+
+                    var auto = Links(palette).Single(link => link.Text == Resources.NodeColorsPanel_AutoAssignToSelection);
+                    Assert.Equal(new[] { string.Format(Resources.NodeColorsPanel_AutoAssignResultFormat, 0) }, Answer(null, () => MainWindowTreeTests.Click(auto, 3, 5)));
+                    palette.ButtonClose.PerformClick();
+                }
+                finally
+                {
+                    File.Delete(tray);
+                }
             });
         }
 
@@ -153,6 +208,14 @@ namespace Prinotix.Tests.Host
                 File.WriteAllText(file, $"<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\"><!-- {dir} -->{shape.Value}</svg>");
                 return file;
             }).ToArray();
+        }
+
+        /// <summary>Clicks the icon (the list activates an item on one click); returns its id.</summary>
+        private static long Activate(ListViewItem icon)
+        {
+            icon.Focused = icon.Selected = true;
+            typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(icon.ListView, new object[] { EventArgs.Empty });
+            return (long)icon.Tag;
         }
 
         /// <summary>Clicks "Manage icons sets" and the entry of its menu.</summary>

@@ -39,6 +39,7 @@ public sealed class NodeColorsPanel : UserControl
     private readonly LinkLabel _manage = new LinkLabel { Dock = DockStyle.Bottom, AutoSize = true };
     private readonly LinkLabel _autoAssign = new LinkLabel { Dock = DockStyle.Bottom, AutoSize = true };
     private readonly ToolStripMenuItem _addSvg = new ToolStripMenuItem();
+    private readonly ToolStripMenuItem _addFont = new ToolStripMenuItem();
     private readonly ToolStripMenuItem _removeSet = new ToolStripMenuItem();
     private readonly ToolTip _toolTip = new ToolTip();
     /// <summary>The chooser's "AI suggested" entry: no set of the database.</summary>
@@ -68,7 +69,7 @@ public sealed class NodeColorsPanel : UserControl
         icons.Controls.Add(comboBoxIcons);
         icons.Controls.Add(_iconsSet);
         _manage.ContextMenuStrip = new ContextMenuStrip();
-        _manage.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { _addSvg, _removeSet });
+        _manage.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { _addSvg, _addFont, _removeSet });
         Controls.Add(_grid);
         Controls.Add(_toSubfolders);
         Controls.Add(_reset);
@@ -102,6 +103,7 @@ public sealed class NodeColorsPanel : UserControl
         _manage.LinkClicked += (sender, e) => _manage.ContextMenuStrip.Show(_manage, new Point(0, _manage.Height));
         _manage.ContextMenuStrip.Opening += (sender, e) => _removeSet.Enabled = comboBoxIcons.SelectedItem is IconsLoader.FontData set && set != _aiSuggested;
         _addSvg.Click += (sender, e) => AddSvg();
+        _addFont.Click += (sender, e) => AddFont();
         _removeSet.Click += (sender, e) => RemoveSet();
         _autoAssign.LinkClicked += (sender, e) => AutoAssign();
         UpdatePanel();
@@ -148,6 +150,7 @@ public sealed class NodeColorsPanel : UserControl
         _resetIcons.Text = Resources.NodeColorsPanel_ResetIconsToDefault;
         _manage.Text = Resources.NodeColorsPanel_ManageIconsSets;
         _addSvg.Text = Resources.NodeColorsPanel_AddSvg;
+        _addFont.Text = Resources.NodeColorsPanel_AddFont;
         _removeSet.Text = Resources.NodeColorsPanel_RemoveCurrentSet;
         _autoAssign.Text = Resources.NodeColorsPanel_AutoAssignToSelection;
         _toolTip.SetToolTip(_autoAssign, Resources.NodeColorsPanel_AutoAssignToSelectionTooltip);
@@ -220,14 +223,16 @@ public sealed class NodeColorsPanel : UserControl
         }
 
         var images = provider.IconsLoader.GetImages(names.Keys.ToArray(), IconSize);
+        var items = new List<ListViewItem>();
         foreach (var icon in names)
         {
             if (!images.TryGetValue(icon.Key.ToString(), out var image))
                 continue;
             _images.Images.Add(icon.Key.ToString(), image);
             // A blank text, not an empty one: Mono lays out items without text one to a row.
-            _icons.Items.Add(new ListViewItem { Text = " ", ImageKey = icon.Key.ToString(), Tag = icon.Key, ToolTipText = icon.Value });
+            items.Add(new ListViewItem { Text = " ", ImageKey = icon.Key.ToString(), Tag = icon.Key, ToolTipText = icon.Value });
         }
+        _icons.Items.AddRange(items.ToArray());
     }
 
     /// <summary>The chosen .svg files, stored as one set under the name asked.</summary>
@@ -265,6 +270,33 @@ public sealed class NodeColorsPanel : UserControl
             SetsChanged(provider.GetFonId(name));
     }
 
+    /// <summary>The chosen font file, stored with its characters as a set, unless the database holds it.</summary>
+    private void AddFont()
+    {
+        using var dialog = new OpenFileDialog { Title = Resources.NodeColorsPanel_StoreFontCaption, Filter = "Fonts (*.ttf;*.otf)|*.ttf;*.otf" };
+        if (dialog.ShowDialog(DialogOwner) != DialogResult.OK)
+            return;
+
+        var data = File.ReadAllBytes(dialog.FileName);
+        var hash = Crypto.GetMD5Hash(data);
+        var provider = _nodesData.ColorProvider;
+        if (provider.FontExists(hash))
+        {
+            MessageBox.Show(DialogOwner, Resources.NodeColorsPanel_FontAlreadyInDatabaseMessage, Resources.NodeColorsPanel_StoreFontCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return;
+        }
+
+        var icons = IconsLoader.ReadFontIcons(data);
+        if (icons.Count == 0)
+            return;
+        var name = AskSetName(Path.GetFileNameWithoutExtension(dialog.FileName));
+        if (name != null && provider.StoreFontToDatabase(name, dialog.FileName, data, icons))
+        {
+            MessageBox.Show(DialogOwner, Resources.NodeColorsPanel_AddFontToDatabaseMessage, Resources.NodeColorsPanel_StoreFontCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            SetsChanged(provider.GetFonId(hash));
+        }
+    }
+
     /// <summary>The new set's name, starting from the one given; null when cancelled or blank.</summary>
     private string AskSetName(string name)
     {
@@ -286,7 +318,15 @@ public sealed class NodeColorsPanel : UserControl
     /// <summary>After a set is added or removed: the tree's icons and the icon index follow, and the chooser lists the sets.</summary>
     private void SetsChanged(long setId)
     {
-        _nodesData.RefreshIcons(_node?.TreeView);
+        var tree = _node?.TreeView;
+        _nodesData.RefreshIcons(tree);
+        if (tree != null)
+        {
+            // The tree's folders take their icons from the database again: a removed set's go back to their default images.
+            _nodesData.Clear();
+            _nodesData.ResetDecoration(tree.Nodes);
+            _nodesData.UpdateChildNodesOf(tree.Nodes.OfType<FolderBase>());
+        }
         IconEmbeddingScanner.Wake();
         _shownSet = null;
         FillChooser(setId);
