@@ -50,20 +50,22 @@ namespace Prinotix.Tests.Host
         {
             Ui.Run(() =>
             {
-                // The product's default icons (not shipped here: a set of one icon made for the test), and the AI tray's
-                // program, which counts the AI engine as installed.
+                // The product's default icons, not shipped here: a set of one icon made for the test.
                 global::Host.Program.Install(Product.Plugin.ProjectManager_3);
                 var defaults = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "data", "assets", "defaultIcons.db");
-                var tray = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "bin", "Prinotix.AssetAI.Tray.exe");
                 var set = "Defaults " + Guid.NewGuid().ToString("N");
                 Assert.True(new Manager.ColorProvider.ColorProvider(new Manager.ColorProvider.Connectors.SQLiteConnector(defaults), 2).StoreSvgToDatabase(set, "test",
                     new System.Collections.Generic.List<Manager.ColorProvider.IconsLoader.IconData> { new() { Name = "star", Data = "<svg xmlns=\"http://www.w3.org/2000/svg\"/>" } }));
-                Directory.CreateDirectory(Path.GetDirectoryName(tray));
-                File.WriteAllText(tray, string.Empty);
+                // The AI tray's program counts the AI engine as installed; it is made once the window has started, so that
+                // no embedding scanner runs beside the other tests.
+                var tray = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "bin", "Prinotix.AssetAI.Tray.exe");
                 try
                 {
                     using var form = MainWindow.Open();
-                    Assert.Contains(set, form.TreeNodesData.ColorProvider.IconsLoader.GetFonts(false).Select(font => font.Name));
+                    var colors = form.TreeNodesData.ColorProvider;
+                    colors.RemoveFont(Assert.Single(colors.IconsLoader.GetFonts(false), font => font.Name == set).ID);
+                    Directory.CreateDirectory(Path.GetDirectoryName(tray));
+                    File.WriteAllText(tray, string.Empty);
                     Assert.True(Manager.Controls.ToolMenuStrip.IconAiIndex.IsAvailable);
                 }
                 finally
