@@ -135,13 +135,14 @@ namespace Prinotix.Tests.Host
         {
             Ui.Run(() =>
             {
-                // The AI tray's program counts the AI engine as installed; its classifier here gives no icon an embedding.
+                using var form = MainWindow.Open();
+                // The AI tray's program counts the AI engine as installed (made after the start, so no embedding scanner runs
+                // beside the other tests); the classifier here gives no icon an embedding.
                 var tray = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "bin", "Prinotix.AssetAI.Tray.exe");
                 Directory.CreateDirectory(Path.GetDirectoryName(tray));
                 File.WriteAllText(tray, string.Empty);
                 try
                 {
-                    using var form = MainWindow.Open();
                     var palette = Open(form, Folder("auto-assign-folders"));
                     palette.comboBoxIcons.SelectedItem = palette.comboBoxIcons.Items.Cast<IconsLoader.FontData>().Single(set => set.Name == Resources.NodeColorsPanel_AiSuggested);
                     Assert.Empty(Icons(palette).Items);
