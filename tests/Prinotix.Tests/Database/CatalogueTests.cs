@@ -97,6 +97,20 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void ItemDataNamesTheFileAndTakesItsFirstGalleryPictureAsThumbnail(string engine)
+        {
+            var db = New(engine, "itemdata");
+            var chair = db.AddFile(Chair, null).Value;
+            var lamp = db.AddFile(Lamp, null).Value;
+            var front = Path.ChangeExtension(Chair, ".front.jpg");
+            db.AddAttachShortCuts(chair, new List<string> { front });
+
+            var items = db.GetFilesItemData(new List<long> { chair, lamp });
+
+            Assert.Equal(new[] { (Chair, front), (Lamp, (string)null) }, items.Select(item => (item.Name, item.Thumbnail)));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void TagShortcutsAreCopiedMovedAndRemoved(string engine)
         {
             var db = New(engine, "shortcuts");

@@ -126,7 +126,7 @@ public abstract partial class DbService : IDisposable
                                      $"   GROUP BY {Tables.file.ToString()}.{Column.ParentFileId}" +
                                      ") " +
                                      $"SELECT {Tables.filedata.ToString()}.{Column.ID} AS Parent_FileID, " +
-                                     $"       {Tables.filedata.ToString()}.{Column.Path}, " +
+                                     $"       {Tables.filedata.ToString()}.{Column.Path} AS Parent_FilePath, " +
                                      $"       cat.{Column.Category}Data, " +
                                      $"       col.ColorsData, " +
                                      $"       childFileData.{Column.ID} AS FileData_ThumbID, " +
@@ -167,7 +167,7 @@ public abstract partial class DbService : IDisposable
             {
                 foreach (DataRow row in table.Rows)
                 {
-                    var filePath = row.Field<string>(Column.Path);
+                    var filePath = row.Field<string>("Parent_FilePath");
                     var item = new ItemData(row, filePath);
                     // Keyed by item.Id, so if a join produced more than one row for an id, the
                     // last row read wins.
