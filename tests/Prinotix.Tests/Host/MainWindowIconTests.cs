@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
@@ -10,6 +14,7 @@ using Prinotix.Manager;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Controls.ToolMenuStrip;
 using Prinotix.Manager.ShellControls;
+using Prinotix.Shared;
 using Prinotix.Tests.Browser;
 using Xunit;
 
@@ -158,6 +163,41 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void TheEmbeddingScanner_SendsTheAddedSvgIconsDrawn()
+        {
+            Ui.Run(() =>
+            {
+                // The AI tray's program counts the AI engine as installed, so the window starts the embedding scanner; the
+                // test plays the AI service's query pipe and counts the colours of each picture the scanner sends it.
+                var tray = Path.Combine(Prinotix.Shared.AssetAI.Constants.RootPath, "bin", "Prinotix.AssetAI.Tray.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(tray));
+                File.WriteAllText(tray, string.Empty);
+                var colours = new ConcurrentDictionary<long, int>();
+                using var done = new System.Threading.CancellationTokenSource();
+                var service = new System.Threading.Thread(() => AnswerAnalyses(colours, done.Token)) { IsBackground = true };
+                service.Start();
+                try
+                {
+                    using var form = MainWindow.Open();
+                    var palette = Open(form, Folder("scanner-folders"));
+                    Answer(Svgs("scanner-svg"), () => Manage(palette, Resources.NodeColorsPanel_AddSvg));
+                    var icons = Icons(palette).Items.Cast<ListViewItem>().Select(icon => (long)icon.Tag).ToArray();
+                    palette.ButtonClose.PerformClick();
+                    Ui.Pump(60000, () => icons.All(colours.ContainsKey));
+                    Assert.All(icons, icon => Assert.True(colours.TryGetValue(icon, out var count) && count > 1, $"icon {icon}: {count} colours"));
+                }
+                finally
+                {
+                    File.Delete(tray);
+                    done.Cancel();
+                    using (var last = new NamedPipeClientStream(".", AssetAIQuery.QueryPipeName, PipeDirection.InOut))
+                        last.Connect(5000);
+                    service.Join(5000);
+                }
+            });
+        }
+
         /// <summary>A folder with the subfolders Chairs and Tables.</summary>
         private static string Folder(string name)
         {
@@ -217,6 +257,31 @@ namespace Prinotix.Tests.Host
             icon.Focused = icon.Selected = true;
             typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(icon.ListView, new object[] { EventArgs.Empty });
             return (long)icon.Tag;
+        }
+
+        /// <summary>
+        /// The AI service's answer to the pictures it is asked to analyse, each with an embedding; the colours of each
+        /// picture named by an icon id are counted under that id. Ends with the first connection after it is cancelled.
+        /// </summary>
+        private static void AnswerAnalyses(ConcurrentDictionary<long, int> colours, System.Threading.CancellationToken done)
+        {
+            while (!done.IsCancellationRequested)
+            {
+                using var pipe = new NamedPipeServerStream(AssetAIQuery.QueryPipeName, PipeDirection.InOut, 1);
+                pipe.WaitForConnection();
+                var reader = new StreamReader(pipe, Encoding.UTF8);
+                if (reader.ReadLine() != AssetAIQuery.ImagesRequestHeader)
+                    continue;
+                var results = AssetAIQuery.ReadRequestBody(reader).Select(path =>
+                {
+                    using (var picture = new Bitmap(path))
+                        if (long.TryParse(Path.GetFileNameWithoutExtension(path), out var icon))
+                            colours[icon] = Enumerable.Range(0, picture.Width * picture.Height)
+                                .Select(i => picture.GetPixel(i % picture.Width, i / picture.Width).ToArgb()).Distinct().Count();
+                    return new AssetAIQuery.ExternalImageAnalysis { Path = path, Success = true, Embedding = new[] { 1f, 0f } };
+                }).ToList();
+                AssetAIQuery.WriteResponse(new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true }, results);
+            }
         }
 
         /// <summary>Clicks "Manage icons sets" and the entry of its menu.</summary>

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Prinotix.Manager.ColorProvider;
 using Prinotix.Manager.Localization;
@@ -327,7 +328,8 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 ID = Convert.ToInt64(row["ID"]),
                 FontID = Convert.ToInt64(row["font_id"]),
                 CharCode = row.IsNull("data_char") ? 0 : Convert.ToInt32(row["data_char"]),
-                Data = row.IsNull("data_svg") ? null : row["data_svg"] as string,
+                // SQLite declares data_svg a BLOB, so its text comes back as bytes there.
+                Data = row["data_svg"] is byte[] svg ? Encoding.UTF8.GetString(svg) : row["data_svg"] as string,
                 Name = row.IsNull("Name") ? null : row["Name"] as string
             };
         }
