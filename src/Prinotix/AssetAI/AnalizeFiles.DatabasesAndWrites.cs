@@ -304,7 +304,7 @@ namespace Prinotix.AssetAI
 
             if (settings.Explorer.UseSharedColorsIcons && sqlType == SQLType.MySQL)
             {
-                var dbName = Product.GetDatabaseName(plugin, "prinotix_");
+                var dbName = Product.GetDatabaseName(db.Installations[0].Plugin, "prinotix_");
                 var dbClass = settings.DataBase;
                 return new MySqlConnector(dbClass.Host, dbClass.Port, dbClass.User, dbClass.Password, dbName, true);
             }

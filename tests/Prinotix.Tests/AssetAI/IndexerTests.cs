@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Prinotix.Shared;
+using Prinotix.Tests.Database;
 using VelroRen.Core.Types;
 using Xunit;
 
@@ -71,6 +73,36 @@ namespace Prinotix.Tests.AssetAI
                 const string Marks = "SELECT Path, ImageKey FROM NodeColorData ORDER BY Path";
                 Indexer.Until(() => indexer.Query(Marks, icons).Count == 2 || indexer.ReadLog().Contains("import failed"), "the categories were not imported");
                 Assert.Equal(new[] { "Furniture=" + star, "Lighting\\Lamps=" + star }, indexer.Query(Marks, icons).Select(r => r[0] + "=" + r[1]));
+            }
+        }
+
+        [Fact]
+        public void WithSharedColoursOnAMariaDbCatalogue_TheCategoriesIconsGoIntoTheCataloguesDatabase()
+        {
+            using (var indexer = new Indexer("ai-shared"))
+            {
+                // The installation's catalogue on MariaDB, made by the window, with shared colours: the icon is the catalogue's.
+                string configFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(indexer.Catalogue), "ProjectManager_3.config");
+                var settings = Prinotix.Configuration.Settings.Load(configFile);
+                settings.DataBase.SQLType = "MySql";
+                (settings.DataBase.Host, settings.DataBase.Port, settings.DataBase.User, settings.DataBase.Password) = (MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password);
+                settings.Explorer.UseSharedColorsIcons = true;
+                settings.Save(configFile);
+                // The database is named after the plug-in: one that an earlier run left would already hold the categories.
+                string name = Product.GetDatabaseName(Product.Plugin.ProjectManager_3);
+                new Manager.ColorProvider.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, null, silent: true).UpdateTable($"DROP DATABASE IF EXISTS `{name}`");
+                new VelroRen.Core.Services.MySqlService(new VelroRen.Core.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name, silent: true));
+                var colors = new Manager.ColorProvider.ColorProvider(new Manager.ColorProvider.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name, silent: true), 2);
+                Assert.True(colors.StoreSvgToDatabase("Shapes", "test", new List<Manager.ColorProvider.IconsLoader.IconData>
+                    { new Manager.ColorProvider.IconsLoader.IconData { Name = "star", Data = "<svg/>" } }));
+                long star = Convert.ToInt64(colors.LoadIcons("star").Rows[0]["ID"]);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(indexer.Config, "categories-data.json"),
+                    "{ \"Furniture\": { \"Icon\": \"star\", \"Chairs\": [\"chair\"] }, \"Lighting\": { \"Lamps\": [\"lamp\"] } }");
+                indexer.Start();
+
+                Func<IEnumerable<string>> marks = () => colors.Connector.GetTable("SELECT Path, ImageKey FROM NodeColorData").Rows.Cast<DataRow>().Select(r => r[0] + "=" + r[1]);
+                Indexer.Until(() => marks().Any(), "the categories' icons did not reach the catalogue's database");
+                Assert.Equal(new[] { "Furniture=" + star }, marks());
             }
         }
 

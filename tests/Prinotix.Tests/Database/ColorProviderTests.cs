@@ -3,6 +3,8 @@ using System.Linq;
 using Prinotix.Configuration;
 using Prinotix.Manager.ColorProvider.Connectors;
 using Prinotix.Manager.ColorProvider.Models.Dto;
+using VelroRen.Core;
+using VelroRen.Core.Services;
 using Xunit;
 
 namespace Prinotix.Tests.Database
@@ -31,6 +33,18 @@ namespace Prinotix.Tests.Database
             Assert.Equal(AssetCategory.Models, tag.TreeType);
             Assert.Null(colors.GetByPath(folder, 8));
             Assert.Equal(new long[] { 5 }, colors.GetSubdirs(folder, 7, (int)AssetCategory.Models).Select(d => d.ColorIndex));
+        }
+
+        [Fact]
+        public void SharedOnTheCataloguesMariaDb_TheColoursKeepTheirVersionApartFromTheCatalogues()
+        {
+            // "Use shared colors" puts the colour tables into the catalogue's own database, beside its options.
+            var name = MariaDb.NewDatabaseName("shared-colors");
+            var catalogue = new MySqlService(new VelroRen.Core.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name, silent: true));
+            var colors = new Manager.ColorProvider.ColorProvider(new Manager.ColorProvider.Connectors.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name, silent: true), 2);
+
+            Assert.Equal(DbService.PluginDbVersion.ToString(), catalogue.GetOption<string>(OptionId.version));
+            Assert.Equal(2, colors.DbVersion);
         }
     }
 }

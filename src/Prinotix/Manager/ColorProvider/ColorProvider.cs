@@ -50,7 +50,7 @@ namespace Prinotix.Manager.ColorProvider
                 // TryParse writes 0 into the field when the option is missing or not a number, so
                 // a database with no stored version is cached as version 0 and is not read again
                 // until UpdateDbVersion resets the field.
-                long.TryParse(GetOption(OptionId.version), out _dbVersion);
+                long.TryParse(GetOption(OptionId.colorprovider_version), out _dbVersion);
                 return _dbVersion;
             }
         }
@@ -963,7 +963,7 @@ namespace Prinotix.Manager.ColorProvider
             {
                 return;
             }
-            UpdateOption(newDbVersion.ToString(), OptionId.version);
+            UpdateOption(newDbVersion.ToString(), OptionId.colorprovider_version);
             // Resetting to -1 makes the next DbVersion read go back to the Options table, so the
             // cached value always reflects what was stored.
             _dbVersion = -1;
