@@ -111,6 +111,7 @@ namespace Prinotix.Manager
 			MaxNotifications.Instance.XrefPostMerge -= Instance_XrefPostMerge;
 			MaxNotifications.Instance.FilePostSave -= Instance_FilePostSave;
 			MaxNotifications.Instance.SceneNodeChanged -= Instance_SceneNodeChanged;
+			Configuration.PropertyChanged -= IniSetting_PropertyChanged;
 			CommandManager.Dispose(Plugin);
 			ExplorerFilesList.StatusMessageChanged -= ExplorerFilesList_StatusMessageChanged;
 			// The notification singleton is disposed after all of this form's handlers are removed

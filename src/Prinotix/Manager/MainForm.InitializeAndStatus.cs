@@ -562,6 +562,7 @@ namespace Prinotix.Manager
             MaxNotifications.Instance.FilePostOpen += Instance_FilePostOpen;
             MaxNotifications.Instance.FilePostSave += Instance_FilePostSave;
             MaxNotifications.Instance.SceneNodeChanged += Instance_SceneNodeChanged;
+            Configuration.PropertyChanged += IniSetting_PropertyChanged;
 
             this.Activated += MainForm_Activated;
             this.Deactivate += MainForm_Deactivate;

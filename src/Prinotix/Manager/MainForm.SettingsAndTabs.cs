@@ -41,8 +41,8 @@ namespace Prinotix.Manager
         private void IniSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Resets folder colour and image keys to the defaults after the shared-colour setting
-            // flips. Only keys containing a digit count as coloured. Recursion happens only under
-            // a folder whose key was reset, so uncoloured subtrees are skipped.
+            // flips. Only keys containing a digit count as coloured. Every subfolder is reset too:
+            // one with an icon of its own may stand under a folder without one.
             void UpdateImagekeys(TreeNodeCollection nodes)
             {
                 var numberRegex = new System.Text.RegularExpressions.Regex(@"\d{1,}");
@@ -55,9 +55,9 @@ namespace Prinotix.Manager
                             && numberRegex.IsMatch(treeNode.ImageKey))
                         {
                             treeNode.ImageKey = treeNode.SelectedImageKey = folderBase.DefaultImageKey;
-                            UpdateImagekeys(treeNode.Nodes);
                         }
                     }
+                    UpdateImagekeys(treeNode.Nodes);
                 }
             }
 
@@ -93,6 +93,9 @@ namespace Prinotix.Manager
                         {
                             UpdateImagekeys(treeView.Nodes);
                             UpdateImagekeys(categoryTreeView.Nodes);
+                            // The trees' images of the other store's icons go: its icon ids name
+                            // other icons in this one.
+                            TreeNodesData.RefreshIcons(treeView, categoryTreeView);
 
                             // Keys are reset first and then child nodes updated, so the refreshed
                             // children pick up the new icon data rather than the old coloured

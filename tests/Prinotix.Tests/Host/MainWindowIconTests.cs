@@ -192,7 +192,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>Three SVG files of their own (a circle, a square and a star) in a new folder, and a text file that is no SVG beside them.</summary>
-        private static string[] Svgs(string name)
+        internal static string[] Svgs(string name)
         {
             var dir = Directory.CreateDirectory(Path.Combine(TestFiles.NewFolder(name), "icons-" + Guid.NewGuid().ToString("N").Substring(0, 6))).FullName;
             File.WriteAllText(Path.Combine(dir, "notes.svg"), "no picture");
@@ -212,7 +212,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>Clicks the icon (the list activates an item on one click); returns its id.</summary>
-        private static long Activate(ListViewItem icon)
+        internal static long Activate(ListViewItem icon)
         {
             icon.Focused = icon.Selected = true;
             typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(icon.ListView, new object[] { EventArgs.Empty });
@@ -220,7 +220,7 @@ namespace Prinotix.Tests.Host
         }
 
         /// <summary>Clicks "Manage icons sets" and the entry of its menu.</summary>
-        private static void Manage(NodeColorsPanel palette, string entry)
+        internal static void Manage(NodeColorsPanel palette, string entry)
         {
             var manage = Links(palette).Single(link => link.Text == Resources.NodeColorsPanel_ManageIconsSets);
             MainWindowTreeTests.Click(manage, 3, 5);
@@ -232,7 +232,7 @@ namespace Prinotix.Tests.Host
         /// Runs the action, answering its dialogs as the user does: the file dialog with the files, the set's name as offered, a
         /// question with Yes, a message with OK; returns the messages and questions shown.
         /// </summary>
-        private static List<string> Answer(string[] files, Action action)
+        internal static List<string> Answer(string[] files, Action action)
         {
             var messages = new List<string>();
             using var timer = new Timer { Interval = 200 };
@@ -253,7 +253,7 @@ namespace Prinotix.Tests.Host
             return messages;
         }
 
-        private static ListView Icons(NodeColorsPanel palette) => Descendants(palette).OfType<ListView>().Single();
+        internal static ListView Icons(NodeColorsPanel palette) => Descendants(palette).OfType<ListView>().Single();
 
         private static IEnumerable<LinkLabel> Links(NodeColorsPanel palette) => Descendants(palette).OfType<LinkLabel>();
 

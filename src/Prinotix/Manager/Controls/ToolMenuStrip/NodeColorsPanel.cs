@@ -170,6 +170,8 @@ public sealed class NodeColorsPanel : UserControl
     {
         _nodesData = nodesData;
         _shownSet = null;
+        // The icons shown belong to the former data's store.
+        _icons.Items.Clear();
     }
 
     /// <summary>The window of the palette's folder: the palette's dialogs belong to it.</summary>
