@@ -377,6 +377,34 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ThePointerMovingFromTheOpenPaletteOntoTheGear_ClosesThePalette_AndItsButtonTurnsBlackAndWhite()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                tree.SelectedNode = MainWindow.Drop(tree, Folder("hover"));
+                var strip = (ToolStrip)form.Controls.Find("treeSettingsToolStrip", true).Single();
+                var button = (ToolStripDropDownButton)strip.Items["stripButtonTreenodesColorPalette"];
+                var gear = strip.Items["buttonSettings"];
+                void Enter(ToolStripItem item) =>
+                    typeof(ToolStripItem).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item, new object[] { System.EventArgs.Empty });
+                Enter(button);
+                Palette(form);
+                var at = strip.PointToScreen(new Point(gear.Bounds.X + 4, gear.Bounds.Y + 4));
+                Cursor.Position = at;
+                Ui.Pump(200, () => Control.MousePosition == at);
+
+                // As the strip does when the pointer reaches the gear: it is selected, and the open palette closes.
+                Enter(gear);
+                Ui.Pump(500);
+
+                Assert.False(button.DropDown.Visible);
+                Assert.Same(Prinotix.Resources.ImageResources.set_folder_color_bw, button.Image);
+            });
+        }
+
+        [Fact]
         public void IncludeToCatalog_ListsTheCatalogs_AndPutsTheFolderInTheChosenOne_OrInANewOne_WhileItStaysWhereItWas()
         {
             Ui.Run(() =>

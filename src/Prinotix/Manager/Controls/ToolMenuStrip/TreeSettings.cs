@@ -803,13 +803,14 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
         private void ToolStripButtonSetColor_DropDownClosed(object sender, EventArgs e)
         {
             // After closing, the button keeps the colour icon only while the pointer is still over
-            // it.
+            // it. The strip may close the drop-down while it walks its items, so the image (which lays
+            // the strip out again) is changed once that walk is over.
             if (this.stripButtonTreenodesColorPalette.Owner != null)
             {
                 var p = this.stripButtonTreenodesColorPalette.Owner.PointToClient(MousePosition);
                 if (!this.stripButtonTreenodesColorPalette.Bounds.Contains(p))
                 {
-                    this.stripButtonTreenodesColorPalette.Image = ImageResources.set_folder_color_bw;
+                    this.BeginInvoke(new Action(() => this.stripButtonTreenodesColorPalette.Image = ImageResources.set_folder_color_bw));
                 }
             }
         }
