@@ -487,9 +487,9 @@ namespace Prinotix.Manager
                         break;
 
                     case System.IO.WatcherChangeTypes.Renamed:
-                        GetTreeNodes(change.Path, nodes);
-                        // For a rename, the candidates are the nodes of the old path, excluding
-                        // any node already named with the old or the new path.
+                        // For a rename, the candidates are the nodes of the containing folder,
+                        // excluding any node named with the old or the new path.
+                        GetTreeNodes(System.IO.Path.GetDirectoryName(change.Path), nodes);
                         nodes.RemoveAll(node => node.Name.EqualsIgnoreCase(change.Path) || node.Name.EqualsIgnoreCase(change.NewPath));
                         itemCreated = nodes.Count > 0;
                         break;

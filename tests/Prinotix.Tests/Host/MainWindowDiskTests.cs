@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Prinotix.Configuration;
 using Prinotix.Forms.ShellControls;
 using Prinotix.IO;
 using Prinotix.IO.Shell;
@@ -60,6 +61,28 @@ namespace Prinotix.Tests.Host
                 Assert.Equal(renamed, result.Mappings.Single().NewPath);
                 Assert.True(Directory.Exists(renamed) && !Directory.Exists(dir));
                 Assert.Equal(renamed, AssetPath.RemoveLastSeparator(node.Name));
+            });
+        }
+
+        [Fact]
+        public void SiblingFolderRenamedByAnotherProgram_TakesItsNewNameInTheTree()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("siblings");
+                var sibA = Directory.CreateDirectory(Path.Combine(dir, "SibA")).FullName;
+                var sibB = Directory.CreateDirectory(Path.Combine(dir, "SibB")).FullName;
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Tab(form, AssetCategory.Models);
+                var folder = MainWindow.Drop(tree, dir);
+                folder.Expand();
+                // SibA is browsed, so the watcher follows its parent, where SibB is.
+                tree.SelectedNode = folder.Nodes[sibA];
+                Ui.Pump(20000, () => form.ExplorerNavigationPanel.AddressComboBox.Text == sibA);
+
+                Directory.Move(sibB, Path.Combine(dir, "SibC"));
+                Ui.Pump(30000, () => folder.Nodes.ContainsKey(Path.Combine(dir, "SibC")));
+                Assert.Equal(new[] { "SibA", "SibC" }, folder.Nodes.Cast<TreeNode>().Select(node => node.Text));
             });
         }
 
