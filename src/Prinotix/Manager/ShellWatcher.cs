@@ -709,10 +709,6 @@ namespace Prinotix.Manager
             }
             _listView.InvokeIfNeeded(() =>
             {
-                if (insertItems.Count > 0)
-                {
-                    _listView.InsertItems(insertItems, false, true, true);
-                }
                 if (removeItems.Count > 0)
                 {
                     _listView.BeginUpdateRefresh();
@@ -730,6 +726,12 @@ namespace Prinotix.Manager
                         }
                     }
                     _listView.EndUpdateRefresh(true);
+                }
+                // Inserted after the removal: the list holds back one kind of notice at a time, so the new items' Add
+                // notice comes last and the main window loads their pictures and data.
+                if (insertItems.Count > 0)
+                {
+                    _listView.InsertItems(insertItems, false, true, true);
                 }
                 _listView.InvalidateDelay(false, 100);
             });

@@ -44,6 +44,40 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void BrowsedFolder_ShowsModelsAddedWhileAnotherIsDeletedWithTheirPictures()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("models");
+                File.WriteAllText(Path.Combine(dir, "m1.max"), "m1");
+                TestFiles.Png(dir, "m1.jpg", Color.Red);
+                File.WriteAllText(Path.Combine(dir, "m2.max"), "m2");
+                using var form = MainWindow.Open();
+                MainWindow.Drop(MainWindow.Tab(form, AssetCategory.Models), dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2);
+
+                // Another program adds two models, one with its picture beside it, and deletes a third, in one go.
+                File.WriteAllText(Path.Combine(dir, "new3.max"), "new3");
+                TestFiles.Png(dir, "new3.jpg", Color.Blue);
+                File.WriteAllText(Path.Combine(dir, "new4.max"), "new4");
+                File.Delete(Path.Combine(dir, "m2.max"));
+                Ui.Pump(30000, () => list.Items.Count == 3 && list.Items.Cast<ListItemBase>().All(item => item.HasRealThumbnail));
+                Assert.Equal(new[] { "m1.max", "new3.max", "new4.max" }, Names(list));
+                Assert.All(list.Items.Cast<ListItemBase>(), item => Assert.True(item.HasRealThumbnail, item.Text));
+                var picture = (Bitmap)list.Items.Cast<ListItemBase>().Single(item => item.Text == "new3.max").Thumbnail;
+                Assert.Equal(Color.Blue.ToArgb(), picture.GetPixel(picture.Width / 2, picture.Height / 2).ToArgb());
+
+                var status = MainWindowFileTests.Field<Manager.ToolStripStatus.StatusData>(form, typeof(Manager.MainFormBase), "StatusDataPanel");
+                string Label(string name) => MainWindowFileTests.Field<ToolStripItem>(status, typeof(Manager.ToolStripStatus.StatusData), name).Text;
+                // m1, new3 and new4 hold 2 + 4 + 4 bytes.
+                Ui.Pump(5000, () => Label("StatusSize") == Strings.FormatSize(10));
+                Assert.Equal(Strings.FormatSize(10), Label("StatusSize"));
+                Assert.Contains("3", Label("StatusSelectedItems"));
+            });
+        }
+
+        [Fact]
         public void TreeFolders_AreRenamedOnDiskAndInTheTree()
         {
             Ui.Run(() =>
