@@ -204,6 +204,11 @@ namespace Prinotix.Tests.Host
             {
                 var blue = TestFiles.Png(dir, "blue.png", Color.Blue);
                 Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
+                // Once it has read its items, the list sorts them and selects its selection again, which refills the material
+                // tree with its first node selected: the library is waited for until then, as a user sees it settle.
+                var sorted = false;
+                form.ExplorerFilesList.BeforeSortItems += (sender, e) => sorted = true;
+                Ui.Pump(10000, () => sorted);
                 Select(form, "Brick");
                 var materials = ((Manager.Controls.ExplorerPanel)typeof(MainForm).GetField("ExplorerPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).MaterialTree;
                 Ui.Pump(10000, () => materials.Nodes.Count == 1 && materials.Nodes[0].Nodes.Count == 1);
