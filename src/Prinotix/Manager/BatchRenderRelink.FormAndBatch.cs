@@ -624,10 +624,11 @@ namespace Prinotix.Manager
                 var filter = sourceList.GetFileMask(GetModelsExtension(false));
                 foreach (ListViewItem item in sourceList.List.SelectedItems)
                 {
+                    var count = fullList.Count;
                     SystemSearch.GetFiles(item.Text, fullList, expandDepth, filter, includeInitial: true);
                     // Only full-depth expansion (-1) removes the source folder, and only when some
-                    // files have been gathered so far.
-                    if (expandDepth != -1 || fullList.Count <= 0) continue;
+                    // files have been gathered for this folder.
+                    if (expandDepth != -1 || fullList.Count == count) continue;
                     item.Remove();
                     IniSettings.DelIniSetting(sourceList.BatchFilesList, sourceList.List.Name, item.Text);
                 }

@@ -509,11 +509,12 @@ namespace Prinotix.Manager
                 var filter = sourceList.GetFileMask(GetModelsExtension(false));
                 foreach (ListViewItem item in sourceList.List.SelectedItems)
                 {
+                    int cnt = fullList.Count;
                     SystemSearch.GetFiles(item.Text, ref fullList, expandDepth, filter, includeInitial: true);
                     // Only full-depth expansion (-1) removes the source folder, and only when some
-                    // files have been gathered so far.
+                    // files have been gathered for this folder.
                     if (expandDepth != -1) continue;
-                    if (fullList.Count <= 0) continue;
+                    if (fullList.Count == cnt) continue;
                     item.Remove();
                     IniSettings.DelIniSetting(sourceList.BatchFilesList, sourceList.List.Name, item.Text);
                 }
