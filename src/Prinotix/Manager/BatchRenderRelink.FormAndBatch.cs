@@ -920,7 +920,7 @@ namespace Prinotix.Manager
                 // The dialog also offers "All files", so the names picked are filtered again
                 // against the mask for this list.
                 var mask = GetFileMask(modelsExtension);
-                AddItems(fileOpenDialog.FileNames.Where(fileName => Regex.IsMatch(fileName, mask)).ToArray());
+                AddItems(fileOpenDialog.FileNames.Where(fileName => Regex.IsMatch(fileName, mask, RegexOptions.IgnoreCase)).ToArray());
             }
 
             private void UpdateText()

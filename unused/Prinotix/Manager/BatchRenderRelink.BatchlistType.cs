@@ -430,7 +430,7 @@ namespace Prinotix.Manager
                     // The dialog also offers "All files", so the names picked are filtered again
                     // against the mask for this list.
                     foreach (var fileName in fileOpenDialog.FileNames)
-                        if (Regex.IsMatch(fileName, mask))
+                        if (Regex.IsMatch(fileName, mask, RegexOptions.IgnoreCase))
                             files.Add(fileName);
 
                     AddItems(files.ToArray());
