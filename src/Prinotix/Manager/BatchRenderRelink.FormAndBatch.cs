@@ -347,7 +347,7 @@ namespace Prinotix.Manager
             var str = new StringBuilder();
             foreach (var log in logs)
             {
-                str.AppendFormat("(format \"%\n\n\" \"{0}\");", log);
+                str.AppendFormat("(format \"%\n\n\" \"{0}\");", log.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
             }
 
             Maxscript.ExecuteMaxscriptCommand(str.ToString());

@@ -616,19 +616,19 @@ namespace Prinotix.Manager
             var str = new StringBuilder();
             if (iesRenderLog.Length > 0)
             {
-                // Each log is placed inside a MAXScript string literal without escaping, so a log
-                // with a double quote breaks the command.
-                str.AppendFormat("(format \"%\n\n\" \"{0}\");", iesRenderLog);
+                // Each log is placed inside a MAXScript string literal with backslashes and double
+                // quotes escaped.
+                str.AppendFormat("(format \"%\n\n\" \"{0}\");", EscapeMaxscriptString(iesRenderLog));
             }
 
             if (modelRenderLog.Length > 0)
             {
-                str.AppendFormat("(format \"%\n\n\" \"{0}\");", modelRenderLog);
+                str.AppendFormat("(format \"%\n\n\" \"{0}\");", EscapeMaxscriptString(modelRenderLog));
             }
 
             if (materialRenderLog.Length > 0)
             {
-                str.AppendFormat("(format \"%\n\n\" \"{0}\");", materialRenderLog);
+                str.AppendFormat("(format \"%\n\n\" \"{0}\");", EscapeMaxscriptString(materialRenderLog));
             }
 
             Maxscript.ExecuteMaxscriptCommand(str.ToString());
@@ -637,6 +637,11 @@ namespace Prinotix.Manager
             iesRenderLog.Clear();
             modelRenderLog.Clear();
             materialRenderLog.Clear();
+        }
+
+        private static string EscapeMaxscriptString(StringBuilder text)
+        {
+            return text.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         /// <summary>

@@ -128,17 +128,17 @@ namespace Prinotix.Manager.Commands
                 var scripts = new StringBuilder();
                 if (iesScripts.Length > 0)
                 {
-                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", iesScripts);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", iesScripts.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
 
                 if (modelScripts.Length > 0)
                 {
-                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", modelScripts);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", modelScripts.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
 
                 if (materialScripts.Length > 0)
                 {
-                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", materialScripts);
+                    scripts.AppendFormat("(format \"%\n\n\" \"{0}\");", materialScripts.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
 
                 if (scripts.Length > 0)
