@@ -227,9 +227,12 @@ namespace ColorProvider.Connectors
             }
             catch (SQLiteException)
             {
-                // An open failure recreates the file, replacing the existing one with an empty
-                // database.
-                SQLiteConnection.CreateFile(dbPath);
+                // An open failure creates the file only when it is missing; an existing database
+                // is kept.
+                if (!File.Exists(dbPath))
+                {
+                    SQLiteConnection.CreateFile(dbPath);
+                }
             }
 
             return false;
