@@ -144,9 +144,12 @@ namespace Prinotix.Drawing
                 FreeImageAPI.FreeImage.Unload(tmp);
 
                 stream.Position = 0;
-                // The stream is disposed on return; this works because Image.FromStream decodes
-                // the PNG here.
-                return Image.FromStream(stream);
+                // The stream is disposed on return, so the decoded image is copied into a bitmap
+                // that does not depend on it.
+                using (var image = Image.FromStream(stream))
+                {
+                    return new Bitmap(image);
+                }
             }
         }
     }
