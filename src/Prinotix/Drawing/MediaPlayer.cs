@@ -174,8 +174,8 @@ namespace Prinotix.Drawing
         }
 
         /// <summary>
-        /// Order matters: Pause cancels the decode token, the wait below spins until that cancel is
-        /// visible, and only then are native contexts freed, so the decode task is not left reading
+        /// Order matters: Pause cancels the decode token, the wait below blocks until the decode
+        /// task has ended, and only then are native contexts freed, so the decode task is not left reading
         /// freed memory.
         /// </summary>
         public void CloseMedia()
@@ -195,10 +195,7 @@ namespace Prinotix.Drawing
 
             if (cancellationTokenSource != null)
             {
-                while (!cancellationTokenSource.IsCancellationRequested)
-                {
-                    Thread.Sleep(100);
-                }
+                WaitForDecodeTask();
             }
 
             CleanupResources();
@@ -266,6 +263,21 @@ namespace Prinotix.Drawing
             scrolling = false;
         }
         CancellationTokenSource cancellationTokenSource;
+        Task decodeTask;
+
+        private void WaitForDecodeTask()
+        {
+            Task task = decodeTask;
+            // The frame handlers Invoke onto the UI thread, so a UI thread keeps its messages
+            // flowing while it waits.
+            while (task != null && Task.CurrentId != task.Id && !task.IsCompleted)
+            {
+                if (System.Windows.Forms.Application.MessageLoop)
+                    System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
         public void Play()
         {
             if (!IsOpened)
@@ -275,12 +287,15 @@ namespace Prinotix.Drawing
 
             isPaused = false;
 
-            // Each Play gets a new token source; the previous one is disposed, and its token has
-            // already been cancelled by Pause.
+            // Each Play gets a new token source; the previous one is cancelled, its decode task
+            // is awaited, and then it is disposed.
+            cancellationTokenSource?.Cancel();
+            WaitForDecodeTask();
             cancellationTokenSource?.Dispose();
             cancellationTokenSource = new CancellationTokenSource();
 
-            Task.Run(() => DecodeMedia(cancellationTokenSource.Token));
+            CancellationToken token = cancellationTokenSource.Token;
+            decodeTask = Task.Run(() => DecodeMedia(token));
         }
 
         public void Pause()
