@@ -193,8 +193,9 @@ namespace Prinotix.Drawing
                 Width = Nonnegative(header[16]) / 1000,
                 Height = Math.Max(Math.Max(Nonnegative(header[17]), Nonnegative(header[18])), Math.Max(Nonnegative(header[19]), Nonnegative(header[20]))) / 1000
             };
-            // A zero width marks a circular opening, which IES encodes as a negative width.
-            if (d.Width == 0 && d.Length > 0) { d.Width = -d.Length; d.Length = 0; }
+            // A zero width marks a circular opening, which IES encodes as equal negative width and
+            // length.
+            if (d.Width == 0 && d.Length > 0) { d.Width = -d.Length; d.Length = d.Width; }
             // LDT intensities are stored in cd/klm, so they are multiplied by the conversion
             // factor and the lamp flux in kilolumens. For example, 200 cd/klm with factor 1 and
             // 2000 lm gives 400 cd.
@@ -291,9 +292,9 @@ namespace Prinotix.Drawing
                 Length = values.Next() * dimensionScale,
                 Height = values.Next() * dimensionScale
             };
-            // A negative width is accepted only with zero length, which is the circular-opening
-            // form produced by ReadLdt.
-            if (d.Length < 0 || d.Height < 0 || (d.Width < 0 && d.Length != 0))
+            // A negative width is accepted only with an equal negative length, which is the
+            // circular-opening form produced by ReadLdt, or with zero length.
+            if ((d.Length < 0 && d.Length != d.Width) || d.Height < 0 || (d.Width < 0 && d.Length != 0 && d.Length != d.Width))
                 throw new NotSupportedException("This IES luminous-opening shape cannot be represented by this converter.");
             double ballast = values.Positive();
             // Ballast-lamp photometric factor.

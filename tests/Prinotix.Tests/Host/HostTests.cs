@@ -98,6 +98,14 @@ namespace Prinotix.Tests.Host
             Assert.Contains("TILT=NONE", File.ReadAllText(back));
             Assert.Equal(File.ReadAllText(ldt), File.ReadAllText(again));
             Assert.Throws<NotSupportedException>(() => PhotometricConverter.Convert(ies, Path.Combine(dir, "x.png")));
+
+            // The standard circular opening, equal negative width and length, goes through too.
+            var round = Path.Combine(dir, "round.ies");
+            File.WriteAllText(round, File.ReadAllText(ies).Replace(" 0.1 0.1 0", " -0.1 -0.1 0"));
+            PhotometricConverter.Convert(round, ldt, true);
+            PhotometricConverter.Convert(ldt, back, true);
+            PhotometricConverter.Convert(back, again, true);
+            Assert.Equal(File.ReadAllText(ldt), File.ReadAllText(again));
         }
 
         [Fact]
