@@ -149,7 +149,6 @@ namespace Prinotix.Drawing
       _targetCamera = null;
       _assimpAnimationController = null;
       RenderFrame = null;
-      Read3dSceneData = null;
       GC.Collect();
     }
     /// <summary>
@@ -746,7 +745,8 @@ namespace Prinotix.Drawing
           {
             var encoder = new PngBitmapEncoder { Frames = { BitmapFrame.Create(bitmapSource) } };
             encoder.Save(ms);
-            image = Image.FromStream(ms);
+            using (Image decoded = Image.FromStream(ms))
+              image = new Bitmap(decoded);
           }
           bitmapSource = null;
         }
@@ -793,7 +793,7 @@ namespace Prinotix.Drawing
           // Duration is ticks divided by ticks per second, and the longest animation wins. For
           // example, 240 ticks at 24 per second gives 10 seconds. The result is truncated to whole
           // seconds.
-          double d = animation.DurationInTicks / animation.TicksPerSecond;
+          double d = animation.TicksPerSecond > 0 ? animation.DurationInTicks / animation.TicksPerSecond : 0;
           if (d > durationInSeconds)
             durationInSeconds = d;
         }
