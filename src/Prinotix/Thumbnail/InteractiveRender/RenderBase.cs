@@ -405,12 +405,15 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     using (ImageAttributes attributes = new ImageAttributes())
                     {
                         attributes.SetGamma(invGamma, ColorAdjustType.Bitmap);
-                        using (Graphics g = Graphics.FromImage(imgBitmap))
+                        Bitmap corrected = new Bitmap(imgBitmap.Width, imgBitmap.Height, PixelFormat.Format32bppArgb);
+                        using (Graphics g = Graphics.FromImage(corrected))
                         {
-                            // Draws the bitmap onto itself with the gamma attributes; e.g.
+                            // Draws the bitmap onto a new one with the gamma attributes; e.g.
                             // FileInGamma 2.2 gives gamma 0.4545.
                             g.DrawImage(imgBitmap, new Rectangle(0, 0, imgBitmap.Width, imgBitmap.Height), 0, 0, imgBitmap.Width, imgBitmap.Height, GraphicsUnit.Pixel, attributes);
                         }
+                        imgBitmap.Dispose();
+                        imgBitmap = corrected;
                     }
                 }
             }
