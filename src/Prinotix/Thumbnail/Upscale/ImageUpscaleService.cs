@@ -282,8 +282,14 @@ namespace Prinotix.Thumbnail.Upscale
                 // The last batch can be short: 10 images with batch 4 give calls of 4, 4 and 2.
                 int realCount = Math.Min(_batchSize, images.Count - offset);
                 // Stops at the first failed batch; the rest of results stays null.
-                if (!UpscaleFixedBatch(images, offset, realCount, results, token))
-                    break;
+                // The lock keeps Unload, Disable and Dispose from shutting the session down mid-batch.
+                lock (_initLock)
+                {
+                    if (_disposed || _state != UpscaleState.Ready)
+                        break;
+                    if (!UpscaleFixedBatch(images, offset, realCount, results, token))
+                        break;
+                }
 
                 // offset always advances by the fixed batch size.
                 offset += _batchSize;
