@@ -106,7 +106,7 @@ namespace Prinotix.Manager.Forms
         }
 
         /// <summary>
-        /// Index 27 must be the last image added for "pivot_empty" to name it. Every image is drawn
+        /// The last image added is named "pivot_empty". Every image is drawn
         /// at the size of sphere_1.
         /// </summary>
         private void SetupImageList()
@@ -171,7 +171,7 @@ namespace Prinotix.Manager.Forms
             this.imageList1.Images.SetKeyName(24, "sphere_25.png");
             this.imageList1.Images.SetKeyName(25, "sphere_26.png");
             this.imageList1.Images.SetKeyName(26, "sphere_27.png");
-            this.imageList1.Images.SetKeyName(27, "pivot_empty");
+            this.imageList1.Images.SetKeyName(this.imageList1.Images.Count - 1, "pivot_empty");
 
 
         }
@@ -265,6 +265,9 @@ namespace Prinotix.Manager.Forms
                         break;
                     case "PivotCenterBack":
                         val = "Back-Center";
+                        break;
+                    case "PivotCenterFront":
+                        val = "Front-Center";
                         break;
                     case "PivotLeftBottomBack":
                         val = "Bottom-Back-Left";
