@@ -116,6 +116,10 @@ namespace Prinotix.Tests.Configuration
             Assert.Equal("Oak", System.Text.Encoding.Unicode.GetString(result, 43216, 6));
             Assert.Equal(new byte[] { 0xEE, 0x70 }, result.Skip(43222 + 178).Take(2));
             Assert.Equal(written, File.GetLastWriteTime(gfx));
+
+            // A shorter comment leaves no stale bytes after the field.
+            UpdateMeta.ModelComment.Update(gfx, "A");
+            Assert.Equal(43214 + 4 + 180, new FileInfo(gfx).Length);
         }
     }
 }

@@ -202,6 +202,7 @@ public class UpdateMeta(string file, DbService dbService) : ModelMeta(file)
                 binReader.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                 stream.Write([.. gfxHerad], 0, gfxHerad.Count);
+                stream.SetLength(gfxHerad.Count);
                 gfxHerad.Clear();
             }
 
