@@ -164,7 +164,9 @@ namespace Prinotix.Update.IO
                     _xmlDoc = UpdateDescription();
                 }
                 catch
-                { }
+                {
+                    _xmlDoc = null;
+                }
             }
 
             // Empty values are set first so a failed load still leaves non-null fields and
