@@ -189,12 +189,13 @@ namespace Prinotix.Configuration
 
         /// <summary>
         /// Only the first program that equals the argument is affected, and a program that is not
-        /// in the list is ignored. Matching goes through Programm.Equals(Programm), so it compares
-        /// paths, not display text.
+        /// in the list is ignored. Matching prefers a program equal by both path and display text,
+        /// and otherwise falls back to path equality alone.
         /// </summary>
         internal void Remove(Programm program, AssetCategory type)
         {
-            Programm programm = _interfaceElements.FirstOrDefault(program.Equals);
+            Programm programm = _interfaceElements.FirstOrDefault(p => program.Equals(p) && program.Equals((object)p))
+                ?? _interfaceElements.FirstOrDefault(program.Equals);
             if (programm == null)
             {
                 return;
@@ -204,7 +205,7 @@ namespace Prinotix.Configuration
             // to be the one being removed, because type is not checked here.
             if (programm.Category.Length == 1)
             {
-                _interfaceElements.Remove(programm);
+                _interfaceElements.RemoveAt(_interfaceElements.FindIndex(p => ReferenceEquals(p, programm)));
                 if (_defaultProgramsList.ContainsKey(type) 
                     && _defaultProgramsList[type].Equals(programm))
                 {
@@ -213,7 +214,7 @@ namespace Prinotix.Configuration
             }
             else
             {
-                _interfaceElements.Remove(programm);
+                _interfaceElements.RemoveAt(_interfaceElements.FindIndex(p => ReferenceEquals(p, programm)));
                 if (_defaultProgramsList.ContainsKey(type) 
                     && _defaultProgramsList[type].Equals(programm))
                 {
