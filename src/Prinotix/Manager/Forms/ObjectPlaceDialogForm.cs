@@ -15,6 +15,7 @@ namespace Prinotix.Manager.Forms
     {
         private readonly string _iniFile;
         private const string SECTION_NAME = "NodePlaceOptions";
+        private bool _panelInitialized;
 
         #region Events
 
@@ -54,11 +55,16 @@ namespace Prinotix.Manager.Forms
         private void ObjectPlaceDialogForm_Load(object sender, EventArgs e)
         {
             // Leaving through the panel raises the form's own MouseLeave.
+            this.PanelPlaceObjects.MouseLeave -= Control_MouseLeave;
             this.PanelPlaceObjects.MouseLeave += Control_MouseLeave;
 
             ColorTheme.SetColor(this, false);
 
-            this.PanelPlaceObjects.Init(_iniFile, false, false);
+            if (!_panelInitialized)
+            {
+                this.PanelPlaceObjects.Init(_iniFile, false, false);
+                _panelInitialized = true;
+            }
 
             // Falls back to 396,105 when no position is saved; StartPosition is Manual, so this
             // Location is used.
@@ -69,6 +75,7 @@ namespace Prinotix.Manager.Forms
             var backColor = Colors.GetOffsetColor(ThemeColors.SettingsPanelColor, -10);
             ColorTheme.SetBackColor(this.PanelPlaceObjects, backColor);
 
+            this.PanelPlaceObjects.SettingsChanged -= PlaceObjectsPanel_SettingsChanged;
             this.PanelPlaceObjects.SettingsChanged += PlaceObjectsPanel_SettingsChanged;
 
             // Removing first keeps a single subscription if Load runs more than once, such as
