@@ -144,7 +144,9 @@ namespace Prinotix.Manager.Assets
                 return true;
 
             var directory = Path.GetDirectoryName(preview.FullPath);
-            return FilterDirectory(directory, _filterDirNames, _filterType);
+            var modelName = Regex.Escape(Path.GetFileNameWithoutExtension(asset.FileName ?? string.Empty));
+            var filter = Regex.Replace(_filterDirNames, Regex.Escape("<" + DIR_NAME_FILE_NAME + ">"), m => "<" + modelName + ">", RegexOptions.IgnoreCase);
+            return FilterDirectory(directory, filter, _filterType);
         }
 
         private bool FilterDirectory(string directory, string dirsFilter, AssignPreviews.DirectoryFilter filter)
