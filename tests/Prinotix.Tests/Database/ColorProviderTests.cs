@@ -35,6 +35,21 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new long[] { 5 }, colors.GetSubdirs(folder, 7, (int)AssetCategory.Models).Select(d => d.ColorIndex));
         }
 
+        [Theory, MemberData(nameof(Engines))]
+        public void ClearingAFoldersColourKeepsTheIconsMarkedElsewhere(string engine)
+        {
+            var colors = new Manager.ColorProvider.ColorProvider(NewConnector(engine), 2);
+            var folder = Path.Combine(Path.GetTempPath(), "assets", "furniture");
+            var lights = Path.Combine(Path.GetTempPath(), "assets", "lights");
+            Assert.True(colors.Add(new NodeColorDataDto { Path = folder, DbIndex = 7, ColorIndex = 3, ImageKey = -1, TreeType = AssetCategory.Models }));
+            Assert.True(colors.Add(new NodeColorDataDto { Path = lights, DbIndex = 7, ImageKey = 4, TreeType = AssetCategory.Models }));
+
+            colors.OverrideColors(folder, 7, 0);
+
+            Assert.Null(colors.GetByPath(folder, 7));
+            Assert.Equal(4, colors.GetByPath(lights, 7).ImageKey);
+        }
+
         [Fact]
         public void SharedOnTheCataloguesMariaDb_TheColoursKeepTheirVersionApartFromTheCatalogues()
         {

@@ -135,7 +135,7 @@ namespace Prinotix.Manager.ColorProvider
             var dbParameters = new List<DbParameter>
             {
                 Connector.GetDbParameter($"@Parent{Column.Path}", parent ?? ""),
-                Connector.GetDbParameter($"@{Column.Path}", path + "%")
+                Connector.GetDbParameter($"@{Column.Path}", EscapeLike(path) + "%")
             };
 
             var query = @"SELECT * "
@@ -185,7 +185,7 @@ namespace Prinotix.Manager.ColorProvider
                         + ") "
                         + $@" AND {Column.DbIndex} = {dbindex_i}");
 
-                dbParameters.Add(Connector.GetDbParameter(path_i, path + "%"));
+                dbParameters.Add(Connector.GetDbParameter(path_i, EscapeLike(path) + "%"));
                 if (includeParent)
                 {
                     dbParameters.Add(Connector.GetDbParameter(parent_i, paths[i]));
@@ -247,27 +247,27 @@ namespace Prinotix.Manager.ColorProvider
 
             // The pattern "C:\a\%" covers descendants. The bare path with no wildcard matches only
             // the node itself.
-            var fullPath = AddLastSeparator(path) + "%";
+            var fullPath = EscapeLike(AddLastSeparator(path)) + "%";
             path = RemoveLastSeparator(path);
 
             var dbParameters = new[]
             {
-                Connector.GetDbParameter($"@{Column.Path}", path),
+                Connector.GetDbParameter($"@{Column.Path}", EscapeLike(path)),
                 Connector.GetDbParameter($"@sub{Column.Path}", fullPath),
                 Connector.GetDbParameter($"@{Column.ColorIndex}", newColor),
                 Connector.GetDbParameter($"@{Column.DbIndex}", dbIndex)
             };
 
             // Both statements go in one command. The DELETE that follows is limited by neither
-            // path nor DbIndex: it removes every row across the table whose colour is 0 and whose
-            // AreFilesInSubDirs flag is 0.
+            // path nor DbIndex: it removes every row across the table whose colour is 0, whose
+            // ImageKey is -1 and whose AreFilesInSubDirs flag is 0.
             var query = $@"UPDATE {Tables.NodeColorData} "
                       + $@"SET {Column.ColorIndex} = @{Column.ColorIndex} "
                       + $@"WHERE ({Column.Path} LIKE @{Column.Path} ESCAPE '|' "
                       + $@"OR {Column.Path} LIKE @sub{Column.Path} ESCAPE '|') "
                       + $@"AND {Column.DbIndex} = @{Column.DbIndex} ; "
                       + $@"DELETE FROM {Tables.NodeColorData} "
-                      + $@"WHERE {Column.ColorIndex} = 0 AND {Column.AreFilesInSubDirs} = 0 ";
+                      + $@"WHERE {Column.ColorIndex} = 0 AND {Column.ImageKey} = -1 AND {Column.AreFilesInSubDirs} = 0 ";
             try
             {
                 Connector.UpdateTable(query, dbParameters);
@@ -376,12 +376,13 @@ namespace Prinotix.Manager.ColorProvider
                 return;
             }
 
-            var fullPath = AddLastSeparator(oldPath) + "%";
+            var fullPath = EscapeLike(AddLastSeparator(oldPath)) + "%";
             oldPath = RemoveLastSeparator(oldPath);
 
             var dbParameters = new[]{
                 Connector.GetDbParameter($"@full{Column.Path}", fullPath),
                 Connector.GetDbParameter($"@old{Column.Path}", oldPath),
+                Connector.GetDbParameter($"@match{Column.Path}", EscapeLike(oldPath)),
                 Connector.GetDbParameter($"@new{Column.Path}", newPath),
                 Connector.GetDbParameter($"@old{Column.DbIndex}", oldDbIndex),
                 Connector.GetDbParameter($"@new{Column.DbIndex}", newDbIndex)
@@ -392,7 +393,7 @@ namespace Prinotix.Manager.ColorProvider
             var query = $@"INSERT INTO {Tables.NodeColorData} ({Column.DbIndex}, {Column.ImageKey}, {Column.ColorIndex}, {Column.AreFilesInSubDirs}, {Column.IsOverrideColor}, {Column.Path}, {Column.TreeType}) "
                       + $@"SELECT @new{Column.DbIndex}, {Column.ImageKey}, {Column.ColorIndex}, {Column.AreFilesInSubDirs}, {Column.IsOverrideColor}, @new{Column.Path}, {Column.TreeType} "
                       + $@"FROM {Tables.NodeColorData} "
-                      + $@"WHERE {Column.Path} LIKE @old{Column.Path} ESCAPE '|' "
+                      + $@"WHERE {Column.Path} LIKE @match{Column.Path} ESCAPE '|' "
                       + $@"AND {Column.DbIndex} = @old{Column.DbIndex}; "
 
                       + $@"INSERT INTO {Tables.NodeColorData} ({Column.DbIndex}, {Column.ImageKey}, {Column.ColorIndex}, {Column.AreFilesInSubDirs}, {Column.IsOverrideColor}, {Column.Path}, {Column.TreeType}) "
@@ -427,7 +428,7 @@ namespace Prinotix.Manager.ColorProvider
 
             var dbParameters = new[]
             {
-                Connector.GetDbParameter($"@{Column.Path}", path + "%"),
+                Connector.GetDbParameter($"@{Column.Path}", EscapeLike(path) + "%"),
                 Connector.GetDbParameter($"@{Column.DbIndex}", dbIndex),
             };
 
@@ -453,12 +454,12 @@ namespace Prinotix.Manager.ColorProvider
             {
                 return;
             }
-            var fullPath = AddLastSeparator(path) + "%";
+            var fullPath = EscapeLike(AddLastSeparator(path)) + "%";
             path = RemoveLastSeparator(path);
 
             var dbParameters = new[]
             {
-                Connector.GetDbParameter($"@{Column.Path}", path),
+                Connector.GetDbParameter($"@{Column.Path}", EscapeLike(path)),
                 Connector.GetDbParameter($"@full{Column.Path}", fullPath),
                 Connector.GetDbParameter($"@old{Column.DbIndex}", oldDbIndex),
                 Connector.GetDbParameter($"@{Column.DbIndex}", newDbIndex)
@@ -500,7 +501,7 @@ namespace Prinotix.Manager.ColorProvider
 
             var dbParameters = new[]
             {
-                Connector.GetDbParameter($"@old{Column.Path}", oldPath),
+                Connector.GetDbParameter($"@old{Column.Path}", EscapeLike(oldPath)),
                 Connector.GetDbParameter($"@{Column.Path}", newNode.Path),
                 Connector.GetDbParameter($"@{Column.TreeType}", newNode.TreeType),
                 Connector.GetDbParameter($"@{Column.ImageKey}", newNode.ImageKey),
@@ -530,7 +531,8 @@ namespace Prinotix.Manager.ColorProvider
         /// <summary>
         /// Rewrites paths through REPLACE on the lower-cased stored path, so every row touched is
         /// stored in lower case afterwards. Example: "C:\Old\Sub" with old "c:\old" and new
-        /// "D:\New" gives "D:\New\sub". The WHERE clause selects every row of the old DbIndex.
+        /// "D:\New" gives "D:\New\sub". The WHERE clause selects the node and its descendants in
+        /// the old DbIndex; callers move them to the new DbIndex through UpdateDbIndex.
         /// </summary>
         public void Rename(string oldPath, long oldDbIndex, string newPath, long newDbIndex)
         {
@@ -549,12 +551,15 @@ namespace Prinotix.Manager.ColorProvider
                     Connector.GetDbParameter($"@old{Column.DbIndex}", oldDbIndex),
                     Connector.GetDbParameter($"@{Column.DbIndex}", newDbIndex),
                     Connector.GetDbParameter($"@old{Column.Path}", oldPath),
-                    Connector.GetDbParameter($"@{Column.Path}", newPath)
+                    Connector.GetDbParameter($"@{Column.Path}", newPath),
+                    Connector.GetDbParameter($"@match{Column.Path}", EscapeLike(RemoveLastSeparator(oldPath))),
+                    Connector.GetDbParameter($"@sub{Column.Path}", EscapeLike(AddLastSeparator(oldPath)) + "%")
             };
 
             var query = $"UPDATE {Tables.NodeColorData} "
                       + $"SET {Column.Path} = REPLACE(LOWER({Column.Path}), LOWER(@old{Column.Path}), @{Column.Path}) "
-                      + $"WHERE {Column.DbIndex} = @old{Column.DbIndex}";
+                      + $"WHERE ({Column.Path} LIKE @match{Column.Path} ESCAPE '|' OR {Column.Path} LIKE @sub{Column.Path} ESCAPE '|') "
+                      + $"AND {Column.DbIndex} = @old{Column.DbIndex}";
             try
             {
                 Connector.UpdateTable(query, dbParameters);
@@ -1042,6 +1047,14 @@ namespace Prinotix.Manager.ColorProvider
                 return path + '\\';
             }
             return path;
+        }
+
+        /// <summary>
+        /// Escapes LIKE wildcards with '|', matching the ESCAPE '|' clauses.
+        /// </summary>
+        private static string EscapeLike(string value)
+        {
+            return value.Replace("|", "||").Replace("%", "|%").Replace("_", "|_");
         }
 
         /// <summary>
