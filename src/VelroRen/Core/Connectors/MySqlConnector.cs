@@ -2443,7 +2443,7 @@ namespace VelroRen.Core.Connectors
             try
             {
                 string connectionString = "server=" + host + ";Port=" + port + ";User Id=" + user + ";password=" + password +
-                    ";SslMode=None;AllowPublicKeyRetrieval=True;Allow User Variables=True;Pooling=false;Connection Timeout=3;Default Command Timeout=5;";
+                    ";SslMode=Preferred;AllowPublicKeyRetrieval=True;Allow User Variables=True;Pooling=false;Connection Timeout=3;Default Command Timeout=5;";
                 var samples = new List<double>(5);
                 using (var conn = new global::MySqlConnector.MySqlConnection(connectionString))
                 {

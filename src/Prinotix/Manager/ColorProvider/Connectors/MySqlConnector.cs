@@ -185,10 +185,10 @@ namespace Prinotix.Manager.ColorProvider.Connectors
         public override bool IsColumnExist(Tables tableName, global::ColorProvider.Models.Enums.Column column)
         {
             this.LastError = null;
-            // The query does not filter on TABLE_SCHEMA, so a column with this name in a
-            // same-named table of another database on the server also counts.
+            // The query filters on TABLE_SCHEMA, so only a column of this table in the current
+            // database counts.
             var query =
-                $"SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME ='{tableName}' AND COLUMN_NAME = '{column}';";
+                $"SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME ='{tableName}' AND COLUMN_NAME = '{column}';";
 
             using (var result = GetTable(query))
             {
@@ -338,10 +338,10 @@ namespace Prinotix.Manager.ColorProvider.Connectors
                             try
                             {
                                 command.CommandText = query;
-                                // This stores the affected-row count of the last query, not a
-                                // generated key, and that count is what GetLastInsertedRowId
-                                // returns.
-                                this.lastInsertedId = command.ExecuteNonQuery();
+                                // This stores the generated key of the last query, and that key
+                                // is what GetLastInsertedRowId returns.
+                                _ = command.ExecuteNonQuery();
+                                this.lastInsertedId = command.LastInsertedId;
                             }
                             catch (Exception ex)
                             {
