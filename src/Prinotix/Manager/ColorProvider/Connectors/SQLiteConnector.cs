@@ -283,9 +283,12 @@ public sealed class SQLiteConnector : SQLAbsConnector
         }
         catch (SQLiteException)
         {
-            // On an open failure the file is created again, which replaces the existing file with
-            // an empty one, and the constructor then retries.
-            SQLiteConnection.CreateFile(databasePath);
+            // On an open failure the file is created only if it is still missing, and the
+            // constructor then retries.
+            if (!File.Exists(databasePath))
+            {
+                SQLiteConnection.CreateFile(databasePath);
+            }
             return false;
         }
 
