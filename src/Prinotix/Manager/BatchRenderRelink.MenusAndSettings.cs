@@ -251,6 +251,9 @@ namespace Prinotix.Manager {
                 catch {
                     // A backup that fails to merge is renamed to "-Backup.config.back", so the
                     // next load does not try it again.
+                    if (File.Exists(backupConfigFile + ".back")) {
+                        File.Delete(backupConfigFile + ".back");
+                    }
                     File.Move(backupConfigFile, backupConfigFile + ".back");
                 }
             }
