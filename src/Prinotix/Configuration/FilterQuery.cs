@@ -193,6 +193,10 @@ namespace Prinotix.Configuration
             if (!string.IsNullOrEmpty(value))
             {
                 string key = kind == ConditionKind.Size ? "size:" : "datemodified:";
+                // A value that would not be read back whole, such as one with a space, is quoted.
+                ReadValue(value, 0, out int valueEnd);
+                if (valueEnd < value.Length)
+                    value = "\"" + value + "\"";
                 // The new condition is appended at the end with a single space. Dates are always
                 // written with the "datemodified:" key.
                 result = (result.Length > 0 ? result + " " : string.Empty) + key + value;
