@@ -19,7 +19,7 @@ namespace Prinotix.Settings
 	{
 		KeepOldPath = 1,
 		SetNewPath = 2,
-		SetNewPathReplace = 5,
+		SetNewPathReplace = 6,
 		SetNewPathNotReplaceAutoRename = 3,
 		DisplayFileCompareDialog = 4,
 		StopRelink = 5,
