@@ -56,13 +56,18 @@ namespace Prinotix.Configuration
                 CategoryRenderData = new SerializableDictionary<AssetCategory, CategoryData>();
             }
 
+            if (ThumbnailSize == null)
+            {
+                ThumbnailSize = new SerializableDictionary<AssetCategory, int>();
+            }
+
             // IES gets a thumbnail size but no CategoryRenderData entry, since only Models and
             // Materials are looped below.
             AssetCategory[] cats = new AssetCategory[] { AssetCategory.Models, AssetCategory.Materials, AssetCategory.IES };
             foreach (AssetCategory ac in cats)
             {
-                // ThumbnailSize is not created here, so a file without that element makes this
-                // throw; only CategoryRenderData gets a null guard.
+                // ThumbnailSize is created above when missing, so a file without that element
+                // gets default sizes.
                 if (!ThumbnailSize.ContainsKey(ac))
                 {
                     ThumbnailSize.Add(ac, THUMBNAIL_SIZE_DEFAULT);

@@ -46,6 +46,17 @@ namespace Prinotix.Tests.Configuration
         }
 
         [Fact]
+        public void MissingRenderSettingsFileGetsDefaultThumbnailSizes()
+        {
+            var file = Path.Combine(TestFiles.NewFolder("settings"), "RenderSettings.xml");
+
+            var settings = RenderSettings.Load(file);
+
+            Assert.Equal(512, settings.ThumbnailSize[AssetCategory.Models]);
+            Assert.True(File.Exists(file));
+        }
+
+        [Fact]
         public void UpdaterCarriesVersion2IniIntoSettingsXml()
         {
             var dir = TestFiles.NewFolder("update");
