@@ -328,7 +328,8 @@ namespace Prinotix.Configuration
     {
       // Returns null or default(T) when the enum member has no DefaultValue attribute. The cast
       // throws if the attribute value is not a T.
-      return (T)GetAttribute<DefaultValueAttribute>(value)?.Value;
+      object attributeValue = GetAttribute<DefaultValueAttribute>(value)?.Value;
+      return attributeValue == null ? default(T) : (T)attributeValue;
     }
 
     private static T GetAttribute<T>(Enum value) where T : class
