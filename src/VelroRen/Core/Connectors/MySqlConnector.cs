@@ -171,7 +171,7 @@ namespace VelroRen.Core.Connectors
             string BuildConnectionString(string schema)
             {
                 _safeConnectionString = schema + "server=" + host + ";User Id=" + user + ";password=" + password + ";Port=" + port +
-                    ";charset=utf8mb4;SslMode=None;AllowPublicKeyRetrieval=True;Allow User Variables=True;";
+                    ";charset=utf8mb4;SslMode=Preferred;AllowPublicKeyRetrieval=True;Allow User Variables=True;";
                 string connectionString = _safeConnectionString + "Pooling=true;Minimum Pool Size=1;Maximum Pool Size=80;Keepalive=300;";
                 if (!string.IsNullOrWhiteSpace(schema) && ResolveShouldCompress(host, port, user, password))
                 {
@@ -1451,6 +1451,8 @@ namespace VelroRen.Core.Connectors
                 // Triggers and views do not move with RENAME TABLE, so they are dropped from both schemas up front.
                 var tempTriggers = GetTriggerDefinitions(tempSchema, conn);
                 var origTriggers = GetTriggerDefinitions(originalSchema, conn);
+                var tempViewDefs = GetViewDefinitions(tempSchema, conn);
+                var origViewDefs = GetViewDefinitions(originalSchema, conn);
                 Logging.Instance.Info($"SwapSchemas: dropping triggers (temp={tempTriggers.Count}, original={origTriggers.Count}).");
 
                 foreach (var trg in tempTriggers)
@@ -1493,6 +1495,7 @@ namespace VelroRen.Core.Connectors
                 catch
                 {
                     Logging.Instance.Error("SwapSchemas: atomic RENAME failed — original schema left intact; cleaning up backup schema.");
+                    RecreateTriggersAndViews(cmd, originalSchema, originalSchema, origTriggers, origViewDefs);
                     try
                     {
                         cmd.CommandText = $"DROP DATABASE IF EXISTS `{backupSchema}`;";
@@ -1518,7 +1521,8 @@ namespace VelroRen.Core.Connectors
                     Logging.Instance.Error("SwapSchemas: failed to restore FOREIGN_KEY_CHECKS: " + ex.Message);
                 }
 
-                // Triggers and views stay dropped after the swap.
+                // Triggers and views of the restored schema are recreated after the swap.
+                RecreateTriggersAndViews(cmd, originalSchema, tempSchema, tempTriggers, tempViewDefs);
                 Logging.Instance.Info("SwapSchemas: done.");
             }
 
@@ -1545,6 +1549,45 @@ namespace VelroRen.Core.Connectors
                 Logging.Instance.Error("GetViewNames failed for '" + schema + "': " + ex.Message);
             }
             return names;
+        }
+
+        private List<KeyValuePair<string, string>> GetViewDefinitions(string schema, global::MySqlConnector.MySqlConnection conn)
+        {
+            var defs = new List<KeyValuePair<string, string>>();
+            foreach (var vw in GetViewNames(schema, conn))
+            {
+                try
+                {
+                    using (var cmd = new global::MySqlConnector.MySqlCommand($"SHOW CREATE VIEW `{schema}`.`{vw}`;", conn))
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        if (reader.Read()) defs.Add(new KeyValuePair<string, string>(vw, reader.GetString(1)));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logging.Instance.Error("GetViewDefinitions failed for '" + schema + "." + vw + "': " + ex.Message);
+                }
+            }
+            return defs;
+        }
+
+        private static void RecreateTriggersAndViews(global::MySqlConnector.MySqlCommand cmd, string schema, string sourceSchema, List<TriggerDef> triggers, List<KeyValuePair<string, string>> views)
+        {
+            var statements = views.Select(v => $"USE `{schema}`; " + v.Value)
+                .Concat(triggers.Select(t => $"CREATE TRIGGER `{schema}`.`{t.Name}` {t.Timing} {t.Event} ON `{schema}`.`{t.Table}` FOR EACH ROW {t.Body}"));
+            foreach (string sql in statements)
+            {
+                try
+                {
+                    cmd.CommandText = sql.Replace($"`{sourceSchema}`.", $"`{schema}`.");
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception ex)
+                {
+                    Logging.Instance.Error("SwapSchemas: failed to recreate trigger or view: " + ex.Message);
+                }
+            }
         }
 
         private List<TriggerDef> GetTriggerDefinitions(string schema, global::MySqlConnector.MySqlConnection conn)
