@@ -71,8 +71,8 @@ namespace VelroRen.Core.Connectors
                 SQLiteConnection.CreateFile(databasePath);
             }
 
-            // TryConnectOrCreateDb recreates the file when the first open fails, so the second
-            // call tries again against that fresh file. Only two failures in a row throw.
+            // TryConnectOrCreateDb creates the file when the first open fails and it is missing,
+            // so the second call tries again against that fresh file. Only two failures in a row throw.
             if (!TryConnectOrCreateDb())
             {
                 if (!TryConnectOrCreateDb())
@@ -1576,9 +1576,9 @@ namespace VelroRen.Core.Connectors
             }
             catch (SQLiteException)
             {
-                // SQLiteConnection.CreateFile replaces the file with a new empty one, so a
-                // database that fails to open is started over when createIfMissing is set.
-                if (createIfMissing)
+                // SQLiteConnection.CreateFile makes a new empty file, so a database file that is
+                // missing when the open fails is created when createIfMissing is set.
+                if (createIfMissing && !File.Exists(databasePath))
                 {
                     SQLiteConnection.CreateFile(databasePath);
                 }
