@@ -462,14 +462,14 @@ namespace VelroRen.Core.Contracts
 
                         if (sourceColumn.DataType == typeof(string))
                         {
-                            // Parameter names are column name plus a running counter, unique
-                            // within the statement, e.g. @Name0, @Name7.
-                            query.AppendFormat(" @{0}{1}", colName, index);
-                            parameters.Add(GetDbParameter($"@{colName}{index}", (string)value));
+                            // Parameter names are column name, an underscore and a running counter,
+                            // unique within the statement, e.g. @Name_0, @Name_7.
+                            query.AppendFormat(" @{0}_{1}", colName, index);
+                            parameters.Add(GetDbParameter($"@{colName}_{index}", (string)value));
                         }
                         else if (sourceColumn.DataType == typeof(DateTime))
                         {
-                            string key = $"@{colName}{index}";
+                            string key = $"@{colName}_{index}";
                             query.AppendFormat(" {0}", key);
                             parameters.Add(GetDbParameter(key, (DateTime)value));
                         }
@@ -479,8 +479,10 @@ namespace VelroRen.Core.Contracts
                             query.AppendFormat(" {0}", sourceRow.Field<long?>(colName).GetValueOrDefault());
                         else if (sourceColumn.DataType == typeof(byte[]) || sourceColumn.DataType == typeof(object))
                         {
-                            query.AppendFormat("@{0}{1}", colName, index);
-                            parameters.Add(GetDbParameter($"@{colName}{index}", sourceRow.Field<byte[]>(colName)));
+                            query.AppendFormat("@{0}_{1}", colName, index);
+                            parameters.Add(value is byte[]
+                                ? GetDbParameter($"@{colName}_{index}", (byte[])value)
+                                : GetDbParameter($"@{colName}_{index}", value));
                         }
                         else
                             query.AppendFormat(CultureInfo.InvariantCulture, "{0}", value);
@@ -500,9 +502,8 @@ namespace VelroRen.Core.Contracts
             {
                 LastError = ex;
                 Logging.Instance.Error(ex);
-                // An empty string makes the caller count the batch as successful although it was
-                // not written.
-                return string.Empty;
+                // The exception is passed on so the caller counts the batch as failed.
+                throw;
             }
         }
 
