@@ -61,7 +61,7 @@ public class MySqlTable : DbTable {
                 // A single primary key goes into the table-level clauses gathered in uniqueKeys
                 // rather than inline. AUTO_INCREMENT still stays on the column.
                 if (item.IsPrimaryKey && primaryKeys.Count < 2) {
-                    uniqueKeys += $"PRIMARY KEY({item.ColumnName}),";
+                    uniqueKeys += $"PRIMARY KEY({primaryKeys[0]}),";
                     if (item.AutoIncrement) {
                         colStatement1.Append("AUTO_INCREMENT ");
                     }
