@@ -81,6 +81,18 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void FilesWhoseNamesDifferOnlyInNonAsciiLettersKeepTheirOwnIds(string engine)
+        {
+            var db = New(engine, "nonascii");
+            var table = Path.Combine(Root, "furniture", "стіл.max");
+            var chair = Path.Combine(Root, "furniture", "стул.max");
+            var ids = new[] { db.AddFile(table, null), db.AddFile(chair, null) };
+
+            Assert.NotEqual(ids[0], ids[1]);
+            Assert.Equal(ids, new[] { db.GetDataItemID(table), db.GetDataItemID(chair) });
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void GalleryPreviewsAreAttachedReorderedAndReadBack(string engine)
         {
             var db = New(engine, "gallery");

@@ -32,13 +32,13 @@ namespace VelroRen.Core.Services
             if (string.IsNullOrWhiteSpace(filePath)) { return; }
             // Upper-casing before hashing makes paths that differ only in case share one cache
             // entry.
-            key = "fp:" + Crypto.GetMD5Hash(filePath.ToUpperInvariant());
+            key = "fp:" + Crypto.GetMD5Hash(Encoding.UTF8.GetBytes(filePath.ToUpperInvariant()));
             _cache.Set(key, item);
         }
         private void UpdateCache(long dbIndex, string filePath)
         {
             if (string.IsNullOrWhiteSpace(filePath)) { return; }
-            string key = "fpIndex:" + Crypto.GetMD5Hash(filePath.ToUpperInvariant());
+            string key = "fpIndex:" + Crypto.GetMD5Hash(Encoding.UTF8.GetBytes(filePath.ToUpperInvariant()));
             _cache.Set(key, dbIndex);
         }
         public T GetOption<T>(OptionId option, Column column = Column.Data)
