@@ -920,7 +920,7 @@ namespace VelroRen.Core.Services
                 // GalleryPosition is written into the SQL as the aggregate name, MAX or MIN.
                 var positionQuery = $"SELECT {position}({Column.ListIndex}) as {Column.ListIndex} " +
                                     $"FROM {Tables.file} " +
-                                    $"WHERE {Column.ParentFileId}={parentFileId}";
+                                    $"WHERE {parentColumn}={parentFileId}";
                 // An empty gallery gives null, which becomes 0.
                 return GetValue<long?>(positionQuery, Column.ListIndex).GetValueOrDefault();
             }
@@ -1479,7 +1479,7 @@ namespace VelroRen.Core.Services
             {
                 selectQuery = $"SELECT {table}.{Column.ID} FROM {table} " +
                               $" LEFT JOIN {Tables.directory} ON {Tables.directorydata}.{Column.ID}={Tables.directory}.{Column.DirectoryDataId} " +
-                              $" WHERE IFNULL(true, {Tables.directory}.{Column.DirectoryType} NOT IN({(int)DirectoryType.Favorites},{(int)DirectoryType.Catalog}))" +
+                              $" WHERE IFNULL({Tables.directory}.{Column.DirectoryType} NOT IN({(int)DirectoryType.Favorites},{(int)DirectoryType.Catalog}), true)" +
                               $" AND {Tables.directorydata}.{Column.Path} LIKE @{Column.Path} ESCAPE '|';";
                 return GetValue<long?>(selectQuery, Column.ID, parameters);
             }
@@ -1566,14 +1566,14 @@ namespace VelroRen.Core.Services
             if (files == null  || files.Count < 1) return new List<ItemData>();
             
             // The key combines the number of files with the category. A cached list is reused only
-            // if every cached name is among the requested files.
+            // if it holds one item per requested file and every cached name is among them.
             var exportKey = files.Count + treeCategory.ToString();
             if (_cache.Contains(exportKey))
             {
                 if (_cache.Get(exportKey) is IEnumerable<ItemData> result)
                 {
                     var  resultItmes =result.ToList();
-                    if (resultItmes.All(itm => files.Contains(itm.Name, StringComparer.OrdinalIgnoreCase)))
+                    if (resultItmes.Count == files.Count && resultItmes.All(itm => files.Contains(itm.Name, StringComparer.OrdinalIgnoreCase)))
                         // This  table is recent too it has same file numbers
                         return resultItmes;
                 }
@@ -2275,13 +2275,13 @@ namespace VelroRen.Core.Services
 
             string parentIdExp;
             if (parentId != null)
-                parentIdExp = parentId.Value.ToString();
+                parentIdExp = "=" + parentId.Value.ToString();
             else
                 // Root directory
-                parentIdExp = "NULL";
+                parentIdExp = " IS NULL";
 
             var selectQue = $"SELECT {Column.ID} FROM {Tables.directory} WHERE {Column.DirectoryDataId}={dirDataId.Value}" +
-                $" AND {Column.ParentId}={parentIdExp}";
+                $" AND {Column.ParentId}{parentIdExp}";
             using (var tbl = DbConnector.GetTable(selectQue))
             {
                 if (tbl != null && tbl.Rows.Count > 0)
