@@ -876,7 +876,7 @@ namespace VelroRen.Core.Services
                         }
 
                         //move nodes
-                        if ( shortcuts != null && shortcuts.Rows.Count > 1 )
+                        if ( shortcuts != null && shortcuts.Rows.Count > 0 )
                         {
                             //add hdri item with textures category
                             long? hdriId = dbService.AddDirectory( DirectoryType.Catalog, "HDRI", null, 0, DbCategory.Textures );
