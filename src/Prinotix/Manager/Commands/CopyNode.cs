@@ -265,8 +265,15 @@ namespace Prinotix.Manager.Commands
                     dataObject.SetData(DataFormats.Text, nodesStr);
 
                     clipboardData.SetData(DataFormats.Text, nodesStr);
-                    Clipboard.Clear();
-                    Clipboard.SetDataObject(clipboardData, true);
+                    try
+                    {
+                        Clipboard.Clear();
+                        Clipboard.SetDataObject(clipboardData, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Proxy.Logging.Instance.Error(ex, "[CopyNode] clipboard failed");
+                    }
                 }
 
                 return;
