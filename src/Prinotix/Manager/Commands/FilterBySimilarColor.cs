@@ -141,9 +141,8 @@ namespace Prinotix.Manager.Commands
             {
                 var resolved = ItemDataLoader.FetchItemDataParallel(pending, PluginContext.DataBase, () => false);
                 ItemDataLoader.ApplyItemData(pending, resolved, () => false);
-                // Only the items just loaded are checked here, so already loaded selected items do
-                // not count in this branch.
-                Enabled = IsEnabled(pending);
+                // The items just loaded and the sampled selected items are both checked here.
+                Enabled = IsEnabled(pending) || IsEnabled(selected.Take(sampleLimit));
             }
             else
             {
