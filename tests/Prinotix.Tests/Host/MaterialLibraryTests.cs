@@ -254,6 +254,36 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ShowMapInViewport_SendsTheSceneMaterialsBitmapMapWithItsMaterialToTheHost()
+        {
+            var scene = GlobalInterface.Instance.COREInterface.SceneMtls;
+            var mine = Material("Shown " + Guid.NewGuid().ToString("N").Substring(0, 6), TestFiles.Png(TestFiles.NewFolder("shown"), "shown.png", Color.Green));
+            scene.Add(mine);
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    Go(form, SceneMaterialFolder.GetSceneMaterialNode<SceneMaterialLibrary>(form.CurrentTreeView));
+                    Select(form, mine.Name);
+                    var materials = ((Manager.Controls.ExplorerPanel)typeof(MainForm).GetField("ExplorerPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).MaterialTree;
+                    Ui.Pump(10000, () => materials.Nodes.Count == 1 && materials.Nodes[0].Nodes.Count == 1);
+                    // The bitmap map sits directly in the material's slot.
+                    materials.SelectedNode = materials.Nodes[0].Nodes[0];
+                    ManagedServices.MaxscriptSDK.Executed.Clear();
+                    Click(materials, "ShowMatMap");
+
+                    var animatable = GlobalInterface.Instance.Animatable;
+                    Assert.Contains(ManagedServices.MaxscriptSDK.Executed, script => script.Contains($"mat = getAnimByHandle {animatable.GetHandleByAnim(mine)};")
+                        && script.Contains($"map = getAnimByHandle {animatable.GetHandleByAnim(mine.GetSubTexmap(0))};") && script.Contains("showTextureMap mat map true"));
+                });
+            }
+            finally
+            {
+                scene.Remove(mine);
+            }
+        }
+
+        [Fact]
         public void PutToMaterialEditor_SendsTheLibraryMaterialToTheHost()
         {
             Window((form, dir, a, b) =>

@@ -485,7 +485,7 @@ namespace Prinotix.Manager.Commands
                 findParent is not null;
                 findParent = findParent.Parent as MaterialNode)
             {
-                if (findParent.MaterialInfo.AnimHandle == selectedNode.MaterialInfo.AnimHandle)
+                if (findParent.MaterialInfo.AnimHandle == tempItem.MaterialInfo.AnimHandle)
                 {
                     Enabled = false;
                     return;
@@ -627,18 +627,17 @@ namespace Prinotix.Manager.Commands
                     if (parentNode is not null)
                     {
                         MaterialNode root = null;
-                        // The walk starts at the grandparent, because the direct parent is skipped
-                        // by the loop's first step. The nearest Material ancestor becomes the
-                        // target.
+                        // The walk starts at the direct parent. The nearest Material ancestor
+                        // becomes the target.
                         while (parentNode is not null)
                         {
-                            parentNode = parentNode.Parent as MaterialNode;
-                            if (parentNode is not null &&
-                                parentNode.MaterialInfo.SuperClass == MaterialSuperClass.Material)
+                            if (parentNode.MaterialInfo.SuperClass == MaterialSuperClass.Material)
                             {
                                 root = parentNode;
                                 break;
                             }
+
+                            parentNode = parentNode.Parent as MaterialNode;
                         }
 
                         if (root is not null)
