@@ -75,9 +75,9 @@ internal class MoveToTopLevel : TreeViewCommand
                 newSelectedNode = folderBase;
             }
 
-            // A folder with no database record is added as new. Otherwise its record is moved to
-            // the root (null parent).
-            if (item.DbIndex < 1)
+            // A clone, or a folder with no database record, is added as new. Otherwise its record is
+            // moved to the root (null parent).
+            if (isCloned || item.DbIndex < 1)
             {
                 base.PluginContext.DataBase.AddNode(folderBase, true);
             }
