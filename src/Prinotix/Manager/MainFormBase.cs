@@ -225,8 +225,11 @@ namespace Prinotix.Manager
 				{
 					treeView.Nodes[0].EnsureVisibleFixScrolling();
 				}
-				// ReSharper disable once ObjectCreationAsStatement
-				ThreadPool.QueueUserWorkItem(o => RefreshTreeView.UpdateMissingNodes(treeView.Nodes));
+				// Missing folders are marked after the fill returns, on the UI thread that owns the nodes.
+				if (treeView.IsHandleCreated)
+					treeView.BeginInvoke((Action)(() => RefreshTreeView.UpdateMissingNodes(treeView.Nodes)));
+				else
+					RefreshTreeView.UpdateMissingNodes(treeView.Nodes);
 			}
 
 			// Unknown categories are ignored silently instead of throwing from the indexer below.

@@ -283,9 +283,12 @@ namespace Prinotix.Manager.Commands
             }
 
             var nodesToCheck = TreeView.Nodes;
-            // Missing folders are found on a pool thread so the refresh returns without waiting
-            // for disk checks; the colours are set from that thread.
-            ThreadPool.QueueUserWorkItem(o => UpdateMissingNodes(nodesToCheck));
+            // Missing folders are marked after the refresh returns, on the UI thread that owns
+            // the nodes.
+            if (TreeView.IsHandleCreated)
+                TreeView.BeginInvoke((Action)(() => UpdateMissingNodes(nodesToCheck)));
+            else
+                UpdateMissingNodes(nodesToCheck);
         }
 
         public static void UpdateMissingNodes(TreeNodeCollection nodes)
