@@ -33,27 +33,32 @@ public class Remove : EditCommand
 
         control.SuspendDrawing();
         MainForm.SuspendDrawing();
-        control.SelectedIndices.Clear();
-
         var processedInProgressDialog = false;
-        // The handler is chosen from the current node, so removal goes to the favourites handler
-        // rather than to disk.
-        DragDropHandler.GetDragDropHandler(control.TreeView, (FolderBase)control.CurrentNode).DeleteItems(items, ref processedInProgressDialog);
-        // Same reselect or scroll rule as Delete; drawing is resumed here with no finally block.
-        if (processedInProgressDialog)
-            foreach (var item in items)
-                try
-                {
-                    if (item.ListView == null || item.Index < 0) continue;
-                    item.Selected = true;
-                }
-                catch
-                {
-                }
-        else if (control.Items.Count > firstIndex - 1 && firstIndex - 1 >= 0 && firstIndex - 1 < control.Items.Count) control.Items[firstIndex - 1].EnsureVisible();
+        try
+        {
+            control.SelectedIndices.Clear();
 
-        MainForm.ResumeDrawing(false);
-        control.ResumeDrawing();
+            // The handler is chosen from the current node, so removal goes to the favourites handler
+            // rather than to disk.
+            DragDropHandler.GetDragDropHandler(control.TreeView, (FolderBase)control.CurrentNode).DeleteItems(items, ref processedInProgressDialog);
+            // Same reselect or scroll rule as Delete; drawing is resumed in the finally block.
+            if (processedInProgressDialog)
+                foreach (var item in items)
+                    try
+                    {
+                        if (item.ListView == null || item.Index < 0) continue;
+                        item.Selected = true;
+                    }
+                    catch
+                    {
+                    }
+            else if (control.Items.Count > firstIndex - 1 && firstIndex - 1 >= 0 && firstIndex - 1 < control.Items.Count) control.Items[firstIndex - 1].EnsureVisible();
+        }
+        finally
+        {
+            MainForm.ResumeDrawing(false);
+            control.ResumeDrawing();
+        }
         if (!processedInProgressDialog)
             MainForm.Refresh();
     }
