@@ -58,7 +58,7 @@ namespace Prinotix.Manager.Commands
                 MaterialListItem targetListItem = ListView.Items[index] as MaterialListItem;
                 // Targets must be materials other than the dragged one and share its SuperClass;
                 // the rest of the selection is ignored.
-                if (targetListItem != null && !object.Equals(targetListItem, draggedItem) && targetListItem.MaterialInfo.SuperClass == draggedItem.MaterialInfo.SuperClass)
+                if (targetListItem?.MaterialInfo != null && !object.Equals(targetListItem, draggedItem) && targetListItem.MaterialInfo.SuperClass == draggedItem.MaterialInfo.SuperClass)
                 {
                     updateTargets.Add(targetListItem);
                 }

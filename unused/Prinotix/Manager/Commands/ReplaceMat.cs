@@ -57,7 +57,7 @@ namespace Prinotix.Manager.Commands
             {
                 var item = ListView.Items[(int)index] as MaterialListItem;
                 // Skips the dragged item itself and any target of another SuperClass.
-                if (item != null && !Equals(item, dragItem) && item.MaterialInfo.SuperClass == dragItem.MaterialInfo.SuperClass)
+                if (item?.MaterialInfo != null && !Equals(item, dragItem) && item.MaterialInfo.SuperClass == dragItem.MaterialInfo.SuperClass)
                     selectItems.Add(item);
             }
 
