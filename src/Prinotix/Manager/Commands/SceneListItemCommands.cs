@@ -50,7 +50,7 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState(bool fastLook = false)
         {
             Visible = true;
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.FileStatus != Status.Missing &&
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && SceneListView.SelectedNode.File.FileStatus != Status.Missing &&
                       SceneListView.SelectedNode.File.SceneType != SceneType.Unknown;
         }
     }
@@ -82,7 +82,7 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState(bool fastLook = false)
         {
             Visible = true;
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.FileStatus != Status.Missing &&
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && SceneListView.SelectedNode.File.FileStatus != Status.Missing &&
                       SceneListView.SelectedNode.File.SceneType != SceneType.Unknown;
         }
     }
@@ -114,8 +114,8 @@ namespace Prinotix.Manager.Commands
         {
             Visible = true;
             // Checked means the reference is currently enabled.
-            Checked = SceneListView.SelectedNode != null && !SceneListView.SelectedNode.File.IsDisabled;
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.SceneType != SceneType.Unknown;
+            Checked = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && !SceneListView.SelectedNode.File.IsDisabled;
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && SceneListView.SelectedNode.File.SceneType != SceneType.Unknown;
         }
     }
 
