@@ -17,9 +17,9 @@ namespace Prinotix.Manager.Commands
             {
                 return;
             }
-            // Sends the animation handles of the selected materials; every selected item is cast
-            // to MaterialListItem.
-            var selected = this.ListView.SelectedShellItems.Select(item => ((MaterialListItem)item).MaterialInfo.AnimHandle);
+            // Sends the animation handles of the selected materials; only selected items that are
+            // MaterialListItem are used.
+            var selected = this.ListView.SelectedShellItems.OfType<MaterialListItem>().Select(item => item.MaterialInfo.AnimHandle);
             MaxScript.OnMaxScriptCommand(this.ListView, MaxScriptCommands.ShowInViewport, selected.ToArray<long>());
         }
 
