@@ -640,15 +640,16 @@ namespace Prinotix.Manager.Commands
 
         protected void TreeView_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
+            System.Windows.Forms.TreeView tree = sender as System.Windows.Forms.TreeView ?? TreeView;
             if (e.CancelEdit)
             {
                 // A cancelled rename deletes the freshly created node from the tree. Its database
                 // entry added in AddNode is left unchanged here. The handler unsubscribes itself
                 // after every edit.
                 e.Node.Remove();
-                TreeView.LabelEdit = false;
+                tree.LabelEdit = false;
             }
-            TreeView.AfterLabelEdit -= new NodeLabelEditEventHandler(TreeView_AfterLabelEdit);
+            tree.AfterLabelEdit -= new NodeLabelEditEventHandler(TreeView_AfterLabelEdit);
         }
 
         protected override bool IsEnable()
