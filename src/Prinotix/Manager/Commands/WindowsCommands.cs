@@ -317,6 +317,9 @@ namespace Prinotix.Manager.Commands
                 return;
             }
 
+            // In a shell list the selected item decides, as already set by HasSelection.
+            if (Subject is ShellListView) return;
+
             // Catalogs, scene-material entries and nodes whose name is not an existing file on
             // disk cannot be opened as a library.
             if (node == null || node is Catalog || node.Parent is SceneMaterialFolder || FileEx.Exists(node.Name) == false)
