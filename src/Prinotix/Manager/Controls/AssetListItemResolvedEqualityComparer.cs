@@ -39,21 +39,10 @@ public class AssetListItemResolvedEqualityComparer : IEqualityComparer<AssetList
     }
 
     /// <summary>
-    /// Hashes the stored name when it is relative, otherwise the resolved file, upper-cased
-    /// invariantly so case-only differences hash alike.
+    /// Hashes the resolved file, upper-cased invariantly so case-only differences hash alike.
     /// </summary>
     public int GetHashCode(AssetListItem item)
     {
-        string key;
-        if (!AssetPath.IsPathRooted(item.AssetFile.AssetFileName))
-        {
-            key = item.AssetFile.AssetFileName.ToUpperInvariant();
-        }
-        else
-        {
-            key = item.AssetFile.ResolvedFile.ToUpperInvariant();
-        }
-
-        return key.GetHashCode();
+        return item.AssetFile.ResolvedFile.ToUpperInvariant().GetHashCode();
     }
 }
