@@ -318,7 +318,7 @@ namespace Prinotix.Manager.Controls
             // previews are not built for a stale selection.
             if (!IsValidWorkerItem(cacheMatItem) || fillMatNodeWorker.CancellationPending)
             {
-                MaterialRenderProgressBar.Visible = false;
+                this.BeginInvoke(new Action(() => MaterialRenderProgressBar.Visible = false));
                 return;
             }
 
