@@ -195,9 +195,14 @@ public sealed partial class ExternalAssetManagerForm : MetroForm, IMainForm
 			item.Visible = false;
 		}
 		SizeChanged += ExternalAssetManagerForm_SizeChanged;
-		Localization.Properties.Resources.LocaleChanged += delegate
+		EventHandler localeChanged = delegate
 		{
 			ApplyLocalization();
+		};
+		Localization.Properties.Resources.LocaleChanged += localeChanged;
+		base.Disposed += delegate
+		{
+			Localization.Properties.Resources.LocaleChanged -= localeChanged;
 		};
 	}
 
