@@ -473,8 +473,8 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                 parentView?.ResumeDrawing(true);
             }
 
-            // DataBase is not null-checked here, unlike elsewhere in this class.
-            this.PluginContext.DataBase.DbListener?.ResetTime();
+            // DataBase is null-checked here, as elsewhere in this class.
+            this.PluginContext.DataBase?.DbListener?.ResetTime();
         }
 
         protected override void Dispose(bool disposing)
