@@ -92,7 +92,7 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
                 var menuItem = item as ToolStripMenuItemWithCommand;
                 if (menuItem == null ||
                     menuItem.ShortcutKeys == Keys.None ||
-                    menuItem.ShortcutKeys != e.KeyCode) {
+                    menuItem.ShortcutKeys != e.KeyData) {
                     continue;
                 }
 

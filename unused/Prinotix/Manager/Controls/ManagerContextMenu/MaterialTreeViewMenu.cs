@@ -100,10 +100,9 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
             foreach (object entry in Menu.Items)
             {
                 var item = entry as ToolStripMenuItemWithCommand;
-                // KeyCode has no modifier bits. As a result, only plain keys such as F2 can match
-                // here, while Ctrl+C (C|Control) never equals KeyCode C. The None check stops
-                // items without a shortcut from matching.
-                if (item != null && item.ShortcutKeys != Keys.None && item.ShortcutKeys == e.KeyCode)
+                // KeyData holds the modifier bits too, so Ctrl+C (C|Control) matches as F2 does.
+                // The None check stops items without a shortcut from matching.
+                if (item != null && item.ShortcutKeys != Keys.None && item.ShortcutKeys == e.KeyData)
                 {
                     item.Command.Execute();
                     e.Handled = true;
