@@ -596,6 +596,7 @@ namespace Prinotix.Manager.Controls
                 try
                 {
                     var checkedCategoryNodesCount = 0;
+                    categoryNode.Checked = false;
                     foreach (TreeNodeEx classNode in categoryNode.Nodes)
                     {
                         if (classNode.Nodes.Count > 0)
@@ -627,6 +628,14 @@ namespace Prinotix.Manager.Controls
                                 classNode.CheckState = CheckState.Indeterminate;
                                 categoryNode.CheckState = CheckState.Indeterminate;
                             }
+                            else
+                            {
+                                classNode.Checked = false;
+                            }
+                        }
+                        else if (excludObjects != null)
+                        {
+                            classNode.Checked = excludObjects.Contains(classNode.Name, StringComparer.OrdinalIgnoreCase);
                         }
 
                         if (classNode.Checked)
