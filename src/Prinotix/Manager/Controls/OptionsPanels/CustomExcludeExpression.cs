@@ -128,6 +128,11 @@ namespace Prinotix.Manager.Controls.OptionsPanels
 
           case DialogResult.Yes:
             buttonSave.PerformClick();
+            if (isChanged)
+            {
+              e.Cancel = true;
+              break;
+            }
             DialogResult = DialogResult.Yes;
             break;
         }
