@@ -349,10 +349,12 @@ internal sealed partial class SmartCategoryEditForm : MetroForm
             return;
         }
 
-        // Request may still carry the saved translation, so for a changed AI query it is cleared
-        // here and the preview never shows a translation of different text.
+        // Request may still carry the saved translation, so for a changed AI query without a
+        // finished live translation it is cleared here and the preview never shows a translation
+        // of different text.
         var request = Request;
-        if (request.IsAiSearch && !IsSavedTranslationValid())
+        if (request.IsAiSearch && !IsSavedTranslationValid() &&
+            _translation.State != AiQueryTranslation.TranslationState.Done)
         {
             request.AiSourceLanguage = null;
             request.AiTranslatedText = null;
