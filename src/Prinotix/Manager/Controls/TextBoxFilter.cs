@@ -126,9 +126,16 @@ namespace Prinotix.Manager.Controls
 
 						// Nodes here are new clones, so the selection is matched by DbIndex rather
 						// than by reference.
-						if (selectedNode != null && selectedNode.DbIndex > 0 && selectedNode.DbIndex == node.DbIndex)
+						if (selectedNode != null && selectedNode.DbIndex > 0)
 						{
-							_treeView.SelectedNode = node;
+							var selected = selectedNode.DbIndex == node.DbIndex
+								? node
+								: node.Nodes.Find(selectedNode.Name, true).FirstOrDefault(child => ((FolderBase)child).DbIndex == selectedNode.DbIndex);
+
+							if (selected != null)
+							{
+								_treeView.SelectedNode = selected;
+							}
 						}
 					}
 				}
