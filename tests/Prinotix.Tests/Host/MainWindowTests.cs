@@ -130,6 +130,33 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void TextureTypeFilter_HidesTheUntickedTypeWithNoTreeNodeSelected()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Assets("texturetypes");
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                MainWindow.Drop(tree, dir);
+                var list = form.ExplorerFilesList;
+                Ui.Pump(20000, () => list.Items.Count == 2);
+                tree.SelectedNode = null;
+
+                var types = MainWindowFileTests.Field<ToolStripDropDownItem>(form.ExplorerUtilityToolStrip, typeof(Manager.Controls.ToolMenuStrip.ExplorerToolStrip), "explorerTexturesFilter");
+                types.ShowDropDown();
+                // What a click on the menu's item raises.
+                typeof(ToolStripDropDownItem).GetMethod("OnDropDownItemClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(types, new object[] { new ToolStripItemClickedEventArgs(types.DropDownItems[".png"]) });
+                Ui.Pump(20000, () => list.Items.Count == 0);
+                Assert.Empty(list.Items);
+                // Ticked again, so the saved type filter of the tests that follow is the default.
+                typeof(ToolStripDropDownItem).GetMethod("OnDropDownItemClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(types, new object[] { new ToolStripItemClickedEventArgs(types.DropDownItems[".png"]) });
+                Ui.Pump(20000, () => list.Items.Count == 2);
+            });
+        }
+
+        [Fact]
         public void SearchBox_FindsTheFilesOfTheCatalogueFolderByName()
         {
             Ui.Run(() =>

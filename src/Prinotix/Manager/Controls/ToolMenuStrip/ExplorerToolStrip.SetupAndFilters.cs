@@ -134,7 +134,8 @@ public partial class ExplorerToolStrip : UserControl
 
         // The selected node's own folder is updated as well, even when it was already covered by
         // the passes above.
-        UpdateExcludes(node.Name);
+        if (node != null)
+            UpdateExcludes(node.Name);
 
         // Both flags are plain locals, so the single | only combines them. Ticking an exclude or a
         // Reset that changed something needs a full folder reload. Otherwise the current list is
