@@ -407,12 +407,18 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
             ApplyFilters();
         }
 
+        private static bool _recentFilterSettingsUpgraded;
+
         private List<string> GetRecentFilter()
         {
             var category = MainForm.CurrentCategoryInfo.TreeView.Type;
-            // Upgrade runs before every read, so values saved under an earlier settings version
+            // Upgrade runs once, before the first read, so values saved under an earlier settings version
             // are carried over.
-            Prinotix.Manager.Forms.Properties.Settings.Default.Upgrade();
+            if (!_recentFilterSettingsUpgraded)
+            {
+                Prinotix.Manager.Forms.Properties.Settings.Default.Upgrade();
+                _recentFilterSettingsUpgraded = true;
+            }
             var list = new List<string>();
             switch (category)
             {
