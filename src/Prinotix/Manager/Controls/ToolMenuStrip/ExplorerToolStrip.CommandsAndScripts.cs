@@ -297,7 +297,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
                 // Only user items carry an InterfaceElement tag; built-in items keep their
                 // visibility.
                 if (!(item.Tag is InterfaceElement element)) continue;
-                item.Visible = element.Category.Contains(e.NewCategory);
+                item.Visible = element.Category != null && element.Category.Contains(e.NewCategory);
             }
         }
 
