@@ -290,6 +290,7 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 				}
 			}
 			this.UpdateFilterButton(textureDimsFilter, filterHas);
+			filterHas = FilterHas.Ignore;
 			foreach (FilterHas dimensions in sizes)
 			{
 				RadioToolStripMenuItem item = this.CreateFilterMenuItem(AssetFilter.Description, dimensions, "Description");
