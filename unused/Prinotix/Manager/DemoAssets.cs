@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Prinotix.Manager
@@ -48,13 +49,13 @@ namespace Prinotix.Manager
 				get
 				{
 					// The time of day is dropped, so a round trip keeps only the date.
-					return Modified.ToString("yyyy-MM-dd");
+					return Modified.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 				}
 				set
 				{
 					// Any text not in yyyy-MM-dd form makes ParseExact throw, which stops the
 					// whole load.
-					Modified = DateTime.ParseExact(value, "yyyy-MM-dd", null);
+					Modified = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 				}
 			}
 			public int Faces { get; set; }

@@ -2,6 +2,7 @@ namespace Prinotix.Manager.Assets {
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Xml.Serialization;
 
     /// <summary>   A demo assets. </summary>
@@ -244,10 +245,10 @@ namespace Prinotix.Manager.Assets {
             public string ModifiedString {
                 // Round-trips only the date part; e.g. 14:30 on a given day is read back as
                 // midnight of that day.
-                get => this.Modified.ToString( "yyyy-MM-dd" );
+                get => this.Modified.ToString( "yyyy-MM-dd", CultureInfo.InvariantCulture );
                 // ParseExact throws on any other format or an empty element, failing the whole
-                // deserialisation; a null provider uses the current culture.
-                set => this.Modified = DateTime.ParseExact( value, "yyyy-MM-dd", null );
+                // deserialisation.
+                set => this.Modified = DateTime.ParseExact( value, "yyyy-MM-dd", CultureInfo.InvariantCulture );
             }
 
             /// <summary> Gets or sets the description. </summary> 
