@@ -67,8 +67,19 @@ namespace Prinotix.Manager
                         // Indeterminate when only some do. Chunks of ADD_FILES_PORTION keep each
                         // database query bounded.
                         Dictionary<long, CheckState> favorDictionary = new Dictionary<long, CheckState>();
+                        bool firstChunk = true;
                         foreach (var filesChunk in selItems.Chunk(ADD_FILES_PORTION))
-                            FillCategoriesData(filesChunk.ToList(), favorDictionary);
+                        {
+                            var chunkDictionary = new Dictionary<long, CheckState>();
+                            FillCategoriesData(filesChunk.ToList(), chunkDictionary);
+                            foreach (var id in favorDictionary.Keys.Except(chunkDictionary.Keys).ToList())
+                                favorDictionary[id] = CheckState.Indeterminate;
+                            foreach (var entry in chunkDictionary)
+                                favorDictionary[entry.Key] = firstChunk || (favorDictionary.TryGetValue(entry.Key, out var state) && state == CheckState.Checked)
+                                    ? entry.Value
+                                    : CheckState.Indeterminate;
+                            firstChunk = false;
+                        }
 
                         // The context menu is saved before the dialog is shown and put back after
                         // it closes, since the dialog may replace the tree view's menu.
@@ -160,6 +171,7 @@ namespace Prinotix.Manager
 
                         var categoryIds = categories.Select(cat => cat.ID).ToArray();
                         RemoveCategories(categoryIds, selItems);
+                        PluginContext.DataBase.GetDbService().UpdateCache();
                         RefreshSelectedItemsData();
 
                         this.ResumeDrawing(false);
