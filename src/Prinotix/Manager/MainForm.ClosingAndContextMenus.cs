@@ -493,7 +493,7 @@ namespace Prinotix.Manager
 					// Renaming from the tree menu is allowed only for the folder currently shown
 					// in the list.
 					_shelltMenu.AllowRename = ExplorerFilesList.CurrentFolder?.Equals(node.NodeShell) == true;
-					string share = Shares.Instance.ShareToPath(ExplorerFilesList.CurrentFolder?.ParsingName);
+					string share = Shares.Instance.ShareToPath(node.NodeShell?.ParsingName);
 					if (!string.IsNullOrWhiteSpace(share)) {
 						result = _shelltMenu.Show(control, new string[] { share });
 					}
