@@ -647,11 +647,12 @@ namespace Prinotix.Manager
 
         private void AddNewFolderButton(TreeviewAsset treeCurrent, bool showAddFoderButton)
         {
-            // Only the first Forms.Button follows the show flag; any further button is hidden.
-            // Once a button is shown, no label is created.
+            // Only the first Forms.Button or add-folder label follows the show flag; any further
+            // one is hidden. Once one is shown, no label is created.
             foreach (Control control in treeCurrent.Controls)
             {
-                if (control is global::Prinotix.Forms.Button)
+                if (control is global::Prinotix.Forms.Button
+                    || control is global::Prinotix.Forms.Label && control.Name == "addNewFolderForCategoryButton")
                 {
                     if (showAddFoderButton)
                     {
