@@ -474,7 +474,7 @@ public sealed partial class MainForm : MainFormBase
         // navigates with history only if the previous selection belonged to the active tree.
         if (tree.SelectedNodes.Length < 2)
         {
-            if (_selNodes.Length != 0 && _selNodes.Any(node => node.TreeView == ActiveTreeView))
+            if (tree.SelectedNode != null && _selNodes.Length != 0 && _selNodes.Any(node => node.TreeView == ActiveTreeView))
             {
                 ExplorerFilesList.Navigate((FolderBase)tree.SelectedNode, addToHistory: true, useTreeWalker: true);
                 _selNodes = new[] { (ShellTreeNode)tree.SelectedNode };

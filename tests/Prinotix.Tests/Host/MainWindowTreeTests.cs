@@ -307,6 +307,25 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ACategorySelectedAfterTheCategoriesTreesSelectionWasCleared_IsBrowsed()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                MainWindow.Textures(form);
+                var categories = Categories(form);
+                Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Pine");
+                categories.SelectedNode = categories.Nodes.OfType<Favorites>().Single(node => node.Text == "Pine");
+                // The new category's command clears the tree's selection first.
+                Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Fir");
+                var fir = categories.Nodes.OfType<Favorites>().Single(node => node.Text == "Fir");
+                categories.SelectedNode = fir;
+
+                Assert.Same(fir, form.ExplorerFilesList.CurrentNode);
+            });
+        }
+
+        [Fact]
         public void TheGearPanel_ListsAHiddenCategory_AndShowHiddenOrRemovingItShowsItInTheCategoriesTreeAtOnce()
         {
             Ui.Run(() =>
