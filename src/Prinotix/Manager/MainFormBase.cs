@@ -199,6 +199,7 @@ namespace Prinotix.Manager
 				}
 				catch (Exception)
 				{
+					File.Delete(backupCongif + ".back");
 					File.Move(backupCongif, backupCongif + ".back");
 				}
 			}
