@@ -288,9 +288,9 @@ namespace Prinotix.Thumbnail.InteractiveRender
                     }
                     if (!EnsureServiceReady())
                     {
-                        // Initialisation failed: the worker exits and _worker stays non-null, so
-                        // no new worker is started until the process restarts.
-                        break;
+                        // Initialisation failed: queued work was dropped; the worker stays alive
+                        // and retries initialisation when new work arrives after Configure.
+                        continue;
                     }
                     ProcessOnce();
                 }
