@@ -89,8 +89,15 @@ namespace Prinotix.Thumbnail.InteractiveRender
                             var substanceName = listItem.Name;
                             // Each item reuses the single texmap by swapping its file name; an
                             // item whose name cannot be set is skipped.
-                            if (UpdateTexMapFileName(texMapTemp, substanceName, propertyType: ParamType2.Filename) == false) continue;
-                            image = RenderTexMap(texMapTemp, size);
+                            lock (_lockObject)
+                            {
+                                if (texMapTemp == null || UpdateTexMapFileName(texMapTemp, substanceName, propertyType: ParamType2.Filename) == false)
+                                {
+                                    isPauseOneRender = false;
+                                    continue;
+                                }
+                                image = RenderTexMap(texMapTemp, size);
+                            }
 
                             if (string.IsNullOrWhiteSpace(item.OutputFile) == false && image != null)
                             {
