@@ -574,10 +574,10 @@ namespace Prinotix.Manager
                 {
                     if(asset.MetaData.IsRenderOutput) continue;
                     if (!relocate && asset.MetaData.FileStatus == Status.Ok) continue;
-                    // The match is on the end of the file name and ignores case, so "a_wood.jpg"
-                    // also matches an asset named "wood.jpg".
+                    // The match is on the whole file name and ignores case, so "a_wood.jpg"
+                    // does not match an asset named "wood.jpg".
                     var found = foundFiles.FirstOrDefault(foundFile =>
-                        foundFile.GetFileName().EndsIgnoreCase(asset.ResolvedFileName.GetFileName()));
+                        foundFile.GetFileName().EqualsIgnoreCase(asset.ResolvedFileName.GetFileName()));
                     if (!string.IsNullOrWhiteSpace(found))
                     {
                         index++;
