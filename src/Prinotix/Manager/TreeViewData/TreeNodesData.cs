@@ -1145,6 +1145,7 @@ public partial class TreeNodesData
         {
             IniSettings.SetIniSetting(ExcludeDirsFile, DIRECTORIES_SECTION, text, string.Empty);
         }
+        UpdateFilterRegex();
     }
 
     public void ExcludeByDbIndex(AssetCategory treeType, long dbIndex)
@@ -1187,7 +1188,7 @@ public partial class TreeNodesData
 
     public void UpdateFiltersList(AssetCategory treeType, bool forceUpdate = false)
     {
-        if (_categoryFilter != treeType || forceUpdate)
+        if (_categoryFilter != treeType || forceUpdate || _hiddenNodes == null)
         {
             // Before switching category, the in-memory list is written back to the file of the
             // category being left. This has to run before _categoryFilter changes, because
@@ -1208,6 +1209,7 @@ public partial class TreeNodesData
             _showHiddenDirectories = false;
             _excludeFromSearch = true;
             _regexPatterns = [];
+            _hiddenNodes = [];
             if (File.Exists(ExcludeDirsFile))
             {
                 _hiddenNodes = IniSettings.GetIniSetting(ExcludeDirsFile, DIRECTORIES_SECTION, true).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
@@ -1240,11 +1242,11 @@ public partial class TreeNodesData
                 // Turns a wildcard entry into a regex. For example, "*.bak" becomes ".*\.BAK" and
                 // "temp.*" becomes "TEMP.*". Any ".*" is first folded to "*" so its dot is not
                 // escaped. The result is not anchored, so it matches anywhere in the name.
-                string pattern = text.Replace(".*", "*");
-                pattern = pattern.Replace(".", "\\.");
+                string pattern = text.Replace(".*", "*").ToUpperInvariant();
+                pattern = Regex.Escape(pattern);
                 // Upper-casing makes the duplicate check below ignore case. Matching itself is
                 // case-insensitive through RegexOptions.IgnoreCase.
-                pattern = pattern.Replace("*", ".*").ToUpperInvariant();
+                pattern = pattern.Replace("\\*", ".*");
                 if (!patterns.Contains(pattern))
                 {
                     patterns.Add(pattern);
