@@ -94,8 +94,11 @@ namespace Prinotix.Drawing.Render
 
                     using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII))
                     {
-                        // Offset 23 follows the binary FBX magic header. Text FBX files give a
-                        // value there that fails the 5000 check and fall back to the text search.
+                        // Offset 23 follows the binary FBX magic header. Text FBX files lack
+                        // that header and fall back to the text search.
+                        byte[] magic = reader.ReadBytes(18);
+                        if (Encoding.ASCII.GetString(magic) != "Kaydara FBX Binary")
+                            return -1;
                         reader.BaseStream.Seek(23, SeekOrigin.Begin);
                         // BinaryReader reads the integer little-endian.
                         int version = reader.ReadInt32();
