@@ -142,7 +142,7 @@ namespace Prinotix.Drawing
 
             // material
             var lineMaterial = new EmissiveMaterial(new SolidColorBrush(
-                Color.FromRgb(50, 50, 50)));
+                LineColor));
 
             // model
             _gridModel = new GeometryModel3D
@@ -177,11 +177,11 @@ namespace Prinotix.Drawing
         {
             // direction vector
             var lineDirectionVector = end - start;
-            // The normalized direction is not used further; the quad is widened only along Y.
+            // The normalized direction gives the sideways widening within the XZ plane.
             lineDirectionVector.Normalize();
 
             // thickness offset
-            var thicknessOffset = new Vector3D(0, LineThickness / 2, 0);
+            var thicknessOffset = Vector3D.CrossProduct(lineDirectionVector, new Vector3D(0, 1, 0)) * (LineThickness / 2);
 
             // Each line appends four positions, so new triangle indices must be offset by the
             // count that existed before this call.
@@ -189,7 +189,7 @@ namespace Prinotix.Drawing
 
             // define four corners
             mesh.Positions.Add(new Point3D(start.X - thicknessOffset.X, start.Y - thicknessOffset.Y, start.Z - thicknessOffset.Z));
-            // The quad stands vertically in Y, so it has no area when seen straight from above.
+            // The quad lies flat in the XZ plane, so it shows when seen straight from above.
             mesh.Positions.Add(new Point3D(start.X + thicknessOffset.X, start.Y + thicknessOffset.Y, start.Z + thicknessOffset.Z));
             mesh.Positions.Add(new Point3D(end.X + thicknessOffset.X, end.Y + thicknessOffset.Y, end.Z + thicknessOffset.Z));
             mesh.Positions.Add(new Point3D(end.X - thicknessOffset.X, end.Y - thicknessOffset.Y, end.Z - thicknessOffset.Z));
