@@ -95,6 +95,12 @@ namespace Prinotix.AssetAI
             Proxy.Logging.Instance.Info($"CollectFilesFromDirectories: start, {remainingDirs.Count} dir(s)");
             foreach (var dir in remainingDirs)
             {
+                if (_unreachableDirectories.ContainsKey(dir))
+                {
+                    allDirectories.Remove(dir);
+                    continue;
+                }
+
                 if (newAnalyzeData.Count >= 5000)
                 {
                     break;
