@@ -563,8 +563,7 @@ namespace Prinotix.AssetAI
 
             /// <summary>
             /// Only object categories scoring at least 0.06 count as evidence. A style naming
-            /// neither furniture nor light is checked against furniture keywords only, because that
-            /// branch returns first.
+            /// neither furniture nor light is checked against both furniture and light keywords.
             /// </summary>
             private static bool ShouldShowStyle(string aiStyleCategory, List<CategoryData> objectCats)
             {
@@ -580,9 +579,9 @@ namespace Prinotix.AssetAI
                     isFurnitureStyle = isLightStyle = true;
                 }
 
-                if (isFurnitureStyle)
+                if (isFurnitureStyle && validObjectCategories.Any(cat => FurnitureKeywords.Any(cat.Contains)))
                 {
-                    return validObjectCategories.Any(cat => FurnitureKeywords.Any(cat.Contains));
+                    return true;
                 }
 
                 if (isLightStyle)
