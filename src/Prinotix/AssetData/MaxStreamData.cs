@@ -334,7 +334,7 @@ namespace Prinotix.AssetData
                 {
                     var split = entry.Split(':');
 
-                    if (split.Length > 1 && double.TryParse(split[split.Length - 1].Trim().Replace(",", "."),
+                    if (split.Length > 1 && double.TryParse(split[split.Length - 1].Trim().Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture,
                                                             out inDouble))
                     {
                         fileInfo.Version = GetMaxVersion((int)inDouble);

@@ -614,7 +614,7 @@ namespace Prinotix.AssetData
                 if (fileInfo.Version == 0 && val.StartsWith("3ds Max "))
                 {
                     var strings = val.Split(':');
-                    if (strings.Length > 1 && double.TryParse(strings[strings.Length - 1].Trim().Replace(",", "."), out var flt))
+                    if (strings.Length > 1 && double.TryParse(strings[strings.Length - 1].Trim().Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var flt))
                     {
                         fileInfo.Version = GetMaxVersion((int)flt);
                     }
