@@ -114,7 +114,7 @@ namespace Auto.Categories
 
                         // A value of -1 marks a category that was not created. Its whole subtree
                         // is skipped and never imported.
-                        if (categoryId != -1)  // Successfully created
+                        if (categoryId != -1 && prop.Value.ValueKind == JsonValueKind.Object)  // Successfully created
                         {
                             ProcessCategoryNode(connection, prop.Value, name, categoryId, categoryId, 1, level, assetType);
                         }
@@ -303,8 +303,10 @@ namespace Auto.Categories
             if (iconToIndices.Count == 0)
                 return fontIds;
 
-            // LoadIcons requires ColorProvider to be non-null. ApplyDefaultStyles checks this
-            // before calling, but ImportFromJson does not.
+            // LoadIcons requires ColorProvider to be non-null. Without one, every font id stays 0.
+            if (connection.ColorProvider == null)
+                return fontIds;
+
             DataTable icons = connection.ColorProvider.LoadIcons(iconToIndices.Keys.ToArray(), true);
             if (icons != null && icons.Rows.Count > 0)
             {
@@ -351,8 +353,8 @@ namespace Auto.Categories
             var icons = new List<string>();
             var properties = new List<JsonProperty>();
 
-            // EnumerateObject throws if the element is not an object. Callers only pass objects
-            // without an "Items" key, or root values that were created successfully.
+            // EnumerateObject throws if the element is not an object. Callers only pass objects:
+            // nodes without an "Items" key, or root values that were created successfully.
             foreach (var prop in element.EnumerateObject())
             {
                 string propertyName = prop.Name;
