@@ -176,6 +176,7 @@ namespace Prinotix.Categories.Parser
 
                 var finalIncludePatterns = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
                 var finalExcludePatterns = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+                var finalTopExcludePatterns = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (var ruleDef in Rules)
                 {
@@ -215,9 +216,8 @@ namespace Prinotix.Categories.Parser
                     finalExcludePatterns[ruleKey] = resolvedExcludes;
                 }
 
-                // "_exclude" lists write into the same finalExcludePatterns map as the rules. A
-                // category key used in both places keeps only the "_exclude" result here, although
-                // the rule loop below has already copied its own excludes.
+                // "_exclude" lists write into their own map, so a category key used in both places
+                // keeps the rule's excludes as well as the "_exclude" result.
                 foreach (var ruleDef in ExclusionRules)
                 {
                     var topKey = ruleDef.Key;
@@ -240,7 +240,7 @@ namespace Prinotix.Categories.Parser
                     }
 
                     resolvedExcludes.Sort();
-                    finalExcludePatterns[topKey] = resolvedExcludes;
+                    finalTopExcludePatterns[topKey] = resolvedExcludes;
                 }
 
                 foreach (var sourceRuleKey in Rules.Keys)
@@ -284,7 +284,7 @@ namespace Prinotix.Categories.Parser
                 foreach (var sourceTopKey in ExclusionRules.Keys)
                 {
                     var targetCategories = sourceExclusionMap[sourceTopKey];
-                    var excludePatterns = finalExcludePatterns[sourceTopKey];
+                    var excludePatterns = finalTopExcludePatterns[sourceTopKey];
 
                     foreach (var targetCategory in targetCategories)
                     {
@@ -565,7 +565,7 @@ namespace Prinotix.Categories.Parser
                         }
                         else if (ruleKey.EndsWith("\\"))
                         {
-                            targetKeyword = ruleKey;
+                            targetKeyword = ruleKey.TrimEnd('\\');
                         }
 
                         if (!categories.Rules.TryGetValue(targetKeyword, out var categoryRule))
@@ -892,8 +892,8 @@ namespace Prinotix.Categories.Parser
                         // The reference path must match the start of the key.
                         // This prevents 'Spring_Hook' from being used to resolve a reference to 'Spring'.
                         var matchingKeys = resolvedKeywords.Keys
-                            .Where(k => k.Equals(referencePath, StringComparison.OrdinalIgnoreCase) ||
-                                        (k.StartsWith(referencePath + '\\', StringComparison.OrdinalIgnoreCase)))
+                            .Where(k => k.Equals(referencePath.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase) ||
+                                        (k.StartsWith(referencePath.TrimEnd('\\') + '\\', StringComparison.OrdinalIgnoreCase)))
                             .ToList();
 
                         if (matchingKeys.Any())
