@@ -142,11 +142,11 @@ namespace Prinotix.IO
             string drive = AssetPath.GetPathRoot(fullPath);
 
             // Perform time-based validation before proceeding
-            if (lastNetworkPathCheckTime > 0)
+            if (lastNetworkPathCheckTime != 0)
             {
-                // Environment.TickCount wraps after about 24.9 days; a negative difference then
-                // keeps the old missing list until the next successful comparison.
-                if (Environment.TickCount - lastNetworkPathCheckTime > TimeSpan.FromMinutes(2).TotalMilliseconds)
+                // Environment.TickCount wraps after about 24.9 days; the difference is taken as
+                // unsigned so the elapsed time stays correct across the wrap.
+                if (unchecked((uint)(Environment.TickCount - lastNetworkPathCheckTime)) > TimeSpan.FromMinutes(2).TotalMilliseconds)
                 {
                     missingPaths.Clear();
                 }
