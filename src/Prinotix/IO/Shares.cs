@@ -136,19 +136,22 @@ namespace Prinotix.IO
             {
                 // Fast path without the lock; TickCount differences are taken as absolute values
                 // so a wrap does not keep a stale snapshot forever.
-                if (_instance != null && Math.Abs(Environment.TickCount - _lastUpdate) < 10000) return _instance;
+                var current = _instance;
+                if (current != null && Math.Abs(Environment.TickCount - _lastUpdate) < 10000) return current;
                 bool lockTaken = false;
                 try
                 {
                     Monitor.Enter(_lockObject, ref lockTaken);
                     // Checked again under the lock so only one thread rebuilds when the snapshot
                     // expires.
-                    if (_instance != null && Math.Abs(Environment.TickCount - _lastUpdate) < 10000) return _instance;
+                    current = _instance;
+                    if (current != null && Math.Abs(Environment.TickCount - _lastUpdate) < 10000) return current;
                     // Lets Update skip clearing the instance while it is being rebuilt.
                     _isupdating = true;
-                    _instance = new Shares();
+                    current = new Shares();
+                    _instance = current;
                     _lastUpdate = Environment.TickCount;
-                    return _instance;
+                    return current;
                 }
                 finally
                 {
@@ -520,10 +523,10 @@ namespace Prinotix.IO
         /// </summary>
         private static KeyValuePair<string, string> GetKeyValue(IReadOnlyDictionary<string, string> dictionary, string path)
         {
-            var startPath = dictionary.FirstOrDefault(x => path.StartsWith(x.Value, StringComparison.OrdinalIgnoreCase));
+            var startPath = dictionary.FirstOrDefault(x => AssetPath.IsPathAncestorOf(path, x.Value));
 
             if (startPath.Key == null)
-                startPath = dictionary.FirstOrDefault(x => path.StartsWith(x.Key, StringComparison.OrdinalIgnoreCase));
+                startPath = dictionary.FirstOrDefault(x => AssetPath.IsPathAncestorOf(path, x.Key));
 
             return startPath;
         }
