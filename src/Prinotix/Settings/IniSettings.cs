@@ -168,10 +168,9 @@ namespace Prinotix.Settings
                         lineTrim = iniLines[j].Trim();
                         if (IsValidLine(lineTrim))
                         {
-                            // The untrimmed line is tested here, so a header with leading
-                            // whitespace is not seen as the next section and its name is collected
-                            // as a key.
-                            if (!RegexAnysection.IsMatch(iniLines[j]))// 如果下一个section还没有读到则继续往下读
+                            // The trimmed line is tested here, so a header with leading or
+                            // trailing whitespace is still seen as the next section.
+                            if (!RegexAnysection.IsMatch(lineTrim))// 如果下一个section还没有读到则继续往下读
                             {
                                 if (string.IsNullOrWhiteSpace(lineTrim))// 过滤空白行          
                                 {
@@ -350,7 +349,7 @@ namespace Prinotix.Settings
             {
                 var culture = CultureInfo.CurrentCulture; // for "1,234.56"
 
-                if (float.TryParse(valueStr, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, culture, out var singleOut) || defaultValue == null)
+                if (float.TryParse(valueStr, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, culture, out var singleOut) || defaultValue == null)
                 {
                     value = singleOut;
                 }
@@ -363,7 +362,7 @@ namespace Prinotix.Settings
             {
                 var culture = CultureInfo.CurrentCulture; // for "1,234.56"
 
-                if (double.TryParse(valueStr, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, culture, out var doubleOut) || defaultValue == null)
+                if (double.TryParse(valueStr, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, culture, out var doubleOut) || defaultValue == null)
                 {
                     value = doubleOut;
                 }
