@@ -1276,6 +1276,7 @@ namespace Prinotix.ImageStorage
                     {MetaColumn.MetaValue} = excluded.{MetaColumn.MetaValue}
             ";
 
+            lock (_writeSync)
             using (var cmd = _conn.CreateCommand())
             {
                 cmd.CommandText = sql;
@@ -1566,6 +1567,7 @@ namespace Prinotix.ImageStorage
                     long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     string[] keys = map.Keys.ToArray();
 
+                    lock (_writeSync)
                     for (int off = 0; off < keys.Length; off += DefaultBusyTimeoutMs)
                     {
                         int chunk = Math.Min(DefaultBusyTimeoutMs, keys.Length - off);
