@@ -583,7 +583,9 @@ namespace Prinotix.Manager.AssetForms
 
             if (bitmap != null)
             {
+                var previousImage = pictureBox1.Image;
                 pictureBox1.Image = bitmap;
+                previousImage?.Dispose();
             }
             else
             {
