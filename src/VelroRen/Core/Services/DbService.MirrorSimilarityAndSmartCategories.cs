@@ -73,10 +73,10 @@ namespace VelroRen.Core.Services
                 if (kv.Value.ProbabilityOnly)
                     return $"SELECT {Column.FileDataId} FROM {Tables.file} WHERE {Column.IsExcluded} = 0 AND {Column.ParentId} = {kv.Key} AND {Column.Score} >= {scoreFloor}";
 
-                // Example: MaxScore 600, margin 100, highest query score 900 gives floor max(50,
+                // Example: MinScore and MaxScore 600, margin 100, highest query score 900 gives floor max(50,
                 // min(900, 500)) = 500 and ceiling 700. The floor is never below 50, and never
                 // above the highest query score.
-                long floor = Math.Max(50, Math.Min(maxQueryScore, kv.Value.MaxScore - aiGroup.ScoreMargin));
+                long floor = Math.Max(50, Math.Min(maxQueryScore, kv.Value.MinScore - aiGroup.ScoreMargin));
                 long ceiling = kv.Value.MaxScore + aiGroup.ScoreMargin;
                 return $"SELECT {Column.FileDataId} FROM {Tables.file} WHERE {Column.IsExcluded} = 0 AND {Column.ParentId} = {kv.Key} AND {Column.Score} BETWEEN {floor} AND {ceiling}";
             });
