@@ -49,12 +49,12 @@ namespace VelroRen.Core.Services
             var pgSpecificsToRemove = new[]
             {
                 @"SET .*?;",
-                @"ALTER TABLE .* OWNER TO .*?;",
+                @"ALTER TABLE [^;]* OWNER TO [^;]*?;",
                 @"CREATE SEQUENCE.*?;",
                 @"ALTER SEQUENCE.*?;",
                 @"SELECT pg_catalog\.setval\(.*?;",
                 @"CREATE INDEX.*?;",
-                @"ALTER TABLE .* ADD CONSTRAINT .* FOREIGN KEY .*?;",
+                @"ALTER TABLE [^;]* ADD CONSTRAINT [^;]* FOREIGN KEY [^;]*?;",
                 @"CREATE TRIGGER.*?;",
                 @"CREATE VIEW.*?;",
                 @"COMMENT ON.*?;",
@@ -163,7 +163,7 @@ namespace VelroRen.Core.Services
                         if (values[i].Equals("False", StringComparison.OrdinalIgnoreCase))
                             values[i] = "0";
                         
-                        values[i] = values[i].Replace("\"", "'");
+                        values[i] = values[i].Replace("\"", "\"\"");
                         values[i] = '"' + values[i]+ '"';
                 
                     }
