@@ -37,15 +37,18 @@ namespace Prinotix.IO
                 path2 = string.Empty;
             }
 
+            string normalized1 = NormalizePath(path1);
+            string normalized2 = NormalizePath(path2);
+
             // if string lengths are too different, check not needed
-            if (Math.Abs(path1.Length - path2.Length) > 2)
+            if (Math.Abs(normalized1.Length - normalized2.Length) > 2)
             {
                 return false;
             }
 
             // The comparison ignores case. Relative paths resolve against the current directory,
             // and exceptions from malformed paths reach the caller.
-            return string.Equals(NormalizePath(path1), NormalizePath(path2), StringComparison.OrdinalIgnoreCase);
+            return string.Equals(normalized1, normalized2, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
