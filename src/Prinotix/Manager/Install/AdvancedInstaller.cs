@@ -59,7 +59,7 @@ namespace Prinotix.Manager.Install
 
         /// <summary>
         /// Runs the uninstall for both the recorded install path and the default scripts path; the
-        /// result reflects the last location processed, and false only when neither had an install
+        /// result is true when either location was processed, and false only when neither had an install
         /// log.
         /// </summary>
         public bool UninstallFromXml(Product.Plugin plugin, int maxVersion)
@@ -254,7 +254,7 @@ namespace Prinotix.Manager.Install
             // not processed twice.
             if (Directory.Exists(path2) && path1 != path2)
             {
-                success = Uninstall(path2);
+                success |= Uninstall(path2);
             }
 
             return success;
