@@ -150,6 +150,8 @@ namespace Prinotix.Manager.Install
                 if (!ValidatePath(ref path)) return;
 
                 textBoxInstallPath.Text = FormWizard.Settings.AIPath = path;
+                // The downloader keeps the folder it was created with, so it is created again for the new path.
+                if (FormWizard.Settings.AIEnable) AIModelDownloaderInit();
             }
         }
 
@@ -314,8 +316,8 @@ namespace Prinotix.Manager.Install
             var aiPath = FormWizard.Settings.AIPath;
             if (ValidatePath(ref aiPath) == false)
             {
-                // In interactive mode the page just stays put. ShowPage returns before one-time
-                // initialisation, and the path is checked again the next time the page is shown.
+                // In interactive mode the page stays usable so the path can be changed, and the
+                // path is checked again the next time the page is shown.
                 if (!FormWizard.Settings.SilentMode) return false;
                 var wizard = FindForm() as FormWizard;
                 if (wizard != null)
@@ -458,9 +460,9 @@ namespace Prinotix.Manager.Install
                 timer.Stop();
                 timer.Dispose();
 
-                // Cancelling during the pause clears _translateQueuePending, so the next download
-                // does not start.
-                if (IsDisposed || !_translateQueuePending) return;
+                // Cancelling during the pause clears the queue, so no next download starts and
+                // the finishing step runs instead.
+                if (IsDisposed) return;
                 DownloadNextTranslateLanguage();
             };
             timer.Start();
@@ -588,14 +590,15 @@ namespace Prinotix.Manager.Install
 
             // Validation runs on every show, but the one-time setup below runs only once. This
             // keeps event handlers from being attached twice.
-            if (ValidatePaths() == false) return;
+            var pathsValid = ValidatePaths();
+            if (pathsValid == false && FormWizard.Settings.SilentMode) return;
 
             if (_isInitialized) return;
             _isInitialized = true;
 
             InitializePage();
 
-            if (FormWizard.Settings.IsBeta || FormWizard.Settings.SilentMode)
+            if (pathsValid && (FormWizard.Settings.IsBeta || FormWizard.Settings.SilentMode))
             {
                 // Lets the page paint before the automatic setup blocks the UI thread.
                 Application.DoEvents();
