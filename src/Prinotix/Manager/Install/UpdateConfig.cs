@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Prinotix.Manager.Install
 {
@@ -55,7 +56,7 @@ namespace Prinotix.Manager.Install
             XmlNodeList nodeList = doc.SelectNodes("//AssetType");
             if (nodeList != null)
             {
-                foreach (XmlNode item in nodeList)
+                foreach (XmlNode item in nodeList.Cast<XmlNode>().ToList())
                 {
                     // Only known values move to the new tag. Unrecognized ones stay as AssetType.
                     if (!validTypes.Contains(item.InnerText))
