@@ -229,9 +229,9 @@ namespace Prinotix.Manager.Controls.ManagerContextMenu
 
             UpdateScriptsLanguage(languageCode);
 
-            // Only resources read after this point use the new culture; menu texts already set
-            // through ApplyLocalization keep the old language until they are set again, which is
-            // why the user is told how the change takes effect.
+            // Only resources read after this point use the new culture; the views that subscribe to
+            // LocaleChanged set their texts again now, other texts keep the old language until they are
+            // set again, which is why the user is told how the change takes effect.
             Localization.Properties.Resources.Culture = new CultureInfo(languageCode);
 
             MessageBox.Show(this.Form, Localization.Properties.Resources.CustomizeMenu_LanguageAppliedMessage, Localization.Properties.Resources.CustomizeMenu_Language,

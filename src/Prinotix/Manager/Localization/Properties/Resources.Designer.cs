@@ -51,6 +51,7 @@ namespace Prinotix.Manager.Localization.Properties
                 if ((object.ReferenceEquals(resourceCulture, value) == false))
                 {
                     resourceCulture = value;
+                    LocaleChanged?.Invoke(null, EventArgs.Empty);
                 }
             }
         }
