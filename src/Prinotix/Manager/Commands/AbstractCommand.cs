@@ -92,7 +92,7 @@ namespace Prinotix.Manager.Commands
             }
             protected set
             {
-                Info.Clear();
+                Info = default(Message);
                 if (_visible == value)
                     return;
 

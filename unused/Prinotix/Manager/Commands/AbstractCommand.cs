@@ -61,7 +61,7 @@ namespace Prinotix.Manager.Commands
             {
                 // Setting Visible always clears the pending message, even when the value is
                 // unchanged.
-                Info.Clear();
+                Info = default(Message);
                 if (_visible == value)
                     return;
                 _visible = value;
