@@ -309,7 +309,7 @@ namespace Prinotix.Manager.Database
 
                             // The trailing separator keeps a sibling such as "C:\a\bc" from
                             // matching the missing directory "C:\a\b".
-                            if (IO.AssetPath.GetFullPath(fileOrDirPath + "\\").StartsWith(missingDir)) {
+                            if (IO.AssetPath.GetFullPath(fileOrDirPath + "\\").StartsWith(IO.AssetPath.GetFullPath(missingDir + "\\"))) {
                                 hasParent = true;
                                 break;
                             }
@@ -345,11 +345,11 @@ namespace Prinotix.Manager.Database
                                 return missingCount;
 
                             var path = lst[i];
-                            // This value ends in "%" but is compared with "=", so it matches only
-                            // a stored path that literally ends in "%".
-                            dbParameter = _connector.GetDbParameter($"@{Column.Path}{i}", Prinotix.IO.AssetPath.GetFullPath(path + "\\") + "%");
+                            // This value ends in "%" and is compared with LIKE, so it matches every
+                            // stored path below the missing directory.
+                            dbParameter = _connector.GetDbParameter($"@{Column.Path}{i}", Prinotix.IO.AssetPath.GetFullPath(path + "\\").Replace("|", "||").Replace("%", "|%").Replace("_", "|_") + "%");
                             dbParameters.Add(dbParameter);
-                            tempList.Add($"{Column.Path} = @{Column.Path}{i}");
+                            tempList.Add($"{Column.Path} LIKE @{Column.Path}{i} ESCAPE '|'");
 
                             dbParameter = _connector.GetDbParameter($"@{Column.Path}{i}x", path);
                             dbParameters.Add(dbParameter);
