@@ -57,7 +57,7 @@ namespace Prinotix.Manager.Forms
 
             _grid.CellBorderStyle = DataGridViewCellBorderStyle.Single;
             _grid.DefaultCellStyle.SelectionBackColor = Color.FromArgb(238, 238, 238);
-            _grid.DefaultCellStyle.SelectionForeColor = Color.AliceBlue;
+            _grid.DefaultCellStyle.SelectionForeColor = Color.Black;
 
             // The host is notified on both current-cell change and click, so a single click on a
             // new cell can raise the event twice. A click on the already selected cell still
