@@ -163,8 +163,9 @@ namespace Prinotix.Manager.Forms
             }
             catch (Exception ex)
             {
-                // A failed save is only written to the console, and the dialog still closes.
+                // A failed save is written to the console and shown to the user, and the dialog still closes.
                 Console.WriteLine(ex);
+                MessageBox.Show(this, ex.Message, @"错误");
             }
         }
 
@@ -586,6 +587,7 @@ namespace Prinotix.Manager.Forms
 
                         if (item != null)
                         {
+                            item.Name = script.Path;
                             this.Update(script, item);
 
                             if (script.Icon != null)
