@@ -64,6 +64,35 @@ namespace Prinotix.Tests.Dialogs
         }
 
         [Fact]
+        public void TxToolThatFails_KeepsTheOriginal()
+        {
+            var dir = TestFiles.NewFolder("convert-tx");
+            var png = TestFiles.Png(dir, "wood.png", Color.Brown, 8, 8);
+            // A maketx that writes part of its output and then fails.
+            var tool = Path.Combine(dir, "maketx");
+            File.WriteAllText(tool, "#!/bin/sh\necho partial > \"$3\"\nexit 1\n");
+            Process.Start("chmod", "+x \"" + tool + "\"").WaitForExit();
+            var settings = Settings.Default;
+            settings.AllowConvert = settings.DeleteOriginal = true;
+            settings.OutFormat = "TX";
+            settings.MakeTX = tool;
+            settings.AllowResize = settings.AllowPrefix = settings.AllowSuffix = settings.DeleteOriginalToRecycle = false;
+            settings.OutputPathSelected = string.Empty;
+
+            using (var form = new ConvertImagesForm(new[] { png }, false) { _confirmedDelete = true })
+            {
+                form.Show();
+                Click(form, Prinotix.Manager.Localization.Properties.Resources.ConvertImages_Start);
+                var watch = Stopwatch.StartNew();
+                while (!(form.Run?.IsCompleted ?? false) && watch.Elapsed < TimeSpan.FromSeconds(30)) Application.DoEvents();
+            }
+            settings.DeleteOriginal = false;
+
+            Assert.True(File.Exists(png));
+            Assert.False(File.Exists(Path.ChangeExtension(png, ".tx")));
+        }
+
+        [Fact]
         public void PictureWithoutResolutionIsConverted()
         {
             // System.Drawing writes a JPEG without density, as many cameras and scanners do.

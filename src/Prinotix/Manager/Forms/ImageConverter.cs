@@ -491,11 +491,16 @@ namespace Prinotix.Manager.Forms
                         FileName = Settings.Default.MakeTX
                     };
                     var process = Process.Start(processInfo);
-                    // Waits at most 120000 ms (two minutes); the result is then judged only by
-                    // whether the output file exists.
-                    process?.WaitForExit(120000);
+                    // Waits at most 120000 ms (two minutes); a tool still running then is stopped,
+                    // and the result counts only with exit code 0 and an existing output file.
+                    var exited = process?.WaitForExit(120000) ?? false;
+                    if (process != null && !exited)
+                    {
+                        try { process.Kill(); } catch (InvalidOperationException) { }
+                        process.WaitForExit();
+                    }
 
-                    SaveResult(file, outFile, File.Exists(outFile));
+                    SaveResult(file, outFile, exited && process.ExitCode == 0 && File.Exists(outFile));
                     return;
 
                 }
