@@ -52,6 +52,12 @@ namespace Prinotix.Manager.Forms {
                     var height = sourceImage.Height * (Convert_Images.Properties.Settings.Default.ModePercent / 100.0f);
                     outputSize = new Size((int) width, (int) height);
 
+                    if(!Convert_Images.Properties.Settings.Default.AllowStretch)
+                    {
+                        if(outputSize.Width  > sourceImage.Width ||
+                           outputSize.Height > sourceImage.Height) outputSize = sourceImage.Size;
+                    }
+
                     break;
                 case ResizeMode.Longest:
                 case ResizeMode.Shortest:
