@@ -60,7 +60,7 @@ namespace Prinotix.Manager.Forms
 			TreeView tree = sender as TreeView;
 			// Skip shortcuts while a label is being edited so typed keys reach the edit box
 			// instead of firing commands.
-			if (tree?.ContextMenuStrip == null || tree.LabelEdit)
+			if (tree?.ContextMenuStrip == null || tree.SelectedNode?.IsEditing == true)
 			{
 				return;
 			}
@@ -139,12 +139,14 @@ namespace Prinotix.Manager.Forms
 						// so only the final state counts.
 						if (item.Checked)
 						{
-							addFavorites.Add(item.DbIndex);
+							if (!addFavorites.Contains(item.DbIndex))
+								addFavorites.Add(item.DbIndex);
 							removeFavorites.Remove(item.DbIndex);
 						}
 						else
 						{
-							removeFavorites.Add(item.DbIndex);
+							if (!removeFavorites.Contains(item.DbIndex))
+								removeFavorites.Add(item.DbIndex);
 							addFavorites.Remove(item.DbIndex);
 						}
 					}
