@@ -240,7 +240,7 @@ namespace Prinotix.Manager.Forms.Preferences
             directories2.Sort();
             foreach (string dir1 in directories1)
             {
-                directories2.RemoveAll(dir2 => dir2.StartsWith(dir1.NormalizeDir(), StringComparison.OrdinalIgnoreCase));
+                directories2.RemoveAll(dir2 => dir2.NormalizeDir().StartsWith(dir1.NormalizeDir(), StringComparison.OrdinalIgnoreCase));
             }
         }
 
@@ -254,7 +254,11 @@ namespace Prinotix.Manager.Forms.Preferences
             // Pending changes are written only here, on close. Removals are applied before
             // additions, so a folder removed and then added again ends up flagged as a cache
             // folder.
-            SQLAbsConnector sqlConnector = _dataBase.GetDbService().DbConnector;
+            SQLAbsConnector sqlConnector = _dataBase.GetDbService()?.DbConnector;
+            if (sqlConnector == null)
+            {
+                return;
+            }
             List<DbParameter> parameters = new List<DbParameter>();
             int index = 0;
             // This guard keeps an empty IN() list out of the SQL when nothing was removed.
