@@ -120,6 +120,7 @@ namespace Prinotix.Manager.Forms.Preferences
                         this.DataBasePathsConvert = PreferencesForm.ConvertPaths.Network;
                 }
             }
+            this.DialogResult = DialogResult.OK;
             this.Close();
         }
 
@@ -318,7 +319,7 @@ namespace Prinotix.Manager.Forms.Preferences
             // 
             // buttonApply
             // 
-            this.buttonApply.DialogResult = DialogResult.OK;
+            this.buttonApply.DialogResult = DialogResult.None;
             this.buttonApply.FlatAppearance.BorderColor = Color.Gray;
             this.buttonApply.Location = new Point(178, 3);
             this.buttonApply.Name = "buttonApply";
