@@ -953,8 +953,8 @@ namespace Prinotix.Manager.Forms
                 // The parent of the system directory is the Windows folder, where explorer.exe
                 // lives. /select highlights the file.
                 var explorer = Path.Combine(AssetPath.GetDirectoryName(Environment.SystemDirectory), "explorer.exe");
-                var arg = $"\"{explorer}\" /e, /select, \"{fileName}\"";
-                var processInfo = new System.Diagnostics.ProcessStartInfo { FileName = arg, UseShellExecute = false };
+                var arg = $"/e, /select, \"{fileName}\"";
+                var processInfo = new System.Diagnostics.ProcessStartInfo { FileName = explorer, Arguments = arg, UseShellExecute = false };
                 System.Diagnostics.Process.Start(processInfo);
             }
             catch (Exception ex)

@@ -102,10 +102,11 @@ public class RestoreDataBaseForm : WrapperForm
         {
             string directoryName = AssetPath.GetDirectoryName(Environment.SystemDirectory);
             string path = Path.Combine(directoryName, "explorer.exe");
-            string arguments = string.Format("\"{0}\" /e, /select, \"{1}\"", path, fileName);
+            string arguments = string.Format("/e, /select, \"{0}\"", fileName);
             Process.Start(new ProcessStartInfo
             {
-                FileName = arguments,
+                FileName = path,
+                Arguments = arguments,
                 UseShellExecute = false
             });
         }
