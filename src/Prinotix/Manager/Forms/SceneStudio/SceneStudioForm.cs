@@ -368,9 +368,9 @@ namespace Prinotix.Manager.Forms.SceneStudio
             var studio = deleteParent.Tag as Config.Render.Studio;
             var tempActive = studio?.Active;
 
-            // The template group is never removed from the panel, so deleting it returns after
-            // only dropping its studio from the config. When the template has no studio (Tag is
-            // null), Remove(null) is called with nothing to remove.
+            // The template group is never removed from the panel, so its studio stays in the
+            // config too (Load disables its Delete). A group with no studio yet (Tag is null)
+            // calls Remove(null) with nothing to remove.
             if (deleteParent != groupBoxTemplate)
             {
                 _config.Studios.Remove(studio);
@@ -555,9 +555,9 @@ namespace Prinotix.Manager.Forms.SceneStudio
                 return;
             }
 
-            // The text is stored with the TextBox's own line breaks, which are
-            // Environment.NewLine.
-            studio.Description = textBox.Text;
+            // The TextBox's own line breaks, which are Environment.NewLine, are stored
+            // as "\n".
+            studio.Description = textBox.Text.Replace(Environment.NewLine, "\n");
         }
 
         /// <summary>
