@@ -467,7 +467,7 @@ namespace Prinotix.Manager.Forms
                     string slowLogPath = Path.Combine(dualDir, slowLogFile);
                     // The destination must not exist yet, because File.Copy is called without
                     // overwrite.
-                    string destinationPath = Path.Combine(folder, slowLogFile);
+                    string destinationPath = Path.Combine(folder, Path.GetFileName(slowLogFile));
                     
                     if (File.Exists(slowLogPath))
                     {
