@@ -52,7 +52,7 @@ namespace Prinotix.Manager.Forms {
                     return;
                 }
                 using (var ms = new MemoryStream(value)) {
-                    Icon = new Bitmap(ms);
+                    using (var loaded = new Bitmap(ms)) Icon = new Bitmap(loaded);
                 }
             }
         }
