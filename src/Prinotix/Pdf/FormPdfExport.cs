@@ -212,11 +212,11 @@ namespace Prinotix.Pdf
             var size = new Size(x, x);
 
             int fileNum = 1;
-            // Matches a trailing "- number" on the chosen name. For "Sheet - 3" the base becomes
+            // When the export is split, matches a trailing "- number" on the chosen name. For "Sheet - 3" the base becomes
             // "Sheet" and fileNum becomes 3, so split files are numbered 3, 4, 5 and so on. For
             // "Sheet -" the match is empty and numbering starts at 1.
             var rx = new Regex(@"(?<=\s*-\s*)[0-9]*\s*$");
-            if (rx.IsMatch(pdfFile))
+            if (numPdfFiles > 1 && rx.IsMatch(pdfFile))
             {
                 Match match = rx.Match(pdfFile);
                 pdfFile = Regex.Replace(pdfFile, @"\s*-\s*[0-9]*\s*$", String.Empty);
