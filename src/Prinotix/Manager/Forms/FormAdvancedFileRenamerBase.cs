@@ -368,7 +368,13 @@ namespace Prinotix.Manager.Forms
 			numericUpDownDigits.BindToTarget();
 			InitDebounce();
 
-			Localization.Properties.Resources.LocaleChanged += (_, __) => ApplyLocalization();
+			Localization.Properties.Resources.LocaleChanged += OnLocaleChanged;
+			Disposed += (_, __) => Localization.Properties.Resources.LocaleChanged -= OnLocaleChanged;
+		}
+
+		private void OnLocaleChanged(object sender, EventArgs e)
+		{
+			ApplyLocalization();
 		}
 
 		protected RenameItem GetRenameItem(string path)
