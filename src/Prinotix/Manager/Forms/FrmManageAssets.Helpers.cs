@@ -194,8 +194,11 @@ namespace Prinotix.Manager.Forms
         private RollbackResult RollbackMove(CompletedMove done, PendingMove move, IDeferredMoveHost<TKey> host)
         {
             // When the source already exists the file is taken as returned, so only the host
-            // bookkeeping and the backup cleanup run.
-            bool needsMoveBack = !this._fileSystem.Exists(move.Source);
+            // bookkeeping and the backup cleanup run. A case-only rename always moves back, since
+            // its source path still resolves to the moved file on a case-insensitive file system.
+            bool caseOnly = string.Equals(move.Source, done.FinalPath, StringComparison.OrdinalIgnoreCase)
+                && !string.Equals(move.Source, done.FinalPath, StringComparison.Ordinal);
+            bool needsMoveBack = caseOnly || !this._fileSystem.Exists(move.Source);
             if (needsMoveBack && !this.MoveFileBack(done, move, host))
             {
                 return RollbackResult.NotRolledBack;
