@@ -238,7 +238,7 @@ namespace Prinotix.Manager.Forms
                 if (words.Count == 0)
                 {
                     // A separator outside a phrase is kept verbatim.
-                    if (separator.Length > 0)
+                    if (separator.Length > 0 && !token.Synthetic)
                     {
                         segments.Add(Fixed(separator));
                     }
