@@ -779,9 +779,16 @@ namespace Prinotix.Forms
                     }
                     else
                     {
-                        // This can throw for folders that cannot be accessed. Nothing in this
-                        // method catches the exception.
-                        subDirs = System.IO.Directory.GetDirectories(dir).ToList();
+                        // This can throw for folders that cannot be accessed. Such a folder gives
+                        // an empty list.
+                        try
+                        {
+                            subDirs = System.IO.Directory.GetDirectories(dir).ToList();
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                            subDirs = new List<string>();
+                        }
                     }
 
                     foreach (var subDir in subDirs)
