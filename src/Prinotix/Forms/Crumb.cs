@@ -254,6 +254,36 @@ namespace Prinotix.Forms
 
             }
 
+            else if (this.Parent == null && _topParent != null)
+
+            {
+
+                _topParent.SizeChanged -= topParent_SizeChanged;
+
+                _topParent = null;
+
+            }
+
+        }
+
+
+
+        protected override void Dispose(bool disposing)
+
+        {
+
+            if (disposing && _topParent != null)
+
+            {
+
+                _topParent.SizeChanged -= topParent_SizeChanged;
+
+                _topParent = null;
+
+            }
+
+            base.Dispose(disposing);
+
         }
 
 
