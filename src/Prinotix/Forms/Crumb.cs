@@ -945,10 +945,25 @@ namespace Prinotix.Forms
 
 
                 // Every element except the last gets an arrow. The last gets one only if its
-                // directory has subfolders, which touches the disk on every layout.
-                return index < allElements.Count - 1 || Directory.Exists(element.Path)
+                // directory has subfolders, which touches the disk on every layout. A folder
+                // that cannot be listed gets none.
+                try
 
-                    && Directory.GetDirectories(element.Path, "*").Length != 0;
+                {
+
+                    return index < allElements.Count - 1 || Directory.Exists(element.Path)
+
+                        && Directory.GetDirectories(element.Path, "*").Length != 0;
+
+                }
+
+                catch (UnauthorizedAccessException)
+
+                {
+
+                    return false;
+
+                }
 
             }
 

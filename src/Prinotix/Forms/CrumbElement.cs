@@ -153,7 +153,21 @@ namespace Prinotix.Forms
 
                     string path = ((Crumb)this.Parent).Path;
 
-                    _displayArrow = Directory.Exists(path) && Directory.GetDirectories(path, "*").Length != 0;
+                    try
+
+                    {
+
+                        _displayArrow = Directory.Exists(path) && Directory.GetDirectories(path, "*").Length != 0;
+
+                    }
+
+                    catch (UnauthorizedAccessException)
+
+                    {
+
+                        _displayArrow = false;
+
+                    }
 
                     return _displayArrow.Value;
 
