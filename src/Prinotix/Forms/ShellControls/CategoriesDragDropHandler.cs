@@ -615,7 +615,7 @@ namespace Prinotix.Forms.ShellControls
             }
             foreach (var pair in toRemove)
             {
-                database.DbService.RemoveShortCuts(pair.Value, pair.Key, true);
+                database.DbService.RemoveShortCuts(pair.Value, pair.Key, nodes.First(node => node.DbIndex == pair.Key) is AiFavorites);
             }
             database.DbListener?.ResetTime();
             var listView = items.FirstOrDefault(item => item?.ListView != null)?.ListView;
