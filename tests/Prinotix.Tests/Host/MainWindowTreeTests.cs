@@ -484,6 +484,30 @@ namespace Prinotix.Tests.Host
             });
         }
 
+        [Fact]
+        public void ASubfolderDraggedOntoAnotherWithNoNodeSelected_MovesIntoItOnDiskAndInTheTree()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("drag-move");
+                var other = Directory.CreateDirectory(Path.Combine(dir, "other")).FullName;
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = MainWindow.Drop(tree, dir);
+                    folder.Expand();
+                    var target = (FolderBase)folder.Nodes.Find(other, false).Single();
+                    var sub = folder.Nodes.Find(Path.Combine(dir, "sub"), false).Cast<ShellTreeNode>();
+                    tree.SelectedNode = null;
+                    tree.SelectedNodes = new ShellTreeNode[0];
+                    DragDropHandler.GetDragDropHandler(tree, target).HandleDrop(new DataObject(new DragData(sub.ToList())));
+
+                    Assert.True(File.Exists(Path.Combine(other, "sub", "grass.png")));
+                    Assert.Contains(target.Nodes.Cast<TreeNode>(), node => node.Text == "sub");
+                }
+            });
+        }
+
         /// <summary>The folder's subfolder, shown.</summary>
         private static ShellTreeNode Sub(TreeNode folder)
         {

@@ -403,6 +403,11 @@ namespace Prinotix.Forms.ShellControls
                         // shortcut records and the list view are left as they are.
                         if (treeDataBase.ReadOnly)
                         {
+                            if (!silent && !alwaysConfirmChk)
+                            {
+                                Shell32.SetRecycleConfirm(false);
+                            }
+
                             return;
                         }
 
@@ -831,6 +836,7 @@ namespace Prinotix.Forms.ShellControls
                 this.Tree.BeginUpdateRefresh();
 
                 var newNodes = new List<FolderBase>();
+                var unmatchedResults = new List<NameMapping>();
 
                 foreach (var result in fileOperation.OperationResult)
                 {
@@ -840,6 +846,10 @@ namespace Prinotix.Forms.ShellControls
                     {
                         this.HandleMoveNode(ref dragNode, result.NewPath);
                         newNodes.Add(dragNode);
+                    }
+                    else
+                    {
+                        unmatchedResults.Add(result);
                     }
                 }
 
@@ -853,13 +863,13 @@ namespace Prinotix.Forms.ShellControls
                     // order as the source nodes.
                     if (!newNodes.Contains(newNode))
                     {
-                        this.HandleMoveNode(ref newNode, fileOperation.OperationResult[idx++].NewPath);
+                        this.HandleMoveNode(ref newNode, unmatchedResults[idx++].NewPath);
                     }
 
                     // The selected node may be one of the moved nodes and is replaced by the node
                     // returned from the move, so the selection restored after the move points at
                     // the relocated node.
-                    if (selectedNode.Equals(dragNode))
+                    if (selectedNode != null && selectedNode.Equals(dragNode))
                     {
                         selectedNode = newNode;
                     }
