@@ -161,7 +161,7 @@ namespace Prinotix.Manager.AssetData
                         break;
                 }
 
-                UpdateItemControls(itemType, flag, type);
+                UpdateItemControls(type, flag, type);
             }
 
 
