@@ -149,8 +149,10 @@ namespace Prinotix.Manager.AssetData
 
                 if (item.DependentFiles.UsedMaps.Count == 0)
                 {
-                    // Also caches a zero bitmap count whenever the item has no dependent files.
-                    _usedBitmaps = (0, 0);
+                    // Also caches a zero bitmap count when the item has no dependent files and its
+                    // asset files are cached.
+                    if (_maxlistItem.FileInfoIfLoaded?.IsAssetFilesCached == true)
+                        _usedBitmaps = (0, 0);
                     return "0";
                 }
                 
