@@ -772,6 +772,8 @@ namespace Prinotix.Manager
 
 		private FilterQueryCache _filterQueryCache;
 
+		private string _regexErrorPattern;
+
 		public FilterQuery FilterQuery
 		{
 			get
@@ -1658,21 +1660,26 @@ namespace Prinotix.Manager
 					// In regex mode the whole text is one pattern and the ',' terms are ignored.
 					// The item matches if any selected field matches.
 					var regex = new Regex(src, opts);
+					_regexErrorPattern = null;
 					predicate = text => string.IsNullOrEmpty(text) == false && regex.IsMatch(text);
 				}
 				catch (Exception exp)
 				{
-					MessageBox.Show(
-						exp.Message,
-						Resources.RegexError_Caption,
-						MessageBoxButtons.OK,
-						MessageBoxIcon.Error,
-						MessageBoxDefaultButton.Button1,
-						0,
-						"https://en.wikipedia.org/wiki/Regular_expression",
-						"Help");
+					if (!string.Equals(_regexErrorPattern, src, StringComparison.Ordinal))
+					{
+						_regexErrorPattern = src;
+						MessageBox.Show(
+							exp.Message,
+							Resources.RegexError_Caption,
+							MessageBoxButtons.OK,
+							MessageBoxIcon.Error,
+							MessageBoxDefaultButton.Button1,
+							0,
+							"https://en.wikipedia.org/wiki/Regular_expression",
+							"Help");
+					}
 					// An invalid pattern shows the error and then lets the item pass, so the list
-					// is not emptied. This dialog can come up for every item that is checked.
+					// is not emptied. The dialog comes up once for each new invalid pattern.
 					return true;
 				}
 
