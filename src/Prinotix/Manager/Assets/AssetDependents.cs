@@ -76,7 +76,7 @@ namespace Prinotix.Manager.Assets
         {
             get
             {
-                // Lock-free lazy init: the first non-null value written by CompareExchange wins,
+                // Lock-free lazy init: the first non-blank value written by CompareExchange wins,
                 // and later callers return it without recomputing.
                 string thumbFileRef = System.Threading.Volatile.Read(ref thumbFile);
                 if (!string.IsNullOrWhiteSpace(thumbFileRef))
@@ -84,7 +84,7 @@ namespace Prinotix.Manager.Assets
 
 
                 var newThumbFile = GetThumbSource();
-                System.Threading.Interlocked.CompareExchange(ref thumbFile, newThumbFile, null);
+                System.Threading.Interlocked.CompareExchange(ref thumbFile, newThumbFile, thumbFileRef);
 
                 // Returns the field rather than newThumbFile, so racing threads all see the same
                 // winning value.
