@@ -122,6 +122,7 @@ namespace Prinotix.Manager.Assets
             // was.
             if (maxFile is null)
             {
+                ItemsChanging = false;
                 ScenesListView?.Update();
                 return;
             }
