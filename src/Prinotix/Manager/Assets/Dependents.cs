@@ -122,7 +122,7 @@ namespace Prinotix.Manager.Assets
                 {
                     lock (_lockObject)
                     {
-                        maps = usedMaps;
+                        maps = new List<AssetItem>(usedMaps);
                     }
                 }
                 else
