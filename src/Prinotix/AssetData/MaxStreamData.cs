@@ -555,8 +555,9 @@ namespace Prinotix.AssetData
 
                             if (!string.IsNullOrWhiteSpace(renderOutput))
                             {
-                                // Added back as one whole entry so the caller can read the full
-                                // path.
+                                // Added back as one whole entry, in place of the lines the cleanup
+                                // split it into, so the caller can read the full path.
+                                docparts.RemoveAll(s => s.TrimStart().StartsWith("Render Output=", StringComparison.OrdinalIgnoreCase));
                                 docparts.Add("Render Output=" + renderOutput);
                             }
 

@@ -269,8 +269,8 @@ namespace Prinotix.Manager.Assets
                     fileInfo.Renderer = renderer;
                 }
 
-                // Both the line that the splitter produced and the line re-added by
-                // GetDocumentSummaryInfo can match, so the same path may be added twice.
+                // When GetDocumentSummaryInfo captured the whole path, its re-added line stands in
+                // for the split lines that began with the token.
                 if (str.IndexOf("Render Output=", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     // The greedy pattern keeps only the text after the last "Render Output=" on
@@ -374,8 +374,9 @@ namespace Prinotix.Manager.Assets
 
                             if (!string.IsNullOrWhiteSpace(renderOutput))
                             {
-                                // The output path captured earlier is re-added whole, so it
-                                // survives even when the cleanup has split it apart.
+                                // The output path captured earlier replaces the split lines and is
+                                // re-added whole, so it survives even when the cleanup has split it apart.
+                                docPartsList.RemoveAll(s => s.TrimStart().StartsWith("Render Output=", StringComparison.OrdinalIgnoreCase));
                                 docPartsList.Add("Render Output=" + renderOutput);
                             }
 
