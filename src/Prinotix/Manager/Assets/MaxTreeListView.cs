@@ -207,7 +207,7 @@ namespace Prinotix.Manager.Assets
         {
             Point point = e.Location;
 
-            if ((_columnResized == -1) && (e.Button == MouseButtons.None))
+            if (e.Button == MouseButtons.None)
             {
                 int width = 0;
                 // Each border has an 8-pixel-wide hit zone starting 3 pixels left of the edge; the
@@ -243,7 +243,6 @@ namespace Prinotix.Manager.Assets
                 if (newWidth < 5)
                 {
                     newWidth = 5;
-                    _columnResized = -1;
                 }
 
                 this.Columns[_columnResized].Width = newWidth;
@@ -444,7 +443,7 @@ namespace Prinotix.Manager.Assets
 
         protected TreeListViewNode(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext)
         {
-            Serialize(serializationInfo, streamingContext);
+            Deserialize(serializationInfo, streamingContext);
         }
     }
 
