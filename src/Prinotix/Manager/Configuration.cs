@@ -86,7 +86,7 @@ namespace Prinotix.Manager
         {
             // Filters are pushed into the settings object first, so settings.Save() writes the
             // current filter state and not the state from the last sync.
-            AssetFilters.SyncToSettings();
+            AssetFilters?.SyncToSettings();
             settings.Save();
         }
 
@@ -902,7 +902,7 @@ namespace Prinotix.Manager
                             MaterialClasses.Remove(extension);
                         }
                         else {
-                            MaterialClasses.AddUnique(extension, true);
+                            MaterialClasses.AddUnique(extension, enabled);
                         }
                         break;
                     default: throw new ArgumentOutOfRangeException(nameof(type), type, null);
