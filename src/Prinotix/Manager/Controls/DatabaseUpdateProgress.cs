@@ -18,6 +18,7 @@ namespace Prinotix.Manager.Controls
         private static readonly object _lock = new();
         private static ProgressBarForm _form;
         private static bool _closeRequested;
+        private static bool _starting;
         private static bool _initialized;
         private static string _message; 
 
@@ -44,6 +45,8 @@ namespace Prinotix.Manager.Controls
                 // At most one window at a time.
                 if (_form != null) return;
                 _closeRequested = false;
+                if (_starting) return;
+                _starting = true;
             }
 
             var thread = new Thread(() =>
@@ -51,6 +54,7 @@ namespace Prinotix.Manager.Controls
                 ProgressBarForm form;
                 lock (_lock)
                 {
+                    _starting = false;
                     // OnEnd can run before this thread starts; if it has, no window is created at
                     // all.
                     if (_closeRequested) return;
