@@ -811,7 +811,7 @@ namespace Prinotix.Manager.Controls
                         batch.Add(new FoundFolder
                         {
                             Path = path,
-                            HasSubfolders = !hasSubfolders && HasSubfolders(path),
+                            HasSubfolders = hasSubfolders || HasSubfolders(path),
                             Root = entry.Value,
                         });
 
