@@ -243,6 +243,7 @@ namespace Prinotix.Manager.Forms
                 else if (File.Exists(AssetPath.Combine(destinationDirectory, newFileName)))
                 {
                     labelRenameStatus.Text = Resources.BitmapCompare_FileAlreadyExists;
+                    isAllow = false;
                 }
                 else
                 {
