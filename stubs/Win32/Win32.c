@@ -45,6 +45,8 @@ int BringWindowToTop(void *hwnd) { return 0; }
 int AttachThreadInput(unsigned attach, unsigned attach_to, int do_attach) { return 0; }
 /* Mono's own windows keep the mouse capture; there is no Win32 capture to release. */
 int ReleaseCapture(void) { return 1; }
+/* The key state comes from Windows messages, and none arrive here, so no key reads as held. */
+short GetAsyncKeyState(int key) { return 0; }
 
 /* uxtheme: no visual styles here, so a window keeps the look it has. */
 int SetWindowTheme(void *hwnd, const uint16_t *app, const uint16_t *ids) { return 0; }

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Autodesk.Max;
 using Prinotix.Classes.Extensions;
@@ -727,9 +728,12 @@ namespace Prinotix.Manager
         public static bool IsDropCancel()
         {
             // The drop also counts as cancelled once the left button is no longer held.
-            bool continueDrop = Control.ModifierKeys.HasFlag(Keys.Escape) || Control.MouseButtons.HasFlag(MouseButtons.Right) || !Control.MouseButtons.HasFlag(MouseButtons.Left);
+            bool continueDrop = (GetAsyncKeyState((int)Keys.Escape) & 0x8000) != 0 || Control.MouseButtons.HasFlag(MouseButtons.Right) || !Control.MouseButtons.HasFlag(MouseButtons.Left);
             return continueDrop;
         }
+
+        [DllImport("user32.dll")]
+        private static extern short GetAsyncKeyState(int vKey);
 
         protected SystemWindow GetRootWindow()
         {
