@@ -465,12 +465,13 @@ namespace Prinotix.Manager
         private static Dictionary<Plugin, PluginContext> _commonPropertiesList;
 
         private static IDataObject _dataObject;
+        private static bool _dataObjectFromClipboard;
         public static IDataObject DataObject
         {
             get
             {
                 // 마지막으로 DataObject 생성한 것이 현재 ShellTreeview를 사용하면 그걸 리턴
-                if (_dataObject != null && _dataObject.GetDataPresent(typeof(DragData)) == true)
+                if (_dataObject != null && _dataObjectFromClipboard == false && _dataObject.GetDataPresent(typeof(DragData)) == true)
                 {
                     // shell dragdrop button flicker
                     return _dataObject;
@@ -513,6 +514,7 @@ namespace Prinotix.Manager
                             }
                             DragData dragData = new DragData(new ShellControls.SystemFolder(dir), tempList, true);
                             _dataObject = new DataObject();
+                            _dataObjectFromClipboard = true;
 
                             // 원본이 메모리에서 release된 경우 오류 발생
                             _dataObject.SetData(dragData);
@@ -529,6 +531,7 @@ namespace Prinotix.Manager
                             {
                                 DragData dragData = new DragData(new ShellControls.SystemFolder(dir), null, true);
                                 _dataObject = new DataObject();
+                                _dataObjectFromClipboard = true;
 
                                 _dataObject.SetData(dragData);
                                 assets = fileCopy.Where(file => AssetDirectory.Exists(file)).ToArray();
@@ -553,6 +556,7 @@ namespace Prinotix.Manager
             set
             {
                 _dataObject = value;
+                _dataObjectFromClipboard = false;
             }
         }
 
