@@ -126,7 +126,12 @@ namespace Prinotix.Manager.Settings
 						try {
 							Directory.CreateDirectory(sqLiteDirectory);
 						}
-						catch {
+						catch (Exception e) {
+							if (AssetPath.IsPathEquals(sqLiteDirectory, properties.Paths.Settings)) {
+								Logging.Instance.Error(e);
+								return null;
+							}
+
 							properties.Config.DataBase.SQLiteDirectory = properties.Paths.Settings;
 							// If the configured directory cannot be created, the code falls back
 							// to the settings directory and tries again. The retry does not pass
