@@ -305,7 +305,7 @@ namespace Prinotix.Manager.Settings
             {
                 if (!string.IsNullOrWhiteSpace(directory))
                 {
-                    TexturesExcludeExtensions.Remove(directory);
+                    TexturesExcludeExtensions.Remove(directory.TrimEnd(Path.DirectorySeparatorChar));
                 }
 
                 return;
