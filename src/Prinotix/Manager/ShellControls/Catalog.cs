@@ -91,7 +91,7 @@ namespace Prinotix.Manager.ShellControls
 
         protected Catalog(SerializationInfo serializationInfo, StreamingContext streamingContext) : base()
         {
-            Serialize(serializationInfo, streamingContext);
+            Deserialize(serializationInfo, streamingContext);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Prinotix.Manager.ShellControls
 
         protected DemoCatalog(SerializationInfo serializationInfo, StreamingContext streamingContext) : base()
         {
-            Serialize(serializationInfo, streamingContext);
+            Deserialize(serializationInfo, streamingContext);
         }
     }
 }

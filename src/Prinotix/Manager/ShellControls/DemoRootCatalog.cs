@@ -17,13 +17,13 @@ namespace Prinotix.Manager.ShellControls
         }
 
         /// <summary>
-        /// Serialization constructor. It calls base.Serialize to fill in the inherited state from
+        /// Serialization constructor. It calls base.Deserialize to fill in the inherited state from
         /// the stream.
         /// </summary>
         DemoRootCatalog(SerializationInfo serializationInfo, StreamingContext streamingContext)
             : base()
         {
-            base.Serialize(serializationInfo, streamingContext);
+            base.Deserialize(serializationInfo, streamingContext);
         }
 
         public override bool CanCopy

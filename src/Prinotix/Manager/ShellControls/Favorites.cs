@@ -95,7 +95,7 @@ namespace Prinotix.Manager.ShellControls
 
         protected Favorites(SerializationInfo serializationInfo, StreamingContext streamingContext) : base()
         {
-            Serialize(serializationInfo, streamingContext);
+            Deserialize(serializationInfo, streamingContext);
         }
     }
 }

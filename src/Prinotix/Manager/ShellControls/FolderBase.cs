@@ -319,11 +319,11 @@ namespace Prinotix.Manager.ShellControls
                 ShellObject resolved = null;
                 // Resolving can fail for a path that is not ready yet; the later SetShell retries
                 // without the try.
-                try { resolved = ShellObject.FromParsingName(saveNewPath); }
+                try { resolved = ShellObject.FromParsingName(newPath); }
                 catch { }
                 try { UpdateDatabase(Operation.Rename, oldName, GetCanonicalPath(resolved, newPath)); }
                 catch (Exception ex) { Logging.Instance.Error(ex); }
-                base.SetShell(resolved ?? ShellObject.FromParsingName(saveNewPath), true);
+                base.SetShell(resolved ?? ShellObject.FromParsingName(newPath), true);
                 TreeView.SelectedNode = null;
                 TreeView.SelectedNode = this;
                 return true;
@@ -494,7 +494,7 @@ namespace Prinotix.Manager.ShellControls
 
 		protected FolderBase(SerializationInfo serializationInfo, StreamingContext streamingContext) : base()
         {
-            base.Serialize(serializationInfo, streamingContext);
+            base.Deserialize(serializationInfo, streamingContext);
         }
 
 		#endregion

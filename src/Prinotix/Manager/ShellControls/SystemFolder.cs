@@ -25,12 +25,12 @@ namespace Prinotix.Manager.ShellControls
 
         /// <summary>
         /// Deserialization constructor; it requires the serialization formatter permission and
-        /// restores state through the base Serialize call.
+        /// restores state through the base Deserialize call.
         /// </summary>
         [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]
         private SystemFolder(SerializationInfo serializationInfo, StreamingContext streamingContext) : base()
         {
-            Serialize(serializationInfo, streamingContext);
+            Deserialize(serializationInfo, streamingContext);
         }
     }
 }
