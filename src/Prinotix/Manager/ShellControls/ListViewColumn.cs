@@ -85,9 +85,9 @@ namespace Prinotix.Manager.ShellControls
 			get { return _visible; }
 			set
 			{
-				// Outside design mode only the flag is stored. The column width and membership are
-				// changed only while designing.
-				if (!CustomControls.IsInDesignMode())
+				// In design mode only the flag is stored. The column width and membership are
+				// changed only at runtime.
+				if (CustomControls.IsInDesignMode())
 				{
 					_visible = value;
 					return;
