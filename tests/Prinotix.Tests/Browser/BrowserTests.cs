@@ -74,6 +74,34 @@ namespace Prinotix.Tests.Browser
         }
 
         [Fact]
+        public void ShellListView_ReportsItemsAddedJustBeforeOthersAreRemoved()
+        {
+            Ui.Run(() =>
+            {
+                var dir = TestFiles.NewFolder("swap");
+                TestFiles.Png(dir, "wood.png", System.Drawing.Color.SaddleBrown);
+                var window = new Window();
+                window.List.Navigate(new SystemFolder(ShellObject.FromParsingName(dir)));
+                Ui.Pump(600);
+                var added = new System.Collections.Generic.List<string>();
+                window.List.ItemsChanged += (sender, e) =>
+                {
+                    if (e.Type == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+                        added.AddRange(e.Items.Select(item => item.Text));
+                };
+
+                // A new picture is shown and the old one taken away within the list's wait: the new one is still reported.
+                TestFiles.Png(dir, "stone.png", System.Drawing.Color.Gray);
+                window.List.Items.Add(window.List.CreateListItem(Path.Combine(dir, "stone.png")));
+                window.List.Items.Cast<ListItemBase>().Single(item => item.Text == "wood.png").Remove();
+                Ui.Pump(1000, () => added.Count > 0);
+
+                Assert.Equal(new[] { "stone.png" }, added);
+                window.Close();
+            });
+        }
+
+        [Fact]
         public void AddressComboBox_NavigatesAndHistoryGoesBack()
         {
             Ui.Run(() =>

@@ -38,9 +38,14 @@ namespace Prinotix.Manager.ShellControls
                 return;
             }
 
+            if (lastAction != action)
+            {
+                OnTimerElapsed(null);
+            }
+
             lock (_lock)
             {
-                // Only one action kind is held at a time; a new kind discards items still waiting
+                // Only one action kind is held at a time; a new kind first delivers items still waiting
                 // from the previous one.
                 if (lastAction != action)
                 {
@@ -58,6 +63,7 @@ namespace Prinotix.Manager.ShellControls
         private void OnTimerElapsed(object state)
         {
             ListViewItem[] itemsCopy;
+            NotifyCollectionChangedAction action;
             // Items are copied and cleared under the lock so calls arriving during delivery start
             // a new batch.
             lock (_lock)
@@ -68,6 +74,7 @@ namespace Prinotix.Manager.ShellControls
                 }
 
                 itemsCopy = updatedItems.ToArray();
+                action = lastAction;
                 updatedItems.Clear();
             }
 
@@ -79,9 +86,9 @@ namespace Prinotix.Manager.ShellControls
             // The same item may have been reported several times within one wait; the list gets it
             // once.
             itemsCopy = itemsCopy.Distinct().ToArray();
-            // Read outside the lock, so an action changed after the copy decides how this batch is
+            // Read together with the copy, so the action of this batch decides how it is
             // delivered.
-            switch (lastAction)
+            switch (action)
             {
                 case NotifyCollectionChangedAction.Add:
                     _listview.InvokeIfNeeded(() => _listview.OnAddedItemRange(itemsCopy));
