@@ -124,11 +124,11 @@ namespace Prinotix.Manager.ShellControls
 			if (SubItems?.Count > 0)
 			{
 				// Each sub-item is rebuilt with the clone as owner; only the text is copied.
-				ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[SubItems.Count];
+				ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[SubItems.Count - 1];
 
 				for (int i = 0; i < subItems.Length; i++)
 				{
-					subItems[i]= new ListViewItem.ListViewSubItem(item, this.SubItems[i].Text);
+					subItems[i]= new ListViewItem.ListViewSubItem(item, this.SubItems[i + 1].Text);
 				}
 
 				item.SubItems.AddRange(subItems);
