@@ -554,7 +554,7 @@ namespace Prinotix.Asset
 				switch (duplicateOption)
 				{
 					case DuplicateFileCollect.KeepOldPath:
-						return true;
+						return false;
 					case DuplicateFileCollect.SetNewPathNotReplaceAutoRename:
 						return true;
 					default:
