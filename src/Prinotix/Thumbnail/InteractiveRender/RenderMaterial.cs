@@ -212,6 +212,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                                 if (listItem.ListView == null || listItem.HasThumbnail.HasFlag(ThumbFlag.Cancel))
                                 {
                                     //Skip rendering
+                                    isPauseOneRender = false;
                                     continue;
                                 }
 
@@ -222,6 +223,7 @@ namespace Prinotix.Thumbnail.InteractiveRender
                                 if (materialNode.TreeView == null)
                                 {
                                     //Skip rendering
+                                    isPauseOneRender = false;
                                     continue;
                                 }
 
