@@ -1065,12 +1065,16 @@ namespace Prinotix.Manager
                         // tracked only outside materials.
                         watcher.IncludeSubdirectories = _listView.AssetCategory != AssetCategory.Materials;
                         watcher.NotifyFilter = System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.DirectoryName | System.IO.NotifyFilters.LastWrite;
+                        watcher.Renamed -= Watcher_ItemRenamed;
                         watcher.Renamed += Watcher_ItemRenamed;
+                        watcher.Changed -= Watcher_Updated;
                         if (_listView.AssetCategory != AssetCategory.Materials)
                         {
                             watcher.Changed += Watcher_Updated;
                         }
+                        watcher.Created -= Watcher_ItemCreated;
                         watcher.Created += Watcher_ItemCreated;
+                        watcher.Deleted -= Watcher_ItemDeleted;
                         watcher.Deleted += Watcher_ItemDeleted;
                         watcher.EnableRaisingEvents = true;
                     }
