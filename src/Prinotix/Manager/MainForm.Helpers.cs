@@ -333,18 +333,18 @@ public sealed partial class MainForm : MainFormBase
 		{
 			List<string> listIndexValues = listIndexText.Split(',').ToList();
 			DataTable dataTable = new DataTable();
-			dataTable.Columns.Add("ListIndex");
+			dataTable.Columns.Add("ListIndex", typeof(int));
 			dataTable.Columns.Add("ID");
 			dataTable.Columns.Add("FileDataId");
 			for (int i = 0; i < relatedAssets.Count; i++)
 			{
-				object[] values = new object[3] { listIndexValues[i], sortIdData[i], relatedAssets[i] };
+				object[] values = new object[3] { int.Parse(listIndexValues[i]), sortIdData[i], relatedAssets[i] };
 				dataTable.Rows.Add(values);
 			}
 			DataView defaultView = dataTable.DefaultView;
 			dataTable.Dispose();
-			// The DataTable columns are all untyped, so the ListIndex values sort as strings. In
-			// that case "10" orders before "9".
+			// The ListIndex column is typed as int, so the values sort numerically and "9" orders
+			// before "10".
 			defaultView.Sort = $"{Column.ListIndex} ASC";
 			dataTable = defaultView.ToTable();
 			// The rows are read back by the column names added above.
