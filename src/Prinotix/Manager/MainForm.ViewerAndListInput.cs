@@ -102,7 +102,7 @@ public sealed partial class MainForm : MainFormBase
         Bitmap image = null;
         // Only plain images get a bitmap sent; 3D formats, photometric files, form or folder
         // previews and items still loading are sent with no image.
-        if (!Extensions.Formats3D.Contains(extension) && !Extensions.IsPhotometric(extension) && !item.HasThumbnail.HasFlag(ThumbFlag.ThumbContainer | ThumbFlag.Gallery) &&
+        if (!Extensions.Formats3D.Contains(extension) && !Extensions.IsPhotometric(extension) && !item.HasThumbnail.HasFlag(ThumbFlag.ThumbContainer) && !item.HasThumbnail.HasFlag(ThumbFlag.Gallery) &&
             item.ItemStatus != Status.Load)
         {
             // Enforce high quality for associated image
