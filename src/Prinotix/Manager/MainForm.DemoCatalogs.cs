@@ -60,7 +60,7 @@ namespace Prinotix.Manager
                         WebViewForm previewForm = new WebViewForm(message.Trim());
 
                         int iconSize = 22;
-                        Image icon = GetSVGImage(catalogData.SvgIcon, iconSize);
+                        Image icon = GetSVGImage(catalogData?.SvgIcon, iconSize);
 
                         if (icon != null)
                         {
@@ -70,12 +70,12 @@ namespace Prinotix.Manager
 
 
                         var size = new Size(900, 1024); // Default
-                        if (catalogData.MessageWidth > 0)
+                        if (catalogData?.MessageWidth > 0)
                         {
                             size.Width = catalogData.MessageWidth;
                         }
 
-                        if (catalogData.MessageHeight > 0)
+                        if (catalogData?.MessageHeight > 0)
                         {
                             size.Height = catalogData.MessageHeight;
                         }
@@ -88,11 +88,14 @@ namespace Prinotix.Manager
 
                         string name = Path.GetFileName(Path.GetDirectoryName(listItem.Name).TrimEnd(Path.DirectorySeparatorChar));
 
-                        var downloadData = new DownloadDemo.DownloadData(catalogData.BrandID, (int)Plugin,
-                            MaxScript.MaxVersion, demoItem.AssetData.Download, listItem.DisplayText, name, 2);
+                        if (catalogData != null)
+                        {
+                            var downloadData = new DownloadDemo.DownloadData(catalogData.BrandID, (int)Plugin,
+                                MaxScript.MaxVersion, demoItem.AssetData.Download, listItem.DisplayText, name, 2);
 
-                        var downloader = new DownloadDemo();
-                        downloader.Send(downloadData);
+                            var downloader = new DownloadDemo();
+                            downloader.Send(downloadData);
+                        }
                         previewForm.ShowDialog(this);
                     }
 
@@ -147,11 +150,14 @@ namespace Prinotix.Manager
                     DemoAssets catalogData = GetDemoAssetsData(ExplorerFilesList.CurrentNode, ref xml);
 
                     string name = Path.GetFileName(Path.GetDirectoryName(listItem.Name).TrimEnd(Path.DirectorySeparatorChar));
-                    var downloadData = new DownloadDemo.DownloadData(catalogData.BrandID, (int)Plugin,
-                        MaxScript.MaxVersion, demoItem.AssetData.Download, listItem.DisplayText, name, 4);
+                    if (catalogData != null)
+                    {
+                        var downloadData = new DownloadDemo.DownloadData(catalogData.BrandID, (int)Plugin,
+                            MaxScript.MaxVersion, demoItem.AssetData.Download, listItem.DisplayText, name, 4);
 
-                    var downloader = new DownloadDemo();
-                    downloader.Send(downloadData);
+                        var downloader = new DownloadDemo();
+                        downloader.Send(downloadData);
+                    }
                     Helpers.OpenUrl(url);
 
                     return true;
