@@ -228,7 +228,7 @@ namespace Prinotix.Manager.Forms
 
                 var paths = new List<NameMapping> { new NameMapping(Find, Replace) };
                 updateTreeView = true;
-                UpdatePathsInDatabase(paths, true);
+                UpdatePathsInDatabase(paths, false);
                 if (updateTreeView)
                 {
                     _properties.DataBase.GetDbService().MakeFilesUnique();
@@ -253,6 +253,7 @@ namespace Prinotix.Manager.Forms
 
                 var startLimit  = 0;
                 var continue1   = true;
+                _regexConvertBackupDone = false;
                 var inputTypes = new List<DbItemType> { DbItemType.File };
                 while (continue1)
                 {
@@ -534,9 +535,10 @@ namespace Prinotix.Manager.Forms
 
             // The database is backed up only before the first page that actually changes
             // something. Later pages of the same run reuse that backup.
-            if (startLimit == 0)
+            if (!_regexConvertBackupDone)
             {
                 _properties.BackUpCurrentDataBase(true);
+                _regexConvertBackupDone = true;
             }
 
             var tables = Tables.None;
@@ -813,6 +815,12 @@ namespace Prinotix.Manager.Forms
             catch (IndexOutOfRangeException ex1)
             {
                 Logging.Instance.Warn(ex1);
+                if (_copyNodeTablesRetrying)
+                {
+                    throw;
+                }
+
+                _copyNodeTablesRetrying = true;
                 try
                 {
                     CopyNodeTables(ref isupdate, copyTables, false);
@@ -822,6 +830,10 @@ namespace Prinotix.Manager.Forms
                     Logging.Instance.Error(exception);
                     MessageBox.Show(exception.Message, Resources.Preferences_CopySqlDatabaseCaption,
                                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    _copyNodeTablesRetrying = false;
                 }
             }
         }

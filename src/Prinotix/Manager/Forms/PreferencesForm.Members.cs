@@ -52,6 +52,8 @@ namespace Prinotix.Manager.Forms
         private bool valChanging;
         private SQLType databaseOptimized;
         private int _lastDatabaseProgress = -1;
+        private bool _regexConvertBackupDone;
+        private bool _copyNodeTablesRetrying;
         private FolderBrowserDialog _folderBrowserDialog;
         private ToolStripSeparator _importSQLiteSeparator;
         private ToolStripMenuItem _importSQLiteFromFileMenuItem;
