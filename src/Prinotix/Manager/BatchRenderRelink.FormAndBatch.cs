@@ -347,7 +347,7 @@ namespace Prinotix.Manager
             var str = new StringBuilder();
             foreach (var log in logs)
             {
-                str.AppendFormat("(format \"%\n\n\" \"{0}\");", log);
+                str.AppendFormat("(format \"%\n\n\" \"{0}\");", log.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
             }
 
             Maxscript.ExecuteMaxscriptCommand(str.ToString());
@@ -624,10 +624,11 @@ namespace Prinotix.Manager
                 var filter = sourceList.GetFileMask(GetModelsExtension(false));
                 foreach (ListViewItem item in sourceList.List.SelectedItems)
                 {
+                    var count = fullList.Count;
                     SystemSearch.GetFiles(item.Text, fullList, expandDepth, filter, includeInitial: true);
                     // Only full-depth expansion (-1) removes the source folder, and only when some
-                    // files have been gathered so far.
-                    if (expandDepth != -1 || fullList.Count <= 0) continue;
+                    // files have been gathered for this folder.
+                    if (expandDepth != -1 || fullList.Count == count) continue;
                     item.Remove();
                     IniSettings.DelIniSetting(sourceList.BatchFilesList, sourceList.List.Name, item.Text);
                 }
@@ -919,7 +920,7 @@ namespace Prinotix.Manager
                 // The dialog also offers "All files", so the names picked are filtered again
                 // against the mask for this list.
                 var mask = GetFileMask(modelsExtension);
-                AddItems(fileOpenDialog.FileNames.Where(fileName => Regex.IsMatch(fileName, mask)).ToArray());
+                AddItems(fileOpenDialog.FileNames.Where(fileName => Regex.IsMatch(fileName, mask, RegexOptions.IgnoreCase)).ToArray());
             }
 
             private void UpdateText()

@@ -307,6 +307,25 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ACategorySelectedAfterTheCategoriesTreesSelectionWasCleared_IsBrowsed()
+        {
+            Ui.Run(() =>
+            {
+                using var form = MainWindow.Open();
+                MainWindow.Textures(form);
+                var categories = Categories(form);
+                Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Pine");
+                categories.SelectedNode = categories.Nodes.OfType<Favorites>().Single(node => node.Text == "Pine");
+                // The new category's command clears the tree's selection first.
+                Edit(categories, NewCatalog(categories, CommandNames.NewCategory), "Fir");
+                var fir = categories.Nodes.OfType<Favorites>().Single(node => node.Text == "Fir");
+                categories.SelectedNode = fir;
+
+                Assert.Same(fir, form.ExplorerFilesList.CurrentNode);
+            });
+        }
+
+        [Fact]
         public void TheGearPanel_ListsAHiddenCategory_AndShowHiddenOrRemovingItShowsItInTheCategoriesTreeAtOnce()
         {
             Ui.Run(() =>
@@ -461,6 +480,30 @@ namespace Prinotix.Tests.Host
                     var catalog = tree.Nodes.OfType<Catalog>().Single(node => node.Text == "Dragged");
                     catalog.Expand();
                     Assert.True(catalog.Nodes.ContainsKey(sub));
+                }
+            });
+        }
+
+        [Fact]
+        public void ASubfolderDraggedOntoAnotherWithNoNodeSelected_MovesIntoItOnDiskAndInTheTree()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("drag-move");
+                var other = Directory.CreateDirectory(Path.Combine(dir, "other")).FullName;
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    var folder = MainWindow.Drop(tree, dir);
+                    folder.Expand();
+                    var target = (FolderBase)folder.Nodes.Find(other, false).Single();
+                    var sub = folder.Nodes.Find(Path.Combine(dir, "sub"), false).Cast<ShellTreeNode>();
+                    tree.SelectedNode = null;
+                    tree.SelectedNodes = new ShellTreeNode[0];
+                    DragDropHandler.GetDragDropHandler(tree, target).HandleDrop(new DataObject(new DragData(sub.ToList())));
+
+                    Assert.True(File.Exists(Path.Combine(other, "sub", "grass.png")));
+                    Assert.Contains(target.Nodes.Cast<TreeNode>(), node => node.Text == "sub");
                 }
             });
         }
