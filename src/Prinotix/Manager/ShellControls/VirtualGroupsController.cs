@@ -15,7 +15,7 @@ namespace Prinotix.Manager.ShellControls
     {
         private readonly ListViewBase _lv;
         /// <summary>
-        /// Every group is registered with its header text left empty.
+        /// Every group is registered with its computed header text.
         /// </summary>
         private const int DIAG_MAX = 60;
 
@@ -142,7 +142,7 @@ namespace Prinotix.Manager.ShellControls
             VirtualGroupsWin32.RemoveAllGroups(handle);
             for (var i = 0; i < _header.Length; i++)
             {
-                VirtualGroupsWin32.InsertGroup(handle, _nativeId[i], string.Empty, (uint)_count[i], 1);
+                VirtualGroupsWin32.InsertGroup(handle, _nativeId[i], _header[i], (uint)_count[i], 1);
             }
             VirtualGroupsWin32.SetItemCount(handle, _lv.VirtualListSize, 0);
         }
