@@ -500,6 +500,7 @@ namespace Prinotix.Manager
                     // The item keeps the details of the full-size source, not of the scaled copy.
                     // These details are written into the saved file.
                     item.BitmapInfo = new BitmapInfo(bmpSource);
+                    bmpSource.Dispose();
                     if (item.BitmapInfo != default)
                     {
                         var bmpInfo = string.Join(Environment.NewLine, item.BitmapInfo.Format());
