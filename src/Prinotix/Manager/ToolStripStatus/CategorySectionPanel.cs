@@ -174,6 +174,9 @@ namespace Prinotix.Manager.ToolStripStatus
                 // The text row and the Selection list are alternatives, so updating the row always
                 // hides the list.
                 this.panelSelectionList.Visible = false;
+                _colorSwatchModeSelection = false;
+                _colorSwatchesSelectionPanel.Visible = false;
+                this.labelSelection.Visible = true;
                 if (!_showSelectionRow)
                 {
                     this.panelSelection.Visible = false;
