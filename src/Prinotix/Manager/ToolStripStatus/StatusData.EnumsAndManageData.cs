@@ -91,6 +91,9 @@ namespace Prinotix.Manager.ToolStripStatus
 			// For some cases there may be more then one UpdateMaterialsData for same items thats going to be a waste of resources.
 			var itemsNumberChanged = _storeItemsNum != listItemsCount;
 
+			// Any call, empty or not, stops an earlier call that is still waiting.
+			_updateDataCts?.Cancel();
+
 			if (listItemsCount > 0)
 			{
 				// Cancelling the previous source makes any earlier call still waiting in
