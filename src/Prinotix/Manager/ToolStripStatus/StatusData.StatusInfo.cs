@@ -512,6 +512,7 @@ namespace Prinotix.Manager.ToolStripStatus
         private void LocationMenu_Opening(object sender, CancelEventArgs e)
         {
             itemCopyPath.Visible = true;
+            itemShowInExplorer.Visible = true;
             ShellListView shellTree = _currentListView as ShellListView;
             ListItemBase[] selected = _currentListView.SelectedShellItems.ToArray();
             // When the first selected item is a demo item, both navigation actions are disabled,
