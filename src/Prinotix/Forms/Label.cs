@@ -198,7 +198,7 @@ namespace Prinotix.Forms
         }
 
         /// <summary>
-        /// Underlines the chosen part of the first text line, measured in the label's font.
+        /// Underlines the chosen part of the text line that holds the start, measured in the label's font.
         /// </summary>
         private void DrawUnderline(Graphics g, Rectangle bounds, TextFormatFlags flags, Color color)
         {
@@ -210,7 +210,9 @@ namespace Prinotix.Forms
 
             var measureFlags = (flags | TextFormatFlags.NoPadding | TextFormatFlags.SingleLine) & ~TextFormatFlags.WordBreak;
             var full = TextRenderer.MeasureText(g, text, Font, bounds.Size, flags);
-            int prefix = start == 0 ? 0 : TextRenderer.MeasureText(g, text.Substring(0, start), Font, Size.Empty, measureFlags).Width;
+            int lineStart = start == 0 ? 0 : text.LastIndexOf('\n', start - 1) + 1;
+            int line = text.Substring(0, lineStart).Split('\n').Length - 1;
+            int prefix = start == lineStart ? 0 : TextRenderer.MeasureText(g, text.Substring(lineStart, start - lineStart), Font, Size.Empty, measureFlags).Width;
             int width = TextRenderer.MeasureText(g, text.Substring(start, length), Font, Size.Empty, measureFlags).Width;
 
             int left = bounds.Left;
@@ -226,7 +228,7 @@ namespace Prinotix.Forms
             else if ((flags & TextFormatFlags.Bottom) != 0)
                 top += bounds.Height - Math.Min(full.Height, bounds.Height);
 
-            float y = top + lineHeight - 2 + UnderlineOffset;
+            float y = top + lineHeight * (line + 1) - 2 + UnderlineOffset;
             using (var pen = new Pen(color))
                 g.DrawLine(pen, left + prefix + 2, y, left + prefix + width, y);
         }

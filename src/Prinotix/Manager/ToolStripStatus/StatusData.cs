@@ -355,9 +355,8 @@ namespace Prinotix.Manager.ToolStripStatus
 			if (IsSupportManageAssetsForMaxFile && maxData.Bitmaps.Item1 > 0)
 			{
 				labelAssetInfo.Underline = true;
-				labelAssetInfo.UnderlineStartIndex = 0;
-				// The underline covers only the links value from this method. It starts at the
-				// first character of the label text.
+				// The underline covers only the links value from this method. Its start is set
+				// once the label text is built below.
 				labelAssetInfo.UnderlineLength = value.Length;
 				labelAssetInfo.Click -= LabelAssetInfo_Click;
 				labelAssetInfo.Click += LabelAssetInfo_Click;
@@ -374,6 +373,13 @@ namespace Prinotix.Manager.ToolStripStatus
 			// Add would throw.
 			labelAssetInfoNames.Text = string.Join(Environment.NewLine, data.Keys);
 			labelAssetInfo.Text = string.Join(Environment.NewLine, data.Values);
+			if (labelAssetInfo.Underline)
+			{
+				int linksRow = data.Keys.ToList().IndexOf(name);
+				labelAssetInfo.UnderlineStartIndex = linksRow > 0
+					? string.Join(Environment.NewLine, data.Values.Take(linksRow)).Length + Environment.NewLine.Length
+					: 0;
+			}
 		}
 
 		private void LabelAssetInfo_Click(object sender, EventArgs e)
