@@ -290,6 +290,16 @@ namespace Prinotix.Manager.ToolStripStatus {
             dataLabels[label6].Click -= ManageAssetsButton_Click;
             dataLabels[label3].Click -= ManageAssetsButton_Click;
 
+            // Undo what UpdateMaterialData may have left on the third value and the middle column.
+            dataLabels[label3].Enabled = true;
+            dataLabels[label3].Cursor = Cursors.Default;
+            (dataLabels[label3] as Prinotix.Forms.Label).Underline = false;
+            foreach (RowStyle row in layoutPanelData2.RowStyles) {
+                row.Height = 100 / 3f;
+            }
+            label4.TextAlign = ContentAlignment.MiddleRight;
+            dataLabels[label4].TextAlign = ContentAlignment.MiddleLeft;
+
             // Asset-list items use the external-link layout whatever their data type, so this test
             // must stay first. Data of any type not listed here must be an AssetDataFile, because
             // UpdateDefaultAssetData casts to it.
@@ -550,7 +560,7 @@ namespace Prinotix.Manager.ToolStripStatus {
 
                 // Drawing goes into an off-screen buffer, and one Render call copies bar and text
                 // together so they appear at once.
-                var buffer = BufferedGraphicsManager.Current.Allocate(g, r);
+                using (var buffer = BufferedGraphicsManager.Current.Allocate(g, r))
                 using (var e = buffer.Graphics) {
                     RectangleF rect = new RectangleF(r.X, r.Y, (float)progress, r.Height);
 
