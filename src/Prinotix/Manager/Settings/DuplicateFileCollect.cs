@@ -10,7 +10,7 @@ public enum DuplicateFileCollect
     /// </summary>
     KeepOldPath = 1,
     SetNewPath = 2,
-    SetNewPathReplace = 5,
+    SetNewPathReplace = 6,
     SetNewPathNotReplaceAutoRename = 3,
     DisplayFileCompareDialog = 4, //show dialog
     StopRelink = 5
