@@ -409,9 +409,9 @@ namespace Prinotix.MaxBindings.Plugin
 				var myRenderer = Instance.Renderers.FirstOrDefault(rend => rend.Equals(rendererString));
 				if (myRenderer == null)
 				{
-					// Unmatched names fall back to the first renderer with the Unknown flag; First
-					// throws if there is none.
-					myRenderer = Instance.Renderers.First(rend => rend.RenderFlags.HasFlag(RenderFlags.Unknown));
+					// Unmatched names fall back to the first renderer whose flags are exactly Unknown;
+					// First throws if there is none.
+					myRenderer = Instance.Renderers.First(rend => rend.RenderFlags == RenderFlags.Unknown);
 				}
 
 				return myRenderer;
