@@ -61,7 +61,7 @@ namespace Prinotix.MaxBindings.Plugin
                 return false;
 
             return MaxScript.OnExecuteMaxScript<bool>(
-                string.Format(CultureInfo.CurrentUICulture,
+                string.Format(CultureInfo.InvariantCulture,
                 "(   local returnVal = {2};   local bmTexture = getAnimByHandle {0};   \t if superClassOf bmTexture == textureMap do (   \t\t   returnVal = try(bmTexture.{3}={1};false)catch({2});          if (MatEditor.IsOpen() and medit.GetCurMtl() == bmTexture) do              medit.SetActiveMtlSlot activeMeditSlot false;   \t);   returnVal)",
                 AnimHandle, newValue, true, property), default(Product.Plugin));
         }
