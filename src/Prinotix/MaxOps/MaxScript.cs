@@ -96,7 +96,7 @@ namespace Prinotix.MaxOps {
                     return false;
                 }
 
-                if (maxSupportBitmaps.Contains(type))
+                if (maxSupportBitmaps.Contains(type) && !IsPluginTextureType(type))
                 {
                     return true;
                 }
@@ -193,6 +193,11 @@ namespace Prinotix.MaxOps {
             }
             return result;
         }
+        private static bool IsPluginTextureType(string type)
+        {
+            return new[] { ".osl", ".oso", ".sbsar", ".pfrag", ".vrscan", ".dsts", ".glsl", ".frag" }.Contains(type);
+        }
+
         private static bool CanImportBitmap(string fileType)
         {
             // An extension cached as unsupported is rejected before the format tables and the host
@@ -1749,6 +1754,10 @@ namespace Prinotix.MaxOps {
                 HashSet<string> uniqueFileNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var searchDir in searchDirs)
                 {
+                    if (string.IsNullOrWhiteSpace(searchDir))
+                    {
+                        continue;
+                    }
 
                     // A trailing separator is added so that a prefix match cannot hit a sibling
                     // folder. For example, C:\Maps does not match C:\Maps2\a.jpg.
