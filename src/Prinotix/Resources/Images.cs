@@ -35,6 +35,7 @@ namespace Prinotix.Resources
             public ImageListStruct(Dpi dpi)
             {
                 Dpi = dpi;
+                _useDark = _useDarkIcons;
                 _excludeInvert = new List<string>()
                 {
                     "open_ies_window",
@@ -66,7 +67,7 @@ namespace Prinotix.Resources
                         return _images;
 
                     _images = new Dictionary<string, Image>();
-                    FillImageList(ref _images, false, _excludeInvert);
+                    FillImageList(ref _images, _useDark, _excludeInvert);
                     return _images;
                 }
             }
@@ -94,9 +95,10 @@ namespace Prinotix.Resources
                         {
                             if (!_excludeInvert.Contains(fileMandatory.Key))
                             {
-                                // Draws over the existing pixels without clearing them first. The
-                                // new render is painted on top of the old bitmap.
+                                // Clears the existing pixels first, then paints the new render
+                                // onto the old bitmap.
                                 var g = Graphics.FromImage(imageList[fileMandatory.Key]);
+                                g.Clear(Color.Transparent);
                                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
                                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                                 g.DrawImage(imageListNew[fileMandatory.Key], Point.Empty);
