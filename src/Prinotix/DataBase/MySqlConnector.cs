@@ -34,7 +34,7 @@ namespace Prinotix.DataBase
                 // With no database name the connection string leaves out the database clause and
                 // points at the server alone.
                 var db                  = string.IsNullOrEmpty(database) ? string.Empty : $"database={database};";
-                _connectionString = $"{db}server={host};User Id={user};password={password};Port={port};charset=utf8;";
+                _connectionString = new MySqlConnectionStringBuilder($"{db}server={host};User Id={user};Port={port};charset=utf8;") {Password = password}.ConnectionString;
 
                 // check if database is available
                 using(var mySqlServer = new MySqlConnection(_connectionString))
@@ -74,7 +74,7 @@ namespace Prinotix.DataBase
                         {
                             // The connection string drops the database clause, because connecting
                             // to a database that doesn't exist fails again.
-                            _connectionString = $"server={host};User Id={user};password={password};Port={port};charset=utf8;";
+                            _connectionString = new MySqlConnectionStringBuilder($"server={host};User Id={user};Port={port};charset=utf8;") {Password = password}.ConnectionString;
                             // Backticks in the name are doubled so that it stays one quoted
                             // identifier; for example a`b becomes `a``b`.
                             var query         = $"CREATE SCHEMA IF NOT EXISTS `{database?.Replace("`", "``")}` DEFAULT CHARACTER SET utf8;";

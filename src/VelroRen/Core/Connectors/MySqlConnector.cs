@@ -170,7 +170,7 @@ namespace VelroRen.Core.Connectors
 
             string BuildConnectionString(string schema)
             {
-                _safeConnectionString = schema + "server=" + host + ";User Id=" + user + ";password=" + password + ";Port=" + port +
+                _safeConnectionString = schema + "server=" + host + ";User Id=" + user + ";" + new MySqlConnectionStringBuilder { Password = password }.ConnectionString + ";Port=" + port +
                     ";charset=utf8mb4;SslMode=Preferred;AllowPublicKeyRetrieval=True;Allow User Variables=True;";
                 string connectionString = _safeConnectionString + "Pooling=true;Minimum Pool Size=1;Maximum Pool Size=80;Keepalive=300;";
                 if (!string.IsNullOrWhiteSpace(schema) && ResolveShouldCompress(host, port, user, password))
@@ -2485,7 +2485,7 @@ namespace VelroRen.Core.Connectors
         {
             try
             {
-                string connectionString = "server=" + host + ";Port=" + port + ";User Id=" + user + ";password=" + password +
+                string connectionString = "server=" + host + ";Port=" + port + ";User Id=" + user + ";" + new MySqlConnectionStringBuilder { Password = password }.ConnectionString +
                     ";SslMode=Preferred;AllowPublicKeyRetrieval=True;Allow User Variables=True;Pooling=false;Connection Timeout=3;Default Command Timeout=5;";
                 var samples = new List<double>(5);
                 using (var conn = new global::MySqlConnector.MySqlConnection(connectionString))

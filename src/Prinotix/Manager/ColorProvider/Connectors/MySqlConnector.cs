@@ -564,8 +564,8 @@ namespace Prinotix.Manager.ColorProvider.Connectors
                         host,
                         ";User Id=",
                         user,
-                        ";password=",
-                        password,
+                        ";",
+                        new MySqlConnectionStringBuilder { Password = password }.ConnectionString,
                         ";Port=",
                         port,
                         ";charset=utf8mb4;SslMode=Preferred;AllowPublicKeyRetrieval=True;Allow User Variables=True;");
