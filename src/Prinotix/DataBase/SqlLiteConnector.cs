@@ -30,29 +30,30 @@ namespace Prinotix.DataBase
                 return;
             }
 
-            // A statement that throws skips the Close below, so this connection is never closed on
-            // failure.
-            var sqliteConnection = new SQLiteConnection("Data Source= " + _dataBasePath);
-            sqliteConnection.Open();
-
-            using (var transaction = sqliteConnection.BeginTransaction())
+            // The using block disposes this connection even when a statement throws.
+            using (var sqliteConnection = new SQLiteConnection("Data Source= " + _dataBasePath))
             {
-                using (var command = sqliteConnection.CreateCommand())
+                sqliteConnection.Open();
+
+                using (var transaction = sqliteConnection.BeginTransaction())
                 {
-                    command.Transaction = transaction;
-                    foreach (var text in query)
+                    using (var command = sqliteConnection.CreateCommand())
                     {
-                        if (!string.IsNullOrEmpty(text))
+                        command.Transaction = transaction;
+                        foreach (var text in query)
                         {
-                            command.CommandText = text;
-                            command.ExecuteNonQuery();
+                            if (!string.IsNullOrEmpty(text))
+                            {
+                                command.CommandText = text;
+                                command.ExecuteNonQuery();
+                            }
                         }
                     }
+                    transaction.Commit();
                 }
-                transaction.Commit();
-            }
 
-            sqliteConnection.Close();
+                sqliteConnection.Close();
+            }
         }
 
         public void UpdateTable(string query)
