@@ -152,7 +152,7 @@ namespace Prinotix.Manager.Commands
                 IEnumerable<AssetListItem> allItems = assetList.Items.Cast<AssetListItem>();
                 // The list is rebuilt after the refresh, because the refresh may replace item
                 // objects; matching is done by path against the names captured beforehand.
-                items = allItems.Where(itm => updatedFileNames.Any(file => itm.AssetFile.AssetFileName.IsPathEquals(file))).ToList();
+                items = allItems.Where(itm => itm.AssetFile != null && updatedFileNames.Any(file => itm.AssetFile.AssetFileName.IsPathEquals(file))).ToList();
             }
         }
     }
