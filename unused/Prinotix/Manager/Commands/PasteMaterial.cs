@@ -85,13 +85,13 @@ namespace Prinotix.Manager.Commands
 				return;
 			}
 
-			// Walks up the ancestors and refuses the paste if the target already appears above
-			// itself, which blocks pasting into its own sub-tree.
+			// Walks up the ancestors and refuses the paste if the pasted material already appears above
+			// the target, which blocks pasting a material into its own sub-tree.
 			for (var parentNode = sourceNode.Parent as MaterialNode; 
 				parentNode != null; 
 				parentNode = parentNode.Parent as MaterialNode)
 			{
-				if (parentNode.MaterialInfo.AnimHandle == sourceNode.MaterialInfo.AnimHandle)
+				if (parentNode.MaterialInfo.AnimHandle == listItem.MaterialInfo.AnimHandle)
 				{
 					Enabled = false;
 					return;
