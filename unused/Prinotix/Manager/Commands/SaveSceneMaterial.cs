@@ -143,7 +143,7 @@ namespace Prinotix.Manager.Commands
             var isKeepSceneMatMaps = CommonProperties.IniSetting.GetMergeSetting<bool>("SaveObjectMaterialMaps");
             // Packed as an object array so the script can change both flags through the ref
             // argument; the dialog's choices are then written back to the settings.
-            object tuple = new[] { isCaptureView, isKeepSceneMatMaps };
+            object tuple = new object[] { isCaptureView, isKeepSceneMatMaps };
             string path = MaxScript.OnSaveSelectionToFile(ListView, ref tuple);
             var iniValues = (object[])tuple;
             CommonProperties.IniSetting.SetMergeSetting<bool>("MakeScreenshot", (bool)iniValues[0]);
