@@ -55,7 +55,8 @@ namespace Prinotix.Manager.Commands
         {
             Visible = true;
             // The primary scene is already open, so it cannot be opened again.
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.FileStatus != Status.NotExists
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null
+                      && SceneListView.SelectedNode.File.FileStatus != Status.NotExists
                       && SceneListView.SelectedNode.File.SceneType != SceneType.Primary;
         }
     }
@@ -93,7 +94,8 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState()
         {
             Visible = true;
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.FileStatus != Status.NotExists
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null
+                      && SceneListView.SelectedNode.File.FileStatus != Status.NotExists
                       && SceneListView.SelectedNode.File.SceneType != SceneType.Primary;
         }
     }
@@ -126,8 +128,8 @@ namespace Prinotix.Manager.Commands
         public override void UpdateState()
         {
             Visible = true;
-            Checked = SceneListView.SelectedNode != null && !SceneListView.SelectedNode.File.IsDisabled;
-            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File.SceneType != SceneType.Primary;
+            Checked = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && !SceneListView.SelectedNode.File.IsDisabled;
+            Enabled = SceneListView.SelectedNode != null && SceneListView.SelectedNode.File != null && SceneListView.SelectedNode.File.SceneType != SceneType.Primary;
         }
     }
 
