@@ -629,14 +629,23 @@ namespace Prinotix.Manager.Commands
 
             var items = GetAllowedItems();
 
+            bool shouldBreak = false;
             bool changed = false;
             bool multipal = items.Count > 1;
             // The state saved here is handed back after the links are cleared.
             bool initialAutoAssetTrackingState = MaxScript.OnMaxScriptCommand<bool>(ListView, MaxScriptCommands.GetAutoTabbing, true);
             foreach (AssetListItem item in items)
-                item.AssetFile.SetAssetFileName(string.Empty, ref changed, multipal);
+            {
+                if (item.AssetFile.SetAssetFileName(string.Empty, ref shouldBreak, multipal))
+                    changed = true;
+                if (shouldBreak)
+                    break;
+            }
             MaxScript.OnMaxScriptCommand(ListView, MaxScriptCommands.MaxNotificationsToggleAll, null);
             MaxScript.OnMaxScriptCommand(ListView, MaxScriptCommands.GetAutoTabbing, initialAutoAssetTrackingState);
+
+            if (changed && MainForm != null && MainForm.AssetUtility != null)
+                MainForm.AssetUtility.Refresh(false, NotificationCode.AssetsChanged);
         }
 
         public override void UpdateState()
