@@ -52,11 +52,9 @@ namespace Prinotix.Manager.Controls
 	    
 		public int GetHashCode(AssetListItem item)
 		{
-		    // Rooted names hash by resolved path and others by file name, both upper-cased; a null
-		    // item or asset file throws here.
-		    return !AssetPath.IsPathRooted(item.AssetFile.AssetFileName) 
-                ? item.AssetFile.AssetFileName.ToUpper().GetHashCode() 
-                : item.AssetFile.ResolvedFile.ToUpper().GetHashCode();
+		    // Equality matches on either file name or resolved path, so only a shared hash keeps
+		    // equal items in the same bucket.
+		    return 0;
 		}
 	}
 }
