@@ -57,9 +57,9 @@ namespace Prinotix.Manager.Controls
         {
             try
             {
-                // FloatValue is formatted with the current UI culture before MAXScript parses it,
-                // so a culture with a decimal comma builds a different query text.
-                var formatValue = MaxscriptSDK.ExecuteStringMaxscriptQuery(string.Format(CultureInfo.CurrentUICulture, "units.formatValue {0}", FloatValue));
+                // FloatValue is formatted with the invariant culture before MAXScript parses it,
+                // so the query text always uses a decimal point.
+                var formatValue = MaxscriptSDK.ExecuteStringMaxscriptQuery(string.Format(CultureInfo.InvariantCulture, "units.formatValue {0}", FloatValue));
                 TextBoxEdit.Text = formatValue;
                 TextBoxEdit.SelectAll();
             }
@@ -133,7 +133,7 @@ namespace Prinotix.Manager.Controls
             {
                 var value = UnitsDecodeValue();
                 // Echoes the decoded value to the MAXScript listener before it is stored.
-                MaxscriptSDK.ExecuteMaxscriptCommand("print (val:" + value + ")");
+                MaxscriptSDK.ExecuteMaxscriptCommand(string.Format(CultureInfo.InvariantCulture, "print (val:{0})", value));
                 Value = Convert.ToDecimal(value);
                 TextBoxEdit.SelectAll();
             }
