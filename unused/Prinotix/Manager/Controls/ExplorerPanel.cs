@@ -378,6 +378,8 @@ namespace Prinotix.Manager.Controls
 
                 if (this.MaterialTree.Nodes.Count > 0)
                 {
+                    if (fillMatNodeWorker != null && fillMatNodeWorker.IsBusy)
+                        fillMatNodeWorker.Stop();
                     lock (_lockObject)
                         this.MaterialTree.Nodes.Clear();
                 }
@@ -722,7 +724,7 @@ namespace Prinotix.Manager.Controls
                         // Fallback icon rule: index 1 for Material and MultiMaterial superclasses,
                         // otherwise index 0.
                         int index = node.MaterialInfo.SuperClass.HasAnyEnum(MaterialSuperClass.Material, MaterialSuperClass.MultiMaterial) ? 1 : 0;
-                        node.ImageIndex = node.SelectedImageIndex = index;
+                        MaterialTree.BeginInvoke(new Action(() => node.ImageIndex = node.SelectedImageIndex = index));
                     }
                     else
                     {
@@ -741,10 +743,10 @@ namespace Prinotix.Manager.Controls
                 if (!IsValidWorkerItem(dscItem))
                     return;
                 
-                // This re-syncs the node's index with the image-list position of its key, because
-                // a node may have been given a fallback index or added after others.
+                // This re-syncs the node's index with the image-list position of its key, when the
+                // key is present, because its image may have been added after others.
                 var nodeOrder = MaterialTree.ImageList.Images.IndexOfKey(key);
-                if (node.ImageIndex != nodeOrder || node.SelectedImageIndex != nodeOrder)
+                if (nodeOrder >= 0 && (node.ImageIndex != nodeOrder || node.SelectedImageIndex != nodeOrder))
                     node.ImageIndex = node.SelectedImageIndex = nodeOrder;
 
                 FillThumbnails(node.Nodes);
