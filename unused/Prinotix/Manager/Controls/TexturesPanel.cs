@@ -220,7 +220,7 @@ namespace Prinotix.Manager.Controls
     {
       // The template entry is matched by its displayed text; choosing it opens the template dialog
       // and restores the stored default without saving the entry as a material.
-      if (SetDefaultMaterialComboBox.Text == "添加/编辑模板")
+      if (SetDefaultMaterialComboBox.Text == EDIT_MAT_TEMPLATE)
       {
         var parentDialogHandle = FindForm();
         if (parentDialogHandle != null)
