@@ -95,12 +95,13 @@ public sealed partial class MainForm : MainFormBase
         try
         {
             // The invalid-character check comes before the cancel check. A bad name ends the edit
-            // with a 3000 ms tooltip, and nothing is renamed.
+            // with a 3000 ms tooltip; the node keeps its old label, and nothing is renamed.
             if (e.Node != null && e.Label != null && e.Label.IndexOfAny("\\/:*?\"<>|".ToCharArray()) > -1)
             {
                 Rectangle bounds = e.Node.Bounds;
                 toolTip1.Show("A file name cannot contain any of the following characters: '" + string.Join(" ", "\\/:*?\"<>|".ToCharArray()) + "'", treeView, new Point(bounds.X, bounds.Bottom), 3000);
 
+                e.CancelEdit = true;
                 treeView.LabelEdit = false;
                 return;
             }

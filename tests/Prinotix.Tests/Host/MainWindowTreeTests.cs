@@ -94,6 +94,24 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AFolderRenamedToANameWithAColon_KeepsItsOldLabel_AndItsFolder()
+        {
+            Ui.Run(() =>
+            {
+                var dir = Folder("badname");
+                using var form = MainWindow.Open();
+                var tree = MainWindow.Textures(form);
+                var folder = MainWindow.Drop(tree, dir);
+                Ui.Raise(tree, "OnKeyUp", new KeyEventArgs(Keys.F2));
+                Edit(tree, folder, "a:b");
+
+                Assert.Equal("assets", folder.Text);
+                Assert.Equal(dir, folder.Name);
+                Assert.True(Directory.Exists(dir));
+            });
+        }
+
+        [Fact]
         public void ShowFilesInSubfolders_ListsASubfoldersFile_WithTheFoldersOwn_AndIsKeptForTheNextStart()
         {
             Ui.Run(() =>

@@ -92,6 +92,7 @@ namespace Prinotix.Manager
                 {
                     Rectangle bounds = e.Node.Bounds;
                     toolTip1.Show("文件名不能包含以下任何字符: '" + string.Join(" ", urlRegexStr.ToCharArray()) + "'", treeView, new Point(bounds.X, bounds.Bottom), 3000);
+                    e.CancelEdit = true;
                     treeView.LabelEdit = false;
                     return;
                 }
@@ -375,6 +376,7 @@ namespace Prinotix.Manager
 
         private void explorerSearchClass_CompletedBeforeNavigate(object sender, AddFilesEventArgs e)
         {
+            _explorerSearchClass.Completed -= explorerSearchClass_CompletedBeforeNavigate;
             if ((ExplorerFilesList == null) || (!ExplorerFilesList.Visible))
             {
                 return;
