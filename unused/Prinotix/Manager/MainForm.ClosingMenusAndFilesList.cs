@@ -333,6 +333,7 @@ namespace Prinotix.Manager
                         var dragData = new DragData(new SystemFolder(directory), items, true);
                         data = new DataObject();
                         data.SetData(dragData);
+                        data.SetData(DataFormats.FileDrop, sourceArray);
                     }
                     else
                     {
@@ -348,8 +349,8 @@ namespace Prinotix.Manager
                             data.SetData(DataFormats.FileDrop, sourceArray);
                         }
                     }
-                    // The file branch never sets FileDrop, so pasting files alone returns here
-                    // without running a command.
+                    // Without FileDrop data there is nothing to paste, so return here without
+                    // running a command.
                     if (data == null || !data.GetDataPresent(DataFormats.FileDrop))
                         return;
 
@@ -401,7 +402,7 @@ namespace Prinotix.Manager
                         var control = from index in CurrentList.SelectedIndices.Cast<int>()
                             select CurrentList.Items[index] as ListItemBase
                             into item
-                            where item != null && (item.Shell == null || !File.Exists(item.Shell.ParsingName))
+                            where item != null && (item.Shell == null || !(File.Exists(item.Shell.ParsingName) || Directory.Exists(item.Shell.ParsingName)))
                             select item;
 
                         foreach (var item in control.ToList())
