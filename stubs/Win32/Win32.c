@@ -26,8 +26,11 @@ int SetForegroundWindow(void *hwnd) { return 0; }
 int PostMessage(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
 int PostMessageW(void *hwnd, unsigned msg, void *wparam, void *lparam) { return 1; }
 int GetSystemMetrics(int index) { return 0; }
-/* No other window watches the clipboard, so the new viewer has no next one in the chain. */
+/* No other window watches the clipboard, so the new viewer has no next one in the chain, and leaving the chain
+ * or passing a message on reaches no window. */
 int SetClipboardViewer(int hwnd) { return 0; }
+int ChangeClipboardChain(void *hwnd, void *next) { return 0; }
+void *SendMessage(void *hwnd, unsigned msg, void *wparam, void *lparam) { return NULL; }
 /* The windows the library asks about by handle are not Win32 windows: none is known, so each call fails
  * (the callers then leave the window as it is) and no window is in the foreground. */
 void *GetForegroundWindow(void) { return NULL; }

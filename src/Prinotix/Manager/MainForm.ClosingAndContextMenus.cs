@@ -125,6 +125,9 @@ namespace Prinotix.Manager
 			if (PluginContext.DataBase != null) {
 				PluginContext.DataBase.DataBaseChanged -= DataBase_DataBaseChanged;
 			}
+			// The window leaves the clipboard viewer chain that OnHandleCreated joined.
+			ChangeClipboardChain(Handle, _nextClipboardViewer);
+			_nextClipboardViewer = IntPtr.Zero;
 
 			base.OnHandleDestroyed(e);
 		}

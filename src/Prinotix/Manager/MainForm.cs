@@ -786,5 +786,11 @@ namespace Prinotix.Manager
 
         [System.Runtime.InteropServices.DllImport("User32.dll", EntryPoint = "SetClipboardViewer")]
         private static extern int SetClipboardViewer(int hWndNewViewer);
+
+        [System.Runtime.InteropServices.DllImport("User32.dll", EntryPoint = "ChangeClipboardChain")]
+        private static extern bool ChangeClipboardChain(IntPtr hWndRemove, IntPtr hWndNewNext);
+
+        [System.Runtime.InteropServices.DllImport("User32.dll", EntryPoint = "SendMessage")]
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
     }
 }

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Prinotix.DataBase;
 using Prinotix.Forms;
@@ -766,7 +767,25 @@ namespace Prinotix.Manager
         {
             base.OnHandleCreated(e);
             //当自己的窗口成功的注册成为查看器，Windows 将会给它发送一个 WM_DRAWCLIPBOARD 消息
-            SetClipboardViewer((int) Handle);
+            _nextClipboardViewer = NativeSetClipboardViewer(Handle);
+        }
+
+        private IntPtr _nextClipboardViewer;
+
+        [DllImport("user32.dll", EntryPoint = "SetClipboardViewer")]
+        private static extern IntPtr NativeSetClipboardViewer(IntPtr hWndNewViewer);
+
+        [DllImport("user32.dll", EntryPoint = "ChangeClipboardChain")]
+        private static extern bool NativeChangeClipboardChain(IntPtr hWndRemove, IntPtr hWndNewNext);
+
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
+        private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            NativeChangeClipboardChain(Handle, _nextClipboardViewer);
+            _nextClipboardViewer = IntPtr.Zero;
+            base.OnHandleDestroyed(e);
         }
 
         //WM_CHANGECBCHAIN消息是在有窗口从clipboard查看器链中被移除时发送的
@@ -781,10 +800,16 @@ namespace Prinotix.Manager
             {
                 case WM_DRAWCLIPBOARD:
                     ClipboardChanged();
+                    if (_nextClipboardViewer != IntPtr.Zero)
+                        NativeSendMessage(_nextClipboardViewer, m.Msg, m.WParam, m.LParam);
 
                     break;
                 // This message is taken without being passed on to the base procedure.
                 case WM_CHANGECBCHAIN:
+                    if (m.WParam == _nextClipboardViewer)
+                        _nextClipboardViewer = m.LParam;
+                    else if (_nextClipboardViewer != IntPtr.Zero)
+                        NativeSendMessage(_nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                     break;
                 default:
                     base.WndProc(ref m);
