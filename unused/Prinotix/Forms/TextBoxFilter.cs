@@ -62,6 +62,8 @@ namespace Prinotix.Forms
         void TextBoxFilter_TextChanged(object sender, EventArgs e)
         {
             this.filter_clear_button.Visible = (!string.IsNullOrEmpty(this.Text));
+            if (!string.IsNullOrEmpty(this.Text))
+                this.text_filter_back_inactive.Visible = false;
         }
 
         public event EventHandler AfterLostFocus;
