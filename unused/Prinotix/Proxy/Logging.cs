@@ -31,8 +31,8 @@ namespace Prinotix.Proxy
             get
             {
                 if (_instance != null) return _instance;
-                // Monitor is used instead of lock, so each return path must call Exit itself; an
-                // exception after this point leaves the lock held.
+                // Monitor is used instead of lock, so each return path must call Exit itself; a
+                // failed load releases the lock before the exception propagates.
                 Monitor.Enter(LockObject);
                 if (_instance != null)
                 {
@@ -49,10 +49,18 @@ namespace Prinotix.Proxy
 
                 var instance = new Logging();
 
-                LoadAppDomain();
-                // The object lives in the separate domain; calls cross the boundary through the
-                // unwrapped proxy and are bound at run time.
-                _proxy = DefaultAppDomain.CreateInstanceFrom(latestDllDir, ASSEMBLY_NAME).Unwrap();
+                try
+                {
+                    if (DefaultAppDomain == null) LoadAppDomain();
+                    // The object lives in the separate domain; calls cross the boundary through the
+                    // unwrapped proxy and are bound at run time.
+                    _proxy = DefaultAppDomain.CreateInstanceFrom(latestDllDir, ASSEMBLY_NAME).Unwrap();
+                }
+                catch
+                {
+                    Monitor.Exit(LockObject);
+                    throw;
+                }
                 // Publish the instance only after the proxy exists, so the unlocked check above
                 // never returns a half-built logger.
                 Interlocked.Exchange(ref _instance, instance);
