@@ -47,6 +47,17 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void TableWhoseForeignKeysAreLeftAtNoActionIsCreated(string engine)
+        {
+            var db = New(engine, "noaction");
+            var file = db.GetDbTable(Tables.file);
+            foreach (var key in file.ForeignKeys) key.OnDelete = key.OnUpdate = DeleteUpdateAction.NO_ACTION;
+            db.DropTables(Tables.file);
+
+            Assert.True(db.DbConnector.UpdateTable(file.GetCreationQuery()), db.DbConnector.LastError?.Message);
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void AddedFilesAreFoundByName(string engine)
         {
             var db = New(engine, "byname");

@@ -20,9 +20,9 @@ public class MySqlForeignKey : DbForeignKey {
             baseKeyString += $" ON DELETE {OnDelete.ToString().Replace('_', ' ')} ";
 
             if (OnUpdate != DeleteUpdateAction.NO_ACTION)
-                baseKeyString += $" ON UPDATE {OnUpdate.ToString().Replace('_', ' ')}, ";
+                baseKeyString += $" ON UPDATE {OnUpdate.ToString().Replace('_', ' ')} ";
 
-            return baseKeyString;
+            return baseKeyString + ", ";
         }
         return string.Empty;
     }
