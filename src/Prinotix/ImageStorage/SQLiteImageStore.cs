@@ -328,6 +328,7 @@ namespace Prinotix.ImageStorage
                         DataSource = dbPath,
                         BusyTimeout = 2000
                     };
+                    bool stale;
                     using (var tmp = new SQLiteConnection(csb.ToString()))
                     {
                         tmp.Open();
@@ -338,7 +339,25 @@ namespace Prinotix.ImageStorage
                             // check below postpones the swap.
                             cmd.CommandText = "PRAGMA wal_checkpoint(TRUNCATE);";
                             cmd.ExecuteNonQuery();
+
+                            // Thumbnails or metadata added or written after the copy was taken
+                            // leave the live file with other counts or a later LastSeenUtc than the copy.
+                            cmd.CommandText = "ATTACH DATABASE @copy AS copy;";
+                            cmd.Parameters.AddWithValue("@copy", compactPath);
+                            cmd.ExecuteNonQuery();
+                            cmd.CommandText =
+                                $"SELECT EXISTS (SELECT COUNT(*), MAX({Column.LastSeenUtc}), (SELECT COUNT(*) FROM main.{Tables.meta}) FROM main.{Tables.thumbs} " +
+                                $"EXCEPT SELECT COUNT(*), MAX({Column.LastSeenUtc}), (SELECT COUNT(*) FROM copy.{Tables.meta}) FROM copy.{Tables.thumbs});";
+                            stale = Convert.ToInt64(cmd.ExecuteScalar()) != 0;
                         }
+                    }
+
+                    // Swapping such a copy in would drop those rows, so it is discarded.
+                    if (stale)
+                    {
+                        TryDelete(readyPath);
+                        TryDelete(compactPath);
+                        return;
                     }
 
                     if (File.Exists(wal) && new FileInfo(wal).Length > 0)
@@ -660,7 +679,8 @@ namespace Prinotix.ImageStorage
                     }
 
                     // The ready marker is written only after the copy is complete and the run was
-                    // not cancelled. Its presence is the only thing ApplyPendingCompact relies on.
+                    // not cancelled. ApplyPendingCompact swaps the copy in only while the marker is
+                    // there and the live file holds nothing written after the copy.
                     File.WriteAllText(readyPath, DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
 
                     Prinotix.Proxy.Logging.Instance.Info(

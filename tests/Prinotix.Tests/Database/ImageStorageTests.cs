@@ -38,6 +38,60 @@ namespace Prinotix.Tests.Database
         }
 
         [Fact]
+        public void InstallCompactCopyReplacesTheStoreOnlyWhenNothingWasWrittenAfterIt()
+        {
+            foreach (bool addAfterCopy in new[] { false, true })
+            {
+                var dir = TestFiles.NewFolder("thumbs-compact");
+                var db = Path.Combine(dir, "thumbs.db");
+                System.Func<string, object> query = sql =>
+                {
+                    using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + db))
+                    using (var cmd = c.CreateCommand())
+                    {
+                        c.Open();
+                        cmd.CommandText = sql;
+                        return cmd.ExecuteScalar();
+                    }
+                };
+                SQLiteImageStore.Initialize(db);
+                SQLiteImageStore.Instance.Dispose();
+                // A 1 GiB store, new to this install, with 101 thumbnails unread for 30 days.
+                query("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 101) " +
+                      "INSERT INTO thumbs (PathHash, Path, LastSeenUtc, LastAccessUtc) SELECT 'old' || i, 'old' || i, 0, 0 FROM n");
+                using (var file = new FileStream(db, FileMode.Open)) file.SetLength(1L << 30);
+
+                SQLiteImageStore.Initialize(db);
+                var store = SQLiteImageStore.Instance;
+                // The install maintenance prepares its compact copy, then stores the install stamp.
+                for (int i = 0; i < 300 && (System.Convert.ToInt64(query("SELECT COUNT(*) FROM sqlite_master WHERE name = 'store_info'")) == 0
+                    || System.Convert.ToInt64(query("SELECT COUNT(*) FROM store_info WHERE Key = 'InstallStamp'")) == 0); i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.True(File.Exists(db + ".compact.ready"));
+                var path = Path.Combine(dir, "chair.max");
+                if (addAfterCopy)
+                    using (var picture = new Bitmap(64, 64))
+                        store.AddThumbs(new[] { new ImageData { Path = path, Image = picture } }, autoResize: true, dispose: false);
+                store.Dispose();
+
+                SQLiteImageStore.Initialize(db);
+                store = SQLiteImageStore.Instance;
+                try
+                {
+                    Assert.False(File.Exists(db + ".compact"));
+                    if (addAfterCopy)
+                        Assert.Contains(store.GetThumbs(new[] { path }, 256), d => d?.Image != null);
+                    else
+                        Assert.True(new FileInfo(db).Length < 1L << 20, "the compact copy was not applied");
+                }
+                finally
+                {
+                    store.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void ReferenceImageIsStoredAndReadBack()
         {
             var dir = TestFiles.NewFolder("refsets");
