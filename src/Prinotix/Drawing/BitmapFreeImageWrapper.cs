@@ -44,7 +44,7 @@ namespace Prinotix.Drawing
                             return BitmapTypes.BMM_LINE_ART;
 
                         case 8:
-                            return BitmapTypes.BMM_TRUE_24;
+                            return BitmapTypes.BMM_PALETTED;
 
                         // 24-bit data with any other color type breaks out and ends as
                         // BMM_NO_TYPE.

@@ -147,6 +147,8 @@ namespace Prinotix.Tests.Host
             Assert.Equal(BitmapTypes.BMM_TRUE_32, info.Type);
             Assert.True(info.HasAlfa);
             Assert.Equal(default(BitmapInfo), BitmapInfo.GetBitmapInfo(Path.Combine(dir, "missing.png")));
+            // FreeImage reports an 8-bit palette picture as such (the stand-in reads every picture as 24 or 32 bits).
+            Assert.Equal(BitmapTypes.BMM_PALETTED, BitmapFreeImageWrapper.GetBitmapTypes(FreeImageAPI.FREE_IMAGE_TYPE.FIT_BITMAP, FreeImageAPI.FREE_IMAGE_COLOR_TYPE.FIC_PALETTE, 8));
         }
 
         /// <summary>
