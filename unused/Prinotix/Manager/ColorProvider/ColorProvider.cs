@@ -596,15 +596,18 @@ namespace Prinotix.Manager.ColorProvider
                 _connector.GetDbParameter($"@old{Column.DbIndex}", oldDbIndex),
                 _connector.GetDbParameter($"@{Column.DbIndex}", newDbIndex),
                 _connector.GetDbParameter($"@old{Column.Path}", oldPath),
-                _connector.GetDbParameter($"@{Column.Path}", newPath)
+                _connector.GetDbParameter($"@{Column.Path}", newPath),
+                _connector.GetDbParameter($"@match{Column.Path}", oldPath.TrimEnd(Path.DirectorySeparatorChar, '/')),
+                _connector.GetDbParameter($"@sub{Column.Path}", oldPath.TrimEnd(Path.DirectorySeparatorChar, '/') + Path.DirectorySeparatorChar + "%")
             };
-            // Every row in oldDbIndex has each occurrence of oldPath replaced. Renaming "C:\a" to
-            // "C:\b" turns "C:\a\x" into "C:\b\x", but also turns "C:\ab" into "C:\bb". DbIndex
+            // Only the node and its descendants in oldDbIndex have oldPath replaced. Renaming
+            // "C:\a" to "C:\b" turns "C:\a\x" into "C:\b\x" and leaves "C:\ab" alone. DbIndex
             // itself is not changed by this statement.
             string query =
                 $"UPDATE {Table.NodeColorData} " +
                 $"SET `{Column.Path}` = REPLACE(`{Column.Path}`, @old{Column.Path}, @{Column.Path}) " +
-                $"WHERE `{Column.DbIndex}` = @old{Column.DbIndex}";
+                $"WHERE (`{Column.Path}` LIKE @match{Column.Path} ESCAPE '|' OR `{Column.Path}` LIKE @sub{Column.Path} ESCAPE '|') " +
+                $"AND `{Column.DbIndex}` = @old{Column.DbIndex}";
             try
             {
                 _connector.UpdateTable(query, param);
