@@ -109,8 +109,8 @@ public class Images {
     }
 
     private void DrawImage(string file, string fileText, XGraphics gfx, int number) {
-        using var stream = File.OpenRead(file);
         try {
+            using var stream = File.OpenRead(file);
             using var img = XImage.FromStream(stream);
 
             var rect = BeginBox(gfx, number, fileText);

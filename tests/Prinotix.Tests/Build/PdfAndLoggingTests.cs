@@ -45,6 +45,22 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void ContactSheetSkipsAMissingPicture()
+        {
+            var dir = TestFiles.NewFolder("pdf-missing");
+            var list = Path.Combine(dir, "list.txt");
+            File.WriteAllLines(list, new[] { TestFiles.Png(dir, "a.png", System.Drawing.Color.Red) + "::Red", Path.Combine(dir, "missing.png") + "::Missing" });
+            var pdf = Path.Combine(dir, "out.pdf");
+
+            RunExportToPdf("-filesInfo:" + list, "-title:Sheet", "-bottomText:Bottom", "-outfile:" + pdf, "-columns:3", "-tempDir:" + Path.Combine(dir, "temp"));
+
+            using (var doc = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(1, doc.Pages[0].Resources.Elements.GetDictionary("/XObject").Elements.Count);
+            }
+        }
+
+        [Fact]
         public void ContactSheetNeedsSixArguments()
         {
             var dir = TestFiles.NewFolder("pdf-short");
