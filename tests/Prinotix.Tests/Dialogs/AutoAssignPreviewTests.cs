@@ -82,6 +82,39 @@ namespace Prinotix.Tests.Dialogs
             });
         }
 
+        [Fact]
+        public void StopDuringTheFirstOfTwoFoldersEndsTheRunThere()
+        {
+            var root = TestFiles.NewFolder("auto-assign-stop");
+            var folders = new[] { "chairs", "tables" }.Select(name => Directory.CreateDirectory(Path.Combine(root, name)).FullName).ToArray();
+            foreach (var folder in folders)
+            {
+                File.WriteAllText(Path.Combine(folder, "chair.max"), "model");
+                // Two previews of the model: the run looks for a stop while it sorts them out.
+                TestFiles.Png(folder, "chair.jpg", Color.Red);
+                TestFiles.Png(folder, "chair_2.jpg", Color.Blue);
+            }
+
+            Ui.Run(() =>
+            {
+                using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), true);
+                form.AddDirectories(folders, false);
+                form.AddAssetExtensions(new[] { ".max" });
+                form.Show();
+                var start = ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart");
+                // The user clicks Stop, and Yes to its question, as soon as the running dialog takes input: in the first folder.
+                using var yes = new System.Windows.Forms.Timer { Interval = 100 };
+                yes.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+                    .Where(box => box.GetType().Name == "MessageBoxForm").ToList().ForEach(box => box.DialogResult = System.Windows.Forms.DialogResult.Yes);
+                yes.Start();
+                form.BeginInvoke((Action)start.PerformClick);
+                start.PerformClick();
+
+                Assert.StartsWith(string.Format(Prinotix.Manager.Localization.Properties.Resources.AssignPreviews_ProcessedSummary, 1, string.Empty),
+                    ConvertImagesTests.Find<System.Windows.Forms.Label>(form, label => label.Name == "labelProgress").Text);
+            });
+        }
+
         /// <summary>Runs the dialog on the models of a folder and its subfolders, as its Start button does.</summary>
         private static void Run(string root)
         {

@@ -500,6 +500,8 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             {
                 foreach (var directory in _directories)
                 {
+                    // Stop ends the whole smart pass, not only the current matcher.
+                    if (!_processing) return;
                     HandleDirectory(directory, ref numProcessedDirs);
                 }
             }
@@ -520,7 +522,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 processedDirs++;
                 _matcher.ScanPreviews(new List<string> { directory }, thumbExtensions, searchSettings);
                 // A failed store ends only this directory. The loop over the remaining directories
-                // goes on.
+                // goes on, unless the run was stopped.
                 if (!StoreSmartMatcherToDatabase(matcher, searchSettings, logger, directory, thumbExtensions))
                 {
                     _matcher.Dispose();
@@ -535,6 +537,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 foreach (var directory in directoryGroups)
                 {
+                    if (!_processing) return;
                     var directoryFiles = _files.Where(file =>
                             AssetPath.GetDirectoryName(file)
                                 .Equals(directory, StringComparison.OrdinalIgnoreCase))
@@ -567,6 +570,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             if (_matLibraries.Count > 0)
                 foreach (var matLibrary in _matLibraries)
                 {
+                    if (!_processing) return;
                     // Missing or already handled libraries are skipped before any MaxScript call.
                     if (!FileEx.Exists(matLibrary.Name) || !handledMatlibraries.Add(matLibrary.Name)) continue;
 
@@ -596,6 +600,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 foreach (var matFolder in _matItems.Select(item => item.ParentNode).Distinct().Cast<TreeNode>()
                              .ToList())
                 {
+                    if (!_processing) return;
                     // Item groups whose library was already handled through the library list are
                     // skipped.
                     if (!FileEx.Exists(matFolder.Name) || !handledMatlibraries.Add(matFolder.Name)) continue;
