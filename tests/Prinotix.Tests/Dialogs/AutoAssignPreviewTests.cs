@@ -52,6 +52,37 @@ namespace Prinotix.Tests.Dialogs
         }
 
         [Fact]
+        public void PreviewImagesArePairedWithTheModelsSelectedInTheList()
+        {
+            var root = TestFiles.NewFolder("auto-assign-files");
+            var armchair = Path.Combine(root, "armchair.max");
+            File.WriteAllText(armchair, "model");
+            var preview = TestFiles.Png(root, "armchair.jpg", Color.Red);
+            var written = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            EventHandler<AddToDatabaseEventArgs> host = (sender, e) =>
+            {
+                foreach (var pair in e.BatchData)
+                    written[pair.Key] = pair.Value;
+            };
+            MaxScript.AddToGalleryDatabase += host;
+            try
+            {
+                // As the list's command opens it: the selected files, and the tab's model extensions.
+                using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), false);
+                form.AddFiles(new[] { armchair });
+                form.AddAssetExtensions(new[] { ".max" });
+                form.Show();
+                ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart").PerformClick();
+            }
+            finally
+            {
+                MaxScript.AddToGalleryDatabase -= host;
+            }
+
+            Assert.Equal(new[] { preview }, written[armchair]);
+        }
+
+        [Fact]
         public void RegeneratedPdfImagesReplaceTheModelsOldGalleryLinksInTheMainWindow()
         {
             var root = TestFiles.NewFolder("auto-assign-pdf");

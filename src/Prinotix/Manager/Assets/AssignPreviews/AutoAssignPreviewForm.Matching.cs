@@ -438,9 +438,9 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     var directoryFiles = _files.Where(file =>
                             AssetPath.GetDirectoryName(file).Equals(directory, StringComparison.OrdinalIgnoreCase))
                         .ToList();
-                    // Asset-extension files are taken out of the candidate list before matching.
+                    // Only files with an asset extension stay in the list of files to match.
                     if (_assetExtensions.Any())
-                        directoryFiles.RemoveAll(file => IsAssetExtensionFile(file, _assetExtensions));
+                        directoryFiles.RemoveAll(file => !IsAssetExtensionFile(file, _assetExtensions));
                     numProcessedDirs++;
                     _processClassFiles.StartSearch(directory, directoryFiles.ToArray(), thumbExtensions, ref scannedDirs,
                         searchSettings);
@@ -543,7 +543,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                                 .Equals(directory, StringComparison.OrdinalIgnoreCase))
                         .ToList();
                     if (_assetExtensions.Any())
-                        directoryFiles.RemoveAll(file => IsAssetExtensionFile(file, _assetExtensions));
+                        directoryFiles.RemoveAll(file => !IsAssetExtensionFile(file, _assetExtensions));
                     _matcher = new AssetPreviewMatcher(dirsFilter, filterType, sortingHigh, sortingLow, exclusions)
                     {
                         Log = message => logger.Write(message),
