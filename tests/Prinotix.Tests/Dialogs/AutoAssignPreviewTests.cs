@@ -132,18 +132,63 @@ namespace Prinotix.Tests.Dialogs
                 form.AddDirectories(folders, false);
                 form.AddAssetExtensions(new[] { ".max" });
                 form.Show();
-                var start = ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart");
-                // The user clicks Stop, and Yes to its question, as soon as the running dialog takes input: in the first folder.
-                using var yes = new System.Windows.Forms.Timer { Interval = 100 };
-                yes.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
-                    .Where(box => box.GetType().Name == "MessageBoxForm").ToList().ForEach(box => box.DialogResult = System.Windows.Forms.DialogResult.Yes);
-                yes.Start();
-                form.BeginInvoke((Action)start.PerformClick);
-                start.PerformClick();
+                StopAtTheFirstInput(form);
 
                 Assert.StartsWith(string.Format(Prinotix.Manager.Localization.Properties.Resources.AssignPreviews_ProcessedSummary, 1, string.Empty),
                     ConvertImagesTests.Find<System.Windows.Forms.Label>(form, label => label.Name == "labelProgress").Text);
             });
+        }
+
+        [Fact]
+        public void StopDuringTheFirstOfTwoFolderGroupsOfADefaultRunWritesNothingForTheSecond()
+        {
+            var root = TestFiles.NewFolder("auto-assign-stop-default");
+            var lamps = Directory.CreateDirectory(Path.Combine(root, "lamps")).FullName;
+            var chairs = Directory.CreateDirectory(Path.Combine(root, "chairs")).FullName;
+            var lamp = Path.Combine(lamps, "lamp.max");
+            var chair = Path.Combine(chairs, "chair.max");
+            File.WriteAllText(lamp, "model");
+            File.WriteAllText(chair, "model");
+            // The lamp has only a loose photo, which the free images fallback looks at (and for a stop); the chair has its own preview.
+            TestFiles.Png(lamps, "photo.jpg", Color.Green);
+            TestFiles.Png(chairs, "chair.jpg", Color.Red);
+            var written = new List<string>();
+            EventHandler<AddToDatabaseEventArgs> host = (sender, e) => written.AddRange(e.BatchData.Keys);
+            var suffixMethod = Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum;
+            Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = "Default";
+            MaxScript.AddToGalleryDatabase += host;
+            try
+            {
+                Ui.Run(() =>
+                {
+                    using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), false);
+                    form.AddFiles(new[] { lamp, chair });
+                    form.AddAssetExtensions(new[] { ".max" });
+                    form.Show();
+                    StopAtTheFirstInput(form);
+                });
+            }
+            finally
+            {
+                MaxScript.AddToGalleryDatabase -= host;
+                Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = suffixMethod;
+            }
+
+            Assert.Empty(written.Select(Path.GetFileName));
+        }
+
+        /// <summary>
+        /// Starts the dialog's run; the user clicks Stop, and Yes to its question, as soon as the running dialog takes input.
+        /// </summary>
+        private static void StopAtTheFirstInput(AutoAssignPreviewForm form)
+        {
+            var start = ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart");
+            using var yes = new System.Windows.Forms.Timer { Interval = 100 };
+            yes.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+                .Where(box => box.GetType().Name == "MessageBoxForm").ToList().ForEach(box => box.DialogResult = System.Windows.Forms.DialogResult.Yes);
+            yes.Start();
+            form.BeginInvoke((Action)start.PerformClick);
+            start.PerformClick();
         }
 
         /// <summary>Runs the dialog on the models of a folder and its subfolders, as its Start button does.</summary>

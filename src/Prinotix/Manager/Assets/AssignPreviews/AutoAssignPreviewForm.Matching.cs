@@ -435,6 +435,8 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 foreach (var directory in directoryGroups)
                 {
+                    // StartSearch starts each group afresh, so a stop is checked here.
+                    if (!_processing) break;
                     var directoryFiles = _files.Where(file =>
                             AssetPath.GetDirectoryName(file).Equals(directory, StringComparison.OrdinalIgnoreCase))
                         .ToList();
@@ -464,7 +466,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
 
             if (_matLibraries.Count > 0)
                 foreach (var matLibrary in _matLibraries)
-                    if (FileEx.Exists(matLibrary.Name) && handledMatlibraries.Add(matLibrary.Name))
+                    if (_processing && FileEx.Exists(matLibrary.Name) && handledMatlibraries.Add(matLibrary.Name))
                     {
                         // Library items are loaded through MaxScript only for libraries that exist
                         // and were not handled yet.
@@ -477,7 +479,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             if (_matItems.Count > 0)
                 foreach (var matFolder in _matItems.Select(item => item.ParentNode).Distinct().Cast<TreeNode>()
                              .ToList())
-                    if (FileEx.Exists(matFolder.Name) && handledMatlibraries.Add(matFolder.Name))
+                    if (_processing && FileEx.Exists(matFolder.Name) && handledMatlibraries.Add(matFolder.Name))
                     {
                         var items = _matItems
                             .Where(item => item.DependentFiles.MatLibFile.Equals(matFolder.Name,
