@@ -2080,12 +2080,15 @@ namespace Prinotix.Manager.Settings
                         $"{Logging.GetCurrentMethod()}: preview invalidated meanwhile, stale write dropped, MaterialDataId={materialDataId}");
                     return false;
                 }
-                return WriteMaterialImageLocked(materialDataId, renderer, originalJpeg, timeStamp);
+                // Without a new original, the expected one is written back, once it is found still
+                // stored.
+                return WriteMaterialImageLocked(materialDataId, renderer, originalJpeg ?? expectedOriginalJpeg,
+                    timeStamp, expectedOriginalJpeg);
             }
         }
 
         private bool WriteMaterialImageLocked(long materialDataId, string renderer,
-            byte[] originalJpeg, long timeStamp)
+            byte[] originalJpeg, long timeStamp, byte[] expectedOriginalJpeg = null)
         {
             if (originalJpeg == null)
                 return false;
@@ -2094,10 +2097,14 @@ namespace Prinotix.Manager.Settings
             timeStamp = timeStamp == 0 ? TimeUtils.UnixTime.GetNowUnixTimestamp() : timeStamp;
             // The lookup ignores the renderer, so each material has one image row, and writing
             // another renderer replaces it.
-            var sqlQuery = $"SELECT {Column.ID} FROM {Tables.matrenderimage} " +
+            var sqlQuery = $"SELECT {Column.ID}, {Column.Image} FROM {Tables.matrenderimage} " +
                            $" WHERE {Column.MaterialDataId}={materialDataId}";
             using var dTable = DbService.DbConnector.GetTable(sqlQuery);
             var exists = dTable != null && dTable.Rows.Count > 0;
+            // A write made for an expected original is dropped once another image has replaced it.
+            if (expectedOriginalJpeg != null &&
+                (!exists || !expectedOriginalJpeg.SequenceEqual(dTable.Rows[0].Field<byte[]>(Column.Image) ?? Array.Empty<byte>())))
+                return false;
 
             string query;
             var parameters = new List<DbParameter>
