@@ -151,6 +151,21 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AssetList_OfTwoScenesThatXrefEachOther_ListsEachSceneOnceAndDoesNotLoop()
+        {
+            Window((form, dir, room) =>
+            {
+                var brick = Path.Combine(dir, "maps", "brick.png");
+                var hall = SceneFile(Path.Combine(dir, "hall.max"), room);
+                SceneFile(room, brick, hall);
+                var list = new AssetListViewBase();
+                list.AddItems(form.ExplorerFilesList.Items.Cast<ListItemBase>().Where(listed => listed.Text == "room.max").ToList());
+
+                Assert.Equal(new[] { room, brick, hall }, list.Items.Cast<ListViewItem>().OfType<AssetListItem>().Select(row => row.AssetFile.AssetFileName));
+            });
+        }
+
+        [Fact]
         public void AssetTab_ListsTheHostScenesAssetsAndSendsARenamedLinkToTheHost()
         {
             Window((form, dir, room) =>

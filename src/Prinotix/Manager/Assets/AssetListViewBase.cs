@@ -235,10 +235,17 @@ namespace Prinotix.Manager.Assets {
                 AssetFileBase assetFileBase;
 
                 // Nested .max files become Xref MaxFiles and are expanded first, so their
-                // dependents enter currentItems before the parent's own list.
+                // dependents enter currentItems before the parent's own list. A scene already
+                // open up this branch (a scene linking itself, or two linking each other) is
+                // listed but not expanded again.
                 if (item.AssetFileName.EndsIgnoreCase( ".max" )) {
                     assetFileBase = new MaxFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, SceneType.xRefFile, false, maxFile );
-                    this.FillAssetFilesList( (MaxFile)assetFileBase );
+                    MaxFile owner = maxFile;
+                    while (owner != null && !AssetPath.IsPathEquals( owner.ResolvedFile, item.ResolvedFile ))
+                        owner = owner.Parent;
+
+                    if (owner == null)
+                        this.FillAssetFilesList( (MaxFile)assetFileBase );
                 }
                 else { assetFileBase = new AssetFile( item.AssetFileName, item.ResolvedFile, item.FileStatus, maxFile ); }
 
