@@ -202,6 +202,44 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AssetTabCopy_OntoAnotherFileOfTheSameNameWithKeepOldPathSet_KeepsTheOldLink()
+        {
+            Window((form, dir, room) =>
+            {
+                var brick = Path.Combine(dir, "maps", "brick.png");
+                var other = TestFiles.Png(Directory.CreateDirectory(Path.Combine(dir, "other")).FullName, "brick.png", Color.Blue);
+                var relink = PluginContext.Get(form.Plugin).Config.Relink;
+                var option = relink.DuplicateFileCollect;
+                relink.DuplicateFileCollect = Prinotix.Settings.DuplicateFileCollect.KeepOldPath;
+                MaxscriptSDK.Answers["maxFilePath + maxFileName"] = room;
+                EventHandler<EventArgs> host = (sender, e) =>
+                {
+                    if (e is ExecuteMaxScriptEventArgs<object> query && query.Script.Contains("ATSOps.GetFiles"))
+                        query.Result = new[] { room, brick, Path.Combine(dir, "old", "wood.jpg") };
+                };
+                MaxScript.ExecuteMaxScript += host;
+                try
+                {
+                    var tabs = (TabControl)form.Controls.Find("PanelSwichTab", true).Single();
+                    tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => page.Name == "TabAssetFiles");
+                    Ui.Pump(10000, () => form.AssetFilesList.Items.Count == 2);
+                    // Copy assets to the folder "other", which holds another brick.png.
+                    var row = Asset(form.AssetFilesList, "brick.png");
+                    row.AssetFile.SetAssetFileName(other, false, true, SetPath.Copy);
+                    Assert.Equal(brick, row.AssetFile.AssetFileName);
+                }
+                finally
+                {
+                    relink.DuplicateFileCollect = option;
+                    MaxScript.ExecuteMaxScript -= host;
+                    MaxscriptSDK.Answers.Remove("maxFilePath + maxFileName");
+                }
+
+                Assert.DoesNotContain(Sent(), script => script.Contains($"prinotixRetarget \"{brick}\" \"{other}\""));
+            });
+        }
+
+        [Fact]
         public void RenderThumbnails_AsksTheHostForTheModelsPictureAndTheListShowsIt()
         {
             Window((form, dir, room) =>

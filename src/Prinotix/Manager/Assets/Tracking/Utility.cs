@@ -322,9 +322,11 @@ namespace Prinotix.Manager.Assets.Tracking
 
             switch (option)
             {
-                // SkipCopy and RenameCopy report success without any file operation here, so the
-                // asset is pointed at the destination path as it stands.
+                // KeepOldPath and SetNewPath report success without any file operation here; the
+                // first keeps the asset on its own file, the second points it at the destination
+                // path as it stands.
                 case DuplicateFileCollect.KeepOldPath:
+                    newAssetPath = item.Shell.ParsingName;
                     return true;
 
                 case DuplicateFileCollect.SetNewPath:
