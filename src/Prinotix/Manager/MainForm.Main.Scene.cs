@@ -280,7 +280,7 @@ public sealed partial class MainForm
         string script = ats.AtsOpsCommand switch
         {
             AtsOpsCommands.Refresh => "ATSOps.Refresh()",
-            AtsOpsCommands.LockAtsUI => "ATSOps.SilentMode = true",
+            AtsOpsCommands.LockAtsUI => $"ATSOps.SilentMode = {(ats.Argument is false ? "false" : "true")}",
             AtsOpsCommands.ReloadPaths => $"(ATSOps.Refresh(); ATSOps.ClearSelection(); ATSOps.SelectFiles {ScriptArray(ats.Argument as string[] ?? Array.Empty<string>())})",
             AtsOpsCommands.StripPaths => "ATSOps.StripSelection()",
             AtsOpsCommands.StorePaths => "ATSOps.ResolveSelectionToAbsolute()",

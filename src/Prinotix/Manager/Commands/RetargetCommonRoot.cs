@@ -167,6 +167,8 @@ namespace Prinotix.Manager.Commands
                     form?.AssetUtility?.Refresh( true, NotificationCode.AssetsUpdated );
                 }
 
+                MaxScript.OnAtsOpsCommand<bool>( assetList, AtsOpsCommands.LockAtsUI, false );
+
                 // Notifications resume only if they were active before this command paused them.
                 if ( isActive )
                 {
