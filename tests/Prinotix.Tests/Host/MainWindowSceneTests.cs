@@ -240,6 +240,32 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AssetTabRetargetCommonRoot_RetargetsTheSelectedLinksAndUnlocksTheAssetTrackingAfterIt()
+        {
+            Window((form, dir, room) =>
+            {
+                AssetTabCommand(form, dir, room, "RetargetCommonRootMenuItem");
+
+                Assert.Contains("ATSOps.RetargetSelection()", Sent());
+                // The asset tracking's dialogs were silenced for the retarget: they are back after it.
+                Assert.Equal("ATSOps.SilentMode = false", Sent().Last(script => script.StartsWith("ATSOps.SilentMode")));
+            });
+        }
+
+        [Fact]
+        public void AssetTabStripPaths_StripsTheSelectedLinksAndUnlocksTheAssetTrackingAfterIt()
+        {
+            Window((form, dir, room) =>
+            {
+                Answer(box => box.GetType().Name == "MessageBoxForm", box => box.DialogResult = DialogResult.Yes,
+                    () => AssetTabCommand(form, dir, room, "StripPathMenuItem"));
+
+                Assert.Contains("ATSOps.StripSelection()", Sent());
+                Assert.Equal("ATSOps.SilentMode = false", Sent().Last(script => script.StartsWith("ATSOps.SilentMode")));
+            });
+        }
+
+        [Fact]
         public void RenderThumbnails_AsksTheHostForTheModelsPictureAndTheListShowsIt()
         {
             Window((form, dir, room) =>
@@ -287,6 +313,38 @@ namespace Prinotix.Tests.Host
 
         private static AssetListItem Asset(ListView list, string name) =>
             list.Items.Cast<ListViewItem>().OfType<AssetListItem>().Single(row => Path.GetFileName(row.AssetFile.AssetFileName) == name);
+
+        /// <summary>The asset tab lists the host scene's links (room.max's two maps), all are selected and the list menu's item runs.</summary>
+        private static void AssetTabCommand(MainForm form, string dir, string room, string menuItem)
+        {
+            MaxscriptSDK.Answers["maxFilePath + maxFileName"] = room;
+            EventHandler<EventArgs> host = (sender, e) =>
+            {
+                if (e is ExecuteMaxScriptEventArgs<object> query && query.Script.Contains("ATSOps.GetFiles"))
+                    query.Result = new[] { room, Path.Combine(dir, "maps", "brick.png"), Path.Combine(dir, "old", "wood.jpg") };
+            };
+            MaxScript.ExecuteMaxScript += host;
+            try
+            {
+                var tabs = (TabControl)form.Controls.Find("PanelSwichTab", true).Single();
+                tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => page.Name == "TabAssetFiles");
+                var list = form.AssetFilesList;
+                Ui.Pump(10000, () => list.Items.Count == 2);
+                foreach (ListViewItem row in list.Items)
+                    row.Selected = true;
+                var menu = list.ContextMenuStrip;
+                menu.Show(list, 10, 10);
+                var item = menu.Items.Find(menuItem, true).Single();
+                Assert.True(item.Enabled);
+                item.PerformClick();
+                menu.Close();
+            }
+            finally
+            {
+                MaxScript.ExecuteMaxScript -= host;
+                MaxscriptSDK.Answers.Remove("maxFilePath + maxFileName");
+            }
+        }
 
         /// <summary>The list's "Manage asset files" on room.max; the body works in the dialog, which it closes.</summary>
         private static void InManager(Action<Form, AssetListView> body, MainForm form)

@@ -77,6 +77,8 @@ namespace Prinotix.Manager.Commands
                     .Where( itm => updatedFileNames.Any( file => AssetPath.IsPathEquals( itm.AssetFile.AssetFileName, file ) ) )
                     .ToList();
 
+                MaxScript.OnAtsOpsCommand<bool>( assetList, AtsOpsCommands.LockAtsUI, false );
+
                 if ( isActive )
                 {
                     MaxNotifications.Instance.Resume();
