@@ -169,6 +169,39 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void DraggedFromAVRayLibrary_MaterialsAreCopiedIntoTheLibrary()
+        {
+            // A host with V-Ray's scanned materials (asked once, then kept).
+            var support = typeof(Prinotix.MaxBindings.Plugin.PluginManager).GetField("isVRayScannedMtlSupport", BindingFlags.NonPublic | BindingFlags.Static);
+            var supported = support.GetValue(null);
+            support.SetValue(null, true);
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    var c = Path.Combine(dir, "c.vrmat");
+                    var library = GlobalInterface.Instance.MtlBaseLib.Create();
+                    library.Add(Material("Stone", TestFiles.Png(dir, "stone.png", Color.Gray)));
+                    GlobalInterface.Instance.UtilGetCOREInterface9().SaveMaterialLib(c, library);
+                    var tree = form.CurrentTreeView;
+                    ((Prinotix.Forms.ShellControls.ShellTreeNode)tree.Nodes.Find(dir, true).Single()).UpdateNodes(true);
+                    var vray = (MaterialLibrary)tree.Nodes.Find(c, true).Single();
+                    Go(form, vray);
+                    var dragged = new Prinotix.Forms.ShellControls.DragData(vray, form.ExplorerFilesList.Items.Cast<ListViewItem>().ToList(), true);
+
+                    var effect = Prinotix.Forms.ShellControls.DragDropHandler.GetDragDropHandler(tree, (FolderBase)tree.Nodes.Find(b, true).Single()).HandleDrop(new DataObject(dragged));
+                    Assert.Equal(DragDropEffects.Copy, effect);
+                    Assert.Equal(new[] { "Stone" }, Names(b));
+                    Assert.Equal(new[] { "Stone" }, Names(c));
+                });
+            }
+            finally
+            {
+                support.SetValue(null, supported);
+            }
+        }
+
+        [Fact]
         public void Rename_RenamesTheMaterialInTheLibraryFile()
         {
             Window((form, dir, a, b) =>

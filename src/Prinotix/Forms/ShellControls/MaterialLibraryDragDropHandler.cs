@@ -283,10 +283,10 @@ namespace Prinotix.Forms.ShellControls
             {
                 var data = ( DragData )dragData.GetData( typeof( DragData ) );
                 var fromLib = data.Node as MaterialLibrary;
-                // Local render metadata libraries report true here so that HandleDrop returns Copy
-                // without running its own paste.
+                // Local render metadata libraries are no file import: HandleDrop copies their
+                // materials with its own paste.
                 if ( fromLib != null && fromLib.Type == MatLIbType.VrMat )
-                    return true;
+                    return false;
                 if ( !data.IsCopyListItems )
                     return false;
 
