@@ -52,6 +52,37 @@ namespace Prinotix.Tests.Dialogs
         }
 
         [Fact]
+        public void PreviewImagesArePairedWithTheModelsSelectedInTheList()
+        {
+            var root = TestFiles.NewFolder("auto-assign-files");
+            var armchair = Path.Combine(root, "armchair.max");
+            File.WriteAllText(armchair, "model");
+            var preview = TestFiles.Png(root, "armchair.jpg", Color.Red);
+            var written = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            EventHandler<AddToDatabaseEventArgs> host = (sender, e) =>
+            {
+                foreach (var pair in e.BatchData)
+                    written[pair.Key] = pair.Value;
+            };
+            MaxScript.AddToGalleryDatabase += host;
+            try
+            {
+                // As the list's command opens it: the selected files, and the tab's model extensions.
+                using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), false);
+                form.AddFiles(new[] { armchair });
+                form.AddAssetExtensions(new[] { ".max" });
+                form.Show();
+                ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart").PerformClick();
+            }
+            finally
+            {
+                MaxScript.AddToGalleryDatabase -= host;
+            }
+
+            Assert.Equal(new[] { preview }, written[armchair]);
+        }
+
+        [Fact]
         public void RegeneratedPdfImagesReplaceTheModelsOldGalleryLinksInTheMainWindow()
         {
             var root = TestFiles.NewFolder("auto-assign-pdf");
@@ -80,6 +111,84 @@ namespace Prinotix.Tests.Dialogs
                 Assert.Equal(new[] { regenerated },
                     db.GetDbService().GetGalleryShortCuts(db.GetFilesItemData(new List<string> { chair }).Single().Id, useCache: false));
             });
+        }
+
+        [Fact]
+        public void StopDuringTheFirstOfTwoFoldersEndsTheRunThere()
+        {
+            var root = TestFiles.NewFolder("auto-assign-stop");
+            var folders = new[] { "chairs", "tables" }.Select(name => Directory.CreateDirectory(Path.Combine(root, name)).FullName).ToArray();
+            foreach (var folder in folders)
+            {
+                File.WriteAllText(Path.Combine(folder, "chair.max"), "model");
+                // Two previews of the model: the run looks for a stop while it sorts them out.
+                TestFiles.Png(folder, "chair.jpg", Color.Red);
+                TestFiles.Png(folder, "chair_2.jpg", Color.Blue);
+            }
+
+            Ui.Run(() =>
+            {
+                using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), true);
+                form.AddDirectories(folders, false);
+                form.AddAssetExtensions(new[] { ".max" });
+                form.Show();
+                StopAtTheFirstInput(form);
+
+                Assert.StartsWith(string.Format(Prinotix.Manager.Localization.Properties.Resources.AssignPreviews_ProcessedSummary, 1, string.Empty),
+                    ConvertImagesTests.Find<System.Windows.Forms.Label>(form, label => label.Name == "labelProgress").Text);
+            });
+        }
+
+        [Fact]
+        public void StopDuringTheFirstOfTwoFolderGroupsOfADefaultRunWritesNothingForTheSecond()
+        {
+            var root = TestFiles.NewFolder("auto-assign-stop-default");
+            var lamps = Directory.CreateDirectory(Path.Combine(root, "lamps")).FullName;
+            var chairs = Directory.CreateDirectory(Path.Combine(root, "chairs")).FullName;
+            var lamp = Path.Combine(lamps, "lamp.max");
+            var chair = Path.Combine(chairs, "chair.max");
+            File.WriteAllText(lamp, "model");
+            File.WriteAllText(chair, "model");
+            // The lamp has only a loose photo, which the free images fallback looks at (and for a stop); the chair has its own preview.
+            TestFiles.Png(lamps, "photo.jpg", Color.Green);
+            TestFiles.Png(chairs, "chair.jpg", Color.Red);
+            var written = new List<string>();
+            EventHandler<AddToDatabaseEventArgs> host = (sender, e) => written.AddRange(e.BatchData.Keys);
+            var suffixMethod = Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum;
+            Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = "Default";
+            MaxScript.AddToGalleryDatabase += host;
+            try
+            {
+                Ui.Run(() =>
+                {
+                    using var form = new AutoAssignPreviewForm(Product.Plugin.ProjectManager_4, () => Array.Empty<long>(), false);
+                    form.AddFiles(new[] { lamp, chair });
+                    form.AddAssetExtensions(new[] { ".max" });
+                    form.Show();
+                    StopAtTheFirstInput(form);
+                });
+            }
+            finally
+            {
+                MaxScript.AddToGalleryDatabase -= host;
+                Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = suffixMethod;
+            }
+
+            Assert.Empty(written.Select(Path.GetFileName));
+        }
+
+        /// <summary>
+        /// Starts the dialog's run; the user clicks Stop, and Yes to its question, as soon as the running dialog takes input.
+        /// </summary>
+        private static void StopAtTheFirstInput(AutoAssignPreviewForm form)
+        {
+            var start = ConvertImagesTests.Find<System.Windows.Forms.Button>(form, b => b.Name == "buttonStart");
+            using var yes = new System.Windows.Forms.Timer { Interval = 100 };
+            yes.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+                .Where(box => box.GetType().Name == "MessageBoxForm").ToList().ForEach(box => box.DialogResult = System.Windows.Forms.DialogResult.Yes);
+            yes.Start();
+            form.BeginInvoke((Action)start.PerformClick);
+            start.PerformClick();
         }
 
         /// <summary>Runs the dialog on the models of a folder and its subfolders, as its Start button does.</summary>

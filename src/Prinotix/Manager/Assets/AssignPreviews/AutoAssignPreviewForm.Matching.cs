@@ -435,12 +435,14 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 foreach (var directory in directoryGroups)
                 {
+                    // StartSearch starts each group afresh, so a stop is checked here.
+                    if (!_processing) break;
                     var directoryFiles = _files.Where(file =>
                             AssetPath.GetDirectoryName(file).Equals(directory, StringComparison.OrdinalIgnoreCase))
                         .ToList();
-                    // Asset-extension files are taken out of the candidate list before matching.
+                    // Only files with an asset extension stay in the list of files to match.
                     if (_assetExtensions.Any())
-                        directoryFiles.RemoveAll(file => IsAssetExtensionFile(file, _assetExtensions));
+                        directoryFiles.RemoveAll(file => !IsAssetExtensionFile(file, _assetExtensions));
                     numProcessedDirs++;
                     _processClassFiles.StartSearch(directory, directoryFiles.ToArray(), thumbExtensions, ref scannedDirs,
                         searchSettings);
@@ -464,7 +466,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
 
             if (_matLibraries.Count > 0)
                 foreach (var matLibrary in _matLibraries)
-                    if (FileEx.Exists(matLibrary.Name) && handledMatlibraries.Add(matLibrary.Name))
+                    if (_processing && FileEx.Exists(matLibrary.Name) && handledMatlibraries.Add(matLibrary.Name))
                     {
                         // Library items are loaded through MaxScript only for libraries that exist
                         // and were not handled yet.
@@ -477,7 +479,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             if (_matItems.Count > 0)
                 foreach (var matFolder in _matItems.Select(item => item.ParentNode).Distinct().Cast<TreeNode>()
                              .ToList())
-                    if (FileEx.Exists(matFolder.Name) && handledMatlibraries.Add(matFolder.Name))
+                    if (_processing && FileEx.Exists(matFolder.Name) && handledMatlibraries.Add(matFolder.Name))
                     {
                         var items = _matItems
                             .Where(item => item.DependentFiles.MatLibFile.Equals(matFolder.Name,
@@ -500,6 +502,8 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             {
                 foreach (var directory in _directories)
                 {
+                    // Stop ends the whole smart pass, not only the current matcher.
+                    if (!_processing) return;
                     HandleDirectory(directory, ref numProcessedDirs);
                 }
             }
@@ -520,7 +524,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 processedDirs++;
                 _matcher.ScanPreviews(new List<string> { directory }, thumbExtensions, searchSettings);
                 // A failed store ends only this directory. The loop over the remaining directories
-                // goes on.
+                // goes on, unless the run was stopped.
                 if (!StoreSmartMatcherToDatabase(matcher, searchSettings, logger, directory, thumbExtensions))
                 {
                     _matcher.Dispose();
@@ -535,12 +539,13 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                     .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 foreach (var directory in directoryGroups)
                 {
+                    if (!_processing) return;
                     var directoryFiles = _files.Where(file =>
                             AssetPath.GetDirectoryName(file)
                                 .Equals(directory, StringComparison.OrdinalIgnoreCase))
                         .ToList();
                     if (_assetExtensions.Any())
-                        directoryFiles.RemoveAll(file => IsAssetExtensionFile(file, _assetExtensions));
+                        directoryFiles.RemoveAll(file => !IsAssetExtensionFile(file, _assetExtensions));
                     _matcher = new AssetPreviewMatcher(dirsFilter, filterType, sortingHigh, sortingLow, exclusions)
                     {
                         Log = message => logger.Write(message),
@@ -567,6 +572,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             if (_matLibraries.Count > 0)
                 foreach (var matLibrary in _matLibraries)
                 {
+                    if (!_processing) return;
                     // Missing or already handled libraries are skipped before any MaxScript call.
                     if (!FileEx.Exists(matLibrary.Name) || !handledMatlibraries.Add(matLibrary.Name)) continue;
 
@@ -596,6 +602,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
                 foreach (var matFolder in _matItems.Select(item => item.ParentNode).Distinct().Cast<TreeNode>()
                              .ToList())
                 {
+                    if (!_processing) return;
                     // Item groups whose library was already handled through the library list are
                     // skipped.
                     if (!FileEx.Exists(matFolder.Name) || !handledMatlibraries.Add(matFolder.Name)) continue;
