@@ -52,6 +52,40 @@ namespace Prinotix.Tests.Dialogs
         }
 
         [Fact]
+        public void ADefaultRunPairsPreviewImagesWithTheModelsOfAFolderAndItsSubfolders()
+        {
+            var root = TestFiles.NewFolder("auto-assign-default-folder");
+            var chairs = Directory.CreateDirectory(Path.Combine(root, "chairs")).FullName;
+            var table = Path.Combine(root, "table.max");
+            var chair = Path.Combine(chairs, "chair.max");
+            File.WriteAllText(table, "model");
+            File.WriteAllText(chair, "model");
+            var tablePreview = TestFiles.Png(root, "table.jpg", Color.Blue);
+            var chairPreview = TestFiles.Png(chairs, "chair.jpg", Color.Red);
+            var written = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            EventHandler<AddToDatabaseEventArgs> host = (sender, e) =>
+            {
+                foreach (var pair in e.BatchData)
+                    written[pair.Key] = pair.Value;
+            };
+            var suffixMethod = Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum;
+            Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = "Default";
+            MaxScript.AddToGalleryDatabase += host;
+            try
+            {
+                Run(root);
+            }
+            finally
+            {
+                MaxScript.AddToGalleryDatabase -= host;
+                Manager.Assets.AssignPreviews.Properties.Settings.Default.SuffixEnum = suffixMethod;
+            }
+
+            Assert.Equal(new[] { tablePreview }, written[table]);
+            Assert.Equal(new[] { chairPreview }, written[chair]);
+        }
+
+        [Fact]
         public void PreviewImagesArePairedWithTheModelsSelectedInTheList()
         {
             var root = TestFiles.NewFolder("auto-assign-files");

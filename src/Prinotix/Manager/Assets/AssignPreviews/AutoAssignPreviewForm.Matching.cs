@@ -416,6 +416,7 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             {
                 foreach (var directory in _directories)
                 {
+                    if (!_processing) break;
                     HandleDirectory(directory, ref numProcessedDirs);
                 }
             }
@@ -423,7 +424,21 @@ namespace Prinotix.Manager.Assets.AssignPreviews
             void HandleDirectory(string directory, ref int processedDirs)
             {
                 processedDirs++;
-                _processClassFiles.StartSearch(directory, Array.Empty<string>(), thumbExtensions, ref scannedDirs, searchSettings);
+                // The folder's models, and with subdirectory processing those below it, are searched
+                // folder by folder, as StartSearch takes the files' own folder; the file pass below
+                // does the same with the selected files.
+                var folders = Prinotix.Manager.Finder.SystemSearch.GetFiles(directory, "*",
+                        _processSubdirectories ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly, true)
+                    .Where(file => IsAssetExtensionFile(file, _assetExtensions))
+                    .GroupBy(file => AssetPath.GetDirectoryName(file), StringComparer.OrdinalIgnoreCase);
+                foreach (var folder in folders)
+                {
+                    if (!_processing) return;
+                    _processClassFiles.StartSearch(folder.Key, folder.ToArray(), thumbExtensions, ref scannedDirs, searchSettings);
+                    if (TakeLegacyWriteFailure()) return;
+                    ApplyFreeImagesFallbackLegacy(folder.Key, _processClassFiles.UnmatchedFiles, thumbExtensions,
+                        exclusions, sortingHigh, sortingLow, logger);
+                }
             }
 
             // The selected files are grouped by directory, so each directory is searched once with
