@@ -30,6 +30,9 @@ namespace Prinotix.Tests.Database
             new DbService.SearchSettings(pattern, new[] { pattern }, new List<DbService.SQLQuery>(),
                 SearchFlags.Regex | SearchFlags.EverywhereDatabase) { Columns = new[] { Column.FileName } };
 
+        private static object NodeValue(DbService db, long id, Column column) =>
+            db.DbConnector.GetTable($"SELECT {column} FROM {Tables.directory} WHERE {Column.ID}={id}").Rows[0][0];
+
         private static long AddFolderWithFiles(DbService db, string folder, DbCategory tree, params string[] files)
         {
             var id = db.AddDirectory(DirectoryType.Directory, folder, null, 0, tree).Value;
@@ -163,6 +166,18 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new[] { Chair }, db.FindFilesByCategories(ByName("chair"), DbCategory.Textures));
             Assert.Empty(db.FindFilesByCategories(ByName("chair"), DbCategory.Models));
             Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { moved }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void RenamedDirectoryTakesItsNewNameIntoTheSearchIndex(string engine)
+        {
+            var db = New(engine, "rename");
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            var seating = Path.Combine(Root, "seating");
+
+            db.UpdateNodeRename(furniture, seating, Path.GetDirectoryName(Chair));
+
+            Assert.Equal(DbService.BuildSearchIndex(seating), NodeValue(db, furniture, Column.SearchIndex));
         }
 
         [Theory, MemberData(nameof(Engines))]

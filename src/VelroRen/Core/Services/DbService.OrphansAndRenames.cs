@@ -536,18 +536,19 @@ namespace VelroRen.Core.Services
             // Index rows are rewritten only when they contain the old token and belong to a folder
             // that matches one of the old-path patterns.
             var updateHierarchyIndexCommand = $"UPDATE {Tables.directory} SET {Column.SearchIndex} = REPLACE({Column.SearchIndex}, @fixOldToken, @fixNewToken) " +
-                                              $"WHERE {Column.SearchIndex} LIKE {Concat("'%'", "'%'", "@fixOldToken")} " +
+                                              $"WHERE {Column.SearchIndex} LIKE @fixOldTokenPattern " +
                                               $"AND {Tables.directory}.{Column.DirectoryDataId} IN (" +
                                               $"  SELECT {Tables.directorydata}.{Column.ID} FROM {Tables.directorydata} " +
                                               $"  WHERE {Tables.directorydata}.{Column.Path} LIKE @fixOldExtended{Column.Path} ESCAPE '|' " +
                                               $"  OR {Tables.directorydata}.{Column.Path} LIKE @fixOld{Column.Path} ESCAPE '|'" +
                                               $") LIMIT {BulkUpdateLimit};";
 
+            // The index update goes first: its subquery finds the folders by their old paths.
             List<string> commands = new List<string>
             {
+                updateHierarchyIndexCommand,
                 updateFolderHierarchyCommand,
                 updateFilesCommand,
-                updateHierarchyIndexCommand,
             };
 
             // Each UPDATE is limited; if the limit was reached, the statements run again without it.
@@ -557,6 +558,7 @@ namespace VelroRen.Core.Services
                 DbConnector.GetDbParameter($"@fixOldExtended{Column.Path}", $"{oldPathExtended}%"),
                 DbConnector.GetDbParameter($"@fixOld{Column.Path}", RemoveLastSeparator(oldPath)),
                 DbConnector.GetDbParameter("@fixOldToken", oldToken),
+                DbConnector.GetDbParameter("@fixOldTokenPattern", $"%{oldToken}%"),
                 DbConnector.GetDbParameter("@fixNewToken", newToken),
             };
             var updateResult = DbConnector.UpdateTable(commands, parameters, true, -1);
