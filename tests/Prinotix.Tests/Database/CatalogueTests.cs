@@ -72,6 +72,18 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void RatedFilesAreFoundWithNoColumnsToMatch(string engine)
+        {
+            var db = New(engine, "rating");
+            db.AddFiles(new List<string> { Chair, Lamp });
+            db.AddItemData(db.GetDataItemID(Chair), Tables.filedata, Column.Rating, 3L);
+            DbService.SearchSettings Rated() => new DbService.SearchSettings(".*", new string[0], new List<DbService.SQLQuery>(),
+                SearchFlags.EverywhereDatabase) { Columns = new Column[0], Rating = 3 };
+
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(Rated()));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void FilesAreFoundByCategory(string engine)
         {
             var db = New(engine, "bycategory");

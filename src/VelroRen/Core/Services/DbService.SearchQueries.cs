@@ -524,12 +524,9 @@ namespace VelroRen.Core.Services
 
             if (settings.Rating.HasValue)
             {
-                // The rating clause is only ANDed when columns exist; with no columns and no
-                // directory filter the previous text still ends in "1=1", which this relies on.
-                if (settings.Columns.Length > 0)
-                {
-                    query += " AND ";
-                }
+                // The text before always ends in a condition ("1=1", the directory filter or the
+                // search block), so the rating clause is always ANDed.
+                query += " AND ";
 
                 query += $" {tableName}.{Column.Rating}={(settings.Rating.HasValue ? settings.Rating.Value : 0)} {Environment.NewLine}";
             }
