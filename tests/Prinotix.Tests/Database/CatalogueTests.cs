@@ -81,6 +81,7 @@ namespace Prinotix.Tests.Database
                 SearchFlags.EverywhereDatabase) { Columns = new Column[0], Rating = 3 };
 
             Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(Rated()));
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(Rated()));
         }
 
         [Theory, MemberData(nameof(Engines))]

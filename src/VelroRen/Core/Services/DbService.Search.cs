@@ -546,10 +546,7 @@ namespace VelroRen.Core.Services
             //Final filters for files
             if (null != settings.Rating)
             {
-                if (settings.Columns.Length > 0)
-                {
-                    sql += $" AND ";
-                }
+                sql += $" AND ";
                 sql += $" {tableName}.{Column.Rating}={settings.Rating} {Environment.NewLine}";
             }
             if (excludeHidden)
