@@ -182,6 +182,16 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void DirectoryAddedFirstAtTheRootMovesItsSiblingsDown(string engine)
+        {
+            var db = New(engine, "rootindex");
+            var lights = AddFolderWithFiles(db, Path.GetDirectoryName(Lamp), DbCategory.Models);
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models);
+
+            Assert.Equal(new long[] { 0, 1 }, new[] { furniture, lights }.Select(id => System.Convert.ToInt64(NodeValue(db, id, Column.ListIndex))));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void RenamedDirectoryTakesItsNewNameIntoTheSearchIndex(string engine)
         {
             var db = New(engine, "rename");

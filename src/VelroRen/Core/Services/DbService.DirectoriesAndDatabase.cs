@@ -111,7 +111,7 @@ namespace VelroRen.Core.Services
                     // nodeIndex. For example, with siblings at 0,1,2 and an insert at 1, the old 1
                     // and 2 become 2 and 3. The new row is excluded so it keeps its index.
                     query = $"UPDATE {Tables.directory} SET {Column.ListIndex} = {Column.ListIndex} + 1 " +
-                            $" WHERE {Column.ParentId}=@{Column.ParentId} AND {Column.ListIndex} >= {nodeIndex}" +
+                            $" WHERE {Column.ParentId}{parentIdString} AND {Column.ListIndex} >= {nodeIndex}" +
                             $" AND {Column.Category}={(int)treeType} AND {Column.ID} != {newid};";
                     try
                     {
