@@ -136,6 +136,19 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void OrphanClearingKeepsAFileThatOnlyOwnsAGallery(string engine)
+        {
+            var db = New(engine, "orphans");
+            var chair = db.AddFile(Chair, null).Value;
+            var front = Path.ChangeExtension(Chair, ".front.jpg");
+            db.AddAttachShortCuts(chair, new List<string> { front });
+
+            db.ClearOrphanedFiledata();
+
+            Assert.Equal(new[] { front }, db.GetGalleryShortCuts(chair, useCache: false));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void ItemDataNamesTheFileAndTakesItsFirstGalleryPictureAsThumbnail(string engine)
         {
             var db = New(engine, "itemdata");

@@ -605,6 +605,8 @@ namespace VelroRen.Core.Services
             string sqlString = string.Format($"SELECT {Column.ID} FROM {Tables.filedata} ") +
                                string.Format($"WHERE {Column.ID} NOT IN (SELECT {Column.FileDataId} FROM {Tables.file} ") +
                                string.Format($"WHERE {Column.FileDataId} IS NOT NULL) ") +
+                               string.Format($"AND {Column.ID} NOT IN (SELECT {Column.ParentFileId} FROM {Tables.file} ") +
+                               string.Format($"WHERE {Column.ParentFileId} IS NOT NULL) ") +
                                string.Format($"AND ({Column.UserComment} IS NULL OR {Column.UserComment} = '') ") +
                                string.Format($"AND ({Column.ColorLabel}=0) ") +
                                string.Format($"AND ({Column.HasClassification}=0) ") +
