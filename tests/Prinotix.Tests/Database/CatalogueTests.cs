@@ -72,6 +72,17 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void FilesAreFoundByTheirFoldersName(string engine)
+        {
+            var db = New(engine, "byfolder");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            DbService.SearchSettings ByFolder() => new DbService.SearchSettings("furn", new[] { "furn" }, new List<DbService.SQLQuery>(),
+                SearchFlags.Regex | SearchFlags.DirectoryName | SearchFlags.EverywhereDatabase) { Columns = new Column[0] };
+
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(ByFolder()));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void RatedFilesAreFoundWithNoColumnsToMatch(string engine)
         {
             var db = New(engine, "rating");

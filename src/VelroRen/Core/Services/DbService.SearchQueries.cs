@@ -388,7 +388,8 @@ namespace VelroRen.Core.Services
                 if (regPatternFilter != null)
                 {
                     bool isFound = false;
-                    foreach (Column column in settings.Columns)
+                    // The folders' search index, where the query joined and searched it, is checked too.
+                    foreach (Column column in result.Columns.Contains($"{Column.SearchIndex}") ? settings.Columns.Append(Column.SearchIndex) : settings.Columns)
                     {
                         // Rows are read by column name; every searched column must be present in
                         // the result set, which "SELECT *" / "fd.*" provides.
