@@ -80,6 +80,7 @@ namespace Prinotix.Tests.Database
                 SearchFlags.Regex | SearchFlags.DirectoryName | SearchFlags.EverywhereDatabase) { Columns = new Column[0] };
 
             Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(ByFolder()));
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByFolder()));
         }
 
         [Theory, MemberData(nameof(Engines))]

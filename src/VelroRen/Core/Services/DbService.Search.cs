@@ -270,8 +270,8 @@ namespace VelroRen.Core.Services
                 if (checkRegex != null)
                 {
                     bool hasRegex = false;
-                    //done manually for mysql
-                    foreach (Column column in settings.Columns)
+                    //done manually for mysql; the folders' search index too, where the query joined and searched it
+                    foreach (Column column in resultTable.Columns.Contains($"{Column.SearchIndex}") ? settings.Columns.Append(Column.SearchIndex) : settings.Columns)
                     {
                         string colVal = row.Field<string>(column);
                         if (!string.IsNullOrWhiteSpace(colVal) && checkRegex.IsMatch(colVal))
