@@ -30,6 +30,9 @@ namespace Prinotix.Tests.Database
             new DbService.SearchSettings(pattern, new[] { pattern }, new List<DbService.SQLQuery>(),
                 SearchFlags.Regex | SearchFlags.EverywhereDatabase) { Columns = new[] { Column.FileName } };
 
+        private static object NodeValue(DbService db, long id, Column column) =>
+            db.DbConnector.GetTable($"SELECT {column} FROM {Tables.directory} WHERE {Column.ID}={id}").Rows[0][0];
+
         private static long AddFolderWithFiles(DbService db, string folder, DbCategory tree, params string[] files)
         {
             var id = db.AddDirectory(DirectoryType.Directory, folder, null, 0, tree).Value;
@@ -66,6 +69,31 @@ namespace Prinotix.Tests.Database
 
             Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByName("chair")));
             Assert.Equal(new[] { Lamp }, db.FindFilesInSubFolders(ByName("lamp")));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void FilesAreFoundByTheirFoldersName(string engine)
+        {
+            var db = New(engine, "byfolder");
+            AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            DbService.SearchSettings ByFolder() => new DbService.SearchSettings("furn", new[] { "furn" }, new List<DbService.SQLQuery>(),
+                SearchFlags.Regex | SearchFlags.DirectoryName | SearchFlags.EverywhereDatabase) { Columns = new Column[0] };
+
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(ByFolder()));
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByFolder()));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void RatedFilesAreFoundWithNoColumnsToMatch(string engine)
+        {
+            var db = New(engine, "rating");
+            db.AddFiles(new List<string> { Chair, Lamp });
+            db.AddItemData(db.GetDataItemID(Chair), Tables.filedata, Column.Rating, 3L);
+            DbService.SearchSettings Rated() => new DbService.SearchSettings(".*", new string[0], new List<DbService.SQLQuery>(),
+                SearchFlags.EverywhereDatabase) { Columns = new Column[0], Rating = 3 };
+
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFoldersCTE(Rated()));
+            Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(Rated()));
         }
 
         [Theory, MemberData(nameof(Engines))]
@@ -120,6 +148,19 @@ namespace Prinotix.Tests.Database
         }
 
         [Theory, MemberData(nameof(Engines))]
+        public void OrphanClearingKeepsAFileThatOnlyOwnsAGallery(string engine)
+        {
+            var db = New(engine, "orphans");
+            var chair = db.AddFile(Chair, null).Value;
+            var front = Path.ChangeExtension(Chair, ".front.jpg");
+            db.AddAttachShortCuts(chair, new List<string> { front });
+
+            db.ClearOrphanedFiledata();
+
+            Assert.Equal(new[] { front }, db.GetGalleryShortCuts(chair, useCache: false));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
         public void ItemDataNamesTheFileAndTakesItsFirstGalleryPictureAsThumbnail(string engine)
         {
             var db = New(engine, "itemdata");
@@ -163,6 +204,28 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new[] { Chair }, db.FindFilesByCategories(ByName("chair"), DbCategory.Textures));
             Assert.Empty(db.FindFilesByCategories(ByName("chair"), DbCategory.Models));
             Assert.Equal(new[] { Chair }, db.GetItemsByCategories(new[] { moved }).ToArray());
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void DirectoryAddedFirstAtTheRootMovesItsSiblingsDown(string engine)
+        {
+            var db = New(engine, "rootindex");
+            var lights = AddFolderWithFiles(db, Path.GetDirectoryName(Lamp), DbCategory.Models);
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models);
+
+            Assert.Equal(new long[] { 0, 1 }, new[] { furniture, lights }.Select(id => System.Convert.ToInt64(NodeValue(db, id, Column.ListIndex))));
+        }
+
+        [Theory, MemberData(nameof(Engines))]
+        public void RenamedDirectoryTakesItsNewNameIntoTheSearchIndex(string engine)
+        {
+            var db = New(engine, "rename");
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models, Chair);
+            var seating = Path.Combine(Root, "seating");
+
+            db.UpdateNodeRename(furniture, seating, Path.GetDirectoryName(Chair));
+
+            Assert.Equal(DbService.BuildSearchIndex(seating), NodeValue(db, furniture, Column.SearchIndex));
         }
 
         [Theory, MemberData(nameof(Engines))]
