@@ -49,8 +49,9 @@ namespace Prinotix.Manager.Commands
 		{
 			if (e.CancelEdit)
 			{
-				// A cancelled name edit throws the new node away, so no unnamed catalog is left
-				// behind.
+				// A cancelled name edit throws the new node away, and its database record added in
+				// Execute, so no unnamed catalog is left behind.
+				CommonProperties.DataBase.RemoveNode(e.Node as FolderBase);
 				e.Node.Remove();
 				TreeView.LabelEdit = false;
 			}
