@@ -112,6 +112,26 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void ANewCatalogWhoseNameIsRefused_IsGone_AlsoAfterARestart()
+        {
+            Ui.Run(() =>
+            {
+                Catalog catalog;
+                using (var form = MainWindow.Open())
+                {
+                    var tree = MainWindow.Textures(form);
+                    catalog = NewCatalog(tree);
+                    // A colon ends the new catalog's edit as cancelled, and the new catalog goes.
+                    Edit(tree, catalog, "a:b");
+                    Assert.DoesNotContain(catalog, tree.Nodes.Cast<TreeNode>());
+                }
+
+                using (var form = MainWindow.Open())
+                    Assert.DoesNotContain(MainWindow.Textures(form).Nodes.OfType<Catalog>(), node => node.DbIndex == catalog.DbIndex);
+            });
+        }
+
+        [Fact]
         public void ShowFilesInSubfolders_ListsASubfoldersFile_WithTheFoldersOwn_AndIsKeptForTheNextStart()
         {
             Ui.Run(() =>

@@ -643,9 +643,9 @@ namespace Prinotix.Manager.Commands
             System.Windows.Forms.TreeView tree = sender as System.Windows.Forms.TreeView ?? TreeView;
             if (e.CancelEdit)
             {
-                // A cancelled rename deletes the freshly created node from the tree. Its database
-                // entry added in AddNode is left unchanged here. The handler unsubscribes itself
-                // after every edit.
+                // A cancelled rename deletes the freshly created node from the tree, and its database
+                // entry added in AddNode. The handler unsubscribes itself after every edit.
+                PluginContext.DataBase.RemoveNode(e.Node as FolderBase);
                 e.Node.Remove();
                 tree.LabelEdit = false;
             }
