@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using VelroRen.Core.Connectors;
 using Xunit;
 
 namespace Prinotix.Tests.Database
@@ -31,6 +33,15 @@ namespace Prinotix.Tests.Database
             {
                 admin.UpdateTable(new List<string> { $"DROP USER '{user}'@'{MariaDb.Host}'", $"DROP DATABASE IF EXISTS `{name}`" });
             }
+        }
+
+        [Fact]
+        public void JournalModeChosenBySetModeStaysForLaterQueries()
+        {
+            var connector = new SQLiteConnector(Path.Combine(TestFiles.NewFolder("journal"), "catalogue.db"));
+            connector.SetMode(SQLiteConnector.Modes.DELETE);
+
+            Assert.Equal("delete", connector.GetTable("PRAGMA journal_mode;").Rows[0][0]);
         }
     }
 }

@@ -43,6 +43,8 @@ namespace VelroRen.Core.Connectors
         /// process until it is cleared.
         /// </summary>
         private static SynchronizationModes? _tempSyncMode;
+        /// <summary>The journal mode that SetMode chose for a database file; others open in DefaultMode.</summary>
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Modes> _journalModes = new System.Collections.Concurrent.ConcurrentDictionary<string, Modes>(StringComparer.OrdinalIgnoreCase);
         private static readonly object _logLock = new object();
         private static volatile bool _logHandlerRegistered;
         /// <summary>
@@ -796,6 +798,7 @@ namespace VelroRen.Core.Connectors
                 // connector in the process.
                 _tempSyncMode = null;
             }
+            _journalModes[databasePath] = mode;
 
             using (SQLiteConnection conn = GetSQLiteConnection(databasePath, false, true))
             {
@@ -1485,7 +1488,7 @@ namespace VelroRen.Core.Connectors
                 Pooling = pooling,
                 ForeignKeys = foreignKeys,
                 FailIfMissing = true,
-                JournalMode = SQLiteJournalModeEnum.Wal,
+                JournalMode = (SQLiteJournalModeEnum)(_journalModes.TryGetValue(path, out var mode) ? mode : DefaultMode),
                 SyncMode = _tempSyncMode.GetValueOrDefault(),
                 PageSize = 4096,
                 CacheSize = 51200,
