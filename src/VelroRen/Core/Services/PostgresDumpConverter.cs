@@ -67,24 +67,26 @@ namespace VelroRen.Core.Services
                 content = Regex.Replace(content, pgSpecific, " ", RegexOptions.Singleline);
             }
 
-            // 3. Type substitutions & Constraints
+            // 3. Type substitutions & Constraints. A type is replaced only where it follows a column's name on
+            // an indented line (CREATE TABLE), so data values and column names keep such words.
+            const string columnType = @"(?<=^[ \t]+[\w""]+ )";
             var replacements = new Dictionary<string, string>
             {
                 // AUTOINCREMENT
 
-                { "bigserial.*?NOT NULL", "INTEGER PRIMARY KEY AUTOINCREMENT" },
-                { "serial.*?NOT NULL"   , "INTEGER PRIMARY KEY AUTOINCREMENT" },
+                { columnType + "bigserial.*?NOT NULL", "INTEGER PRIMARY KEY AUTOINCREMENT" },
+                { columnType + "serial.*?NOT NULL"   , "INTEGER PRIMARY KEY AUTOINCREMENT" },
             
                 // Various postgres data types
-                { "character varying\\(\\d+\\)" , "TEXT"                    },
-                { "varchar\\(\\d+\\)"           , "TEXT"                    },
-                { "boolean"                     , "INTEGER"                 },  // Postgres 'true'/'false' usually handled by Postgres insert regex below and converted to 1,0, but text inserts may still exist
-                { "bytea"                       , "BLOB"                    },
-                { "double precision"            , "REAL"                    },
-                { "decimal\\(\\d+,\\d+\\)"      , "REAL"                    },
-                { "json"                        , "TEXT"                    },
-                { "jsonb"                       , "TEXT"                    },
-                { "text"                        , "TEXT"                    },
+                { columnType + "character varying\\(\\d+\\)" , "TEXT"                    },
+                { columnType + "varchar\\(\\d+\\)"           , "TEXT"                    },
+                { columnType + "boolean"                     , "INTEGER"                 },  // Postgres 'true'/'false' usually handled by Postgres insert regex below and converted to 1,0, but text inserts may still exist
+                { columnType + "bytea"                       , "BLOB"                    },
+                { columnType + "double precision"            , "REAL"                    },
+                { columnType + "decimal\\(\\d+,\\d+\\)"      , "REAL"                    },
+                { columnType + "json"                        , "TEXT"                    },
+                { columnType + "jsonb"                       , "TEXT"                    },
+                { columnType + "text"                        , "TEXT"                    },
                 { "guid uuid DEFAULT uuid_generate_v4\\(\\)" , "guid uuid DEFAULT uuid_generate_v4" },
                 //Replace reserved key word index
                 {"index integer NOT NULL"               , "`index` integer NOT NULL"},
@@ -97,7 +99,7 @@ namespace VelroRen.Core.Services
 
             foreach (var pair in replacements)
             {
-                content = Regex.Replace(content, pair.Key, pair.Value, RegexOptions.IgnoreCase);
+                content = Regex.Replace(content, pair.Key, pair.Value, RegexOptions.IgnoreCase | RegexOptions.Multiline);
             }
             return content;
         }
