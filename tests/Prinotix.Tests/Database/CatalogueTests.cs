@@ -289,5 +289,17 @@ namespace Prinotix.Tests.Database
             var row = new SQLiteConnector(Path.Combine(folder, "connecter.db")).GetTable("SELECT fullpath, json_data FROM items").Rows[0];
             Assert.Equal(new object[] { "D:\\Textures\\wood.jpg", "boolean" }, row.ItemArray);
         }
+
+        [Fact]
+        public void ConnecterDumpInCopyFormKeepsItsNulls()
+        {
+            var folder = TestFiles.NewFolder("dump");
+            File.WriteAllText(Path.Combine(folder, "connecter.sql"), "CREATE TABLE public.items (\n    id integer NOT NULL,\n    description text\n);\n" +
+                "COPY public.items (id, description) FROM stdin;\n1\t\\N\n\\.\n");
+
+            new PostgresDumpConverter(Path.Combine(folder, "connecter.sql"), Path.Combine(folder, "connecter.db")).Convert();
+
+            Assert.Equal(System.DBNull.Value, new SQLiteConnector(Path.Combine(folder, "connecter.db")).GetTable("SELECT description FROM items").Rows[0][0]);
+        }
     }
 }

@@ -166,7 +166,8 @@ namespace VelroRen.Core.Services
                             values[i] = "0";
                         
                         values[i] = values[i].Replace("\"", "\"\"");
-                        values[i] = '"' + values[i]+ '"';
+                        // \N is COPY's NULL.
+                        values[i] = values[i] == "\\N" ? "NULL" : '"' + values[i]+ '"';
                 
                     }
 
