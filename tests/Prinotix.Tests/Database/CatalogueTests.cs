@@ -282,12 +282,12 @@ namespace Prinotix.Tests.Database
         {
             var folder = TestFiles.NewFolder("dump");
             File.WriteAllText(Path.Combine(folder, "connecter.sql"), "CREATE TABLE public.items (\n    id integer NOT NULL,\n    fullpath text,\n    json_data jsonb\n);\n" +
-                "INSERT INTO public.items (id, fullpath, json_data) VALUES (1, 'D:\\Textures\\wood.jpg', 'boolean');\n");
+                "INSERT INTO public.items (id, fullpath, json_data) VALUES (1, 'D:\\Textures\\wood--old.jpg', 'boolean');\n");
 
             new PostgresDumpConverter(Path.Combine(folder, "connecter.sql"), Path.Combine(folder, "connecter.db")).Convert();
 
             var row = new SQLiteConnector(Path.Combine(folder, "connecter.db")).GetTable("SELECT fullpath, json_data FROM items").Rows[0];
-            Assert.Equal(new object[] { "D:\\Textures\\wood.jpg", "boolean" }, row.ItemArray);
+            Assert.Equal(new object[] { "D:\\Textures\\wood--old.jpg", "boolean" }, row.ItemArray);
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace VelroRen.Core.Services
 
         private static string PreprocessDump(string content)
         {
-            // 1. Remove comments completely
-            content = Regex.Replace(content, @"--.*$", "", RegexOptions.Multiline);
+            // 1. Remove comments completely: whole lines, as pg_dump writes them, so a value may hold "--"
+            content = Regex.Replace(content, @"^--.*$", "", RegexOptions.Multiline);
 
             // 2. Remove PostgreSQL specific DDL that don't apply to SQLite
             var pgSpecificsToRemove = new[]
