@@ -282,6 +282,7 @@ namespace Prinotix.Tests.Database
         {
             var folder = TestFiles.NewFolder("dump");
             File.WriteAllText(Path.Combine(folder, "connecter.sql"), "CREATE TABLE public.items (\n    id integer NOT NULL,\n    fullpath text,\n    json_data jsonb\n);\n" +
+                "ALTER TABLE ONLY public.items ALTER COLUMN id SET DEFAULT nextval('public.items_id_seq'::regclass);\n" +
                 "INSERT INTO public.items (id, fullpath, json_data) VALUES (1, 'D:\\Textures\\wood--old.jpg', 'boolean');\n");
 
             new PostgresDumpConverter(Path.Combine(folder, "connecter.sql"), Path.Combine(folder, "connecter.db")).Convert();

@@ -48,7 +48,7 @@ namespace VelroRen.Core.Services
             // 2. Remove PostgreSQL specific DDL that don't apply to SQLite
             var pgSpecificsToRemove = new[]
             {
-                @"SET .*?;",
+                @"^SET .*?;",
                 @"ALTER TABLE [^;]* OWNER TO [^;]*?;",
                 @"CREATE SEQUENCE.*?;",
                 @"ALTER SEQUENCE.*?;",
@@ -64,7 +64,7 @@ namespace VelroRen.Core.Services
 
             foreach (var pgSpecific in pgSpecificsToRemove)
             {
-                content = Regex.Replace(content, pgSpecific, " ", RegexOptions.Singleline);
+                content = Regex.Replace(content, pgSpecific, " ", RegexOptions.Singleline | RegexOptions.Multiline);
             }
 
             // 3. Type substitutions & Constraints. A type is replaced only where it follows a column's name on
