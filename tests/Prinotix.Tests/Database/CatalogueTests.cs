@@ -216,6 +216,17 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new long[] { 0, 1 }, new[] { furniture, lights }.Select(id => System.Convert.ToInt64(NodeValue(db, id, Column.ListIndex))));
         }
 
+        /// <summary>On MariaDB; the SQLite connections here leave the foreign keys unchecked.</summary>
+        [Fact]
+        public void DirectoryUnderAParentThatIsGoneIsNotAdded()
+        {
+            var db = New("mariadb", "goneparent");
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models);
+            db.DeleteNode(Path.GetDirectoryName(Chair));
+
+            Assert.Null(db.AddDirectory(DirectoryType.Directory, Path.GetDirectoryName(Lamp), furniture, 0, DbCategory.Models));
+        }
+
         [Theory, MemberData(nameof(Engines))]
         public void RenamedDirectoryTakesItsNewNameIntoTheSearchIndex(string engine)
         {

@@ -105,7 +105,9 @@ namespace VelroRen.Core.Services
                             $" VALUES ({nodeIndex}, {(int)folderType}, {(int)treeType}, @{Column.ParentId}, " +
                             $" {dataItemId}, @{Column.Timestamp}, @{Column.SearchIndex});";
 
-                    DbConnector.UpdateTable(query, parameters);
+                    // A failed insert returns null, as the data insert above does.
+                    if (!DbConnector.UpdateTable(query, parameters))
+                        return null;
                     newid = DbConnector.LastInsertedRowId;
                     // Shifts later siblings of the same tree type down by one to make room at
                     // nodeIndex. For example, with siblings at 0,1,2 and an insert at 1, the old 1
