@@ -144,8 +144,8 @@ namespace Prinotix.DataBase
         }
 
         /// <summary>
-        /// Every error is swallowed, so a failed query gives an empty table and looks just like a
-        /// query that returned no rows.
+        /// A failed query is handed on to the caller, as in SqlLiteConnector, so that it is not
+        /// taken for a query that returned no rows.
         /// </summary>
         public DataTable GetTable(string query)
         {
@@ -165,6 +165,8 @@ namespace Prinotix.DataBase
             }
             catch(Exception)
             {
+                dataTable.Dispose();
+                throw;
             }
             return dataTable;
         }
@@ -172,7 +174,7 @@ namespace Prinotix.DataBase
         public void BackupDatabase(string backUpDbFile)
         {
             // DATABASE() reads NULL when the connection string names no database, and SHOW TABLES
-            // then fails into an empty table, which ends the backup early.
+            // then fails; like any failed query of the backup, its error reaches the caller.
             var result = GetTable("SELECT (DATABASE()) as db_name;");
             if(result == null || result.Rows.Count == 0)
             {

@@ -21,5 +21,20 @@ namespace Prinotix.Tests.Database
                 Assert.Equal("b", Assert.Single(table.Select())["path"]);
             connector.UpdateTable($"DROP DATABASE `{name}`");
         }
+
+        [Fact]
+        public void ABackupWhoseTableCannotBeReadFailsInsteadOfLeavingItsRowsOut()
+        {
+            var name = MariaDb.NewDatabaseName("legacy");
+            Assert.Throws<MySqlException>(() => new Prinotix.DataBase.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name));
+            var admin = new Prinotix.DataBase.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name);
+            // The backup's account may write the second table but not read it, so its select fails.
+            admin.UpdateTable(new System.Collections.Generic.List<string> { "CREATE TABLE a (id INT)", "CREATE TABLE b (id INT)", "INSERT INTO b VALUES (1)",
+                $"CREATE USER '{name}'@'127.0.0.1' IDENTIFIED BY 'pw'", $"GRANT SELECT ON `{name}`.a TO '{name}'@'127.0.0.1'", $"GRANT INSERT ON `{name}`.b TO '{name}'@'127.0.0.1'" });
+            string file = System.IO.Path.Combine(TestFiles.NewFolder("legacy-backup"), "backup");
+            Assert.Throws<MySqlException>(() => new Prinotix.DataBase.MySqlConnector(MariaDb.Host, MariaDb.Port, name, "pw", name).BackupDatabase(file));
+            Assert.False(System.IO.File.Exists(file + ".sql"));
+            admin.UpdateTable(new System.Collections.Generic.List<string> { $"DROP USER '{name}'@'127.0.0.1'", $"DROP DATABASE `{name}`" });
+        }
     }
 }
