@@ -957,7 +957,8 @@ namespace Prinotix.AssetAI
 
         /// <summary>
         /// Reads at most SYNC_CHUNK_SIZE (2000) temp files with their preview path. Larger backlogs
-        /// are drained over several passes.
+        /// are drained over several passes; a file that is another file's preview is taken only
+        /// after the files that name it, so its row still gives their preview path.
         /// </summary>
         private List<TempFileInfo> GetTempDatabaseFiles()
         {
@@ -971,7 +972,10 @@ namespace Prinotix.AssetAI
                                 preview.{Column.Path} as PreviewPath
                             FROM {Tables.filedata}
                             LEFT JOIN {Tables.filedata} preview ON {Tables.filedata}.{Column.AIPreviewID} = preview.{Column.ID}
-                            LIMIT {SYNC_CHUNK_SIZE}";
+                            WHERE {Tables.filedata}.{Column.ID} IN (
+                                SELECT {Column.ID} FROM {Tables.filedata}
+                                ORDER BY {Column.ID} IN (SELECT {Column.AIPreviewID} FROM {Tables.filedata} WHERE {Column.AIPreviewID} IS NOT NULL), {Column.ID}
+                                LIMIT {SYNC_CHUNK_SIZE})";
 
             using (var tempDataTable = Service.DbConnector.GetTable(getQuery))
             {

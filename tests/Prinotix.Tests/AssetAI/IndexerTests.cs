@@ -155,6 +155,44 @@ namespace Prinotix.Tests.AssetAI
             }
         }
 
+        /// <summary>The indexer's store of scanned files in the profile, syncing into the catalogue.</summary>
+        private static Prinotix.AssetAI.Database Store(Indexer indexer)
+        {
+            var store = new Prinotix.AssetAI.Database(indexer.Home, DbCategory.Models);
+            store.SetDatabases(new List<Prinotix.AssetAI.DatabaseTarget> { new Prinotix.AssetAI.DatabaseTarget
+                { Service = new VelroRen.Core.Services.SQLiteService(new VelroRen.Core.Connectors.SQLiteConnector(indexer.Catalogue)) } });
+            return store;
+        }
+
+        [Fact]
+        public void AModelsPreviewStaysLinkedWhenTheScannedFilesFillMoreThanOneSync()
+        {
+            using (var indexer = new Indexer("ai-chunks"))
+            {
+                var store = Store(indexer);
+                string lights = System.IO.Path.Combine(indexer.Assets, "lights");
+                // The scan met the picture first, 2000 other files next, and last the model whose preview it is.
+                using (var temp = new System.Data.SQLite.SQLiteConnection($"Data Source={System.IO.Path.Combine(indexer.Home, "database.db")};Version=3;"))
+                {
+                    temp.Open();
+                    using (var transaction = temp.BeginTransaction())
+                    {
+                        Prinotix.AssetAI.Database.InsertOrGetFileData(temp, System.IO.Path.Combine(lights, "lamp.png"), null);
+                        for (int i = 0; i < 2000; i++)
+                            Prinotix.AssetAI.Database.InsertOrGetFileData(temp, System.IO.Path.Combine(lights, $"lamp{i}.obj"), null);
+                        Prinotix.AssetAI.Database.InsertOrGetFileData(temp, System.IO.Path.Combine(lights, "lamp.obj"), System.IO.Path.Combine(lights, "lamp.png"));
+                        transaction.Commit();
+                    }
+                }
+                while (store.SyncToMainDatabase() > 0) { }
+
+                Assert.Equal(2002L, Convert.ToInt64(indexer.Query("SELECT COUNT(*) FROM filedata").Single()[0]));
+                Assert.EndsWith("/lamp.png", (string)indexer.Query("SELECT preview.Path FROM filedata JOIN filedata preview ON preview.ID = filedata.AIPreviewID " +
+                    "WHERE filedata.Path LIKE '%/lamp.obj'").Single()[0]);
+                store.Dispose();
+            }
+        }
+
         [Fact]
         public void TheCommandLineModesAnswer()
         {
