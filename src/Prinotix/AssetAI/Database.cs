@@ -2546,8 +2546,10 @@ namespace Prinotix.AssetAI
             string query = $"SELECT {Column.ID},{Column.Keyword} FROM {Tables.keywords}";
             using (var dt = PluginDatabase.DbConnector.GetTable(query))
             {
+                // The first id wins when names differ only by case, as in LoadKeywordNameIdMap.
                 foreach (DataRow row in dt.Rows)
-                    map.Add(row.Field<string>(Column.Keyword), row.Field<long>(Column.ID));
+                    if (!map.ContainsKey(row.Field<string>(Column.Keyword)))
+                        map.Add(row.Field<string>(Column.Keyword), row.Field<long>(Column.ID));
             }
             return map;
         }

@@ -194,6 +194,20 @@ namespace Prinotix.Tests.AssetAI
         }
 
         [Fact]
+        public void KeywordsThatDifferOnlyByCaseStillGiveTheKeywordMap()
+        {
+            using (var indexer = new Indexer("ai-keywords"))
+            {
+                // SQLite's NOCASE folds only ASCII letters, so the catalogue keeps both names.
+                indexer.Query("INSERT INTO keywords (Keyword) VALUES ('Stühle'), ('STÜHLE')");
+                var store = Store(indexer);
+                var keywords = store.GetKeywords(new[] { "Chairs" });
+                store.Dispose();
+                Assert.Equal(new[] { "Chairs", "Stühle" }, keywords.Keys.OrderBy(k => k));
+            }
+        }
+
+        [Fact]
         public void TheCommandLineModesAnswer()
         {
             using (var indexer = new Indexer("ai-cli"))
