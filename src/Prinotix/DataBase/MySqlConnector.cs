@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -248,8 +249,8 @@ namespace Prinotix.DataBase
                     foreach(var obj in dataRow.ItemArray)
                     {
                         string info;
-                        // Only strings are quoted and escaped; every other value is written
-                        // through ToString, which follows the current culture.
+                        // Strings are quoted and escaped, binary data and dates written as
+                        // MySQL literals; every other value is written in the invariant culture.
                         if(obj is string)
                         {
                             info = $"'{MySqlHelper.EscapeString(obj.ToString())}'";
@@ -258,9 +259,17 @@ namespace Prinotix.DataBase
                         {
                             info = "NULL";
                         }
+                        else if(obj is byte[] bytes)
+                        {
+                            info = $"X'{BitConverter.ToString(bytes).Replace("-", string.Empty)}'";
+                        }
+                        else if(obj is DateTime dateTime)
+                        {
+                            info = $"'{dateTime:yyyy-MM-dd HH:mm:ss}'";
+                        }
                         else
                         {
-                            info = obj.ToString();
+                            info = Convert.ToString(obj, CultureInfo.InvariantCulture);
                         }
 
                         data.Add(info);

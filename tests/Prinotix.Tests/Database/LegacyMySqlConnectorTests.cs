@@ -23,6 +23,28 @@ namespace Prinotix.Tests.Database
         }
 
         [Fact]
+        public void ABackupRestoresBinaryDateAndDecimalValues()
+        {
+            var name = MariaDb.NewDatabaseName("legacy");
+            Assert.Throws<MySqlException>(() => new Prinotix.DataBase.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name));
+            var connector = new Prinotix.DataBase.MySqlConnector(MariaDb.Host, MariaDb.Port, MariaDb.User, MariaDb.Password, name);
+            connector.UpdateTable(new System.Collections.Generic.List<string> { "CREATE TABLE icon (data BLOB, saved DATETIME, size DOUBLE)",
+                "INSERT INTO icon VALUES (X'00FF', '2024-05-06 07:08:09', 1.5)" });
+            string file = System.IO.Path.Combine(TestFiles.NewFolder("legacy-backup"), "backup");
+            // A user whose numbers are written with a decimal comma.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { connector.BackupDatabase(file); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
+            // The dump drops the table and puts it back with its rows.
+            connector.UpdateTable(System.IO.File.ReadAllText(file + ".sql"));
+            using (var table = connector.GetTable("SELECT HEX(data), CAST(saved AS CHAR), size FROM icon"))
+                Assert.Equal(new object[] { "00FF", "2024-05-06 07:08:09", 1.5 }, Assert.Single(table.Select()).ItemArray);
+            connector.UpdateTable($"DROP DATABASE `{name}`");
+        }
+
+        [Fact]
         public void ABackupWhoseTableCannotBeReadFailsInsteadOfLeavingItsRowsOut()
         {
             var name = MariaDb.NewDatabaseName("legacy");
