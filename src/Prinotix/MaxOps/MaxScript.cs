@@ -717,7 +717,7 @@ namespace Prinotix.MaxOps {
 
         /// <summary>
         /// Save to matlib.
-        /// Add Material to IMtlBaseLib would change material parent library to <c>CoreInterFace.MaterialLibrary</c>.
+        /// The material is added to a new, empty IMtlBaseLib, so the file holds it alone.
         /// </summary>
         /// <param name="animHandle">The anim handle.</param>
         /// <param name="cacheMatlibFile">The cache matlib file.</param>
@@ -741,10 +741,8 @@ namespace Prinotix.MaxOps {
 
             using (IInterface9 coreInterface = GlobalInterface.Instance.UtilGetCOREInterface9())
             {
-                using (IMtlBaseLib materialLibray = GlobalInterface.Instance.UtilGetCOREInterface.MaterialLibrary)
+                using (IMtlBaseLib materialLibray = GlobalInterface.Instance.MtlBaseLib.Create())
                 {
-                    // Adding the material to the core material library makes that library the
-                    // material's parent library, as the summary above notes.
                     materialLibray.Add(mat);
                     string backup = null;
                     bool backedUp = false;

@@ -202,18 +202,71 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void DroppedOnACategory_EachMaterialIsCachedAlone_AndTheHostsLibraryKeepsItsMaterials()
+        {
+            var current = GlobalInterface.Instance.COREInterface.MaterialLibrary;
+            var held = Material("Held " + Guid.NewGuid().ToString("N").Substring(0, 6), string.Empty);
+            current.Add(held);
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    var library = (MaterialLibrary)form.CurrentTreeView.Nodes.Find(a, true).Single();
+                    Go(form, library);
+                    var items = form.ExplorerFilesList.Items.Cast<MaterialListItem>().ToList();
+                    // The ids that the host's custom attribute gives the materials.
+                    items.ForEach(item => item.MaterialInfo.CustAttrib = 100 + items.IndexOf(item));
+                    // The user's current library holds a material of its own and Wood.
+                    var wood = (IMtlBase)GlobalInterface.Instance.Animatable.GetAnimByHandle((UIntPtr)(ulong)items.Single(item => item.Text == "Wood").MaterialInfo.AnimHandle);
+                    current.Add(wood);
+                    var category = (FolderBase)Prinotix.Manager.API.AddCategory(form, "Oak " + Guid.NewGuid().ToString("N").Substring(0, 6), 0, "Materials");
+
+                    Prinotix.Forms.ShellControls.DragDropHandler.GetDragDropHandler((TreeviewAsset)category.TreeView, category)
+                        .HandleDrop(new DataObject(new Prinotix.Forms.ShellControls.DragData(library, items.Cast<ListViewItem>().ToList(), true)));
+                    foreach (var item in items)
+                        Assert.Equal(new[] { item.Text }, Names(Manager.Assets.MaterialDependents.GetCacheMatLibFile(item, library.DbIndex)));
+                    Assert.Equal(new[] { held, wood }, Enumerable.Range(0, current.Count).Select(i => current[i]));
+                    current.Remove(wood);
+                });
+            }
+            finally
+            {
+                current.Remove(held);
+            }
+        }
+
+        [Fact]
         public void Rename_RenamesTheMaterialInTheLibraryFile()
         {
-            Window((form, dir, a, b) =>
+            // The user's current library holds a material of its own.
+            var current = GlobalInterface.Instance.COREInterface.MaterialLibrary;
+            var held = Material("Held " + Guid.NewGuid().ToString("N").Substring(0, 6), string.Empty);
+            current.Add(held);
+            try
             {
-                Go(form, form.CurrentTreeView.Nodes.Find(a, true).Single());
-                Select(form, "Brick");
-                Click(form.ExplorerFilesList, "renameToolStripMenuItem");
-                var list = form.ExplorerFilesList;
-                typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(list, new object[] { new LabelEditEventArgs(list.SelectedIndices[0], "Red brick") });
-                Assert.Equal(new[] { "Red brick", "Wood" }, Names(a));
-            });
+                Window((form, dir, a, b) =>
+                {
+                    var library = (MaterialLibrary)form.CurrentTreeView.Nodes.Find(a, true).Single();
+                    // The library's row, as the material cache writes one before it keeps a library's materials.
+                    form.PluginContext.DataBase.AddNode(library);
+                    Go(form, library);
+                    Select(form, "Brick");
+                    var list = form.ExplorerFilesList;
+                    var brick = list.SelectedItems.Cast<MaterialListItem>().Single();
+                    brick.MaterialInfo.CustAttrib = 100;
+                    Click(list, "renameToolStripMenuItem");
+                    typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(list, new object[] { new LabelEditEventArgs(list.SelectedIndices[0], "Red brick") });
+                    Assert.Equal(new[] { "Red brick", "Wood" }, Names(a));
+                    // The material's cache library holds it alone; the current library is left as it was.
+                    Assert.Equal(new[] { "Red brick" }, Names(Manager.Assets.MaterialDependents.GetCacheMatLibFile(brick, library.DbIndex)));
+                    Assert.Equal(new[] { held }, Enumerable.Range(0, current.Count).Select(i => current[i]));
+                });
+            }
+            finally
+            {
+                current.Remove(held);
+            }
         }
 
         [Fact]

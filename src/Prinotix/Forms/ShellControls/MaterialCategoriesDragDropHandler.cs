@@ -340,7 +340,7 @@ namespace Prinotix.Forms.ShellControls
                 if (treeItemMap.Count > 0)
                 {
                     // Save material library
-                    using (IMtlBaseLib materialLibrary = GlobalInterface.Instance.UtilGetCOREInterface.MaterialLibrary)
+                    using (IMtlBaseLib materialLibrary = GlobalInterface.Instance.MtlBaseLib.Create())
                     using (IInterface9 coreInterface = GlobalInterface.Instance.UtilGetCOREInterface9())
                     {
                         foreach (KeyValuePair<FolderBase, List<ListViewItem>> keyValuePair in treeItemMap)
@@ -358,9 +358,9 @@ namespace Prinotix.Forms.ShellControls
                                 {
                                     if (animatable is IMtlBase materialBase)
                                     {
-                                        // Each material is added alone, saved, and removed again,
-                                        // so every cache file holds exactly one material and the
-                                        // shared library is left unchanged.
+                                        // Each material is added alone to an empty library, saved,
+                                        // and removed again, so every cache file holds exactly one
+                                        // material and the host's current library is left unchanged.
                                         materialLibrary.Add(materialBase);
                                         coreInterface.SaveMaterialLib(libFile, materialLibrary);
                                         materialLibrary.Remove(materialBase);
