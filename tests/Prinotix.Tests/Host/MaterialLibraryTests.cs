@@ -202,6 +202,45 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AScanFileDroppedWithAnotherFile_IsPastedAlone()
+        {
+            var support = typeof(Prinotix.MaxBindings.Plugin.PluginManager).GetField("isVRayScannedMtlSupport", BindingFlags.NonPublic | BindingFlags.Static);
+            var supported = support.GetValue(null);
+            support.SetValue(null, true);
+            // A V-Ray host's paste makes a scanned material of each file that it is given.
+            var pasted = new System.Collections.Generic.List<string>();
+            EventHandler<Prinotix.MaxOps.MaterialsEventArgs> scan = (sender, e) =>
+            {
+                for (var i = 0; i < e.MappingItems.Count; i++)
+                {
+                    pasted.Add(e.MappingItems[i].Name);
+                    var item = MaterialsCache.CreateItem(Material(Path.GetFileNameWithoutExtension(e.MappingItems[i].Name), string.Empty), i + 1, 0, (MaterialLibrary)e.TargetTreeNode);
+                    e.MappingItems[i] = new Prinotix.MaxOps.MatDictionary(item, item.Name);
+                }
+            };
+            Prinotix.MaxOps.MaxScript.PasteMaterials += scan;
+            try
+            {
+                Window((form, dir, a, b) =>
+                {
+                    var notes = Path.Combine(dir, "notes.txt");
+                    var stone = Path.Combine(dir, "stone.vrscan");
+                    File.WriteAllText(notes, string.Empty);
+                    File.WriteAllText(stone, string.Empty);
+                    var tree = form.CurrentTreeView;
+                    Prinotix.Forms.ShellControls.DragDropHandler.GetDragDropHandler(tree, (FolderBase)tree.Nodes.Find(b, true).Single())
+                        .HandleDrop(new DataObject(DataFormats.FileDrop, new[] { notes, stone }));
+                    Assert.Equal(new[] { stone }, pasted);
+                });
+            }
+            finally
+            {
+                Prinotix.MaxOps.MaxScript.PasteMaterials -= scan;
+                support.SetValue(null, supported);
+            }
+        }
+
+        [Fact]
         public void DroppedOnACategory_EachMaterialIsCachedAlone_AndTheHostsLibraryKeepsItsMaterials()
         {
             var current = GlobalInterface.Instance.COREInterface.MaterialLibrary;

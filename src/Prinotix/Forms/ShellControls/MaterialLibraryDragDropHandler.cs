@@ -368,8 +368,8 @@ namespace Prinotix.Forms.ShellControls
         }
 
         /// <summary>
-        /// Returns every dropped file when at least one is a vrscan file, and an empty array
-        /// otherwise, so non-vrscan files stay in the list.
+        /// Returns the dropped vrscan files, and an empty array when there is none; other
+        /// dropped files are not pasted.
         /// </summary>
         private static string[] GetVrMatDragFiles( IDataObject dragData )
         {
@@ -379,7 +379,7 @@ namespace Prinotix.Forms.ShellControls
                 return [];
             }
 
-            return files;
+            return files.Where( file => file.EndsIgnoreCase( $".{ExtensionsManager.MatExtensions.vrscan}" ) ).ToArray();
         }
 
         private void UpdateListViewSubItems( List<MatDictionary> matDictionary )
