@@ -199,6 +199,28 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void RevealFileLocation_FromACategory_OpensTheFilesFolderOnItsTab()
+        {
+            Window((form, a, b) =>
+            {
+                var name = "Reveal " + Path.GetFileName(Path.GetDirectoryName(a));
+                var id = ((FolderBase)API.AddCategory(form, name, 0, "Models")).DbIndex;
+                Assert.True(API.AssignCategory(form, id, new[] { Path.Combine(a, "chair.max") }, "Models"));
+                var category = API.GetTreeNodes(form, name, "Models").Single();
+                category.TreeView.SelectedNode = category;
+                Ui.Pump(10000, () => form.ExplorerFilesList.CurrentNode == category && Names(form).Contains("chair.max"));
+                Select(form, "chair.max");
+                // Reveal File Location: the Project Manager's first tab, the file's folder, the file selected.
+                Click(form, "browseInPMExplorerToolStripMenuItem");
+                var list = form.ExplorerFilesList;
+                Ui.Pump(10000, () => list.SelectedItems.Count == 1 && list.SelectedItems[0].Text == "chair.max");
+                Assert.Equal(Prinotix.Configuration.AssetCategory.Models, form.CurrentTreeView.Type);
+                Assert.Equal(a, (list.CurrentNode as FolderBase)?.NodeShell?.ParsingName);
+                Assert.Equal("chair.max", list.SelectedItems[0].Text);
+            });
+        }
+
+        [Fact]
         public void ColorLabel_IsWrittenToTheFilesCatalogueRow()
         {
             Window((form, a, b) =>

@@ -338,6 +338,8 @@ namespace Prinotix.Manager.Commands
 			switch (PluginContext.Plugin)
 			{
 				case Plugin.ProjectManager:
+				case Plugin.ProjectManager_3:
+				case Plugin.ProjectManager_4:
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
