@@ -356,9 +356,9 @@ namespace Prinotix.Manager.Commands
 			}
 
 			result = -1;
-			// Scans backwards from FileType, so the highest matching category wins; items matching
-			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.File); i >= 0; i--)
+			// Scans backwards from FileType (the last category where the list has no FileType), so
+			// the highest matching category wins; items matching none fall back to tab 0.
+			for (int i = enums.Contains(AssetCategory.File) ? enums.IndexOf(AssetCategory.File) : enums.Count - 1; i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{
