@@ -202,6 +202,35 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void AssetTabRevealFileLocation_OfTheHostScene_BrowsesItsFolderOnTheTexturesTab()
+        {
+            Window((form, dir, room) =>
+            {
+                MaxscriptSDK.Answers["maxFilePath + maxFileName"] = room;
+                try
+                {
+                    var tabs = (TabControl)form.Controls.Find("PanelSwichTab", true).Single();
+                    tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(page => page.Name == "TabAssetFiles");
+                    var scenes = form.AssetFilesList.ScenesListView;
+                    Ui.Pump(10000, () => scenes.Nodes.Count == 1);
+                    scenes.SelectedNode = scenes.Nodes.Cast<TreeListViewNode>().Single();
+                    // The scene tree's menu: Reveal File Location.
+                    scenes.ContextMenuStrip.Show(scenes, 10, 10);
+                    MainWindowFileTests.Find(scenes.ContextMenuStrip.Items, "browseInPMExplorerToolStripMenuItem").PerformClick();
+                    scenes.ContextMenuStrip.Close();
+                }
+                finally
+                {
+                    MaxscriptSDK.Answers.Remove("maxFilePath + maxFileName");
+                }
+
+                Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == dir);
+                Assert.Equal(AssetCategory.Textures, form.CurrentTreeView.Type);
+                Assert.Equal(dir, (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName);
+            });
+        }
+
+        [Fact]
         public void AssetTabCopy_OntoAnotherFileOfTheSameNameWithKeepOldPathSet_KeepsTheOldLink()
         {
             Window((form, dir, room) =>

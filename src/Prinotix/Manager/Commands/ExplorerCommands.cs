@@ -438,13 +438,16 @@ namespace Prinotix.Manager.Commands
 
 		/// <summary>
 		/// Referenced files are always revealed in the Texture tab, so the selected item isn't
-		/// needed.
+		/// needed. The tabs follow the categories' order, which None and the Model alias don't
+		/// take part in.
 		/// </summary>
 		protected override int GetCategoryTabIndex(ListViewItem item)
 		{
 			var enums = Enum
 		   .GetValues(typeof(AssetCategory))
 		   .Cast<AssetCategory>()
+		   .Where(category => category != AssetCategory.None)
+		   .Distinct()
 		   .ToList();
 
 			return enums.IndexOf(AssetCategory.Textures);
