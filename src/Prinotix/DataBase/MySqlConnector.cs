@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -144,8 +145,8 @@ namespace Prinotix.DataBase
         }
 
         /// <summary>
-        /// Every error is swallowed, so a failed query gives an empty table and looks just like a
-        /// query that returned no rows.
+        /// A failed query is handed on to the caller, as in SqlLiteConnector, so that it is not
+        /// taken for a query that returned no rows.
         /// </summary>
         public DataTable GetTable(string query)
         {
@@ -165,6 +166,8 @@ namespace Prinotix.DataBase
             }
             catch(Exception)
             {
+                dataTable.Dispose();
+                throw;
             }
             return dataTable;
         }
@@ -172,7 +175,7 @@ namespace Prinotix.DataBase
         public void BackupDatabase(string backUpDbFile)
         {
             // DATABASE() reads NULL when the connection string names no database, and SHOW TABLES
-            // then fails into an empty table, which ends the backup early.
+            // then fails; like any failed query of the backup, its error reaches the caller.
             var result = GetTable("SELECT (DATABASE()) as db_name;");
             if(result == null || result.Rows.Count == 0)
             {
@@ -246,8 +249,8 @@ namespace Prinotix.DataBase
                     foreach(var obj in dataRow.ItemArray)
                     {
                         string info;
-                        // Only strings are quoted and escaped; every other value is written
-                        // through ToString, which follows the current culture.
+                        // Strings are quoted and escaped, binary data and dates written as
+                        // MySQL literals; every other value is written in the invariant culture.
                         if(obj is string)
                         {
                             info = $"'{MySqlHelper.EscapeString(obj.ToString())}'";
@@ -256,9 +259,17 @@ namespace Prinotix.DataBase
                         {
                             info = "NULL";
                         }
+                        else if(obj is byte[] bytes)
+                        {
+                            info = $"X'{BitConverter.ToString(bytes).Replace("-", string.Empty)}'";
+                        }
+                        else if(obj is DateTime dateTime)
+                        {
+                            info = $"'{dateTime:yyyy-MM-dd HH:mm:ss}'";
+                        }
                         else
                         {
-                            info = obj.ToString();
+                            info = Convert.ToString(obj, CultureInfo.InvariantCulture);
                         }
 
                         data.Add(info);

@@ -216,6 +216,17 @@ namespace Prinotix.Tests.Database
             Assert.Equal(new long[] { 0, 1 }, new[] { furniture, lights }.Select(id => System.Convert.ToInt64(NodeValue(db, id, Column.ListIndex))));
         }
 
+        /// <summary>On MariaDB; the SQLite connections here leave the foreign keys unchecked.</summary>
+        [Fact]
+        public void DirectoryUnderAParentThatIsGoneIsNotAdded()
+        {
+            var db = New("mariadb", "goneparent");
+            var furniture = AddFolderWithFiles(db, Path.GetDirectoryName(Chair), DbCategory.Models);
+            db.DeleteNode(Path.GetDirectoryName(Chair));
+
+            Assert.Null(db.AddDirectory(DirectoryType.Directory, Path.GetDirectoryName(Lamp), furniture, 0, DbCategory.Models));
+        }
+
         [Theory, MemberData(nameof(Engines))]
         public void RenamedDirectoryTakesItsNewNameIntoTheSearchIndex(string engine)
         {
@@ -275,6 +286,32 @@ namespace Prinotix.Tests.Database
 
             db.UpdateCache();
             Assert.Equal(new[] { Chair }, db.FindFilesInSubFolders(ByName("chair")));
+        }
+
+        [Fact]
+        public void ConnecterDumpKeepsItsValuesAndColumnNames()
+        {
+            var folder = TestFiles.NewFolder("dump");
+            File.WriteAllText(Path.Combine(folder, "connecter.sql"), "CREATE TABLE public.items (\n    id integer NOT NULL,\n    fullpath text,\n    json_data jsonb\n);\n" +
+                "ALTER TABLE ONLY public.items ALTER COLUMN id SET DEFAULT nextval('public.items_id_seq'::regclass);\n" +
+                "INSERT INTO public.items (id, fullpath, json_data) VALUES (1, 'D:\\Textures\\wood--old.jpg', 'boolean');\n");
+
+            new PostgresDumpConverter(Path.Combine(folder, "connecter.sql"), Path.Combine(folder, "connecter.db")).Convert();
+
+            var row = new SQLiteConnector(Path.Combine(folder, "connecter.db")).GetTable("SELECT fullpath, json_data FROM items").Rows[0];
+            Assert.Equal(new object[] { "D:\\Textures\\wood--old.jpg", "boolean" }, row.ItemArray);
+        }
+
+        [Fact]
+        public void ConnecterDumpInCopyFormKeepsItsNulls()
+        {
+            var folder = TestFiles.NewFolder("dump");
+            File.WriteAllText(Path.Combine(folder, "connecter.sql"), "CREATE TABLE public.items (\n    id integer NOT NULL,\n    description text\n);\n" +
+                "COPY public.items (id, description) FROM stdin;\n1\t\\N\n\\.\n");
+
+            new PostgresDumpConverter(Path.Combine(folder, "connecter.sql"), Path.Combine(folder, "connecter.db")).Convert();
+
+            Assert.Equal(System.DBNull.Value, new SQLiteConnector(Path.Combine(folder, "connecter.db")).GetTable("SELECT description FROM items").Rows[0][0]);
         }
     }
 }

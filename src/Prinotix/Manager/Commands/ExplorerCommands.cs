@@ -338,6 +338,8 @@ namespace Prinotix.Manager.Commands
 			switch (PluginContext.Plugin)
 			{
 				case Plugin.ProjectManager:
+				case Plugin.ProjectManager_3:
+				case Plugin.ProjectManager_4:
 					return 0;
 				case Plugin.AssetManager:
 					// Asset Manager
@@ -354,9 +356,9 @@ namespace Prinotix.Manager.Commands
 			}
 
 			result = -1;
-			// Scans backwards from FileType, so the highest matching category wins; items matching
-			// none fall back to tab 0.
-			for (int i = enums.IndexOf(AssetCategory.File); i >= 0; i--)
+			// Scans backwards from FileType (the last category where the list has no FileType), so
+			// the highest matching category wins; items matching none fall back to tab 0.
+			for (int i = enums.Contains(AssetCategory.File) ? enums.IndexOf(AssetCategory.File) : enums.Count - 1; i >= 0; i--)
 			{
 				if (ItemsFilter.FilterItem(enums[i], item as ListItemBase))
 				{
@@ -436,13 +438,16 @@ namespace Prinotix.Manager.Commands
 
 		/// <summary>
 		/// Referenced files are always revealed in the Texture tab, so the selected item isn't
-		/// needed.
+		/// needed. The tabs follow the categories' order, which None and the Model alias don't
+		/// take part in.
 		/// </summary>
 		protected override int GetCategoryTabIndex(ListViewItem item)
 		{
 			var enums = Enum
 		   .GetValues(typeof(AssetCategory))
 		   .Cast<AssetCategory>()
+		   .Where(category => category != AssetCategory.None)
+		   .Distinct()
 		   .ToList();
 
 			return enums.IndexOf(AssetCategory.Textures);
