@@ -206,6 +206,8 @@ namespace Prinotix.Tests.Host
         {
             Window((form, dir, room) =>
             {
+                TestFiles.Png(dir, "grass.png", Color.Green);
+                TestFiles.Png(dir, "sand.png", Color.SandyBrown);
                 MaxscriptSDK.Answers["maxFilePath + maxFileName"] = room;
                 try
                 {
@@ -227,6 +229,15 @@ namespace Prinotix.Tests.Host
                 Ui.Pump(10000, () => (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName == dir);
                 Assert.Equal(AssetCategory.Textures, form.CurrentTreeView.Type);
                 Assert.Equal(dir, (form.ExplorerFilesList.CurrentNode as FolderBase)?.NodeShell?.ParsingName);
+
+                // The filter box, hidden on the asset tab, filters the browsed folder.
+                var list = form.ExplorerFilesList;
+                Ui.Pump(10000, () => list.Items.Count > 1);
+                form.ExplorerUtilityToolStrip.TextBoxFilter.Text = "grass";
+                Ui.Pump(10000, () => list.Items.Count == 1);
+                Assert.Equal(new[] { "grass.png" }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
+                form.ExplorerUtilityToolStrip.TextBoxFilter.Text = string.Empty;
+                Ui.Pump(10000, () => list.Items.Count > 1);
             });
         }
 

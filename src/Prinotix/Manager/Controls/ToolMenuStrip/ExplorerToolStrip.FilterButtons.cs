@@ -617,7 +617,12 @@ namespace Prinotix.Manager.Controls.ToolMenuStrip
 			{
 				ToolStripItem item = GetItemByFlag(filter);
 				if (item == null)
+				{
+					// A filter with no button of its own, such as the text box's, is ignored only
+					// while the strip is hidden.
+					_properties.Config.AssetFilters.IgnoreFilter(filter, false);
 					continue;
+				}
 
 				switch (filter)
 				{
