@@ -221,6 +221,24 @@ namespace Prinotix.Tests.Host
         }
 
         [Fact]
+        public void RevealFileLocation_InTheAssetManager_TakesAPictureToTheTexturesTab()
+        {
+            Window((form, a, b) =>
+            {
+                File.WriteAllBytes(Path.Combine(a, "wood.png"), new byte[0]);
+                MainWindow.Drop(MainWindow.Tab(form, Prinotix.Configuration.AssetCategory.Textures), a);
+                Go(form, a);
+                Ui.Pump(10000, () => Names(form).Contains("wood.png"));
+                var wood = form.ExplorerFilesList.Items.Cast<ListViewItem>().Single(item => item.Text == "wood.png");
+                // The Asset Manager's tabs are Materials and Textures.
+                global::Host.Program.Install(Product.Plugin.AssetManager);
+                var reveal = new Manager.Commands.BrowseInPmExplorer(Product.Plugin.AssetManager, form.ExplorerFilesList);
+                var tab = typeof(Manager.Commands.BrowseInPmExplorer).GetMethod("GetCategoryTabIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal(1, tab.Invoke(reveal, new object[] { wood }));
+            });
+        }
+
+        [Fact]
         public void ColorLabel_IsWrittenToTheFilesCatalogueRow()
         {
             Window((form, a, b) =>
